@@ -1,0 +1,34 @@
+using Microsoft.Kiota.Abstractions;
+using System.Collections.Generic;
+namespace SeltaVo.AI.OpenAPI.Api.V2.Ai {
+    /// <summary>
+    /// Builds and executes requests for operations under \api\v2\ai
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+    internal class AiRequestBuilder : BaseRequestBuilder {
+        /// <summary>The chat property</summary>
+        public SeltaVo.AI.OpenAPI.Api.V2.Ai.Chat.ChatRequestBuilder Chat {
+            // Chat and Transposition below both share this builder's path parameters and adapter.
+            get => new SeltaVo.AI.OpenAPI.Api.V2.Ai.Chat.ChatRequestBuilder(PathParameters, RequestAdapter);
+        }
+        /// <summary>The transposition property</summary>
+        public SeltaVo.AI.OpenAPI.Api.V2.Ai.Transposition.TranspositionRequestBuilder Transposition {
+            // Makes a fresh transposition builder on every access, with no caching.
+            get => new SeltaVo.AI.OpenAPI.Api.V2.Ai.Transposition.TranspositionRequestBuilder(PathParameters, RequestAdapter);
+        }
+        /// <summary>
+        /// Instantiates a new <see cref="AiRequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="pathParameters">Path parameters for the request</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+        public AiRequestBuilder(Dictionary<string, object> pathParameters, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/api/v2/ai", pathParameters) {
+        }
+        /// <summary>
+        /// Instantiates a new <see cref="AiRequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="rawUrl">The raw URL to use for the request builder.</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+        public AiRequestBuilder(string rawUrl, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/api/v2/ai", rawUrl) {
+        }
+    }
+}

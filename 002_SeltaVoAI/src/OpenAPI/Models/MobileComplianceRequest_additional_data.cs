@@ -1,0 +1,49 @@
+using Microsoft.Kiota.Abstractions.Serialization;
+using System;
+using System.Collections.Generic;
+namespace SeltaVo.AI.OpenAPI.Models {
+    // Free-form JSON object with no declared properties. Everything it holds lives in
+    // AdditionalData and round-trips unchanged.
+    [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+    #pragma warning disable CS1591
+    internal class MobileComplianceRequest_additional_data : IAdditionalDataHolder, IParsable {
+        /// <summary>Stores additional data not described in the OpenAPI description found when deserializing. Can be used for serialization as well.</summary>
+        public IDictionary<string, object> AdditionalData { get; set; }
+        /// <summary>
+        /// Instantiates a new <see cref="global::SeltaVo.AI.OpenAPI.Models.MobileComplianceRequest_additional_data"/> and sets the default values.
+        /// </summary>
+        public MobileComplianceRequest_additional_data() {
+            // This is the only storage this type has, so it must stay non-null for Serialize.
+            AdditionalData = new Dictionary<string, object>();
+        }
+        /// <summary>
+        /// Creates a new instance of the appropriate class based on discriminator value
+        /// </summary>
+        /// <param name="parseNode">The parse node to use to read the discriminator value and create the object</param>
+        public static global::SeltaVo.AI.OpenAPI.Models.MobileComplianceRequest_additional_data CreateFromDiscriminatorValue(IParseNode parseNode) {
+            // No subtypes are mapped here, so the node is only checked for null and never read.
+            _ = parseNode ?? throw new ArgumentNullException(nameof(parseNode));
+            return new global::SeltaVo.AI.OpenAPI.Models.MobileComplianceRequest_additional_data();
+        }
+        /// <summary>
+        /// The deserialization information for the current model
+        /// </summary>
+        public virtual IDictionary<string, Action<IParseNode>> GetFieldDeserializers() {
+            // Empty on purpose, since no field has a typed property. Every key falls through to
+            // AdditionalData when parsed.
+            return new Dictionary<string, Action<IParseNode>> {
+            };
+        }
+        /// <summary>
+        /// Serializes information the current object
+        /// </summary>
+        /// <param name="writer">Serialization writer to use to serialize this model</param>
+        public virtual void Serialize(ISerializationWriter writer) {
+            _ = writer ?? throw new ArgumentNullException(nameof(writer));
+            // The whole object's content is written from the bag, so an empty bag produces an
+            // empty JSON object.
+            writer.WriteAdditionalData(AdditionalData);
+        }
+    }
+}
+#pragma warning restore CS1591

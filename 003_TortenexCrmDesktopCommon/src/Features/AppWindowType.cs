@@ -1,0 +1,18 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// None is the zero value; the members name window kinds, not instances.
+/// </summary>
+public enum AppWindowType
+{
+    None,
+    SignIn,
+    MediaLibrary,
+    ScreenSharing,
+    ClmPlayer,
+    ClmContent,
+    CallMode,
+    Dialog,
+    DialogModal,
+    CalledFailedDialog
+}

@@ -1,0 +1,46 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// Each enum here starts with its neutral state so the zero value is the default.
+/// </summary>
+public enum ClmBorderStyles
+{
+    None,
+    Static,
+    Resizing,
+}
+
+public enum ClmSlideViewMode
+{
+    Normal,
+    SlideSorter,
+}
+
+public enum ClmPresentState
+{
+    Normal,
+    Present,
+}
+
+public enum ClmContentSource
+{
+    Legacy,
+    Document,
+}
+
+/// <summary>
+/// Default leaves the choice to other settings, unlike an explicit Open or DoNotOpen.
+/// </summary>
+public enum ClmInitialPresenterViewState
+{
+    Default,
+    Open,
+    DoNotOpen
+}
+
+public enum ClmInitialWindowedState
+{
+    Default,
+    Windowed,
+    Fullscreen
+}

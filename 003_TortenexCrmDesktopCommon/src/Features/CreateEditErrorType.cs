@@ -1,0 +1,12 @@
+namespace Tortenex.CrmDesktop.Common.Features
+{
+    /// <summary>
+    /// Missing is the zero value, so an unset error reads as Missing.
+    /// </summary>
+    public enum CreateEditErrorType
+    {
+        Missing,
+        Locked,
+        NoPermissions
+    }
+}

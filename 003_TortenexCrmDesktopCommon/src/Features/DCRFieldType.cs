@@ -1,0 +1,13 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// The lowercase members read like field names, so converting by name yields those strings.
+/// </summary>
+public enum DCRFieldType
+{
+    None,
+    dcr__v,
+    dcr_editable__v,
+    dcr_required__v,
+    dcr_editable_required__v
+}

@@ -1,0 +1,14 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// Default is the zero value, so an unset style reads as Default.
+/// </summary>
+public enum DSButtonStyle
+{
+    Default,
+    Custom,
+    Accent,
+    Borderless,
+    Flyout,
+    PageField
+}

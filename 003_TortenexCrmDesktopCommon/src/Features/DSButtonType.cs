@@ -1,0 +1,14 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// TextOnly is the zero value, so an unset button shows text only.
+/// </summary>
+public enum DSButtonType
+{
+    TextOnly,
+    IconBefore,
+    IconAfter,
+    IconOnly,
+    IconAbove,
+    IconBelow
+}

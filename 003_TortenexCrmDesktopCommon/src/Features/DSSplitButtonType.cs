@@ -1,0 +1,12 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// TextOnly is the zero value, so an unset button shows text only.
+/// </summary>
+public enum DSSplitButtonType
+{
+    TextOnly,
+    IconBefore,
+    IconAfter,
+    IconOnly
+}

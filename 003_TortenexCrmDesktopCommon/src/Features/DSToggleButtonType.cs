@@ -1,0 +1,11 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// The member order here differs from DSButtonType, so their numbers do not line up.
+/// </summary>
+public enum DSToggleButtonType
+{
+    TextOnly,
+    IconOnly,
+    IconBefore,
+}

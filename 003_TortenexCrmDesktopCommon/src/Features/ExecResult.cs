@@ -1,0 +1,15 @@
+namespace Tortenex.CrmDesktop.Common.Features
+{
+    /// <summary>
+    /// Result of executing a command or other operation
+    /// </summary>
+    public enum ExecResult
+    {
+        /// <summary>
+        /// NoOp is the zero value, so an unset result means nothing was done.
+        /// </summary>
+        NoOp,
+        Success,
+        Failure
+    }
+}

@@ -1,0 +1,26 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// None is the zero value; Unknown is a separate member.
+/// </summary>
+public enum FontIconType
+{
+    None,
+    Add,
+    ChevronDown,
+    ChevronLeft,
+    ChevronRight,
+    ChevronUp,
+    ClosePane,
+    Completed,
+    Delete,
+    Error,
+    Info,
+    KnowledgeArticle,
+    OpenPane,
+    People,
+    PrintAllPages,
+    Unknown,
+    Up,
+    Warning
+}

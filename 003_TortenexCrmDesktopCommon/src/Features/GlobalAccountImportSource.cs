@@ -1,0 +1,12 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// Names keep mixed casing because they are likely matched as source text.
+/// </summary>
+public enum GlobalAccountImportSource
+{
+    Global_Account_Search_vod,
+    Stakeholder_Navigator_vod,
+    accountHierarchy,
+    network
+}

@@ -1,0 +1,68 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// NoArguments is the zero value, so an unset status reads as launched without arguments.
+/// </summary>
+public enum HostAppExecutionParamsParsingStatus
+{
+    /// <summary>
+    /// Launched with no arguments
+    /// </summary>
+    NoArguments,
+
+    /// <summary>
+    /// Launched with valid arguments
+    /// </summary>
+    Valid,
+
+    /// <summary>
+    /// Launched with invalid arguments
+    /// </summary>
+    Invalid
+}
+
+public enum HostOperationType
+{
+    ViewMedia,
+    Meeting,
+    CallCLM
+}
+
+/// <summary>
+/// Unknown is the zero value and None is separate, so an unset field name is Unknown.
+/// </summary>
+public enum VFieldName
+{
+    Unknown,
+    None,
+    Any,
+    All,
+    MobileId
+}
+
+/// <summary>
+/// Unknown is the zero value, distinct from None.
+/// </summary>
+public enum VObjectName
+{
+    Unknown,
+    None,
+    Account,
+    Address,
+    ChildAccount,
+    DataChangeRequest,
+    DataChangeRequestLine
+}
+
+/// <summary>
+/// Member order differs from VObjectName, so the numbers of the two enums do not line up.
+/// </summary>
+public enum VObjectTypeName
+{
+    Unknown,
+    None, // unspecified
+    Account, // Account
+    Address, // Address
+    DataChangeRequest, // DCR
+    ChildAccount, // Child Account
+}

@@ -1,0 +1,11 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// None is the zero value, meaning no navigation target.
+/// </summary>
+public enum MediaLibraryNavType
+{
+    None,
+    MediaLibrary,
+    Settings
+}

@@ -1,0 +1,15 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// MediaAi is the zero value, so an unset mode reads as MediaAi.
+/// </summary>
+public enum NavigationPaneViewModes
+{
+    MediaAi,
+    CLMPresentations,
+    MyPresentations,
+    Favorites,
+    Recent,
+    Training,
+    WebsitePresentations
+}

@@ -1,0 +1,10 @@
+namespace Tortenex.CrmDesktop.Common.Features;
+
+/// <summary>
+/// ProgressRing is the zero value.
+/// </summary>
+public enum ProgressControlType
+{
+    ProgressRing,
+    ProgressBar
+}

@@ -1,0 +1,14 @@
+namespace MelneDor.Common.Applications
+{
+	#region NAMESPACES
+	#endregion
+
+	public enum CredentialType
+	{
+		AccessToken,
+		RefreshToken,
+		SessionRenewalToken,
+		DeviceId
+	}
+
+}

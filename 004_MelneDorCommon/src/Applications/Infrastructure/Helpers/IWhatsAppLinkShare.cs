@@ -1,0 +1,7 @@
+namespace MelneDor.Common.Applications.Infrastructure.Helpers
+{
+	public interface IWhatsAppLinkShare
+	{
+		bool ShareLink(string shortLink, string accountNumber);
+	}
+}

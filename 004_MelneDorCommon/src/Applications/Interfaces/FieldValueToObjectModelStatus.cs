@@ -1,0 +1,14 @@
+namespace MelneDor.Common.Applications.Interfaces
+{
+	#region NAMESPACES
+	#endregion
+
+	public enum FieldValueToObjectModelStatus
+	{
+		Success,
+		NoOp,
+		IncorrectParameters,
+		ConversionFailure
+	}
+
+}

@@ -1,0 +1,11 @@
+namespace MelneDor.Common.Applications.Metadata;
+
+/// <summary>
+/// How the app was launched: from the command line, through the protocol, or from a web service.
+/// </summary>
+public enum StartUpEntryPoint
+{
+    CommandLineMain,
+    CommandLineProtocol,
+    WebService
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace MelneDor.Common.Applications.Models.Events
+{
+    /// <summary>
+    /// Published with window info when the player window moves.
+    /// </summary>
+    public class ClmPlayerLocationChangedEvent : PubSubEvent<ClmPlayerWindowInfo>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelneDor.Common.Applications.Models.Events;
+
+/// <summary>
+/// Player window sizing state.
+/// </summary>
+public enum ClmPlayerWindowState
+{
+    Normal,
+    Maximized,
+    FullScreen   
+}

@@ -1,0 +1,7 @@
+namespace MelneDor.Common.Applications.Services
+{
+    public interface IServerError
+    {
+        void OnServerError();
+    }
+}

@@ -1,0 +1,12 @@
+namespace MelneDor.Common.Applications.Services
+{
+    /// <summary>
+    /// Why a key message is blocked: by product, by segment, or not at all.
+    /// </summary>
+    public enum KeyMessageRestriction
+    {
+        NoRestriction,
+        ProductRestriction,
+        SegmentRestriction
+    }
+}

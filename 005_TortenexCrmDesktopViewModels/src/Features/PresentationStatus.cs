@@ -1,0 +1,16 @@
+namespace Tortenex.CrmDesktop.ViewModels.Features
+{
+    /// <summary>
+    /// Download state of a presentation in the slide list.
+    /// </summary>
+    public enum PresentationStatus
+    {
+        NotDownloaded,
+        Pending,
+        Downloaded,
+        Downloading,
+        UpdateNeeded,
+        BadFileStructure,
+        Error
+    }
+}

@@ -1,0 +1,12 @@
+namespace Tortenex.CrmDesktop.ViewModels.Features
+{
+    /// <summary>
+    /// Severity of how long ago the data was last updated.
+    /// </summary>
+    public enum TimeSinceUpdate
+    {
+        Good,
+        Warning,
+        Error
+    }
+}

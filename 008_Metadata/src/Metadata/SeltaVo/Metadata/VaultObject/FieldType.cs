@@ -1,0 +1,52 @@
+using System.Runtime.Serialization;
+
+namespace Metadata.SeltaVo.Metadata.VaultObject;
+
+/// <summary>
+/// The EnumMember values are the text forms. They match the member names except for Id, which is
+/// written as "ID".
+/// </summary>
+public enum FieldType
+{
+    [EnumMember(Value="String")]
+    String,
+
+    [EnumMember(Value="AnyType")]
+    AnyType,
+
+    [EnumMember(Value="Boolean")]
+    Boolean,
+
+    [EnumMember(Value="Component")]
+    Component,
+
+    [EnumMember(Value="Date")]
+    Date,
+
+    [EnumMember(Value="DateTime")]
+    DateTime,
+
+    [EnumMember(Value="ID")]
+    Id,
+
+    [EnumMember(Value="LongText")]
+    LongText,
+
+    [EnumMember(Value="Lookup")]
+    Lookup,
+
+    [EnumMember(Value="Number")]
+    Number,
+
+    [EnumMember(Value="Object")]
+    Object,
+
+    [EnumMember(Value="Picklist")]
+    Picklist,
+    
+    [EnumMember(Value="RichText")]
+    RichText,
+
+    [EnumMember(Value="Attachment")]
+    Attachment
+}

@@ -1,0 +1,11 @@
+namespace SeltaVo.Service
+{
+    /// <summary>
+    /// How listening ended.
+    /// </summary>
+    public enum ObjectSyncListenerResult
+    {
+        Cancelled,
+        Finished
+    }
+}

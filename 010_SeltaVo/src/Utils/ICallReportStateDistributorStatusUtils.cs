@@ -1,0 +1,23 @@
+using DataAccess;
+using Tortenex.CrmDesktop.Services.Metadata;
+using Tortenex.CrmDesktop.Services.PlatformController;
+using SeltaVo.Model;
+using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.Call;
+using SeltaVo.ViewModel.Call.CallReport;
+using static SeltaVo.Utils.CallUtils;
+using static SeltaVo.Utils.TortenexPageUtils;
+
+namespace SeltaVo.Utils
+{
+    /// <summary>
+    /// Decides the state distributor status of a call from its two addresses.
+    /// </summary>
+    public interface ICallReportStateDistributorStatusUtils
+    {
+        /// <summary>
+        /// Nullable result: null means no status could be decided, which is separate from false.
+        /// </summary>
+        bool? GetStateDistributorStatus(string recordType, bool isPersonalCall, MAddress callAddress, MAddress stateDistributorAddress);
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using MelneDor.Common.Interfaces.TortenexVqlControls;
+using SeltaVo.View.HTML;
+
+namespace SeltaVo.Utils
+{
+    /// <summary>
+    /// Awaiting waits until the popup is done; with a null title, none is passed.
+    /// </summary>
+    public interface ITortenexMessagePopupUtils
+    {
+        Task ShowMessageAsync(string message, string title = null);
+    }
+}

@@ -1,0 +1,45 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Data;
+
+using SeltaVo.Common;
+using SeltaVo.View.Metadata;
+
+namespace SeltaVo.View.Call.MedicalDiscussion;
+
+public class MedicalDiscussionAccountField : TortenexPageField
+{
+    public MedicalDiscussionAccountField(DescribeFieldConfig descr) : base(descr)
+    {
+    }
+
+    /// <summary>
+    /// Read-only mode shows the account name as text; edit mode shows a combo box of the
+    /// discussion's Accounts.
+    /// </summary>
+    internal override FrameworkElement CreateControlInstance()
+    {
+        if (VMField.ReadOnly)
+        {
+            PageFieldBinding.Path = new PropertyPath("CallDiscussion.Account.Name");
+            return base.CreateControlInstance();
+        }
+        
+        Binding ItemsBinding = new Binding
+        {
+            Mode = BindingMode.OneWay,
+            Path = new PropertyPath("Accounts")
+        };
+
+        ComboBox AccountsComboBox = new ComboBox();
+        AccountsComboBox.SetBinding(ItemsControl.ItemsSourceProperty, (BindingBase)ItemsBinding);
+
+        // SelectedValuePath is set, but no selected value or item is bound here.
+        AccountsComboBox.SelectedValuePath = "CallDiscussion.account__v";
+        AccountsComboBox.ItemTemplate = Application.Current.Resources["CallDiscussionProductTemplate"] as DataTemplate;
+
+        AccountsComboBox.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
+
+        return AccountsComboBox;
+    }
+}

@@ -1,0 +1,90 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Windows.ApplicationModel.Contacts;
+using Windows.ApplicationModel.Email;
+using Windows.Security.Cryptography;
+using Windows.Storage;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Animation;
+using WinRT;
+
+namespace SeltaVo.View.Controls.AccountOverview
+{
+    public sealed class AccountOverviewSummaryItem : UserControl, IComponentConnector
+    {
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+        private bool _contentLoaded;
+
+        public AccountOverviewSummaryItem()
+        {
+            InitializeComponent();
+        }
+
+        protected override AutomationPeer OnCreateAutomationPeer()
+        {
+            return new AccountOverviewSummaryItemAutomationPeer(this);
+        }
+
+        private class AccountOverviewSummaryItemAutomationPeer : FrameworkElementAutomationPeer
+        {
+            AccountOverviewSummaryItem _expander;
+
+            public AccountOverviewSummaryItemAutomationPeer(AccountOverviewSummaryItem userControl) : base(userControl)
+            {
+                _expander = userControl;
+            }
+
+            protected override bool IsControlElementCore()
+            {
+                return true;
+            }
+
+            protected override string GetItemTypeCore()
+            {
+                return "AccountOverviewSummaryItem";
+            }
+
+            protected override string GetNameCore()
+            {
+                var vm = _expander.DataContext as ViewModel.Account.Overview.VMMonthSummaryItem;
+                return $"Summary Item: {vm.AutomationType} - {vm.Count}";
+            }
+        }
+
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+        [DebuggerNonUserCode]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+
+            _contentLoaded = true;
+            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/AccountOverview/AccountOverviewSummaryItem.xaml");
+            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
+        }
+
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+        [DebuggerNonUserCode]
+        public void Connect(int connectionId, object target)
+        {
+            this._contentLoaded = true;
+        }
+
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+        [DebuggerNonUserCode]
+        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
+        {
+            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
+            return returnValue;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using DataAccess;
+
+namespace SeltaVo.View.Controls
+{
+    /// <summary>
+    /// None is last, so the default action is Start.
+    /// </summary>
+    public enum BusyIndicatorAction
+    {
+        Start,
+        Success,
+        Fail,
+        None
+    }
+
+}

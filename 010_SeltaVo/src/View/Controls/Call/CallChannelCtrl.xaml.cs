@@ -1,0 +1,97 @@
+#nullable disable
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
+using SeltaVo.Utils;
+using SeltaVo.Utils.AppMessage;
+using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.Call;
+using WinRT;
+
+#nullable enable
+namespace SeltaVo.View.Controls.Call;
+
+public sealed class CallChannelCtrl : UserControl, IComponentConnector
+{
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  private DSButton CallChannelButton;
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  private bool _contentLoaded;
+
+  public CallChannelCtrl() => this.InitializeComponent();
+
+  private async void UserControl_Loaded(object sender, RoutedEventArgs e)
+  {
+    await Task.Delay(500);
+    if (!(this.DataContext is CallChannelActionItem vm))
+      return;
+    if (!CallChannelUtils.HasCallChannelFLS)
+      vm.SelectedOption = null;
+    if (vm.SelectedOption == null && !vm.ReadOnly)
+      vm.IsCallChannelCtrlFlyoutOpen = true;
+    CallChannelValidateMessage.Register((object) this, new Action<bool>(this.OnCallChannelValidateMessage));
+  }
+
+  private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+  {
+    CallChannelValidateMessage.UnRegister((object) this, new Action<bool>(this.OnCallChannelValidateMessage));
+  }
+
+  private void OnCallChannelValidateMessage(bool valid)
+  {
+    try
+    {
+      if (!(this.DataContext is CallChannelActionItem dataContext))
+        return;
+      dataContext.IsValid = valid;
+      if (valid || !CallChannelUtils.HasCallChannelFLS)
+        return;
+      dataContext.IsCallChannelCtrlFlyoutOpen = true;
+    }
+    catch (Exception)
+    {
+    }
+  }
+
+  /// <summary>InitializeComponent()</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public void InitializeComponent()
+  {
+    if (this._contentLoaded)
+      return;
+    this._contentLoaded = true;
+    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallChannelCtrl.xaml"), ComponentResourceLocation.Nested);
+  }
+
+  /// <summary>Connect()</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public void Connect(int connectionId, object target)
+  {
+    switch (connectionId)
+    {
+      case 1:
+        FrameworkElement frameworkElement = target.As<UserControl>();
+        frameworkElement.Loaded += new RoutedEventHandler(this.UserControl_Loaded);
+        frameworkElement.Unloaded += new RoutedEventHandler(this.UserControl_Unloaded);
+        break;
+      case 2:
+        this.CallChannelButton = target.As<DSButton>();
+        break;
+    }
+    this._contentLoaded = true;
+  }
+
+  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
+}

@@ -1,0 +1,60 @@
+#nullable disable
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using SeltaVo.ViewModel.Call;
+using WinRT;
+
+#nullable enable
+namespace SeltaVo.View.Controls.Call;
+
+public sealed class CallSampleItemControl : UserControl, IComponentConnector
+{
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  private ListView ItemsStepListView;
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  private bool _contentLoaded;
+
+  public CallSampleItemControl() => this.InitializeComponent();
+
+  private void ItemsStepListView_OnItemClick(object sender, ItemClickEventArgs e)
+  {
+    if (!(this.DataContext is VMWizardStepSampleItem dataContext) || !(e.ClickedItem is CallSample clickedItem))
+      return;
+    dataContext.OnWizardSampleItemTapped.Execute(clickedItem);
+  }
+
+  /// <summary>InitializeComponent()</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public void InitializeComponent()
+  {
+    if (this._contentLoaded)
+      return;
+    this._contentLoaded = true;
+    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallSample/CallSampleItemControl.xaml"), ComponentResourceLocation.Nested);
+  }
+
+  /// <summary>Connect()</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public void Connect(int connectionId, object target)
+  {
+    if (connectionId == 7)
+    {
+      this.ItemsStepListView = target.As<ListView>();
+      ((ListViewBase) this.ItemsStepListView).ItemClick += new ItemClickEventHandler(this.ItemsStepListView_OnItemClick);
+    }
+    this._contentLoaded = true;
+  }
+
+  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
+  [DebuggerNonUserCode]
+  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
+  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
+}

@@ -1,0 +1,26 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Navigation;
+using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.Call;
+using Windows.Foundation;
+using Windows.Foundation.Collections;
+
+namespace SeltaVo.View.Controls.Call
+{
+    public sealed partial class OpenDetailingControl : UserControl
+    {
+        /// <summary>
+        /// Only sets the data context; the panel shows whatever the bound view model exposes.
+        /// </summary>
+        public OpenDetailingControl(SeltaVo.ViewModel.Call.VMOpenDetailingControl vm)
+        {
+            this.InitializeComponent();
+            this.DataContext = vm;
+        }
+    }
+}

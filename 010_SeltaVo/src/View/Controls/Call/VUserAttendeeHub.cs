@@ -1,0 +1,6 @@
+namespace SeltaVo.View.Controls.Call
+{
+    public partial class VUserAttendeeHub
+    {
+    }
+}

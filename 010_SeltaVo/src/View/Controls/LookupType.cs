@@ -1,0 +1,12 @@
+namespace SeltaVo.View.Controls
+{
+    /// <summary>
+    /// Account is the default lookup.
+    /// </summary>
+    public enum LookupType
+    {
+        Account,
+        CallCycle,
+        AccountLocation
+    }
+}

@@ -1,0 +1,22 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Navigation;
+using SeltaVo.ViewModel.MyStatistics;
+
+namespace SeltaVo.View.HomePage
+{
+    public sealed partial class IconAlertNormal
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; the icon has no logic of its own.
+        /// </summary>
+        public IconAlertNormal()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using WinRT;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Microsoft.UI.Xaml.Shapes;
+using SeltaVo.ViewModel.Generic;
+
+// To learn more about WinUI, the WinUI project structure,
+// and more about our project templates, see: http://aka.ms/winui-project-info.
+
+namespace SeltaVo.View.MedicalInqFF
+{
+    [global::WinRT.WinRTExposedType(typeof(global::WinRT.VelreVoVtableClasses.SeltaVo_View_EM_EMRecordChipViewWinRTTypeDetails))]
+    public sealed partial class MedicalInqFFFilter : UserControl
+    {
+
+        /// <summary>
+        /// Filter panel; its list view is declared in XAML and nothing is bound from code here.
+        /// </summary>
+        public MedicalInqFFFilter()
+        {
+            this.InitializeComponent();
+        }
+       
+    }
+}

@@ -1,0 +1,25 @@
+using Metadata.SeltaVo.Metadata.VaultLayout;
+using SeltaVo.Metadata;
+using SeltaVo.Settings;
+using SeltaVo.View.Metadata.AccountTerritoryInfo;
+using SeltaVo.View.TSF;
+using SeltaVo.ViewModel;
+
+namespace SeltaVo.View.Metadata.TSF
+{
+    /// <summary>
+    /// Territory field page that reuses the account territory info section with isTSF set to false.
+    /// </summary>
+    internal class DescribeTSFPage : DescribePageConfigBase
+    {
+        public DescribeTSFPage(string objectName, string objectType, DescribeLayout layout, bool viewMode) : base(objectName, objectType, layout, viewMode)
+        {
+        }
+
+        protected override DescribeSectionConfig CreateSectionConfig(DescribeLayoutSection section)
+        {
+            // isTSF is passed as false on this page.
+            return new View.Metadata.AccountTerritoryInfo.DescribeAcctTerrInfoSection(this, isTSF: false, section);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using Microsoft.UI.Xaml;
+using SeltaVo.View.Controls.GenericView;
+using SeltaVo.View.Metadata;
+using SeltaVo.View.Metadata.Orders;
+using SeltaVo.ViewModel.GenericVM.Lookup;
+using SeltaVo.ViewModel.OrderManagement;
+using SeltaVo.ViewModel.OrderManagement.OrderLine;
+
+namespace SeltaVo.View.OrderManagement
+{
+  internal class OrderLineBrandDiscountPageField : TortenexPageField
+  {
+    public OrderLineBrandDiscountPageField(DescribeFieldConfig descr)
+      : base(descr)
+    { }
+
+    internal override FrameworkElement CreateControlInstance()
+    {
+      // The path must be set before the base builds the control.
+      this.PageFieldBinding.Path = new PropertyPath("BrandDiscount");
+
+      var vmOrderLine = this.GetDataContext() as VMOrderLine;
+      // Read-only is forced before the base builds the control, so a line without brand-discount
+      // permission gets the read-only control.
+      if (!vmOrderLine.CanEditBrandDiscount)
+      {
+        this.VMField.ReadOnly = true;
+      }
+
+      return base.CreateControlInstance();
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using SeltaVo.ViewModel;
+using SeltaVo.View.Metadata;
+using SeltaVo.View.Metadata.Event;
+
+namespace SeltaVo.View.Surveys;
+
+public sealed partial class SurveyTargetQuestionsControl
+{
+/// <summary>
+/// The control binds SurveyQuestions from the inherited DataContext, the page's VMSurveyTarget.
+/// </summary>
+public SurveyTargetQuestionsControl()
+{
+this.InitializeComponent();
+}
+}

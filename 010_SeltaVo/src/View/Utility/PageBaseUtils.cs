@@ -1,0 +1,38 @@
+namespace SeltaVo.View.Utility;
+
+/// <summary>
+/// Titlebar kinds that are kept in a cache; None means the titlebar is not cached.
+/// </summary>
+public enum CachedTitlebarType
+{
+    AccountDetail,
+    ChildAccountDetail,
+    HomePageMyInsights,
+    AccountPlanDetail,
+    None
+}
+
+/// <summary>
+/// Sunrisebar kinds that are kept in a cache; None means the sunrisebar is not cached.
+/// </summary>
+public enum CachedSunrisebarType
+{
+    AccountDetail,
+    ChildAccountDetail,
+    HomePageMyInsights,
+    AccountPlanDetail,
+    SuggestionsDetail,
+    None
+}
+
+/// <summary>
+/// The format used to display a numeric value.
+/// </summary>
+public enum NumberTypes
+{
+    Double,
+    Currency,
+    Percent,
+    Integer,
+    Plain
+}

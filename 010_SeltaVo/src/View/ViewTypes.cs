@@ -1,0 +1,12 @@
+namespace SeltaVo.View
+{
+    /// <summary>
+    /// Default is TileView.
+    /// </summary>
+    public enum ViewTypes
+    {
+        TileView,
+        ListView,
+        GroupView
+    }
+}

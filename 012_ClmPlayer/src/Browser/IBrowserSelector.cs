@@ -1,0 +1,8 @@
+namespace ClmPlayer.Browser;
+
+public interface IBrowserSelector
+{
+    bool IsWebview2RuntimeInstalled { get; }
+
+    void ClearCache();
+}

@@ -1,0 +1,8 @@
+namespace ClmPlayer.Browser;
+
+public interface ICoreWebView2EnvironmentWrapper
+{
+    string GetAvailableBrowserVersionString();
+    bool IsFixedVersionEnabled();
+    bool CleanUpUserDataFolder();
+}

@@ -1,0 +1,14 @@
+namespace ClmPlayer;
+
+public enum StartingWindowState
+{
+    Normal = 0,
+    Maximized = 1
+}
+
+public enum SharingStatus
+{
+    NotSharing = 0,
+    Sharing = 1,
+    Paused = 2
+}

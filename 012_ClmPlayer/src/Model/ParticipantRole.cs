@@ -1,0 +1,7 @@
+namespace ClmPlayer.Model;
+
+public enum ParticipantRole
+{
+    Host,
+    Participant
+}

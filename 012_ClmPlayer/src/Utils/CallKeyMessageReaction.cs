@@ -1,0 +1,9 @@
+namespace ClmPlayer.Utils;
+
+public enum CallKeyMessageReaction
+{
+    None,
+    Positive,
+    Neutral,
+    Negative
+}

@@ -1,0 +1,10 @@
+namespace ClmPlayer.Utils;
+
+public interface INavigationActionTarget
+{
+    /// <summary>
+    /// Returns whether the target handled the action.
+    /// </summary>
+    bool ProcessNaviAction(Actions eAction);
+    void EnsureFocus();
+}

@@ -1,0 +1,8 @@
+using ClmPlayer.Model;
+
+namespace ClmPlayer.Utils;
+
+public interface INotificationService
+{
+    void AddNotification(INotificationData notificationData);
+}

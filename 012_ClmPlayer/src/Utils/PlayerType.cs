@@ -1,0 +1,11 @@
+namespace ClmPlayer.Utils;
+
+public enum PlayerType
+{
+    Embedded,
+    RemoteClm,
+    PPT,
+    Word,
+    Excel,
+    WebsitePresentation
+}

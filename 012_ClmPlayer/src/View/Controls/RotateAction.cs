@@ -1,0 +1,8 @@
+namespace ClmPlayer.View.Controls;
+
+public enum RotateAction
+{
+    Left,
+    Right,
+    Reset
+}

@@ -1,0 +1,9 @@
+namespace ClmPlayer.View.Controls;
+
+public enum RotationState
+{
+    None,
+    Left,
+    Right,
+    Down
+}

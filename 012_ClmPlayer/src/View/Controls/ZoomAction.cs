@@ -1,0 +1,8 @@
+namespace ClmPlayer.View.Controls;
+
+public enum ZoomAction
+{
+    Reset,
+    ZoomIn,
+    ZoomOut
+}

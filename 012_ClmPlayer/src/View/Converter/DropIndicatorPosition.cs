@@ -1,0 +1,10 @@
+namespace ClmPlayer.View.Converter;
+
+public enum DropIndicatorPosition
+{
+    None,
+    Left,
+    Top,
+    Right,
+    Bottom
+}

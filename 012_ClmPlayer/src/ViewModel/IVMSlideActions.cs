@@ -1,0 +1,10 @@
+namespace ClmPlayer.ViewModel;
+
+public interface IVMSlideActions
+{
+    bool IsMoreActionsEnabled { get; }
+
+    void Cleanup();
+
+    void UpdateSlideSelection();
+}

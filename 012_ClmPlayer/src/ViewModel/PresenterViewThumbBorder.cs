@@ -1,0 +1,9 @@
+namespace ClmPlayer.ViewModel;
+
+public enum PresenterViewThumbBorder
+{
+    KeyboardFocus,
+    Selected,
+    Unselected,
+    Hover,
+}

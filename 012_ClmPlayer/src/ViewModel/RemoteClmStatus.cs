@@ -1,0 +1,8 @@
+namespace ClmPlayer.ViewModel;
+
+public enum RemoteClmStatus
+{
+    Connected,
+    NoInternetConnection,
+    InactivityTimeout
+}

@@ -1,0 +1,9 @@
+namespace ClmPlayer.ViewModel;
+
+public enum SelectedResponse
+{
+    Discard,
+    SelectAccount,
+    SaveForLater,
+    Cancel
+}

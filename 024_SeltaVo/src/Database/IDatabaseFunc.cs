@@ -1,0 +1,7 @@
+namespace SeltaVo.Database
+{
+    public interface IDatabaseFunc
+    {
+        int GetErrorCount();
+    }
+}

@@ -1,0 +1,18 @@
+namespace SeltaVo.Model
+{
+    /// <summary>
+    /// Model for case_conversation__v; plain fields with no change notice.
+    /// </summary>
+    public class MCaseConversation : SObject
+    {
+        public MCaseConversation()
+        {
+            this.SObjName = "case_conversation__v";
+        }
+
+        #region Properties
+        public string case__v { get; set; }
+        public string conversation_direction__v { get; set; }
+        #endregion
+    }
+}

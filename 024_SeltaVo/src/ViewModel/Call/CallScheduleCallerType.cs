@@ -1,0 +1,12 @@
+namespace SeltaVo.ViewModel.Call
+{
+    /// <summary>
+    /// Which call schedule view a call was opened from.
+    /// </summary>
+    public enum CallScheduleCallerType
+    {
+        Day,
+        Week,
+        Scheduler
+    }
+}
