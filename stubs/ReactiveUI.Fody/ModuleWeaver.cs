@@ -75,9 +75,7 @@ public class ModuleWeaver : BaseModuleWeaver
             return false;
         }
         var backingField = type.Fields.FirstOrDefault(f => f.Name == $"<{property.Name}>k__BackingField");
-        var store = setter.Body.Instructions.FirstOrDefault(i =>
-            i.OpCode == OpCodes.Stfld && i.Operand is FieldReference f && f.Resolve() == backingField);
-        if (backingField == null || store == null)
+        if (backingField == null || !IsPlainStore(setter, backingField))
         {
             WriteWarning($"[Reactive] property {where} is not an auto-property: its setter is left as written.", setter);
             return false;
@@ -136,6 +134,18 @@ public class ModuleWeaver : BaseModuleWeaver
             });
         }
         return true;
+    }
+
+    // The compiler's auto-property setter: this.<Name>k__BackingField = value; (a setter with more in it, such as
+    // one written with the field keyword, is left as written).
+    static bool IsPlainStore(MethodDefinition setter, FieldDefinition backingField)
+    {
+        var code = setter.Body.Instructions.Where(i => i.OpCode != OpCodes.Nop).ToList();
+        return code.Count == 4 &&
+               code[0].OpCode == OpCodes.Ldarg_0 &&
+               code[1].OpCode == OpCodes.Ldarg_1 &&
+               code[2].OpCode == OpCodes.Stfld && code[2].Operand is FieldReference f && f.Resolve() == backingField &&
+               code[3].OpCode == OpCodes.Ret;
     }
 
     bool ImplementsReactiveObject(TypeDefinition type)

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 using Microsoft.UI.Dispatching;
 using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Features.UI;
 using Tortenex.CrmDesktop.Common.Features.Universal;
