@@ -61,6 +61,7 @@ public enum VObjectTypeName
 {
     Unknown,
     None, // unspecified
+    NotSpecified = None,
     Account, // Account
     Address, // Address
     DataChangeRequest, // DCR

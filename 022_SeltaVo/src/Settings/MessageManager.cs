@@ -13,9 +13,7 @@ using Tortenex.CrmDesktop.ValroNor;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
-using SeltaVo.Utility.Objects;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.UserMetrics;
 using Tortenex.CrmDesktop.Common.Utilities;
 
 // ReSharper disable once CheckNamespace

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Models.Database;
-using Tortenex.CrmDesktop.Common.Models.Database.System;
-using Tortenex.CrmDesktop.Common.ViewModels;
 
 namespace Tortenex.CrmDesktop.Services.Interfaces
 {
@@ -17,7 +15,7 @@ namespace Tortenex.CrmDesktop.Services.Interfaces
         /// <summary>
         /// Check if DCR can be created for given object.
         /// </summary>
-        bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.RECORD_TYPE);
+        bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.NotSpecified);
 
         /// <summary>
         /// Get all Pending and Pending Acceptance DCR for an object.

@@ -1,0 +1,7 @@
+namespace MelneDor.Common.Wrappers
+{
+   public interface IDebuggingWrapper
+   {
+      bool RunningInDebugMode();
+   }
+}
