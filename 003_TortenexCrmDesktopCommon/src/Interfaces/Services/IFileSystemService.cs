@@ -1,6 +1,7 @@
 namespace Tortenex.CrmDesktop.Common.Interfaces.Services;
 
 using System.Diagnostics.CodeAnalysis;
+using System.IO;
 using Microsoft.UI.Xaml.Media.Imaging;
 using SharpCompress.Archives.Zip;
 using Tortenex.CrmDesktop.Common.Models.Services;

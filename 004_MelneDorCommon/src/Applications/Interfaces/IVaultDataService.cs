@@ -24,9 +24,9 @@ public interface IVaultDataService
     Task<SuccessResponse> CreateAsync(string objectName, Dictionary<string, object> record, HashSet<string> attachmentFields);
     Task<JToken> GetAttachmentFieldValue(string objectName, string objectId, string fieldName, string fileHandle);
     /// <summary>
-    /// ValueQuery goes with Result and is the query to use for the attachment values.
+    /// FailedId goes with Result and is the Id of the first record whose attachment field failed.
     /// </summary>
-    Task<(AttachmentFieldValidationResult Result, string ValueQuery)> ValidateAttachmentFields(string objectName, HashSet<string> ids, HashSet<string> fieldNames, HashSet<string> fileHandles);
+    Task<(AttachmentFieldValidationResult Result, string FailedId)> ValidateAttachmentFields(string objectName, HashSet<string> ids, HashSet<string> fieldNames, HashSet<string> fileHandles);
     /// <summary>
     /// Call this when data changes outside the service, so cached lookups do not return stale
     /// values.

@@ -6,7 +6,6 @@ using Tortenex.CrmDesktop.Universal;
 using MelneDor.Common.Applications.Serializers;
 using MelneDor.Common.Applications.Services;
 using SeltaVo.Model;
-using KeyChainHelper = MelneDor.Common.Utils.KeyChainHelper;
 
 namespace MelneDor.Common.Applications.Models;
 

@@ -2,10 +2,12 @@ using CommonServiceLocator;
 using Newtonsoft.Json;
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Models;
 using Tortenex.CrmDesktop.Common.Threading;
+using MelneDor.Common.Applications.Metadata;
 using MelneDor.Common.Applications.Utils;
 using MelneDor.Common.Wrappers;
 
@@ -112,6 +114,32 @@ namespace MelneDor.Common.Applications.Services
                 await TaskEx.Delay(100);
             }
             return retVal;
+        }
+
+        /// <summary>
+        /// True when the machine renders without a real graphics adapter: the video controllers
+        /// gathered by RunTimeInfo are only Windows' basic (software) display adapter or a remote
+        /// session's display driver. Unknown adapters (nothing gathered yet, or the lookup failed)
+        /// keep the GPU on.
+        /// </summary>
+        public bool ShouldDisableGPU()
+        {
+            string video = RunTimeInfo.GetSystemProperties(Win32ManagementObjectKey.Win32_VideoController);
+            if (string.IsNullOrWhiteSpace(video))
+            {
+                return false;
+            }
+
+            var descriptions = video.Split(',')
+                .Select(pair => pair.Split(new[] { ':' }, 2))
+                .Where(kv => kv.Length == 2 && kv[0].StartsWith("Vid_Description", StringComparison.OrdinalIgnoreCase))
+                .Select(kv => kv[1])
+                .ToList();
+
+            return descriptions.Count > 0 && descriptions.All(d =>
+                d.IndexOf("Basic Display", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                d.IndexOf("Basic Render", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                d.IndexOf("Remote Display", StringComparison.OrdinalIgnoreCase) >= 0);
         }
         #endregion
     }

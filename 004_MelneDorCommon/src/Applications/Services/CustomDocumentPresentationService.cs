@@ -22,7 +22,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Sync;
-using IFilter = Tortenex.CrmDesktop.Common.Interfaces.Providers.CustomPresentationService.IFilter;
 
 namespace MelneDor.Common.Applications.Services
 {

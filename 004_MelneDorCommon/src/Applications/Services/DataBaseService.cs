@@ -10,7 +10,6 @@ using System.Web;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.ThreadSafety;
-using NLog.Fluent;
 using SQLite;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.DisplayFunctions;

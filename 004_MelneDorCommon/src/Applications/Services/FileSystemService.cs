@@ -337,7 +337,7 @@ namespace MelneDor.Common.Applications.Services
             return dirInfos.ToArray();
         }
 
-        public bool ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, ZipOverwrite overwriteMode = ZipOverwrite.True)
+        public bool ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, ZipOverwrite overwriteMode = ZipOverwrite.Always)
         {
             try
             {
@@ -406,13 +406,13 @@ namespace MelneDor.Common.Applications.Services
             {
                 switch (overwriteMode)
                 {
-                    case ZipOverwrite.True:
+                    case ZipOverwrite.Always:
                         {
                             return extractFile(file, destinationFileName);
                         }
-                    case ZipOverwrite.WhenNewer:
+                    case ZipOverwrite.IfNewer:
                         {
-                            // With WhenNewer, the existing file is kept unless it is strictly
+                            // With IfNewer, the existing file is kept unless it is strictly
                             // older than the entry, so equal timestamps do not trigger a write.
                             if (File.Exists(destinationFileName) && !(File.GetLastWriteTime(destinationFileName) < file.LastModifiedTime))
                             {
@@ -420,7 +420,7 @@ namespace MelneDor.Common.Applications.Services
                             }
                             return extractFile(file, destinationFileName);
                         }
-                    case ZipOverwrite.WhenDoesntExist:
+                    case ZipOverwrite.Never:
                         {
                             if (!File.Exists(destinationFileName))
                             {

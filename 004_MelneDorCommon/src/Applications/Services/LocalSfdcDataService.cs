@@ -45,6 +45,17 @@ namespace MelneDor.Common.Applications.Services {
             return queryRes;
         }
 
+        /// <summary>
+        /// The local database answers a query with all its records at once and gives no
+        /// NextRecordsUrl, so there is never a further page: the answer is an empty, finished page.
+        /// </summary>
+        public Task<QueryResult<JToken>> QueryContinuationAsync(string nextRecordsUrl) {
+            return Task.FromResult(new QueryResult<JToken> {
+                Records = new List<JToken>(),
+                Done = true
+            });
+        }
+
         public async Task<QueryResult<JToken>> QueryAsyncRaw(string qry) {
             return await QueryAsync(qry);
         }
@@ -105,7 +116,7 @@ namespace MelneDor.Common.Applications.Services {
             return new JValue(Encoding.UTF8.GetString(data));
         }
 
-        public async Task<(AttachmentFieldValidationResult result, string fileHandle)> ValidateAttachmentFields(string objectName, HashSet<string> ids, HashSet<string> fieldNames, HashSet<string> fileHandles) {
+        public async Task<(AttachmentFieldValidationResult Result, string FailedId)> ValidateAttachmentFields(string objectName, HashSet<string> ids, HashSet<string> fieldNames, HashSet<string> fileHandles) {
             try {
                 var service = ServiceLocator.Current.GetInstance<IAttachmentFieldService>();
                 var meta = service.GetAttachmentFieldMetadataHPCR(fileHandles);

@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.IO;
 using System.Net.Http;
 using SeltaVo.Service;
 

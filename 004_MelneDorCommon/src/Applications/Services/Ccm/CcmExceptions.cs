@@ -1,4 +1,3 @@
-using Microsoft.Citadel.DataModels.Mobile;
 using Metadata;
 using Newtonsoft.Json;
 using ReactiveUI;
@@ -20,7 +19,6 @@ using MelneDor.Common.Wrappers.Exceptions;
 using MelneDor.Common.Commands;
 using MelneDor.Common.Constants;
 using MelneDor.Common.Utils.Authentication;
-using DataValidationResult = System.Collections.Generic.List<DataModelsShared.DataValidationErrorData>;
 using Newtonsoft.Json.Linq;
 using MelneDor.Common.Utils.Network;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;

@@ -1,0 +1,16 @@
+// Namespaces of this assembly that first-commit files import (using directives) but whose types
+// none of them name. Declaring them keeps those using directives valid without editing the files.
+namespace MelneDor.Common.Storage { }
+namespace MelneDor.Common.Commands { }
+namespace MelneDor.Common.Constants { }
+namespace MelneDor.Common.DisplayFunctions { }
+namespace MelneDor.Common.Utils.Authentication { }
+namespace MelneDor.Common.Utils.Network { }
+namespace MelneDor.Common.Wrappers.Exceptions { }
+namespace MelneDor.Common.Applications.Resources { }
+namespace MelneDor.Common.Applications.Serializers { }
+namespace MelneDor.Common.Applications.Server { }
+namespace MelneDor.Common.Applications.Exceptions { }
+namespace MelneDor.Common.Applications.UIModels { }
+namespace MelneDor.Common.Applications.Services.Api { }
+namespace MelneDor.Common.Applications.Services.Models { }
