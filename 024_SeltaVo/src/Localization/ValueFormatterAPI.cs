@@ -3,7 +3,6 @@ using System.Globalization;
 
 using LocalizationUtils = Tortenex.CrmDesktop.Common.Localization.LocalizationUtils;
 
-using static Tortenex.CrmDesktop.Common.Localization.LocalizationUtils;
 using CommonServiceLocator;
 using SeltaVo.Service;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

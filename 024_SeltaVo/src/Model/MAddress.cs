@@ -1,5 +1,4 @@
 using AutoMapper;
-using LibMobileData;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using System;
 using System.Collections.Generic;
@@ -8,8 +7,6 @@ using System.Threading;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using Tortenex.CrmDesktop.Main.Services;
-using Tortenex.CrmDesktop.Universal.Services.HistoricalQuery;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;

@@ -1,6 +1,4 @@
 using System.Linq;
-using SeltaVo.Core;
-using SeltaVo.TortenexData.Model;
 
 namespace SeltaVo.Model
 {

@@ -8,18 +8,14 @@ using Windows.Storage;
 using Windows.Storage.FileProperties;
 using Microsoft.UI.Xaml.Media.Imaging;
 using SRW = System.Runtime.InteropServices.WindowsRuntime;
-using Tortenex.CrmDesktop.Common.Compatibility;
 using CommonServiceLocator;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.Repository;
-using Tortenex.CrmDesktop.Metadata;
-using com.tortenex.clm.pb;
 using SeltaVo.Service;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Providers;
 
 namespace SeltaVo.Model
 {

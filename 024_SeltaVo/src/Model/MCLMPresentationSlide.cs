@@ -10,7 +10,6 @@ using AutoMapper;
 
 using SeltaVo.Repository;
 using SeltaVo.Utils;
-using SeltaVo.Utils.Logging;
 using System.Collections.Generic;
 
 namespace SeltaVo.Model

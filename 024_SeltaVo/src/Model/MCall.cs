@@ -4,7 +4,6 @@ using System.Linq;
 using SQLite;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Database;
-using SeltaVo.Server;
 using SeltaVo.Validation;
 using SeltaVo.Utils;
 using CommonServiceLocator;

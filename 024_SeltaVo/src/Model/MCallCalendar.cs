@@ -7,7 +7,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 using SeltaVo.Localization;
 using SeltaVo.Service;
-using Tortenex.CrmDesktop.Common.Interfaces.CallLegacy;
 
 namespace SeltaVo.Model
 {

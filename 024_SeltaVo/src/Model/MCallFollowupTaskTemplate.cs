@@ -1,9 +1,7 @@
 #define TRACE
 
 using System;
-using System.DomainModel;
 using SeltaVo.Repository;
-using SeltaVo.Logic.Managers;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Universal;

@@ -1,6 +1,5 @@
 #define TRACE
 
-using System.DomainModel;
 
 namespace SeltaVo.Model
 {

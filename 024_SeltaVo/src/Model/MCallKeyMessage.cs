@@ -1,11 +1,8 @@
 #define TRACE
 
 using System;
-using System.DomainModel;
 using Newtonsoft.Json;
 using SeltaVo.Repository;
-using SeltaVo.Logic.Managers;
-using Tortenex.CrmDesktop.ValroNor.Constants;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 

@@ -1,6 +1,5 @@
 #define TRACE
 
-using System.DomainModel;
 using System;
 
 namespace SeltaVo.Model

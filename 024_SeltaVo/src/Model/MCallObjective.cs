@@ -2,7 +2,6 @@ using System.Linq;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using System;
-using System.DomainModel;
 using System.Runtime.Serialization;
 using SeltaVo.Repository;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using System;
-using SeltaVo.LoggingService;
-using Tortenex.CrmDesktop.Common.DataAccess.Model;
 
 namespace SeltaVo.Model
 {

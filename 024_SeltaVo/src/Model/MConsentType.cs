@@ -1,5 +1,3 @@
-using SeltaVo.LoggingService;
-using Tortenex.CrmDesktop.Common.DataAccess.Model;
 
 namespace SeltaVo.Model
 {

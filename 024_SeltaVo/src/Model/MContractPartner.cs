@@ -1,7 +1,6 @@
 using SQLite;
 using System;
 using System.Collections.Generic;
-using SeltaVo.BusinessLogic;
 using SeltaVo.Repository;
 
 namespace SeltaVo.Model

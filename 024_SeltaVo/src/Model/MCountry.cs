@@ -1,6 +1,4 @@
 using System;
-using SeltaVo.BusinessLogic;
-using SeltaVoWinBase;
 
 
 namespace SeltaVo.Model

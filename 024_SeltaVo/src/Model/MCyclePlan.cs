@@ -1,5 +1,4 @@
 using System;
-using SeltaVo.BusinessLogic;
 
 namespace SeltaVo.Model
 {

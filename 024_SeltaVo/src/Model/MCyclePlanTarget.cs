@@ -1,8 +1,5 @@
 using SQLite;
-using SeltaVo.BusinessLogic;
 using SeltaVo.Common;
-using SeltaVoWinBase;
-using static SeltaVo.BusinessLogic.ProxyHelper;
 
 namespace SeltaVo.Model
 {

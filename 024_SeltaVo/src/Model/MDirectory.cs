@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 
-using SeltaVo.BusinessLogic;
 using System.Runtime.Serialization;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Controls;

@@ -1,5 +1,4 @@
 using System;
-using Tortenex.CrmDesktop.Common.Interfaces.Metadata;
 using Tortenex.CrmDesktop.Common.Features;
 
 namespace SeltaVo.Model

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using SeltaVo.LoggingService;
 using SeltaVo.Metadata;
-using TortenexPersistence.CommonObjects;
-using Tortenex.CrmDesktop.Common.DataAccess.Model;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 namespace SeltaVo.Model

@@ -1,4 +1,3 @@
-using Tortenex.CrmDesktop.Common.Interfaces.Metadata;
 using SeltaVo.Metadata;
 using SeltaVo.Repository;
 using SeltaVo.Settings;

@@ -7,6 +7,8 @@ using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
+using ColumnAttribute = SeltaVo.Model.Schema.ColumnAttribute;
+using IgnoreAttribute = SeltaVo.Model.Schema.IgnoreAttribute;
 
 namespace SeltaVo.Model
 {

@@ -4,13 +4,13 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tortenex.CrmDesktop.Common.Data;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
-using SeltaVo.SyncEngine.Framework.DownloadManager;
 using SeltaVo.Utils;
+using ColumnAttribute = SeltaVo.Model.Schema.ColumnAttribute;
+using IgnoreAttribute = SeltaVo.Model.Schema.IgnoreAttribute;
 
 namespace SeltaVo.Model
 {

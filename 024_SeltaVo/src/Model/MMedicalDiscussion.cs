@@ -1,4 +1,5 @@
 using SQLite;
+using ColumnAttribute = SeltaVo.Model.Schema.ColumnAttribute;
 
 namespace SeltaVo.Model
 {

@@ -3,6 +3,8 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using SeltaVo.Repository;
+using ColumnAttribute = SeltaVo.Model.Schema.ColumnAttribute;
+using IgnoreAttribute = SeltaVo.Model.Schema.IgnoreAttribute;
 
 namespace SeltaVo.Model
 {

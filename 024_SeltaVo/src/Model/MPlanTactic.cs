@@ -1,4 +1,3 @@
-using Metadata.SeltaVo.Metadata.Content;
 
 namespace SeltaVo.Model
 {

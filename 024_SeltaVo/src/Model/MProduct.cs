@@ -4,10 +4,7 @@ using System.Linq;
 
 using Tortenex.CrmDesktop.Common.Features;
 
-using SeltaVo.Model.ServiceModel;
-using SeltaVo.Data;
 using SeltaVo.Repository;
-using SeltaVo.Util;
 
 namespace SeltaVo.Model
 {

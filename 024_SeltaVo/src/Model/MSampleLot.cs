@@ -2,7 +2,6 @@
 	using System;
     using ReactiveUI.Fody.Helpers; // [Reactive]
     using SeltaVo.Metadata;
-    using QuariTro.Service;
 
     /// <summary>
     /// Sample lot, ordered by expiration date and then by lot name.

@@ -4,7 +4,6 @@ using System.Linq;
 using Metadata.SeltaVo.Metadata;
 using SQLite;
 using SeltaVo.Repository;
-using SeltaVo.Repository.Metadata;
 using SeltaVo.Utils;
 
 namespace SeltaVo.Model

@@ -17,7 +17,6 @@ using Tortenex.CrmDesktop.ValroNor;
 using SeltaVo.Database;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
-using SeltaVo.Model.Attachments;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;

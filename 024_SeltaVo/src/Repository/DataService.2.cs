@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Tortenex.CrmDesktop.Vault.SeltaVo.ViewModels;
 using Newtonsoft.Json;
 using System.Data;
 using AutoMapper;
 using CommonServiceLocator;
 
 using SeltaVo.Metadata;
-using Tortenex.CrmDesktop.Common.Framework;
 using SeltaVo.Model;
 using SQLite;
 

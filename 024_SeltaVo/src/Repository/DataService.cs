@@ -17,7 +17,6 @@ using Tortenex.CrmDesktop.Common.Utilities;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using MelneDor.Common.Wrappers;
 using System.Reflection;
-using Tortenex.CrmDesktop.Common.Wrappers;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 namespace SeltaVo.Repository

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Vault.SeltaVo.ViewModels;
 using CommonServiceLocator;
-using Tortenex.CrmDesktop.ValroNor.Exceptions;
 
-using Metadata.SeltaVo.Metadata.Data;
 using SeltaVo.Metadata;
 
 namespace SeltaVo.Repository

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using SQLite;
-using Tortenex.CrmDesktop.Vault.SeltaVo.ViewModels;
 using SeltaVo.Metadata;
-using Tortenex.CrmDesktop.Common.Framework;
 using SeltaVo.Repository;
-using Metadata.SeltaVo.Metadata.Data;
 using SeltaVo.Model;
 
 namespace SeltaVo.Repository

@@ -2,7 +2,6 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using SeltaVo.Model;
-using Metadata.SeltaVo.Metadata.Data;
 
 namespace SeltaVo.Repository
 {

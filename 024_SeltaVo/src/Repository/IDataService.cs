@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Model;
-using SeltaVo.ViewModel.Presentation;
-using static Metadata.SeltaVo.VaultModel;
 
 namespace SeltaVo.Repository
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
-using SeltaVo.Common.Utilities;
 using SeltaVo.Model;
 using SeltaVo.Model.Network;
 using SeltaVo.Repository;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.Model;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.ServiceLocator;
 using Tortenex.CrmDesktop.Universal;
 
 namespace SeltaVo.Repository

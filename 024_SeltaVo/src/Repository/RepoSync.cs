@@ -11,7 +11,6 @@ using System.Linq;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Utilities;
-using SeltaVo.API;
 using CommonServiceLocator;
 using SQLitePCL;
 using System.Collections.Immutable;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Sync.Nitro;
-using static Metadata.SeltaVo.VaultModel;
 
 namespace SeltaVo.Service
 {

@@ -1,6 +1,5 @@
 using Tortenex.CrmDesktop.Common.Interfaces;
 using SeltaVo.Model;
-using SeltaVo.ViewModel.Preferences;
 
 namespace SeltaVo.Service
 {

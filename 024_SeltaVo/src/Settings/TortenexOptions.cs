@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Tortenex.SeltaVo.Common.Controller;
-using Tortenex.SeltaVo.Common.Utils;
 using Windows.Foundation.Diagnostics;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using SeltaVo.Service;
-using Tortenex.SeltaVo.Shared.Repository;
 using SQLite;
 
 namespace SeltaVo.Settings

@@ -14,7 +14,6 @@ using Tortenex.CrmDesktop.Common.Models;
 using SeltaVo.Settings;
 using SeltaVo.Database;
 using CommonServiceLocator;
-using SeltaVo.Android.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.ValroNor;
 

@@ -9,7 +9,6 @@ using CommonServiceLocator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SQLite;
-using Tortenex.CrmDesktop.ValroNor.DataManagement;
 using SeltaVo.Service;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using SeltaVo.CoreData;
-using Tortenex.CrmDesktop.Common.Enums.Engage;
 using Tortenex.CrmDesktop.Common.Models;
-using Tortenex.CrmDesktop.Universal.API.Service.Engage;
 using SeltaVo.Service;
 using System.Runtime.Serialization;
 

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Tortenex.CrmDesktop.VelreVo;
 
 namespace SeltaVo.Sync
 {

@@ -9,7 +9,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Models;
-using Tortenex.CrmDesktop.Common.Models.ModelAttributes;
 using Tortenex.CrmDesktop.Common.Utilities;
 using SQLite;
 using SeltaVo.Database;

@@ -1,8 +1,6 @@
 #nullable disable
 using CommonServiceLocator;
 using Microsoft.UI.Xaml;
-using MobileCRM.DataModel;
-using MobileCRM.Log;
 using Newtonsoft.Json;
 using SQLite;
 using System;
@@ -15,7 +13,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using SeltaVo.Database;
-using SeltaVo.Manager;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;

@@ -14,7 +14,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Sync.Vault;
 using System.Threading.Tasks;
 using SeltaVo.Utils;
-using Tortenex.CrmDesktop.Common.Features.FileHandler;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Models;
 using SeltaVo.Localization;

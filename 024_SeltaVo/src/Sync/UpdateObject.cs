@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using Tortenex.CrmDesktop.Common.Models;
 using SeltaVo.Database;
-using SeltaVo.Exceptions;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 

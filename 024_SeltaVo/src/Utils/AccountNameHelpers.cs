@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.Shared.Helpers;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -1,6 +1,5 @@
 using System;
 using CommunityToolkit.Mvvm.Messaging;
-using Tortenex.CrmDesktop.Common.VEntity;
 using SeltaVo.Database;
 
 namespace SeltaVo.Utils

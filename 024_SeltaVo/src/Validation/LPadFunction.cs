@@ -1,4 +1,3 @@
-using Tortenex.CrmDesktop.Universal.Component.Android.Core;
 
 namespace SeltaVo.Validation
 {

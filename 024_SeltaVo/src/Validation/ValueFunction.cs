@@ -1,4 +1,3 @@
-using SeltaVo.Interfaces;
 using SeltaVo.Model;
 
 namespace SeltaVo.Validation

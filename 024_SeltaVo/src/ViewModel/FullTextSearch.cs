@@ -6,8 +6,6 @@ using SQLite;
 using SeltaVo.Database;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Repository.RepoTerritory;
-using SeltaVo.Repository.RepoAccount;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using CommonServiceLocator;

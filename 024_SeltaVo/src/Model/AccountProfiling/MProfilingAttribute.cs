@@ -1,6 +1,4 @@
 using System;
-using Tortenex.VMOBILE.Metadata;
-using SeltaVo.Repository.AccountProfiling;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Model.AccountProfiling

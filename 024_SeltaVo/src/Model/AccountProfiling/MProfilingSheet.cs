@@ -1,4 +1,3 @@
-using SeltaVo.Repository.AccountProfiling;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Model.AccountProfiling

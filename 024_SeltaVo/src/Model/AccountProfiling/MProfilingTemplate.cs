@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tortenex.CrmDesktop.Common.Features;
-using SeltaVo.Repository.AccountProfiling;
 using SeltaVo.Repository;
 using SeltaVo.ViewModel;
 

@@ -1,9 +1,7 @@
 using Microsoft.UI.Xaml;
 using System;
 using System.Collections.Generic;
-using SeltaVo.Repository.Align;
 using SeltaVo.Service;
-using SeltaVo.Util;
 using Microsoft.UI.Xaml.Media;
 
 namespace SeltaVo.Model.Align

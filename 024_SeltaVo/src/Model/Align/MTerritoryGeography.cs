@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Tortenex.VMOBILE.Metadata;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.Model.Align;
-using Metadata.SeltaVo.Metadata.Common;
 
 namespace SeltaVo.Model.Align
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Tortenex.VMOBILE.Metadata;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Model.Align

@@ -16,33 +16,10 @@ namespace SeltaVo.Model.EM
         string Identifier { get; }
     }
 
-    public interface IEMAttendeeObjectResponding
-    {
-        string eventId { get; }
-    }
-
     public interface IEMEventSpeakerObjectResponding : IEMObjectResponding
     {
         string emSpeakerId { get; }
         string eventId { get; }
         string status { get; }
-    }
-
-    public interface IEMEventConfiguration : IEMObjectResponding
-    {
-        string EventType { get; }
-        string StartDateString { get; }
-        string EndDateString { get; }
-    }
-
-    public interface IEMCatalogResponding : IEMObjectResponding
-    {
-        string EMCatalogName { get; }
-    }
-
-    public interface IEMEventConfigurationCountry : IEMObjectResponding
-    {
-        string EventConfigId { get; }
-        string CountryId { get; }
     }
 }

@@ -13,6 +13,10 @@ namespace SeltaVo.Model.EM
         DateTime end_date__v { get;}
 
         String event_type__v { get; }
+
+        string EventType { get; }
+        string StartDateString { get; }
+        string EndDateString { get; }
     }
 
     /// <summary>

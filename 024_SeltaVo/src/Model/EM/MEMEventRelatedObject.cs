@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
-using VelreVo;
 
 namespace SeltaVo.Model.EM
 {

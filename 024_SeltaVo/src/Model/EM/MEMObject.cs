@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.Model.EM;
-using SeltaVo.Model.VExternal;
-using VelreVo;
 using Tortenex.CrmDesktop.Universal;
 
 namespace SeltaVo.Model.EM

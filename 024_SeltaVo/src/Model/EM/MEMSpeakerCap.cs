@@ -1,4 +1,3 @@
-using VelreVo;
 
 namespace SeltaVo.Model.EM
 {

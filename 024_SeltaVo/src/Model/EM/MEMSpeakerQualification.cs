@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Universal.Features.ViewModel;
 
 namespace SeltaVo.Model.EM
 {

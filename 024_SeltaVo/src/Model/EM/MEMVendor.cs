@@ -1,4 +1,3 @@
-using Tortenex.CrmDesktop.Universal.Features.ViewModel;
 
 namespace SeltaVo.Model.EM
 {

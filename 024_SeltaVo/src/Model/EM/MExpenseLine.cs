@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tortenex.CrmDesktop.Universal.Features.ViewModel;
 
 namespace SeltaVo.Model.EM
 {

@@ -50,7 +50,7 @@ namespace SeltaVo.Model.GlobalAccounts
         /// Never throws for fetch errors; on failure or cancel it returns null results with the
         /// status set to match.
         /// </summary>
-        public async Task<(DataFetchStatus status, List<T> results)> FetchAsync(string accountID)
+        public async Task<(DataFetchStatus status, List<T> data)> FetchAsync(string accountID)
         {
             DataFetchStatus status = DataFetchStatus.Success;
             List<T> results = null;

@@ -8,8 +8,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Models;
 using SeltaVo.Common;
 using SeltaVo.Database;
-using SeltaVo.Database.DAO;
-using SeltaVo.Settings.Features;
 
 namespace SeltaVo.Model.Network
 {

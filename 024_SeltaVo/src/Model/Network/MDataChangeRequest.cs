@@ -8,10 +8,8 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Common;
 using SeltaVo.Database;
-using SeltaVo.Network;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using SeltaVo.Utils.Network;
 
 namespace SeltaVo.Model.Network
 {

@@ -1,23 +1,13 @@
 using System.Collections.ObjectModel;
-using SeltaVo.Common.Serialization;
 using SeltaVo.Settings;
-using SeltaVo.Settings.Features;
 using SeltaVo.Utils;
 using Newtonsoft.Json;
 using Metadata;
 using Tortenex.CrmDesktop.Common.Features;
-using SeltaVo.Network;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Models;
-using Tortenex.CrmDesktop.Common.Models.NetworkMobile;
-using SeltaVo.Utils.Network;
-using Tortenex.CrmDesktop.Common.Models.Network;
-using Tortenex.CrmDesktop.ValroNor.Network;
-using Tortenex.CrmDesktop.Common.Models.JsonResponse;
-using SeltaVo.Database.DAO;
-using SeltaVo.Network.Api.Network;
 
 namespace SeltaVo.Model.Network
 {

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using System.Linq;
-using Tortenex.CrmDesktop.ValroNor.Exceptions;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
-using SeltaVo.Common.Utils;
-using Tortenex.CrmDesktop.Common.Utils;
 
 namespace SeltaVo.Model.OrderManagement
 {

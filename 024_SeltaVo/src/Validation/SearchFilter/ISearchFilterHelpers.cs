@@ -1,5 +1,4 @@
 using SeltaVo.Model;
-using static SeltaVo.Validation.SearchFilter.Constants;
 
 namespace SeltaVo.Validation.SearchFilter
 {

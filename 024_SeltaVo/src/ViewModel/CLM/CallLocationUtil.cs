@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SeltaVoBase.Presentation.ViewModels;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 

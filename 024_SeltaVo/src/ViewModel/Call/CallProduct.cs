@@ -1,6 +1,5 @@
 using System;
 using SeltaVo.Model;
-using SeltaVoBase.Presentation.ViewModels;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SeltaVo.Settings;
