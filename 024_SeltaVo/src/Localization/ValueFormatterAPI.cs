@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-using LocalizationUtils = Tortenex.CrmDesktop.Common.Localization.LocalizationUtils;
+using LocalizationUtils = SeltaVo.Localization.LocalizationUtils;
 
 using CommonServiceLocator;
 using SeltaVo.Service;

@@ -140,9 +140,9 @@ namespace SeltaVo.Validation
 			return string.Empty;
 		}
 
-		public static Metadata.SeltaVo.Metadata.VaultObject.Field FindReferenceField(string SObjName, string FieldName)
+		public static global::Metadata.SeltaVo.Metadata.VaultObject.Field FindReferenceField(string SObjName, string FieldName)
 		{
-			Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn = null;
+			global::Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn = null;
 			var field = FieldName;
 			// The relationship suffixes map back to their field names, e.g. "owner__sysr" is
 			// looked up as "owner__sys".

@@ -9,7 +9,7 @@ namespace SeltaVo.ViewModel
     using SeltaVo.Repository;
     using SeltaVo.Settings;
 
-    using Metadata.SeltaVo.Metadata.VaultObject;
+    using global::Metadata.SeltaVo.Metadata.VaultObject;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
     using Tortenex.CrmDesktop.Common.Interfaces.Providers;
     using Tortenex.CrmDesktop.Common.Utilities;
