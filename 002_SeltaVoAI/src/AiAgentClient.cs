@@ -281,10 +281,9 @@ public class AiAgentClient : IAiAgentClient
     /// <returns>Response from the backend after executing the tool results</returns>
     private async Task<MobileChatResponse?> SendToolResponseAsync(MobileToolResultRequest request, CancellationToken cancellationToken)
     {
-        // The device id is fetched from the server on each request with canThrow set to false. A
-        // failed lookup therefore shows up in the X-Device-ID header value rather than as a thrown
-        // exception.
-        var deviceId = await _autoSyncClient.GetDeviceIDAsync(forceFromServer: true, canCauseSup: true, canThrow: false, cancelToken: cancellationToken);
+        // The device id comes from the sync client's cache or database; it is registered with the
+        // server only when none is stored yet, and stored once registered.
+        var deviceId = await _autoSyncClient.GetDeviceIDAsync(writeToDB: true, retryOnFailure: true, forceRefresh: false, cancelToken: cancellationToken);
         bool isDocModel = ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
         return await _client.Api.V1.Ai.ToolResult.PostAsync(request, config =>
         {
@@ -305,7 +304,7 @@ public class AiAgentClient : IAiAgentClient
     /// <returns>Response from the backend or client action request</returns>
     private async Task<MobileChatResponse?> SendChatAsync(MobileChatRequest request, CancellationToken cancellationToken)
     {
-        var deviceId = await _autoSyncClient.GetDeviceIDAsync(forceFromServer: true, canCauseSup: true, canThrow: false, cancelToken: cancellationToken);
+        var deviceId = await _autoSyncClient.GetDeviceIDAsync(writeToDB: true, retryOnFailure: true, forceRefresh: false, cancelToken: cancellationToken);
         bool isDocModel = ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
         var response = await _client.Api.V2.Ai.Chat.PostAsync(request, config =>
         {

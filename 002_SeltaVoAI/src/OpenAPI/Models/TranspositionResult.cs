@@ -1,4 +1,5 @@
 #pragma warning disable CS0618
+using Microsoft.Kiota.Abstractions.Extensions;
 using Microsoft.Kiota.Abstractions.Serialization;
 using System.Collections.Generic;
 using System;
