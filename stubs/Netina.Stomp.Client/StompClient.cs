@@ -106,7 +106,9 @@ namespace Netina.Stomp.Client
                 _subscriptions.Clear();
             }
 
-            await _socket.Stop(WebSocketCloseStatus.NormalClosure, "DISCONNECT").ConfigureAwait(false);
+            // The close handshake waits for the server's answer; a server that no longer answers does not hold us.
+            await Task.WhenAny(_socket.Stop(WebSocketCloseStatus.NormalClosure, "DISCONNECT"), Task.Delay(TimeSpan.FromSeconds(5)))
+                .ConfigureAwait(false);
         }
 
         public void Dispose()
