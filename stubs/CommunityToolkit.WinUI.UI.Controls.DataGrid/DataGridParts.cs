@@ -1,0 +1,213 @@
+// Stand-in for CommunityToolkit.WinUI.UI.Controls (package CommunityToolkit.WinUI.UI.Controls.DataGrid, not
+// served): the DataGrid's row, cell and column-header elements.
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Markup;
+using CommunityToolkit.WinUI.UI.Controls.Primitives;
+
+namespace CommunityToolkit.WinUI.UI.Controls
+{
+    /// <summary>One row of a DataGrid: a cell per displayed column, with the row's item as DataContext.</summary>
+    public class DataGridRow : Control
+    {
+        private static ControlTemplate s_template;
+        private readonly Grid _cellsPresenter = new();
+        private readonly Dictionary<DataGridColumn, DataGridCell> _cells = new();
+        private Border _root;
+
+        public DataGridRow()
+        {
+            s_template ??= (ControlTemplate)XamlReader.Load(
+                "<ControlTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">"
+                + "<Border x:Name=\"RowRoot\" Background=\"{TemplateBinding Background}\" BorderBrush=\"{TemplateBinding BorderBrush}\" BorderThickness=\"{TemplateBinding BorderThickness}\"/></ControlTemplate>");
+            Template = s_template;
+            IsTabStop = false;
+            HorizontalContentAlignment = HorizontalAlignment.Stretch;
+        }
+
+        internal DataGrid OwningGrid { get; set; }
+
+        internal object Item { get; private set; }
+
+        /// <summary>Position of the row's item in the grid's items.</summary>
+        public int GetIndex() => OwningGrid?.IndexOfItem(Item) ?? -1;
+
+        internal DataGridCell GetCell(DataGridColumn column) => column is not null && _cells.TryGetValue(column, out DataGridCell cell) ? cell : null;
+
+        protected override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            _root = GetTemplateChild("RowRoot") as Border;
+            if (_root is not null)
+            {
+                _root.Child = _cellsPresenter;
+            }
+        }
+
+        /// <summary>Fills the row for <paramref name="item"/>.</summary>
+        internal void Bind(object item)
+        {
+            Item = item;
+            DataContext = item;
+            Rebuild();
+        }
+
+        /// <summary>Recreates the cells for the grid's current displayed columns.</summary>
+        internal void Rebuild()
+        {
+            _cellsPresenter.Children.Clear();
+            _cellsPresenter.ColumnDefinitions.Clear();
+            _cells.Clear();
+            if (OwningGrid is null)
+            {
+                return;
+            }
+
+            int i = 0;
+            foreach (DataGridColumn column in OwningGrid.DisplayedColumns)
+            {
+                _cellsPresenter.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(column.ActualWidth) });
+                var cell = new DataGridCell(this, column);
+                cell.Content = column.GenerateElement(Item);
+                Grid.SetColumn(cell, i++);
+                _cellsPresenter.Children.Add(cell);
+                _cells[column] = cell;
+            }
+
+            ApplyRowStyle();
+        }
+
+        /// <summary>Updates the cell widths from the columns' ActualWidth.</summary>
+        internal void UpdateWidths()
+        {
+            int i = 0;
+            foreach (DataGridColumn column in OwningGrid.DisplayedColumns)
+            {
+                if (i >= _cellsPresenter.ColumnDefinitions.Count || !_cells.ContainsKey(column))
+                {
+                    Rebuild();
+                    return;
+                }
+
+                _cellsPresenter.ColumnDefinitions[i++].Width = new GridLength(column.ActualWidth);
+            }
+        }
+
+        internal void ApplyRowStyle()
+        {
+            if (OwningGrid is null)
+            {
+                return;
+            }
+
+            if (!double.IsNaN(OwningGrid.RowHeight))
+            {
+                Height = OwningGrid.RowHeight;
+            }
+
+            bool alternate = GetIndex() % 2 == 1;
+            if (alternate && OwningGrid.AlternatingRowBackground is not null)
+            {
+                Background = OwningGrid.AlternatingRowBackground;
+            }
+            else
+            {
+                ClearValue(BackgroundProperty);
+            }
+
+            if (alternate && OwningGrid.AlternatingRowForeground is not null)
+            {
+                Foreground = OwningGrid.AlternatingRowForeground;
+            }
+            else
+            {
+                ClearValue(ForegroundProperty);
+            }
+        }
+    }
+
+    /// <summary>One cell: shows its column's element for the row's item, and becomes the current cell when pressed.</summary>
+    public class DataGridCell : ContentControl
+    {
+        internal DataGridCell(DataGridRow row, DataGridColumn column)
+        {
+            OwningRow = row;
+            OwningColumn = column;
+            HorizontalContentAlignment = HorizontalAlignment.Stretch;
+            VerticalContentAlignment = VerticalAlignment.Stretch;
+            IsTabStop = false;
+            Style style = column.CellStyle ?? row.OwningGrid?.CellStyle;
+            if (style is not null)
+            {
+                Style = style;
+            }
+
+            AddHandler(PointerPressedEvent, new PointerEventHandler((s, e) => row.OwningGrid?.SetCurrentCell(row, column)), true);
+            GotFocus += (s, e) => row.OwningGrid?.SetCurrentCell(row, column);
+        }
+
+        internal DataGridRow OwningRow { get; }
+
+        internal DataGridColumn OwningColumn { get; }
+
+        internal bool IsEditing { get; set; }
+    }
+}
+
+namespace CommunityToolkit.WinUI.UI.Controls.Primitives
+{
+    /// <summary>The header of one DataGrid column; clicking it asks the grid to sort by the column, dragging it onto another header moves the column there.</summary>
+    public class DataGridColumnHeader : ContentControl
+    {
+        private Windows.Foundation.Point? _pressPoint;
+
+        internal DataGridColumnHeader(DataGrid owningGrid, DataGridColumn column)
+        {
+            OwningGrid = owningGrid;
+            OwningColumn = column;
+            HorizontalContentAlignment = HorizontalAlignment.Stretch;
+            VerticalContentAlignment = VerticalAlignment.Center;
+            IsTabStop = false;
+        }
+
+        internal DataGrid OwningGrid { get; }
+
+        internal DataGridColumn OwningColumn { get; }
+
+        protected override void OnPointerPressed(PointerRoutedEventArgs e)
+        {
+            base.OnPointerPressed(e);
+            _pressPoint = e.GetCurrentPoint(OwningGrid).Position;
+            CapturePointer(e.Pointer);
+        }
+
+        protected override void OnPointerReleased(PointerRoutedEventArgs e)
+        {
+            base.OnPointerReleased(e);
+            ReleasePointerCaptures();
+            if (_pressPoint is not Windows.Foundation.Point start)
+            {
+                return;
+            }
+
+            _pressPoint = null;
+            Windows.Foundation.Point end = e.GetCurrentPoint(OwningGrid).Position;
+            double dx = end.X - start.X, dy = end.Y - start.Y;
+            if (Math.Abs(dx) < 4 && Math.Abs(dy) < 4)
+            {
+                OwningGrid.OnColumnHeaderClicked(OwningColumn);
+            }
+            else
+            {
+                OwningGrid.OnColumnHeaderDragged(OwningColumn, end, dx, dy);
+            }
+        }
+
+        protected override void OnPointerCaptureLost(PointerRoutedEventArgs e)
+        {
+            base.OnPointerCaptureLost(e);
+            _pressPoint = null;
+        }
+    }
+}
