@@ -1,9 +1,8 @@
 using System;
 using System.Globalization;
 
-using LocalizationUtils = Tortenex.CrmDesktop.Common.Localization.LocalizationUtils;
+using LocalizationUtils = SeltaVo.Localization.LocalizationUtils;
 
-using static Tortenex.CrmDesktop.Common.Localization.LocalizationUtils;
 using CommonServiceLocator;
 using SeltaVo.Service;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
