@@ -61,7 +61,6 @@ public enum VObjectTypeName
 {
     Unknown,
     None, // unspecified
-    NotSpecified = None,
     Account, // Account
     Address, // Address
     DataChangeRequest, // DCR

@@ -543,7 +543,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                     return null;
                 }
 
-                if (field.Type == FieldType.BOOLEAN)
+                if (field.Type == FieldType.Boolean)
                 {
                     return null;
                 }
@@ -561,7 +561,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
             {
                 switch (field.Type)
                 {
-                    case FieldType.DATE:
+                    case FieldType.Date:
                         if (value is DateTime)
                         {
                             return LocalizationHelper.DateToString((DateTime)value, culture);
@@ -574,7 +574,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                         {
                             return "";
                         }
-                    case FieldType.DATETIME:
+                    case FieldType.DateTime:
                         if (value is DateTime)
                         {
                             return LocalizationHelper.DatetimeToString((DateTime)value, culture, UTC);
@@ -587,7 +587,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                         {
                             return "";
                         }
-                    case FieldType.NUMBER:
+                    case FieldType.Number:
                         if (value is int)
                         {
                             int val = (int)value;
@@ -626,7 +626,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                         }
                         // Unhandled number types fall out of the switch to value.ToString().
                         break;
-                    case FieldType.BOOLEAN:
+                    case FieldType.Boolean:
                         {
                             // Booleans are written as lowercase "true"/"false", not
                             // bool.ToString()'s "True"/"False".
@@ -768,7 +768,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                     return null;
                 }
 
-                if (field.Type == FieldType.BOOLEAN)
+                if (field.Type == FieldType.Boolean)
                 {
                     return null;
                 }
@@ -784,7 +784,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
             {
                 switch (field.Type)
                 {
-                    case FieldType.TEXT:
+                    case FieldType.String:
                         if (field.IsTimeOnly)
                         {
                             return LocalizationHelper.TimeToString (value, culture);
@@ -800,7 +800,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                             return _phoneUtil.IsValidNumber (phoneNumber) ? _phoneUtil.Format (phoneNumber, PhoneNumberFormat.NATIONAL) : value.ToString ();
                         }
                         break;
-                    case FieldType.DATE:
+                    case FieldType.Date:
                         if (value is DateTime)
                         {
                             return LocalizationHelper.DateToString((DateTime)value, culture);
@@ -813,7 +813,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                         {
                             return "";
                         }
-                    case FieldType.DATETIME:
+                    case FieldType.DateTime:
                         {
                             if (value is DateTime dateTimeValue)
                             {
@@ -838,7 +838,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                                 return "";
                             }
                         }
-                    case FieldType.NUMBER:
+                    case FieldType.Number:
                         {
                             // Currency always shows 2 decimals regardless of the field scale.
                             var scale = field.IsCurrency ? 2 : field.Scale;
@@ -928,7 +928,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                             }
                             break;
                         }
-                    case FieldType.BOOLEAN:
+                    case FieldType.Boolean:
                         {
                             // The caller's yes/no text is used when given, otherwise
                             // "true"/"false".
@@ -948,7 +948,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
                                 return null;
                             }
                         }
-                    case FieldType.PICKLIST:
+                    case FieldType.Picklist:
                         if (field.Multivalue)
                         {
                             return MultiPicklistSelectedStringToLabel(value as string, field);

@@ -28,7 +28,7 @@ namespace SQLite
         /// take the write lock.
         /// </summary>
         private ReaderWriterLockSlim _lockPoint = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
-        public SQLiteConnectionWithLock() : base() { }
+        public SQLiteConnectionWithLock() : base(":memory:") { }
 
         public SQLiteConnectionWithLock(SQLiteConnectionString connectionString, ReaderWriterLockSlim lockOverride = null)
             : base(connectionString.DatabasePath, connectionString.StoreDateTimeAsTicks)

@@ -114,6 +114,7 @@ namespace SeltaVo.Metadata
         public const string OBJ_COMMERCIAL_INSIGHT = "commercial_insight__v";
         public const string OBJ_PERSON = "person__sys";
         public const string OBJ_USER = "user__sys";
+        public const string TBL_USER = OBJ_USER;
         public const string OBJ_GROUP = "group__sys";
 
         //scheduling
@@ -1515,6 +1516,7 @@ namespace SeltaVo.Metadata
         //Messages
         public const string FLD_MSG_USER_LANG = "user_language_code__v";
         public const string FLD_MSG_LABEL_SET = "label_set__v";
+        public const string FLD_LABEL_SET = FLD_MSG_LABEL_SET;
 
         //Product
         public const string FLD_PRODUCT_U_M = "sample_u_m__v";

@@ -110,7 +110,7 @@ namespace SeltaVo.Metadata
                             // Only properties that translate to a signal and hold a boolean-like
                             // value become signals; everything else, including non-boolean signal
                             // names, is kept as a plain property.
-                            if (SectionSignalTranslator.TryTranslate(prop.Name, ref signalType) && bool.TryParse(prop.Value.ToString(), out bool signalValue))
+                            if (SectionSignalTranslator.TryTranslate(prop.Name, out signalType) && bool.TryParse(prop.Value.ToString(), out bool signalValue))
                             {
                                 controlSection.SectionSignals.Add(new DescribeLayoutSectionSignal(signalType, signalValue));
                             }
@@ -133,7 +133,7 @@ namespace SeltaVo.Metadata
             }
             else if(type.IsSameAs("attachment"))
             {
-                layoutSection =new DescribeLayoutAttachmentSection(ControlSectionType.Attachments, node.Value<string>("title"), node.Value<string>("name"));
+                layoutSection =new DescribeLayoutAttachmentSection(ControlSectionType.attachments_section__v, node.Value<string>("title"), node.Value<string>("name"));
             }
 
             // Records the section's position among its siblings, for example 2 for the third entry

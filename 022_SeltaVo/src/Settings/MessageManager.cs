@@ -295,7 +295,7 @@ namespace SeltaVo.Settings
                 var fieldHeaders = csvReader.GetFieldHeaders();
                 var rowIndex = 0;
                 Dictionary<string, string> fields = null;
-                while (csvReader.ReadNextRecord(ref fields))
+                while (csvReader.ReadNextRecord(out fields))
                 {
                     // The first column of each record is the message key. The other columns are
                     // keyed by their header names.

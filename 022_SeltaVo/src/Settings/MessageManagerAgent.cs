@@ -22,6 +22,11 @@ namespace SeltaVo.Settings
         {
         }
 
+        /// <summary>
+        /// Category of the built-in user metrics texts (user types and country names).
+        /// </summary>
+        public const string Cat_UserPrivate = "USER_PRIVATE";
+
         public string category;
         public string name;
         public string message;

@@ -490,7 +490,7 @@ namespace SeltaVo.Settings
                     _canCreateUnverifiedAccount = false;
                     var metadata = MetadataProvider;
                     if (DCRChangeRequestMode == 2 &&
-                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.account__v) &&
+                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.Account) &&
                         metadata.GetDescribeObjectResult("network_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_object_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_field_mapping__v") != null &&
@@ -512,7 +512,7 @@ namespace SeltaVo.Settings
                     _canCreateUnverifiedChildAccount = false;
                     var metadata = MetadataProvider;
                     if (DCRChangeRequestMode == 2 &&
-                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.child_account__v) &&
+                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.ChildAccount) &&
                         metadata.GetDescribeObjectResult("network_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_object_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_field_mapping__v") != null &&
@@ -534,7 +534,7 @@ namespace SeltaVo.Settings
                     _canCreateUnverifiedAddress = false;
                     var metadata = MetadataProvider;
                     if (DCRChangeRequestMode == 2 &&
-                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.address__v) &&
+                        ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.Address) &&
                         metadata.GetDescribeObjectResult("network_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_object_mapping__v") != null &&
                         metadata.GetDescribeObjectResult("network_field_mapping__v") != null &&

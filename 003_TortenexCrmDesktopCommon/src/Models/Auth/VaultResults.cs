@@ -15,10 +15,10 @@ namespace Tortenex.CrmDesktop.Common.Models.Auth
         /// <returns></returns>
         public static bool IsOk(this VaultAuthErrorCode errorCode)
         {
-            // Both None and TortenexIdAlreadyExist count as success, so an id that already exists
-            // does not stop vault authentication.
+            // Both None and IgnoreWithExistingValidSession count as success, so an id that already
+            // exists does not stop vault authentication.
             return errorCode == VaultAuthErrorCode.None ||
-                   errorCode == VaultAuthErrorCode.TortenexIdAlreadyExist;
+                   errorCode == VaultAuthErrorCode.IgnoreWithExistingValidSession;
         }
     }
 

@@ -15,7 +15,7 @@ namespace Tortenex.CrmDesktop.Services.Interfaces
         /// <summary>
         /// Check if DCR can be created for given object.
         /// </summary>
-        bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.NotSpecified);
+        bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.None);
 
         /// <summary>
         /// Get all Pending and Pending Acceptance DCR for an object.

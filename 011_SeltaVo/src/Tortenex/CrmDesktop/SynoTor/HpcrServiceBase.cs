@@ -46,13 +46,13 @@ public class HpcrServiceBase
         {
             var hpcrVM = NavigationService.GetActiveHpcrVM();
             BringToFront();
-            if (dialogTarget == AppActivationTarget.Meetings)
+            if (dialogTarget == AppActivationTarget.MSAuthSuccess)
             {
                 // Repeats the action the user started before sign-in; other entry points do
                 // nothing.
                 switch (hpcrVM.MSAuthEntryPoint)
                 {
-                    case MSAuthEntryPoint.Resume:
+                    case MSAuthEntryPoint.SwitchTo:
                         await hpcrVM.SwitchToMSTeamsAsync();
                         break;
                     case MSAuthEntryPoint.MeetNow:
@@ -63,7 +63,7 @@ public class HpcrServiceBase
                         break;
                 }
             }
-            else if (dialogTarget == AppActivationTarget.ReauthenticationFailed)
+            else if (dialogTarget == AppActivationTarget.MSAuthFail)
             {
                 // The failure dialog is shown on the UI thread; this method returns without
                 // waiting for it.

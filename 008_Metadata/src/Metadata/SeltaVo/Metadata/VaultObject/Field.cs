@@ -295,7 +295,7 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         {
             get
             {
-                return Type == FieldType.Text && ((FormatMask?.StartsWithIgnoreCase("EmailFormat(") ?? false) || (SubType?.IsSameAs("Email") ?? false));
+                return Type == FieldType.String && ((FormatMask?.StartsWithIgnoreCase("EmailFormat(") ?? false) || (SubType?.IsSameAs("Email") ?? false));
             }
         }
 
@@ -313,7 +313,7 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
             {
                 // The Hyperlink( test only counts when FormulaField is true. A plain text field
                 // whose Formula contains it does not qualify.
-                return Type == FieldType.Text && ((FormulaField && (Formula?.ContainsIgnoreCase("Hyperlink(") ?? false)) || (FormatMask?.StartsWithIgnoreCase("LinkFormat(") ?? false) || (SubType?.IsSameAs("Link") ?? false));
+                return Type == FieldType.String && ((FormulaField && (Formula?.ContainsIgnoreCase("Hyperlink(") ?? false)) || (FormatMask?.StartsWithIgnoreCase("LinkFormat(") ?? false) || (SubType?.IsSameAs("Link") ?? false));
             }
         }
 
@@ -328,7 +328,7 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         {
             get
             {
-                return Type == FieldType.Text && ((FormatMask?.StartsWithIgnoreCase("PhoneFormat(") ?? false) || (SubType?.IsSameAs("Phone") ?? false));
+                return Type == FieldType.String && ((FormatMask?.StartsWithIgnoreCase("PhoneFormat(") ?? false) || (SubType?.IsSameAs("Phone") ?? false));
             }
         }
 
@@ -343,7 +343,7 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         {
             get
             {
-                return Type == FieldType.Text && ((FormatMask?.StartsWithIgnoreCase("TimeFormat(") ?? false) || (SubType?.IsSameAs("Time") ?? false));
+                return Type == FieldType.String && ((FormatMask?.StartsWithIgnoreCase("TimeFormat(") ?? false) || (SubType?.IsSameAs("Time") ?? false));
             }
         }
 
