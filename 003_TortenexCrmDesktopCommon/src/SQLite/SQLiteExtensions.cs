@@ -60,11 +60,23 @@ public static class SQLiteExtensions
     extension(SQLiteCommand cmd)
     {
         /// <summary>
-        /// Runs the command and returns a reader over its rows. The column names are known at
-        /// once; rows are stepped as Read is called, and the statement is finalized when the
-        /// rows run out or the reader is closed.
+        /// Runs the command and returns a reader over its rows, each value read as text (see
+        /// ExecuteReader(bool)).
         /// </summary>
         public SQLiteDataReader ExecuteReader()
+        {
+            return cmd.ExecuteReader(false);
+        }
+
+        /// <summary>
+        /// Runs the command and returns a reader over its rows. The column names are known at
+        /// once; rows are stepped as Read is called, and the statement is finalized when the
+        /// rows run out or the reader is closed. With nativeTypes, INTEGER and REAL values come
+        /// back as long and double; otherwise as SQLite's own text for them (culture-free, which
+        /// the reader's V-getters parse with the invariant culture). NULL is null and BLOB byte[]
+        /// either way.
+        /// </summary>
+        public SQLiteDataReader ExecuteReader(bool nativeTypes)
         {
             sqlite3_stmt stmt;
             try
@@ -87,7 +99,7 @@ public static class SQLiteExtensions
                 SQLite3.Finalize(stmt);
                 throw;
             }
-            reader.Data = new RowEnumerator(stmt, reader.NumColumns);
+            reader.Data = new RowEnumerator(stmt, reader.NumColumns, nativeTypes);
             return reader;
         }
 
@@ -114,18 +126,19 @@ public static class SQLiteExtensions
     }
 
     /// <summary>
-    /// Steps a prepared statement: each row is the list of its column values (null, long,
-    /// double, string or byte[] as SQLite stores them).
+    /// Steps a prepared statement: each row is the list of its column values.
     /// </summary>
     private sealed class RowEnumerator : IEnumerator<List<object>>
     {
         private sqlite3_stmt _stmt;
         private readonly int _numColumns;
+        private readonly bool _nativeTypes;
 
-        public RowEnumerator(sqlite3_stmt stmt, int numColumns)
+        public RowEnumerator(sqlite3_stmt stmt, int numColumns, bool nativeTypes)
         {
             _stmt = stmt;
             _numColumns = numColumns;
+            _nativeTypes = nativeTypes;
         }
 
         public List<object> Current { get; private set; }
@@ -145,7 +158,7 @@ public static class SQLiteExtensions
                 var row = new List<object>(_numColumns);
                 for (int i = 0; i < _numColumns; i++)
                 {
-                    row.Add(ReadColumn(_stmt, i));
+                    row.Add(ReadColumn(_stmt, i, _nativeTypes));
                 }
                 Current = row;
                 return true;
@@ -160,14 +173,16 @@ public static class SQLiteExtensions
             return false;
         }
 
-        private static object ReadColumn(sqlite3_stmt stmt, int i)
+        private static object ReadColumn(sqlite3_stmt stmt, int i, bool nativeTypes)
         {
             switch (SQLite3.ColumnType(stmt, i))
             {
-                case SQLite3.ColType.Integer:
+                case SQLite3.ColType.Integer when nativeTypes:
                     return SQLite3.ColumnInt64(stmt, i);
-                case SQLite3.ColType.Float:
+                case SQLite3.ColType.Float when nativeTypes:
                     return SQLite3.ColumnDouble(stmt, i);
+                case SQLite3.ColType.Integer:
+                case SQLite3.ColType.Float:
                 case SQLite3.ColType.Text:
                     return SQLite3.ColumnString(stmt, i);
                 case SQLite3.ColType.Blob:
