@@ -14,3 +14,14 @@ namespace MelneDor.Common.Applications.Exceptions { }
 namespace MelneDor.Common.Applications.UIModels { }
 namespace MelneDor.Common.Applications.Services.Api { }
 namespace MelneDor.Common.Applications.Services.Models { }
+
+// Namespaces of the SeltaVo and ValroNor parts that this part's files import, likewise without
+// naming a type from them.
+namespace SeltaVo.DataModel { }
+namespace SeltaVo.Utility { }
+namespace SeltaVo.Logic { }
+namespace SeltaVo.Helpers { }
+namespace SeltaVo.Extensions { }
+namespace Tortenex.CrmDesktop.ValroNor.ObjectDefinitions { }
+namespace Tortenex.CrmDesktop.ValroNor.Entities { }
+namespace Tortenex.CrmDesktop.ValroNor.Contracts { }

@@ -15,7 +15,6 @@ using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.DisplayFunctions;
 using MelneDor.Common.Wrappers;
 using SeltaVo.Model;
-using ExecutionContext = SeltaVo.Core.ExecutionContext;
 
 namespace MelneDor.Common.Applications.Services
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.Sync.MobileTransactions;
 
 
 namespace MelneDor.Common.Applications.Services.Sync

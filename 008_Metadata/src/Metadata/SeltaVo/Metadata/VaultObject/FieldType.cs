@@ -48,5 +48,8 @@ public enum FieldType
     RichText,
 
     [EnumMember(Value="Attachment")]
-    Attachment
+    Attachment,
+
+    [EnumMember(Value="Text")]
+    Text
 }
