@@ -29,6 +29,7 @@ using MelneDor.Common.Applications.Models.Events;
 using Prism.Events;
 using SeltaVo.Model;
 using Websocket.Client;
+using Websocket.Client.Models;
 
 namespace MelneDor.Common.Applications.Services
 {

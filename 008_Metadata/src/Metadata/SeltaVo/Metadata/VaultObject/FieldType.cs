@@ -48,8 +48,5 @@ public enum FieldType
     RichText,
 
     [EnumMember(Value="Attachment")]
-    Attachment,
-
-    [EnumMember(Value="Text")]
-    Text
+    Attachment
 }
