@@ -500,7 +500,7 @@ namespace SeltaVo.Model
             // external identifiers.
             foreach (var field in fields)
             {
-                if (field.ExternalId && field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Text)
+                if (field.ExternalId && field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.String)
                 {
                     childObj.SetValue(field.Name, String.Empty);
                 }

@@ -1124,7 +1124,7 @@ namespace SeltaVo.Model
 
         public bool EditWithoutRecordTypeAccess()
         {
-            var visibleRecordTypeForUser = this.MetadataProvider.GetObjectTypes(this.SObjName, ObjectTypeFilter.WriteAccess);
+            var visibleRecordTypeForUser = this.MetadataProvider.GetObjectTypes(this.SObjName, ObjectTypeFilter.Available);
 
             // When the record has no record type, editing counts as "without access" if the user
             // can write to any record type. When it has one, editing counts as "without access" if
@@ -1248,7 +1248,7 @@ namespace SeltaVo.Model
                     }
                     return true;
 
-                case FieldType.Text:
+                case FieldType.String:
                     if (result.ToString().Length <= field.MaxLength)
                     {
                         return true;

@@ -15,7 +15,7 @@ namespace SeltaVo.Validation
         {
             // Both arguments are read as strings. A blank reference makes the whole result null
             // and not false.
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
 
             if (res.isBlank) return null;
 

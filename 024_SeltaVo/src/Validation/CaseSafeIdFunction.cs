@@ -30,7 +30,7 @@ namespace SeltaVo.Validation
         /// <returns>An 18-character string containing the original ID and the checskum.</returns>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
             
             if (res.isBlank) return null;
 

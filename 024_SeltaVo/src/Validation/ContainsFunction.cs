@@ -25,7 +25,7 @@ namespace SeltaVo.Validation
         /// </summary>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
 
             // A blank reference gives null. Empty text or an empty search string gives false.
             if (res.isBlank) return null;

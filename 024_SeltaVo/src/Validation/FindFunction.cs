@@ -27,7 +27,7 @@ namespace SeltaVo.Validation
         /// </summary>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<object>(sobj, blankAsBlank);
+            (object[] obj, bool isBlank) res = EvaluateRefParams<object>(sobj, blankAsBlank);
 
             if (res.isBlank) return null;
 

@@ -123,7 +123,7 @@ namespace SeltaVo.Validation
         /// Shared path for simple functions: evaluate the parameters, return null if any child hit
         /// a hidden field, otherwise apply func.
         /// </summary>
-        protected object EvaluateParams_CheckFLS_GetResult<T>(SObject sobj, bool blankAsBlank, Func<T[], object> func, bool convertRefernceObjects)
+        protected object EvaluateParams_CheckFLS_GetResult<T>(SObject sobj, bool blankAsBlank, Func<T[], object> func, bool convertRefernceObjects = false)
             where T : struct
         {
             var vals = EvaluateParams<T>(sobj, blankAsBlank, convertRefernceObjects);
@@ -263,16 +263,16 @@ namespace SeltaVo.Validation
             {
                 case FieldType.Number:
                     return 0;
-                case FieldType.LongTextArea:
+                case FieldType.LongText:
                 case FieldType.Picklist:
-                case FieldType.Text:
+                case FieldType.String:
                     return string.Empty;
-                case FieldType.Checkbox:
+                case FieldType.Boolean:
                     return false;
                 case FieldType.Date:
                 case FieldType.DateTime:
                     return new DateTime();
-                case FieldType.ObjectReference:
+                case FieldType.Lookup:
                 default:
                     return null;
             }
@@ -282,7 +282,7 @@ namespace SeltaVo.Validation
         /// Reference version of EvaluateParams. A result of the wrong type becomes null through
         /// "as" rather than throwing, and hidden-field status is returned with the values.
         /// </summary>
-        protected (T[] vals, bool missingFLS) EvaluateRefParams<T>(SObject sobj, bool blankAsBlank)
+        protected (T[] paramValues, bool missingField) EvaluateRefParams<T>(SObject sobj, bool blankAsBlank)
             where T : class
         {
             var vals = new T[ParameterCount];

@@ -29,7 +29,7 @@ namespace SeltaVo.Validation
         /// <returns></returns>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
 
             if (res.isBlank) return null;
 

@@ -29,7 +29,7 @@ namespace SeltaVo.Validation
         /// <returns>True if the text value equals the selected picklist value.</returns>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
             if (res.isBlank) return null;
 
             // Both sides are upper-cased so the match ignores case.

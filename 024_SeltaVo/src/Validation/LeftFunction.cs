@@ -25,7 +25,7 @@ namespace SeltaVo.Validation
         /// </summary>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<Object>(sobj, blankAsBlank);
+            (Object[] obj, bool isBlank) res = EvaluateRefParams<Object>(sobj, blankAsBlank);
             if (res.isBlank) return null;
 
             // Non-strings are matched by their ToString text, so a number such as 12.5 becomes

@@ -25,7 +25,7 @@ namespace SeltaVo.Validation
         /// </summary>
         public override Object Result(SObject sobj, bool blankAsBlank = false)
         {
-            var res = EvaluateRefParams<String>(sobj, blankAsBlank);
+            (String[] obj, bool isBlank) res = EvaluateRefParams<String>(sobj, blankAsBlank);
             if (res.isBlank) return null;
 
             // The result is a double, the engine's numeric type, and empty or null text gives 0.
