@@ -1,7 +1,8 @@
 using Tortenex.CrmDesktop.ViewModels.Features;
 using Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary;
 using Microsoft.UI.Dispatching;
-using Tortenex.CrmDesktop.ViewModels.Utilities;
+using ReactiveUI;
+using MelneDor.Common.Applications.Infrastructure;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
 

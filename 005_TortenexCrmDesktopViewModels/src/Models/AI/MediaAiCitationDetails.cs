@@ -1,4 +1,7 @@
+using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
+using ReactiveUI;
+using MelneDor.Common.Applications.Infrastructure;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Services;
 using SeltaVo.AI;

@@ -2,6 +2,9 @@ using Tortenex.CrmDesktop.ViewModels.Features;
 using SeltaVo.AI;
 using Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary;
 using System.Collections.ObjectModel;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.Input;
+using MelneDor.Common.Applications.Infrastructure;
 using SeltaVo.Localization;
 
 namespace Tortenex.CrmDesktop.ViewModels.Models.AI;

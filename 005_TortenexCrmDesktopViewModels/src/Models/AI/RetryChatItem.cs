@@ -1,3 +1,5 @@
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.Input;
 using SeltaVo.Localization;
 
 namespace Tortenex.CrmDesktop.ViewModels.Models.AI;
