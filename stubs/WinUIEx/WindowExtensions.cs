@@ -29,6 +29,18 @@ namespace WinUIEx
         /// <summary>Brings the window to the foreground.</summary>
         public static bool BringToFront(this Window window) => NativeMethods.SetForegroundWindow(window.GetWindowHandle());
 
+        /// <summary>Shows the window (activating it).</summary>
+        public static void Show(this Window window)
+        {
+            window.AppWindow.Show(true);
+        }
+
+        /// <summary>Hides the window.</summary>
+        public static void Hide(this Window window)
+        {
+            window.AppWindow.Hide();
+        }
+
         /// <summary>Restores a minimized or maximized window.</summary>
         public static void Restore(this Window window)
         {
