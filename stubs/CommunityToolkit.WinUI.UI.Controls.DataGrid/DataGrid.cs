@@ -3,8 +3,8 @@
 // are sized by their DataGridLength (pixels, star shares of the rest, or to their header/cells), a header click
 // raises Sorting (the handler sorts, as with the real grid), a header dragged onto another moves the column,
 // selection, the current cell and editing (BeginEdit/CommitEdit/CancelEdit with their events) work through the
-// rows. Column resizing by dragging, frozen-column pinning, grid lines, row details/grouping and clipboard copy
-// are not drawn: their properties are kept.
+// rows, a header's right edge resizes its column, grid lines are drawn as cell borders and Ctrl+C copies the
+// selected rows. Frozen-column pinning and row details/grouping are not drawn: their properties are kept.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -24,7 +24,9 @@ namespace CommunityToolkit.WinUI.UI.Controls
         public static readonly DependencyProperty SelectedItemProperty = Register(nameof(SelectedItem), typeof(object), null, (g, e) => g.OnSelectedItemChanged(e.NewValue));
         public static readonly DependencyProperty SelectionModeProperty = Register(nameof(SelectionMode), typeof(DataGridSelectionMode), DataGridSelectionMode.Extended, (g, e) => g.ApplySelectionMode());
         public static readonly DependencyProperty HeadersVisibilityProperty = Register(nameof(HeadersVisibility), typeof(DataGridHeadersVisibility), DataGridHeadersVisibility.Column, (g, e) => g.ApplyHeaderVisibility());
-        public static readonly DependencyProperty GridLinesVisibilityProperty = Register(nameof(GridLinesVisibility), typeof(DataGridGridLinesVisibility), DataGridGridLinesVisibility.None, null);
+        public static readonly DependencyProperty GridLinesVisibilityProperty = Register(nameof(GridLinesVisibility), typeof(DataGridGridLinesVisibility), DataGridGridLinesVisibility.None, (g, e) => g.RebuildRows());
+        public static readonly DependencyProperty HorizontalGridLinesBrushProperty = Register(nameof(HorizontalGridLinesBrush), typeof(Brush), null, (g, e) => g.RebuildRows());
+        public static readonly DependencyProperty VerticalGridLinesBrushProperty = Register(nameof(VerticalGridLinesBrush), typeof(Brush), null, (g, e) => g.RebuildRows());
         public static readonly DependencyProperty ClipboardCopyModeProperty = Register(nameof(ClipboardCopyMode), typeof(DataGridClipboardCopyMode), DataGridClipboardCopyMode.ExcludeHeader, null);
         public static readonly DependencyProperty RowDetailsVisibilityModeProperty = Register(nameof(RowDetailsVisibilityMode), typeof(DataGridRowDetailsVisibilityMode), DataGridRowDetailsVisibilityMode.VisibleWhenSelected, null);
         public static readonly DependencyProperty AlternatingRowBackgroundProperty = Register(nameof(AlternatingRowBackground), typeof(Brush), null, (g, e) => g.RefreshRowStyles());
@@ -127,6 +129,12 @@ namespace CommunityToolkit.WinUI.UI.Controls
         public DataGridHeadersVisibility HeadersVisibility { get => (DataGridHeadersVisibility)GetValue(HeadersVisibilityProperty); set => SetValue(HeadersVisibilityProperty, value); }
 
         public DataGridGridLinesVisibility GridLinesVisibility { get => (DataGridGridLinesVisibility)GetValue(GridLinesVisibilityProperty); set => SetValue(GridLinesVisibilityProperty, value); }
+
+        /// <summary>Brush of the lines between rows; the theme's grid-line brush unless set.</summary>
+        public Brush HorizontalGridLinesBrush { get => (Brush)GetValue(HorizontalGridLinesBrushProperty) ?? ThemeGridLinesBrush; set => SetValue(HorizontalGridLinesBrushProperty, value); }
+
+        /// <summary>Brush of the lines between columns; the theme's grid-line brush unless set.</summary>
+        public Brush VerticalGridLinesBrush { get => (Brush)GetValue(VerticalGridLinesBrushProperty) ?? ThemeGridLinesBrush; set => SetValue(VerticalGridLinesBrushProperty, value); }
 
         public DataGridClipboardCopyMode ClipboardCopyMode { get => (DataGridClipboardCopyMode)GetValue(ClipboardCopyModeProperty); set => SetValue(ClipboardCopyModeProperty, value); }
 
@@ -240,6 +248,60 @@ namespace CommunityToolkit.WinUI.UI.Controls
             {
                 border.Child = _hScroll;
             }
+        }
+
+        private static Brush ThemeGridLinesBrush =>
+            Application.Current?.Resources.TryGetValue("SystemControlGridLinesBaseMediumLowBrush", out object brush) == true ? brush as Brush : null;
+
+        /// <summary>Ctrl+C copies the selected rows as tab-separated text (with a header line for IncludeHeader), as the DataGrid does.</summary>
+        protected override void OnKeyDown(Microsoft.UI.Xaml.Input.KeyRoutedEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.Handled || e.Key != Windows.System.VirtualKey.C || ClipboardCopyMode == DataGridClipboardCopyMode.None)
+            {
+                return;
+            }
+
+            var ctrl = Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(Windows.System.VirtualKey.Control);
+            if ((ctrl & Windows.UI.Core.CoreVirtualKeyStates.Down) == 0 || SelectedItems.Count == 0)
+            {
+                return;
+            }
+
+            IReadOnlyList<DataGridColumn> columns = DisplayedColumns;
+            var text = new System.Text.StringBuilder();
+            if (ClipboardCopyMode == DataGridClipboardCopyMode.IncludeHeader)
+            {
+                text.AppendLine(string.Join("\t", columns.Select(c => c.Header?.ToString() ?? string.Empty)));
+            }
+
+            foreach (object item in _listView.Items.Where(i => SelectedItems.Contains(i)))
+            {
+                text.AppendLine(string.Join("\t", columns.Select(c => ClipboardValue(c, item))));
+            }
+
+            var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+            package.SetText(text.ToString());
+            Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+            e.Handled = true;
+        }
+
+        /// <summary>The column's ClipboardContentBinding path read from the item (dotted paths follow properties), or empty.</summary>
+        private static string ClipboardValue(DataGridColumn column, object item)
+        {
+            string path = column.ClipboardContentBinding?.Path?.Path;
+            if (string.IsNullOrEmpty(path))
+            {
+                return column is DataGridAutoGeneratedColumn auto ? auto.GetValueText(item) : string.Empty;
+            }
+
+            object value = item;
+            foreach (string part in path.Split('.'))
+            {
+                value = value?.GetType().GetProperty(part)?.GetValue(value);
+            }
+
+            return value?.ToString() ?? string.Empty;
         }
 
         internal int IndexOfItem(object item) => item is null ? -1 : _listView.Items.IndexOf(item);
@@ -674,10 +736,11 @@ namespace CommunityToolkit.WinUI.UI.Controls
                 IsReadOnly = true;
             }
 
+            internal string GetValueText(object dataItem) => (dataItem is null ? null : _property.GetValue(dataItem))?.ToString() ?? string.Empty;
+
             protected internal override FrameworkElement GenerateElement(object dataItem)
             {
-                object value = dataItem is null ? null : _property.GetValue(dataItem);
-                return new TextBlock { Text = value?.ToString() ?? string.Empty, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
+                return new TextBlock { Text = GetValueText(dataItem), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 12, 0) };
             }
         }
     }

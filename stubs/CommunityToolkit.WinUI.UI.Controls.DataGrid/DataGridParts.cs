@@ -143,6 +143,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
                 Style = style;
             }
 
+            ApplyGridLines();
             AddHandler(PointerPressedEvent, new PointerEventHandler((s, e) => row.OwningGrid?.SetCurrentCell(row, column)), true);
             GotFocus += (s, e) => row.OwningGrid?.SetCurrentCell(row, column);
         }
@@ -152,6 +153,21 @@ namespace CommunityToolkit.WinUI.UI.Controls
         internal DataGridColumn OwningColumn { get; }
 
         internal bool IsEditing { get; set; }
+
+        /// <summary>Draws the grid lines the DataGrid asks for as this cell's right (vertical) and bottom (horizontal) border.</summary>
+        internal void ApplyGridLines()
+        {
+            DataGrid grid = OwningRow.OwningGrid;
+            if (grid is null)
+            {
+                return;
+            }
+
+            bool vertical = (grid.GridLinesVisibility & DataGridGridLinesVisibility.Vertical) != 0 && grid.VerticalGridLinesBrush is not null;
+            bool horizontal = (grid.GridLinesVisibility & DataGridGridLinesVisibility.Horizontal) != 0 && grid.HorizontalGridLinesBrush is not null;
+            BorderThickness = new Thickness(0, 0, vertical ? 1 : 0, horizontal ? 1 : 0);
+            BorderBrush = vertical ? grid.VerticalGridLinesBrush : grid.HorizontalGridLinesBrush;
+        }
     }
 }
 
@@ -160,7 +176,9 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
     /// <summary>The header of one DataGrid column; clicking it asks the grid to sort by the column, dragging it onto another header moves the column there.</summary>
     public class DataGridColumnHeader : ContentControl
     {
+        private const double ResizeGripWidth = 6;
         private Windows.Foundation.Point? _pressPoint;
+        private double? _resizeStartWidth;
 
         internal DataGridColumnHeader(DataGrid owningGrid, DataGridColumn column)
         {
@@ -175,11 +193,31 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
 
         internal DataGridColumn OwningColumn { get; }
 
+        private bool CanResize => OwningGrid.CanUserResizeColumns && OwningColumn.CanUserResize != false;
+
+        private bool OnResizeGrip(PointerRoutedEventArgs e) => CanResize && e.GetCurrentPoint(this).Position.X >= ActualWidth - ResizeGripWidth;
+
         protected override void OnPointerPressed(PointerRoutedEventArgs e)
         {
             base.OnPointerPressed(e);
             _pressPoint = e.GetCurrentPoint(OwningGrid).Position;
+            _resizeStartWidth = OnResizeGrip(e) ? OwningColumn.ActualWidth : null;
             CapturePointer(e.Pointer);
+        }
+
+        protected override void OnPointerMoved(PointerRoutedEventArgs e)
+        {
+            base.OnPointerMoved(e);
+            if (_pressPoint is Windows.Foundation.Point start && _resizeStartWidth is double startWidth)
+            {
+                // Dragging the header's right edge sets the column to a pixel width.
+                double width = startWidth + (e.GetCurrentPoint(OwningGrid).Position.X - start.X);
+                OwningColumn.Width = new DataGridLength(Math.Clamp(width, Math.Max(OwningColumn.MinWidth, 0), Math.Max(OwningColumn.MinWidth, OwningColumn.MaxWidth)));
+            }
+            else if (_pressPoint is null)
+            {
+                ProtectedCursor = OnResizeGrip(e) ? Microsoft.UI.Input.InputSystemCursor.Create(Microsoft.UI.Input.InputSystemCursorShape.SizeWestEast) : null;
+            }
         }
 
         protected override void OnPointerReleased(PointerRoutedEventArgs e)
@@ -192,6 +230,12 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
             }
 
             _pressPoint = null;
+            if (_resizeStartWidth is not null)
+            {
+                _resizeStartWidth = null;
+                return;
+            }
+
             Windows.Foundation.Point end = e.GetCurrentPoint(OwningGrid).Position;
             double dx = end.X - start.X, dy = end.Y - start.Y;
             if (Math.Abs(dx) < 4 && Math.Abs(dy) < 4)
@@ -208,6 +252,7 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
         {
             base.OnPointerCaptureLost(e);
             _pressPoint = null;
+            _resizeStartWidth = null;
         }
     }
 }
