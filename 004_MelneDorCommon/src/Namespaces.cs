@@ -25,3 +25,6 @@ namespace SeltaVo.Extensions { }
 namespace Tortenex.CrmDesktop.ValroNor.ObjectDefinitions { }
 namespace Tortenex.CrmDesktop.ValroNor.Entities { }
 namespace Tortenex.CrmDesktop.ValroNor.Contracts { }
+namespace SeltaVo.DataModel.SQLite { }
+namespace SeltaVoBase { }
+namespace SeltaVoBase.Support { }

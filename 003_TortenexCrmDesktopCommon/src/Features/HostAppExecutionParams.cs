@@ -18,14 +18,28 @@ public enum HostAppExecutionParamsParsingStatus
     /// <summary>
     /// Launched with invalid arguments
     /// </summary>
-    Invalid
+    Invalid,
+
+    // The names the parameter sets (MelneDor.Common.Parameters) read and write: not parsed yet,
+    // parsed and usable, parsing failed.
+    Pending = NoArguments,
+    Success = Valid,
+    Fail = Invalid
 }
 
 public enum HostOperationType
 {
     ViewMedia,
     Meeting,
-    CallCLM
+    CallCLM,
+
+    // The names MeetingContext.OperationType gives: a meeting id starts a remote meeting, a call
+    // id alone a remote call, neither is invalid. External (a meeting of an outside host) is read
+    // by RemoteClmService.
+    BeginRemoteMeeting = Meeting,
+    BeginRemoteCall = CallCLM,
+    Invalid,
+    External
 }
 
 /// <summary>

@@ -46,7 +46,7 @@ namespace MelneDor.Common.Applications.Interfaces.Models.Auth
         /// <summary>
         /// IsSessionRenewalOk
         /// </summary>
-        public bool IsSessionRenewalOk => this.AuthResult?.ErrorCode == AuthErrorCode.OK || this.AuthResult?.ErrorCode == AuthErrorCode.SESSION_RENEWED;
+        public bool IsSessionRenewalOk => this.AuthResult?.ErrorCode == AuthErrorCode.None || this.AuthResult?.ErrorCode == AuthErrorCode.IgnoreWithExistingValidSession;
         /// <summary>
         /// IsVaultLoginOk
         /// </summary>

@@ -83,7 +83,7 @@ namespace MelneDor.Common.Applications.Interfaces.Models.Auth
                 authDomainUrl = appSettingsService.AppSettingsProvider.AuthorizationDomain;
             }
             
-            AuthUrl = UrlBuilder.BuildUrl(protocol: "https", domain: authDomainUrl, fallbackUrl: this.DefaultAuthUrl);
+            AuthUrl = UrlBuilder.BuildUrl(schemeName: "https", inputString: authDomainUrl, defaultUrl: this.DefaultAuthUrl);
         }
         /// <summary>
         /// AuthClientId
