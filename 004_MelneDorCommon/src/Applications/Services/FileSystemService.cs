@@ -347,7 +347,7 @@ namespace MelneDor.Common.Applications.Services
                 // All entries are still tried after one fails, so the result is false if any entry
                 // failed, while the others are still written.
                 bool status = true;
-                using (var archive = ZipArchive.Open(sourceArchiveFileName, (ReaderOptions)null))
+                using (var archive = (ZipArchive)ZipArchive.OpenArchive(sourceArchiveFileName, (ReaderOptions)null))
                 {
                     foreach (var zEntry in archive.Entries)
                     {
@@ -472,7 +472,7 @@ namespace MelneDor.Common.Applications.Services
             if (!Directory.Exists(path))
                 return new byte[] { };
             using (var ms = new MemoryStream())
-            using (var archive = ZipArchive.Create())
+            using (var archive = (ZipArchive)ZipArchive.CreateArchive())
             {
                 // "*.*" also takes rolled-over archive files; "*.txt" keeps only the plain-text
                 // logs.
@@ -485,7 +485,7 @@ namespace MelneDor.Common.Applications.Services
                     archive.AddAllFromDirectory(path, pattern, searchOption: SearchOption.TopDirectoryOnly);
                     // LeaveStreamOpen keeps the memory stream usable after SaveTo so its bytes can
                     // be read.
-                    archive.SaveTo(ms, new WriterOptions(CompressionType.Deflate) { LeaveStreamOpen = true });
+                    archive.SaveTo(ms, new SharpCompress.Writers.Zip.ZipWriterOptions(CompressionType.Deflate) { LeaveStreamOpen = true });
                 }
 
                 ms.Position = 0;

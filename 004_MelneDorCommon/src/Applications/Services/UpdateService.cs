@@ -495,7 +495,7 @@ namespace MelneDor.Common.Applications.Services
             }
             catch (Exception ex)
             {
-                retVal = ExecResult.Error;
+                retVal = ExecResult.Failure;
                 _Logger.Error(ex);
             }
             return retVal;

@@ -48,5 +48,10 @@ public enum FieldType
     RichText,
 
     [EnumMember(Value="Attachment")]
-    Attachment
+    Attachment,
+
+    /// <summary>
+    /// What EnumWithErrorHandlingJsonConverter gives for a type name that is none of the above.
+    /// </summary>
+    Unknown
 }
