@@ -29,6 +29,12 @@ namespace SeltaVo.Utils
                 {
                     return null;
                 }
+                // Text that reads as a number is never taken for a date ("1.5" would otherwise parse
+                // as a day and month).
+                if (typeof(T) == typeof(DateTime) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                {
+                    return null;
+                }
                 return TryParse(text.Trim(), out T parsed) ? parsed : (T?)null;
             }
 

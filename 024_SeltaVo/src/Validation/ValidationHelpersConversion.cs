@@ -7,7 +7,7 @@ namespace SeltaVo.Validation
 	{
 		/// <summary>
 		/// Reads a field or function value as T: a T is returned as is, a string is parsed
-		/// (invariant culture unless forceInvariantCulture is false, then the user's culture) and any
+		/// (invariant culture unless forceInvariantCulture is false, then the current culture) and any
 		/// other convertible value is changed to T. A record type reference counts only when
 		/// convertRefernceObjects is set, through its ID. Null, blank text and values that cannot
 		/// be converted give null.
@@ -40,7 +40,21 @@ namespace SeltaVo.Validation
 				{
 					return null;
 				}
-				return TryParse(text.Trim(), out T parsed, forceInvariantCulture) ? parsed : (T?)null;
+				// Text that reads as a number is never taken for a date ("1.5" would otherwise parse
+				// as a day and month).
+				if (typeof(T) == typeof(DateTime) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+				{
+					return null;
+				}
+				try
+				{
+					var culture = forceInvariantCulture ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture;
+					return (T)Convert.ChangeType(text.Trim(), typeof(T), culture);
+				}
+				catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
+				{
+					return null;
+				}
 			}
 
 			if (obj is IConvertible)
