@@ -51,7 +51,7 @@ public class Connection : ReactiveObject
     /// <summary>
     /// Only Regular connections can be deleted.
     /// </summary>
-    public bool CanBeDeleted => ConnectionType == ConnectionType.Regular;
+    public bool CanBeDeleted => ConnectionType == ConnectionType.Custom;
 
     #endregion
 
@@ -60,18 +60,18 @@ public class Connection : ReactiveObject
     #region Construction
     public Connection(string displayName, 
         string serverUrl, 
-        ConnectionType connectionType = ConnectionType.Regular)
+        ConnectionType connectionType = ConnectionType.Custom)
     {
         DisplayName = displayName;
 
         ConnectionType = connectionType;
 
         // Both Salesforce types ignore serverUrl and always use the fixed login host.
-        if (ConnectionType == ConnectionType.ProductionSalesforce)
+        if (ConnectionType == ConnectionType.Production)
         {
             ServerUrl = "https://login.salesforce.com";
         }
-        else if (ConnectionType == ConnectionType.SandboxSalesforce)
+        else if (ConnectionType == ConnectionType.Sandbox)
         {
             ServerUrl = "https://test.salesforce.com";
         }
@@ -88,7 +88,7 @@ public class Connection : ReactiveObject
     public Connection(string[] parts)
         : this(parts != null && parts.Length >= 1 ? parts[0] : "Unknown", 
                parts != null && parts.Length >= 2 ? parts[1] : string.Empty, 
-               ConnectionType.Regular)
+               ConnectionType.Custom)
     {
     }
 

@@ -1,4 +1,5 @@
 using Meziantou.Framework.Win32;
+using CredentialType = MelneDor.Common.Applications.CredentialType;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -173,7 +174,7 @@ public class AuthTokenService : IAuthTokenService, IService
                             CredentialManager.WriteCredential(
                                 applicationName: credentialName,
                                 userName: Username,
-                                password: base64EncodedCredential,
+                                secret: base64EncodedCredential,
                                 comment: "Allows authentication for the Vault CRM Desktop app",
                                 CredentialPersistence.LocalMachine);
                         }

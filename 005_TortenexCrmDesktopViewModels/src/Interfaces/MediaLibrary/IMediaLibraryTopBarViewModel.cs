@@ -4,7 +4,7 @@ using ReactiveUI;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.ViewModels.Features;
-using Tortenex.CrmDesktop.ViewModels.Features.Legacy;
+using static Tortenex.CrmDesktop.ViewModels.Features.Legacy;
 using Tortenex.CrmDesktop.ViewModels.Interfaces.Providers;
 
 namespace Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary
