@@ -1,29 +1,28 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Linq;
 
 namespace Tortenex.CrmDesktop.Universal;
 
 /// <summary>
-/// An observable collection whose range operations change many items and then raise a single
-/// Reset notification, instead of one notification per item.
+/// An ObservableCollection whose range operations change many items at once and then raise a
+/// single Reset notification (plus Count and indexer changes), instead of one event per item.
 /// </summary>
-/// <typeparam name="T">The type of the items</typeparam>
+/// <typeparam name="T">The item type.</typeparam>
 public class BatchObservableCollection<T> : ObservableCollection<T>
 {
     public BatchObservableCollection()
     {
     }
 
-    public BatchObservableCollection(IEnumerable<T> collection) : base(collection)
+    public BatchObservableCollection(IEnumerable<T> items)
+        : base(items ?? new List<T>())
     {
     }
 
     /// <summary>
-    /// Adds the items at the end.
+    /// Appends the items in order. Nothing is raised when there are none.
     /// </summary>
     public void AddRange(IEnumerable<T> items)
     {
@@ -31,17 +30,22 @@ public class BatchObservableCollection<T> : ObservableCollection<T>
     }
 
     /// <summary>
-    /// Inserts the items, in their order, starting at index.
+    /// Inserts the items in order starting at index.
     /// </summary>
     public void InsertRange(int index, IEnumerable<T> items)
     {
-        ArgumentNullException.ThrowIfNull(items);
+        if (items == null)
+        {
+            return;
+        }
+
         CheckReentrancy();
-        var position = index;
-        foreach (var item in items)
+        int position = index;
+        foreach (T item in items)
         {
             Items.Insert(position++, item);
         }
+
         if (position != index)
         {
             RaiseReset();
@@ -49,17 +53,22 @@ public class BatchObservableCollection<T> : ObservableCollection<T>
     }
 
     /// <summary>
-    /// Removes the first occurrence of each of the items; items not in the collection are skipped.
+    /// Removes the first occurrence of each item; items not in the collection are skipped.
     /// </summary>
     public void RemoveRange(IEnumerable<T> items)
     {
-        ArgumentNullException.ThrowIfNull(items);
+        if (items == null)
+        {
+            return;
+        }
+
         CheckReentrancy();
-        var removed = false;
-        foreach (var item in items.ToList())
+        bool removed = false;
+        foreach (T item in new List<T>(items))
         {
             removed |= Items.Remove(item);
         }
+
         if (removed)
         {
             RaiseReset();
@@ -67,17 +76,19 @@ public class BatchObservableCollection<T> : ObservableCollection<T>
     }
 
     /// <summary>
-    /// Replaces all items with the given ones; null leaves the collection empty.
+    /// Replaces the whole content with the items (a null list empties the collection).
     /// </summary>
     public void Reset(IEnumerable<T> items)
     {
         CheckReentrancy();
-        var newItems = items?.ToList() ?? new List<T>();
+        // Copied first, so passing a query over this very collection still works.
+        var newItems = items == null ? new List<T>() : new List<T>(items);
         Items.Clear();
-        foreach (var item in newItems)
+        foreach (T item in newItems)
         {
             Items.Add(item);
         }
+
         RaiseReset();
     }
 
