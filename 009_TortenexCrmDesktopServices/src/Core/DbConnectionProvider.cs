@@ -80,7 +80,7 @@ public class DbConnectionProvider : IDbConnectionProvider, IDisposable
         var filePath = DbFilePath(dbName);
         // Pooled connections are not tracked here, so NullifyConnections does not close them when
         // the user changes.
-        var pooledConn = SQLiteConnectionPool.HpcrPool.GetConnection(new SQLiteConnectionString(filePath, false, true), null);
+        var pooledConn = SQLiteConnectionPool.HpcrPool.GetConnection(new SQLiteConnectionString(filePath, false), null);
         
         return pooledConn;
     }
@@ -89,13 +89,13 @@ public class DbConnectionProvider : IDbConnectionProvider, IDisposable
     {
         // Opens the database in the shared vod folder rather than the per-user folder. The caller
         // owns and disposes the connection.
-        var homeFileConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(HomeFilePath(DbName), false, true), null);
+        var homeFileConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(HomeFilePath(DbName), false), null);
         return homeFileConn;
     }
 
     public SQLiteConnectionWithLock CreateConnection(string dbName)
     {
-        var bindingConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(DbFilePath(dbName), false, true), null);
+        var bindingConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(DbFilePath(dbName), false), null);
         return bindingConn;
     }
 
