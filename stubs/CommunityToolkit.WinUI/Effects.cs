@@ -46,6 +46,8 @@ namespace CommunityToolkit.WinUI
         public static readonly DependencyProperty OpacityProperty =
             DependencyProperty.Register(nameof(Opacity), typeof(double), typeof(AttachedShadowBase), new PropertyMetadata(1d, OnShadowPropertyChanged));
 
+        // One container visual per host element holds the shadows of every element that casts into it.
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<UIElement, ContainerVisual> s_hostContainers = new();
         private readonly Dictionary<FrameworkElement, SpriteVisual> _visuals = new();
 
         public double BlurRadius
@@ -88,7 +90,14 @@ namespace CommunityToolkit.WinUI
             SpriteVisual visual = compositor.CreateSpriteVisual();
             visual.Shadow = compositor.CreateDropShadow();
             _visuals[element] = visual;
-            ElementCompositionPreview.SetElementChildVisual(host, visual);
+            if (!s_hostContainers.TryGetValue(host, out ContainerVisual container))
+            {
+                container = compositor.CreateContainerVisual();
+                s_hostContainers.Add(host, container);
+                ElementCompositionPreview.SetElementChildVisual(host, container);
+            }
+
+            container.Children.InsertAtBottom(visual);
             element.SizeChanged += OnElementSizeChanged;
             Update(element, visual);
         }
@@ -101,7 +110,11 @@ namespace CommunityToolkit.WinUI
             }
 
             element.SizeChanged -= OnElementSizeChanged;
-            ElementCompositionPreview.SetElementChildVisual(GetHost(element) ?? element, null);
+            if (s_hostContainers.TryGetValue(GetHost(element) ?? element, out ContainerVisual container))
+            {
+                container.Children.Remove(visual);
+            }
+
             visual.Dispose();
         }
 
