@@ -21,8 +21,21 @@ namespace CommunityToolkit.WinUI.Controls
         public static readonly DependencyProperty KeyboardIncrementProperty =
             DependencyProperty.Register(nameof(KeyboardIncrement), typeof(double), typeof(SizerBase), new PropertyMetadata(8d));
 
+        private static ControlTemplate s_template;
+
         protected SizerBase()
         {
+            // No theme resources ship with this stand-in: the sizer draws itself as a Border (transparent unless a
+            // Background is set, so that it still takes pointer input).
+            s_template ??= (ControlTemplate)Microsoft.UI.Xaml.Markup.XamlReader.Load(
+                "<ControlTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">"
+                + "<Border Background=\"{TemplateBinding Background}\" BorderBrush=\"{TemplateBinding BorderBrush}\" BorderThickness=\"{TemplateBinding BorderThickness}\"/></ControlTemplate>");
+            // Applied as the element loads, so a Template or Background from a style wins.
+            Loading += (s, e) =>
+            {
+                Template ??= s_template;
+                Background ??= new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Transparent);
+            };
             ManipulationMode = ManipulationModes.TranslateX | ManipulationModes.TranslateY;
             IsTabStop = true;
         }

@@ -58,6 +58,8 @@ namespace CommunityToolkit.WinUI.UI.Controls
         private readonly ScrollViewer _hScroll = new();
         private readonly HashSet<DataGridRow> _rows = new();
         private readonly List<DataGridColumn> _displayOrder = new();
+        private readonly Dictionary<DataGridColumn, DataGridColumnHeader> _headers = new();
+        private readonly Dictionary<DataGridColumn, FontIcon> _sortGlyphs = new();
         private DataGridRow _currentRow;
         private DataGridCell _editingCell;
         private bool _syncingSelection;
@@ -337,12 +339,14 @@ namespace CommunityToolkit.WinUI.UI.Controls
 
         internal void OnColumnHeaderChanged(DataGridColumn column)
         {
-            foreach (DataGridColumnHeader header in _headerGrid.Children.OfType<DataGridColumnHeader>())
+            if (_headers.TryGetValue(column, out DataGridColumnHeader header))
             {
-                if (header.OwningColumn == column)
-                {
-                    header.Content = HeaderContent(column);
-                }
+                header.Content = column.Header;
+            }
+
+            if (_sortGlyphs.TryGetValue(column, out FontIcon glyph))
+            {
+                UpdateSortGlyph(column, glyph);
             }
         }
 
@@ -591,34 +595,29 @@ namespace CommunityToolkit.WinUI.UI.Controls
             ScrollViewer.SetVerticalScrollBarVisibility(_listView, VerticalScrollBarVisibility);
         }
 
-        private object HeaderContent(DataGridColumn column)
+        /// <summary>The sort glyph beside a header shows the column's SortDirection (none when it is null).</summary>
+        private static void UpdateSortGlyph(DataGridColumn column, FontIcon glyph)
         {
-            if (column.SortDirection is null)
-            {
-                return column.Header;
-            }
-
-            // The header shows the column's sort direction with a glyph after its content.
-            var panel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
-            panel.Children.Add(column.Header as UIElement ?? new TextBlock { Text = column.Header?.ToString() });
-            panel.Children.Add(new FontIcon { Glyph = column.SortDirection == DataGridSortDirection.Ascending ? "\uE70E" : "\uE70D", FontSize = 10 });
-            return panel;
+            glyph.Visibility = column.SortDirection is null ? Visibility.Collapsed : Visibility.Visible;
+            glyph.Glyph = column.SortDirection == DataGridSortDirection.Descending ? "\uE70D" : "\uE70E";
         }
 
         private void RebuildHeaders()
         {
-            foreach (DataGridColumnHeader old in _headerGrid.Children.OfType<DataGridColumnHeader>())
+            foreach (DataGridColumnHeader old in _headers.Values)
             {
                 old.Content = null;
             }
 
+            _headers.Clear();
+            _sortGlyphs.Clear();
             _headerGrid.Children.Clear();
             _headerGrid.ColumnDefinitions.Clear();
             int i = 0;
             foreach (DataGridColumn column in DisplayedColumns)
             {
                 _headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(Math.Max(0, column.ActualWidth)) });
-                var header = new DataGridColumnHeader(this, column) { Content = HeaderContent(column) };
+                var header = new DataGridColumnHeader(this, column) { Content = column.Header };
                 Style style = column.HeaderStyle ?? ColumnHeaderStyle;
                 if (style is not null)
                 {
@@ -630,8 +629,16 @@ namespace CommunityToolkit.WinUI.UI.Controls
                     header.Height = ColumnHeaderHeight;
                 }
 
-                Grid.SetColumn(header, i++);
-                _headerGrid.Children.Add(header);
+                // The glyph sits over the header's right side, outside its content, so a header ContentTemplate still gets the column's Header.
+                var glyph = new FontIcon { FontSize = 10, Margin = new Thickness(0, 0, 8, 0), HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, IsHitTestVisible = false };
+                UpdateSortGlyph(column, glyph);
+                var cell = new Grid();
+                cell.Children.Add(header);
+                cell.Children.Add(glyph);
+                Grid.SetColumn(cell, i++);
+                _headerGrid.Children.Add(cell);
+                _headers[column] = header;
+                _sortGlyphs[column] = glyph;
             }
 
             ApplyHeaderVisibility();
@@ -661,7 +668,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
         {
             IReadOnlyList<DataGridColumn> columns = DisplayedColumns;
             double available = ActualWidth > 0 ? ActualWidth : 0;
-            var headers = _headerGrid.Children.OfType<DataGridColumnHeader>().ToDictionary(h => h.OwningColumn);
+            Dictionary<DataGridColumn, DataGridColumnHeader> headers = _headers;
             double fixedTotal = 0, starTotal = 0;
             foreach (DataGridColumn column in columns)
             {

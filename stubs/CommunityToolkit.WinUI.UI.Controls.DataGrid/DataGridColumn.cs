@@ -16,7 +16,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
         public static readonly DependencyProperty TagProperty =
             DependencyProperty.Register(nameof(Tag), typeof(object), typeof(DataGridColumn), new PropertyMetadata(null));
 
-        private DataGridLength _width = DataGridLength.Auto;
+        private DataGridLength? _width;
         private double _minWidth;
         private double _maxWidth = double.PositiveInfinity;
         private int _displayIndex = -1;
@@ -64,9 +64,10 @@ namespace CommunityToolkit.WinUI.UI.Controls
         /// <summary>True for the DataGrid's first FrozenColumnCount columns (by display order).</summary>
         public bool IsFrozen => OwningGrid is not null && OwningGrid.IsColumnFrozen(this);
 
+        /// <summary>The column's width; unless set, the DataGrid's ColumnWidth (Auto by default).</summary>
         public DataGridLength Width
         {
-            get => _width;
+            get => _width ?? OwningGrid?.ColumnWidth ?? DataGridLength.Auto;
             set
             {
                 if (_width != value)

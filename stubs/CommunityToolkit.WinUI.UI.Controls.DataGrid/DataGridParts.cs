@@ -187,6 +187,8 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
             HorizontalContentAlignment = HorizontalAlignment.Stretch;
             VerticalContentAlignment = VerticalAlignment.Center;
             IsTabStop = false;
+            // Without a background the empty part of a header takes no clicks; a style's Background is kept.
+            Loading += (s, e) => Background ??= new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Transparent);
         }
 
         internal DataGrid OwningGrid { get; }
