@@ -91,8 +91,8 @@ namespace SeltaVo.Metadata
                 var properties = node["properties"];
                 if (properties != null)
                 {
-                    // Declared once outside the loop and passed by ref, so it may still hold the
-                    // previous property's value when a translation fails.
+                    // Declared once outside the loop and passed as out, so a failed translation
+                    // leaves it at its default.
                     SectionSignalType signalType = default;
                     foreach (JProperty prop in properties.Children().OfType<JProperty>())
                     {
