@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.Wrappers
 {
+    // NLog's configuration is process-wide: this class runs alone, not beside other tests.
+    [Collection(nameof(Tortenex.CRMDesktop.Tests.SeltaVo.ServiceLocatorCollection))]
     public class WrapperTests
     {
         [Fact]
@@ -14,7 +16,7 @@ namespace Tortenex.CRMDesktop.Tests.Wrappers
         {
             var memory = new MemoryTarget("memory") { Layout = "${level}|${message}" };
             var config = new LoggingConfiguration();
-            config.AddRuleForAllLevels(memory);
+            config.AddRuleForAllLevels(memory, typeof(LogWrapper).FullName);
             LogManager.Configuration = config;
             try
             {
