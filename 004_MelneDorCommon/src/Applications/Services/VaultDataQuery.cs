@@ -225,8 +225,8 @@ namespace MelneDor.Common.Applications.Services
                                                             // throws and the field is omitted.
                                                             if (fieldDesc.Scale == 0)
                                                             {
-                                                                value = jValue.ToObject<int?>();
-                                                                if (value == null) value = jValue.ToObject<long?>();
+                                                                value = jValue.ToObject<long?>();
+                                                                if (value is long whole && whole >= int.MinValue && whole <= int.MaxValue) value = (int)whole;
                                                             }
                                                             else
                                                                 value = jValue.ToObject<double>();
