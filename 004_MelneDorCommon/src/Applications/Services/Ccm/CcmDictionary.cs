@@ -419,9 +419,9 @@ namespace MelneDor.Common.Applications.Services.Ccm
                         // The candidates are tried in order __v, __c, __sys. The first active one
                         // wins; if none is active, the lowercased value is kept.
                         vaultPicklistValue = new[] {
-                            vaultPicklistValue.ConvertToStandardVaultSuffix(), // __v
-                            vaultPicklistValue.ConvertToCustomVaultSuffix(), // __c
-                            vaultPicklistValue.ConvertToSystemVaultSuffix() }
+                            ApiNameSuffixHelper.ConvertToStandardVaultSuffix(vaultPicklistValue), // __v
+                            ApiNameSuffixHelper.ConvertToCustomVaultSuffix(vaultPicklistValue), // __c
+                            ApiNameSuffixHelper.ConvertToSystemVaultSuffix(vaultPicklistValue) }
                             .FirstOrDefault(activePicklistValues.Contains) ?? vaultPicklistValue;
                     }
                 }

@@ -172,7 +172,7 @@ namespace MelneDor.Common.Applications.Services.Ccm
 
             // With no valid session the request cannot be authorized, so the method returns false
             // without attempting the download or reading the disk copy.
-            if (!await ServiceLocator.Current.GetInstance<IAuthService>().EnsureAuthenticated(retryIfNoNetwork: false))
+            if (!await ServiceLocator.Current.GetInstance<IAuthService>().EnsureAuthenticated(false))
             {
                 return isInitialized;
             }
