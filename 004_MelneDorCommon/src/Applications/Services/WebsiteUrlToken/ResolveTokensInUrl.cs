@@ -80,13 +80,14 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
                     // verbatim. With it true, they are replaced by an empty string.
                     if (item.Value.IsResolved || _invalidTokenAsBlank)
                     {
-                        // The doubled braces in the interpolated string give literal braces, so
-                        // for key "MessageId" this builds "{{MessageId}}".
-                        var token = $"{{{{{item.Key}}}}}";
+                        // The key was trimmed when it was read, so the token is matched with any
+                        // spaces inside its braces: for key "MessageId" both "{{MessageId}}" and
+                        // "{{ MessageId }}".
+                        var token = @"{{\s*" + Regex.Escape(item.Key) + @"\s*}}";
                         var resolvedValue = item.Value.ResolvedData ?? string.Empty;
-                        // Replace swaps every occurrence, so a token repeated in the URL is
+                        // Every occurrence is replaced, so a token repeated in the URL is
                         // resolved once and filled in everywhere.
-                        resolvedURL = resolvedURL.Replace(token, resolvedValue);
+                        resolvedURL = Regex.Replace(resolvedURL, token, _ => resolvedValue);
                     }
                 }
                 // The resolved URL is logged as-is, including any resolved field values it now
