@@ -52,6 +52,24 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
         }
 
         [Fact]
+        public void TheVaultServiceFactoryGivesAServiceOnlyForACompleteSession()
+        {
+            using var container = Locator.Use();
+            var log = new MelneDor.Common.Wrappers.LogWrapper();
+            var settings = new MelneDor.Common.Applications.Interfaces.Models.Auth.AuthSettings("a", "b", "v25.1", "S256", "https://login.test/",
+                new AppSettingsService(log), new MelneDor.Common.Parameters.DebugOptionsFromFile.DebugOptionsProvider(
+                    new MelneDor.Common.Parameters.DebugOptionsFromFile.DebugOptionsRepo(TempFolderFiles.In(TempFolderFiles.NewFolder()), log), log,
+                    new MelneDor.Common.Parameters.DebugOptionsFromFile.DebugOptionsDefaultValues(), new ProtocolRegistryService(log, GetType().Assembly, "k", "v", "l")));
+            var session = new SessionContextProvider();
+            var factory = new VaultDataServiceFactory(session, settings);
+            Assert.Null(factory.GetVaultDataService());
+
+            session.AuthContext.Overlay(AuthContext.Create("https://vault.test/api", "t", "u", "id", "https://vault.test", null, null, null, "v"), deepOverlay: true);
+            Assert.IsType<VaultDataService>(factory.GetVaultDataService());
+            Assert.NotSame(factory.GetVaultMetadataService(), factory.GetVaultMetadataService());
+        }
+
+        [Fact]
         public void MeetingContextTellsTheOperationFromItsIds()
         {
             using var container = Locator.Use();

@@ -2,7 +2,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
+using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Interfaces.Models.Auth;
+using Tortenex.CrmDesktop.Common.Models.Services;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Parameters;
 using MelneDor.Common.Wrappers;
@@ -71,6 +73,21 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
         {
             using var server = new LocalHttpServer(r => (200, answer));
             Assert.Null(await Service(server).QueryAsync("SELECT id FROM account__v"));
+        }
+
+        [Fact]
+        public void AttachmentsMustBeSmallTextAndLocalQueriesTakeInForContains()
+        {
+            AttachmentFieldValidationResult Check(string obj, string field, string mime, long size) =>
+                ClmApiDataServiceShared.ValidateAttachmentFieldMeta(obj, new AttachmentFieldMetadata { FieldName = field, MimeType = mime, FileSize = size });
+            Assert.Equal(AttachmentFieldValidationResult.NoErrors, Check("call2__v", "notes__v", "TEXT/PLAIN", ClmApiDataServiceShared.MAX_FILE_SIZE));
+            Assert.Equal(AttachmentFieldValidationResult.OverMaxSize, Check("call2__v", "notes__v", "image/png", ClmApiDataServiceShared.MAX_FILE_SIZE + 1));
+            Assert.Equal(AttachmentFieldValidationResult.WrongFileType, Check("call2__v", "notes__v", null, 1));
+            Assert.Equal(AttachmentFieldValidationResult.NoErrors, Check("approved_document__v", "email_html_file__v", "text/html", 1));
+            Assert.Equal(AttachmentFieldValidationResult.WrongFileType, Check("approved_document__v", "email_html_file__v", "text/plain", 1));
+
+            Assert.Equal("SELECT id FROM a WHERE id IN ('1') AND b IN ('2')",
+                ClmApiDataServiceShared.EnsureSQLNotation("SELECT id FROM a WHERE id CONTAINS  ('1') AND b contains('2')"));
         }
 
         [Fact]
