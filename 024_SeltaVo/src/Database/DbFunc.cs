@@ -34,7 +34,7 @@ namespace SeltaVo.Database
 
         public static SQLiteConnection NewDbConn => new(DataPathFileName("VodDB.db3"), storeDateTimeAsTicks: false);
 
-        public static SQLiteConnectionWithLock NewDBConnWithLock => new(new SQLiteConnectionString(DataPathFileName("VodDB.db3"), false, p_LockingMode: true));
+        public static SQLiteConnectionWithLock NewDBConnWithLock => new(new SQLiteConnectionString(DataPathFileName("VodDB.db3"), false));
 
         public static SQLiteConnection NewAnalyticsDbConn => new(DataPathFileName("vInsights.db3"), storeDateTimeAsTicks: false);
 

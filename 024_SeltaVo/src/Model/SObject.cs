@@ -460,7 +460,7 @@ namespace SeltaVo.Model
         {
             var navService = CommonServiceLocator.ServiceLocator.Current.GetInstance<INavigationServiceBase>();
             var vmBuilder = ServiceLocator.Current.GetInstance<IViewModelBuilderBase>();
-            var detailScObject = vmBuilder.CreateInstanceObject(id, SObjName, object_type__v, eObjectState.View, null);
+            var detailScObject = vmBuilder.CreateInstanceObject(id, SObjName, object_type__v, eObjectState.VIEW, null);
             navService.Navigate(SObjName, detailScObject);
         }
 
@@ -1201,14 +1201,14 @@ namespace SeltaVo.Model
                                         log += "'" + item + "' ";
                                     }
                                 }
-                                ActivityLog.updateActionLog("Formula Field Calculation", SObjName, log, ActivityLog.WILD_LOGID);
+                                ActivityLog.updateActionLog("Formula Field Calculation", SObjName, log, ActivityLog.logid.noId);
                                 SetValue(fldName, null);
                             }
                         }
                         catch (Exception ex)
                         {
                             log += "due to: " + ex.GetAllMessages("; ");
-                            ActivityLog.updateActionLog("Formula Field Calculation", SObjName, log, ActivityLog.WILD_LOGID);
+                            ActivityLog.updateActionLog("Formula Field Calculation", SObjName, log, ActivityLog.logid.noId);
                             SetValue(fldName, null);
                         }
                     }
@@ -1261,7 +1261,7 @@ namespace SeltaVo.Model
             }
 
             ActivityLog.updateActionLog(process, model.SObjName, log,
-                ActivityLog.WILD_LOGID);
+                ActivityLog.logid.noId);
             return false;
         }
 

@@ -414,7 +414,7 @@ namespace SeltaVo.Sync
                             if (currentField != null)
                             {
                                 // Multipicklist fields are listed so their old value is left out.
-                                if (currentField.Type == FieldType.multipicklist)
+                                if (currentField.Type == FieldType.Picklist)
                                     update.ExcludeOldValueFields.Add(currentField.Name);
 
                                 if (!update.Data.ContainsKey(reader.VGetString(fieldCol)))

@@ -272,7 +272,7 @@ namespace SeltaVo.Validation
                 case FieldType.Date:
                 case FieldType.DateTime:
                     return new DateTime();
-                case FieldType.Lookup:
+                case FieldType.Object:
                 default:
                     return null;
             }

@@ -116,7 +116,7 @@ namespace SeltaVo.Validation
 								// On a layout record the live reference field can differ from the
 								// cached reference; the record is then reloaded by the live id,
 								// and the cached one is kept if that lookup finds nothing.
-								if (refField.Type == FieldType.reference && refField.ReferenceTo.IsSomething() && current.IsOnLayout)
+								if (refField.Type == FieldType.Object && refField.ReferenceTo.IsSomething() && current.IsOnLayout)
 								{
 									var system_field_value = ServiceLocator.Current.GetInstance<ISearchFilterHelpers>().GetObjectValue(true, current, referenceToSystemName, false, false, true)?.ToString();
 									if (system_field_value.IsSomething() && refId != system_field_value)
@@ -144,7 +144,7 @@ namespace SeltaVo.Validation
 					}
 
 					var refName = referenceField.Name;
-					if (referenceField.Type != FieldType.reference || string.IsNullOrEmpty(referenceField.ReferenceTo))
+					if (referenceField.Type != FieldType.Object || string.IsNullOrEmpty(referenceField.ReferenceTo))
 					{
 						return null;
 					}

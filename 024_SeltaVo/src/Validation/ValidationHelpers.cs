@@ -225,7 +225,7 @@ namespace SeltaVo.Validation
 			{
 				if (retVal == null || string.IsNullOrEmpty(retVal.ToString()))
 				{
-					if ((fieldDescribe.Type == FieldType.DateTime || fieldDescribe.Type == FieldType.Date || fieldDescribe.Type == FieldType.Datetime))
+					if ((fieldDescribe.Type == FieldType.DateTime || fieldDescribe.Type == FieldType.Date || fieldDescribe.Type == FieldType.DateTime))
 					{
 						return null;
 					}
@@ -354,9 +354,9 @@ namespace SeltaVo.Validation
 					if (allowTruncateId &&
 						fieldDefn != null
 						&&
-						(fieldDefn.Type == FieldType.ReferenceType
+						(fieldDefn.Type == FieldType.Object
 						 ||
-						 fieldDefn.Type == FieldType.MasterDetail)
+						 fieldDefn.Type == FieldType.Object)
 						 &&
 						 dbValueStr.Length == 18)
 					{
@@ -397,15 +397,11 @@ namespace SeltaVo.Validation
 				switch (fieldDefn.Type)
 				{
 					case FieldType.String:
-					case FieldType.TextArea:
+					case FieldType.LongText:
 						dbValue = string.Empty;
 						break;
 
-					case FieldType.Double:
-					case FieldType.Decimal:
-					case FieldType.Integer:
-					case FieldType.Percent:
-					case FieldType.Currency:
+					case FieldType.Number:
 						dbValue = null;
 						break;
 
