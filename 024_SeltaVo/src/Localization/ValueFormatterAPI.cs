@@ -37,7 +37,7 @@ namespace SeltaVo.Localization
                     return null;
                 }
 
-                if (field.Type == FieldType.BOOLEAN)
+                if (field.Type == FieldType.Boolean)
                 {
                     return null;
                 }
@@ -57,7 +57,7 @@ namespace SeltaVo.Localization
             {
                 switch (field.Type)
                 {
-                    case FieldType.DATE:
+                    case FieldType.Date:
                         {
                             if (value is DateTime)
                             {
@@ -66,7 +66,7 @@ namespace SeltaVo.Localization
 
                             return string.Empty;
                         }
-                    case FieldType.DATETIME:
+                    case FieldType.DateTime:
                         {
                             if (value is DateTime)
                             {
@@ -75,7 +75,7 @@ namespace SeltaVo.Localization
 
                             return string.Empty;
                         }
-                    case FieldType.NUMBER:
+                    case FieldType.Number:
                         {
                             if (value is int)
                             {
@@ -126,7 +126,7 @@ namespace SeltaVo.Localization
 
                             return value.ToString();
                         }
-                    case FieldType.BOOLEAN:
+                    case FieldType.Boolean:
                         {
                             // Non-bool values such as the string "true" give null rather than
                             // being converted.
@@ -144,7 +144,7 @@ namespace SeltaVo.Localization
 
                             return "false";
                         }
-                    case FieldType.TEXT:
+                    case FieldType.String:
                         {
                             if (field.IsTimeOnly && value is DateTime)
                             {
@@ -202,15 +202,15 @@ namespace SeltaVo.Localization
             {
                 switch (field.Type)
                 {
-                    case FieldType.REFERENCE:
+                    case FieldType.Object:
                         // If this is an object_type__v reference, then look up the object type label from the metadata view.
                         if (!string.IsNullOrEmpty(field.ReferenceTo) && string.Equals(field.ReferenceTo, "object_type__v"))
                         {
                             var metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
                             // The inbound name is tried with the standard suffix first, then the
                             // custom one.
-                            value = metadataProvider.GetObjectTypeLabelById(value as string, ApiNameSuffixHelper.ConvertToStandardVaultSuffix(field.RelationshipInboundName), ObjectTypeFilter.View)
-                                ?? metadataProvider.GetObjectTypeLabelById(value as string, ApiNameSuffixHelper.ConvertToCustomVaultSuffix(field.RelationshipInboundName), ObjectTypeFilter.View);
+                            value = metadataProvider.GetObjectTypeLabelById(value as string, ApiNameSuffixHelper.ConvertToStandardVaultSuffix(field.RelationshipInboundName), ObjectTypeFilter.All)
+                                ?? metadataProvider.GetObjectTypeLabelById(value as string, ApiNameSuffixHelper.ConvertToCustomVaultSuffix(field.RelationshipInboundName), ObjectTypeFilter.All);
                         }
                         else
                         {
@@ -220,7 +220,7 @@ namespace SeltaVo.Localization
                         // The resolved label is formatted as text, and a failed lookup yields
                         // null, shown as an empty string.
                         return ValueToString(value, field, culture, false);
-                    case FieldType.PICKLIST:
+                    case FieldType.Picklist:
                         // Multi-select values arrive as one string and are turned into their
                         // labels together.
                         if(field.Multivalue)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using MimeTypes = Tortenex.CRMDesktop.MimeTypes;
 
 namespace SeltaVo.Service
 {

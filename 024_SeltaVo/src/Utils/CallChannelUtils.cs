@@ -136,37 +136,37 @@ namespace SeltaVo.Utils
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_In_Person", "CALL_PRIVATE", "In-person"),
                     Value = "face_to_face__v",
-                    DSIconType = DSIconType.find_in_page
+                    DSIconType = DSIconType.CallChannelInPerson
                 },
                 new CallChannelOption
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_Video", "CALL_PRIVATE", "Video"),
                     Value = "video__v",
-                    DSIconType = DSIconType.videocam
+                    DSIconType = DSIconType.CallChannelVideo
                 },
                 new CallChannelOption
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_Phone", "CALL_PRIVATE", "Phone"),
                     Value = "phone__v",
-                    DSIconType = DSIconType.call
+                    DSIconType = DSIconType.CellPhone
                 },
                 new CallChannelOption
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_Chat", "CALL_PRIVATE", "Chat or Text"),
                     Value = "message__v",
-                    DSIconType = DSIconType.chat
+                    DSIconType = DSIconType.CallChannelChatOrText
                 },
                 new CallChannelOption
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_Email", "CALL_PRIVATE", "Email"),
                     Value = "email__v",
-                    DSIconType = DSIconType.mail
+                    DSIconType = DSIconType.Email
                 },
                 new CallChannelOption
                 {
                     Label = MessageManager.getMessageCatalogWithDefault("Call_Channel_Other", "CALL_PRIVATE", "Other"),
                     Value = "other__v",
-                    DSIconType = DSIconType.forum
+                    DSIconType = DSIconType.CallChannelOther
                 }
             };
                         
