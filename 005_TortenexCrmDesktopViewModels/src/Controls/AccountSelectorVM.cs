@@ -3,7 +3,6 @@ using MelneDor.Common.Applications.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using Tortenex.CrmDesktop.ViewModels.Models;
-using Tortenex.CrmDesktop.Common.Commands;
 using MelneDor.Common.Wrappers;
 using Tortenex.CrmDesktop.Common.Models;
 using System.Collections.ObjectModel;

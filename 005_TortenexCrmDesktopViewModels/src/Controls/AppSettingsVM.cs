@@ -7,7 +7,6 @@ using ReactiveUI;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using MelneDor.Common.Applications.Services;
 using Tortenex.CrmDesktop.Common.Localization;
-using Tortenex.CrmDesktop.ViewModels.Commands;
 using Tortenex.CrmDesktop.ViewModels.Core;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ReactiveUI;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Universal;
-using Tortenex.CrmDesktop.ValroNor.Services;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Models;

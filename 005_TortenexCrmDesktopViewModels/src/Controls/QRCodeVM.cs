@@ -7,7 +7,6 @@ using MelneDor.Common.Wrappers;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Settings;
 using MelneDor.Common.Applications.Services;
-using MelneDor.Common.Utilities;
 
 namespace Tortenex.CrmDesktop.ViewModels.Controls
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
-using Tortenex.CrmDesktop.Common.Message;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using MelneDor.Common.Applications.Infrastructure;
 using MelneDor.Common.Applications.Interfaces;

@@ -10,7 +10,6 @@ using Microsoft.UI.Dispatching;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Common.Features.UI;
 using Tortenex.CrmDesktop.Common.Features.Universal;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

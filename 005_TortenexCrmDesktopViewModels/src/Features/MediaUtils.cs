@@ -3,7 +3,6 @@ using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
-using Tortenex.CrmDesktop.Common.Interfaces.Settings;
 using MelneDor.Common.Applications.Metadata;
 
 namespace Tortenex.CrmDesktop.ViewModels.Features;

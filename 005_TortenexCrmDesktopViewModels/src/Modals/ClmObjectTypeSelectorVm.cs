@@ -1,12 +1,12 @@
 using System.Collections.ObjectModel;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Messaging;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.ViewModels.Core;
 using Tortenex.CrmDesktop.Common.Features;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using MelneDor.Common.Applications.Interfaces;
