@@ -1,15 +1,10 @@
 using System.Collections.Generic;
-using Tortenex.CrmDesktop.Common.Collections;
-using Tortenex.CrmDesktop.Common.Exceptions;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
-using SeltaVo.Repository.Local;
 using SeltaVo.Settings;
-using Tortenex.CrmDesktop.SynoTor.Common.MvvmLight;
-using CommonServiceLocator = Tortenex.CrmDesktop.SynoTor.Common.MvvmLight.CommonServiceLocator;
 
 namespace SeltaVo
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using SeltaVo.Model;
-using SeltaVo.Service.Software.Localization;
 using SeltaVo.Validation;
 using SeltaVo.View;
 using SeltaVo.ViewModel;

@@ -5,13 +5,10 @@ using SeltaVo.ViewModel;
 using System.Collections.ObjectModel;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Model;
-using SeltaVo.Controller.EntryFlow;
 using SeltaVo.Service;
 using SeltaVo.Metadata;
-using SeltaVo.Controller.PageCoordinator;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.View;
-using CommonServiceLocator = Tortenex.CrmDesktop.SynoTor.Common.MvvmLight.CommonServiceLocator;
 
 namespace SeltaVo
 {

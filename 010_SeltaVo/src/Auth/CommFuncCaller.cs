@@ -176,7 +176,7 @@ namespace SeltaVo.Auth
                 // Auto send is disabled by storing the string "true". This happens before the
                 // session status changes to ThirdPartyAuthError.
                 TortenexOptions.updateVodOption(TortenexOptions.DISABLEAUTOSEND, "true");
-                AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.ThirdPartyAuthError);
+                AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.LoginFailed);
             }
         }
 
@@ -446,7 +446,7 @@ namespace SeltaVo.Auth
         /// </summary>
         public string Version => CommFunc.Version;
 
-        public async Task<(string crmVersion, string userVersion)> GetUserMetricsValuesAsync()
+        public async Task<(string UserType, string CountryCode)> GetUserMetricsValuesAsync()
         {
             return await CommFunc.GetUserMetricsValuesAsync();
         }

@@ -103,6 +103,6 @@ namespace SeltaVo.Auth
         string OrgId { get; }
         string UserId { get; }
         string Version { get; }
-        Task<(string apiName, string value)> GetUserMetricsValuesAsync();
+        Task<(string UserType, string CountryCode)> GetUserMetricsValuesAsync();
     }
 }

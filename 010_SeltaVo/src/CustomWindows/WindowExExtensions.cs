@@ -8,7 +8,6 @@ using Windows.Storage.Pickers;
 using SeltaVo.Utils;
 using WinUIEx;
 using Windows.Storage;
-using SeltaVo.ViewModel.Sidebar;
 using Microsoft.UI.Windowing;
 
 namespace SeltaVo.CustomWindows;

@@ -1,41 +1,22 @@
 using System;
 using SeltaVo;
 using SeltaVo.Model;
-using SeltaVo.Storage;
 using SeltaVo.Sync;
 using System.Threading.Tasks;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Align;
-using static SeltaVo.View.DocViewers.ViewerConstants;
 using Windows.ApplicationModel;
-using SeltaVo.View.Pages;
-using SeltaVo.Storage.View;
-using SeltaVo.View.Controls.DragDrop;
 using Microsoft.UI.Xaml;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.Storage.Models;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Services.Core.Settings;
-using Tortenex.CrmDesktop.Services.Core.Utility;
-using Tortenex.CrmDesktop.Services.Interfaces.Database;
-using Tortenex.CrmDesktop.Services.Core.SQLHelper;
-using Tortenex.CrmDesktop.Services.Core.Services;
-using Tortenex.CrmDesktop.Services.Interfaces.DbService;
-using Tortenex.CrmDesktop.Services.Core.Database;
-using Tortenex.CrmDesktop.Services.Core.DbCrud;
-using Tortenex.CrmDesktop.Services.Core.User;
-using Tortenex.CrmDesktop.Views.Core;
-using SeltaVo.Security;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.MainPage;
 using SeltaVo.ViewModel.SettingsPane;
-using SeltaVo.Data;
 using Windows.Web.Http;
 using System.Net.Sockets;
-using SeltaVo.ViewModel.SyncPane;
 
 namespace DralaTro
 {

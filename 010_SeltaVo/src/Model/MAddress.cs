@@ -4,10 +4,6 @@ namespace SeltaVo.Model
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using Tortenex.TortenexCLM.Appcelerator;
-    using SeltaVo.Model.Interface;
-    using SeltaVo.Resources;
-    using SeltaVo.SampleManagement;
     using CommunityToolkit.WinUI.Collections;
 
     public partial class MAddress : SObject, IPicklistItem

@@ -10,7 +10,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
-using SeltaVo.Database.DBUtils;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Repository;

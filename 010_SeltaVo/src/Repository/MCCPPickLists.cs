@@ -3,7 +3,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
-using MethodExpression = SeltaVo.Repository.EX.MethodExpression;
 
 namespace SeltaVo.Repository;
 

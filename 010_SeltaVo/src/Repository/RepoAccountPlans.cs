@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommonServiceLocator;
-using Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -5,7 +5,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using ReactiveUI.Fody.Helpers;
 using MelneDor.Common.Applications.Models;

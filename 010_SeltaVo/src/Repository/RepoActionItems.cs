@@ -1,11 +1,8 @@
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Common.Features.DataServices;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
-using Tortenex.CrmDesktop.SynoTor.Data;
-using Tortenex.CrmDesktop.SynoTor.Storage;
 using SeltaVo.Model;
 using SeltaVo.ViewModel.Call;
 

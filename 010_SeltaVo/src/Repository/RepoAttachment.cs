@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Common.Features.DataServices;
-using Tortenex.CrmDesktop.SynoTor.Data;
-using Tortenex.CrmDesktop.SynoTor.Storage;
 using SeltaVo.Model;
 
 namespace SeltaVo.Repository

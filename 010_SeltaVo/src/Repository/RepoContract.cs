@@ -9,8 +9,6 @@ using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.InventoryMonitor;
 using SeltaVo.Model;
 using SeltaVo.Model.OrderManagement;
-using SeltaVo.Model.OrderManagement.OrderEntry;
-using SeltaVo.Global;
 using SeltaVo.Localization;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Universal;

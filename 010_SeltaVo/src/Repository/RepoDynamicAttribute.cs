@@ -5,8 +5,6 @@ using SeltaVo.Repository;
 using System.Text;
 
 using SeltaVo.Model;
-using Tortenex.CrmDesktop.VelreVo;
-using SeltaVo.Unsupported;
 using SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

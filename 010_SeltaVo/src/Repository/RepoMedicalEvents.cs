@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Models;
 using Tortenex.CrmDesktop.Common.Utilities;
-using Tortenex.CrmDesktop.DataServices.DataUtils;
 using SeltaVo.Database;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
@@ -20,7 +19,6 @@ using SeltaVo.View;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.EM.Event;
-using SynoTor.Providers;
 
 namespace SeltaVo.Repository;
 

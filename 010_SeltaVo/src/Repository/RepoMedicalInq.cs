@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
-using Tortenex.CrmDesktop.DataServices.DataUtils;
 using SeltaVo.Database;
 using SeltaVo.Metadata;
 using SeltaVo.Model;

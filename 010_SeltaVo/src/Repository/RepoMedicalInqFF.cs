@@ -4,8 +4,6 @@ namespace SeltaVo.Repository
     using System.Collections.Generic;
     using System.Reflection;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
-    using Tortenex.CrmDesktop.Common.Interfaces.SeltaVo.Data;
-    using Tortenex.CrmDesktop.SynoTor.Repositorys;
     using SeltaVo.Model;
 
     internal class RepoMedicalInqFF

@@ -5,7 +5,6 @@ namespace SeltaVo.Repository
     using System.IO;
     using System.Threading.Tasks;
     using Tortenex.CrmDesktop.Common.Features;
-    using Tortenex.CrmDesktop.ValroNor.Models.Overview;
     using MelneDor.Common.Applications.Models;
     using Windows.Storage;
     using Microsoft.UI.Xaml.Media.Imaging;

@@ -6,8 +6,6 @@ using System.Linq;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.SeltaVo.Data;
-using Tortenex.CrmDesktop.SynoTor.Repositorys;
 using SeltaVo.Model;
 
 internal static class RepoProductMaps

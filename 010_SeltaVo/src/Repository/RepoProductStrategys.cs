@@ -6,7 +6,6 @@ namespace SeltaVo.Repository
     using System.Linq;
     using Tortenex.CrmDesktop.Common.Extensions;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
-    using Tortenex.CrmDesktop.SynoTor.Repositorys;
     using SeltaVo.Metadata;
     using SeltaVo.Model;
 

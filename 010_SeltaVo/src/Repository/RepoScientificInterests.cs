@@ -1,8 +1,6 @@
 using Prism.Events;
-using Prism.Ioc;
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.Events;
 using SeltaVo.Model;
 
 namespace SeltaVo.Repository

@@ -6,7 +6,6 @@ using AutoMapper;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using System.Linq;
-using SeltaVo.Constants;
 using System.Text;
 using SeltaVo.Database;
 using CommonServiceLocator;

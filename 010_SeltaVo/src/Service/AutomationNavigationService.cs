@@ -2,18 +2,14 @@ using System;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Extensions;
-using SeltaVo.Logic;
 using SeltaVo.Metadata;
 using SeltaVo.Service.InitializationHelpers;
 using SeltaVo.View;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Controls.Scheduler.Mobile;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
-using SeltaVo.ViewModel.Reporting.Call;
 
 using CommonServiceLocator;
-using Tortenex.CrmDesktop.Services.Logging;
 
 namespace SeltaVo.Service
 {

@@ -11,6 +11,6 @@ namespace SeltaVo.Service
     public interface IObjectSyncListener
     {
         Task<ObjectSyncListenerResult> StartListening(CancellationToken cancellationToken);
-        (bool, string)  HasRelevantSyncErrors(SObject currentObject, ChildRelationship[] childRelationships);
+        (bool hasErrors, string expectedId)  HasRelevantSyncErrors(SObject currentObject, ChildRelationship[] childRelationships);
     }
 }

@@ -1,6 +1,5 @@
 using Metadata;
 using Metadata.SeltaVo.Metadata;
-using Metadata.SeltaVo.Metadata.Enums;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json;

@@ -4,10 +4,7 @@ using System.Reactive;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using Tortenex.CrmDesktop.ViewModels.Pages.Home;
-using Tortenex.CrmDesktop.SynoTor.Sync;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
-using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -16,7 +13,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
-using Tortenex.CrmDesktop.ValroNor.Services;
 using SeltaVo.Settings;
 using SeltaVo.Repository.OrderManagement;
 using SeltaVo.Repository;
@@ -24,7 +20,7 @@ using SeltaVo.Utils;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.View.Metadata;
 using SeltaVo.Sync.Align;
-using SeltaVo.ViewModel.LookupDataFetcher;
+using PicklistEntry = Metadata.SeltaVo.Metadata.VaultObject.PicklistEntry;
 using SeltaVo.ViewModel.MyInsights;
 using SeltaVo.Cache;
 using SeltaVo.Model.OrderManagement;
@@ -39,7 +35,6 @@ using SeltaVo.ViewModel.MySchedule;
 using SeltaVo.ViewModel.Suggestions;
 using SeltaVo.Sync;
 using SeltaVo.FeatureFlags;
-using Tortenex.CrmDesktop.Common.Models.Results;
 using SeltaVo.Model;
 using Metadata;
 using Metadata.SeltaVo.Metadata.VaultObject;
@@ -1499,7 +1494,7 @@ namespace SeltaVo.Service
         /// <returns>The object type</returns>
         public ObjectType GetObjectTypeByApiWithFallback(string apiName,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default,
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All,
                                                                            ObjectType? fallbackValue = null,
                                                                            bool checkObjectDefaultFirst = false)
         {
@@ -1517,7 +1512,7 @@ namespace SeltaVo.Service
         /// <returns>The object type, or null.</returns>
         public ObjectType? GetObjectTypeById(string objectTypeId,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypes(objectName, objectTypeFilter)
                 .FirstOrDefault(objectType => objectType.Id == objectTypeId);
@@ -1533,7 +1528,7 @@ namespace SeltaVo.Service
         /// <returns>The object type, or null.</returns>
         public ObjectType? GetObjectTypeByApiName(string apiName,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypes(objectName, objectTypeFilter)
                 .FirstOrDefault(objectType => objectType.ApiName == apiName);
@@ -1548,7 +1543,7 @@ namespace SeltaVo.Service
         /// <returns></returns>
         public ObjectType? GetObjectTypeByApiName(VObjectName vObjectName,
                                                                            VObjectTypeName vObjectTypeName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypeByApiName(
                 vObjectTypeName.ToVaultObjectTypeString(vObjectName),
@@ -1565,7 +1560,7 @@ namespace SeltaVo.Service
         /// <returns></returns>
         public ObjectType? GetObjectTypeByUntranslatedLabel(string objectTypeName,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypes(objectName, objectTypeFilter)
                 .FirstOrDefault(objectType => objectType.Name == objectTypeName);
@@ -1580,7 +1575,7 @@ namespace SeltaVo.Service
         /// <returns>The identifier of the object type</returns>
         public string? GetObjectTypeIdByApi(string apiName,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypeByApiName(apiName, objectName, objectTypeFilter)?.Id;
         }
@@ -1594,7 +1589,7 @@ namespace SeltaVo.Service
         /// <returns>The label of the object type</returns>
         public string? GetObjectTypeLabelById(string objectTypeId,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypeById(objectTypeId, objectName, objectTypeFilter)?.Label;
         }
@@ -1608,13 +1603,13 @@ namespace SeltaVo.Service
         /// <returns>The api name of the object type</returns>
         public string? GetObjectTypeApiNameById(string objectTypeId,
                                                                            string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypeById(objectTypeId, objectName, objectTypeFilter)?.ApiName;
         }
 
         public IEnumerable<ObjectType> GetObjectTypes(string objectName,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             if (objectName.IsNothing())
             {
@@ -1644,7 +1639,7 @@ namespace SeltaVo.Service
 
         public IEnumerable<ObjectType> GetObjectTypesByProfile(string objectName,
                                                                            bool isPerson = false,
-                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.Default)
+                                                                           ObjectTypeFilter objectTypeFilter = ObjectTypeFilter.All)
         {
             return GetObjectTypes(objectName, objectTypeFilter)
                 .Where(objectType => objectType.PersonType == isPerson);

@@ -3,7 +3,6 @@ using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using SeltaVo.Sync;
-using SeltaVo.View.Outlook;
 using SeltaVo.ViewModel;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using CommonServiceLocator;

@@ -1,10 +1,6 @@
-using SeltaVo.Surveys.Interfaces;
 using SeltaVo.View.MedicalInquiry;
 using SeltaVo.View.OrderManagement;
-using SeltaVo.View.Survey;
 using SeltaVo.View.Surveys;
-using SeltaVo.View.User_Survey;
-using SeltaVo.View.UI.Presenter;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Service

@@ -1,15 +1,10 @@
 using CommonServiceLocator;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.MedicalInquiry;
 using SeltaVo.Metadata;
 using SeltaVo.View.MedicalInquiry;
 using SeltaVo.View.OrderManagement;
 using SeltaVo.View.Surveys;
-using SeltaVo.View.UI.AccountList;
-using SeltaVo.View.UI.AccountList.Controls;
-using SeltaVo.View.UI.Presenter;
-using SeltaVo.View.User_Survey;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;

@@ -1,4 +1,3 @@
-using log4net;
 using Microsoft.Windows.ApplicationModel.Resources;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using CommonServiceLocator;
 using DataModelsShared.RemoteMeeting;
 using Newtonsoft.Json;
 using Tortenex.CrmDesktop.Common;
-using SeltaVo.Base;
-using SeltaVo.Shared.RemoteMeeting;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Services.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;

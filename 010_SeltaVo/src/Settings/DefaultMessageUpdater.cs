@@ -1,20 +1,15 @@
 namespace SeltaVo.Settings
 {
     using Tortenex.CrmDesktop.Common;
-    using SeltaVo.CatalogUtilities;
     using SeltaVo.Model;
     using SeltaVo.Model.OrderManagement;
-    using SeltaVo.Model.SAP;
     using SeltaVo.ViewModel;
     using SeltaVo.Database;
     using SeltaVo.ViewModel.OrderManagement.OrderLine;
-    using SeltaVo.Infra;
     using SQLite;
-    using SeltaVo.Model.MarketingCloudActivity;
     using SeltaVo.Sync;
     using SeltaVo.Common;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
-    using Tortenex.CrmDesktop.VelreVo.DataModel;
 
     /// <summary>
     /// Overwrites the display names of shared placeholder records with localized text. It has to

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using SeltaVo.Common;
 using SeltaVo.Database;
-using SeltaVo.Logging;
 
 namespace SeltaVo.Settings
 {

@@ -1,8 +1,6 @@
 using System.Reactive.Linq;
 using ReactiveUI;
 using SeltaVo.Common;
-using SeltaVo.Common.Wrappers;
-using SeltaVo.Profiler;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Settings

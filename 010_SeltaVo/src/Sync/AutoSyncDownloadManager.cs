@@ -4,7 +4,6 @@ namespace SeltaVo.Sync
     using SeltaVo.Utils;
     using SeltaVo.Service;
     using SeltaVo.Database;
-    using SeltaVo.Service.ActivityLog;
     using SeltaVo.Settings;
     using SeltaVo.Sync.AutoSyncMerge;
     using SeltaVo.ViewModel;
@@ -126,7 +125,7 @@ namespace SeltaVo.Sync
                     if (!isNetworkAvailable)
                     {
                         // App is offline. Show this state to the user.
-                        AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.NetworkUnavailable);
+                        AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.NoNetwork);
                     }
 
                     // Check if Auth needs to be checked (caused by an Auth Error)

@@ -16,7 +16,7 @@ namespace SeltaVo.Sync
         /// </summary>
         public bool IsConnectionFailed
         {
-            get { return SessionStatusType != AuthStatusType.Authenticated; }
+            get { return SessionStatusType != AuthStatusType.Connected; }
         }
 
         public AuthStatusType SessionStatusType { get; set; }

@@ -1,8 +1,5 @@
 using System;
-using Tortenex.CrmDesktop.Services.PlatformService;
 using MelneDor.Common.Applications.Utils;
-using MelneDor.Common.Applications.Utils.Sync;
-using MelneDor.Common.Core.General.Logging.Debug;
 
 namespace SeltaVo.Sync
 {
@@ -37,7 +34,7 @@ namespace SeltaVo.Sync
         /// <summary>
         /// Defaults to Valid, so a call with no argument reports a healthy session.
         /// </summary>
-        void UpdateSessionStatus(MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType sessionStatusType = MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType.Valid);    
+        void UpdateSessionStatus(MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType sessionStatusType = MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType.Connected);    
         void Clear();
     }
 	

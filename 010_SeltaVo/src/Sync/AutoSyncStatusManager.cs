@@ -121,7 +121,7 @@ public class AutoSyncStatusManager : IAutoSyncStatusManager
         });
     }
 
-    public void UpdateSessionStatus(AuthStatusType sessionStatusType = AuthStatusType.Authenticated)
+    public void UpdateSessionStatus(AuthStatusType sessionStatusType = AuthStatusType.Connected)
     {
         OnSyncStatusChanged(new AutoSyncStatusChangedEventArgs(sessionStatusType));
     }

@@ -7,7 +7,6 @@ using SeltaVo.Model;
 using SeltaVo.Service;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Models;
-using Extensions;
 using CommonServiceLocator;
 using MelneDor.Common.Wrappers;
 

@@ -15,33 +15,17 @@ using SQLite;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.ViewModels.Model;
 using Tortenex.CrmDesktop.ValroNor;
-using Tortenex.MobileContent.Sync.ObjectSync;
-using Tortenex.MobileSync.Common;
-using Tortenex.Sync.Client.RealTimeClient.Strategies.BackwardCompatible;
-using MelneDor.Common.DTOs;
 using MelneDor.Common.Wrappers;
-using SeltaVo.Contracts;
 using SeltaVo.Database;
-using SeltaVo.Database.Migration;
-using SeltaVo.Events;
-using SeltaVo.Interactions;
 using SeltaVo.Navigation;
-using SeltaVo.Notifications;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Sync.Nitro;
 using SeltaVo.Sync.Vault;
-using SeltaVo.ThreadLogic;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
-using SynoTor.Interactions.AliasVO;
-using SeltaVoData;
 using WinUIEx;
-using APIGenericResponse = SeltaVo.Interactions.APIGenericResponse;
-using Depot = SeltaVo.Interactions.Depot;
-using SecurityUtil = SeltaVo.Interactions.SecurityUtil;
 
 namespace SeltaVo.Sync
 {

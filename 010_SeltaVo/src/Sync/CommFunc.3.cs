@@ -12,8 +12,6 @@ using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Database;
-using SeltaVo.Helpers;
-using SeltaVo.Helpers.MetadataEnums;
 using SeltaVo.Navigation;
 using SeltaVo.Service;
 using SeltaVo.Settings;
@@ -23,9 +21,7 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MedicalInquiry;
 using SQLite;
 using Microsoft.UI.Xaml;
-using SeltaVo.Common.Constants;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
-using MelneDor.Common.Applications.Interfaces.Core.Context;
 
 namespace SeltaVo.Sync
 {
@@ -384,7 +380,7 @@ namespace SeltaVo.Sync
                     {
                         string status = "";
                         status = MessageManager.getMessageCatalogWithDefault("AUTH_FAILED", MessageCatalogConstants.MSG_CAT_COMMON, "Authentication failed. Please log out and log back in.");
-                        AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.SessionInvalid);
+                        AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.LoginFailed);
                         // Only the DELAYERROR code starts the backoff.
                         if (errorCount == DELAYERROR)
                         {

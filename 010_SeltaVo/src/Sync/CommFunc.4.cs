@@ -14,9 +14,7 @@ using SeltaVo.Repository;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Models;
-using Tortenex.CrmDesktop.SynoTor.Models;
 using SeltaVo.ConnectedMode;
-using Tortenex.CrmDesktop.Services.Models;
 using SeltaVo.Service;
 using SeltaVo.Utils;
 

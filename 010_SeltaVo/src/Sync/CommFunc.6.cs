@@ -18,8 +18,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using SeltaVo.Account;
-using SeltaVo.App;
 using SeltaVo.Database;
 using SeltaVo.Localization;
 using SeltaVo.Model;
@@ -30,10 +28,7 @@ using SeltaVo.Sync.Nitro;
 using SeltaVo.Sync.Vault;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
-using SeltaVo.VQL;
-using Tortenex.CrmDesktop.Common.Attachments;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Framework;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Localization;
@@ -42,10 +37,8 @@ using Tortenex.CrmDesktop.Services.Interfaces;
 using CommonServiceLocator;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
 using MelneDor.Common.Applications.Interfaces.Core;
-using MelneDor.Common.Applications.Interfaces.Mobile;
 using MelneDor.Common.Applications.Models.Settings;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.Service.Deeplink;
 
 namespace SeltaVo.Sync
 {

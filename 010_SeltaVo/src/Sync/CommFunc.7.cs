@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SQLite;
 using MelneDor.Common.Applications.Interfaces.Core;
-using MelneDor.Common.Applications.Interfaces.Utils;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using SeltaVo.Settings;
@@ -544,6 +543,7 @@ namespace SeltaVo.Sync
                         // Save updated values as the Vault may have made changes
                         // to the transaction such as a new callreport id.
                         updateTransactions.RunUpdate();
+                        await moveVTransFilesToProcessed(reports, otherObjects, updateTransactions, deleteTransactions);
                     
                         // The image call is started without being awaited.
                         _ = ImageFile._syncImageCallResult_ReadyForDownload(false);

@@ -15,18 +15,14 @@ using System.Net.Security;
 using System.IO.Compression;
 using System.Net.Http;
 using System.Reactive.Linq;
-using VataCORE;
 using SQLite;
 using CommonServiceLocator;
 using SeltaVo;
-using SeltaVo.SyncEngine;
 using SeltaVo.Database;
 using SeltaVo.ViewModel;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using SeltaVo.Email;
-using ValroNor;
 using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Models.Events;
 using Microsoft.UI.Xaml;
@@ -35,8 +31,6 @@ using Tortenex.CrmDesktop.Common.Localization;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Core.Settings;
-using Tortenex.CrmDesktop.Common.Utils;
-using Tortenex.CrmDesktop.Services.Core.Upload;
 using Prism.Events;
 
 namespace SeltaVo.Sync

@@ -10,7 +10,6 @@ using Tortenex.CrmDesktop.Common.Models;
 using SeltaVo.Metadata.Utilities;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.Service.Factories;
 
 namespace SeltaVo.Sync
 {

@@ -1,4 +1,3 @@
-using MelneDor.Common.Core.General.Logging.Debug;
 
 namespace SeltaVo.Sync
 {

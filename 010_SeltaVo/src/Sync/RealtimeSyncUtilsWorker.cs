@@ -11,17 +11,11 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Auth;
 using SeltaVo.Database;
 using SeltaVo.Localization;
-using SeltaVo.Metadata.Sharing.Diff.TableChangeTracker;
 using SeltaVo.Metadata.Utilities;
 using SeltaVo.Navigation;
-using SeltaVo.Navigation.NavigationConstants;
-using SeltaVo.Navigation.NavigationParameters;
-using SeltaVo.Navigation.ScreenNavigation;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using SeltaVo.Views.Core;
-using static SeltaVo.Navigation.ScreenNavigation.FlyoutNavigationService;
 
 namespace SeltaVo.Sync {
     public class RealTimeSyncUtilsWorker {

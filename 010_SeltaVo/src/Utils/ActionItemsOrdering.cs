@@ -5,7 +5,6 @@ using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
 using SeltaVo.Common;
-using SeltaVo.Common.Configuration;
 
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;

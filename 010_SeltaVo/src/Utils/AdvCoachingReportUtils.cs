@@ -3,11 +3,7 @@ using SeltaVo.Repository;
 using System.Collections.Generic;
 using SeltaVo.Model;
 using SeltaVo.Navigation;
-using ViewManagement = SeltaVo.Views.ViewManagement;
 using SeltaVo.Settings;
-using SeltaVo.Utils.ViewDataFilter;
-using SeltaVo.Utils.ViewDataFilter.DataAccess;
-using SeltaVo.Utils.ViewDataFilter.FilterParser;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 

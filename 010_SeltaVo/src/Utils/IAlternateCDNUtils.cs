@@ -1,6 +1,5 @@
 using SeltaVo.View;
 using System.Text;
-using SeltaVo.ViewModel.Document;
 using Windows.Storage;
 using Newtonsoft.Json.Linq;
 

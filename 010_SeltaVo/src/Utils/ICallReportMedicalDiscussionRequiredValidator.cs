@@ -1,10 +1,7 @@
-using DataAccess;
 using SeltaVo.Model;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Call.CallReport;
-using static SeltaVo.Utils.CallUtils;
 
 
 

@@ -1,12 +1,6 @@
-using DataAccess;
-using Tortenex.CrmDesktop.Services.Metadata;
-using Tortenex.CrmDesktop.Services.PlatformController;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Call.CallReport;
-using static SeltaVo.Utils.CallUtils;
-using static SeltaVo.Utils.TortenexPageUtils;
 
 namespace SeltaVo.Utils
 {

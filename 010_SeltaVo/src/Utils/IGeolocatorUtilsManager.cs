@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using SeltaVo.Logger;
-using MelneDor.Common.Core.Utilities.Delegates;
 
 namespace SeltaVo.Utils
 {

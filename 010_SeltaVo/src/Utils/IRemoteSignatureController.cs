@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Services;
-using Tortenex.CrmDesktop.Services.PlatformService.RemoteSignature.Enterprise;
 using SeltaVo.ViewModel.Call;
 using System.Net.Http;
 using DataModelsShared.RemoteSignature;

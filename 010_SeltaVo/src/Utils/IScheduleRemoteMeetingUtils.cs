@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using MelneDor.Common.Core.General;
 using SeltaVo.Model;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Call;

@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using MelneDor.Common.Interfaces.TortenexVqlControls;
-using SeltaVo.View.HTML;
 
 namespace SeltaVo.Utils
 {

@@ -1,4 +1,3 @@
-using SeltaVo.Logger;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.Utils

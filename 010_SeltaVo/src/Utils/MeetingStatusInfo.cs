@@ -1,4 +1,4 @@
-using static DataModelsShared.RemoteMeeting;
+using DataModelsShared.RemoteMeeting;
 
 namespace SeltaVo.Utils
 {

@@ -6,15 +6,11 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using SeltaVo;
-using SeltaVo.DataService;
-using SeltaVo.DataService.DCP;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Repository.Connected;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using CommonServiceLocator = Tortenex.CrmDesktop.SynoTor.Common.MvvmLight.CommonServiceLocator;
 
 namespace SeltaVo.Utils
 {

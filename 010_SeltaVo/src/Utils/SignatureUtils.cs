@@ -5,7 +5,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.ViewModel;
-using static DataModelsShared.RemoteSignature;
+using DataModelsShared.RemoteSignature;
 
 namespace SeltaVo.Utils
 {

@@ -266,7 +266,7 @@ namespace SeltaVo.Auth
         /// <summary>
         /// Returns a success flag paired with a string, for the given record id and object type.
         /// </summary>
-        Task<(bool, string)> UploadObjectTransaction(string id, string objectType);
+        Task<(bool isSuccess, string error)> UploadObjectTransaction(string id, string objectType);
         void ResetSessionId();
         /// <summary>
         /// The optional flag separates third-party authentication errors from the default case.

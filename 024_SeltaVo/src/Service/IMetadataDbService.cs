@@ -57,7 +57,7 @@ namespace SeltaVo.Service
         void ClearTimestampTable(SQLiteConnectionWithLock connection = null);
         void CreateCounterTable(SQLiteConnection conn);
         string DoesObjectExistForError(string objectName, string id, SQLiteConnectionWithLock connection = null);
-        IEnumerable<(string, string, string)> GetLoginHistory();
+        IEnumerable<(string username, string orgType, string hashLoginTime)> GetLoginHistory();
         string GetObjectNameFromId(string objectType, string id);
         void CancelDeleteObject(string id);
         /// <summary>

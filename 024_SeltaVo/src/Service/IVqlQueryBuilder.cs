@@ -14,6 +14,6 @@ namespace SeltaVo.Service
         /// <param name="relatedObjectName">The related object name</param>
         /// <param name="criteriaVql">The Criteria VQL</param>
         /// <returns>Where clause predicate</returns>
-        (string,string) GetRelatedObjectPredicate(SObject parentObject, string relatedObjectName, string criteriaVql);
+        (string predicate, string errorMessage) GetRelatedObjectPredicate(SObject parentObject, string relatedObjectName, string criteriaVql);
     }
 }

@@ -41,7 +41,7 @@ public interface IPreferencesProvider : IProvider
     /// <summary>
     /// Checks the saved last view against the list of views that are currently available.
     /// </summary>
-    void ValidLastViewIfPossible(List<(string ViewId, bool CanCall)> availableViews);
+    void ValidLastViewIfPossible(List<(string viewId, bool isRestricted)> availableViews);
     void Reload();
     /// <summary>
     /// Uploads the preferences only when they have changed.

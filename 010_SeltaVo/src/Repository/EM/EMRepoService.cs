@@ -8,7 +8,6 @@ using SeltaVo.Model;
 using SeltaVo.Utils;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Sync;
-using SeltaVo.ViewModel.EM.Repositories;
 
 namespace SeltaVo.Repository.EM
 {

@@ -4,7 +4,6 @@ namespace SeltaVo.Service.Log
 
     using System;
     using System.Globalization;
-    using Tortenex.CrmDesktop.Wrappers;
     using MelneDor.Common.Wrappers;
     using SeltaVo.Service.Log;
 

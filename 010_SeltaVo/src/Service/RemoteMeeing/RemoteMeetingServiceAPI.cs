@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Core.RemoteMeetingTranslationAPI;
 using SeltaVo.Service;
 using static SeltaVo.Sync.CommFunc;
 

@@ -1,6 +1,5 @@
 using System;
 using CommonServiceLocator;
-using Tortenex.CrmDesktop.Views.Interfaces;
 using SeltaVo.Service;
 using SeltaVo.View;
 using SeltaVo.View.AOC;

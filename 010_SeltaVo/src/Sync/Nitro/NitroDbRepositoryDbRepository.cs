@@ -5,22 +5,17 @@ using System.Text;
 using System.Data;
 
 using SeltaVo.Auth;
-using SeltaVo.Event;
 using SeltaVo.Database;
 using SeltaVo.Service;
 using SeltaVo.Metadata;
 using SeltaVo.Localization;
-using SeltaVo.Core.Context;
-using SeltaVo.Core.SClient;
-using SeltaVo.ApexSClient;
 using SQLite;
 
 using Tortenex.CrmDesktop.Common.Enums;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using ResultInfo = Tortenex.CrmDesktop.Common.Models.Objects.ResultInfo;
-using DescribeNitroObject = SeltaVo.Metadata.DescribeNitroObject;
-using DescribeNitroObjectColumn = SeltaVo.Metadata.DescribeNitroObjectColumn;
+using DescribeNitroObject = SeltaVo.Sync.Nitro.DescribeNitroObject;
+using DescribeNitroObjectColumn = SeltaVo.Sync.Nitro.DescribeNitroObjectColumn;
 
 using ActivityLog = SeltaVo.Service.ActivityLog;
 using CommonServiceLocator;

@@ -9,8 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Services.Interfaces.Core;
-using Tortenex.CrmDesktop.VelreVo.Contracts;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
 using SeltaVo.Auth;
 using SeltaVo.Database;
@@ -19,7 +17,6 @@ using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Sync;
 using SeltaVo.Utils;
-using TortenexPlatformAPI;
 
 namespace SeltaVo.Sync.Vault
 {

@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Services.Interfaces.Core;
-using Tortenex.CrmDesktop.VelreVo.Contracts;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
 using SeltaVo.Auth;
 using SeltaVo.Database;
@@ -16,7 +14,6 @@ using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Sync;
 using SeltaVo.Utils;
-using TortenexPlatformAPI;
 
 namespace SeltaVo.Sync.Vault
 {

@@ -4,18 +4,13 @@ using System.Text;
 using System.Text.Json;
 using MelneDor.Common;
 using MelneDor.Common.Applications.Interfaces.Core;
-using MelneDor.Common.Models;
 using SeltaVo.Database;
 using SeltaVo.Repository;
-using SeltaVo.Sync.Vault.Models;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Universal;
-using Tortenex.CrmDesktop.Services.SyncTools;
-using Tortenex.CrmDesktop.Services.SyncTools.LoggerServices;
 using static SeltaVo.Service.ActivityLog;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using Tortenex.CrmDesktop.Services.SyncTools.SyncCommandParsers;
 using SeltaVo.Service;
 
 namespace SeltaVo.Sync.Vault;

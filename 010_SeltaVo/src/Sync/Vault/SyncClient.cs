@@ -22,13 +22,11 @@ using SeltaVo.Repository;
 using SeltaVo.Model;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Localization;
-using Tortenex.CrmDesktop.Common.Logger;
 using Tortenex.CrmDesktop.Services.Core.Settings;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using MelneDor.Common.Applications.Interfaces.Core.Settings;
-using SeltaVo.Service.ServiceLocator;
 using SeltaVo.Utils;
 
 namespace SeltaVo.Sync.Vault

@@ -12,7 +12,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using VelreVo.Common.Utilities;
 using Tortenex.CrmDesktop.Common.Utilities;
 
 namespace SeltaVo.Utils.JavaScriptHandler

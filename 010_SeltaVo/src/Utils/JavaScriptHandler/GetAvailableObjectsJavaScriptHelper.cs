@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Tortenex.CrmDesktop.Common.Logging;
-using Tortenex.CrmDesktop.Universal.Providers.Desktop;
 using MelneDor.Common.Applications.Interfaces;
 
 namespace SeltaVo.Utils.JavaScriptHandler

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Tortenex.CrmDesktop.Universal.Providers.Desktop;
 using MelneDor.Common.Applications.Interfaces;
 using SeltaVo.Model;
 using SeltaVo.Repository;

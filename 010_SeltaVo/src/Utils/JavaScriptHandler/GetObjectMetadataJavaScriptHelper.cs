@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Tortenex.CrmDesktop.Universal.Providers.Desktop;
 using MelneDor.Common.Applications.Interfaces;
 
 namespace SeltaVo.Utils.JavaScriptHandler

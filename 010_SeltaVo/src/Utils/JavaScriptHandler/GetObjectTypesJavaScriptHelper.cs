@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Universal.Providers.Desktop;
 using MelneDor.Common.Applications.Interfaces;
 using SeltaVo.Model;
 using SeltaVo.Repository;

@@ -21,7 +21,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Validation;
-using Tortenex.CrmDesktop.Common.Services;
 using Microsoft.Web.WebView2.Core;
 using Windows.Globalization;
 using Windows.Data.Json;

@@ -9,8 +9,6 @@ using Tortenex.CrmDesktop.Common.Localization;
 using System.Globalization;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Utilities;
-using Tortenex.CrmDesktop.Views.MyInsights.Mobile.Helper;
-using Tortenex.CrmDesktop.Common.Exceptions;
 using MelneDor.Common.Applications.Interfaces;
 
 namespace SeltaVo.Utils.JavaScriptHandler

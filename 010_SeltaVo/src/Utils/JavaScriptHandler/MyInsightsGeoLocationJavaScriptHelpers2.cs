@@ -1,4 +1,3 @@
-using SeltaVo.Model.Reports;
 using SeltaVo.Repository;
 using SeltaVo.Service;
 

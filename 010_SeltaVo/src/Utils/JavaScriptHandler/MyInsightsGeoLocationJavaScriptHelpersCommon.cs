@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SeltaVo.Model.Reports;
 
 namespace SeltaVo.Utils.JavaScriptHandler;
 

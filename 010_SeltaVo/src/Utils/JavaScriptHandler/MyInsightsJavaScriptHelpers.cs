@@ -7,12 +7,8 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using MelneDor.Common.Applications.Interfaces;
 using SeltaVo.Model;
-using SeltaVo.Model.Reports;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.Utils.CacheManagement;
-using SeltaVoData;
-using SeltaVoData.Model.Database;
 
 namespace SeltaVo.Utils.JavaScriptHandler;
 

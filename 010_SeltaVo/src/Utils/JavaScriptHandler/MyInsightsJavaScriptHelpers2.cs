@@ -2,12 +2,8 @@ using HtmlAgilityPack;
 using Newtonsoft.Json;
 using MelneDor.Common.Applications.Interfaces;
 using SeltaVo.Model;
-using SeltaVo.Model.Reports;
 using SeltaVo.Repository;
-using SeltaVo.Repository.SqlRepositories;
 using SeltaVo.Service;
-using SeltaVo.Utils.CacheManagement;
-using SeltaVoData.Model.Database;
 
 namespace SeltaVo.Utils.JavaScriptHandler;
 

@@ -1,11 +1,9 @@
-using Com.Tortenex.Clm.Presentations;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
-using SeltaVo.Metadata.MediaLaunch;
 using SeltaVo.ViewModel.MyInsights;
 using MelneDor.Common.Applications.Interfaces;
 using Tortenex.CrmDesktop.Common.CustomAppActions;

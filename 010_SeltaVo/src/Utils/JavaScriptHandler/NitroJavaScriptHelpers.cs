@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using CommonServiceLocator;
-using Metadata.SeltaVo.Metadata.Nitro;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Utilities;
 using MelneDor.Common.Applications.Interfaces;

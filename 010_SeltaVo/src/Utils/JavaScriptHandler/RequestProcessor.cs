@@ -11,19 +11,12 @@ using MelneDor.Common.Applications.Interfaces;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using MelneDor.Common.Helpers;
 using MelneDor.Common.Wrappers;
-using SeltaVo.DataServiceImpl.Utils;
 using SeltaVo.Model;
-using SeltaVo.Model.Utils;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.BaseImpl.Utils;
 
-using SeltaVo.Presentation;
-using SeltaVo.Repository.MyInsightsQueryHelpers;
 using SeltaVo.Sync;
-using SeltaVo.ViewModel.MyInsightSupport;
 using SeltaVo.ViewModel.OrderManagement;
 using CommunityToolkit.Mvvm.Input;
 

@@ -1,11 +1,8 @@
-using Metadata.Common.Exception;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
 using MelneDor.Common.Applications.Interfaces;
 using Newtonsoft.Json.Linq;
 using SeltaVo.Sync;
-using SeltaVo.Configuration;
-using SeltaVo.ViewModels;
 using Tortenex.CrmDesktop.SynoTor;
 
 namespace SeltaVo.Utils.JavaScriptHandler

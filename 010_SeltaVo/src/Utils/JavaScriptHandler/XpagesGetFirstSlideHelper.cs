@@ -8,7 +8,6 @@ using SeltaVo.Service;
 using SeltaVo.Repository;
 using SeltaVo.Model;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.Model.Utils;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Models;
 using SeltaVo.Sync;

@@ -1,4 +1,3 @@
-using SeltaVo.ViewModel.Context;
 
 namespace SeltaVo.Validation.SearchFilter
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using SQLite;
-using SeltaVo.Common.Constants;
 using SeltaVo.Service;
 using SeltaVo.Model;
 using SeltaVo.Repository;
@@ -12,7 +11,6 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common;
-using Tortenex.CrmDesktop.Common.Services;
 using CommonServiceLocator;
 
 namespace SeltaVo.Validation.SearchFilter

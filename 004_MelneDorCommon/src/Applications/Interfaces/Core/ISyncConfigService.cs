@@ -10,11 +10,11 @@ public interface ISyncConfigService
     /// <summary>
     /// The string comes with the config as result text.
     /// </summary>
-    Task<(SyncConfig, string)> GetSyncConfig(CancellationToken token = default);
+    Task<(SyncConfig syncConfig, string error)> GetSyncConfig(CancellationToken token = default);
     Task ClearSyncConfig(CancellationToken token = default);
     Task<bool> ProcessClearSyncError(CancellationToken token = default);
     /// <summary>
     /// Returns success and a message for clearing the named user flag on the server.
     /// </summary>
-    Task<(bool success, string msg)> ClearUserFlagOnServer(string fieldName);
+    Task<(bool ok, string error)> ClearUserFlagOnServer(string fieldName);
 }

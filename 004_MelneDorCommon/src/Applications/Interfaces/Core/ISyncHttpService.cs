@@ -11,19 +11,19 @@ namespace MelneDor.Common.Applications.Interfaces.Core;
 public interface ISyncHttpService
 {
     /// <summary>
-    /// Returns both the stream and the content string; callers read whichever they need.
+    /// Returns the response stream, or null with the error text.
     /// </summary>
-    Task<(Stream stream, string content)> Get(
+    Task<(Stream response, string error)> Get(
         string url,
         NameValueCollection queryParameters = null,
         int retryCount = 5,
         HttpClientWithProxyCredentials httpClient = null,
         CancellationToken token = default);
 
-    Task<(Stream stream, string content)> Post(
+    Task<(Stream response, string error)> Post(
         string url,
         NameValueCollection queryParameters = null,
-        HttpContent httpContent = null,
+        HttpContent content = null,
         int retryCount = 5,
         HttpClientWithProxyCredentials httpClient = null,
         CancellationToken token = default);

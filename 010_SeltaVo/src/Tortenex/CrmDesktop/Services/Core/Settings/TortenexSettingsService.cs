@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using Tortenex.CrmDesktop.Services.Interfaces.Database;
 
 namespace Tortenex.CrmDesktop.Services.Core.Settings
 {
