@@ -121,8 +121,8 @@ namespace SeltaVo.Sync.Vault
 
             while (retry < retryCount)
             {
-                // The same HttpRequestMessage is sent again on each retry.
-                var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);
+                // A request message can be sent only once, so each retry sends a copy of it.
+                var response = await httpClient.SendAsync(retry == 0 ? request : CopyRequest(request), HttpCompletionOption.ResponseHeadersRead, token);
                 if (response.IsSuccessStatusCode)
                     return new(response, string.Empty);
 
@@ -161,6 +161,14 @@ namespace SeltaVo.Sync.Vault
             }
 
             return new(null, errorStringBuilder.ToString());
+        }
+
+        private static HttpRequestMessage CopyRequest(HttpRequestMessage request)
+        {
+            var copy = new HttpRequestMessage(request.Method, request.RequestUri) { Content = request.Content };
+            foreach (var header in request.Headers)
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            return copy;
         }
 
         /// <summary>
