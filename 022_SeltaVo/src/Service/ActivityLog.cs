@@ -118,7 +118,7 @@ namespace SeltaVo.Service
         public static AsyncLock ActivityLog_FileLock { get { return toAgent().ActivityLog_FileLock; } }
         public static bool EnableAutoUpload { get { return toAgent().EnableAutoUpload; } set { toAgent().EnableAutoUpload = value; } }
 
-        public static void updateActionLog(string process, string objectId, string message, logid logId)
+        public static void updateActionLog(string process, string objectId, string message, logid logId = logid.noId)
         {
             toAgent().updateActionLog(process, objectId, message, logId);
         }
