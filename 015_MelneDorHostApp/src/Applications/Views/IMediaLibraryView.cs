@@ -1,0 +1,9 @@
+namespace MelneDor.HostApp.Applications.Views
+{
+    /// <summary>
+    /// The media library view (MediaLibraryView), registered as a single instance.
+    /// </summary>
+    public interface IMediaLibraryView
+    {
+    }
+}
