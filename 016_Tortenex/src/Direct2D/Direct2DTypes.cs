@@ -1,6 +1,4 @@
 using System;
-using Windows.Win32.Graphics.Direct2D;
-using Windows.Win32.Graphics.Dxgi.Common;
 
 namespace Direct2D
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using static GlobalStructures;
+using GlobalStructures;
 
 namespace Direct2D;
 

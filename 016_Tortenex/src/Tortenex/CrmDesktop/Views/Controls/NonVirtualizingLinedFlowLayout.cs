@@ -10,7 +10,7 @@ public class NonVirtualizingLinedFlowLayout : LinedFlowLayout
 	private double[] _aspectRatios = [];		// width:Height, Height is activeLineHeight
 	private VirtualizingLayoutContext _context;
 
-	private Windows.Foundation.Size _availableSize;
+	private global::Windows.Foundation.Size _availableSize;
 	protected override void InitializeForContextCore(VirtualizingLayoutContext context)
 	{
 		base.InitializeForContextCore(context);
@@ -56,7 +56,7 @@ public class NonVirtualizingLinedFlowLayout : LinedFlowLayout
 		args.SetDesiredAspectRatios(_aspectRatios);
 	}
 
-	private double MeasureItemWidth(int index, Windows.Foundation.Size availableSize)
+	private double MeasureItemWidth(int index, global::Windows.Foundation.Size availableSize)
 	{
 		var element = _context.GetOrCreateElementAt(index, ElementRealizationOptions.ForceCreate);
 		element.Measure(availableSize);
@@ -66,7 +66,7 @@ public class NonVirtualizingLinedFlowLayout : LinedFlowLayout
 	}
 
 	// For horizontal layout with unknown width, just use available size and adjust onItemsInfoRequested
-	protected override Windows.Foundation.Size MeasureOverride(VirtualizingLayoutContext context, Windows.Foundation.Size availableSize)
+	protected override global::Windows.Foundation.Size MeasureOverride(VirtualizingLayoutContext context, global::Windows.Foundation.Size availableSize)
 	{
 		// Saved for OnItemsInfoRequested, which has no size of its own.
 		_availableSize = availableSize;

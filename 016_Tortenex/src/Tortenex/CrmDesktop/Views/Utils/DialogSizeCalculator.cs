@@ -10,7 +10,7 @@ namespace Tortenex.CrmDesktop.Views.Utils
         private const double DefaultWidth = 400;
         private const double DefaultHeight = 230;
 
-        public Windows.Foundation.Size GetSize(DialogSize dialogSize)
+        public global::Windows.Foundation.Size GetSize(DialogSize dialogSize)
         {
             // Wide and Large presets widen the dialog, Tall and Large presets heighten it. For
             // example, LargeMedium gives 450x260 and WideMedium gives 450x230.
@@ -30,7 +30,7 @@ namespace Tortenex.CrmDesktop.Views.Utils
                 _ => DefaultHeight
             };
 
-            return new Windows.Foundation.Size(width, height);
+            return new global::Windows.Foundation.Size(width, height);
         }
     }
 }

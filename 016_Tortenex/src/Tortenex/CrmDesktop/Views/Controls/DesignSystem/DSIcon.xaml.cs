@@ -191,7 +191,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
             if (pathSegment is PolyBezierSegment polyBezierSegment)
             {
                 PolyBezierSegment clonedSegment = new PolyBezierSegment();
-                foreach (Windows.Foundation.Point point in polyBezierSegment.Points)
+                foreach (global::Windows.Foundation.Point point in polyBezierSegment.Points)
                 {
                     clonedSegment.Points.Add(point);
                 }
@@ -202,7 +202,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
             if (pathSegment is PolyLineSegment polyLineSegment)
             {
                 PolyLineSegment clonedSegment = new PolyLineSegment();
-                foreach (Windows.Foundation.Point point in polyLineSegment.Points)
+                foreach (global::Windows.Foundation.Point point in polyLineSegment.Points)
                 {
                     clonedSegment.Points.Add(point);
                 }
@@ -213,7 +213,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
             if (pathSegment is PolyQuadraticBezierSegment polyQuadraticBezierSegment)
             {
                 PolyQuadraticBezierSegment clonedSegment = new PolyQuadraticBezierSegment();
-                foreach (Windows.Foundation.Point point in polyQuadraticBezierSegment.Points)
+                foreach (global::Windows.Foundation.Point point in polyQuadraticBezierSegment.Points)
                 {
                     clonedSegment.Points.Add(point);
                 }
