@@ -127,7 +127,7 @@ namespace SeltaVo.Service
         /// Overload with five extra free-form fields; the wrapper fills unused ones with empty
         /// strings, and so do the defaults here for callers that pass fewer (no log id: noId).
         /// </summary>
-        public static void updateActionLog(string process, string objectName, string description, string param1 = "",
+        public static void updateActionLog(string process, string objectName, string description, string param1,
             string param2 = "", string param3 = "", string param4 = "", string param5 = "", logid logId = logid.noId)
         {
             toAgent().updateActionLog(process, objectName, description, param1, param2, param3, param4, param5,
