@@ -48,7 +48,6 @@ namespace ClmPlayer.View.Userctrls.KeyMessageContentItems { }
 namespace ClmPlayer.ViewModel.ContentVM { }
 namespace ClmPlayer.ViewModel.Dialogs { }
 namespace ClmPlayer.ViewModel.Features.ClmFullWindowPopup { }
-namespace ClmPlayer.Web { }
 namespace DisplayFunctions.Common.DataProviders { }
 namespace DisplayFunctions.Controls.Assistants { }
 namespace DisplayFunctionsViewModels { }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MelneDor.Common.Applications.MeetingSettings;
-using MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
+using MelneDor.HostApp.Applications.Models;
 
 namespace MelneDor.HostApp.MeetingSettings
 {
