@@ -174,3 +174,4 @@ namespace Tortenex.CrmDesktop.Wrappers.Assemblies { }
 namespace Tortenex.CrmDesktop.Wrappers.ZoomSdk.Assembly { }
 namespace ValroNor.Interfaces.Server.Model { }
 namespace ZoomTestWPF.SupportingCode { }
+namespace ReactiveUI.WinUI { }

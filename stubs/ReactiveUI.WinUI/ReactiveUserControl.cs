@@ -50,5 +50,3 @@ namespace ReactiveUI
     }
 }
 
-// The package's own namespace, which code-behind imports.
-namespace ReactiveUI.WinUI { }

@@ -1710,7 +1710,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             //SANITY CHECK: Can't select multiple items and use the ctrl key at the same time.
             if (MediaLibraryRootVM?.MediaLibraryViewModel != null)
             { 
-                if (MediaLibraryRootVM.MediaLibraryViewModel.PresentationsSelectionMode == ItemsSelectionMode.Multiple
+                if (MediaLibraryRootVM.MediaLibraryViewModel.PresentationsSelectionMode == ItemsSelectionMode.Multi
                 && (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(VirtualKey.Control) & Windows.UI.Core.CoreVirtualKeyStates.Down) == Windows.UI.Core.CoreVirtualKeyStates.Down)
                 {
                     IsSelected = !IsSelected;
