@@ -352,7 +352,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
 
         internal void OnColumnHeaderClicked(DataGridColumn column)
         {
-            if (CanUserSortColumns && column.CanUserSort != false)
+            if (column.CanUserSort)
             {
                 Sorting?.Invoke(this, new DataGridColumnEventArgs(column));
             }
@@ -361,7 +361,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
         internal void OnColumnHeaderDragged(DataGridColumn column, Windows.Foundation.Point dropPoint, double dx, double dy)
         {
             bool moved = false;
-            if (CanUserReorderColumns && column.CanUserReorder != false)
+            if (column.CanUserReorder)
             {
                 DataGridColumn target = ColumnAtX(dropPoint.X + _hScroll.HorizontalOffset);
                 if (target is not null && target != column)

@@ -51,11 +51,30 @@ namespace CommunityToolkit.WinUI.UI.Controls
             set => SetValue(VisibilityProperty, value);
         }
 
-        public bool? CanUserReorder { get; set; }
+        private bool? _canUserReorder;
+        private bool? _canUserResize;
+        private bool? _canUserSort;
 
-        public bool? CanUserResize { get; set; }
+        /// <summary>Unless set, the DataGrid's CanUserReorderColumns.</summary>
+        public bool CanUserReorder
+        {
+            get => _canUserReorder ?? OwningGrid?.CanUserReorderColumns ?? true;
+            set => _canUserReorder = value;
+        }
 
-        public bool? CanUserSort { get; set; }
+        /// <summary>Unless set, the DataGrid's CanUserResizeColumns.</summary>
+        public bool CanUserResize
+        {
+            get => _canUserResize ?? OwningGrid?.CanUserResizeColumns ?? true;
+            set => _canUserResize = value;
+        }
+
+        /// <summary>Unless set, the DataGrid's CanUserSortColumns.</summary>
+        public bool CanUserSort
+        {
+            get => _canUserSort ?? OwningGrid?.CanUserSortColumns ?? true;
+            set => _canUserSort = value;
+        }
 
         public bool IsReadOnly { get; set; }
 

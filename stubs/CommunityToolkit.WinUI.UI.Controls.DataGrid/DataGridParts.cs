@@ -195,7 +195,7 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
 
         internal DataGridColumn OwningColumn { get; }
 
-        private bool CanResize => OwningGrid.CanUserResizeColumns && OwningColumn.CanUserResize != false;
+        private bool CanResize => OwningColumn.CanUserResize;
 
         private bool OnResizeGrip(PointerRoutedEventArgs e) => CanResize && e.GetCurrentPoint(this).Position.X >= ActualWidth - ResizeGripWidth;
 
