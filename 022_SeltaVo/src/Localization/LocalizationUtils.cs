@@ -33,6 +33,17 @@ namespace SeltaVo.Localization
 
         private const string defaultLocale = "en-US";
 
+        /// <summary>
+        /// The language of <see cref="defaultLocale"/>, for text looked up by LocalizedLanguage.
+        /// </summary>
+        public static readonly LocalizedLanguage DEFAULT_LANGUAGE = LocalizedLanguage.en;
+
+        /// <summary>
+        /// Where the numbered messages start in LocalizedMessageType: message n is
+        /// (LocalizedMessageType)(RISE_OFFSET + n), and they are numbered from its first member.
+        /// </summary>
+        public const int RISE_OFFSET = 0;
+
         private static String _locale = string.Empty;
 
         private static RegionInfo _userRegionInfo;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using Tortenex.CrmDesktop.Common.Localization;
 using SeltaVo.Settings;
+using SeltaVo.Localization;
 using MelneDor.Common.Wrappers;
 using MelneDor.Common.Applications.Utils;
 using MelneDor.Common.Applications.Interfaces;
@@ -29,27 +30,27 @@ namespace MelneDor.Common.Applications.Services
         private static Dictionary<LocalizedMessageType, string> _DefaultCache = new Dictionary<LocalizedMessageType, string>()
         {
             { LocalizedMessageType.VERSION, "Version" },
-            { LocalizedMessageType.UPGRADING_APPLICATION, "Upgrading application..." },
-            { LocalizedMessageType.WAITING_FOR_SHARE_PICKER, "Cannot start the remote meeting" },
-            { LocalizedMessageType.SHARE_PICKER_HELP_TEXT, "Select a window or an application that you want to share" },
-            { LocalizedMessageType.SHARE_COMPUTER_SOUND, "Share computer sound" },
-            { LocalizedMessageType.OPTIMIZE_VIDEO_CLIP, "Optimize for full screen video clip" },
-            { LocalizedMessageType.SHARE, "Share" },
-            { LocalizedMessageType.PLEASE_LOG_INTO_CRM_TO_MANAGE_REMOTE_MEETINGS, "Please log into CRM to manage your remote meetings." },
-            { LocalizedMessageType.THANK_YOU_FOR_INSTALLING_CRMD, "Thank you for installing CRM Desktop." },
-            { LocalizedMessageType.INSTALLED, "Installed" },
-            { LocalizedMessageType.COPYRIGHT, "© {0} Tortenex Systems, Inc., all rights reserved" },
-            { LocalizedMessageType.UNKNOWN_ERROR_MSG, "An unknown error has occurred, CRM Desktop will be closed after 10 seconds. Please restart to continue."},
-            { LocalizedMessageType.MEETING_IN_PROGRESS_TITLE, "Meeting In Progress"},
-            { LocalizedMessageType.MEETING_IN_PROGRESS_MESSAGE, "Your meeting “{0}” is in-progress. To start a new meeting, please end the current meeting. "},
-            { LocalizedMessageType.END_MEETING, "End Meeting"},
-            { LocalizedMessageType.CANCEL, "Cancel"},
-            { LocalizedMessageType.ZOOM_JWT_ERROR, "There was an error with this request. Please close the app and try to launch again." },
-            { LocalizedMessageType.MEDIA_LIBRARY_IN_PROGRESS_MESSAGE, "Your meeting {0} is in-progress. To view the Media Library, please end the current meeting."},
-            { LocalizedMessageType.FETCHING_PRESENTATIONS, "Fetching Presentations..." },
-            { LocalizedMessageType.MEDIA, "Media" },
-            { LocalizedMessageType.DESKTOP, "Desktop" },
-            { LocalizedMessageType.WV2_INSTALLING, "Installing Microsoft WebView2 Runtime" },
+            { LocalizedMessageType.UpdateApp, "Upgrading application..." },
+            { LocalizedMessageType.CanNotStartMeeting, "Cannot start the remote meeting" },
+            { LocalizedMessageType.ScreenSharingWindowTitle, "Select a window or an application that you want to share" },
+            { LocalizedMessageType.ShareComputerSound, "Share computer sound" },
+            { LocalizedMessageType.OptimizeForFullScreenVideoClip, "Optimize for full screen video clip" },
+            { LocalizedMessageType.ShareScreen, "Share" },
+            { LocalizedMessageType.PleaseLogIntoCrm, "Please log into CRM to manage your remote meetings." },
+            { LocalizedMessageType.ThankyouForInstalling, "Thank you for installing CRM Desktop." },
+            { LocalizedMessageType.Installed, "Installed" },
+            { LocalizedMessageType.Copyright, "© {0} Tortenex Systems, Inc., all rights reserved" },
+            { LocalizedMessageType.UnknownError, "An unknown error has occurred, CRM Desktop will be closed after 10 seconds. Please restart to continue."},
+            { LocalizedMessageType.MeetingInProgressTitle, "Meeting In Progress"},
+            { LocalizedMessageType.MeetingInProgressMessage, "Your meeting “{0}” is in-progress. To start a new meeting, please end the current meeting. "},
+            { LocalizedMessageType.EndMeeting, "End Meeting"},
+            { LocalizedMessageType.Cancel, "Cancel"},
+            { LocalizedMessageType.NoTortenexMessagesCantOpen, "There was an error with this request. Please close the app and try to launch again." },
+            { LocalizedMessageType.OpenMediaRemoteMeetingInProgress, "Your meeting {0} is in-progress. To view the Media Library, please end the current meeting."},
+            { LocalizedMessageType.FetchingMediaPresentations, "Fetching Presentations..." },
+            { LocalizedMessageType.Media, "Media" },
+            { LocalizedMessageType.Desktop, "Desktop" },
+            { LocalizedMessageType.InstallWebview2, "Installing Microsoft WebView2 Runtime" },
 
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 23, "Meeting was started successfully." },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 24, "Network error." },
@@ -88,8 +89,8 @@ namespace MelneDor.Common.Applications.Services
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 57, "Windows_7_Support_Ending" },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 58, "Windows_7_Support_Ended" },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 59, "This program requires Windows 10 or later version of Windows." },
-            { LocalizedMessageType.WARNING_TEXT, "Warning" },
-            { LocalizedMessageType.CANNOT_JOIN_MEETING, "Cannot join the remote meeting" },
+            { LocalizedMessageType.Warning, "Warning" },
+            { LocalizedMessageType.CanNotJoinMeeting, "Cannot join the remote meeting" },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 62, "Sharing is disabled" },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 63, "You do not have permission to share." },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 64, "Zoom SDK Initialization failed" },
@@ -138,8 +139,8 @@ namespace MelneDor.Common.Applications.Services
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 124, "No" },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 125, "Downloaded {0} records." },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 126, "Sync Failed" },
-            { LocalizedMessageType.AUTOMATIC_DOWNLOAD_PROGRESS_MESSAGE, "Downloading Data..." },
-            { LocalizedMessageType.AUTOMATIC_DOWNLOAD_WAITING, "Refreshing Database..." },
+            { LocalizedMessageType.DOWNLOADING_DATA, "Downloading Data..." },
+            { LocalizedMessageType.REFRESHING_DB, "Refreshing Database..." },
             { (LocalizedMessageType) LocalizationUtils.RISE_OFFSET + 129, "Refresh unsuccessful." },
         };
 
@@ -200,8 +201,8 @@ namespace MelneDor.Common.Applications.Services
             }
             else
             {
-                // The last fallback is en_US, not DEFAULT_LANGUAGE.
-                retVal = LocalizedLanguage.en_US;
+                // The last fallback is English (en), not DEFAULT_LANGUAGE.
+                retVal = LocalizedLanguage.en;
                 _LogWrapper.Info("Could not find LocalizedLanguage for culture " + cultureInfo.Name + ".");
             }
 
