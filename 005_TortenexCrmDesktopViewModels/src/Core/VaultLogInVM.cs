@@ -10,7 +10,7 @@ using Microsoft.UI.Dispatching;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Common.Features.Universal;
+using static Tortenex.CrmDesktop.Common.Features.Universal;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;

@@ -40,7 +40,7 @@ public class DataChangeRequestService : Base.ServiceBase, IDataChangeRequestServ
     /// Creation requires both request and line objects to be creatable and the mode setting to be
     /// All or CallDiscussionOnly; the mode defaults to Disabled.
     /// </summary>
-    public bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.NotSpecified)
+    public bool CanCreateDCRRecords(VObjectTypeName vObjectTypeName = VObjectTypeName.None)
     {
         Field? parentDCRObject = _metadataProviderCommon.GetFieldDefn(VObjectName.DataChangeRequest, VFieldName.ParentDataChangeRequestObject);
         Field? DCRObject = _metadataProviderCommon.GetFieldDefn(VObjectName.DataChangeRequestLine, VFieldName.ParentDataChangeRequestObject);
@@ -53,7 +53,7 @@ public class DataChangeRequestService : Base.ServiceBase, IDataChangeRequestServ
         {
             // With NotSpecified any type passes; otherwise that object type must exist and be
             // creatable.
-            var t = vObjectTypeName == VObjectTypeName.NotSpecified || _metadataProviderCommon.GetObjectTypeByApiName(VObjectName.DataChangeRequest, vObjectTypeName, ObjectTypeFilter.Creatable) != null;
+            var t = vObjectTypeName == VObjectTypeName.None || _metadataProviderCommon.GetObjectTypeByApiName(VObjectName.DataChangeRequest, vObjectTypeName, ObjectTypeFilter.Creatable) != null;
             return t;
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
-using System.ServiceProcess;
+using Tortenex.CrmDesktop.Services.Base;
 using System.Threading.Tasks;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces;
@@ -44,12 +44,12 @@ public class DbCrudService<T> : ServiceBase, IDbCrudService<T>, IService where T
     /// Passes a typed null so the call binds to the overload that takes a connection, not back to
     /// this one.
     /// </summary>
-    public Task<List<T>> LoadItems(string tableName, params (string propertyName, object value)[] filters)
+    public Task<List<T>> LoadItems(string tableName, params (string columnName, object value)[] filters)
     {
         return LoadItems(tableName, (SQLiteConnection)null, filters);
     }
 
-    public async Task<List<T>> LoadItems(string tableName, SQLiteConnection inputConnection = null, params (string propertyName, object value)[] filters)
+    public async Task<List<T>> LoadItems(string tableName, SQLiteConnection inputConnection = null, params (string columnName, object value)[] filters)
     {
         return await Task.Run(delegate
         {

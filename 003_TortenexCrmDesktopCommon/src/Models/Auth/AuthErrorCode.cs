@@ -22,5 +22,22 @@ public enum AuthErrorCode
     UnableToRenewSession,
     UserCancelled,
     NoSessionToReauthenticate,
-    Others
+    Others,
+    // The codes the sign-in services and view models report.
+    Success,
+    NoError,
+    AuthInProgress,
+    AuthFailed,
+    ClientRegistrationFailed,
+    DiscoveryDataError,
+    ManuallyLoggedOut,
+    NoAuthCode,
+    NoSessionId,
+    NoToken,
+    NullUserName,
+    UnknownUserName,
+    Offline,
+    ReauthenticationCancelled,
+    ServerError,
+    UnableToConnect
 }

@@ -15,5 +15,13 @@ public enum VaultAuthErrorCode
     NoTortenexSyncCommon,
     NoUserInfo,
     ReceivedNoVSessionId,
-    Others
+    Others,
+    // The codes the vault sign-in reports.
+    Success,
+    NoError,
+    OfflineSuccess,
+    VaultAuthInProgress,
+    AuthNoVaultId,
+    RequestUserInfoFailed,
+    ServerError
 }

@@ -46,7 +46,7 @@ namespace Tortenex.CrmDesktop.Services.Core.Settings
         /// Computed once and cached; Refresh clears the cache so the next read rebuilds it from the
         /// new settings.
         /// </summary>
-        public List<(string ObjectName, Metadata.SeltaVo.Metadata.VaultObject.Field Field, string ReferenceToLabel)> AccountPlanObjectHierarchy => _accountPlanObjectHierarchy ??= GetAccountPlanObjectHierarchy(GlobalTortenexSettings?.account_plan_object_hierarchy__v);
+        public List<(string, Metadata.SeltaVo.Metadata.VaultObject.Field, string)> AccountPlanObjectHierarchy => _accountPlanObjectHierarchy ??= GetAccountPlanObjectHierarchy(GlobalTortenexSettings?.account_plan_object_hierarchy__v);
 
         private List<(string ObjectName, Metadata.SeltaVo.Metadata.VaultObject.Field Field, string ReferenceToLabel)> _accountPlanObjectHierarchy = null;
 

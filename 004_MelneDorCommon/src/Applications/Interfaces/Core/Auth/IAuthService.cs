@@ -19,10 +19,10 @@ public interface IAuthService : IService
     /// </summary>
     Task<bool> CallSessionKeepAlive();
     /// <summary>
-    /// Returns an error code with the session id, API URL and vaults. Read the other values only
+    /// Returns an error code with the session id, user id and vaults. Read the other values only
     /// when the code shows success.
     /// </summary>
-    Task<(AuthErrorCode code, string sessionId, string apiUrl, List<Vault> vaults)> RequestSession(string accessToken,
+    Task<(AuthErrorCode errorCode, string sessionId, string userId, List<Vault> vaults)> RequestSession(string accessToken,
         AuthProfile authProfile, string deviceId = null, string vaultDns = null);
     /// <summary>
     /// Signs in with known vault details and shows no UI.
