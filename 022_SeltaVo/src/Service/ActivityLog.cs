@@ -118,17 +118,17 @@ namespace SeltaVo.Service
         public static AsyncLock ActivityLog_FileLock { get { return toAgent().ActivityLog_FileLock; } }
         public static bool EnableAutoUpload { get { return toAgent().EnableAutoUpload; } set { toAgent().EnableAutoUpload = value; } }
 
-        public static void updateActionLog(string process, string objectId, string message, logid logId)
+        public static void updateActionLog(string process, string objectId, string message, logid logId = logid.noId)
         {
             toAgent().updateActionLog(process, objectId, message, logId);
         }
 
         /// <summary>
         /// Overload with five extra free-form fields; the wrapper fills unused ones with empty
-        /// strings.
+        /// strings, and so do the defaults here for callers that pass fewer (no log id: noId).
         /// </summary>
-        public static void updateActionLog(string process, string objectName, string description, string param1,
-            string param2, string param3, string param4, string param5, logid logId)
+        public static void updateActionLog(string process, string objectName, string description, string param1 = "",
+            string param2 = "", string param3 = "", string param4 = "", string param5 = "", logid logId = logid.noId)
         {
             toAgent().updateActionLog(process, objectName, description, param1, param2, param3, param4, param5,
                 logId);
