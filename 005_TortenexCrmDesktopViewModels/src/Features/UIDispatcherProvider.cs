@@ -2,7 +2,7 @@ using CommunityToolkit.WinUI;
 using Microsoft.UI.Dispatching;
 using System;
 using System.Threading.Tasks;
-using Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
+using static Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
 using MelneDor.Common.Applications.Interfaces;
 
 namespace Tortenex.CrmDesktop.ViewModels.Features;
