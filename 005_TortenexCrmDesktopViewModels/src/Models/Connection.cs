@@ -49,7 +49,7 @@ public class Connection : ReactiveObject
     #region Readonly Properties
 
     /// <summary>
-    /// Only Regular connections can be deleted.
+    /// Only Custom connections can be deleted.
     /// </summary>
     public bool CanBeDeleted => ConnectionType == ConnectionType.Custom;
 
@@ -83,7 +83,7 @@ public class Connection : ReactiveObject
 
     /// <summary>
     /// Reverses ToString's "name;url" format. A missing name becomes "Unknown", a missing URL
-    /// becomes empty, and the type is always Regular.
+    /// becomes empty, and the type is always Custom.
     /// </summary>
     public Connection(string[] parts)
         : this(parts != null && parts.Length >= 1 ? parts[0] : "Unknown", 
