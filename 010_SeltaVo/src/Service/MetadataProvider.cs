@@ -21,6 +21,7 @@ using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.View.Metadata;
 using SeltaVo.Sync.Align;
 using PicklistEntry = Metadata.SeltaVo.Metadata.VaultObject.PicklistEntry;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 using SeltaVo.ViewModel.MyInsights;
 using SeltaVo.Cache;
 using SeltaVo.Model.OrderManagement;

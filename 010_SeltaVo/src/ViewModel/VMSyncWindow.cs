@@ -17,19 +17,11 @@ using CommonServiceLocator;
 using CommunityToolkit.Mvvm.Input;
 using SeltaVo.Database;
 using SeltaVo.Localization;
-using SeltaVo.Localization.Exceptions;
-using SeltaVo.Logging;
 using SeltaVo.Model;
-using SeltaVo.Picklist;
-using SeltaVo.Properties;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.Service.LoadingTask;
 using SeltaVo.Settings;
 using SeltaVo.Sync;
-using SeltaVo.Sync.Sendreceiver;
-using SeltaVo.Singleton;
-using SeltaVo.Transactions;
 using SeltaVo.Utils;
 using SeltaVo.View;
 using SeltaVo.ViewModel.MySchedule;
@@ -42,13 +34,9 @@ using SQLite;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Localization;
 using Tortenex.CrmDesktop.ValroNor;
-using SeltaVo.Common.Auth;
 using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
-using SeltaVo.Common.Features;
-using SeltaVo.Common.Utils;
-using SeltaVo.Common.Wrappers;
-using LookupDataFetcher;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.ViewModel
 {
