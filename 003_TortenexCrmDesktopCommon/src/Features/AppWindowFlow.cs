@@ -9,5 +9,8 @@ public enum AppWindowFlow
     Blocked,
     Impeded,
     InputNeeded,
-    Hidden
+    Hidden,
+    // The unset flow under the names that WindowProvider.Register and WindowDetail give their defaults.
+    None = Normal,
+    Default = Normal
 }

@@ -14,5 +14,8 @@ public enum AppWindowType
     CallMode,
     Dialog,
     DialogModal,
-    CalledFailedDialog
+    CalledFailedDialog,
+    Root,
+    // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
+    Login = SignIn
 }

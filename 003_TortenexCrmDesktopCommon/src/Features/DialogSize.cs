@@ -12,5 +12,21 @@ public enum DialogSize
     ExtraTall,
     ExtraWide,
     TallAndWide,
-    ExtraTallAndWide
+    ExtraTallAndWide,
+    // Sizes that the dialogs' callers and DialogSizeCalculator name; added after the first ones so those keep their values.
+    Default,
+    XTraSmall,
+    Medium,
+    Large,
+    ExtraLarge,
+    Regular,
+    Auto,
+    Flex,
+    Default700Width,
+    WideMedium,
+    WideLarge,
+    TallMedium,
+    TallLarge,
+    LargeMedium,
+    LargeLarge
 }

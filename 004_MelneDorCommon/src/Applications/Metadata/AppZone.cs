@@ -6,5 +6,6 @@ namespace MelneDor.Common.Applications.Metadata;
 public enum AppZone
 {
     Unknown,
-    AppWide
+    AppWide,
+    PopUp
 }

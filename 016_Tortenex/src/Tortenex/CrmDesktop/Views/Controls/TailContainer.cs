@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using System;
+using Path = Microsoft.UI.Xaml.Shapes.Path;
 
 namespace Tortenex.CrmDesktop.Views.Controls;
 

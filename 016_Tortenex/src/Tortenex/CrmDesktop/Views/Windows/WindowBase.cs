@@ -617,13 +617,13 @@ public class WindowBase : Window, IWindowBase {
 	  sender.Changed -= AppWindowOnChanged;
   }
 
-  private Rect _originalWindowRect = new(0, 0, 0, 0);
+  private Vanara.PInvoke.RECT _originalWindowRect = new(0, 0, 0, 0);
   protected virtual void AfterFirstActivation() {
 	  if (this.AppWindow != null) {
 		  // The Rect is built from edge coordinates, with right = X + Width and bottom = Y +
 		  // Height. RestoreOriginalWindowRect passes its Width and Height to SetWindowPos as a
 		  // size, so it depends on how this Rect type reads those four values.
-		  _originalWindowRect = new Rect(this.AppWindow.Position.X, this.AppWindow.Position.Y, this.AppWindow.Size.Width + this.AppWindow.Position.X, this.AppWindow.Size.Height + this.AppWindow.Position.Y);
+		  _originalWindowRect = new Vanara.PInvoke.RECT(this.AppWindow.Position.X, this.AppWindow.Position.Y, this.AppWindow.Size.Width + this.AppWindow.Position.X, this.AppWindow.Size.Height + this.AppWindow.Position.Y);
 	  }
   }
 
