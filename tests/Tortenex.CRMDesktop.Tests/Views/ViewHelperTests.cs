@@ -1,0 +1,52 @@
+using SeltaVo.Localization;
+using Tortenex.CrmDesktop.Common.Features;
+using Tortenex.CrmDesktop.Views.Controls;
+using Tortenex.CrmDesktop.Views.Converters;
+using Tortenex.CrmDesktop.Views.Utils;
+using Xunit;
+
+namespace Tortenex.CRMDesktop.Tests.Views
+{
+    public class ViewHelperTests
+    {
+        [Fact]
+        public void DialogSizeCalculatorWidensAndHeightensIndependently()
+        {
+            var calculator = new DialogSizeCalculator();
+
+            Assert.Equal((320d, 190d), Dims(calculator.GetSize(DialogSize.Small)));
+            // Large presets widen and heighten, Wide ones only widen, Tall ones only heighten.
+            Assert.Equal((450d, 260d), Dims(calculator.GetSize(DialogSize.LargeMedium)));
+            Assert.Equal((500d, 230d), Dims(calculator.GetSize(DialogSize.WideLarge)));
+            Assert.Equal((400d, 300d), Dims(calculator.GetSize(DialogSize.TallLarge)));
+            // Any other preset gets the default 400x230.
+            Assert.Equal((400d, 230d), Dims(calculator.GetSize(DialogSize.Standard)));
+        }
+
+        [Fact]
+        public void DateTimeToStringConverterFormatsByEntryMode()
+        {
+            var converter = new DateTimeToStringConverter();
+            var date = new DateTime(2024, 3, 5, 14, 30, 0);
+
+            Assert.Equal(LocalizationUtils.DateToString(date, "d"),
+                converter.Convert(date, typeof(string), new DateTimeToStringConverterParameteres(DateTimeEntryMode.DateOnly, false), null));
+            Assert.Equal(LocalizationUtils.TimeToString(date),
+                converter.Convert(date, typeof(string), new DateTimeToStringConverterParameteres(DateTimeEntryMode.TimeOnly, false), null));
+            Assert.Equal(LocalizationUtils.DateToString(date, "g"),
+                converter.Convert(date, typeof(string), new DateTimeToStringConverterParameteres(DateTimeEntryMode.DateAndTime, false), null));
+        }
+
+        [Fact]
+        public void DateTimeToStringConverterWithoutDateOrParameterShowsTheValueItself()
+        {
+            var converter = new DateTimeToStringConverter();
+
+            Assert.Equal("not a date", converter.Convert("not a date", typeof(string), new DateTimeToStringConverterParameteres(DateTimeEntryMode.DateOnly, false), null));
+            Assert.Equal(string.Empty, converter.Convert(null, typeof(string), null, null));
+            Assert.Equal(new DateTime(2024, 3, 5).ToString(), converter.Convert(new DateTime(2024, 3, 5), typeof(string), null, null));
+        }
+
+        private static (double, double) Dims(global::Windows.Foundation.Size size) => (size.Width, size.Height);
+    }
+}
