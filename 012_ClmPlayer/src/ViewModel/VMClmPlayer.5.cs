@@ -32,7 +32,7 @@ using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Features;
 using Tortenex.CrmDesktop.Common.Settings;
 using Tortenex.CrmDesktop.Common.Utilities;
-using Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
+using static Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
 using Tortenex.CrmDesktop.ViewModels;
 using Model = SeltaVo.Model.Model;
 using Tortenex.CrmDesktop.WinHandles;

@@ -54,7 +54,7 @@ using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Settings;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Common.Utilities.CommonData;
-using Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
+using static Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
 using Tortenex.CrmDesktop.Common.Utilities.Extensions;
 using Tortenex.CrmDesktop.ViewModels;
 using Tortenex.CrmDesktop.ViewModels.Controls;

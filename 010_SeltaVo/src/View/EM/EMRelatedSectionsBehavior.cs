@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Tortenex.CrmDesktop.Common.Extensions;
-using Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
+using static Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
 using Tortenex.CrmDesktop.Views.Features;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
