@@ -53,7 +53,6 @@ namespace MelneDor.Common.Wrappers.Delegates.Platform { }
 namespace MelneDor.HostApp.Applications.Commands { }
 namespace MelneDor.HostApp.Applications.Configuration { }
 namespace MelneDor.HostApp.Applications.Constants { }
-namespace MelneDor.HostApp.Applications.Downloads.DownloadController { }
 namespace MelneDor.HostApp.Applications.Features.Models { }
 namespace MelneDor.HostApp.Applications.Handlers { }
 namespace MelneDor.HostApp.Applications.Helpers { }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MelneDor.Common.Applications.MeetingSettings;
-using MelneDor.HostApp.Applications.Models;
+using static MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
 
 namespace MelneDor.HostApp.MeetingSettings
 {

@@ -1,5 +1,5 @@
 using MelneDor.Common.Wrappers.ZoomSdk;
-using MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
+using static MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
 
 namespace MelneDor.HostApp.Utils
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using MelneDor.Common.Wrappers.ZoomSdk;
-using MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
+using static MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
 
 namespace MelneDor.HostApp.Utils
 {

@@ -9,7 +9,7 @@ using MelneDor.HostApp.Models;
 using MelneDor.Common.Applications.Utils;
 using Colors = Microsoft.UI.Colors;
 using MelneDor.Common.Wrappers.ZoomSdk;
-using MelneDor.HostApp.Applications.Models;
+using static MelneDor.HostApp.Applications.Models.RemoteMeetingModel;
 using Microsoft.UI.Xaml.Media.Imaging;
 using MelneDor.HostApp.Supporting.Helpers;
 
