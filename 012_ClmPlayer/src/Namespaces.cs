@@ -175,3 +175,4 @@ namespace Utils { }
 namespace ValroNor { }
 namespace ValroNor.Repositories { }
 namespace ValroNor.Repositories.VirtualObject { }
+namespace MelneDor.Common.ExceptionHandler { }
