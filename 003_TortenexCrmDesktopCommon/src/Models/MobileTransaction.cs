@@ -9,6 +9,12 @@ namespace Tortenex.CrmDesktop.Common.Models
     [DataContract]
     public class MobileTransaction
     {
+        /// <summary>
+        /// Boolean flags (IsNew_vod, IsChanged_vod, ...) are stored as this text in the local tables.
+        /// </summary>
+        public const string BOOL_TRUE = "true";
+        public const string BOOL_FALSE = "false";
+
         private string? transactionId;
         private bool success;
         /// <summary>
