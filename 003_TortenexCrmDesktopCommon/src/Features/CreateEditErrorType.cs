@@ -7,6 +7,9 @@ namespace Tortenex.CrmDesktop.Common.Features
     {
         Missing,
         Locked,
-        NoPermissions
+        NoPermissions,
+        // The names WindowProvider.ShowOpenErrorDialog reads.
+        MissingData = Missing,
+        InsufficientAccess = NoPermissions
     }
 }

@@ -6,5 +6,8 @@ namespace Tortenex.CrmDesktop.Common.Features;
 public enum ProgressControlType
 {
     ProgressRing,
-    ProgressBar
+    ProgressBar,
+    // The names WindowProvider.GetUserPromptInfoWithProgressControl asks for.
+    Loadingring = ProgressRing,
+    Progressline = ProgressBar
 }

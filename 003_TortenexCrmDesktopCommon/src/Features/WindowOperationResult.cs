@@ -12,5 +12,8 @@ public enum WindowOperationResult
     Success,
     Failure,
     Error,
-    WindowNotFound
+    WindowNotFound,
+    // The names WindowProvider reports its results under.
+    Completed = Success,
+    Failed = Failure
 }

@@ -1192,7 +1192,7 @@ namespace Tortenex.CrmDesktop.Views.Providers
 
             // Message is null so that CustomContent can be set without tripping the
             // mutual-exclusion check in CreateContentDialog.
-            return new UserPromptInfo(title, null, closeButtonText, closeButtonCommand, true, showPrimaryButton: showPrimaryButton, primaryButtonText, primaryButtonCommand, true)
+            return new UserPromptInfo(title, null, closeButtonText, closeButtonCommand, true, isPrimaryButtonEnabled: showPrimaryButton, primaryButtonText, primaryButtonCommand, true)
             {
                 CustomContent = ctrlGrid
             };

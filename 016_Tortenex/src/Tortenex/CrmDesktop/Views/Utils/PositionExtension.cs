@@ -107,7 +107,7 @@ public static class PositionExtension
         // becomes (15, 30).
         newPoint.X *= xamlRoot.RasterizationScale;
         newPoint.Y *= xamlRoot.RasterizationScale;
-        return DisplayFunctions.Display.ClientToScreen(handle, newPoint);
+        return global::DisplayFunctions.Display.ClientToScreen(handle, newPoint);
     }
     
     public static Rect GetScreenRect(this FrameworkElement element)

@@ -21,7 +21,7 @@ public sealed partial class AuthBrowserWindow : WindowBase
         IsMaximizable = false;
         IsResizable = false;
         IsMinimizable = false;
-        Title = Common.Features.Universal.AppTitle;
+        Title = global::Tortenex.CrmDesktop.Common.Features.Universal.AppTitle;
         this.SetIcon("VaultLogo.ico");
         ChangePresenter(Microsoft.UI.Windowing.AppWindowPresenterKind.Overlapped);
         SetOwner(ownerWindow, true, true);

@@ -44,7 +44,7 @@ public partial class DialogWindow : WindowBase
     public DialogWindow(WindowBase ownerWindow = null) : base()
     {
         InitializeComponent();
-        Title = Common.Features.Universal.AppTitle;
+        Title = global::Tortenex.CrmDesktop.Common.Features.Universal.AppTitle;
 
         ResizeMode = ResizeMode.NoResize;
         SetExactSize(_defaultWidth, _defaultHeight);
@@ -77,8 +77,8 @@ public partial class DialogWindow : WindowBase
         var ownerCenterY = ownerWindow.Position.Y + (int)ownerWindow.Height / 2;
 
         var windowRect = new PointInt32(
-            x: ownerCenterX - (int)this.Width / 2,
-            y: ownerCenterY - (int)this.Height / 2);
+            ownerCenterX - (int)this.Width / 2,
+            ownerCenterY - (int)this.Height / 2);
 
         this.Move(windowRect);
     }

@@ -36,13 +36,13 @@ namespace Tortenex.CrmDesktop.Views.Windows
 
             this.IsMaximizable = false;
             this.IsResizable = false;
-            SetMicaOrAcrylicBackdrop(useMica: true);
+            SetMicaOrAcrylicBackdrop(isSet: true);
             Width = 400;
             Height = 516;
 
             this.SetIcon("VaultLogo.ico");
 
-            this.Title = Universal.AppTitle;
+            this.Title = global::Tortenex.CrmDesktop.Common.Features.Universal.AppTitle;
 
             AppWindow.Closing += AppWindow_Closing;
         }
@@ -73,8 +73,8 @@ namespace Tortenex.CrmDesktop.Views.Windows
             MainContent.DataContext = _DataContext; //We can't bind the window's DataContext in Windows.  That throws the set property may not be called from another thread Exception.  Even when no other thread is executing code.
 
             var trayService = ServiceLocator.Current.GetInstance<IWindowsTrayService>();
-            if (trayService is null || !trayService.Initialize(WindowHandle, Universal.TrayIconStandardPathRelative, 
-                    cmdReopenRoot: ReactiveCommand.Create(() => ServiceLocator.Current.GetInstance<ICrmWindowProvider>().BringRootToFront())))
+            if (trayService is null || !trayService.Initialize(WindowHandle, global::Tortenex.CrmDesktop.Common.Features.Universal.TrayIconStandardPathRelative, 
+                    bringToFrontCmd: ReactiveCommand.Create(() => ServiceLocator.Current.GetInstance<ICrmWindowProvider>().BringRootToFront())))
             {
                 ServiceLocator.Current.GetInstance<ILogWrapper> ().Error($"Failed to locate or initialize {nameof(IWindowsTrayService)}.");
             }

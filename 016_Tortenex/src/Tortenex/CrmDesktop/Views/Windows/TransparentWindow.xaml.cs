@@ -7,6 +7,7 @@ using CommonServiceLocator;
 using Microsoft.UI;
 using MelneDor.Common.Wrappers;
 using Windows.Graphics;
+using WinUIEx;
 
 namespace Tortenex.CrmDesktop.Views.Windows
 {
@@ -196,7 +197,7 @@ namespace Tortenex.CrmDesktop.Views.Windows
                 {
                     using (var screenUtils = new ScreenUtils(_parentWindow))
                     {
-                        var screenRect = screenUtils.GetCurrentScreenBounds(withDpiScaling: true, excludeTaskbar: true);
+                        var screenRect = screenUtils.GetCurrentScreenBounds(adjustForDpiScaling: true, excludeTaskbar: true);
 
                         // A maximized parent reports an offscreen frame, so the overlay uses the
                         // work area of its screen instead. FixedWidth and FixedHeight override
