@@ -109,7 +109,7 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
             // Numbers with a fractional part and a precision above 15 get a DECIMAL cast. A double
             // holds only about 15 significant digits, so without the cast such values would be
             // compared inexactly.
-            if(fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.number && fieldDefn.Scale > 0 && fieldDefn.Precision > 15)
+            if(fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number && fieldDefn.Scale > 0 && fieldDefn.Precision > 15)
             {
                 predicateBuilder.Append($"CAST({splitStrings[0]} as DECIMAL)");
             }
@@ -162,7 +162,7 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
             // appended. An early error return leaves the builder with the parenthesis unclosed,
             // but the caller then discards it.
             predicateBuilder.Append("id IN (");
-            if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.number && fieldDefn.Scale > 0 && fieldDefn.Precision > 15)
+            if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number && fieldDefn.Scale > 0 && fieldDefn.Precision > 15)
             {
                 predicateBuilder.Append($"SELECT p.id FROM {parentObjectName} AS p JOIN {referenceObjectName} AS c ON p.{referenceFieldName} = c.id WHERE CAST(c.{referenceObjFieldName} AS DECIMAL)");
             }

@@ -216,7 +216,7 @@ namespace SeltaVo.Repository
                             }
 
                             ActivityLog.updateActionLog("LocalUpdateSampleLimits", "sample_limit__v", null, callId,
-                                $"{sl}{logValues.ToString()}", null, null, null, ActivityLog.logid.None);
+                                $"{sl}{logValues.ToString()}", null, null, null, ActivityLog.logid.noId);
                         }
                     }
                 }

@@ -649,7 +649,7 @@ namespace SeltaVo.Sync
                     catch (Exception ex)
                     {
                         Logger.WriteException("buildMobileComm", ex);
-                        ActivityLog.updateActionLog("buildMobileComm", "", "callreport" + ex.Message + "  " + ex.StackTrace, ActivityLog.logid.None);
+                        ActivityLog.updateActionLog("buildMobileComm", "", "callreport" + ex.Message + "  " + ex.StackTrace, ActivityLog.logid.noId);
                     }
                 }
 

@@ -262,7 +262,7 @@ namespace SeltaVo.Sync
                                     ActivityLog.updateActionLog(ActivityLogConstants.SYNC, string.Empty,
                                         nameof(SendVTransZipFiles), filesZipped.Count.ToString(),
                                         syncId, string.Empty, string.Empty, string.Empty,
-                                        ActivityLog.logid.NONE);
+                                        ActivityLog.logid.noId);
                                 }
                             }
                         }
@@ -271,7 +271,7 @@ namespace SeltaVo.Sync
                             ActivityLog.updateActionLog(ActivityLogConstants.SYNC_ERROR, string.Empty,
                                 ActivityLogConstants.TITLE_SEND_VTRANS_ZIP_FILES + e.Message, syncId, string.Empty,
                                 string.Empty, string.Empty, string.Empty,
-                                ActivityLog.logid.NONE);
+                                ActivityLog.logid.noId);
                         }
                         finally
                         {
@@ -327,7 +327,7 @@ namespace SeltaVo.Sync
             using (await _syncLock.LockAsync())
             {
                 string url = importLink;
-                ActivityLog.updateActionLog("Start Network Account Request", null, importLink, ActivityLog.logid.NONE);
+                ActivityLog.updateActionLog("Start Network Account Request", null, importLink, ActivityLog.logid.noId);
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
                 if (await AuthenticateIfNecessary())
@@ -373,12 +373,12 @@ namespace SeltaVo.Sync
                                             {
                                                 ActivityLog.updateActionLog(ActivityLogConstants.SYNC, "NetworkAccountRequest",
                                                     responseString, string.Empty, syncId, string.Empty, string.Empty, string.Empty,
-                                                    ActivityLog.logid.NONE);
+                                                    ActivityLog.logid.noId);
                                                 return responseString;
                                             }
                                             ActivityLog.updateActionLog(ActivityLogConstants.SYNC_ERROR, "NetworkAccountRequest",
                                                 responseString, string.Empty, syncId, string.Empty, string.Empty, string.Empty,
-                                                ActivityLog.logid.NONE);
+                                                ActivityLog.logid.noId);
                                         }
                                         else if (!string.IsNullOrEmpty(responseString))
                                         {
@@ -392,7 +392,7 @@ namespace SeltaVo.Sync
                                                 string message = (string)errorResponse["message"];
                                                 ActivityLog.updateActionLog(ActivityLogConstants.SYNC_ERROR, "NetworkAccountRequest",
                                                     message, syncId, string.Empty, string.Empty, string.Empty, string.Empty,
-                                                    ActivityLog.logid.NONE);
+                                                    ActivityLog.logid.noId);
                                             }
                                         }
                                     }
@@ -409,7 +409,7 @@ namespace SeltaVo.Sync
                                 "Communication error during NetworkAccountRequest", e.Message, syncId,
                                 innerExceptionMessage,
                                 ActivityLogConstants.URI + UrlQueryUtils.CleanQueryParameterFromUri(url, new string[] { "ses" }),
-                                string.Empty, string.Empty, ActivityLog.logid.NONE);
+                                string.Empty, string.Empty, ActivityLog.logid.noId);
                         }
                     }
                 }
@@ -417,7 +417,7 @@ namespace SeltaVo.Sync
                 {
                     ActivityLog.updateActionLog(ActivityLogConstants.SYNC_ERROR,
                         "Communication error during Network account request", "Auth fail", syncId,
-                        string.Empty, string.Empty, string.Empty, string.Empty, ActivityLog.logid.NONE);
+                        string.Empty, string.Empty, string.Empty, string.Empty, ActivityLog.logid.noId);
                 }
             }
             return result;
@@ -439,7 +439,7 @@ namespace SeltaVo.Sync
             {
                 ActivityLog.updateActionLog(ActivityLogConstants.SYNC_ERROR, nameof(ClearForceFullRefreshFlag),
                     $"Error clearing {ConstantsAPI.FLD_USER_FORCE_REFRESH} on server: {message}",
-                    ActivityLog.logid.NONE);
+                    ActivityLog.logid.noId);
             }
         }
 
@@ -554,7 +554,7 @@ namespace SeltaVo.Sync
                     }
                     catch (Exception ex)
                     {
-                        ActivityLog.updateActionLog(ActivityLogConstants.MOVE_V_TRANS_TO_PROCESSED, null, ex.Message, ActivityLog.logid.NONE);
+                        ActivityLog.updateActionLog(ActivityLogConstants.MOVE_V_TRANS_TO_PROCESSED, null, ex.Message, ActivityLog.logid.noId);
                     }
                 }
 
@@ -578,7 +578,7 @@ namespace SeltaVo.Sync
                 }
                 catch (Exception e)
                 {
-                    ActivityLog.updateActionLog($"{nameof(moveVTransToSent)}",null,e.Message,ActivityLog.logid.NONE);
+                    ActivityLog.updateActionLog($"{nameof(moveVTransToSent)}",null,e.Message,ActivityLog.logid.noId);
                 }
             }
         }

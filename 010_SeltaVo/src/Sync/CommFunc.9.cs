@@ -40,7 +40,7 @@ public static partial class CommFunc
         }
         catch (Exception e)
         {
-            ActivityLog.updateActionLog("InternalError", "CommFunc", "Error deleting MP folder on enable_binders_docs__v toggle - " + e.Message, ActivityLog.logid.None);
+            ActivityLog.updateActionLog("InternalError", "CommFunc", "Error deleting MP folder on enable_binders_docs__v toggle - " + e.Message, ActivityLog.logid.noId);
         }
     }
     

@@ -774,7 +774,7 @@ namespace SeltaVo.ViewModel
                                 if (kvp.Value != null)
                                 {
                                     colStringBuilder.Append(DBUtils.Esc(kvp.Key) + ",");
-                                    if (fieldDef.Type == FieldType.DATE)
+                                    if (fieldDef.Type == FieldType.Date)
                                     {
                                         DateTime dateValue;
                                         // Tries the current culture first, then the invariant

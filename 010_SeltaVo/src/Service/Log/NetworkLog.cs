@@ -225,7 +225,7 @@ namespace SeltaVo.Service.Log
                    APPLICATION, null,
                    networkStatusLogMessage,
 
-                   ActivityLog.logid.NoId);
+                   ActivityLog.logid.noId);
             }
 
             if (CanLogElapsedTimeInPreviousStatus(networkStatus))
@@ -235,7 +235,7 @@ namespace SeltaVo.Service.Log
                 ActivityLog.updateActionLog(
                    APP_METRICS, null,
                    elapsedTimeLogMessage,
-                   ActivityLog.logid.NoId);
+                   ActivityLog.logid.noId);
             }
 
             // Overwritten on every call, so the next duration is measured from this sample even

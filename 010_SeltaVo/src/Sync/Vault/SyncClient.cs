@@ -259,7 +259,7 @@ namespace SeltaVo.Sync.Vault
                             }
                             catch (Exception ex)
                             {
-                                ActivityLog.updateActionLog("SyncError", "parsedata exception During DataReceive", ex.Message, _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                ActivityLog.updateActionLog("SyncError", "parsedata exception During DataReceive", ex.Message, _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                             }
                             finally
                             {
@@ -438,13 +438,13 @@ namespace SeltaVo.Sync.Vault
                                 }
                                 catch (ParseException parseEx)
                                 {
-                                    ActivityLog.updateActionLog("SyncError", "ParseException During DataReceive", parseEx.Message, _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("SyncError", "ParseException During DataReceive", parseEx.Message, _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                     CommFunc.ReportRefreshFail();
                                     return false;
                                 }
                                 catch (Exception ex)
                                 {
-                                    ActivityLog.updateActionLog("SyncError", "parsedata exception During DataReceive", ex.Message, _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("SyncError", "parsedata exception During DataReceive", ex.Message, _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                 }
                                 finally
                                 {
@@ -520,7 +520,7 @@ namespace SeltaVo.Sync.Vault
                                 if (!result)
                                 {
                                     SeltaVo.Service.Logger.Critical("Config or Sync error", "User was missing.  Refresh failed.");
-                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Refresh failed.", _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Refresh failed.", _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                 }
                             }
                             if (result)
@@ -585,7 +585,7 @@ namespace SeltaVo.Sync.Vault
                                 if (!result)
                                 {
                                     SeltaVo.Service.Logger.Critical("Config or Sync error", "User was missing.  Refresh failed.");
-                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Refresh failed.", _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Refresh failed.", _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                 }
                             }
                             if (result)
@@ -637,7 +637,7 @@ namespace SeltaVo.Sync.Vault
                                 }
                                 else
                                 {
-                                    ActivityLog.updateActionLog("Sync", "", "AccountsReceive successful", _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("Sync", "", "AccountsReceive successful", _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                 }
                             }
                         }
@@ -667,7 +667,7 @@ namespace SeltaVo.Sync.Vault
                                 if (!result)
                                 {
                                     SeltaVo.Service.Logger.Critical("Config or Sync error", "User was missing.  Sync failed.");
-                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Sync failed.", _syncGuid, "", "", "", "", ActivityLog.logid.None);
+                                    ActivityLog.updateActionLog("SyncError", "", "User was missing.  Sync failed.", _syncGuid, "", "", "", "", ActivityLog.logid.noId);
                                 }
                             }
                             if (result)

@@ -65,7 +65,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // Only picklist fields are answered; any other field type gets a not-picklist error
             // instead of an empty list.
-            if (field.Type != FieldType.PicklistField)
+            if (field.Type != FieldType.Picklist)
             {
                 RunCallBack(JavaScriptHelpers.GetNotPicklistFieldJSON("getPicklistValueLabels", sfdcFieldName), _javaScriptHelpersManager);
                 return Task.CompletedTask;

@@ -560,7 +560,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             var res = dataService.Save(sob);
             if (res)
             {
-                SeltaVo.Service.ActivityLog.updateActionLog("MyInsights", objName, "Data Modified", "Create", mobileId, reportId, null, null, SeltaVo.Service.ActivityLog.logid.None);
+                SeltaVo.Service.ActivityLog.updateActionLog("MyInsights", objName, "Data Modified", "Create", mobileId, reportId, null, null, SeltaVo.Service.ActivityLog.logid.noId);
             }
             return res;
         }
@@ -780,7 +780,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             var res = dataService.Save(sObj);
             if (res)
             {
-                SeltaVo.Service.ActivityLog.updateActionLog("MyInsights", sObj.SObjName, "Data Modified", "Update", sObj.id, reportId, null, null, SeltaVo.Service.ActivityLog.logid.None);
+                SeltaVo.Service.ActivityLog.updateActionLog("MyInsights", sObj.SObjName, "Data Modified", "Update", sObj.id, reportId, null, null, SeltaVo.Service.ActivityLog.logid.noId);
             }
             return res;
         }
