@@ -2,7 +2,7 @@ namespace ResourceFactory.ResourceFactory_XamlTypeInfo
 {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class XamlTypeInfoProvider
+    internal partial class XamlTypeInfoProvider
     {
         private global::System.Collections.Generic.List<global::Microsoft.UI.Xaml.Markup.IXamlMetadataProvider> _otherProviders;
         private global::System.Collections.Generic.List<global::Microsoft.UI.Xaml.Markup.IXamlMetadataProvider> OtherProviders
