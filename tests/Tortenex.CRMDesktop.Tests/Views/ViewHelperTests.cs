@@ -47,6 +47,21 @@ namespace Tortenex.CRMDesktop.Tests.Views
             Assert.Equal(new DateTime(2024, 3, 5).ToString(), converter.Convert(new DateTime(2024, 3, 5), typeof(string), null, null));
         }
 
+        [Fact]
+        public void SelectionModeConvertersMapTheAppModeToEachControlsMode()
+        {
+            var dataGrid = new DataGridSelectionModeConverter();
+            var itemsView = new ItemsViewSelectionModeConverter();
+
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Single, dataGrid.Convert(ItemsSelectionMode.Single, null, null, null));
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Extended, dataGrid.Convert(ItemsSelectionMode.Multi, null, null, null));
+            Assert.Equal(Microsoft.UI.Xaml.Controls.ItemsViewSelectionMode.Single, itemsView.Convert(ItemsSelectionMode.Single, null, null, null));
+            Assert.Equal(Microsoft.UI.Xaml.Controls.ItemsViewSelectionMode.Multiple, itemsView.Convert(ItemsSelectionMode.Multi, null, null, null));
+            // Anything else falls back to the DataGrid's Extended mode, from both converters.
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Extended, itemsView.Convert("Multi", null, null, null));
+            Assert.Equal(ItemsSelectionMode.Multi, dataGrid.ConvertBack(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Single, null, null, null));
+        }
+
         private static (double, double) Dims(global::Windows.Foundation.Size size) => (size.Width, size.Height);
     }
 }

@@ -1,8 +1,7 @@
 namespace Tortenex.CrmDesktop.Views.Converters;
 
 /// <summary>
-/// How many items a list lets the user select: one, or several. DataGridSelectionModeConverter and
-/// ItemsViewSelectionModeConverter map it to the controls' own selection modes.
+/// The app's selection mode for a list of items: one at a time, or several (see the selection mode converters).
 /// </summary>
 public enum ItemsSelectionMode
 {
