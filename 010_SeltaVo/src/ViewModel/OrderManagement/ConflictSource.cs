@@ -1,0 +1,13 @@
+namespace SeltaVo.ViewModel.OrderManagement
+{
+    /// <summary>
+    /// The level a conflicting pricing rule was found at.
+    /// </summary>
+    public enum ConflictSource
+    {
+        Line,
+        Brand,
+        Group,
+        Order
+    }
+}
