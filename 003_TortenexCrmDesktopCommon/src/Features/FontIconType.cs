@@ -22,5 +22,19 @@ public enum FontIconType
     PrintAllPages,
     Unknown,
     Up,
-    Warning
+    Warning,
+    // Icons that FontIconGlyphLookup has glyphs for; added after the first ones so those keep their values.
+    BlockContact,
+    Calendar,
+    Chrome,
+    Cross,
+    Email,
+    ExternalMeeting,
+    MercuryLogo,
+    MinimizeColumn,
+    More,
+    Next,
+    Previous,
+    PreviousPage,
+    SkipForward
 }

@@ -2,6 +2,7 @@ using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Views.Controls;
 using Tortenex.CrmDesktop.Views.Converters;
+using Tortenex.CrmDesktop.Views.Features;
 using Tortenex.CrmDesktop.Views.Utils;
 using Xunit;
 
@@ -60,6 +61,14 @@ namespace Tortenex.CRMDesktop.Tests.Views
             // Anything else falls back to the DataGrid's Extended mode, from both converters.
             Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Extended, itemsView.Convert("Multi", null, null, null));
             Assert.Equal(ItemsSelectionMode.Multi, dataGrid.ConvertBack(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Single, null, null, null));
+        }
+
+        [Fact]
+        public void FontIconGlyphLookupGivesTheSegoeGlyphOrNullForAnIconWithoutOne()
+        {
+            Assert.Equal("\uE74D", FontIconGlyphLookup.LookupGlyph(FontIconType.Delete));
+            Assert.Equal("\uE89F", FontIconGlyphLookup.LookupGlyph(FontIconType.ClosePane));
+            Assert.Null(FontIconGlyphLookup.LookupGlyph(FontIconType.Unknown));
         }
 
         private static (double, double) Dims(global::Windows.Foundation.Size size) => (size.Width, size.Height);
