@@ -192,8 +192,6 @@ namespace SeltaVo.Model.Products { }
 namespace SeltaVo.Model.Query { }
 namespace SeltaVo.Model.ReferenceData { }
 namespace SeltaVo.Model.RichText { }
-namespace SeltaVo.Model.SQLiteAPI { }
-namespace SeltaVo.Model.SchedulerEvent { }
 namespace SeltaVo.Model.SchemaAttribute { }
 namespace SeltaVo.Model.SchemaUtil { }
 namespace SeltaVo.Model.Search { }
@@ -228,11 +226,9 @@ namespace SeltaVo.Project { }
 namespace SeltaVo.Properties { }
 namespace SeltaVo.RecordLevelSecurity { }
 namespace SeltaVo.Remoting { }
-namespace SeltaVo.Repository.API.V3.RepoInventoryMonitorings { }
 namespace SeltaVo.Repository.Base { }
 namespace SeltaVo.Repository.Core { }
 namespace SeltaVo.Repository.DataReader { }
-namespace SeltaVo.Repository.MCCPEnum { }
 namespace SeltaVo.Repository.MCCyclePlan { }
 namespace SeltaVo.Repository.MetadataRM { }
 namespace SeltaVo.Repository.MyInsightsData { }
@@ -240,7 +236,6 @@ namespace SeltaVo.Repository.ObjectJunction { }
 namespace SeltaVo.Repository.Queries { }
 namespace SeltaVo.Repository.Remote { }
 namespace SeltaVo.Repository.RemoteMeeting { }
-namespace SeltaVo.Repository.RepoOrganizations { }
 namespace SeltaVo.Repository.Repositories { }
 namespace SeltaVo.Repository.Service { }
 namespace SeltaVo.Repository.TODO { }
@@ -271,10 +266,8 @@ namespace SeltaVo.Service.MefExtension { }
 namespace SeltaVo.Service.MessageServices { }
 namespace SeltaVo.Service.MsgHub { }
 namespace SeltaVo.Service.Olfactory.Cache { }
-namespace SeltaVo.Service.Olfactory.StringifyFunctions { }
 namespace SeltaVo.Service.PathOfSelectionTracking { }
 namespace SeltaVo.Service.Query { }
-namespace SeltaVo.Service.RemoteMeeing.RemoteMeetingServiceBase { }
 namespace SeltaVo.Service.Report.VqlToQuery { }
 namespace SeltaVo.Service.SetupProduct.Question { }
 namespace SeltaVo.Service.Tsf.Security { }
@@ -294,7 +287,6 @@ namespace SeltaVo.Services.Job { }
 namespace SeltaVo.Services.Miscellaneous { }
 namespace SeltaVo.Services.MobilePubSub { }
 namespace SeltaVo.Settings.DefaultData { }
-namespace SeltaVo.Settings.GlobalsAPI { }
 namespace SeltaVo.Shared { }
 namespace SeltaVo.Shell { }
 namespace SeltaVo.SignOff { }
@@ -327,14 +319,12 @@ namespace SeltaVo.Utils.Crypto { }
 namespace SeltaVo.Utils.Custom { }
 namespace SeltaVo.Utils.Devices { }
 namespace SeltaVo.Utils.DisplayRules { }
-namespace SeltaVo.Utils.EmailPageUtils { }
 namespace SeltaVo.Utils.Engage { }
 namespace SeltaVo.Utils.FileUtils { }
 namespace SeltaVo.Utils.Kit { }
 namespace SeltaVo.Utils.Log { }
 namespace SeltaVo.Utils.MetadataUtils { }
 namespace SeltaVo.Utils.OrderManagement { }
-namespace SeltaVo.Utils.PointOfInterest { }
 namespace SeltaVo.Utils.PublicServices { }
 namespace SeltaVo.Utils.ReportMetadataUtils { }
 namespace SeltaVo.Utils.SQLIndexBuilder { }
@@ -373,7 +363,6 @@ namespace SeltaVo.View.MetadataEdit { }
 namespace SeltaVo.View.MySchedule.Calendar { }
 namespace SeltaVo.View.MyScheduler { }
 namespace SeltaVo.View.OrderManagement.OrderLine { }
-namespace SeltaVo.View.OrderManagement.Pricing { }
 namespace SeltaVo.View.Pages { }
 namespace SeltaVo.View.Pages.BaseControl { }
 namespace SeltaVo.View.Pages.Call { }
@@ -437,7 +426,6 @@ namespace SeltaVo.ViewModel.Dialogs { }
 namespace SeltaVo.ViewModel.EM_ManageSheet { }
 namespace SeltaVo.ViewModel.EditPage { }
 namespace SeltaVo.ViewModel.Email.EmailFragment { }
-namespace SeltaVo.ViewModel.Email.EmailPlugin { }
 namespace SeltaVo.ViewModel.Email.Models { }
 namespace SeltaVo.ViewModel.Engage { }
 namespace SeltaVo.ViewModel.EventManagement { }
@@ -522,7 +510,6 @@ namespace SeltaVo.ViewModel.UI { }
 namespace SeltaVo.ViewModel.User { }
 namespace SeltaVo.ViewModel.Util { }
 namespace SeltaVo.ViewModel.Utility { }
-namespace SeltaVo.ViewModel.VMTeam { }
 namespace SeltaVo.ViewModel.VQL { }
 namespace SeltaVo.Views { }
 namespace SeltaVo.Views.Call { }
@@ -656,7 +643,6 @@ namespace Tortenex.CrmDesktop.Services.Logging { }
 namespace Tortenex.CrmDesktop.Services.MetadataLibrary { }
 namespace Tortenex.CrmDesktop.Services.Navigation { }
 namespace Tortenex.CrmDesktop.Services.NavigationAndConfirm { }
-namespace Tortenex.CrmDesktop.Services.NavigationAndConfirm.NavigationPathData { }
 namespace Tortenex.CrmDesktop.Services.Notifications { }
 namespace Tortenex.CrmDesktop.Services.OfflineAPI.Interface { }
 namespace Tortenex.CrmDesktop.Services.QueryHelpers.SearchParameters { }
@@ -673,7 +659,6 @@ namespace Tortenex.CrmDesktop.SynoTor.Calls { }
 namespace Tortenex.CrmDesktop.SynoTor.Common { }
 namespace Tortenex.CrmDesktop.SynoTor.Common.Document { }
 namespace Tortenex.CrmDesktop.SynoTor.Context { }
-namespace Tortenex.CrmDesktop.SynoTor.EngageMetadataService { }
 namespace Tortenex.CrmDesktop.SynoTor.Entities { }
 namespace Tortenex.CrmDesktop.SynoTor.LegacyFramework { }
 namespace Tortenex.CrmDesktop.SynoTor.Models { }
