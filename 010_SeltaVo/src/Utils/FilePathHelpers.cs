@@ -77,7 +77,7 @@ namespace SeltaVo.Utils
         /// Returns the 8.3 short form of an existing file. Otherwise, or on error (which is
         /// logged), it returns the input without the long path prefix.
         /// </summary>
-        public static string ToShortPath_8point3_Name(string longName)
+        public static string ToShortPath_8point3_Name(this string longName)
         {
             try
             {

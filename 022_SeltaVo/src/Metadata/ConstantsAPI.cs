@@ -3499,5 +3499,33 @@ namespace SeltaVo.Metadata
             { OBJ_EM_EVENT_MATERIAL, new HashSet<string> { FLD_EM_EVENT_MATERIAL_NAME } },
             { OBJ_ACCOUNT, new HashSet<string> { FLD_ACCOUNT_FORMATTED_NAME } }
         };
+
+        // Table and column names of the local database that DatabaseFunc uses.
+        public const string FLD_ID = "id";
+        public const string FLD_MOBILEID = "mobile_id__v";
+        public const string FLD_ISDELETED = "IsDeleted";
+        public const string FLD_ISCLEARED = "IsCleared";
+        public const string FLD_SERVERTIMESTAMP = "ServerTimeStamp";
+        public const string FLD_COMPOSITEUPLOAD = FLD_COMPOSITE_UPLOAD;
+        public const string FLD_ANALYTICS_TIMESTAMP = "AnalyticsTimestamp";
+        public const string FLD_OBJNAME = "ObjectName";
+        public const string FLD_CRC = "CRC";
+        public const string FLD_DATA = "Data";
+        public const string FLD_ATTACHMENT = OBJ_ATTACHMENT;
+        public const string FLD_ATTACHMENTID__SYS = "attachment_id__sys";
+        public const string FLD_CALL2 = FLD_CALL;
+        public const string FLD_CALLDATE = FLD_CALL_DATE;
+        public const string FLD_PARENTCALL = "parent_call__v";
+        public const string OBJ_TORTENEX_SETTINGS = OBJ_TORTENEX_SETTING;
+        public const string OBJ_USER_TERRITORY = OBJ_USERTERRITORY;
+        public const string OBJ_ANALYTIC_FILES = OBJ_ANALYTICS_FILES;
+        public const string TBL_LASTSYNC = "LastSync_vod";
+        public const string TBL_USER_INFO = "UserInfo";
+        public const string TBL_DESCRIBEOBJECT = "DescribeObject";
+        public const string TBL_DESCRIBEOBJECT_NEW = "DescribeObjectNew";
+        public const string TBL_DESCRIBELAYOUT = "DescribeLayout";
+        public const string TBL_DESCRIBELAYOUT_NEW = "DescribeLayoutNew";
+        public const string TBL_CONTENTDOCUMENT = "contentdocument__v";
+        public const string TBL_DOCUMENT_CAP = "Document";
     }
 }

@@ -75,7 +75,33 @@ namespace SeltaVo.Service
             /// noId carries an explicit -1 so it never collides with the sequential range starting
             /// at 1.
             /// </summary>
-            logId000465, logId000466, logId000467, logId000468, logId000469, logId000470, logId000471, logId000472, logId000473, logId000474, noId = -1
+            logId000465, logId000466, logId000467, logId000468, logId000469, logId000470, logId000471, logId000472, logId000473, logId000474,
+            // Named ids the callers log under, appended after the last numbered member.
+            AL_AppErrorAndLogout, AL_AppErrorNoTimestamp, ANALYTICS_APPLYCHANGE_ERROR, APPLYCHANGE_ERROR, AUTOSEND_START_SHADOW_ACCOUNT, AUTOSYNCUSERCANCELED, AUTO_SEND, AccountEventRefresh,
+            AccountObjectRefresh, AccountsReceiveFailed, AcknowledgeSyncError, AcknowledgeSyncRetrySuccessful, AddCallFromTerritory, AndroidDebug, CALL_ERROR_DELETE, CALL_SAVE_INNER_ERROR,
+            CALL_SAVE_OUTER_ERROR, CALL_UNDO_DELETE, CALL_UNDO_UPDATE, CANCEL, CS306, CS423, CS474, CacheDelete,
+            CallReceived, CallService, CallService2, CommitChangesFailed, CommunicationError2, CommunicationError3, CommunicationErrorDuringReceiveMetadata3, DataDelete,
+            DataReceiveError, DataReceiveHttpRequestError, DataReceiveProtocolError, ERROR_MISC, ERROR_RECORD, ERROR_SENDING_LOG, ErrorAZ, FULL_REFRESH_FINISHED,
+            FirstRefreshConnectionError, ForceFullRefreshSet, ForceFullSyncCheckError, FullRefresh_Start, GENERAL_EXCEPTION_ERROR, GET_LOGIN_SESSION, INFORMATION, INVALID,
+            Invalid, InvalidLogId, LayoutUpdateError, LogParseDescribeLayout, LogParseDescribeObject, MI_SAVE_INNER_ERROR, MI_SAVE_OUTER_ERROR, MetadataSendReceiveError,
+            MetadataVersionError, NONE, NOT_LOGGED, NULL, NitroDbDownloadError, Nitro_Corrupted_DB, Nitro_Metadata_Sync_Failure, Nitro_Sync_Describe_Error,
+            Nitro_Sync_Metadata_Error, Nitro_Sync_Parse_Error, Nitrosync, None, ObjectSyncErrorAZ, ObjectUpdateError, Parse_Out_Of_Memory, ProtocolError,
+            REFRESH_COMPLETE, REFRESH_UPLOAD_WITH_ERRORS, REST_API_RETRY, ReceiveMetadata, ReceiveSyncData3, Recreate_DB_After_Corruption, RefreshFirstTime, Restart_Sync_Error,
+            Restart_Sync_Info, RetryReceiveSyncData3, Rows_removed, SQlite_DB_UTIL_Error, SYNCCANCEL_REFRESH, SYNCERROR_REFRESH, SYNCERR_Activity_Log_GetResponse_Failed, SYNCERR_Activity_Log_HttpRequest_Failed,
+            SYNCERR_Activity_Log_Not_Send, SYNCERR_Failed_Communication_Error_During_Cmd, SYNCERR_Http_Response_Error, SYNCTIME_AUTOSEND, SYNCTIME_REFRESH, SYNCWARNING, SYNC_ANALYTICS_ACCOUNTS_RECEIVE, SYNC_ANALYTICS_ACCOUNTS_RECEIVE_CATCH,
+            SYNC_ANALYTICS_ACCOUNTS_RECEIVE_NO_TIMESTAMP, SYNC_ANALYTICS_ACCOUNTS_RECEIVE_RETRY_ERROR, SYNC_ANALYTICS_ACCOUNTS_RECEIVE_RETRY_SUCCESS, SYNC_ANALYTICS_CHECK_SESSION, SYNC_ANALYTICS_FAIL, SYNC_ANALYTICS_INTEGRITY_CHECK_DATA_DELETE, SYNC_ANALYTICS_INTEGRITY_CHECK_FAIL, SYNC_ANALYTICS_NO_TIMESTAMP,
+            SYNC_ANALYTICS_PROCESS_RETRY_ERROR, SYNC_ANALYTICS_PROCESS_RETRY_SUCCESS, SYNC_ANALYTICS_RECEIVE_RETRY_ERROR, SYNC_ANALYTICS_RECEIVE_RETRY_SUCCESS, SYNC_COMMUNICATION_ERROR, SYNC_RETRY_HTTP_ERROR, SYNC_RETRY_RESULT, SYNC_START,
+            SYNC_STATE_SYSTEM_MAINT, SYNC_UPLOAD_SUCCESSFUL, SYNC_UPLOAD_WITH_ERRORS, SendCommunicationError, SendCommunicationInfo, SendCommunicationRetry, ServerMaintenance, ServerisinMaintenance1,
+            ServerisinMaintenance2, Sync, SyncAccountTracking, SyncActionBegin, SyncCancel, SyncError, SyncError4, SyncError5,
+            SyncErrorAnalyticsDetails, SyncErrorAnalyticsGeneric, SyncErrorDetails, SyncErrorGeneric, SyncErrorMessage, SyncMessage, SyncParseError, SyncTime,
+            SyncTimeEnd, SyncTimeWith_SyncWarnings, SyncTrackingMissing, SyncTrackingNotCreatable, SyncWarningMessage, Sync_Refresh, Sync_Refresh_Field_Formula, Sync_Refresh_Field_Type,
+            Sync_Refresh_Object, Sync_SendReceiveComplete, TortenexDbLogException, UNKNOWN, Undefined, Unknown, UnknownUpdateType, UpdateFailed,
+            UpdateObjectErrorAZ, UploadComplete, UploadComplete_withErrors, UploadDataDeltaMigration, VDS_COMMIT_CHANGES_FAIL, VDS_SYNCFAILED, VDS_SYNC_ERROR, VaultDirectSync_end,
+            Warning_nitroerror, appError, autosend, autosendupload, exceptionlog, weblogid176V213p5, weblogid178V213p5, weblogid179V213p5,
+            weblogid180V213p5,
+            noId = -1,
+            // Other names callers give "no id".
+            MinusOne = noId, NoId = noId
         }
 
         /// <summary>
@@ -117,6 +143,9 @@ namespace SeltaVo.Service
         public static AsyncLock ActivityLog_UploadLock { get { return toAgent().ActivityLog_UploadLock; } }
         public static AsyncLock ActivityLog_FileLock { get { return toAgent().ActivityLog_FileLock; } }
         public static bool EnableAutoUpload { get { return toAgent().EnableAutoUpload; } set { toAgent().EnableAutoUpload = value; } }
+
+        // The id callers pass where a log line has no valid id of its own.
+        public const logid INVALIDLOGID = logid.InvalidLogId;
 
         public static void updateActionLog(string process, string objectId, string message, logid logId = logid.noId)
         {

@@ -417,7 +417,7 @@ TransactionContext TEXT)";
                 {
                     // A Double field is INTEGER when it is a system Int32, DECIMAL below precision
                     // 15, and TEXT otherwise, so values with 15 or more digits are stored as text.
-                    if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Double)
+                    if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number)
                     {
                         if (field.IsSystemInt32)
                             sb.Append(", ").Append(DBUtils.Esc(field.Name)).Append(" INTEGER");

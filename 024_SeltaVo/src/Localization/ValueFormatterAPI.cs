@@ -20,7 +20,7 @@ namespace SeltaVo.Localization
         /// <summary>
         /// Converts the value into a string
         /// </summary>
-        public static string ValueToString(object value, Field field, CultureInfo culture, bool UTC)
+        public static string ValueToString(object value, Field field, CultureInfo culture, bool UTC = false)
         {
             // With no field metadata only string values pass through; any other type becomes null.
             if (field == null)

@@ -24,6 +24,9 @@ namespace SeltaVo.Model
     [DataContract]
     public class MAccount : SObject
     {
+        // The object (table) name, as the constructor sets SObjName.
+        public const string objectName = "account__v";
+
         private static MAccount _accountNone = null;
         private static MAccount _accountAll = null;
 
@@ -389,7 +392,7 @@ namespace SeltaVo.Model
                 MAccount.Init();
                 // Init is called first so LegacySupport and the icon tables are in the same state
                 // that the caller's IconSource lookup will use.
-                if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && this.kol_cda__v)
+                if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && this.kol_cda__v)
                     return "kol__v";
 
                 return this.object_type__v;
@@ -1700,13 +1703,13 @@ namespace SeltaVo.Model
 
             // In the Classic app a KOL account always gets the KOL icon, overriding whatever the
             // record type mapped to. The same rule holds in every icon getter below.
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                icon = GetThemedAccountIconBitmap(AccountIconType.KOL, false);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                icon = GetThemedAccountIconBitmap(AccountIconType.Kol, false);
 
             // An unknown or empty record type, or a table that is not built yet, falls back to the
             // default person-account icon. It can still be null if the theme has no path for that
             // icon.
-            return icon ?? GetThemedAccountIconBitmap(AccountIconType.DefaultPersonAccount, false);
+            return icon ?? GetThemedAccountIconBitmap(AccountIconType.GenericPerson, false);
         }
 
         public static Microsoft.UI.Xaml.Media.Imaging.SvgImageSource GetAccountIconSource(string recType, bool isKol = false)
@@ -1717,10 +1720,10 @@ namespace SeltaVo.Model
                 ListAccountIconSources.TryGetValue(recType, out source);
             }
 
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                source = ResourceLookup.GetAccountIconSource(AccountIconType.KOL, false);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                source = ResourceLookup.GetAccountIconSource(AccountIconType.Kol, false);
 
-            return source ?? ResourceLookup.GetAccountIconSource(AccountIconType.DefaultPersonAccount, false);
+            return source ?? ResourceLookup.GetAccountIconSource(AccountIconType.GenericPerson, false);
         }
 
         public static Uri GetAccountIconUri(string recType, bool isKol = false)
@@ -1731,10 +1734,10 @@ namespace SeltaVo.Model
                 ListAccountIconUris.TryGetValue(recType, out imageUri);
             }
 
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                imageUri = GetThemedAccountIconUri(AccountIconType.KOL, false);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                imageUri = GetThemedAccountIconUri(AccountIconType.Kol, false);
 
-            return imageUri ?? GetThemedAccountIconUri(AccountIconType.DefaultPersonAccount, false);
+            return imageUri ?? GetThemedAccountIconUri(AccountIconType.GenericPerson, false);
         }
 
         public static BitmapImage GetOutOfTerritoryAccountIcon(string recType, bool isKol = false)
@@ -1745,10 +1748,10 @@ namespace SeltaVo.Model
                 ListOutOfTerritoryAccountIcons.TryGetValue(recType, out icon);
             }
 
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                icon = GetThemedAccountIconBitmap(AccountIconType.KOL, true);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                icon = GetThemedAccountIconBitmap(AccountIconType.Kol, true);
 
-            return icon ?? GetThemedAccountIconBitmap(AccountIconType.DefaultPersonAccount, true);
+            return icon ?? GetThemedAccountIconBitmap(AccountIconType.GenericPerson, true);
         }
 
         public static Microsoft.UI.Xaml.Media.Imaging.SvgImageSource GetOutOfTerritoryAccountIconSource(string recType, bool isKol = false)
@@ -1759,10 +1762,10 @@ namespace SeltaVo.Model
                 ListOutOfTerritoryAccountIconSources.TryGetValue(recType, out source);
             }
 
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                source = ResourceLookup.GetAccountIconSource(AccountIconType.KOL, true);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                source = ResourceLookup.GetAccountIconSource(AccountIconType.Kol, true);
 
-            return source ?? ResourceLookup.GetAccountIconSource(AccountIconType.DefaultPersonAccount, true);
+            return source ?? ResourceLookup.GetAccountIconSource(AccountIconType.GenericPerson, true);
         }
 
         public static Uri GetOutOfTerritoryAccountIconUri(string recType, bool isKol = false)
@@ -1773,10 +1776,10 @@ namespace SeltaVo.Model
                 ListOutOfTerritoryAccountIconUris.TryGetValue(recType, out imageUri);
             }
 
-            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Classic && isKol)
-                imageUri = GetThemedAccountIconUri(AccountIconType.KOL, true);
+            if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM && isKol)
+                imageUri = GetThemedAccountIconUri(AccountIconType.Kol, true);
 
-            return imageUri ?? GetThemedAccountIconUri(AccountIconType.DefaultPersonAccount, true);
+            return imageUri ?? GetThemedAccountIconUri(AccountIconType.GenericPerson, true);
         }
 
         /// <summary>
@@ -1885,10 +1888,10 @@ namespace SeltaVo.Model
             {
                 case "organization__v":
                 case "board__v":
-                    return AccountIconType.Organization;
+                    return AccountIconType.Board;
 
                 case "business_professional__v":
-                    return AccountIconType.BusinessProfessionalAccount;
+                    return AccountIconType.BusinessProfessional;
 
                 case "distributor__v":
                 case "distributor_branch__v":
@@ -1916,14 +1919,14 @@ namespace SeltaVo.Model
                     return AccountIconType.Institution;
 
                 case "kol__v":
-                    return AccountIconType.KOL;
+                    return AccountIconType.Kol;
 
                 case "laboratory__v":
                     return AccountIconType.Laboratory;
 
                 case "mco__v":
                 case "mcoplan__v":
-                    return AccountIconType.MCO;
+                    return AccountIconType.Mco;
 
                 case "pharmacy__v":
                     return AccountIconType.Pharmacy;
@@ -1938,7 +1941,7 @@ namespace SeltaVo.Model
                     return AccountIconType.Publication;
 
                 case "wholesaler__v":
-                    return AccountIconType.WholeSaler;
+                    return AccountIconType.Wholesaler;
 
                 default:
                     return null;
@@ -1974,8 +1977,8 @@ namespace SeltaVo.Model
             if(type == null)
             {
                 return personType
-                    ? AccountIconType.DefaultPersonAccount
-                    : AccountIconType.DefaultBusinessAccount;
+                    ? AccountIconType.GenericPerson
+                    : AccountIconType.GenericBusiness;
             }
 
             return (AccountIconType)type;
@@ -2059,9 +2062,9 @@ namespace SeltaVo.Model
             
             // Ensure fallback icons exist
             if(!_listAccountIconSources.ContainsKey("kol__v")) 
-               _listAccountIconSources["kol__v"] = ResourceLookup.GetAccountIconSource(AccountIconType.KOL, false);
+               _listAccountIconSources["kol__v"] = ResourceLookup.GetAccountIconSource(AccountIconType.Kol, false);
             if(!_listAccountIconSources.ContainsKey("Unknown")) 
-               _listAccountIconSources["Unknown"] = ResourceLookup.GetAccountIconSource(AccountIconType.DefaultPersonAccount, false);
+               _listAccountIconSources["Unknown"] = ResourceLookup.GetAccountIconSource(AccountIconType.GenericPerson, false);
         }
         
         private static void InitAccountIconUris()
@@ -2142,9 +2145,9 @@ namespace SeltaVo.Model
             RemapCustomRecordTypeIcons(_listOutOfTerritoryAccountIconSources, nameIdMap);
             
             if(!_listOutOfTerritoryAccountIconSources.ContainsKey("kol__v")) 
-               _listOutOfTerritoryAccountIconSources["kol__v"] = ResourceLookup.GetAccountIconSource(AccountIconType.KOL, true);
+               _listOutOfTerritoryAccountIconSources["kol__v"] = ResourceLookup.GetAccountIconSource(AccountIconType.Kol, true);
             if(!_listOutOfTerritoryAccountIconSources.ContainsKey("Unknown")) 
-               _listOutOfTerritoryAccountIconSources["Unknown"] = ResourceLookup.GetAccountIconSource(AccountIconType.DefaultPersonAccount, true);
+               _listOutOfTerritoryAccountIconSources["Unknown"] = ResourceLookup.GetAccountIconSource(AccountIconType.GenericPerson, true);
         }
 
         private static void InitOutOfTerritoryAccountIconUris()

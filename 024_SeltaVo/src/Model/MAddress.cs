@@ -16,6 +16,9 @@ namespace SeltaVo.Model
 {
     public class MAddress : SObject, IComparable<MAddress> , IAddress
     {
+        // The object (table) name, as the constructor sets SObjName.
+        public const string objectName = "address__v";
+
         public MAddress()
         {
             // Routes every change notification through PropertyHasChanged, so derived properties

@@ -1965,7 +1965,7 @@ namespace SeltaVo.Model
                 return _remote_meeting_type__v switch
                 {
                     "engage_meeting__v" => RemoteMeetingType.Engage,
-                    "ms_teams_meeting__v" => RemoteMeetingType.MsTeams,
+                    "ms_teams_meeting__v" => RemoteMeetingType.MSTeams,
                     _ => RemoteMeetingType.None
                 };
             }
@@ -1976,7 +1976,7 @@ namespace SeltaVo.Model
                 var newValue = value switch
                 {
                     RemoteMeetingType.Engage => "engage_meeting__v",
-                    RemoteMeetingType.MsTeams => "ms_teams_meeting__v",
+                    RemoteMeetingType.MSTeams => "ms_teams_meeting__v",
                     _ => null as string
                 };
 

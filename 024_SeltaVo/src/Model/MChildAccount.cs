@@ -546,7 +546,7 @@ namespace SeltaVo.Model
             // retried for this instance.
             _parentAccountVisible = false;
 
-            bool wanted_fields_exist = ServiceLocator.Current.GetInstance<IMetadataProvider>().Verify(FieldPermission.Read, new string[] { "name__v" }, "account__v");
+            bool wanted_fields_exist = ServiceLocator.Current.GetInstance<IMetadataProvider>().Verify(FieldPermission.View, new string[] { "name__v" }, "account__v");
             bool dependent_fields_exist = !string.IsNullOrWhiteSpace(this.parent_account__v);
             if (wanted_fields_exist && dependent_fields_exist)
             {

@@ -130,7 +130,7 @@ public class MConsentHeader : SObject
             if (_languageLabel == null)
             {
                 _languageLabel = string.IsNullOrEmpty(language__v) ? string.Empty :
-                    Utils.LanguageCodeHelpers.CodeNameToLanguage("consent_header__v", object_type__v, language__v);
+                    Utils.LanguageCodeHelpers.CodeNameToLanguage("consent_header__v", object_type__v, language__v, false);
                 // Consent admins also see the header name, for example "French - Header A ", so
                 // headers in the same language can be told apart.
                 if (MUser.LoginUser.consent_admin__v)

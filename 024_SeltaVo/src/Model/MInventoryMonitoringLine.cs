@@ -269,14 +269,14 @@ namespace SeltaVo.Model
         }
 
         /// <summary>
-        /// With the OptIn touch entry mode, a new line the user never changed or entered data on is
+        /// With the MassAddLines touch entry mode, a new line the user never changed or entered data on is
         /// dropped instead of saved; once edited it is kept.
         /// </summary>
         public override bool DiscardBeforeSave()
         {
             // opt out after user edit
             var im_settings = TortenexSettings.GetIMTouchEntryMode();
-            if ((im_settings & IMTouchEntryMode.OptIn) != 0 && IsNew_vod && !IsChanged_vod && !_userDataEntry)
+            if ((im_settings & TouchEntryMode.MassAddLines) != 0 && IsNew_vod && !IsChanged_vod && !_userDataEntry)
             {
                 return true;
             }

@@ -69,7 +69,7 @@ namespace SeltaVo.Model
                     if (_iconUri == null)
                     {
                         // The final default scenario is a Person
-                        _iconUri = MAccount.GetThemedAccountIconUri(AccountIconType.HealthcarePerson);
+                        _iconUri = MAccount.GetThemedAccountIconUri(AccountIconType.GenericPerson, false);
                     }
                 }
 
@@ -138,20 +138,20 @@ namespace SeltaVo.Model
 
             try
             {
-                _recordTypeIdToIcon["HCO"] = MAccount.GetThemedAccountIconUri(AccountIconType.HealthcareOrg);
+                _recordTypeIdToIcon["HCO"] = MAccount.GetThemedAccountIconUri(AccountIconType.Institution, false);
             }
             catch (Exception)
             {
-                _recordTypeIdToIcon["HCO"] = MAccount.GetThemedAccountIconUri(AccountIconType.Business);
+                _recordTypeIdToIcon["HCO"] = MAccount.GetThemedAccountIconUri(AccountIconType.GenericBusiness, false);
             }
 
             try
             {
-                _recordTypeIdToIcon["HCP"] = MAccount.GetThemedAccountIconUri(AccountIconType.HealthcareProfessional);
+                _recordTypeIdToIcon["HCP"] = MAccount.GetThemedAccountIconUri(AccountIconType.Professional, false);
             }
             catch (Exception)
             {
-                _recordTypeIdToIcon["HCP"] = MAccount.GetThemedAccountIconUri(AccountIconType.HealthcarePerson);
+                _recordTypeIdToIcon["HCP"] = MAccount.GetThemedAccountIconUri(AccountIconType.GenericPerson, false);
             }
 
             Dictionary<String, String> nameToIdMap = new Dictionary<string, string>();
@@ -162,13 +162,13 @@ namespace SeltaVo.Model
                 nameToIdMap[rt.ApiName] = rt.Id;
                 try
                 {
-                    _recordTypeIdToIcon[rt.Id] = MAccount.GetThemedAccountIconUri(MAccount.ResolveAccountIconType(rt.ApiName, rt.PersonType));
+                    _recordTypeIdToIcon[rt.Id] = MAccount.GetThemedAccountIconUri(MAccount.ResolveAccountIconType(rt.ApiName, rt.PersonType), false);
                 }
                 catch (Exception)
                 {
                     _recordTypeIdToIcon[rt.Id] = MAccount.GetThemedAccountIconUri(rt.PersonType ?
-                                                                    AccountIconType.HealthcarePerson :
-                                                                    AccountIconType.Business);
+                                                                    AccountIconType.GenericPerson :
+                                                                    AccountIconType.GenericBusiness, false);
                 }
             }
             // Each setting maps one record type name to another; the first type takes the second's
@@ -248,14 +248,14 @@ namespace SeltaVo.Model
                     _localPersonDetails = new HashSet<string>();
                     // Which field list applies is decided when the set is first built; changing
                     // the search setting later needs ClearUp.
-                    foreach (string field in _isNAS ? TortenexSettings.NASPersonResultFields : TortenexSettings.GASPreviewFields)
+                    foreach (string @field in _isNAS ? TortenexSettings.NASPersonResultFields : TortenexSettings.GASPreviewFields)
                     {
-                        // The single "Specialties" entry expands into the person specialty field
-                        // set rather than being added as a field name.
-                        if (field == "Specialties") // specially handling specialties because the two *_1..10 fields would confuse us
+                        // The single "Specialties" entry expands into the person specialty @field
+                        // set rather than being added as a @field name.
+                        if (@field == "Specialties") // specially handling specialties because the two *_1..10 fields would confuse us
                             _localPersonDetails.UnionWith(PersonSpecialtyFields);
                         else
-                            _localPersonDetails.Add(field);
+                            _localPersonDetails.Add(@field);
                     }
                 }
                 return _localPersonDetails;
@@ -270,12 +270,12 @@ namespace SeltaVo.Model
                 if (_localGroupDetails == null)
                 {
                     _localGroupDetails = new HashSet<string>();
-                    foreach (var field in _isNAS ? TortenexSettings.NASBusinessResultFields : TortenexSettings.GASPreviewFields)
+                    foreach (var @field in _isNAS ? TortenexSettings.NASBusinessResultFields : TortenexSettings.GASPreviewFields)
                     {
-                        if (field == "Specialties")
+                        if (@field == "Specialties")
                             _localGroupDetails.UnionWith(GroupSpecialtyFields);
                         else
-                            _localGroupDetails.Add(field);
+                            _localGroupDetails.Add(@field);
                     }
 
                 }

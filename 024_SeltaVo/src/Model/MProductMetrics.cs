@@ -56,7 +56,7 @@ namespace SeltaVo.Model
 
             ISet<FieldType> _restTypes = new HashSet<FieldType>()
                 {
-                    FieldType.TextArea
+                    FieldType.LongText
                 };
 
             // Only TextArea fields go through the formatter, with the invariant culture so the
@@ -158,7 +158,7 @@ namespace SeltaVo.Model
                 foreach (Field field in describeResult.Fields)
                 {
                     // RecordChoice fields never get a default from this loop.
-                    if (field?.Type != FieldType.RecordChoice && (!onlySetIfFieldValueIsNull || GetValue(field.Name) == null))
+                    if (field?.Type != FieldType.Lookup && (!onlySetIfFieldValueIsNull || GetValue(field.Name) == null))
                     {
                         SetFieldDefaultValue(field, false);
                     }

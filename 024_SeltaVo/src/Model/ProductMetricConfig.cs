@@ -38,7 +38,7 @@ namespace SeltaVo.Model
                 // longer ids skip this step.
                 if (Metrics[0].Length < 20)
                 {
-                    Repository.RepoSync.saveOriginalValue(Metrics[0], Metric.Name, "product_metrics__v", Metrics[Metric.Index], value);
+                    SeltaVo.Repository.RepoSync.saveOriginalValue(Metrics[0], Metric.Name, "product_metrics__v", Metrics[Metric.Index], value);
                 }
                 // The column name is joined into the SQL text, so Metric.Name must be a real
                 // column name; the value is bound.
@@ -120,7 +120,7 @@ namespace SeltaVo.Model
                 {
                     insert.ExecuteNonQuery();
                     // Registered for sync only after the insert succeeds.
-                    Repository.RepoSync.addObject(newId, "product_metrics__v");
+                    SeltaVo.Repository.RepoSync.addObject(newId, "product_metrics__v");
                 }
                 catch (Exception)
                 {

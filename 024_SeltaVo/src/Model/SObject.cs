@@ -32,6 +32,25 @@ namespace SeltaVo.Model
     {
         public SObject() : base() { }
 
+        // Column names every synced table carries, and the object names the sync writers use.
+        public const string FIELD_ID = "id";
+        public const string FIELD_MOBILE_ID = "mobile_id__v";
+        public const string FIELD_IS_NEW = "IsNew_vod";
+        public const string FIELD_IS_CHANGED = "IsChanged_vod";
+        public const string FIELD_UPLOAD_TIME_STAMP = "UploadTimeStamp";
+        public const string FIELD_ATTACHMENT_ID = "attachment_id__sys";
+        public const string OBJECT_NAME_ATTACHMENT = "attachment__sys";
+        public const string OBJECT_CALL2 = "call2__v";
+        public const string OBJECT_CALLSAMPLE = "call2_sample__v";
+        public const string OBJECT_CALLEXPENSE = "call2_expense__v";
+        public const string OBJECT_EXPENSE = "expense__v";
+        public const string OBJECT_CALLDISCUSSION = "call2_discussion__v";
+        public const string OBJECT_CALLFOLLOWUPTASK = "call_followup_task__v";
+        public const string OBJECT_CALL_CLICKSTREAM = "call_clickstream__v";
+        public const string OBJECT_CALLKEYMESSAGE = "call2_key_message__v";
+        public const string OBJECT_MEDICAL_DISCUSSION = "medical_discussion__v";
+        public const string OBJECT_TASK = "Task";
+
         public virtual void DeepCopy(ref SObject clone)
         {
             clone = Clone();

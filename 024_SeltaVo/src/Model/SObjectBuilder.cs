@@ -275,7 +275,7 @@ namespace SeltaVo.Model
         /// which happens for a null or empty name. Any other name yields at least a base SObject. A
         /// null or empty objectTypeId means the metadata default record type is used.
         /// </summary>
-        public static SObject CreateNewInstance(string sobject, string objectTypeId)
+        public static SObject CreateNewInstance(string sobject, string objectTypeId = null)
         {
             IMetadataProvider metadata = ServiceLocator.Current.GetInstance<IMetadataProvider>();
             SObject sobj = CreateInstance(sobject);

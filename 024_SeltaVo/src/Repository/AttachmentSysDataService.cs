@@ -29,9 +29,9 @@ namespace SeltaVo.Repository
 
         static readonly List<Field> attachmentSfdcDbFields = new()
         {
-            new Field { Type = FieldType.string_type, Name = "Body" },
-            new Field { Type = FieldType.string_type, Name = "mobile_id__v" },
-            new Field { Type = FieldType.string_type, Name = "UploadTimeStamp" }
+            new Field { Type = FieldType.String, Name = "Body" },
+            new Field { Type = FieldType.String, Name = "mobile_id__v" },
+            new Field { Type = FieldType.String, Name = "UploadTimeStamp" }
         };
 
         private static string EscapeSqlValue(string value) => value?.Replace("'", "''");

@@ -499,7 +499,7 @@ namespace SeltaVo.Repository
 						sobj.SetValue(_retrievableFields[i].Name, row[i]);
 					}
 					//finalize instantiation to initialize the extended properties such as CustomFields
-					sobj.InitInstance();
+					sobj.InitInstance(null);
 					//ensure the changed flag is not set.
 					sobj.IsChanged_vod = false;
 					lock(_lockObj)
@@ -551,10 +551,10 @@ namespace SeltaVo.Repository
                             switch (field.Type)
                             {
                                 //bool is a string in the db, bool simply has a value of 0 or 1
-                                case FieldType.Bool:
+                                case FieldType.Boolean:
                                     row[i] = reader.ValStringAsBool(i);
                                     break;
-                                case FieldType.Double:
+                                case FieldType.Number:
                                     if (field.IsIntegralType)
                                     {
                                         if (field.IsSystemInt32)

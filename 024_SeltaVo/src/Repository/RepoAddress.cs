@@ -242,15 +242,15 @@ namespace SeltaVo.Repository
 							// A cloned account's addresses can reference either its id or its
 							// mobile id, so both must be cleared to leave a single primary. The
 							// new primary addrId is excluded so it keeps its flag.
-							cmd.CommandText = $"Update {MAddress.objectName} set {MAddress.primary_cda__v}='false' where (account__v='{EscapeSql(account.id)}' or account__v='{EscapeSql(account.mobile_id__v)}') and id != '{EscapeSql(addrId)}'";
+							cmd.CommandText = $"Update {MAddress.objectName} set {nameof(MAddress.primary_cda__v)}='false' where (account__v='{EscapeSql(account.id)}' or account__v='{EscapeSql(account.mobile_id__v)}') and id != '{EscapeSql(addrId)}'";
 						}
 						else
 						{
-							cmd.CommandText = $"Update {MAddress.objectName} set {MAddress.primary_cda__v}='false' where account__v='{EscapeSql(accountId)}' and id != '{EscapeSql(addrId)}'";
+							cmd.CommandText = $"Update {MAddress.objectName} set {nameof(MAddress.primary_cda__v)}='false' where account__v='{EscapeSql(accountId)}' and id != '{EscapeSql(addrId)}'";
 						}
                     }else
                     {
-                        cmd.CommandText = $"Update {MAddress.objectName} set {MAddress.primary_cda__v}='false' where account__v='{EscapeSql(accountId)}' and id != '{EscapeSql(addrId)}'";
+                        cmd.CommandText = $"Update {MAddress.objectName} set {nameof(MAddress.primary_cda__v)}='false' where account__v='{EscapeSql(accountId)}' and id != '{EscapeSql(addrId)}'";
                     }
                     // Errors are swallowed, so a failed reset can leave more than one primary
                     // address.

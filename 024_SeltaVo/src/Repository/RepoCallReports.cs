@@ -7,6 +7,7 @@ using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SQLite;
+using Tortenex.CrmDesktop.Common.Utilities;
 using System.Threading.Tasks;
 using SeltaVo.Utils;
 using SeltaVo.Settings;
@@ -1040,7 +1041,7 @@ namespace SeltaVo.Repository
                 MCallFollowupTaskTemplate template = obj as MCallFollowupTaskTemplate;
                 if (template != null && (string.IsNullOrWhiteSpace(template.language__v)
                     || string.IsNullOrWhiteSpace(userLang)
-                    || template.language__v.DoesLanguagePicklistValueMatchUserLanguage(userLang)))
+                    || LanguageCodeHelpers.DoesLanguagePicklistValueMatchUserLanguage(template.language__v, userLang)))
                 {
                     templates.Add(template);
                 }

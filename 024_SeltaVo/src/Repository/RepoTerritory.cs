@@ -40,7 +40,7 @@ public class RepoTerritory
         return toAgent().GetAccountTerritoriesForUser(accountId, bIncludeChildTerr);
     }
 
-    public static List<ITerritoryObject> GetUserTerritories(bool bIncludeChildTerr)
+    public static List<ITerritoryObject> GetUserTerritories(bool bIncludeChildTerr = false)
     {
         return toAgent().GetUserTerritories(bIncludeChildTerr);
     }

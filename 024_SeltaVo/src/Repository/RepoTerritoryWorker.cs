@@ -599,7 +599,7 @@ namespace SeltaVo.Repository
         public static Dictionary<string, string> getAccountTerritories()
         {
             Dictionary<string, string> accountTerritories = new Dictionary<string, string>();
-            MUser userInfo = MetadataProvider.GetUserInfo();
+            var userInfo = MetadataProvider.GetUserInfo();
             if (userInfo == null)
                 return accountTerritories;
 
@@ -733,7 +733,7 @@ namespace SeltaVo.Repository
                     // The list is assigned before the query runs. If there is no user info, the
                     // empty list stays cached until Clear.
                     _userTerritoriesWAllChild = new List<ITerritoryObject>();
-                    MUser userInfo = MetadataProvider.GetUserInfo();
+                    var userInfo = MetadataProvider.GetUserInfo();
                     if (userInfo == null)
                     {
                         return _userTerritoriesWAllChild;

@@ -62,7 +62,7 @@ namespace SeltaVo.Service
                 service.SelectFields = _preferencesFields;
 
                 // Failures are logged and reported as false rather than thrown to the caller.
-                return service.Save(model);
+                return service.Save(model, null);
             }
             catch (System.Exception exc)
             {

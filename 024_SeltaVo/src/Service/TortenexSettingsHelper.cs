@@ -118,15 +118,15 @@ namespace SeltaVo.Service
         }
 
         /// <summary>
-        /// Orgs that are not record-type based always get Auto. Otherwise, a user who cannot create
+        /// Orgs that are not record-type based always get None. Otherwise, a user who cannot create
         /// account DCRs, or a CRM-managed record type, gives CRMManaged, and everything else is
-        /// Suggested.
+        /// NetworkManaged.
         /// </summary>
         public static RTManageMode GetAccountDCRModeByRecordType(string accountRecordTypeId, string countryCode)
         {
             if (TortenexSettings.IsRecordTypeBasedNetworkOrg() is false)
             {
-                return RTManageMode.Auto;
+                return RTManageMode.None;
             }
             
             if (ServiceLocator.Current.GetInstance<IDataChangeRequestService>().CanCreateDCRRecords(VObjectTypeName.Account) is false || IsCRMManagedRecordType(accountRecordTypeId, countryCode))
@@ -134,7 +134,7 @@ namespace SeltaVo.Service
                 return RTManageMode.CRMManaged;
             }
 
-            return RTManageMode.Suggested;
+            return RTManageMode.NetworkManaged;
         }
     }
 }

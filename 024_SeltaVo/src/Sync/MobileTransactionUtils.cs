@@ -3263,8 +3263,8 @@ namespace SeltaVo.Sync
                         var reportId = rdr.VGetString(idIndex);
                         // Each sub-call is loaded with its own new/changed state, so a changed
                         // parent can carry new sub-calls.
-                        var isNew = rdr.VGetStringAsBool(newIndex);
-                        var subReport = getCallReport(conn, reportId, isNew);
+                        var subIsNew = rdr.VGetStringAsBool(newIndex);
+                        var subReport = getCallReport(conn, reportId, subIsNew);
                         if (subReport != null)
                             result.SubHeaderData.Add(subReport);
                     }

@@ -979,7 +979,7 @@ namespace SeltaVo.Sync
 
             // getFields For New
             ISet<string> fields = new HashSet<string>() { "id", "IsNew_vod", "IsChanged_vod" };
-            string[] preFields = MobileTransactionUtils.getFieldsForNewObject(conn, "call_objective__v");
+            var preFields = MobileTransactionUtils.getFieldsForNewObject(conn, "call_objective__v");
             foreach (string f in preFields)
             {
                 string newF = DBUtils.Esc(f);
@@ -1143,7 +1143,7 @@ namespace SeltaVo.Sync
 
             // getFields For New
             ISet<string> fields = new HashSet<string>() { "id", "IsNew_vod", "IsChanged_vod" };
-            string[] preFields = MobileTransactionUtils.getFieldsForNewObject(conn, sObjectType);
+            var preFields = MobileTransactionUtils.getFieldsForNewObject(conn, sObjectType);
             foreach (string f in preFields)
             {
                 string newF = DBUtils.Esc(f);

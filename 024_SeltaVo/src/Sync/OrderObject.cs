@@ -308,7 +308,7 @@ namespace SeltaVo.Sync
                         while (reader.Read())
                         {
                             MTransaction trans = new MTransaction(MetaData.OrderLine.EntityDef);
-                            var data = MobileTransactionUtils.readData(reader);
+                            var data = MobileTransactionUtils.readData(reader, false);
                             trans.Data = data;
                             if (data.ContainsKey(MetaData.Object.IsChanged))
                             {
@@ -442,7 +442,7 @@ namespace SeltaVo.Sync
                     {
                         MTransaction trans = new MTransaction(MetaData.OrderLine.EntityDef);
 
-                        var data = MobileTransactionUtils.readData(reader);
+                        var data = MobileTransactionUtils.readData(reader, false);
 
                         trans.Data = data;
 

@@ -990,7 +990,7 @@ namespace SeltaVo.Sync
                         var cmd = conn.CreateCommand();
                         long num = 0;
                         Dictionary<string, string> record = null;
-                        while (reader.ReadNextRecord(ref record))
+                        while (reader.ReadNextRecord(out record))
                         {
                             num++;
                             CommFunc.DownloadCount += 1;
@@ -1144,7 +1144,7 @@ namespace SeltaVo.Sync
                             Dictionary<string, string> record = null;
                             var idx = 1;
 
-                            while (reader.ReadNextRecord(ref record))
+                            while (reader.ReadNextRecord(out record))
                             {
                                 idx = 1;
                                 cmd3.ClearBinding();
@@ -1578,8 +1578,8 @@ namespace SeltaVo.Sync
             {
                 return JsonConvert.DeserializeObject<DescribeObjectResult>(json, new JsonConverter[]
                 {
-                    new EnumWithErrorHandlingJsonConverter<FieldType>(FieldType.Empty),
-                    new EnumWithErrorHandlingJsonConverter<ControlSectionType>(ControlSectionType.empty)
+                    new EnumWithErrorHandlingJsonConverter<FieldType>(FieldType.Unknown),
+                    new EnumWithErrorHandlingJsonConverter<ControlSectionType>(ControlSectionType.Unknown)
                 });
             }
             catch (Exception e)

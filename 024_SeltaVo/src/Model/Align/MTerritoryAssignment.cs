@@ -12,7 +12,7 @@ namespace SeltaVo.Model.Align
     /// </summary>
     public class MTerritoryAssignment : AlignConnectedObject, IChallengableObject
     {
-        ChallengeStatus  _challengeStatus = ChallengeStatus.NA;
+        ChallengeStatus  _challengeStatus = ChallengeStatus.NO_CHALLENGE;
         List<ChallengeReason> _challengeReasons = new List<ChallengeReason>();
         string _challengeComments;
         bool _isDirty;
@@ -155,13 +155,13 @@ namespace SeltaVo.Model.Align
             get
             {
                 // Any status other than NA, including DRAFT, counts as challenged.
-                return (this.ChallengeStatus == ChallengeStatus.NA) ? false : true;
+                return (this.ChallengeStatus == ChallengeStatus.NO_CHALLENGE) ? false : true;
             }
             set
             {
                 // Setting true always starts a DRAFT and false resets to NA, so any other status
                 // is lost on either assignment.
-                this.ChallengeStatus = value ? ChallengeStatus.DRAFT : ChallengeStatus.NA;
+                this.ChallengeStatus = value ? ChallengeStatus.CHALLENGED : ChallengeStatus.NO_CHALLENGE;
             }
         }
 

@@ -143,13 +143,13 @@ namespace SeltaVo.Model.Align
             get
             {
                 // Any status other than NA, including DRAFT, counts as challenged.
-                return (this.ChallengeStatus == ChallengeStatus.NA) ? false : true;
+                return (this.ChallengeStatus == ChallengeStatus.NO_CHALLENGE) ? false : true;
             }
             set
             {
                 // Setting true always starts a DRAFT and false resets to NA, so any other status
                 // is lost.
-                this.ChallengeStatus = value ? ChallengeStatus.DRAFT : ChallengeStatus.NA;
+                this.ChallengeStatus = value ? ChallengeStatus.CHALLENGED : ChallengeStatus.NO_CHALLENGE;
             }
         }
 

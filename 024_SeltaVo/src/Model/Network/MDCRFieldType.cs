@@ -49,7 +49,7 @@ namespace SeltaVo.Model.Network
 			{
 				DCRFieldType result;
 				if (Enum.TryParse(field_type__v, out result) == false)
-					return DCRFieldType.NONE;
+					return DCRFieldType.None;
 				return result;
 			}
 		}

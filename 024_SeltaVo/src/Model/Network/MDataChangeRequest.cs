@@ -414,7 +414,7 @@ namespace SeltaVo.Model.Network
 					"Network", 
 					new string[] 
 						{
-							MetadataProvider.GetObjectTypeLabelById(this.object_type__v, this.SObjName, ObjectTypeFilter.None), 
+							MetadataProvider.GetObjectTypeLabelById(this.object_type__v, this.SObjName, ObjectTypeFilter.All), 
 							objAccName, 
 							objType, 
 							resultState

@@ -173,9 +173,9 @@ namespace SeltaVo.Model.Network
 				{
 					// Looks up field metadata by the CRM field name and by SObjectRefName, not by
 					// this line's own object name.
-					var field = MetadataProvider.GetObjectField(field_api_name__v, this.SObjectRefName, true);
-					if (!string.IsNullOrEmpty(DisplayValue) && field != null)
-						return Localization.ValueFormatterAPI.ValueToFormatString(DisplayValue, field, Localization.LocalizationUtils.Culture);
+					var @field = MetadataProvider.GetObjectField(field_api_name__v, this.SObjectRefName, true);
+					if (!string.IsNullOrEmpty(DisplayValue) && @field != null)
+						return Localization.ValueFormatterAPI.ValueToFormatString(DisplayValue, @field, Localization.LocalizationUtils.Culture);
 				}
 
 				return DisplayValue;

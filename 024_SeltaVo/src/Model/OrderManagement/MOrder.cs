@@ -1429,7 +1429,7 @@ namespace SeltaVo.Model.OrderManagement
                 return false;
             }
 
-            var pricingRuleObject = GetMetadataProvider().GetObjectTypeByApiName("delivery_discount_rule__v", "pricing_rule__v", ObjectTypeFilter.DisplayActiveOrParent);
+            var pricingRuleObject = GetMetadataProvider().GetObjectTypeByApiName("delivery_discount_rule__v", "pricing_rule__v", ObjectTypeFilter.Active);
             if (pricingRuleObject == null || !pricingRuleObject.Active)
             {
                 return false;

@@ -1331,9 +1331,9 @@ namespace SeltaVo.Model.OrderManagement
                 return IsNew_vod && !IsChanged_vod && quantity_from_pack__v == 0 && AddedFromCPRBoundLimit == false;
             }
 
-            // In Lines touch-entry mode a non-pack line is never discarded, even with zero
-            // quantity.
-            if (TortenexSettings.GetOrderTouchEntryMode() == TouchEntryMode.Lines)
+            // In the basic (line by line) touch-entry mode a non-pack line is never discarded,
+            // even with zero quantity.
+            if (TortenexSettings.GetOrderTouchEntryMode() == TouchEntryMode.BasicMode)
             {
                 return false;
             }

@@ -50,6 +50,13 @@ public enum FieldType
     [EnumMember(Value="Attachment")]
     Attachment,
 
+    // Types the record loaders and the number parsing tell apart (DataService, ParseUtils).
+    [EnumMember(Value="Time")]
+    Time,
+
+    [EnumMember(Value="Currency")]
+    Currency,
+
     /// <summary>
     /// What EnumWithErrorHandlingJsonConverter gives for a type name that is none of the above.
     /// </summary>
