@@ -2,6 +2,7 @@ using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Views.Controls;
 using Tortenex.CrmDesktop.Views.Converters;
+using Tortenex.CrmDesktop.Views.Features;
 using Tortenex.CrmDesktop.Views.Utils;
 using Xunit;
 
@@ -45,6 +46,29 @@ namespace Tortenex.CRMDesktop.Tests.Views
             Assert.Equal("not a date", converter.Convert("not a date", typeof(string), new DateTimeToStringConverterParameteres(DateTimeEntryMode.DateOnly, false), null));
             Assert.Equal(string.Empty, converter.Convert(null, typeof(string), null, null));
             Assert.Equal(new DateTime(2024, 3, 5).ToString(), converter.Convert(new DateTime(2024, 3, 5), typeof(string), null, null));
+        }
+
+        [Fact]
+        public void SelectionModeConvertersMapTheAppModeToEachControlsMode()
+        {
+            var dataGrid = new DataGridSelectionModeConverter();
+            var itemsView = new ItemsViewSelectionModeConverter();
+
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Single, dataGrid.Convert(ItemsSelectionMode.Single, null, null, null));
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Extended, dataGrid.Convert(ItemsSelectionMode.Multi, null, null, null));
+            Assert.Equal(Microsoft.UI.Xaml.Controls.ItemsViewSelectionMode.Single, itemsView.Convert(ItemsSelectionMode.Single, null, null, null));
+            Assert.Equal(Microsoft.UI.Xaml.Controls.ItemsViewSelectionMode.Multiple, itemsView.Convert(ItemsSelectionMode.Multi, null, null, null));
+            // Anything else falls back to the DataGrid's Extended mode, from both converters.
+            Assert.Equal(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Extended, itemsView.Convert("Multi", null, null, null));
+            Assert.Equal(ItemsSelectionMode.Multi, dataGrid.ConvertBack(CommunityToolkit.WinUI.UI.Controls.DataGridSelectionMode.Single, null, null, null));
+        }
+
+        [Fact]
+        public void FontIconGlyphLookupGivesTheSegoeGlyphOrNullForAnIconWithoutOne()
+        {
+            Assert.Equal("\uE74D", FontIconGlyphLookup.LookupGlyph(FontIconType.Delete));
+            Assert.Equal("\uE89F", FontIconGlyphLookup.LookupGlyph(FontIconType.ClosePane));
+            Assert.Null(FontIconGlyphLookup.LookupGlyph(FontIconType.Unknown));
         }
 
         private static (double, double) Dims(global::Windows.Foundation.Size size) => (size.Width, size.Height);
