@@ -7,5 +7,7 @@ public enum AppActivationTarget
 {
     None,
     MSAuthSuccess,
-    MSAuthFail
+    MSAuthFail,
+    // What AppArgumentService reports when there is no argument to read a target from.
+    Unknown
 }

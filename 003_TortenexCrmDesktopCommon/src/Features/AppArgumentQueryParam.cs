@@ -29,5 +29,17 @@ public enum AppArgumentQueryParam
     ObjectType,
     ParentObjectType,
     ParentObjectId,
-    TortenexMeetingId
+    TortenexMeetingId,
+    // The CLM media deep link's parameters (AppArgumentService.TryParseCustomAppAction).
+    ClmUrl,
+    ClmMediaContextId,
+    ClmPresentationContext,
+    // The names AppArgumentService reads a session launch under; each is the parameter above
+    // that carries that value.
+    UserAccessToken = AccessToken,
+    UserRefreshToken = RefreshToken,
+    BaseApiUrl = BaseApiAddress,
+    SessionToken = SecurityToken,
+    MeetingContextUrl = MCServerUrl,
+    MeetingContextContextRoot = MCContextRoot
 }

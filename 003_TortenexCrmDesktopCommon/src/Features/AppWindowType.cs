@@ -16,6 +16,7 @@ public enum AppWindowType
     DialogModal,
     CalledFailedDialog,
     Root,
+    Presentation,
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
     Login = SignIn
 }

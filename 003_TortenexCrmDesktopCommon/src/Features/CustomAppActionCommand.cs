@@ -9,6 +9,7 @@ namespace Tortenex.CrmDesktop.Common.Features
         Edit,
         View,
         Start,
-        LaunchLoader
+        LaunchLoader,
+        PreClickContentItem
     }
 }

@@ -7,6 +7,10 @@ namespace Tortenex.CrmDesktop.Common.Features
     {
         MediaLibrary,
         Slide,
-        Engage
+        Engage,
+        // Deep links that open CLM media (AppArgumentService reads their ClmUrl and contexts).
+        ClmMedia,
+        Cobrowse,
+        BuildInCLM
     }
 }

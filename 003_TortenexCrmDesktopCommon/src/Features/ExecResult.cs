@@ -10,6 +10,9 @@ namespace Tortenex.CrmDesktop.Common.Features
         /// </summary>
         NoOp,
         Success,
-        Failure
+        Failure,
+        // A modal's positive and negative buttons (ModalVM) end it with these.
+        Positive = Success,
+        Negative = Failure
     }
 }

@@ -51,7 +51,8 @@ public enum VFieldName
     None,
     Any,
     All,
-    MobileId
+    MobileId,
+    ParentDataChangeRequestObject
 }
 
 /// <summary>
@@ -65,7 +66,9 @@ public enum VObjectName
     Address,
     ChildAccount,
     DataChangeRequest,
-    DataChangeRequestLine
+    DataChangeRequestLine,
+    // DataChangeRequestService looks up a healthcare professional's requests through child_account__v.
+    Healthcare_Professional
 }
 
 /// <summary>

@@ -14,5 +14,7 @@ public enum MSAuthEntryPoint
 public enum MSIntegrationProduct
 {
     OUTLOOK,
-    TEAMS
+    TEAMS,
+    // A sign-in not started for one product (MS365SignInVM).
+    Unknown
 }

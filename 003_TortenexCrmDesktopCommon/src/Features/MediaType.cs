@@ -11,5 +11,13 @@ public enum MediaType
     Pdf,
     Video,
     pptx,
-    WebsitePresentation
+    WebsitePresentation,
+    // The names MediaUtils.GetMediaType gives the kinds it finds on disk.
+    PackageZip = Html,
+    PdfFile = Pdf,
+    ImageFile = Img,
+    VideoFile = Video,
+    Pptx = pptx,
+    Web = WebsitePresentation,
+    UnSupported = Invalid
 }

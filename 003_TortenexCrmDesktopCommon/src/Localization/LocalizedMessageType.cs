@@ -150,6 +150,11 @@ public enum LocalizedMessageType
     /// these values are stored.
     /// </summary>
     REFRESH_FAILED,
+    // Vault selection (VaultSelectionVM).
+    VAULT_ERROR,
+    SELECTED_VAULT_HAS_NOT_BEEN_SYNCED,
+    VAULT_SELECTION,
+    OK_BUTTON,
     // The names WindowProvider's update and switch-user prompts read; each stands for the message id whose text it
     // shows (see LocalizationService's default texts).
     Ok = OK,

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 using SQLite;
@@ -45,6 +47,53 @@ public static class SQLiteExtensions
         {
             return conn.ExecuteScalar<int>(
                 "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ? COLLATE NOCASE", tableName) > 0;
+        }
+
+        /// <summary>
+        /// Runs a query that ends in "WHERE " (or has no filters), adding one condition per
+        /// filter, joined with AND: the quoted column equal to the value, which is bound as a
+        /// parameter; a null value matches NULL columns. The rows are mapped to T.
+        /// </summary>
+        public List<T> QueryFiltered<T>(string query, params (string columnName, object value)[] filters) where T : new()
+        {
+            if (filters == null || filters.Length == 0)
+            {
+                return conn.Query<T>(query);
+            }
+
+            var conditions = new List<string>();
+            var args = new List<object>();
+            foreach (var (columnName, value) in filters)
+            {
+                string column = "\"" + columnName?.Replace("\"", "\"\"") + "\"";
+                if (value == null)
+                {
+                    conditions.Add(column + " IS NULL");
+                }
+                else
+                {
+                    conditions.Add(column + " = ?");
+                    args.Add(value);
+                }
+            }
+
+            return conn.Query<T>(query + string.Join(" AND ", conditions), args.ToArray());
+        }
+
+        /// <summary>
+        /// The rows of T's table that match the predicate (translated to SQL by sqlite-net).
+        /// </summary>
+        public List<T> GetMany<T>(Expression<Func<T, bool>> predicate) where T : new()
+        {
+            return conn.Table<T>().Where(predicate).ToList();
+        }
+
+        /// <summary>
+        /// The columns of the table T is mapped to; empty when that table does not exist.
+        /// </summary>
+        public List<SQLiteConnection.ColumnInfo> GetTableInfo<T>()
+        {
+            return conn.GetTableInfo(conn.GetMapping<T>().TableName);
         }
     }
 

@@ -8,7 +8,10 @@ namespace MelneDor.Common.Applications
 		AccessToken,
 		RefreshToken,
 		SessionRenewalToken,
-		DeviceId
+		DeviceId,
+		// DeviceRegistrationService stores the registered device id under this name; the token
+		// service keeps and reads it as DeviceId, so both name one credential.
+		VaultDeviceId = DeviceId
 	}
 
 }

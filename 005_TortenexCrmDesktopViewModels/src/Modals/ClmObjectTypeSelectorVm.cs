@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Settings;

@@ -9,4 +9,9 @@ public enum ObjectTypeFilter
     All,
     Active,
     Available,
+    // Creatable keeps the types a new record may take; DcrOnly and NotDcrDefined choose the
+    // account types for matching with or without data change requests (TortenexAccountSettingsProvider).
+    Creatable,
+    DcrOnly,
+    NotDcrDefined,
 }

@@ -14,7 +14,7 @@ public class ParsedAppArgument
     private static readonly Regex _TortenexActivationProtocol = new("(com.tortenex.vaultcrm://|tortenex://)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex _TortenexNavagationProtocol = new("(com.tortenex.vaultcrm:[^/]\\w|tortenex:[^/]\\w)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex _TortenexVaultProtocol = new(Regex.Escape("com.tortenex.vaultcrm") + ":[^/]\\w", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-    private static readonly Regex _CustomActionProtocol = new("com.tortenex.vaultcrm://(CallReport|Call|MediaLibrary|Slide|DataLoader|Engage)[\\/]?\\?Action=.+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex _CustomActionProtocol = new("com.tortenex.vaultcrm://(CallReport|Call|MediaLibrary|Slide|DataLoader|Engage|ClmMedia|Cobrowse)[\\/]?\\?Action=.+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex _ExecutablePath = new(".+\\.exe", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex _Error = new("#error|(/?|&)error=", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -48,6 +48,9 @@ public class ParsedAppArgument
             { AppArgumentQueryParam.ObjectType, "ObjectType" },
             { AppArgumentQueryParam.ParentObjectType, "ParentObjectType" },
             { AppArgumentQueryParam.ParentObjectId, "ParentObjectId" },
+            { AppArgumentQueryParam.ClmUrl, "ClmUrl" },
+            { AppArgumentQueryParam.ClmMediaContextId, "ClmMediaContextId" },
+            { AppArgumentQueryParam.ClmPresentationContext, "ClmPresentationContext" },
         }
     );
 
@@ -80,6 +83,9 @@ public class ParsedAppArgument
     public int ParameterCount => this.QueryParameters.Count;
 
     private ReadOnlyDictionary<string, string> QueryParameters { get; } = new ReadOnlyDictionary<string, string>(new Dictionary<string, string>());
+
+    // The same parameters as the query string gives them, before the further decode above.
+    private ReadOnlyDictionary<string, string> UndecodedQueryParameters { get; } = new ReadOnlyDictionary<string, string>(new Dictionary<string, string>());
 
     public string RawArgument { get; }
 
@@ -131,6 +137,7 @@ public class ParsedAppArgument
         if(this.IsRecognized)
         {
           var queryParameters = new Dictionary<string, string>();
+          var undecodedQueryParameters = new Dictionary<string, string>();
           var raw = this.RawArgument;
 
           if(this.IsActivationProtocol || this.IsCustomAppAction)
@@ -147,11 +154,13 @@ public class ParsedAppArgument
                 var value = System.Net.WebUtility.UrlDecode(query[nullableKey]);
 
                 queryParameters.Add(key, value);
+                undecodedQueryParameters.Add(key, query[nullableKey]);
               }
             }
           }
 
           this.QueryParameters = new ReadOnlyDictionary<string, string>(queryParameters);
+          this.UndecodedQueryParameters = new ReadOnlyDictionary<string, string>(undecodedQueryParameters);
 
           var expectedConditions = new List<bool>() { 
             this.IsSquirrelOtherAction,
@@ -190,8 +199,19 @@ public class ParsedAppArgument
       return this.GetQueryParameter(_QueryParamsMap[appArgumentQueryParam], defaultValue);
     }
 
-    public bool TryGetQueryParameter(string key, out string target, bool valueMustBeSomething = false)
+    public bool TryGetQueryParameter(string key, out string target, bool valueMustBeSomething = false, bool decodeValue = true)
     {
+      if(!decodeValue)
+      {
+        // The value as the query string holds it, without the further URL decode.
+        var safeKey = key?.Trim()?.ToLower();
+        target = null;
+        if(safeKey == null || !this.UndecodedQueryParameters.TryGetValue(safeKey, out target))
+        {
+          return false;
+        }
+        return !valueMustBeSomething || !string.IsNullOrWhiteSpace(target);
+      }
       return this.TryGetQueryParameter(key, StartCallReportIdType.Unknown, StartCallReportIdType.Unknown, default, out target, out _, out _, valueMustBeSomething);
     }
 

@@ -7,8 +7,8 @@ namespace Tortenex.CrmDesktop.Common.Models.Core;
 /// </summary>
 public class UserPromptInfo
 {
-    public string Title { get; }
-    public string Message { get; }
+    public string Title { get; init; }
+    public string Message { get; init; }
     public string CloseButtonText { get; }
 
     public ICommand CloseButtonCommand { get; }
@@ -27,6 +27,13 @@ public class UserPromptInfo
     public object CustomContent { get; set; }
 
     public bool IsPrimaryButtonRed { get; set; }
+
+    /// <summary>
+    /// A prompt whose texts are set by an object initializer (AuthService's session prompt).
+    /// </summary>
+    public UserPromptInfo()
+    {
+    }
 
     /// <summary>
     /// Basic message construction

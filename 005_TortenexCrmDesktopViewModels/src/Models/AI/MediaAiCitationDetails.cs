@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using CommonServiceLocator;
 using CommunityToolkit.Mvvm.Input;
 using ReactiveUI;
 using MelneDor.Common.Applications.Infrastructure;

@@ -50,5 +50,16 @@ public enum AuthStatusType
     Connected,
     NoNetwork,
     CannotConnectToVault,
-    LoginFailed
+    LoginFailed,
+    // The statuses AuthService reports (SetStatus) and the session states the sync status reads.
+    Authorized,
+    NoInternetConnection,
+    ServerError,
+    Unauthorized,
+    None,
+    Offline,
+    OfflineSameUser,
+    OnlineSameUser,
+    ValidSession,
+    DevNetworkNotAvailable
 }
