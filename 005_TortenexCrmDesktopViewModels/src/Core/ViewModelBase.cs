@@ -30,20 +30,6 @@ namespace Tortenex.CrmDesktop.ViewModels.Core
         protected Action<bool> ToggleBusy { get; }
         [Obsolete] public object View { get; }
 
-        /// <summary>
-        /// Sets up the busy state and runs Activated/Deactivated as the view model is activated
-        /// and deactivated.
-        /// </summary>
-        protected ViewModelBase()
-        {
-            _BusyLock = new object();
-            _rxDisposables = new List<IDisposable>();
-            IsEnabled = true;
-            ToggleBusy = SetBusyState;
-            Activator = new ViewModelActivator();
-            this.WhenActivated(HandleActivation);
-        }
-
         public ViewModelBase(object view) : this()
         {
             View = view;
