@@ -22,4 +22,15 @@ public enum MeetingStatus
   MEETING_STATUS_WEBINAR_DEPROMOTE,
   MEETING_STATUS_JOIN_BREAKOUT_ROOM,
   MEETING_STATUS_LEAVE_BREAKOUT_ROOM,
+  // The app-level states that the remote-meeting API passes on (MeetingStatusExt, ScheduleRemoteMeetingUtils) and
+  // the error a caller reports when a meeting cannot be started.
+  MEETING_ERROR,
+  None,
+  InMeeting,
+  InMeetingConnectionError,
+  Failed,
+  AuthFailed,
+  ControlUnavailableOrFailed,
+  MeetingUpdated,
+  MeetingFailed,
 }
