@@ -16,7 +16,7 @@ namespace SeltaVo.Cache
         {
             //Additional check for DE165411 Patient List - View More - VMobile C# and Universal
             //If viewId is null or empty returns false
-            if (viewId.IsNothing(considerWhiteSpaceAsEmpty: true))
+            if (viewId.IsNothing(considerWhiteSpaceNothing: true))
                 return false;
 
             return _viewCountDict.ContainsKey((territoryKey, viewId));
@@ -38,7 +38,7 @@ namespace SeltaVo.Cache
         {
             //Additional check for DE165411 Patient List - View More - VMobile C# and Universal
             //If viewId is null or empty does not add key-value to dictionary
-            if (viewId.IsSomething(considerWhiteSpaceAsEmpty: true))
+            if (viewId.IsSomething(considerWhiteSpaceNothing: true))
                 _viewCountDict[((territoryKey), viewId)] = viewCount;
         }
 
