@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Model.Database;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
