@@ -19,7 +19,7 @@ using SeltaVo.Auth;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Sync;
-using SeltaVo.ViewModel.LookupDataFetcher;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
