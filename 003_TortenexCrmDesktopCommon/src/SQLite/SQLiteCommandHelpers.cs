@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -15,6 +16,23 @@ public static class SQLiteCommandHelpers
 {
     private static readonly FieldInfo s_bindings =
         typeof(SQLiteCommand).GetField("_bindings", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    private static readonly FieldInfo s_conn =
+        typeof(SQLiteCommand).GetField("_conn", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    extension(SQLiteCommand cmd)
+    {
+        /// <summary>The connection the command was created on.</summary>
+        public SQLiteConnection Conn => (SQLiteConnection)s_conn.GetValue(cmd);
+    }
+
+    /// <summary>
+    /// The rows of T's table that match the predicate (translated to SQL by sqlite-net).
+    /// </summary>
+    public static List<T> GetMany<T>(this SQLiteConnection conn, Expression<Func<T, bool>> predicate) where T : new()
+    {
+        return conn.Table<T>().Where(predicate).ToList();
+    }
 
     /// <summary>
     /// Drops the arguments bound so far, so the command can be bound and run again with new ones.

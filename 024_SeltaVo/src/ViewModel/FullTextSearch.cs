@@ -100,6 +100,7 @@ namespace SeltaVo.ViewModel
         /// This is static, so the territory filter text is built once and shared by every instance
         /// and query below.
         /// </summary>
+        private static SeltaVo.Repository.TerritoryManagement.ITerritoryQueryService QueryService => SeltaVo.Repository.RepoTerritory.QueryService;
         private static Lazy<string> _territoryQueryText = new Lazy<string>(() => { return QueryService.GetFullTextSearchTerritoryQueryText(); });
         /// <summary>
         /// {0} is the lookup table name. If the account has no tsf__v row with a preferred account
