@@ -3,6 +3,8 @@ using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Database;
+using SeltaVo.Metadata;
+using SeltaVo.Repository;
 using SeltaVo.Model;
 using SeltaVo.Sync;
 using SeltaVo.Validation;
@@ -28,8 +30,20 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
         {
             var folders = new CommonFolderPathProvider { BaseFolder = _folder };
             _db = new DbConnectionProvider(folders);
+            var preferences = new DescribeObjectResult
+            {
+                Fields = new[]
+                {
+                    new Field { Name = "user__v", Type = FieldType.String, Editable = true },
+                    new Field { Name = "last_view_used__v", Type = FieldType.String, Editable = true },
+                    new Field { Name = "time_zone__v", Type = FieldType.String },
+                },
+            };
             var metadata = Fake<IMetadataProvider>.Create(
-                ("GetDefaultValueFormula", a => _formulas.GetValueOrDefault((string)a[1])));
+                ("GetDefaultValueFormula", a => _formulas.GetValueOrDefault((string)a[1])),
+                ("GetDescribeObjectResult", a => (string)a[0] == "preferences__v" ? preferences : null),
+                ("GetSysFields", _ => new[] { "created_by__v" }),
+                ("GetUserInfo", _ => new GetUserInfoResult { userId = "U1" }));
             var builder = new ContainerBuilder();
             builder.RegisterInstance(folders).As<ICommonFolderPathProvider>();
             builder.RegisterInstance(_db).As<IDbConnectionProvider>();
@@ -66,6 +80,38 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             failed.Success = true;
             MobileTransactionUtils.saveObjectSyncErrors(conn, new List<ObjectSync> { failed });
             Assert.Null(MobileTransactionUtils.getObjectSyncErrorTransaction(conn, "0AC000000000001", ""));
+        }
+
+        [Fact]
+        public void A_new_record_saved_through_the_data_service_is_stored_and_logged_for_upload()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE preferences__v (id TEXT PRIMARY KEY, name__v TEXT, mobile_id__v TEXT, IsNew_vod TEXT, IsChanged_vod TEXT, IsDeleted TEXT, UploadTimeStamp TEXT, user__v TEXT, last_view_used__v TEXT, time_zone__v TEXT, created_by__v TEXT)");
+            DatabaseFunc.createAddLogTable(conn);
+            var prefs = new MPreferences { user__v = "U1", last_view_used__v = "My 'Accounts'", time_zone__v = "UTC", IsNew_vod = true };
+            var service = DataServiceFactory.GetInstance();
+            service.ObjectName = "preferences__v";
+
+            Assert.True(service.Save(prefs, null));
+
+            // A new record gets a mobile id as its id; only editable fields and system fields are written.
+            Assert.True(prefs.id.Length > 20);
+            Assert.False(prefs.IsNew_vod);
+            var row = conn.Query<PrefRow>("SELECT * FROM preferences__v").Single();
+            Assert.Equal((prefs.id, prefs.id, "true", "U1", "My 'Accounts'", null, "U1"),
+                (row.id, row.mobile_id__v, row.IsNew_vod, row.user__v, row.last_view_used__v, row.time_zone__v, row.created_by__v));
+            Assert.Equal("preferences__v", conn.ExecuteScalar<string>("SELECT ObjectType FROM AddLog_vod WHERE id = ?", prefs.id));
+        }
+
+        public class PrefRow
+        {
+            public string id { get; set; }
+            public string mobile_id__v { get; set; }
+            public string IsNew_vod { get; set; }
+            public string user__v { get; set; }
+            public string last_view_used__v { get; set; }
+            public string time_zone__v { get; set; }
+            public string created_by__v { get; set; }
         }
 
         [Fact]
