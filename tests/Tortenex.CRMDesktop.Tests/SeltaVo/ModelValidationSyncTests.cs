@@ -80,6 +80,10 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             failed.Success = true;
             MobileTransactionUtils.saveObjectSyncErrors(conn, new List<ObjectSync> { failed });
             Assert.Null(MobileTransactionUtils.getObjectSyncErrorTransaction(conn, "0AC000000000001", ""));
+
+            // A damaged queue entry (found by mobile id) is logged and read as no entry.
+            conn.Execute("INSERT INTO ErrorTransactions_vod (SObjectId, TransactionType, TransactionData) VALUES ('M2', 'ObjectSync', 'not base64!')");
+            Assert.Null(MobileTransactionUtils.getObjectSyncErrorTransaction(conn, "0AC000000000002", "M2"));
         }
 
         [Fact]
