@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -24,14 +23,6 @@ public static class SQLiteCommandHelpers
     {
         /// <summary>The connection the command was created on.</summary>
         public SQLiteConnection Conn => (SQLiteConnection)s_conn.GetValue(cmd);
-    }
-
-    /// <summary>
-    /// The rows of T's table that match the predicate (translated to SQL by sqlite-net).
-    /// </summary>
-    public static List<T> GetMany<T>(this SQLiteConnection conn, Expression<Func<T, bool>> predicate) where T : new()
-    {
-        return conn.Table<T>().Where(predicate).ToList();
     }
 
     /// <summary>
