@@ -1,5 +1,5 @@
 // Namespaces that first-commit files under ViewModel/ import (using directives) but whose types none of them
-// name, and that no part declares. Declaring them keeps those using directives valid without editing the files.
+// name, and that no part declares outside files still on the list. Declaring them keeps those using directives valid without editing the files.
 // Left out: names that would hide a type or a root namespace the code names (for example Enum, Environment, SQLite, Metadata).
 namespace AdaptableMelneDor.UI { }
 namespace Arts.Shared.Service.Base { }
@@ -158,6 +158,8 @@ namespace SeltaVo.Metadata.VaultObject { }
 namespace SeltaVo.Metadata.VaultPicklist { }
 namespace SeltaVo.Metadata.ViewModel { }
 namespace SeltaVo.Metadata.Views { }
+namespace SeltaVo.Model.AOC { }
+namespace SeltaVo.Model.AccountProfiling { }
 namespace SeltaVo.Model.Als { }
 namespace SeltaVo.Model.Build { }
 namespace SeltaVo.Model.CLM { }
@@ -176,6 +178,7 @@ namespace SeltaVo.Model.Interfaces { }
 namespace SeltaVo.Model.Json.Interactions { }
 namespace SeltaVo.Model.Library { }
 namespace SeltaVo.Model.Log { }
+namespace SeltaVo.Model.MCCP { }
 namespace SeltaVo.Model.MCCPDraftPlan { }
 namespace SeltaVo.Model.MIFF { }
 namespace SeltaVo.Model.MedicalEvent { }
@@ -183,6 +186,8 @@ namespace SeltaVo.Model.Messages { }
 namespace SeltaVo.Model.ModalData.Recurrence { }
 namespace SeltaVo.Model.Model_2._0 { }
 namespace SeltaVo.Model.MyDayPlanning { }
+namespace SeltaVo.Model.MySchedule { }
+namespace SeltaVo.Model.Network { }
 namespace SeltaVo.Model.Note { }
 namespace SeltaVo.Model.Notification { }
 namespace SeltaVo.Model.ObjectJunction { }
@@ -311,6 +316,7 @@ namespace SeltaVo.UpserterTableDataLoad { }
 namespace SeltaVo.Util { }
 namespace SeltaVo.Utilities.Commands { }
 namespace SeltaVo.Utilities.Common { }
+namespace SeltaVo.Utilities.Settings { }
 namespace SeltaVo.Utilities.Utils { }
 namespace SeltaVo.Utility.Database { }
 namespace SeltaVo.Utils.BuildTimebomb { }
@@ -333,7 +339,10 @@ namespace SeltaVo.Utils.ValueValidationHelper { }
 namespace SeltaVo.Utils.WebClient { }
 namespace SeltaVo.V25.Document { }
 namespace SeltaVo.VMSearch { }
+namespace SeltaVo.View.AOC { }
+namespace SeltaVo.View.AccountPlan { }
 namespace SeltaVo.View.Alerts { }
+namespace SeltaVo.View.Align { }
 namespace SeltaVo.View.AppNotification { }
 namespace SeltaVo.View.Attributes { }
 namespace SeltaVo.View.CLM { }
@@ -341,25 +350,46 @@ namespace SeltaVo.View.CLM.FullScreenCLM { }
 namespace SeltaVo.View.Call.Payloads { }
 namespace SeltaVo.View.Call2 { }
 namespace SeltaVo.View.CallView { }
+namespace SeltaVo.View.CoachReporting { }
+namespace SeltaVo.View.CommercialInsights { }
 namespace SeltaVo.View.Contact { }
+namespace SeltaVo.View.Contract { }
+namespace SeltaVo.View.Controls.AOC { }
 namespace SeltaVo.View.Controls.AccountListPane { }
+namespace SeltaVo.View.Controls.CLM { }
 namespace SeltaVo.View.Controls.CallObjectives { }
 namespace SeltaVo.View.Controls.DetailEntries { }
+namespace SeltaVo.View.Controls.GenericView.Lookup.User { }
 namespace SeltaVo.View.Controls.HomePage { }
 namespace SeltaVo.View.Controls.HomePage.SyncMgmt { }
 namespace SeltaVo.View.Controls.Layouts { }
+namespace SeltaVo.View.Controls.MedicalEvent { }
 namespace SeltaVo.View.Controls.Mobile { }
+namespace SeltaVo.View.Controls.NAW { }
 namespace SeltaVo.View.Controls.Online { }
+namespace SeltaVo.View.Controls.TabCtrl { }
 namespace SeltaVo.View.CustomTourView.Helper { }
 namespace SeltaVo.View.Dialog { }
+namespace SeltaVo.View.Email { }
 namespace SeltaVo.View.HomePage.Grouping { }
+namespace SeltaVo.View.HomePage.MultiChannel { }
 namespace SeltaVo.View.Linked { }
 namespace SeltaVo.View.Login.LoginManager { }
 namespace SeltaVo.View.MCCCodeBehind { }
+namespace SeltaVo.View.MCCP { }
 namespace SeltaVo.View.Main { }
+namespace SeltaVo.View.MedicalInqFF { }
 namespace SeltaVo.View.MedicalInsights.MedicalInsightList { }
+namespace SeltaVo.View.Metadata.CallObjectives { }
+namespace SeltaVo.View.Metadata.CommercialInsight { }
+namespace SeltaVo.View.Metadata.Contract { }
+namespace SeltaVo.View.Metadata.InventoryMonitor { }
 namespace SeltaVo.View.Metadata.MiscDialogs { }
+namespace SeltaVo.View.Metadata.NAW { }
+namespace SeltaVo.View.Metadata.OrderManagement { }
 namespace SeltaVo.View.MetadataEdit { }
+namespace SeltaVo.View.MyInsights { }
+namespace SeltaVo.View.MySample { }
 namespace SeltaVo.View.MySchedule.Calendar { }
 namespace SeltaVo.View.MyScheduler { }
 namespace SeltaVo.View.OrderManagement.OrderLine { }
@@ -373,8 +403,10 @@ namespace SeltaVo.View.Presenter { }
 namespace SeltaVo.View.PropertyViewModel.InputComponent { }
 namespace SeltaVo.View.RecordPane { }
 namespace SeltaVo.View.Sections.Email { }
+namespace SeltaVo.View.SettingsPane { }
 namespace SeltaVo.View.SignatureControl { }
 namespace SeltaVo.View.Styles { }
+namespace SeltaVo.View.Suggestions { }
 namespace SeltaVo.View.Tabs.Email { }
 namespace SeltaVo.View.Themes { }
 namespace SeltaVo.View.ToolTips { }
@@ -702,6 +734,7 @@ namespace Tortenex.CrmDesktop.ViewModels.DoubleSlot.ViewModels.Views { }
 namespace Tortenex.CrmDesktop.ViewModels.EM.WorkerEngines { }
 namespace Tortenex.CrmDesktop.ViewModels.Email { }
 namespace Tortenex.CrmDesktop.ViewModels.Helpers.Core { }
+namespace Tortenex.CrmDesktop.ViewModels.Modals { }
 namespace Tortenex.CrmDesktop.ViewModels.MySchedule { }
 namespace Tortenex.CrmDesktop.ViewModels.OrderManagement { }
 namespace Tortenex.CrmDesktop.ViewModels.OrderViewModel { }
