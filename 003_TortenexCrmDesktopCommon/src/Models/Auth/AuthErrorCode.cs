@@ -24,8 +24,6 @@ public enum AuthErrorCode
     NoSessionToReauthenticate,
     Others,
     // The codes the sign-in services and view models report.
-    Success,
-    NoError,
     AuthInProgress,
     AuthFailed,
     ClientRegistrationFailed,
@@ -39,5 +37,9 @@ public enum AuthErrorCode
     Offline,
     ReauthenticationCancelled,
     ServerError,
-    UnableToConnect
+    UnableToConnect,
+    // AuthService reports a sign-in that worked as Success and AuthProvider takes NoError; both
+    // are None (no error), the code that IsSessionRenewalOk and the log-in view model read.
+    Success = None,
+    NoError = None
 }

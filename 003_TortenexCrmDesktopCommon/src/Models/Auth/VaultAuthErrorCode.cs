@@ -17,11 +17,12 @@ public enum VaultAuthErrorCode
     ReceivedNoVSessionId,
     Others,
     // The codes the vault sign-in reports.
-    Success,
-    NoError,
     OfflineSuccess,
     VaultAuthInProgress,
     AuthNoVaultId,
     RequestUserInfoFailed,
-    ServerError
+    ServerError,
+    // A vault sign-in that worked: None, the code IsOk and the log-in view model read.
+    Success = None,
+    NoError = None
 }
