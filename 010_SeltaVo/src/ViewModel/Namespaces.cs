@@ -166,7 +166,6 @@ namespace SeltaVo.Model.Call2Person { }
 namespace SeltaVo.Model.ClinicalTrials { }
 namespace SeltaVo.Model.Core.InnerRecord { }
 namespace SeltaVo.Model.Core.OuterRecord { }
-namespace SeltaVo.Model.Database { }
 namespace SeltaVo.Model.EAdV2 { }
 namespace SeltaVo.Model.EloquaWrapper { }
 namespace SeltaVo.Model.FieldValueRestriction { }
