@@ -69,7 +69,7 @@ namespace Tortenex.CrmDesktop.Services.Core
                 if (_windowHandle != IntPtr.Zero)
                 {
                     var icon = User32.LoadImage(IntPtr.Zero, iconPath, IMAGE_ICON, 32, 32, LR_LOADFROMFILE);
-                    CreateTrayIcon(_windowHandle, Features.Universal.AppTitle, icon, IntPtr.Zero, NIM.NIM_ADD, NIIF.NIIF_NONE);
+                    CreateTrayIcon(_windowHandle, Common.Features.Universal.AppTitle, icon, IntPtr.Zero, NIM.NIM_ADD, NIIF.NIIF_NONE);
                     // Explorer broadcasts this message when the taskbar is recreated; the subclass
                     // uses it to add the icon again.
                     _taskbarCreatedMessage = User32.RegisterWindowMessage(TaskbarCreatedMessageName);

@@ -13,5 +13,10 @@ namespace Tortenex.CrmDesktop.WindowsFunctions
         /// the enumeration.
         /// </summary>
         public delegate bool EnumMonitors(IntPtr hMonitor, IntPtr hdcMonitor, ref RECT lprcMonitor, IntPtr dwData);
+
+        /// <summary>
+        /// SUBCLASSPROC: handles a message of a window subclassed with Comctl32.SetWindowSubclass.
+        /// </summary>
+        public delegate int SubClassProc(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam, IntPtr uIdSubclass, uint dwRefData);
     }
 }
