@@ -15,7 +15,7 @@ namespace Tortenex.CrmDesktop.WindowsFunctions
         public delegate bool EnumMonitors(IntPtr hMonitor, IntPtr hdcMonitor, ref RECT lprcMonitor, IntPtr dwData);
 
         /// <summary>
-        /// SUBCLASSPROC: handles a message of a window subclassed with Comctl32.SetWindowSubclass.
+        /// SUBCLASSPROC: sees each message of a subclassed window (Comctl32.SetWindowSubclass).
         /// </summary>
         public delegate int SubClassProc(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam, IntPtr uIdSubclass, uint dwRefData);
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Windows.Graphics;
 
 namespace Tortenex.CrmDesktop.WindowsFunctions
 {
@@ -17,27 +16,26 @@ namespace Tortenex.CrmDesktop.WindowsFunctions
         [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrW", SetLastError = true)]
         public static extern IntPtr SetWindowLongPtr(IntPtr hWnd, int nIndex, IntPtr dwNewLong);
 
-        // Loads an icon, cursor or bitmap (uType); with LR_LOADFROMFILE in fuLoad, name is a file path.
+        // Loads an icon, cursor or bitmap (uType), from a file when fuLoad has LR_LOADFROMFILE.
         [DllImport("user32.dll", EntryPoint = "LoadImageW", CharSet = CharSet.Unicode, SetLastError = true)]
-        public static extern IntPtr LoadImage(IntPtr hInst, string name, int uType, int cxDesired, int cyDesired, int fuLoad);
+        public static extern IntPtr LoadImage(IntPtr hinst, string lpszName, int uType, int cxDesired, int cyDesired, int fuLoad);
 
-        // Returns the system-wide id of the named message (the same id in every process).
         [DllImport("user32.dll", EntryPoint = "RegisterWindowMessageW", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern uint RegisterWindowMessage(string lpString);
 
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool GetCursorPos(ref PointInt32 lpPoint);
+        public static extern bool GetCursorPos(ref Windows.Graphics.PointInt32 lpPoint);
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern IntPtr CreatePopupMenu();
 
         [DllImport("user32.dll", EntryPoint = "AppendMenuW", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool AppendMenu(IntPtr hMenu, uint uFlags, IntPtr uIDNewItem, string lpNewItem);
+        public static extern bool AppendMenu(IntPtr hMenu, int uFlags, int uIDNewItem, string lpNewItem);
 
-        // With TPM_RETURNCMD in uFlags, returns the id of the chosen item (0 when none was chosen).
+        // With TPM_RETURNCMD in uFlags, returns the chosen item's id (0 when none was chosen).
         [DllImport("user32.dll", SetLastError = true)]
-        public static extern uint TrackPopupMenu(IntPtr hMenu, uint uFlags, int x, int y, int nReserved, IntPtr hWnd, IntPtr prcRect);
+        public static extern uint TrackPopupMenu(IntPtr hMenu, int uFlags, int x, int y, int nReserved, IntPtr hWnd, IntPtr prcRect);
     }
 }
