@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using Tortenex.CrmDesktop.Common.Utilities;

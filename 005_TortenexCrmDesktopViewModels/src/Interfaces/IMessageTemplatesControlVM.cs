@@ -7,8 +7,25 @@ using System.Collections.ObjectModel;
 
 namespace Tortenex.CrmDesktop.ViewModels.Interfaces
 {
+    /// <summary>
+    /// Drives the template picker shown while sharing; Init must be called with a data service
+    /// before the collections hold anything.
+    /// </summary>
     public interface IMessageTemplatesControlVM
     {
+        string AddMessageLabel { get; }
+        string NoMessagesLabel { get; }
+        string TryCheckingOtherLanguagesLabel { get; }
+        bool IsLanguageSelectorVisible { get; }
+        /// <summary>
+        /// True when the default language has no templates, so the view can suggest checking other
+        /// languages.
+        /// </summary>
+        bool IsNoMessagesForDefaultLanguage { get; }
+
+        /// <summary>
+        /// Supplies the data service that the templates and languages are loaded from.
+        /// </summary>
         public void Init(IMessageTemplatesDataService dataService);
         public void OnClose();
 
@@ -21,18 +38,5 @@ namespace Tortenex.CrmDesktop.ViewModels.Interfaces
         ObservableCollection<ILanguageInfo> Languages { get; set; }
 
         bool IsClosed { get; set; }
-    }
-
-    /// <summary>
-    /// PropertyChanged is declared here so a toggled IsChecked reaches views that see only the
-    /// interface.
-    /// </summary>
-    public interface ILanguageInfo
-    {
-        public string Id { get; set; }
-        public string DisplayName { get; set; }
-        public bool IsChecked { get; set; }
-        public CommunityToolkit.Mvvm.Input.RelayCommand<ILanguageInfo>? SelectCmd { get; set; }
-        event PropertyChangedEventHandler? PropertyChanged;
     }
 }
