@@ -120,6 +120,7 @@ namespace Tortenex.CrmDesktop.ValroNor
         Media,
         Options,
         Errors,
-        AccountProfiling
+        AccountProfiling,
+        MyDashboard
     }
 }

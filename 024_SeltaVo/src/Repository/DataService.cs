@@ -779,7 +779,7 @@ namespace SeltaVo.Repository
 		/// committed only if every save succeeded, and the IsNew_vod flags are cleared only after
 		/// the commit.
 		/// </summary>
-		public virtual bool Save(ICollection<SObject> sobjects, ISet<string> relationships)
+		public virtual bool Save(ICollection<SObject> sobjects, ISet<string> relationships = null)
 		{
 			bool success = true;
 			var conn = SQLConnection;
@@ -828,7 +828,7 @@ namespace SeltaVo.Repository
 		/// <returns>
 		/// A <see cref="System.Boolean"/>
 		/// </returns>
-		public virtual bool Save(SObject sobject, ISet<string> relationships)
+		public virtual bool Save(SObject sobject, ISet<string> relationships = null)
 		{
 			if (sobject == null)
 				return false;

@@ -36,8 +36,8 @@ namespace SeltaVo.Repository
         void ResetResult();
         Dictionary<string, string> ToBufferValues(SObject sobject, bool update, bool createShadowAccount = false);
         void RemoveObjectTypeFromBufferIfNecessary(string sobjectName, Dictionary<string, string> bufferValues);
-        bool Save(ICollection<SObject> sobject, ISet<string> relatedObjNames);
-        bool Save(SObject sobject, ISet<string> relatedObjNames);
+        bool Save(ICollection<SObject> sobject, ISet<string> relatedObjNames = null);
+        bool Save(SObject sobject, ISet<string> relatedObjNames = null);
         /// <summary>
         /// This overload uses the given connection, so the save can join a transaction the caller
         /// already holds.

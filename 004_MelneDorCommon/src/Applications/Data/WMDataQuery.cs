@@ -96,10 +96,10 @@ namespace MelneDor.Common.Applications.Data
                                 {
                                     switch (f.Type)
                                     {
-                                        case FieldType.boolean:
+                                        case FieldType.Boolean:
                                             r.Add(col, reader.ValStringAsBool(i));
                                             break;
-                                        case FieldType.number:
+                                        case FieldType.Number:
                                             // For 9+ precision, we should load as long (except integers can still load as long)
                                             // BigInts in objects are not supported.
                                             if (f.Scale == 0)
@@ -160,13 +160,13 @@ namespace MelneDor.Common.Applications.Data
                                                 }
                                             }        
                                             break;
-                                        case FieldType.datetime:
+                                        case FieldType.DateTime:
                                             r.Add(col, reader.VGetDateTime(i));
                                             break;
-                                        case FieldType.date:
+                                        case FieldType.Date:
                                             r.Add(col, reader.VGetDate(i));
                                             break;
-                                        case FieldType.time:
+                                        case FieldType.Time:
                                             // A null value becomes an empty string, so time
                                             // columns never hold null.
                                             r.Add(col, (f.IsTimeOnly ? (object)reader.VGetTime(i) : reader.Val(i)) ?? string.Empty);
@@ -304,7 +304,7 @@ namespace MelneDor.Common.Applications.Data
                 var relatedOrder = description.Fields.FirstOrDefault(x => x.Name == "related_order__v");
                 if (relatedOrder != null)
                 {
-                    relatedOrder.Type = FieldType.reference;
+                    relatedOrder.Type = FieldType.Lookup;
                     relatedOrder.ReferenceTo = "order__v";
                     relatedOrder.RelationshipOutboundName = "DummyRelationshipNameDontCopy";
                 }

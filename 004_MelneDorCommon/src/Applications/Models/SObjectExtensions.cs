@@ -7,7 +7,7 @@ namespace MelneDor.Common.Applications.Models
         /// Marks a record for save: ensures it has ids, sets exactly one of the new and changed
         /// flags, and clears IsDeleted.
         /// </summary>
-        public static void PrepareSObjectForSave(this SObject sobj, bool isEdit)
+        public static void PrepareSObjectForSave(this SObject sobj, bool isEdit = false)
         {
             if (string.IsNullOrEmpty(sobj.id)) {
                 sobj.id = SObject.GetNewMobileID();

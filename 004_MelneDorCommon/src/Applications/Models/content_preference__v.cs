@@ -15,6 +15,13 @@ namespace MelneDor.Common.Applications.Models
             SObjName = "content_preference__v";
         }
 
+        /// <summary>Column names of this object that queries and saves name.</summary>
+        public static class Fields
+        {
+            public const string Object_Type = "object_type__v";
+            public const string Preference_Document = "preference_document__v";
+        }
+
         public string label__v { get; set; }
         public string clm_presentation__v { get; set; }
         public string external_id__v { get; set; }

@@ -67,7 +67,7 @@ namespace MelneDor.Common.Applications.Services
 
         private TaskCompletionSource<bool> _previewCompletionSource;
 
-        private NavigationTab[] _callModeAutoNavigateAwayPages = new[] { NavigationTab.SFA_Home, NavigationTab.MyDashboard };
+        private NavigationTab[] _callModeAutoNavigateAwayPages = new[] { NavigationTab.Home, NavigationTab.MyDashboard };
         private List<string> _allowedProd = new List<string>();
         private List<string> _restrictedProd = new List<string>();
         private List<string> _segments = new List<string>();
@@ -192,8 +192,8 @@ namespace MelneDor.Common.Applications.Services
                     // Side effect: these record type ids are cached in fields that
                     // createNewMMultiChannelActivity and SaveMCATrackingInfo later use. So this
                     // getter must have run at least once before an MCA or MCAL is created.
-                    _mcaRecType = _metadata.GetObjectTypeIdByApi("clm__v", "multichannel_activity__v", ObjectTypeFilter.MaxPermission);
-                    _mcalRecType = _metadata.GetObjectTypeIdByApi("clm__v", "multichannel_activity_line__v", ObjectTypeFilter.MaxPermission);
+                    _mcaRecType = _metadata.GetObjectTypeIdByApi("clm__v", "multichannel_activity__v", ObjectTypeFilter.All);
+                    _mcalRecType = _metadata.GetObjectTypeIdByApi("clm__v", "multichannel_activity_line__v", ObjectTypeFilter.All);
                     if (string.IsNullOrEmpty(_mcaRecType) || string.IsNullOrEmpty(_mcalRecType))
                         return false;
 
@@ -533,7 +533,7 @@ namespace MelneDor.Common.Applications.Services
             if (TortenexSettings.GetBooleanWithDefault("enable_child_account__v", false, "tortenex_settings__v"))
             {
                 // confirm that the account is a person account (which can have multiple parents)
-                var account = DataServiceUtils.GetObjectFromId(objectApiName: "account__v", objectId: accountId) as MAccount;
+                var account = DataServiceUtils.GetObjectFromId("account__v", accountId) as MAccount;
                 if (account != null && account.ispersonaccount__v)
                 {
                     var parentAccountIds = new HashSet<String>();

@@ -1029,7 +1029,7 @@ namespace MelneDor.Common.Applications.Services
                 return false;
             }
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field field;
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field field;
 
             // Objects in the exclusion list skip the mobile_id__v creatable check.
             if (!_objectsExcludedFromMobileIdCheck.Contains(name))

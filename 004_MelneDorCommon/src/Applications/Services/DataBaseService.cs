@@ -77,7 +77,7 @@ namespace MelneDor.Common.Applications.Services
                 }
                 // The conn argument is not used on this path; the repository picks its own
                 // connection.
-                return Repository.DataServiceUtils.GetObjectsByQuery(obj, qry, null);
+                return SeltaVo.Repository.DataServiceUtils.GetObjectsByQuery(obj, qry, null);
             }
             catch (Exception e)
             {
@@ -375,7 +375,7 @@ namespace MelneDor.Common.Applications.Services
         /// <param name="qry">query string</param>
         /// <param name="args">parameters for the query</param>
         /// <returns></returns>
-        public SQLiteCommand CreateCommand(SQLiteConnectionWithLock conn, string qry, object[] args)
+        public SQLiteCommand CreateCommand(SQLiteConnectionWithLock conn, string qry, params object[] args)
         {
             // The command is only created, not run, so locking is left to whoever executes it.
             return conn.CreateCommand(qry, args);

@@ -32,7 +32,7 @@ namespace MelneDor.Common.Applications.Services
         T QueryScalarNoLock<T>(SQLiteConnectionWithLock conn, string qry, object[] args);
         List<Dictionary<string, string>> QueryAsDict(SQLiteConnectionWithLock conn, string qry);
         IEnumerable<T> QueryTable<T>(SQLiteConnectionWithLock conn, string tableName) where T : new();
-        SQLiteCommand CreateCommand(SQLiteConnectionWithLock conn, string qry, object[] args);
+        SQLiteCommand CreateCommand(SQLiteConnectionWithLock conn, string qry, params object[] args);
         int ExecuteNonQuery(SQLiteConnectionWithLock conn, string qry);
         int ExecuteNonQuery(SQLiteConnectionWithLock conn, string qry, object[] args);
         int ExecuteNonQueryNoLock(SQLiteConnectionWithLock conn, string qry);

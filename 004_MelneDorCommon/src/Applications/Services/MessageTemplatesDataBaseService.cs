@@ -36,7 +36,7 @@ namespace MelneDor.Common.Applications.Services {
                     _universalRecordTypeId =
                         _metadataProvider.GetObjectTypeIdByApi("universal_content_template__v",
                                                                "message_template__v",
-                                                               ObjectTypeFilter.SystemName);
+                                                               ObjectTypeFilter.All);
                 return _universalRecordTypeId;
             }
         }
@@ -47,7 +47,7 @@ namespace MelneDor.Common.Applications.Services {
                     _manualAssignRecordTypeId =
                         _metadataProvider.GetObjectTypeIdByApi("manual_assign_content_template__v",
                                                                "message_template__v",
-                                                               ObjectTypeFilter.SystemName);
+                                                               ObjectTypeFilter.All);
                 return _manualAssignRecordTypeId;
             }
         }
@@ -58,7 +58,7 @@ namespace MelneDor.Common.Applications.Services {
                     _messageTemplateContentRecordTypeId =
                         _metadataProvider.GetObjectTypeIdByApi("message_template_content__v",
                                                                "message_template_content__v",
-                                                               ObjectTypeFilter.SystemName);
+                                                               ObjectTypeFilter.All);
                 return _messageTemplateContentRecordTypeId;
             }
         }

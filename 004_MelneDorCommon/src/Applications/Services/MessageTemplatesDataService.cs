@@ -9,6 +9,7 @@ namespace MelneDor.Common.Applications.Services {
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using NaturalSort.Extension;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
     #endregion

@@ -949,7 +949,7 @@ namespace MelneDor.Common.Applications.Services
                 mediaType = string.Empty;
                 cdnPathWithoutZip = string.Empty;
 
-                switch (_mediaUtils.GetMediaType(keyMessage.KeyMessageId, keyMessage.CdnPath, keyMessage.MediaFileCrc, keyMessage.MediaFileName, keyMessage.IsWebsitePresentationSupported, _fileService, ref cdnPathWithoutZip))
+                switch (_mediaUtils.GetMediaType(keyMessage.KeyMessageId, keyMessage.CdnPath, keyMessage.MediaFileCrc, keyMessage.MediaFileName, keyMessage.IsWebsitePresentationSupported, _fileService, out cdnPathWithoutZip))
                 {
                     case MediaType.Html:
                         mediaType = "html";
@@ -957,7 +957,7 @@ namespace MelneDor.Common.Applications.Services
                     case MediaType.Video:
                         mediaType = "video";
                         break;
-                    case MediaType.Image:
+                    case MediaType.Img:
                         mediaType = "image";
                         break;
                     case MediaType.Pdf:
@@ -966,10 +966,10 @@ namespace MelneDor.Common.Applications.Services
                     case MediaType.Pptx:
                         mediaType = "pptx";
                         break;
-                    case MediaType.Website:
+                    case MediaType.WebsitePresentation:
                         mediaType = "website";
                         break;
-                    case MediaType.Unknown:
+                    case MediaType.Invalid:
                         _logger.Error($"Invalid mediaType for KeyMessage {keyMessage.KeyMessageId} '{keyMessage.MediaFileName}'");
                         return false;
                     default:

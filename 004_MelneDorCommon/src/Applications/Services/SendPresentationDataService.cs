@@ -653,7 +653,7 @@ namespace MelneDor.Common.Applications.Services
                 switch (props.SendType)
                 {
                     case SendPresentationType.Link:
-                        var remoteMeetingInviteLinkRecordTypeId = _metadata.GetObjectTypeIdByApi("remote_meeting_invite_link__v", "sent_message__v", ObjectTypeFilter.PicklistOnly);
+                        var remoteMeetingInviteLinkRecordTypeId = _metadata.GetObjectTypeIdByApi("remote_meeting_invite_link__v", "sent_message__v", ObjectTypeFilter.Available);
                         if (string.IsNullOrWhiteSpace(remoteMeetingInviteLinkRecordTypeId))
                         {
                             _logger.Error("RecordTypeId for Remote_Meeting_Invite_Link_vod is NULL", false);
@@ -681,7 +681,7 @@ namespace MelneDor.Common.Applications.Services
                         break;
 
                     case SendPresentationType.Presentation:
-                        var contentRecordTypeId = _metadata.GetObjectTypeIdByApi("content__v", "sent_message__v", ObjectTypeFilter.PicklistOnly);
+                        var contentRecordTypeId = _metadata.GetObjectTypeIdByApi("content__v", "sent_message__v", ObjectTypeFilter.Available);
                         if (string.IsNullOrWhiteSpace(contentRecordTypeId))
                         {
                             _logger.Error("RecordTypeId for Content_vod is NULL", false);
@@ -725,7 +725,7 @@ namespace MelneDor.Common.Applications.Services
                     case SendPresentationType.RemoteClm:
                     case SendPresentationType.RemoteClmInviteOnly:
                     {
-                        var remoteClmContentRecordTypeId = _metadata.GetObjectTypeIdByApi("content__v", "sent_message__v", ObjectTypeFilter.PicklistOnly);
+                        var remoteClmContentRecordTypeId = _metadata.GetObjectTypeIdByApi("content__v", "sent_message__v", ObjectTypeFilter.Available);
                         if (string.IsNullOrWhiteSpace(remoteClmContentRecordTypeId))
                         {
                             _logger.Error("RecordTypeId for Content_vod is NULL", false);
@@ -815,8 +815,8 @@ namespace MelneDor.Common.Applications.Services
                     if (shortLinkResult != null)
                     {
                         shortLinkResult.Status = failMsg == "sent_from_platform__v"
-                            ? ShortLinkStatus.ErrorVaultClmFlsForSentFromPlatform
-                            : ShortLinkStatus.ErrorVaultClmFlsForReport;
+                            ? ShortLinkStatus.ErrorInvalidSentFromPlatform
+                            : ShortLinkStatus.ErrorFLSValidationFailed;
                     }
                     return;
                 }
@@ -1404,10 +1404,10 @@ namespace MelneDor.Common.Applications.Services
         public bool IsApprovedEmailShareAvailable(IEnumerable<LogicalPresentation> presentations)
         {
             bool metadataForFeaturesPresent;
-            var inCountryNetworkObjectTypeId = _metadata.GetObjectTypeIdByApi("clm__v", "sent_email__v", ObjectTypeFilter.PicklistOnly);
+            var inCountryNetworkObjectTypeId = _metadata.GetObjectTypeIdByApi("clm__v", "sent_email__v", ObjectTypeFilter.Available);
             if (inCountryNetworkObjectTypeId != null && !string.IsNullOrWhiteSpace(inCountryNetworkObjectTypeId))
             {
-                var includesClm = _metadata.GetFieldDefnForObjectTypeId("sent_email__v", "includes_clm__v", inCountryNetworkObjectTypeId, editableOnly: true);
+                var includesClm = _metadata.GetFieldDefnForObjectTypeId("sent_email__v", "includes_clm__v", inCountryNetworkObjectTypeId);
                 metadataForFeaturesPresent = includesClm != null && includesClm.Editable;
             }
             else

@@ -105,7 +105,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                     // under 15 gives DECIMAL, otherwise TEXT. A non-nillable field defaults to 0
                     // only when precision is under 15, so a TEXT column never gets a numeric
                     // default.
-                    if (field.Type == FieldType.Double)
+                    if (field.Type == FieldType.Number)
                     {
                         if (field.Scale == 0)
                         {
