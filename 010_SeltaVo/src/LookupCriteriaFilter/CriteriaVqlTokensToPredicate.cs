@@ -472,7 +472,7 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
         {
             // The value is read through the service locator, so a service container must be set up
             // before this runs.
-            var expValue = ServiceLocator.Current.GetInstance<ISearchFilterHelpers>().GetExpressionValue(null, objectForDynamicToken, dynamicRefData);
+            var expValue = ServiceLocator.Current.GetInstance<ISearchFilterHelpers>().GetExpressionValue(null, objectForDynamicToken, dynamicRefData, false);
             if (expValue == null)
             {
                 // A missing value becomes the literal null, with no spacing added here.
