@@ -79,7 +79,7 @@ namespace DallaNor
         /// branch reads the mode here. Where a service is registered twice, the later registration
         /// becomes the default.
         /// </summary>
-        public static void AddWinModernRefernces(ContainerBuilder builder)
+        public static void AddWinModernRefernces(this ContainerBuilder builder)
         {
             // AutoMapper mapping
             var config = new MapperConfiguration(x =>
@@ -121,15 +121,15 @@ namespace DallaNor
                     // resolve checks LegacySupport again and hands back whichever singleton
                     // matches. An unrecognised mode throws NotSupportedException at resolve time,
                     // not at startup.
-                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.LegacyNavigation)
+                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.Default)
                     {
                         return o.Resolve<NavigationService>();
                     }
-                    else if (LegacySupport.ActivatedNavigationServiceType ==  NavigationServiceTypes.AutomationNavigation)
+                    else if (LegacySupport.ActivatedNavigationServiceType ==  NavigationServiceTypes.Automation)
                     {
                         return o.Resolve<AutomationNavigationService>();
                     }
-                    else if (LegacySupport.ActivatedNavigationServiceType ==  NavigationServiceTypes.OverlayNavigation)
+                    else if (LegacySupport.ActivatedNavigationServiceType ==  NavigationServiceTypes.Overlay)
                     {
                         return o.Resolve<OverlayNavigationService>();
                     }
@@ -167,7 +167,7 @@ namespace DallaNor
             builder.Register(o =>
                 {
                     IMediaLibraryWindow mediaLibraryWindow = null;
-                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.AutomationNavigation)
+                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.Automation)
                     {
                         mediaLibraryWindow = SeltaVo.AutomationMasterWindow.Instance;
                     }
@@ -183,9 +183,9 @@ namespace DallaNor
             // BusyWindow and AutomationBusyWindow are registered without SingleInstance, so each
             // IBusyWindow resolve creates a new window. The mode is checked at resolve time, as it
             // is for navigation.
-            builder.Register(o =>
+            builder.Register<IBusyWindow>(o =>
                 {
-                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.AutomationNavigation)
+                    if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.Automation)
                     {
                         return o.Resolve<AutomationBusyWindow>();
                     }
@@ -196,7 +196,7 @@ namespace DallaNor
             // Unlike the other mode switches, this one is decided once, while the builder runs.
             // LegacySupport must already hold its final mode before this method is called.
             // Changing the mode later does not swap the translation service.
-            if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.AutomationNavigation)
+            if (LegacySupport.ActivatedNavigationServiceType == NavigationServiceTypes.Automation)
             {
                 builder.RegisterType<AutomationRemoteMeetingTranslationService>()
                     .As<IRemoteMeetingTranslationService>();
@@ -323,11 +323,11 @@ namespace DallaNor
             // shown throws NotSupportedException when IUserContentConstants is first requested.
             builder.Register<IUserContentConstants>(o =>
             {
-                if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CreateMyCall)
+                if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CRM)
                 {
                     return o.Resolve<CRMUserContentConstants>();
                 }
-                else if (LegacySupport.LegacyApplicationType == LegacyApplicationType.CreateMyCallMedical)
+                else if (LegacySupport.LegacyApplicationType == LegacyApplicationType.Medical)
                 {
                     return o.Resolve<MedicalUserContentConstants>();
                 }

@@ -104,7 +104,7 @@ namespace Tortenex.CRMDesktop
 
                 DispatcherHelper.Initialize(false);
 
-                var serviceLocator = IOCProvider.CreateServiceLocator(LegacyApplicationType.DesktopCrm, DispatcherQueue.GetForCurrentThread(), this);
+                var serviceLocator = IOCProvider.CreateServiceLocator(LegacyApplicationType.CRM, DispatcherQueue.GetForCurrentThread(), this);
                 // Every later ServiceLocator.Current lookup depends on this provider, including
                 // the logger in the catch block below. An exception thrown before this line would
                 // make that catch throw as well.
@@ -236,7 +236,7 @@ namespace Tortenex.CRMDesktop
             _UpdateService
                 .WhenAnyValue(x => x.AppUpdateState)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Where(x => x != AppUpdateState.NoUpdate)
+                .Where(x => x != AppUpdateState.None)
                 .Subscribe(x =>
                 {
                     UpdateAvailable(x, startUpArgs);
@@ -370,7 +370,7 @@ namespace Tortenex.CRMDesktop
                     return;
                 }
 
-                if (appUpdateState == AppUpdateState.RequiredUpdate)
+                if (appUpdateState == AppUpdateState.Required)
                 {
                     await _DialogService.ShowRequiredUpdateDialog();
                     await InstallUpdate(true, startUpArgs);
@@ -378,7 +378,7 @@ namespace Tortenex.CRMDesktop
                 }
 
                 //Ensure that auto updater can meet optional update criteria
-                if (appUpdateState == AppUpdateState.OptionalUpdate)
+                if (appUpdateState == AppUpdateState.Optional)
                 {
                     //if the user already declined updates for this version or latter then ignore update
                     if (_AppSettingsService.AppSettingsProvider.DeclinedUpdateVersion != null &&
@@ -423,7 +423,7 @@ namespace Tortenex.CRMDesktop
             int snapshotId = windowProvider.TakeSnapshotOfVisibleWindows();
             windowProvider.HideAllWindows();
 
-            if (await _UpdateService.UpdateAppAsync() == ExecResult.FAILED)
+            if (await _UpdateService.UpdateAppAsync() == ExecResult.Failure)
             {
                 windowProvider.RestoreVisibleSnapshot(snapshotId);
                 return;

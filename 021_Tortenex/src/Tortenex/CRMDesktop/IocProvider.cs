@@ -32,6 +32,7 @@ using Tortenex.CrmDesktop.ViewModels.Modals;
 using Tortenex.CrmDesktop.Views.Features;
 using Tortenex.CrmDesktop.Views.Interfaces;
 using Tortenex.CrmDesktop.Views.Providers;
+using MelneDor.Common.Applications.Data;
 using MelneDor.Common.Applications.Infrastructure.Helpers;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Interfaces.Core;
@@ -229,7 +230,7 @@ public static class IOCProvider
             builder.Register(_ => new MSIntegrationAuthRestApiClient(
                 _.Resolve<SessionContextProvider>(),
                 _.Resolve<ILogWrapper>(),
-                httpClientHandler: null,
+                httpMessageHandler: null,
                 _.Resolve<IFeatureFlags>(),
                 false)).As<IMSIntegrationAuthService>().SingleInstance();
             builder.RegisterType<UpdateService>().As<IUpdateService, IAppUpdateStateProvider>().SingleInstance().ExternallyOwned();
@@ -252,7 +253,7 @@ public static class IOCProvider
             builder.Register(_ => new RemoteMeetingRestApiClient(
                 _.Resolve<SessionContextProvider>(),
                 _.Resolve<ILogWrapper>(),
-                httpClientHandler: null,
+                httpMessageHandler: null,
                 _.Resolve<IFeatureFlags>())).As<IMSTeamsRemoteMeetingService>().SingleInstance();
             // This is externally owned but not a singleton. Every resolve creates a new instance,
             // and the container never disposes any of them, so whoever resolves one must release
@@ -290,7 +291,7 @@ public static class IOCProvider
             builder.Register(_ => new RemoteSignatureRestApiClient(
             	_.Resolve<SessionContextProvider>(),
             	_.Resolve<ILogWrapper>(),
-            	httpClientHandler: null,
+            	httpMessageHandler: null,
             	_.Resolve<IFeatureFlags>())).As<IRemoteSignatureService>().SingleInstance();
             //Repository
             builder.RegisterType<WMDataQuery>().As<IWMDataQuery>().SingleInstance();
