@@ -411,10 +411,9 @@ namespace Tortenex.CRMDesktop
 
         private async Task InstallUpdate(bool mandatoryUpdate, ParsedAppArgumentCollection startUpArgs)
         {
-            // The update is abandoned if the CLM player reports unsaved changes that block it. The
-            // mandatory flag is passed through so the player can treat a forced update
-            // differently.
-            if (!await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(mandatoryUpdate: mandatoryUpdate))
+            // The update is abandoned if the CLM player reports unsaved changes that block it. An
+            // update quits the app; a mandatory one hides the player's cancel choice.
+            if (!await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(isAppQuitting: true, hideCancel: mandatoryUpdate))
                 return;
 
             var windowProvider = ServiceLocator.Current.GetInstance<ICrmWindowProvider>();
