@@ -11,5 +11,7 @@ public enum NavigationPaneViewModes
     Favorites,
     Recent,
     Training,
-    WebsitePresentations
+    WebsitePresentations,
+    // The e-mail history pane (NavigationModeToIconConverter gives it the AI star icon).
+    EmailHistory
 }

@@ -8,3 +8,4 @@ namespace Tortenex.CrmDesktop.Common.Utilities.DisplayTrigger { }
 namespace Tortenex.CrmDesktop.ViewModels.Interfaces.Core.ContentModule.VMModels { }
 namespace Tortenex.CrmDesktop.Views.Extensions { }
 namespace Tortenex.CrmDesktop.Ui.WindowsFunctions { }
+namespace Tortenex.CrmDesktop.ViewModels.Features.Overview { }
