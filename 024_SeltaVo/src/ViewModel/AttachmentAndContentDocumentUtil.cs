@@ -54,7 +54,7 @@ public class AttachmentAndContentDocumentUtil
       toAgent().DoAttachmentAndContentDocumentSave(attachment);
    }
 
-   public static List<MAttachment> GetAttachmentAndContentDocumentForSObject(SObject model, bool loadFileVersionData)
+   public static List<MAttachment> GetAttachmentAndContentDocumentForSObject(SObject model, bool loadFileVersionData = false)
    {
       return toAgent().GetAttachmentAndContentDocumentForSObject(model, loadFileVersionData);
    }
