@@ -104,7 +104,7 @@ namespace Tortenex.CRMDesktop
 
                 DispatcherHelper.Initialize(false);
 
-                var serviceLocator = IOCProvider.CreateServiceLocator(LegacyApplicationType.DesktopCrm, DispatcherQueue.GetForCurrentThread(), this);
+                var serviceLocator = IOCProvider.CreateServiceLocator(LegacyApplicationType.CRM, DispatcherQueue.GetForCurrentThread(), this);
                 // Every later ServiceLocator.Current lookup depends on this provider, including
                 // the logger in the catch block below. An exception thrown before this line would
                 // make that catch throw as well.
@@ -236,7 +236,7 @@ namespace Tortenex.CRMDesktop
             _UpdateService
                 .WhenAnyValue(x => x.AppUpdateState)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Where(x => x != AppUpdateState.NoUpdate)
+                .Where(x => x != AppUpdateState.None)
                 .Subscribe(x =>
                 {
                     UpdateAvailable(x, startUpArgs);
@@ -370,7 +370,7 @@ namespace Tortenex.CRMDesktop
                     return;
                 }
 
-                if (appUpdateState == AppUpdateState.RequiredUpdate)
+                if (appUpdateState == AppUpdateState.Required)
                 {
                     await _DialogService.ShowRequiredUpdateDialog();
                     await InstallUpdate(true, startUpArgs);
@@ -378,7 +378,7 @@ namespace Tortenex.CRMDesktop
                 }
 
                 //Ensure that auto updater can meet optional update criteria
-                if (appUpdateState == AppUpdateState.OptionalUpdate)
+                if (appUpdateState == AppUpdateState.Optional)
                 {
                     //if the user already declined updates for this version or latter then ignore update
                     if (_AppSettingsService.AppSettingsProvider.DeclinedUpdateVersion != null &&
@@ -411,10 +411,9 @@ namespace Tortenex.CRMDesktop
 
         private async Task InstallUpdate(bool mandatoryUpdate, ParsedAppArgumentCollection startUpArgs)
         {
-            // The update is abandoned if the CLM player reports unsaved changes that block it. The
-            // mandatory flag is passed through so the player can treat a forced update
-            // differently.
-            if (!await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(mandatoryUpdate: mandatoryUpdate))
+            // The update is abandoned if the CLM player reports unsaved changes that block it. An
+            // update quits the app; a mandatory one hides the player's cancel choice.
+            if (!await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(isAppQuitting: true, hideCancel: mandatoryUpdate))
                 return;
 
             var windowProvider = ServiceLocator.Current.GetInstance<ICrmWindowProvider>();
@@ -423,7 +422,7 @@ namespace Tortenex.CRMDesktop
             int snapshotId = windowProvider.TakeSnapshotOfVisibleWindows();
             windowProvider.HideAllWindows();
 
-            if (await _UpdateService.UpdateAppAsync() == ExecResult.FAILED)
+            if (await _UpdateService.UpdateAppAsync() == ExecResult.Failure)
             {
                 windowProvider.RestoreVisibleSnapshot(snapshotId);
                 return;
