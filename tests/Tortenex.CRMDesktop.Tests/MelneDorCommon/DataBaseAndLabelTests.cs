@@ -110,5 +110,31 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
             Assert.True(labels.IsMobileIdFormat(new string('m', 21)));
             Assert.False(labels.IsMobileIdFormat(new string('m', 20)));
         }
+
+        [Fact]
+        public void CustomPresentationsAreFoundByEitherIdAndNamesAreUniqueIgnoringCaseDeletedAndExpired()
+        {
+            var db = SignedInTo(NewDb());
+            db.ExecuteNonQuery(db.MainDbConn, "CREATE TABLE clm_presentation__v (id TEXT, mobile_id__v TEXT, name__v TEXT, IsDeleted TEXT, clm_presentation_status__v TEXT)");
+            foreach (var row in new[]
+            {
+                new object[] { "V1", "M-offline-1", "Cardio Deck", "false", "approved__v" },
+                new object[] { "V2", null, "Old Deck", "false", "expired__v" },
+                new object[] { "V3", null, "Gone Deck", "true", "approved__v" },
+            })
+            {
+                db.ExecuteNonQuery(db.MainDbConn, "INSERT INTO clm_presentation__v VALUES (?, ?, ?, ?, ?)", row);
+            }
+            var presentations = new CustomPresentationService(db, null, null, null, new LogWrapper());
+
+            Assert.True(presentations.DoesPresentationExist("V1"));
+            Assert.True(presentations.DoesPresentationExist("M-offline-1"));
+            Assert.False(presentations.DoesPresentationExist("V9"));
+            Assert.False(presentations.DoesPresentationExist(" "));
+            Assert.False(presentations.IsCustomPresentationNameUnique("CARDIO deck"));
+            Assert.True(presentations.IsCustomPresentationNameUnique("Old Deck"));
+            Assert.True(presentations.IsCustomPresentationNameUnique("Gone Deck"));
+            Assert.False(presentations.IsCustomPresentationNameUnique("  "));
+        }
     }
 }
