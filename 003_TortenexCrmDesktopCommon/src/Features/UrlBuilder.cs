@@ -2,7 +2,7 @@ using System;
 
 namespace Tortenex.CrmDesktop.Common.Features;
 
-public class UrlBuilder
+public static class UrlBuilder
 {
     /// <summary>
     /// Builds a URL for the Vault off a string with server id.
@@ -34,7 +34,7 @@ public class UrlBuilder
         }
     }
 
-    public static string StripScheme(string inputString)
+    public static string StripScheme(this string inputString)
     {
         // Removes every occurrence, not only a leading one, and ignores case.
         return inputString?.Replace("http://", "", StringComparison.OrdinalIgnoreCase)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CommonServiceLocator;
@@ -15,6 +16,8 @@ using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Localization;
+using Tortenex.CrmDesktop.Common.Extensions;
+using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Common.Models.Core;
 using Tortenex.CrmDesktop.Common.Models.Auth;
 using MelneDor.Common.Applications.Interfaces;
@@ -149,7 +152,7 @@ public class VaultLogInVM : ViewModelBase, ILogInVM
     }
 
     #region properties
-    public string AppTitle => Universal.AppTitle;
+    public string AppTitle => global::Tortenex.CrmDesktop.Common.Features.Universal.AppTitle;
     [Reactive] public new string ErrorMessage { get; private set; }
     public string Username
     {

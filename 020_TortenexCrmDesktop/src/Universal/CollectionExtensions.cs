@@ -45,6 +45,19 @@ public static class CollectionExtensions
     }
 
     /// <summary>
+    /// Adds the items to the collection in their order (an ObservableCollection reports each add).
+    /// </summary>
+    public static void AddRange<T>(
+        this ICollection<T> collection,
+        IEnumerable<T> items)
+    {
+        foreach (var item in items)
+        {
+            collection.Add(item);
+        }
+    }
+
+    /// <summary>
     /// Remove the first item that matches the predicate.
     /// </summary>
     /// <typeparam name="T"></typeparam>

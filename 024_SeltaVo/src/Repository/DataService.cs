@@ -860,6 +860,14 @@ namespace SeltaVo.Repository
 			return success;
 		}
 
+		/// <summary>
+		/// Saves the object alone, none of its related children (AccountImportService).
+		/// </summary>
+		public virtual bool Save(SObject sobject)
+		{
+			return Save(sobject, null);
+		}
+
         /// <summary>
         /// Visible for testing
         /// </summary>

@@ -23,5 +23,6 @@ public enum AppState
     /// Tracks Microsoft sign-in so that it is attempted at most once a day.
     /// </summary>
     MsAuthenticated,
-    MsAuthAttemptedOnceADay
+    MsAuthAttemptedOnceADay,
+    Inactive
 }

@@ -7,5 +7,7 @@ public enum AppZone
 {
     Unknown,
     AppWide,
-    PopUp
+    PopUp,
+    // The app's own windows (VaultLogInVM marks them inactive while the sign-in browser is open).
+    AppWindow
 }

@@ -7,6 +7,11 @@ namespace MelneDor.Common.Applications.Services
     {
         NoRestriction,
         ProductRestriction,
-        SegmentRestriction
+        SegmentRestriction,
+        // The names the send/share view models read the same restrictions under.
+        None = NoRestriction,
+        NotRestricted = NoRestriction,
+        ProductRestricted = ProductRestriction,
+        SegmentRestricted = SegmentRestriction
     }
 }
