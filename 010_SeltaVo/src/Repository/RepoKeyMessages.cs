@@ -35,7 +35,7 @@ namespace SeltaVo.Repository
             IDataService dataService = DataServiceFactory.GetInstance();
             dataService.ObjectName = "key_message__v";
 
-            dataService.SelectFields = [];
+            dataService.SelectFields = new HashSet<string>();
             // Every declared property of MKeyMessage is used as a field name, so any property
             // added to the model becomes a queried column.
             foreach (PropertyInfo property in typeof(MKeyMessage).GetTypeInfo().DeclaredProperties)
@@ -88,7 +88,7 @@ namespace SeltaVo.Repository
             IDataService dataService = DataServiceFactory.GetInstance();
             dataService.ObjectName = "key_message__v";
 
-            dataService.SelectFields = [];
+            dataService.SelectFields = new HashSet<string>();
             foreach (PropertyInfo property in typeof(MKeyMessage).GetTypeInfo().DeclaredProperties)
             {
                 dataService.SelectFields.Add(property.Name);

@@ -44,7 +44,7 @@ namespace SeltaVo.Repository
             string syncTimeStamp = MetadataDbService.GetLastSyncTimestamp();
             if (!string.IsNullOrEmpty(syncTimeStamp))
             {
-                DateTime? lastSend = syncTimeStamp.convertDBStringToLocalDateTime();
+                DateTime? lastSend = LocalizationUtils.convertDBStringToLocalDateTime(syncTimeStamp);
                 if (lastSend.HasValue)
                 {
                     DateTime sendPlusInterval = lastSend.Value.Add(interval);
@@ -89,7 +89,7 @@ namespace SeltaVo.Repository
             string lastMediaSendInterval = TortenexOptions.getVodOption("LastMediaSyncTimestamp");
             if(!string.IsNullOrEmpty(lastMediaSendInterval))
             {
-                DateTime? lastSend = lastMediaSendInterval.convertDBStringToLocalDateTime();
+                DateTime? lastSend = LocalizationUtils.convertDBStringToLocalDateTime(lastMediaSendInterval);
 
                 if(lastSend.HasValue)
                 {

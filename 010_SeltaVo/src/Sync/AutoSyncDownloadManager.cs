@@ -280,7 +280,7 @@ namespace SeltaVo.Sync
                                             activity:   "Sync server requires device ID re-registration. Requesting new device ID...");
                                         // A new device ID with a null cursor makes the next poll
                                         // start the feed from the beginning.
-                                        deviceID    = await autoSyncDownloader.GetDeviceIDAsync(true, true, forceReRegistration: true, _cts.Token);
+                                        deviceID    = await autoSyncDownloader.GetDeviceIDAsync(true, true, forceRefresh: true, _cts.Token);
                                         lastEventID = null;
                                         using (SQLiteConnection conn = DbFunc.NewDbConn)
                                         {

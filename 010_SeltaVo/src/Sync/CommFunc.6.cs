@@ -573,7 +573,7 @@ namespace SeltaVo.Sync
                                                                     // even if the client believes it is already
                                                                     // registered, which is what the server just
                                                                     // rejected.
-                                                                    deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, ignoreSyncServerRegistrationStatus: true);
+                                                                    deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, forceRefresh: true);
                                                                     retry = true;
                                                                 }
                                                             }

@@ -202,7 +202,7 @@ namespace SeltaVo.Sync
                                             if (await AutoSyncDownloadWebApiClient.ResponseIndicatesRegistrationRequired(response))
                                             {
                                                 ActivityLog.updateActionLog("SyncError", "MobileTransactionUploadWebApiClientAPI", "Sync server requires device ID re-registration. Requesting new device ID...", "", "", "", "", "", ActivityLog.logid.appError);
-                                                deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, forceGetNew: true);
+                                                deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, forceRefresh: true);
                                                 retry = true;
                                             }
                                             else
@@ -402,7 +402,7 @@ namespace SeltaVo.Sync
                                         if (await AutoSyncDownloadWebApiClient.ResponseIndicatesRegistrationRequired(response))
                                         {
                                             ActivityLog.updateActionLog("SyncError", "MobileTransactionUploadWebApiClientAPI", "Sync server requires device ID re-registration. Requesting new device ID...", "", "", "", "", "", ActivityLog.logid.appError);
-                                            deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, forceGetNew: true);
+                                            deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, forceRefresh: true);
                                             retry = true;
                                         }
                                     }

@@ -64,8 +64,8 @@ namespace SeltaVo.Utils
         private string GetUserInfo()
         {
             var user = _dataService.GetObjectFromId("user__sys", CommFunc.UserId,
-                                                                      columns: new string[] { "alternate_cdn__v" },
-                                                                      conn: null) as MUser;
+                                                                      fields: new string[] { "alternate_cdn__v" },
+                                                                      connectionOveride: null) as MUser;
             return user.alternate_cdn__v;
         }
 

@@ -241,7 +241,6 @@ namespace SeltaVo.Repository.Queries { }
 namespace SeltaVo.Repository.Remote { }
 namespace SeltaVo.Repository.RemoteMeeting { }
 namespace SeltaVo.Repository.Repositories { }
-namespace SeltaVo.Repository.Service { }
 namespace SeltaVo.Repository.TODO { }
 namespace SeltaVo.Repository.ViewModelConverters { }
 namespace SeltaVo.ResX { }

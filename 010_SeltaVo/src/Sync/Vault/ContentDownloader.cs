@@ -243,7 +243,7 @@ namespace SeltaVo.Sync.Vault
             var rtsDownloader = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAutoSyncDownloadWebApiClient>();
             // The device id is fetched once, before the loop, and replaced only when the server
             // asks for re-registration.
-            var deviceID = await rtsDownloader.GetDeviceIDAsync(forceDeviceIDQuery: true, tryCreateIfNotReturned: true, forceCreation: false);
+            var deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, false);
 
             var success = false;
             var retryCount = 0;
@@ -317,7 +317,7 @@ namespace SeltaVo.Sync.Vault
                             if (await AutoSyncDownloadWebApiClient.ResponseIndicatesRegistrationRequired(response)) 
                             {
                                 ActivityLog.updateActionLog("SyncError", "ContentDownloader", $"Sync server requires device ID re-registration. Requesting new device ID...");
-                                deviceID = await rtsDownloader.GetDeviceIDAsync(forceDeviceIDQuery: true, tryCreateIfNotReturned: true, forceCreation: true);
+                                deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, true);
                             }
 
                             retryCount++;

@@ -103,7 +103,7 @@ namespace SeltaVo.Sync.Vault
 
             var requestUrl = _commFuncCaller.GetRestApiBaseUrl() + "/api/v1/gateway-webapi/attachments/vobjects" + "?" + (customNameValueCollection.ToString() ?? string.Empty);
             var rtsDownloader = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAutoSyncDownloadWebApiClient>();
-            var deviceID = await rtsDownloader.GetDeviceIDAsync(forceDeviceIDQuery: true, tryCreateIfNotReturned: true, forceCreation: false);
+            var deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, false);
 
             var success = false;
             var retryCount = 0;
@@ -209,7 +209,7 @@ namespace SeltaVo.Sync.Vault
                             if (await AutoSyncDownloadWebApiClient.ResponseIndicatesRegistrationRequired(response)) 
                             {
                                 ActivityLog.updateActionLog("SyncError", "HTMLReportDownloader", $"Sync server requires device ID re-registration. Requesting new device ID...");
-                                deviceID = await rtsDownloader.GetDeviceIDAsync(forceDeviceIDQuery: true, tryCreateIfNotReturned: true, forceCreation: true);
+                                deviceID = await rtsDownloader.GetDeviceIDAsync(true, true, true);
                             }
 
                             retryCount++;

@@ -53,7 +53,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     // conditionally fallback to legacy built-in Analytics object labels, else return error response:
                     if (AnalyticsJavaScriptHelpers.IsAccountsSalesSummaryInsightsObject(objectName))
                     {
-                        label = AnalyticsJavaScriptHelpers.GetObjectLabel(objectName);
+                        label = AnalyticsJavaScriptHelpers.GetObjectLabel(objectName, false);
                         labelPlural = AnalyticsJavaScriptHelpers.GetObjectLabel(objectName, true);
                     }
                     else
