@@ -24,12 +24,6 @@ public static class SQLiteExtensions
     private static readonly MethodInfo s_prepare =
         typeof(SQLiteCommand).GetMethod("Prepare", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 
-    /// <summary>
-    /// The connection a command was made on, which sqlite-net keeps in a private field.
-    /// </summary>
-    private static readonly FieldInfo s_conn =
-        typeof(SQLiteCommand).GetField("_conn", BindingFlags.Instance | BindingFlags.NonPublic);
-
     extension(SQLiteConnection conn)
     {
         /// <summary>
@@ -114,11 +108,6 @@ public static class SQLiteExtensions
 
     extension(SQLiteCommand cmd)
     {
-        /// <summary>
-        /// The connection the command runs on.
-        /// </summary>
-        public SQLiteConnection Conn => (SQLiteConnection)s_conn.GetValue(cmd);
-
         /// <summary>
         /// Runs the command and returns a reader over its rows, each value read as text (see
         /// ExecuteReader(bool)).
