@@ -31,6 +31,11 @@ namespace SeltaVo.Sync
         /// <summary>
         /// Same as Sync but it will not upload errors and usage data
         /// </summary>
-        AutoSend = 4
+        AutoSend = 4,
+
+        /// <summary>
+        /// The sync type MobileTransactionContext passes when it clears the upload stamps of call reports.
+        /// </summary>
+        small = 5
     }
 }
