@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SeltaVo.Database;
-using SeltaVo.Repository.RepoTerritory;
+using static SeltaVo.Repository.RepoTerritory;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.ViewController;

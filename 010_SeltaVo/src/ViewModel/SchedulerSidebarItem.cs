@@ -11,7 +11,7 @@ namespace SeltaVo.ViewModel
   using System.Collections.Generic;
   using System.Linq;
 
-  using Metadata.SeltaVo.Metadata;
+  using global::Metadata.SeltaVo.Metadata;
   using Microsoft.UI;
   using Microsoft.UI.Xaml;
   using Microsoft.UI.Xaml.Media;

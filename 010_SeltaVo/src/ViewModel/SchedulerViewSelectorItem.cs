@@ -9,7 +9,7 @@ using SeltaVo.View.Utility;
 
 namespace SeltaVo.ViewModel
 {
-  using Metadata.SeltaVo.Metadata;
+  using global::Metadata.SeltaVo.Metadata;
   using Microsoft.UI;
   using Microsoft.UI.Xaml.Media;
   using Service;

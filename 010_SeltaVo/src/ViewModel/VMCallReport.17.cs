@@ -33,7 +33,7 @@ using SeltaVo.Signature.Repository;
 using SeltaVo.Signature.UIHelpers;
 using SeltaVo.Signature.Utils;
 using SeltaVo.Utils;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using SeltaVo.Utils.FileUtils;
 using SeltaVo.View.Sections.Email;
 using SeltaVo.ViewModel.Call;

@@ -74,7 +74,7 @@ namespace SeltaVo.ViewModel
         /// Runs the base population first, then narrows pulled-in call fields so they only offer
         /// values that the source object's field can hold.
         /// </summary>
-        internal override void populatePicklist(Metadata.SeltaVo.Metadata.VaultObject.Field field, ref ObservableCollection<TortenexPicklistEntry> coll, bool toAddCurrentValue)
+        internal override void populatePicklist(global::Metadata.SeltaVo.Metadata.VaultObject.Field field, ref ObservableCollection<TortenexPicklistEntry> coll, bool toAddCurrentValue)
         {
             base.populatePicklist(field, ref coll, toAddCurrentValue);
 

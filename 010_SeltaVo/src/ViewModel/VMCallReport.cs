@@ -44,7 +44,7 @@ namespace SeltaVo.ViewModel
     using DynamicData;
 	using SeltaVo.ViewModel.Call.S2S;
     using StringExtensions = Tortenex.CrmDesktop.Common.Features.StringExtensions;
-    using Metadata.SeltaVo.Metadata.VaultObject;
+    using global::Metadata.SeltaVo.Metadata.VaultObject;
 	using MessageBox = Universal.Components.CDAlertBox;
 
     using SeltaVo.ViewModel.Call;

@@ -12,7 +12,7 @@ using SeltaVo.Utils;
 using SeltaVo.View;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.Settings;
-using SeltaVo.Sync.MobileTransactionUploadResponse.MobileTransactionData.MobileTransaction;
+using static SeltaVo.Sync.MobileTransactionUploadResponse.MobileTransactionData.MobileTransaction;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Universal;

@@ -18,7 +18,7 @@ using SeltaVo.Repository;
 using SeltaVo.Resources;
 using SeltaVo.Settings;
 using SeltaVo.Sync;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using SeltaVo.View;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.SphereOfInfluence;

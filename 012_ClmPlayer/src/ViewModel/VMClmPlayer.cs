@@ -59,7 +59,6 @@ using ClmPlayer.View.ExportQrCode;
 using SeltaVo.Common;
 using SeltaVo.Controls.LookupWindow;
 using DisplayFunctions.Controls.Assistants;
-using CallReport.CrmDesktop.Common.Interfaces.ModulesBridge;
 using DisplayFunctions.Common.DataProviders;
 using DisplayFunctionsViewModels;
 using Tortenex.CrmDesktop;

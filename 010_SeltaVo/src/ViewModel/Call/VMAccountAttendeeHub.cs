@@ -12,7 +12,7 @@ using SeltaVo.Settings;
 using CommunityToolkit.Mvvm.Input;
 using SeltaVo.View.Controls;
 using Tortenex.CrmDesktop.Common.Utilities;
-using Extensions;
+using static Extensions;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using DynamicData;
 namespace SeltaVo.ViewModel.Call

@@ -15,7 +15,7 @@ using SeltaVo.Service.SetupProduct.Question;
 using SeltaVo.Resources;
 using SeltaVo.ViewModel.Application.CallObjective;
 using Tortenex.CrmDesktop.Common.Utilities;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using SeltaVo.ViewModel.Command;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -17,7 +17,7 @@ using SeltaVo.View.Utility;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 
 namespace SeltaVo.ViewModel.Call
 {

@@ -209,7 +209,7 @@ namespace SeltaVo.ViewModel.EM
         public EventsTimelineObject(
             IEMEventObjectResponding emEvent,
             Dictionary<string, Dictionary<string, string>> emTranslations,
-            Dictionary<string, Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypesById,
+            Dictionary<string, global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypesById,
             bool userIsAttending,
             string topicName,
             Dictionary<string, VMEMEventsTimelineContainer.EMEventStatusIconType> statusIconMap,
@@ -238,7 +238,7 @@ namespace SeltaVo.ViewModel.EM
         private void SetProperties(
             IEMEventObjectResponding emEvent,
             Dictionary<string, Dictionary<string, string>> emTranslations,
-            Dictionary<string, Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypesById,
+            Dictionary<string, global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypesById,
             string topicName,
             Dictionary<string, VMEMEventsTimelineContainer.EMEventStatusIconType> statusIconMap,
             DateTime today,

@@ -133,7 +133,7 @@ namespace SeltaVo.ViewModel.EM
         readonly EMEventCreationHelper creationHelper;
         #endregion
         
-        public List<(string, Metadata.SeltaVo.Metadata.VaultObject.ObjectType)> ObjectTypes { get; set; } = new List<(string, Metadata.SeltaVo.Metadata.VaultObject.ObjectType)>();
+        public List<(string, global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType)> ObjectTypes { get; set; } = new List<(string, global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType)>();
         public List<(string, string)> Products { get; set; } = new List<(string, string)>();
         public List<(string, MAccount)> Accounts { get; set; } = new List<(string, MAccount)>();
         public List<(string, IEMSpeakerObjectResponding)> Speakers { get; set; } = new List<(string, IEMSpeakerObjectResponding)>();
@@ -1286,7 +1286,7 @@ namespace SeltaVo.ViewModel.EM
 
             public Dictionary<string, IEventsTimelineObject> emEventIdToTimelineObjMap = new();
             public Dictionary<string, Dictionary<string, string>> emTranslationsMap = new();
-            public Dictionary<string, Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypeMap = new();
+            public Dictionary<string, global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType> objectTypeMap = new();
             public Dictionary<string, string> productNameMap = new();
             public Dictionary<string, MAccount> accountMap = new();
             public Dictionary<string, IEMSpeakerObjectResponding> emSpeakerMap = new();

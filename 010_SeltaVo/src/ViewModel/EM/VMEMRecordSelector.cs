@@ -17,7 +17,7 @@ using SeltaVo.Repository.EM;
 using SeltaVo.Service;
 using SeltaVo.Sync;
 using SeltaVo.Utils;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.EM;
 using SeltaVo.View.Converter;

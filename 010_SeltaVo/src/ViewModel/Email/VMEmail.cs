@@ -645,18 +645,18 @@ public class VMEmail : ViewModelBase
     #endregion
 
     #region Metadata Cache
-    private Metadata.SeltaVo.Metadata.VaultObject.ObjectType _campaignManagerFieldEmailObjectType;
-    private Metadata.SeltaVo.Metadata.VaultObject.ObjectType _campaignObjectType;
+    private global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType _campaignManagerFieldEmailObjectType;
+    private global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType _campaignObjectType;
 
     /// <summary>
     /// Caches only a found object type; a null result is looked up again on the next call.
     /// </summary>
-    private Metadata.SeltaVo.Metadata.VaultObject.ObjectType GetCampaignManagerFieldEmailObjectType() =>
+    private global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType GetCampaignManagerFieldEmailObjectType() =>
         _campaignManagerFieldEmailObjectType ??= _metadataProvider.GetObjectTypeByApiName(
             "cm_field_email__v",
             ApprovedDocumentsConstants.SENT_EMAIL_API_NAME);
 
-    private Metadata.SeltaVo.Metadata.VaultObject.ObjectType GetCampaignObjectType() =>
+    private global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType GetCampaignObjectType() =>
         _campaignObjectType ??= _metadataProvider.GetObjectTypeByApiName(
             ApprovedDocumentsConstants.CAMPAIGN_OBJECT_TYPE,
             ApprovedDocumentsConstants.SENT_EMAIL_API_NAME);

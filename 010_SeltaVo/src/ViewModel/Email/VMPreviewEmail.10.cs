@@ -299,23 +299,23 @@ namespace SeltaVo.ViewModel.Email
                 if (i == references.Length - 1)
                 {
                     string refName = references[i];
-                    Metadata.SeltaVo.Metadata.VaultObject.Field f = MetadataProvider.GetFieldDefn(obj.SObjName, refName);
+                    global::Metadata.SeltaVo.Metadata.VaultObject.Field f = MetadataProvider.GetFieldDefn(obj.SObjName, refName);
                     object val = null;
                     if (f != null)
                     {
                         // Reference fields are shown as their link label rather than the raw id.
-                        if (f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference)
+                        if (f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference)
                         {
                             TortenexLinkLabelConverter conv = new TortenexLinkLabelConverter();
                             val = conv.Convert(obj.GetValue(refName), typeof(String), new TortenexLinkLabelConverterParameter() { Model = obj, Field = f }, string.Empty);
                         }
-                        else if (!string.IsNullOrWhiteSpace(dateFmt) && (f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date || f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.IsTimeOnly))
+                        else if (!string.IsNullOrWhiteSpace(dateFmt) && (f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date || f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.IsTimeOnly))
                         {
                             // A date field whose value is not a DateTime, such as null, leaves val
                             // null and resolves to empty.
                             if (obj.GetValue(refName) is DateTime dt)
                             {
-                                string dateFormat = AEDateFormatHelper.GenerateValidFormatString(dateFmt, f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date, (f.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.IsTimeOnly));
+                                string dateFormat = AEDateFormatHelper.GenerateValidFormatString(dateFmt, f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date, (f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime || f.IsTimeOnly));
                                 // An unusable format string returns a red inline error span
                                 // instead of a value, so the problem shows in the rendered email.
                                 if (dateFormat == null)
@@ -350,7 +350,7 @@ namespace SeltaVo.ViewModel.Email
                     }
                     else
                     {
-                        Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
+                        global::Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
                         if (f == null)
                         {
                             return string.Empty;
@@ -359,7 +359,7 @@ namespace SeltaVo.ViewModel.Email
                         {
                             // Only real reference fields that name a target object can be
                             // followed. Any other field ends the walk.
-                            if (f.Type != Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return string.Empty;
                             }
@@ -402,12 +402,12 @@ namespace SeltaVo.ViewModel.Email
                 if (i == references.Length - 1)
                 {
                     string refName = references[i];
-                    Metadata.SeltaVo.Metadata.VaultObject.Field f = MetadataProvider.GetFieldDefn(obj.SObjName, refName);
+                    global::Metadata.SeltaVo.Metadata.VaultObject.Field f = MetadataProvider.GetFieldDefn(obj.SObjName, refName);
                     if (!checkTextArea)
                     {
                         return f != null;
                     }
-                    return f != null && f.Type != Metadata.SeltaVo.Metadata.VaultObject.FieldType.TextArea;
+                    return f != null && f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.TextArea;
                 }
                 else
                 {
@@ -417,14 +417,14 @@ namespace SeltaVo.ViewModel.Email
                     }
                     else
                     {
-                        Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
+                        global::Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
                         if (f == null)
                         {
                             return false;
                         }
                         else
                         {
-                            if (f.Type != Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return false;
                             }
@@ -457,7 +457,7 @@ namespace SeltaVo.ViewModel.Email
         /// cannot be followed. Unlike the static walks, this looks the last field up through the
         /// instance _metadataProvider.
         /// </summary>
-        public Metadata.SeltaVo.Metadata.VaultObject.Field WalkRefernceField(SObject sobj, string[] references)
+        public global::Metadata.SeltaVo.Metadata.VaultObject.Field WalkRefernceField(SObject sobj, string[] references)
         {
             SObject obj = sobj;
             for (int i = 0; i < references.Length; i++)
@@ -477,14 +477,14 @@ namespace SeltaVo.ViewModel.Email
                     }
                     else
                     {
-                        Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
+                        global::Metadata.SeltaVo.Metadata.VaultObject.Field f = Validation.ValidationHelpers.FindReferenceField(obj.SObjName, references[i]);
                         if (f == null)
                         {
                             return null;
                         }
                         else
                         {
-                            if (f.Type != Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return null;
                             }
@@ -514,7 +514,7 @@ namespace SeltaVo.ViewModel.Email
 
         public string WalkReferencePathLabel(SObject sobj, string[] references)
         {
-            Metadata.SeltaVo.Metadata.VaultObject.Field f = WalkRefernceField(sobj, references);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field f = WalkRefernceField(sobj, references);
             return f?.Label ?? string.Empty;
         }
 

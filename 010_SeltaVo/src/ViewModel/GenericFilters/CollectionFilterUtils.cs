@@ -43,8 +43,8 @@ namespace SeltaVo.ViewModel.GenericFilters
                         string value = val;
                         switch (field.Type)
                         {
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
                                 // Relative periods are tried first, and only text that is not one
                                 // is parsed as a fixed date in the invariant culture.
                                 RelativeDate relativeDate = ParseRelativeDateUtils.GetRelativeDate(val);
@@ -58,7 +58,7 @@ namespace SeltaVo.ViewModel.GenericFilters
                                 }
                                 break;
 
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number:
                                 bool negativeValue = false;
                                 if (field.IsCurrency)
                                 {
@@ -92,11 +92,11 @@ namespace SeltaVo.ViewModel.GenericFilters
                                 }
                                 break;
 
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox:
                                 collection.Add(ValueFormatter.ValueToBoolean(value));
                                 break;
 
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist:
                                 if (field.Multivalue)
                                 {
                                     collection.Add(ValueFormatter.CollectionToMultiPicklistSelectedString(value, field));

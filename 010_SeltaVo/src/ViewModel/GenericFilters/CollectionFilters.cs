@@ -234,14 +234,14 @@ namespace SeltaVo.ViewModel.GenericFilters
                         // the value.
                         switch (field.Type)
                         {
-                            case (Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number):
+                            case (global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number):
                                 convertType = typeof(decimal);
                                 break;
-                            case (Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox):
+                            case (global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox):
                                 convertType = typeof(bool);
                                 break;
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
-                            case Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
                                 convertType = typeof(DateTime);
                                 break;
                             default:

@@ -511,7 +511,7 @@ namespace SeltaVo.ViewModel.MyAccounts
         {
             get
             {
-                Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult describeObjectResult = _metadataProvider.GetDescribeObjectResult("call2__v");
+                global::Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult describeObjectResult = _metadataProvider.GetDescribeObjectResult("call2__v");
                 return describeObjectResult != null && describeObjectResult.Creatable;
             }
         }
@@ -560,7 +560,7 @@ namespace SeltaVo.ViewModel.MyAccounts
             if(!Account.ispersonaccount__v)
             {
                 // Businness Account
-                IEnumerable<Metadata.SeltaVo.Metadata.VaultObject.ObjectType> callObjectTypes = CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>().GetAllowedCallObjectTypes(Account.object_type__v);
+                IEnumerable<global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType> callObjectTypes = CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>().GetAllowedCallObjectTypes(Account.object_type__v);
                 bool clmFlag = false;
                 foreach (var callType in callObjectTypes)
                 {

@@ -1498,7 +1498,7 @@ namespace SeltaVo.ViewModel.MySchedule
         return false;
       }
 
-      return field.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number;
+      return field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number;
     }
 
     private bool TryParseNumeric(string input, out double value)

@@ -39,7 +39,7 @@ namespace SeltaVo.ViewModel.OrderManagement
         private decimal CalculateBrandDiscount(VMOrderLine line)
         {
             decimal value = line.OrderLine.line_discount__v;
-            Metadata.SeltaVo.Metadata.VaultObject.Field discountField = _metadataProvider.GetFieldDefn("order_line__v", "brand_discount__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field discountField = _metadataProvider.GetFieldDefn("order_line__v", "brand_discount__v", true);
 
             if (_isSimpleRebateAddition)
             {
@@ -73,7 +73,7 @@ namespace SeltaVo.ViewModel.OrderManagement
         private decimal CalculateGroupDiscount(VMOrderLine line)
         {
             decimal value = line.OrderLine.line_discount__v;
-            Metadata.SeltaVo.Metadata.VaultObject.Field discountField = _metadataProvider.GetFieldDefn("order_line__v", "group_discount__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field discountField = _metadataProvider.GetFieldDefn("order_line__v", "group_discount__v", true);
 
             if (_isSimpleRebateAddition)
             {

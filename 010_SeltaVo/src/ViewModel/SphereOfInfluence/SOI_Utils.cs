@@ -85,7 +85,7 @@ namespace SeltaVo.ViewModel.SphereOfInfluence
                     {
 
                         // not include role/influence/relationship strength/therapeutic area or non-custom fields.
-                        if (field.Type == Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist &&
+                        if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist &&
                             field.Name != "role__v" &&
                             field.Name != "influence__v" &&
                             field.Name != "relationship_strength__v" &&

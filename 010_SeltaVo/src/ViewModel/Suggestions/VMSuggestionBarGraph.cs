@@ -161,7 +161,7 @@ namespace SeltaVo.ViewModel.Suggestions
         private void Initialize()
         {
             // If no object type matches, the method returns with no title and no bars.
-            Metadata.SeltaVo.Metadata.VaultObject.ObjectType metadataObject = _metadataProvider.GetObjectTypeByApiName(RecordTypeDeveloperName, "suggestion_tag__v");
+            global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType metadataObject = _metadataProvider.GetObjectTypeByApiName(RecordTypeDeveloperName, "suggestion_tag__v");
 
             if (metadataObject == null)
             {

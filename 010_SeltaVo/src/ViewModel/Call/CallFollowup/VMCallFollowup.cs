@@ -8,7 +8,7 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
 using SeltaVo.View.Controls;
-using SeltaVo.ViewModel.LookupDataFetcher;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.ViewModel.Call.CallFollowup
 {
