@@ -101,7 +101,7 @@ namespace MelneDor.Common.Applications.Services.Utils
             {
                 if (!field.Name.Equals("id"))
                 {
-                    // Double fields map by scale and precision: scale 0 gives INTEGER, precision
+                    // Number fields map by scale and precision: scale 0 gives INTEGER, precision
                     // under 15 gives DECIMAL, otherwise TEXT. A non-nillable field defaults to 0
                     // only when precision is under 15, so a TEXT column never gets a numeric
                     // default.
