@@ -200,16 +200,5 @@ public enum LocalizedMessageType
     VAULT_ERROR,
     VAULT_SELECTION,
     Version,
-    WinOSRequirementFailedMsg,
-    // The names WindowProvider's update and switch-user prompts read; each stands for the message id whose text it
-    // shows (see LocalizationService's default texts).
-    Ok = OK,
-    Later = UPDATE_APP_LATER,
-    OptionalUpdatesConfirmTitle = UPDATE_APP_AVAILABLE_TITLE,
-    OptionalUpdatesConfirmText = upgrade_app_message__v,
-    RequiredUpdatesConfirmTitle = UPDATE_APP_REQUIRED_TITLE,
-    RequiredUpdatesConfirmText = UPDATE_APP_REQUIRED_MESSAGE,
-    SwitchUserPromptTitle = SIGNED_IN_DIFFERENT_USER,
-    SwitchUserPromptText = ENSURE_SAME_CREDENTIALS,
-    SwitchUserPromptButton = SIGN_IN_AGAIN
+    WinOSRequirementFailedMsg
 }

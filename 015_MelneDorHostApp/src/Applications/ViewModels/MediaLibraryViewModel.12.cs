@@ -290,7 +290,7 @@ public class RemoteMeetingViewModel : ViewModelBase, IRemoteMeetingViewModel
     public void ShowSharingDisabledMessage()
     {
         // The dialog task is not awaited, so this returns before the user dismisses the prompt.
-        _dialogService.ShowDialogAsync(new UserPromptInfo(_localizationService.GetLocalizedText(LocalizedMessageType.SharingIsDisabled), _localizationService.GetLocalizedText(LocalizedMessageType.SharingIsDisabledDialogTitle), _localizationService.GetLocalizedText(LocalizedMessageType.Ok)));
+        _dialogService.ShowDialogAsync(new UserPromptInfo(_localizationService.GetLocalizedText(LocalizedMessageType.SharingIsDisabled), _localizationService.GetLocalizedText(LocalizedMessageType.SharingIsDisabledDialogTitle), _localizationService.GetLocalizedText(LocalizedMessageType.OK)));
     }
 
     public void CleanErrorMessage()

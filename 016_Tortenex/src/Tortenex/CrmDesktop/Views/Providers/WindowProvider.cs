@@ -944,10 +944,10 @@ namespace Tortenex.CrmDesktop.Views.Providers
             // The operation is kept so CloseOptionalUpdateDialog can cancel it from elsewhere.
             // Cancelling makes the awaiting caller throw rather than return a result.
             _optionUpdateOperation = ShowDialogManual(new UserPromptInfo(  
-                LocalizationService.GetLocalizedText(LocalizedMessageType.OptionalUpdatesConfirmTitle),
-                LocalizationService.GetLocalizedText(LocalizedMessageType.OptionalUpdatesConfirmText),
-                LocalizationService.GetLocalizedText(LocalizedMessageType.Later),
-                LocalizationService.GetLocalizedText(LocalizedMessageType.Ok)));
+                LocalizationService.GetLocalizedText(LocalizedMessageType.UPDATE_APP_AVAILABLE_TITLE),
+                LocalizationService.GetLocalizedText(LocalizedMessageType.upgrade_app_message__v),
+                LocalizationService.GetLocalizedText(LocalizedMessageType.UPDATE_APP_LATER),
+                LocalizationService.GetLocalizedText(LocalizedMessageType.OK)));
 
             return await _optionUpdateOperation;
         }
@@ -963,9 +963,9 @@ namespace Tortenex.CrmDesktop.Views.Providers
         public async Task<ContentDialogResult> ShowRequiredUpdateDialog()
         {
             return await ShowDialogAsync(new UserPromptInfo(
-                LocalizationService.GetLocalizedText(LocalizedMessageType.RequiredUpdatesConfirmTitle),
-                LocalizationService.GetLocalizedText(LocalizedMessageType.RequiredUpdatesConfirmText),
-                LocalizationService.GetLocalizedText(LocalizedMessageType.Ok)));
+                LocalizationService.GetLocalizedText(LocalizedMessageType.UPDATE_APP_REQUIRED_TITLE),
+                LocalizationService.GetLocalizedText(LocalizedMessageType.UPDATE_APP_REQUIRED_MESSAGE),
+                LocalizationService.GetLocalizedText(LocalizedMessageType.OK)));
         }
         #endregion
 
@@ -1216,10 +1216,10 @@ namespace Tortenex.CrmDesktop.Views.Providers
         public async Task<bool> ShowSwitchUserDialog(ParsedAppArgumentCollection parsedAppArgs)
         {
             var result = await ShowDialogAsync(
-                    new UserPromptInfo(LocalizationService.GetLocalizedText(LocalizedMessageType.SwitchUserPromptTitle),
-                    LocalizationService.GetLocalizedText(LocalizedMessageType.SwitchUserPromptText),
+                    new UserPromptInfo(LocalizationService.GetLocalizedText(LocalizedMessageType.SIGNED_IN_DIFFERENT_USER),
+                    LocalizationService.GetLocalizedText(LocalizedMessageType.ENSURE_SAME_CREDENTIALS),
                     LocalizationService.GetLocalizedText(LocalizedMessageType.Cancel),
-                    LocalizationService.GetLocalizedText(LocalizedMessageType.SwitchUserPromptButton)));
+                    LocalizationService.GetLocalizedText(LocalizedMessageType.SIGN_IN_AGAIN)));
 
             // Only the primary button restarts the app, with the given arguments. Close or
             // dismissal returns false.
