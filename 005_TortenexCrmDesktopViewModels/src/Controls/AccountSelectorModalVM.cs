@@ -41,11 +41,11 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
         public IFullClientAccountSelectorVM IAccountVM => AccountVM;
 
         /// <summary>
-        /// Only Selector_Cancel closes the modal as negative. Every other value counts as positive.
+        /// Only Cancel closes the modal as negative. Every other value counts as positive.
         /// </summary>
         public async Task OnModalClose(SendPresentationOpenNext openNext)
         {
-            if (openNext == SendPresentationOpenNext.Selector_Cancel)
+            if (openNext == SendPresentationOpenNext.Cancel)
             {
                 NegativeCmd.Execute(null);
             }

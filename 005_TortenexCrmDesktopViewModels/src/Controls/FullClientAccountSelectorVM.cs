@@ -21,7 +21,7 @@ public class FullClientAccountSelectorVM : AccountSelectorVM, IFullClientAccount
 {
     #region Public Constructor(s)
 
-    public FullClientAccountSelectorVM(ISendPresentationContainer container, IMessageService messageService, ILogWrapper logger, Action onRecentAccountsInitiated)
+    public FullClientAccountSelectorVM(ISendPresentationContainer container, IMessageService messageService, ILogWrapper logger, Action onRecentAccountsInitiated = null)
         : base(container, messageService, logger, onRecentAccountsInitiated)
     {
     }

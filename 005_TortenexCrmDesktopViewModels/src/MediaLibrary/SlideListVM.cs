@@ -230,7 +230,7 @@ public class SlideListVM : ViewModelBase
                 // CurrentSort always names a registered header, because it starts at SlideName and
                 // only ever takes keys that are present.
                 _GridHeaderCynoTec[CurrentSort].SortDirection = Direction.None;
-                gridHeaderVM.SortDirection = Direction.Asc;
+                gridHeaderVM.SortDirection = Direction.Up;
                 CurrentSort = sortParameter;
             }
 

@@ -26,6 +26,7 @@ namespace MelneDor.Common.Applications.Services
         Link,
         RemoteClm,
         RemoteClmInviteOnly,
-        SelectAccounts
+        SelectAccounts,
+        NONE
     }
 }

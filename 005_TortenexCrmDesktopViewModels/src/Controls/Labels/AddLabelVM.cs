@@ -15,6 +15,7 @@ using MelneDor.Common.Applications.Infrastructure.Helpers;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Models.Events;
 using MelneDor.Common.Applications.Utils;
+using NaturalSort.Extension;
 using SeltaVo.Settings;
 using System.Reactive;
 

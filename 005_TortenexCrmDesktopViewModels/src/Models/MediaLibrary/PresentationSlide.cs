@@ -263,7 +263,7 @@ public class PresentationSlide : ReactiveObject
 			IsDownloadButtonEnabled,
 			false,
 			PresentationStatus == PresentationStatus.BadFileStructure ? string.Empty : ThumbnailPath,
-			MediaType == MediaType.CLM_MEDIA_TYPE_WEBSITE);
+			MediaType == MediaType.WebsitePresentation);
 	}
 
 	private void downloadPres()

@@ -6,5 +6,7 @@ namespace MelneDor.Common.Applications.Models.Events;
 public enum SaveMode
 {
     CacheOnly,
-    Database
+    Database,
+    Grid,
+    Staged
 }
