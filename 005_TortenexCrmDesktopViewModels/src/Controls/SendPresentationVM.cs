@@ -82,6 +82,26 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             }
         }
         /// <summary>
+        /// A share window passes no parent container; it is joined later through
+        /// InitParentWindowContainer.
+        /// </summary>
+        public SendPresentationVM(IMessageService messageService, ISettingsService settingsService, ILogWrapper logger,
+            IFileSystemService fileSystemService, ISendPresentationParentContainer? sendPresentationParentContainer = null)
+        {
+            _messageService = messageService;
+            _settingsService = settingsService;
+            _logger = logger;
+            _fileSystemService = fileSystemService;
+            _sendPresentationLogService = ServiceLocator.Current.GetInstance<ISendPresentationLogService>();
+            _sendPresDataService = ServiceLocator.Current.GetInstance<ISendPresentationDataService>();
+            _callReportService = ServiceLocator.Current.GetInstance<ICallReportService>();
+            _sendPresentationParentContainer = sendPresentationParentContainer;
+            if (_sendPresentationParentContainer != null)
+            {
+                _sendPresentationParentContainer.SendPresentationParentContainer_UserTriggeredClosingEvent += OnParentContainer_UserTriggeredClosingEvent;
+            }
+        }
+        /// <summary>
         /// The user closing the parent container ends the share as cancelled, without a link.
         /// </summary>
         private void OnParentContainer_UserTriggeredClosingEvent(object? sender, EventArgs e)
@@ -155,7 +175,7 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             if (!VerifySendType())
                 return;
 
-            // Published only after the send type passes, and only for PresentRemotely shares.
+            // Published only after the send type passes, and only for RemoteClm (present remotely) shares.
             // ShareFinishedNotify and CleanUp publish the matching false.
             NotifyPresentRemotelyShareIsOpen(true);
 
@@ -163,7 +183,7 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             string engageLinkAccountSelection = _settingsService.GetSetting("engage_link_account_selection__v", "engage_link_settings__v");
             switch (FirstPresProps.SendType)
             {
-                case SendPresentationType.Email:
+                case SendPresentationType.Presentation:
                     {
                         // Only an e-mail share started from a call report has its account resolved
                         // up front. If verification fails the flow stops, but the open flag for a
@@ -302,7 +322,7 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
 
             var sendType = _presProps[0].SendType;
 
-            if (sendType == SendPresentationType.Email)
+            if (sendType == SendPresentationType.Presentation)
             {
                 // Only e-mail may carry several presentations, up to the data service's limit.
                 // Link, ePresence and remote presenting shares allow exactly one.
@@ -322,13 +342,13 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
 
                 switch (props.SendType)
                 {
-                    case SendPresentationType.Email:
+                    case SendPresentationType.Presentation:
                         if (props.Presentation is null)
                             return false;
                         break;
 
                     case SendPresentationType.ePresence:
-                    case SendPresentationType.PresentRemotely:
+                    case SendPresentationType.RemoteClm:
                         if (props.Presentation is null)
                             return false;
                         break;
@@ -346,7 +366,7 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
         private void NotifyPresentRemotelyShareIsOpen(bool isOpen)
         {
             var firstPresProps = FirstPresProps;
-            if (firstPresProps?.SendType == SendPresentationType.PresentRemotely)
+            if (firstPresProps?.SendType == SendPresentationType.RemoteClm)
             {
                 var eventAggregator = ServiceLocator.Current.GetInstance<Prism.Events.IEventAggregator>();
                 var presentRemotelyShareModalEvent = eventAggregator.GetEvent<PresentRemotelyShareModalEvent>();

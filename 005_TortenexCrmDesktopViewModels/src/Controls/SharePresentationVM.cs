@@ -309,7 +309,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                     switch (FirstPresProps.SendType)
                     {
                         case SendPresentationType.RemoteClm:
-                        case SendPresentationType.RemoteClmJoinInfo:
+                        case SendPresentationType.RemoteClmInviteOnly:
                             CancelLabel = _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_CLOSE, MessageCatalogConstants.MSG_CAT_COMMON, "Close");
                             break;
                     }
@@ -356,7 +356,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 PresThumb = FirstPresProps.ThumbnailPath;
                 break;
             case SendPresentationType.RemoteClm:
-            case SendPresentationType.RemoteClmJoinInfo:
+            case SendPresentationType.RemoteClmInviteOnly:
                 IsShareLink = false;
                 MainLabel = _messageService.GetMessageText(MessageCatalogConstants.MSG_ENGAGELINK_SHARE_MODAL_REMOTE_CLM_HEADER_TITLE, MessageCatalogConstants.MSG_CAT_ENGAGELINK, "Invite Attendee");
                 PresNameLabel = _account?.FormattedName ?? "";
@@ -366,7 +366,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 RemoteClmJoinUrlKeyLabel = _messageService.GetMessageText(MessageCatalogConstants.MSG_ENGAGELINK_URL, MessageCatalogConstants.MSG_CAT_ENGAGELINK, "URL");
                 RemoteClmJoinIdKeyLabel = _messageService.GetMessageText(MessageCatalogConstants.MSG_ENGAGELINK_ID, MessageCatalogConstants.MSG_CAT_ENGAGELINK, "ID");
                 break;
-            case SendPresentationType.ShareLink:
+            case SendPresentationType.Link:
                 IsShareLink = true;
 
                 MainLabel = _messageService.GetMessageText(MessageCatalogConstants.MSG_REMOTE_MEETING_MS_TEAMS_MEETING_INVITE, MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Microsoft Teams Meeting Invite");
@@ -400,7 +400,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
             // Templates are hidden for remote sessions. They are also hidden when approved email
             // is on for more than one item, though the outer check has already limited this branch
             // to one item.
-            if (_messageTemplatesDataService.IsEnabled && FirstPresProps.SendType!=SendPresentationType.RemoteClm && FirstPresProps.SendType != SendPresentationType.RemoteClmJoinInfo && (!IsApprovedEmailShareEnabled || _presProps.Count <= 1))
+            if (_messageTemplatesDataService.IsEnabled && FirstPresProps.SendType!=SendPresentationType.RemoteClm && FirstPresProps.SendType != SendPresentationType.RemoteClmInviteOnly && (!IsApprovedEmailShareEnabled || _presProps.Count <= 1))
             {
                 IsMessageTemplatesEnabled = true;
                 MessageTemplatesVM = new MessageTemplatesControlVM(_messageService);
@@ -446,7 +446,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
     /// <summary>
     /// Orders the share buttons. The service list comes first, with Copy Link and then QR Code
     /// moved to the end. Approved email, when enabled, goes first. For example, [WhatsApp,
-    /// CopyLink, LineWorks] becomes [WhatsApp, LineWorks, CopyLink, QRCode].
+    /// CopyURL, LINEWORKS] becomes [WhatsApp, LINEWORKS, CopyURL, QRCode].
     /// </summary>
     private void InitSharingApps()
     {
@@ -465,12 +465,12 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
         }
 
         // QR Code is offered whenever Copy Link is, because both share the same link.
-        if (apps.Contains(EngageLinkApps.CopyLink) && !apps.Contains(EngageLinkApps.QRCode))
+        if (apps.Contains(EngageLinkApps.CopyURL) && !apps.Contains(EngageLinkApps.QRCode))
         {
             apps.Add(EngageLinkApps.QRCode);
         }
 
-        MoveApp(EngageLinkApps.CopyLink);
+        MoveApp(EngageLinkApps.CopyURL);
 
         MoveApp(EngageLinkApps.QRCode);
 
@@ -533,12 +533,12 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 };
                 sharingAppInfo.Command = CreateCommandWithSpinner(OnSendEmail, sharingAppInfo, true);
                 break;
-            case EngageLinkApps.CopyLink:
+            case EngageLinkApps.CopyURL:
                 sharingAppInfo = new SharingAppInfo 
                 { 
                     DisplayLabel = GetCopyLinkLabel(), 
                     ImagePath = COPY_LINK_IMAGE_PATH, 
-                    AppType = EngageLinkApps.CopyLink 
+                    AppType = EngageLinkApps.CopyURL 
                 };
                 sharingAppInfo.Command = CreateCommandWithSpinner(OnCopyLink, sharingAppInfo, true);
                 break;
@@ -561,7 +561,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 };
                 sharingAppInfo.Command = CreateCommandWithSpinner(OnWhatsApp, sharingAppInfo);
                 break;
-            case EngageLinkApps.LineWorks:
+            case EngageLinkApps.LINEWORKS:
                 sharingAppInfo = new SharingAppInfo 
                 { 
                     DisplayLabel = LINE_WORKS_LABEL, 
@@ -610,7 +610,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
 
     private void UpdateCopyLinkButton(bool isCopied)
     {
-        SharingAppInfo sharingAppInfo = SharingApps.FirstOrDefault((SharingAppInfo x) => x.AppType == EngageLinkApps.CopyLink);
+        SharingAppInfo sharingAppInfo = SharingApps.FirstOrDefault((SharingAppInfo x) => x.AppType == EngageLinkApps.CopyURL);
         if (sharingAppInfo != null)
         {
             sharingAppInfo.IsSpinnerVisible = false;
@@ -645,7 +645,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
             switch (FirstPresProps.SendType)
             {
                 case SendPresentationType.RemoteClm:
-                case SendPresentationType.RemoteClmJoinInfo:
+                case SendPresentationType.RemoteClmInviteOnly:
                     _container.OnModalClose(ShortLinkInfo != null ? SendPresentationOpenNext.RemoteClmJoinInfo : SendPresentationOpenNext.RemoteClm);
                     break;
                 default:
@@ -701,10 +701,10 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
         switch (FirstPresProps.SendType)
         {
             case SendPresentationType.RemoteClm:
-            case SendPresentationType.RemoteClmJoinInfo:
+            case SendPresentationType.RemoteClmInviteOnly:
                 result = await GetRemoteClmLink();
                 break;
-            case SendPresentationType.ShareLink:
+            case SendPresentationType.Link:
                 result = new ShortLinkResult
                 {
                     ShareType = FirstPresProps.SendType,
@@ -787,7 +787,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
     /// </summary>
     private async Task<ShortLinkResult> GetRemoteClmLink()
     {
-        if (FirstPresProps.SendType != SendPresentationType.RemoteClm && FirstPresProps.SendType != SendPresentationType.RemoteClmJoinInfo)
+        if (FirstPresProps.SendType != SendPresentationType.RemoteClm && FirstPresProps.SendType != SendPresentationType.RemoteClmInviteOnly)
         {
             return null;
         }
@@ -811,7 +811,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 }
 
                 break;
-            case SendPresentationType.RemoteClmJoinInfo:
+            case SendPresentationType.RemoteClmInviteOnly:
                 // Join info reuses the session that is already open and only asks for a short URL.
                 // A failed shortening leaves the URL empty, so the method returns null.
                 var existingRemoteClmSession = remoteClmService.GetSession();
@@ -902,7 +902,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                     var errorMessage = _messageService.GetMessageText(MessageCatalogConstants.MSG_DEFAULT_ERROR_VAULT_CONTENT_ALERT, MessageCatalogConstants.MSG_CAT_ENGAGELINK, "An unexpected error occurred. Please retry at a later time and if the issue persists, contact your admin.");
                     var dialogSize = DialogSize.Standard;
 
-                    if (result?.Status == ShortLinkStatus.InvalidSentPlatform)
+                    if (result?.Status == ShortLinkStatus.ErrorInvalidSentFromPlatform)
                     {
                         title = _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_ERROR_INVALID, MessageCatalogConstants.MSG_CAT_COMMON, "Invalid Data");
                         errorMessage = MessageManager.ReplaceVaultTokensInMessage(_messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_INVALID_SENT_PLATFORM, MessageCatalogConstants.MSG_CAT_CORE2, "Invalid value ${platform_api} specified for the field sent_from_platform__v on sent_message__v object. Please contact your administrator."), new Dictionary<string, string>
@@ -914,13 +914,13 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                     // The dialog is closed before the message is chosen and shown. The close is
                     // not awaited, and the error is queued onto the UI thread afterwards.
                     _container.OnModalClose(SendPresentationOpenNext.Error);
-                    if (result?.Status == ShortLinkStatus.IsiPiMissing)
+                    if (result?.Status == ShortLinkStatus.ErrorISIPIDocumentExpired)
                     {
                         dialogSize = DialogSize.Large;
                         title = _messageService.GetMessageText(MessageCatalogConstants.MSG_CLM_LINK_ERROR_TITLE, MessageCatalogConstants.MSG_CAT_CLM, "Link Error");
                         errorMessage = _messageService.GetMessageText(MessageCatalogConstants.MSG_ASSOCIATED_REFERENCE_DOCUMENT_EXPIRED, MessageCatalogConstants.MSG_CAT_CLM, "The link cannot be generated because the associated Important Safety Information (ISI) and/or Prescribing Information (PI) document is expired. Please contact your admin.");
                     }
-                    else if (result?.Status == ShortLinkStatus.DocumentExpired)
+                    else if (result?.Status == ShortLinkStatus.ErrorPresentationNotApproved)
                     {
                         title = string.Empty;
                         errorMessage = _messageService.GetMessageText(MessageCatalogConstants.MSG_EXPIRED_VAULT_CONTENT_ALERT, MessageCatalogConstants.MSG_CAT_ENGAGELINK, "The presentation you are trying to send is no longer approved. Please sync your device for updated list of approved presentations.");
@@ -1036,17 +1036,17 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
             switch (FirstPresProps.SendType)
             {
                 case SendPresentationType.RemoteClm:
-                    type = EngageLogMessageType.RemoteClmCreateSessionError;
+                    type = EngageLogMessageType.RemoteClmFailed;
                     break;
-                case SendPresentationType.RemoteClmJoinInfo:
-                    type = EngageLogMessageType.RemoteClmJoinInfoError;
+                case SendPresentationType.RemoteClmInviteOnly:
+                    type = EngageLogMessageType.RemoteClmInviteOnlyFailed;
                     break;
                 default:
-                    type = EngageLogMessageType.PresentationGenerateLinkError;
+                    type = EngageLogMessageType.PresentationUrlsFailed;
                     break;
             }
 
-            if (FirstPresProps.SendType == SendPresentationType.RemoteClm || FirstPresProps.SendType == SendPresentationType.RemoteClmJoinInfo)
+            if (FirstPresProps.SendType == SendPresentationType.RemoteClm || FirstPresProps.SendType == SendPresentationType.RemoteClmInviteOnly)
             {
                 engageLogUploader.UploadLog(type, result.SentMessageMobileId, FirstPresProps?.CallId, _account?.Id, result.RemoteClmSession?.SessionInfo?.participantUrl, result.RemoteClmSession?.SessionInfo?.sessionUUID);
             }
@@ -1254,7 +1254,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
 
         switch (FirstPresProps.SendType)
         {
-            case SendPresentationType.ShareLink:
+            case SendPresentationType.Link:
                 var hpcrService = ServiceLocator.Current.GetInstance<IHpcrService>();
                 hpcrService.OpenMSTeamsAE();
                 hpcrService.BringToFront();

@@ -13,7 +13,10 @@ namespace Tortenex.CrmDesktop.ViewModels.Interfaces
         Error,
         Nothing,
         ShareModal,
-        QRCodeModal
+        QRCodeModal,
+        Close,
+        RemoteClm,
+        RemoteClmJoinInfo
     }
 
     /// <summary>

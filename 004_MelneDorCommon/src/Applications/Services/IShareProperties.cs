@@ -27,6 +27,7 @@ namespace MelneDor.Common.Applications.Services
         RemoteClm,
         RemoteClmInviteOnly,
         SelectAccounts,
-        NONE
+        NONE,
+        ePresence
     }
 }

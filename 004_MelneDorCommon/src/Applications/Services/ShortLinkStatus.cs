@@ -19,6 +19,7 @@ namespace MelneDor.Common.Applications.Services
         ErrorFLSValidationFailed,
         ErrorURLGenerationFailed,
         ErrorCDNPathEmpty,
-        ErrorInvalidSentFromPlatform
+        ErrorInvalidSentFromPlatform,
+        RemoteClmCreateSessionError
     }
 }
