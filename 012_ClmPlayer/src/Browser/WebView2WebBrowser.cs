@@ -4,7 +4,6 @@ using ClmPlayer.ViewModel;
 using CommunityToolkit.WinUI.Controls;
 using CommunityToolkit.WinUI.Controls.Primitives;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.Xaml.Interactivity;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -102,10 +102,10 @@ public interface IVMClmPlayer
 
     public void InitSubPres();
     /// <summary>
-    /// The InheritCurrent defaults keep the current windowed and presenter-view states unless a
+    /// The Default values keep the current windowed and presenter-view states unless a
     /// caller overrides them.
     /// </summary>
-    public Task Present(bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.InheritCurrent, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.InheritCurrent);
+    public Task Present(bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.Default, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.Default);
     public Task PresentInFullScreen(VMThumbnail slideThumbnailVM);
 
     public void UpdateWindowState(WindowState windowState);

@@ -32,5 +32,5 @@ public interface IVMTortenexApiHelper
 
     ICcmTranslator CcmTranslator { get; }
 
-    (bool, string) TryReverseCcmTranslateValue(string vaultObjectName, VMTortenexApi.FieldInfo field, string fieldValue, string callback);
+    (bool Skip, string Value) TryReverseCcmTranslateValue(string vaultObjectName, VMTortenexApi.FieldInfo field, string fieldValue, string callback);
 }

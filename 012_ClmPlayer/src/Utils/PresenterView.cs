@@ -213,7 +213,7 @@ namespace ClmPlayer.Utils
                 NormalViewWindowState = _normalViewWindowState,
                 OpenState = IsOpen
                     ? ClmInitialPresenterViewState.Open
-                    : ClmInitialPresenterViewState.Closed
+                    : ClmInitialPresenterViewState.DoNotOpen
             };
         }
 

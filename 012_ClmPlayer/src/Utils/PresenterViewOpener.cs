@@ -32,9 +32,9 @@ namespace ClmPlayer.Utils
             bool alwaysOpenPresenterViewSettings = _appSettings.AppSettingsProvider.AlwaysStartPresenterView;
             bool isOnPresenterViewLogEntry = RunTimeInfo.EngageLogEntryPointStart == EngageLogEntryPoint.PresenterView;
 
-            // An explicit request always wins. Open means yes and Closed means no, whatever the
+            // An explicit request always wins. Open means yes and DoNotOpen means no, whatever the
             // settings or screen count.
-            if (initialState != ClmInitialPresenterViewState.NoPreference)
+            if (initialState != ClmInitialPresenterViewState.Default)
                 return initialState == ClmInitialPresenterViewState.Open;
 
             if (!alwaysOpenPresenterViewSettings)

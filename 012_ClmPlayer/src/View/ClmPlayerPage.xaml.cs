@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Utilities;

@@ -58,7 +58,7 @@ namespace ClmPlayer.ViewModel
 {
 	public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresentationCore, ISendPresentationParentContainer, ISlideshowMirrorSource, IVMClmPlayer, IModalHost
 	{
-        public async Task Present(bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.NoChange, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.NoChange)
+        public async Task Present(bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.Default, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.Default)
         {
             try
             {
@@ -210,7 +210,7 @@ namespace ClmPlayer.ViewModel
                         return;
                     }
 
-                    ClmInitialPresenterViewState presStateOverride = ClmInitialPresenterViewState.NoChange;
+                    ClmInitialPresenterViewState presStateOverride = ClmInitialPresenterViewState.Default;
 
                     // Set presenter view state to docked state for Training Mode presentations 
                     if (Pres.IsTraining)
@@ -219,7 +219,7 @@ namespace ClmPlayer.ViewModel
                     }
 
                     // Toggles: Normal goes to Preview, and any other state returns to Normal.
-                    SetPresentState(PresentMode == ClmPresentState.Normal ? ClmPresentState.Preview : ClmPresentState.Normal, false, ClmInitialWindowedState.NoChange, presStateOverride);
+                    SetPresentState(PresentMode == ClmPresentState.Normal ? ClmPresentState.Preview : ClmPresentState.Normal, false, ClmInitialWindowedState.Default, presStateOverride);
                     await _callReportService?.StartPreviewMode();
                 });
             });
@@ -257,7 +257,7 @@ namespace ClmPlayer.ViewModel
             }
         }
 
-        private void SetPresentState(ClmPresentState presentState, bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.NoChange, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.NoChange)
+        private void SetPresentState(ClmPresentState presentState, bool presentInEngage = false, ClmInitialWindowedState newWindowedState = ClmInitialWindowedState.Default, ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.Default)
         {
 			bool doClose = false;
 
@@ -379,17 +379,17 @@ namespace ClmPlayer.ViewModel
 			return this.PresName;
 		}
 
-        private void OpenPresenterView(ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.NoChange)
+        private void OpenPresenterView(ClmInitialPresenterViewState presenterViewStateOverride = ClmInitialPresenterViewState.Default)
         {
-            ClmInitialPresenterViewState openState = ClmInitialPresenterViewState.NoChange;
-            if (presenterViewStateOverride != ClmInitialPresenterViewState.NoChange)
+            ClmInitialPresenterViewState openState = ClmInitialPresenterViewState.Default;
+            if (presenterViewStateOverride != ClmInitialPresenterViewState.Default)
             {
                 openState = presenterViewStateOverride;
             }
-            else if (_carryoverPresenterViewState is { OpenState: not ClmInitialPresenterViewState.NoChange })
+            else if (_carryoverPresenterViewState is { OpenState: not ClmInitialPresenterViewState.Default })
             {
                 openState = _carryoverPresenterViewState.OpenState;
-                _carryoverPresenterViewState.OpenState = ClmInitialPresenterViewState.NoChange;
+                _carryoverPresenterViewState.OpenState = ClmInitialPresenterViewState.Default;
             }
 
             _presenterView.Open(openState);
@@ -404,19 +404,19 @@ namespace ClmPlayer.ViewModel
 			IsSlideshowWindowed = appSettingsService.AppSettingsProvider.IsStartSlideshowWindowed;
 			if (IsPresenting)
 			{
-				if (_initialWindowedState != ClmInitialWindowedState.NoChange || newWindowedState != ClmInitialWindowedState.NoChange)
+				if (_initialWindowedState != ClmInitialWindowedState.Default || newWindowedState != ClmInitialWindowedState.Default)
 				{
-					if (newWindowedState != ClmInitialWindowedState.NoChange)
+					if (newWindowedState != ClmInitialWindowedState.Default)
 					{
-						IsSlideshowWindowed = newWindowedState == ClmInitialWindowedState.On;
+						IsSlideshowWindowed = newWindowedState == ClmInitialWindowedState.Windowed;
 					}
-					else if (_initialWindowedState != ClmInitialWindowedState.NoChange)
+					else if (_initialWindowedState != ClmInitialWindowedState.Default)
 					{
-						IsSlideshowWindowed = _initialWindowedState == ClmInitialWindowedState.On;
+						IsSlideshowWindowed = _initialWindowedState == ClmInitialWindowedState.Windowed;
 					}
 					// The initial windowed state is consumed on first use; later entries follow
 					// the setting or an explicit request.
-					_initialWindowedState = ClmInitialWindowedState.NoChange;
+					_initialWindowedState = ClmInitialWindowedState.Default;
 				}
 			}
 		}

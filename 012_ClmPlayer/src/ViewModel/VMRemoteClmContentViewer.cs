@@ -16,7 +16,6 @@ using ClmPlayer.Properties;
 using ClmPlayer.UICommand;
 using ClmPlayer.Utils;
 using ClmPlayer.View.Controls;
-using ClmPlayer.View.UserControl;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.Web.WebView2.Core;

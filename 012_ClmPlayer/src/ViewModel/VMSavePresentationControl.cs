@@ -15,7 +15,6 @@ using MelneDor.Common.Applications.Utils;
 using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using MessageCatalog = Tortenex.CrmDesktop.Common.Models.MessageCatalog;
 
 namespace ClmPlayer.ViewModel;
 

@@ -15,7 +15,6 @@ using System.Reactive.Disposables;
 using ClmPlayer.Utils;
 using Tortenex.CrmDesktop.Views.Interfaces;
 using CommonServiceLocator;
-using Tortenex.CrmDesktop.WinHandles.Window;
 using System.Reactive.Linq;
 
 namespace ClmPlayer.View.Windows;

@@ -13,7 +13,6 @@ using ClmPlayer.Resources;
 using ClmPlayer.Model;
 
 using DisplayFunctions;
-using MelneDor.Common.Logger;
 using Microsoft.UI.Xaml.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

@@ -23,10 +23,10 @@ namespace MelneDor.HostApp.Applications.Services {
         /// </summary>
         void LaunchClmPlayer(IMediaLibraryClmPresentationViewModel pres, IEnumerable<IMediaLibraryClmPresentationViewModel> presentations,
                                 IEnumerable<LogicalKeyMessage> keyMessages, bool setChanged = false,
-                                ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.NotEditing);
+                                ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.None);
         bool LaunchClmPlayer(IMediaLibraryClmPresentationViewModel pres, IEnumerable<IMediaLibraryClmPresentationViewModel> presentations,
                          IEnumerable<LogicalKeyMessage> keyMessages, GoToSlideParameters goToSlideParameters,
-                         ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.NotEditing);
+                         ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.None);
         /// <summary>
         /// For remote meetings; it is async and reports success as a bool.
         /// </summary>
