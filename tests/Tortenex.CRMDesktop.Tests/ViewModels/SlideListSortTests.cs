@@ -4,6 +4,7 @@ using System.Linq;
 using MelneDor.Common.Applications.Models;
 using SeltaVo.Model;
 using Tortenex.CrmDesktop.Common.Features;
+using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.ViewModels.Controls;
 using Tortenex.CrmDesktop.ViewModels.Features;
 using Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary;
@@ -17,6 +18,12 @@ namespace Tortenex.CRMDesktop.Tests.ViewModels
     /// </summary>
     public class SlideListSortTests
     {
+        public SlideListSortTests()
+        {
+            // The models raise their changes through the UI dispatcher; in test mode it runs them inline.
+            DispatcherHelper.Initialize(true);
+        }
+
         private static PresentationSlide Slide(string name, DateTime? lastOpened) =>
             new PresentationSlide(null, null, new LogicalKeyMessage(new MKeyMessage()) { Name = name },
                 MediaType.Html, lastOpened, "", PresentationStatus.Downloaded, _ => { });
