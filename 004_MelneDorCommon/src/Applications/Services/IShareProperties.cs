@@ -26,6 +26,8 @@ namespace MelneDor.Common.Applications.Services
         Link,
         RemoteClm,
         RemoteClmInviteOnly,
-        SelectAccounts
+        SelectAccounts,
+        NONE,
+        ePresence
     }
 }
