@@ -16,7 +16,14 @@ public static class SQLiteCommandHelpers
     private static readonly FieldInfo s_bindings =
         typeof(SQLiteCommand).GetField("_bindings", BindingFlags.Instance | BindingFlags.NonPublic);
 
-    // SQLiteCommand.Conn stands in SQLiteExtensions (one copy; two made it ambiguous).
+    private static readonly FieldInfo s_conn =
+        typeof(SQLiteCommand).GetField("_conn", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    extension(SQLiteCommand cmd)
+    {
+        /// <summary>The connection the command was created on.</summary>
+        public SQLiteConnection Conn => (SQLiteConnection)s_conn.GetValue(cmd);
+    }
 
     /// <summary>
     /// Drops the arguments bound so far, so the command can be bound and run again with new ones.
