@@ -4,11 +4,6 @@ using SeltaVo.Settings;
 
 namespace SeltaVo.Utils
 {
-    public interface IInstallerErrorCodeHandler
-    {
-        public string GetErrorMessage(string errorCode);
-    }
-
     public class InstallerErrorCodeHandler : IInstallerErrorCodeHandler
     {
         private readonly ITortenexMessageManager _messageManager;
