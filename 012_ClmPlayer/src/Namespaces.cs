@@ -160,7 +160,6 @@ namespace Tortenex.CrmDesktop.ViewModels.Features.ClmFullWindowPopup { }
 namespace Tortenex.CrmDesktop.ViewModels.Features.ClmFullWindowPopup.Message { }
 namespace Tortenex.CrmDesktop.ViewModels.Navi { }
 namespace Tortenex.CrmDesktop.ViewModels.Providers { }
-namespace Tortenex.CrmDesktop.Views.Common.Services { }
 namespace Tortenex.CrmDesktop.Views.CustomControls.VThumbnailPane { }
 namespace Tortenex.CrmDesktop.Views.Interfaces { }
 namespace Tortenex.CrmDesktop.Views.Main.Controls { }

@@ -1,6 +1,6 @@
 // Stand-in for CommunityToolkit.WinUI (package CommunityToolkit.WinUI.Extensions, not served):
 // ListViewExtensions.SmoothScrollIntoViewWithIndexAsync, which scrolls a ListViewBase so that the item at an
-// index comes into view (disableAnimation=false scrolls smoothly).
+// index comes into view (disableAnimation=false scrolls smoothly), and DeselectAll, which clears its selection.
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -19,6 +19,18 @@ namespace CommunityToolkit.WinUI
 
     public static class ListViewExtensions
     {
+        public static void DeselectAll(this ListViewBase list)
+        {
+            if (list.SelectionMode == ListViewSelectionMode.Single)
+            {
+                list.SelectedItem = null;
+            }
+            else if (list.Items.Count > 0)
+            {
+                list.DeselectRange(new Microsoft.UI.Xaml.Data.ItemIndexRange(0, (uint)list.Items.Count));
+            }
+        }
+
         public static async Task SmoothScrollIntoViewWithIndexAsync(this ListViewBase listViewBase, int index, ScrollItemPlacement itemPlacement = ScrollItemPlacement.Default, bool disableAnimation = false, bool scrollIfVisible = true, int additionalHorizontalOffset = 0, int additionalVerticalOffset = 0)
         {
             if (index > (listViewBase.Items.Count - 1))

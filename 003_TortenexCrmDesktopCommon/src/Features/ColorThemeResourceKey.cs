@@ -116,6 +116,7 @@ namespace Tortenex.CrmDesktop.Common.Features
         AccentSuccessTextBrush,
         AccentCautionTextBrush,
         AccentCriticalTextBrush,
-        TextControlElevationBorderCriticalBrush
+        TextControlElevationBorderCriticalBrush,
+        ForegroundSecondary
     }
 }

@@ -10,5 +10,7 @@ public enum DSButtonStyle
     Accent,
     Borderless,
     Flyout,
-    PageField
+    PageField,
+    // DSButton reads Custom (keep the style set on the button) under this name.
+    Link = Custom
 }

@@ -10,5 +10,13 @@ public enum DSButtonType
     IconAfter,
     IconOnly,
     IconAbove,
-    IconBelow
+    IconBelow,
+    // The names DSButton reads its layouts under. BelowTextGlyph sets the text below the glyph
+    // (icon above), AboveTextGlyph the text above it (icon below).
+    Text = TextOnly,
+    Icon = IconOnly,
+    IconText = IconBefore,
+    TextIcon = IconAfter,
+    BelowTextGlyph = IconAbove,
+    AboveTextGlyph = IconBelow
 }

@@ -107,5 +107,7 @@ public enum DSIconType
     WarningCircle,
     WarningTriangle,
     Website,
-    RecordCallAssociated
+    RecordCallAssociated,
+    // The DS controls read _None under this name.
+    None = _None
 }

@@ -8,5 +8,10 @@ public enum DSSplitButtonType
     TextOnly,
     IconBefore,
     IconAfter,
-    IconOnly
+    IconOnly,
+    // The names DSSplitButton reads its layouts under, matched by what each case shows.
+    Default = TextOnly,
+    Text = IconOnly,
+    Icon = IconBefore,
+    TextIcon = IconAfter
 }

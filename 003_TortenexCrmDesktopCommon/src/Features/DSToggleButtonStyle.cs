@@ -7,5 +7,7 @@ public enum DSToggleButtonStyle
 {
     Default,
     Custom,
-    ForegroundAccent
+    ForegroundAccent,
+    // DSToggleButton reads ForegroundAccent under this name (it sets ForegroundAccentToggleButtonStyle).
+    Accent = ForegroundAccent
 }

@@ -8,4 +8,8 @@ public enum DSToggleButtonType
     TextOnly,
     IconOnly,
     IconBefore,
+    // The names DSToggleButton reads its layouts under, in the same order.
+    Icon = TextOnly,
+    IconAndText = IconOnly,
+    TextAndIcon = IconBefore
 }

@@ -12,6 +12,10 @@ public enum MediaType
     Video,
     pptx,
     WebsitePresentation,
+    // The kinds PresentationMediaTypeDisplayConverter labels besides these.
+    EPresentation,
+    CPresentation,
+    Document,
     // The names MediaUtils.GetMediaType gives the kinds it finds on disk.
     PackageZip = Html,
     PdfFile = Pdf,
@@ -19,5 +23,9 @@ public enum MediaType
     VideoFile = Video,
     Pptx = pptx,
     Web = WebsitePresentation,
-    UnSupported = Invalid
+    UnSupported = Invalid,
+    // The names PresentationMediaTypeDisplayConverter reads these under.
+    PDF = Pdf,
+    PPT = pptx,
+    AV = Video
 }

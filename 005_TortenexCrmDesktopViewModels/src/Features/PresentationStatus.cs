@@ -11,6 +11,8 @@ namespace Tortenex.CrmDesktop.ViewModels.Features
         Downloading,
         UpdateNeeded,
         BadFileStructure,
-        Error
+        Error,
+        // The status converters show this besides the others (with the same text as any unlisted status).
+        DownloadRequired
     }
 }

@@ -7,6 +7,9 @@ namespace Tortenex.CrmDesktop.ViewModels.Features
     {
         Good,
         Warning,
-        Error
+        Error,
+        // The names the update-time converters read these under.
+        Fine = Good,
+        Critical = Error
     }
 }

@@ -18,7 +18,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.PlayerView.Common.ViewModels;
-using Tortenex.CrmDesktop.Views.Common.Services;
 using Tortenex.CrmDesktop.Views.Controls;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Views.Windows;

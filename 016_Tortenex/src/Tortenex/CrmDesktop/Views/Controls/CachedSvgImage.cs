@@ -96,23 +96,23 @@ public sealed partial class CachedSvgImage
     }
 
     /// <summary>
-    /// Order matters: the name is set while the flag may still be set, so the Undefined image only
+    /// Order matters: the name is set while the flag may still be set, so the Blank image only
     /// shows if no override was active.
     /// </summary>
     public void Reset()
     {
-        SvgImageName = SvgImageName.Undefined;
+        SvgImageName = SvgImageName.Blank;
         SvgImagePathOverride = null;
         _isOverriding = false;
     }
 
     private string GetImagePath(SvgImageName svgImageName)
     {
-        // Any value outside the enum falls back to the Undefined icon, which the static
+        // Any value outside the enum falls back to the Blank icon, which the static
         // constructor always registers.
         if (!_TranslatedPaths.TryGetValue(svgImageName, out var result))
         {
-            result = _TranslatedPaths[SvgImageName.Undefined];
+            result = _TranslatedPaths[SvgImageName.Blank];
         }
 
         return result;

@@ -40,13 +40,13 @@ public class PresentationStatusDisplayConverter : IValueConverter
         {
             switch ((PresentationStatus)value)
             {
-                case PresentationStatus.Present:
+                case PresentationStatus.Downloaded:
                     stringVal = _MessageService.GetMessageText("PRESENTATION_DOWNLOADED_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Downloaded");
                     break;
-                case PresentationStatus.Stale:
+                case PresentationStatus.UpdateNeeded:
                     stringVal = _MessageService.GetMessageText("PRESENTATION_UPDATE_PENDING_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Update Pending");
                     break;
-                case PresentationStatus.Invalid:
+                case PresentationStatus.BadFileStructure:
                     stringVal = _MessageService.GetMessageText("INCORRECT_CONTENT_STRUCTURE_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Incorrect file structure");
                     break;
                 case PresentationStatus.Pending:
@@ -55,7 +55,7 @@ public class PresentationStatusDisplayConverter : IValueConverter
                     stringVal = string.Format(_MessageService.GetMessageText("DOWNLOADING_MEDIA_PRESENTATIONS", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Downloading"), 1, 1);
                     break;
                 case PresentationStatus.NotDownloaded:
-                    // NotDownloaded shows the same text as Stale.
+                    // NotDownloaded shows the same text as UpdateNeeded.
                     stringVal = _MessageService.GetMessageText("PRESENTATION_UPDATE_PENDING_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Update Pending");
                     break;
                 case PresentationStatus.Error:

@@ -19,16 +19,16 @@ public class PresentationStatusToImageConverter : IValueConverter
         {
             switch ((PresentationStatus)value)
             {
-                case PresentationStatus.Present:
+                case PresentationStatus.Downloaded:
                     resourceName = "DownloadCompleteImgSrc";
                     break;
                 case PresentationStatus.NotDownloaded:
-                case PresentationStatus.Stale:
+                case PresentationStatus.UpdateNeeded:
                     resourceName = "DownloadWarningImgSrc";
                     break;
-                // Invalid and Error share the download-required image, so the image alone cannot
+                // BadFileStructure and Error share the download-required image, so the image alone cannot
                 // tell them apart from DownloadRequired.
-                case PresentationStatus.Invalid:
+                case PresentationStatus.BadFileStructure:
                 case PresentationStatus.Error:
                     resourceName = "DownloadRequiredImgSrc";
                     break;

@@ -119,7 +119,7 @@ public partial class SlideListView : SlideListViewBase
     private void SlideList_KeyDown(object sender, KeyRoutedEventArgs e)
     {
         // Enter key has been pressed, open the selected slide
-        if (e.Key == Windows.System.VirtualKey.Enter)
+        if (e.Key == global::Windows.System.VirtualKey.Enter)
         {
             ViewModel.OpenSlideRequested.ExecuteSafe(ViewModel.SelectedSlide);
         }
@@ -232,7 +232,7 @@ public partial class SlideListView : SlideListViewBase
     private void SlidesGridView_OnPreviewKeyDown(object sender, KeyRoutedEventArgs e)
     {
         // Enter key has been pressed, open the selected slide
-        if (e.Key == Windows.System.VirtualKey.Enter)
+        if (e.Key == global::Windows.System.VirtualKey.Enter)
         {
             ViewModel.OpenSlideRequested.ExecuteSafe(ViewModel.SelectedSlide);
         }
@@ -243,7 +243,7 @@ public partial class SlideListView : SlideListViewBase
         // When a user right-clicks on an element in the GridView, we want to select it first,
         // so that we can determine which thumbnail to display in the Details Pane.
         if (e.Pointer.PointerDeviceType == Microsoft.UI.Input.PointerDeviceType.Mouse &&
-            e.KeyModifiers == Windows.System.VirtualKeyModifiers.None &&
+            e.KeyModifiers == global::Windows.System.VirtualKeyModifiers.None &&
             e.GetCurrentPoint(sender as UIElement).Properties.IsRightButtonPressed)
         {
             // Right button press, check if element they right-clicked on is currently selected

@@ -214,7 +214,7 @@ public sealed partial class DSButton : Button
         // Values set from XAML or code may arrive as a boxed int rather than the enum. Such ints
         // are accepted only when they name a defined member. Anything else leaves the current
         // layout untouched.
-        if (args.NewValue is not DSButtonType && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonType), args.NewValue)))
+        if (args.NewValue is not Common.Features.DSButtonType && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonType), args.NewValue)))
             return;
 
         var layoutType = (DSButtonType)args.NewValue;
@@ -297,7 +297,7 @@ public sealed partial class DSButton : Button
         if (depObj is not DSButton button)
             return;
 
-        if (args.NewValue is not DSIconType && !(args.NewValue is int && Enum.IsDefined(typeof(DSIconType), args.NewValue)))
+        if (args.NewValue is not Common.Features.DSIconType && !(args.NewValue is int && Enum.IsDefined(typeof(DSIconType), args.NewValue)))
             return;
 
         var value = (DSIconType)args.NewValue;
@@ -357,7 +357,7 @@ public sealed partial class DSButton : Button
         if (depObj is not DSButton button)
             return;
 
-        if (args.NewValue is not FontIconType && !(args.NewValue is int && Enum.IsDefined(typeof(FontIconType), args.NewValue)))
+        if (args.NewValue is not Common.Features.FontIconType && !(args.NewValue is int && Enum.IsDefined(typeof(FontIconType), args.NewValue)))
             return;
 
         var typeValue = (FontIconType)args.NewValue;
@@ -403,7 +403,7 @@ public sealed partial class DSButton : Button
         if (depObj is not DSButton button)
             return;
 
-        if (args.NewValue is not DSButtonStyle && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonStyle), args.NewValue)))
+        if (args.NewValue is not Common.Features.DSButtonStyle && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonStyle), args.NewValue)))
             return;
 
         var layoutType = (DSButtonStyle)args.NewValue;
@@ -440,7 +440,7 @@ public sealed partial class DSButton : Button
         if (depObj is not DSButton button)
             return;
 
-        if (args.NewValue is not DSButtonChevronType && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonChevronType), args.NewValue)))
+        if (args.NewValue is not Common.Features.DSButtonChevronType && !(args.NewValue is int && Enum.IsDefined(typeof(DSButtonChevronType), args.NewValue)))
             return;
 
         var typeValue = (DSButtonChevronType)args.NewValue;

@@ -220,7 +220,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
 
             // Accepts either the enum or a defined int value, so an undefined number never reaches
             // the cast below.
-            if (args.NewValue is not DSIconType &&
+            if (args.NewValue is not Common.Features.DSIconType &&
                 (args.NewValue is not int || !Enum.IsDefined(typeof(DSIconType), args.NewValue)))
             {
                 return;
@@ -236,7 +236,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
                 return;
             }
 
-            if (args.NewValue is not DSSplitButtonType &&
+            if (args.NewValue is not Common.Features.DSSplitButtonType &&
                 (args.NewValue is not int || !Enum.IsDefined(typeof(DSSplitButtonType), args.NewValue)))
             {
                 return;
@@ -268,7 +268,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.DesignSystem
                 return;
             }
 
-            if (args.NewValue is not DSSplitButtonStyle &&
+            if (args.NewValue is not Common.Features.DSSplitButtonStyle &&
                 (args.NewValue is not int || !Enum.IsDefined(typeof(DSSplitButtonStyle), args.NewValue)))
             {
                 return;

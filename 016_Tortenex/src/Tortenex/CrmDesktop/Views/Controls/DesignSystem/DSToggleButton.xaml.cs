@@ -156,7 +156,7 @@ public sealed partial class DSToggleButton
 
         // Accepts either the enum itself or an int that maps to a defined member; anything else
         // leaves the style unchanged.
-        if (args.NewValue is not DSToggleButtonStyle &&
+        if (args.NewValue is not Common.Features.DSToggleButtonStyle &&
             (args.NewValue is not int newValue ||
              !Enum.IsDefined(typeof(DSToggleButtonStyle), newValue)))
             return;

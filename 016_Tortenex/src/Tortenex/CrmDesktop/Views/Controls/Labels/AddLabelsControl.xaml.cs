@@ -55,7 +55,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.Labels
         /// </summary>
         private void AddLabelsControl_OnPreviewKeyDown(object sender, KeyRoutedEventArgs e)
         {
-            if (Visibility == Visibility.Visible && e.Key == Windows.System.VirtualKey.Enter)
+            if (Visibility == Visibility.Visible && e.Key == global::Windows.System.VirtualKey.Enter)
             {
                 if (ViewModel != null && ViewModel.CanSave)
                 {

@@ -21,7 +21,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.Labels
         /// </summary>
         private void TortenexTextBox_KeyUp(object sender, KeyRoutedEventArgs e)
         {
-            if (DataContext is CreateLabelVM createLabelVM && e.Key == Windows.System.VirtualKey.Enter && createLabelVM.IsSaveEnabled)
+            if (DataContext is CreateLabelVM createLabelVM && e.Key == global::Windows.System.VirtualKey.Enter && createLabelVM.IsSaveEnabled)
             {
                 createLabelVM.SaveCommand.Execute(null);
             }
