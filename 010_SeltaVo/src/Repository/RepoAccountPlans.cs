@@ -4,6 +4,7 @@ using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Utilities;
 using SeltaVo.Metadata;
 using SeltaVo.Model;

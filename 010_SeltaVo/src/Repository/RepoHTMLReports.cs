@@ -23,7 +23,7 @@ namespace SeltaVo.Repository
             List<MHTMLReport> reports = [];
 
             string typeApiName = HTMLReportType.ToString();
-            string typeId = MetadataProvider.GetObjectTypeIdByApi(typeApiName, "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.active);
+            string typeId = MetadataProvider.GetObjectTypeIdByApi(typeApiName, "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.Active);
 
             // Only the territory insights types bail out early on an inactive type; other types go
             // on to query with whatever id the lookup returned.
@@ -31,7 +31,7 @@ namespace SeltaVo.Repository
                 HTMLReportTypes.territory_insights__v == HTMLReportType)
             {
                 // For TI always check for an active type
-                if (MetadataProvider.GetObjectTypeById(typeId, "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.active) == null) 
+                if (MetadataProvider.GetObjectTypeById(typeId, "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.Active) == null) 
                 {
                     return reports;
                 }
@@ -88,10 +88,10 @@ namespace SeltaVo.Repository
         {
             get
             {
-                bool defaultAccountPlanObjTypeExist = MetadataProvider.GetObjectTypeByApiName("account_plan_default__v", "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.active) != null
+                bool defaultAccountPlanObjTypeExist = MetadataProvider.GetObjectTypeByApiName("account_plan_default__v", "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.Active) != null
                     && GetReportsForType(HTMLReportTypes.account_plan_default__v).Any();
 
-                bool accountPlanObjTypeExist = MetadataProvider.GetObjectTypeByApiName("account_plan__v", "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.active) != null
+                bool accountPlanObjTypeExist = MetadataProvider.GetObjectTypeByApiName("account_plan__v", "html_report__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.Active) != null
                     && GetReportsForType(HTMLReportTypes.account_plan__v).Any();
 
                 return MetadataProvider.GetDescribeObjectResult("html_report__v") != null

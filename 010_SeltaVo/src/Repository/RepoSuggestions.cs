@@ -7,6 +7,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using System.Linq;
 using System.Text;
+using SeltaVo.Constants;
 using SeltaVo.Database;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using SeltaVo.Constants;
 using SeltaVo.Database;
 using SeltaVo.Model;
 using SeltaVo.Service;

@@ -285,6 +285,11 @@ namespace SeltaVo.Settings
             return GetBoolean(setting, string.Empty, string.Empty, sObjectName, conn);
         }
 
+        public static int GetIntegerWithDefault(string setting)
+        {
+            return GetIntegerWithDefault(setting, null, null, 0);
+        }
+
         /// <summary>
         /// Reads through the default settings table without a connection argument. Non-numeric
         /// values and values outside the Int32 range fall back to def.

@@ -14,4 +14,10 @@ public enum ObjectTypeFilter
     Creatable,
     DcrOnly,
     NotDcrDefined,
+    // Names callers pass where they want no status filter: MetadataProvider.GetObjectTypes lists
+    // these unfiltered, as it does All.
+    None,
+    Default,
+    RecordTypesOnly,
+    IgnoreAttemptingToModifyDefaultObjectType,
 }

@@ -62,7 +62,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 {
                     string fieldName = s.Trim();
                     string vaultFieldName = _ccmTranslator.FieldToVault(objectName, fieldName);
-                    global::Metadata.SeltaVo.Metadata.VaultObject.Field desField = fhd.GetObjectField(vaultFieldName, vaultObjectName, queryForFieldsNotAvailableInProxyApi: true);
+                    global::Metadata.SeltaVo.Metadata.VaultObject.Field desField = fhd.GetObjectField(vaultFieldName, vaultObjectName);
                     string label = string.Empty;
                     if (desField == null)
                     {

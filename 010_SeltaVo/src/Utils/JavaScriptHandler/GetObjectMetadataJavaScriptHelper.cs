@@ -69,7 +69,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             {
                 IList<string> fieldChildrenToAdd = null;
                 Dictionary<string, object> temp = new Dictionary<string, object>() {
-                    { FIELDNAME_KEY, ccmTranslator.FieldToSalesforce(desc.Name, fieldDesc.Name, ref fieldChildrenToAdd) ?? string.Empty },
+                    { FIELDNAME_KEY, ccmTranslator.FieldToSalesforce(desc.Name, fieldDesc.Name, out fieldChildrenToAdd) ?? string.Empty },
                     { FIELD_DATATYPE_KEY, GetFieldDataType(fieldDesc) }
                 };
                 fields.Add(temp);

@@ -39,7 +39,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // A null describe result means the object is unknown or not accessible, reported under
             // the Salesforce name the page sent.
-            var objResult = ((IMetadataProviderCommon)MetadataProviderCommon).GetDescribeObjectResult(translatedObjectName);
+            var objResult = ((IMetadataProviderCommon)fhd).GetDescribeObjectResult(translatedObjectName);
             if (objResult == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getRecordTypeLabels", sfdcObjectName), _javaScriptHelpersManager);
@@ -48,7 +48,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // ToDictionary throws if two active types translate to the same Salesforce name; an
             // object with no active types yields an empty map, still a success.
-            var individualRecordTypes = MetadataProviderCommon.GetObjectTypes(translatedObjectName)
+            var individualRecordTypes = fhd.GetObjectTypes(translatedObjectName)
                 .Where(x => x.Active)
                 .ToDictionary(
                     recType => _ccmTranslator.ObjectTypeToSalesforce(translatedObjectName, recType.ApiName),

@@ -986,7 +986,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
         /// <returns>formatted Name of the field</returns>
         public static string GetFieldName(string fldName, string ObjectName)
         {
-            Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn = MetadataProvider.GetFieldDefn(ObjectName, fldName.Trim(), false);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn = MetadataProvider.GetFieldDefn(ObjectName, fldName.Trim(), false);
             
             if (fieldDefn == null)
             {
@@ -1069,7 +1069,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 objectName != null && value != null)
             {
                 var fieldDefn = MetadataProvider.GetFieldDefn(objectName, fieldName, true);
-                var retrieveUTC = fieldDefn != null && (fieldDefn.Type == FieldType.DATE || fieldDefn.Type == FieldType.DATETIME);
+                var retrieveUTC = fieldDefn != null && (fieldDefn.Type == FieldType.Date || fieldDefn.Type == FieldType.DateTime);
                 
                 if (retrieveUTC)
                 {
@@ -1080,7 +1080,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     DateTime.TryParse(value.ToString(), out dateTime);
                     
                     string strUTCDateTime = null;
-                    if (fieldDefn.Type == FieldType.DATETIME)
+                    if (fieldDefn.Type == FieldType.DateTime)
                     {
                         strUTCDateTime = GetUtcFormattedDate(dateTime);
                     }
@@ -1155,7 +1155,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             }
 
             // Return an error if it's not a picklist
-            if (fieldDefinition.Type != FieldType.PICKLIST)
+            if (fieldDefinition.Type != FieldType.Picklist)
             {
                 RunCallBack(webView, callBack, GetNotPicklistFieldJSON(ApiJsValues.GET_PICKLIST_VALUE_LABELS, fieldName));
                 return;
@@ -1462,7 +1462,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             SObject refObj = null;
             bool flag = false;
-            Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn;
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field fieldDefn;
             object ret;
 
             // Get the reference object
@@ -1516,7 +1516,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             ret = ValidationHelpers.GetValueFromSobj(false, refObj, FixIdFieldName(vaultFieldName), flag);
 
             ret = GetFormattedResult(vaultFieldName, vaultObjectName, fieldName, ret, argValues);
-            if (fieldDefn != null && (fieldDefn.Type == FieldType.DATE) && (ret is DateTime))
+            if (fieldDefn != null && (fieldDefn.Type == FieldType.Date) && (ret is DateTime))
             {
                 DateTime dtValue = (DateTime)ret;
                 ret = dtValue.ToString(DATE_ONLY_FORMAT);
@@ -1824,7 +1824,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             Object data = null;
                             var returnName = fieldNames[colIndex];  //the returned key name uses the API name the  caller typed in.  Handy for when we eventually go all the way back to mobie API names, etc.
                             var translatedFieldName = translatedFieldNames[colIndex];
-                            Metadata.SeltaVo.Metadata.VaultObject.Field currentField = null;
+                            global::Metadata.SeltaVo.Metadata.VaultObject.Field currentField = null;
                             try
                             {  // translate to something easy to take in mobile.
                                 currentField =
@@ -1845,7 +1845,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             {
                                 data = string.Empty;
                             }
-                            else if (currentField != null && currentField.Type == FieldType.DATE && data is DateTime)
+                            else if (currentField != null && currentField.Type == FieldType.Date && data is DateTime)
                             {
                                 data = ((DateTime)data).ToString(DATE_ONLY_FORMAT);
                             }
@@ -1859,7 +1859,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                             if (isCcmTranslatingObject)
                             {
-                                if (currentField != null && currentField.Type == FieldType.PICKLIST)
+                                if (currentField != null && currentField.Type == FieldType.Picklist)
                                 {
                                     data = ccmTranslator.PicklistValueToSalesforce(vaultObjectName, currentField.Name, data?.ToString());
                                 }
@@ -2116,7 +2116,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 var value = match.Groups[3].Value;
 
                 var fieldDefn = MetadataProvider.GetObjectField(fieldName, objectName, true);
-                if (fieldDefn != null && fieldDefn.Type == FieldType.BOOLEAN)
+                if (fieldDefn != null && fieldDefn.Type == FieldType.Boolean)
                 {
                     string quotedValue = value == "1" ? "'true'" : "'false'";
                     return $"{fieldName} {op} {quotedValue}";
@@ -2276,7 +2276,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                         var translatedQuotedValue = currentToken;
                         translatedValue = currentToken.Trim('\'', '"');
 
-                        if (lastTranslatedFieldInfo.Type == FieldType.PICKLIST)
+                        if (lastTranslatedFieldInfo.Type == FieldType.Picklist)
                         {
                             translatedValue = ccmTranslator.PicklistValueToVault(objectName, lastTranslatedField, translatedValue);
                         }

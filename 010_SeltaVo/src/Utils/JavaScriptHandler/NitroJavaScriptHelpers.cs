@@ -51,9 +51,9 @@ namespace SeltaVo.Utils.JavaScriptHandler
             if (argValues.TryGetValue("where", out var whereDic))
             {
                 var whereClauseResult = JavaScriptHelpers.GetTranslatedWhereClause(isObjChanged, ccmTranslator, callBack, whereDic?.ToString(), nitroObjectName, "queryVDSRecord", webView);
-                if (whereClauseResult.successToTranslate)
+                if (whereClauseResult.success)
                 {
-                    whereClause = whereClauseResult.result;
+                    whereClause = whereClauseResult.whereClause;
                 }
             }
             // sort by clause.

@@ -7,7 +7,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
     public class UnsupportedCommandJavaScriptHelper: MyInsightsJavaScriptHelpers2
     {
         public UnsupportedCommandJavaScriptHelper( Dictionary<string, object> requestPayload, IJavaScriptHelpersManager javaScriptHelpersManager )
-            : base(requestPayload, javaScriptHelpersManager)
+            : base(requestPayload, javaScriptHelpersManager, null)
         {
         }
 
