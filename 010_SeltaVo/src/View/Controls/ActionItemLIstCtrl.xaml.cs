@@ -15,7 +15,6 @@ using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Views;
-using Tortenex.CrmDesktop.Views.ActionItem;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Views.Features;
 using SeltaVo.ViewModel.Base;

@@ -11,7 +11,6 @@ using SeltaVo.Data;
 using SeltaVo.Settings;
 using SeltaVo.Utility;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.MyAccount;
 using SeltaVo.ViewModel.MySample;
 
 namespace SeltaVo.View.Controls

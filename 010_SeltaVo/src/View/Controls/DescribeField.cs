@@ -21,7 +21,6 @@ using SeltaVo.Utils;
 using SeltaVo.Service;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
 using Microsoft.UI.Xaml;
-using SeltaVo.Model.VMMeeting;
 using PInvoke = Vanara.PInvoke;
 using SeltaVo.Extensions;
 using Microsoft.UI.Xaml.Media;

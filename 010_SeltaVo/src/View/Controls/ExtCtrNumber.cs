@@ -19,7 +19,6 @@ namespace SeltaVo.View.Controls
     using Microsoft.UI.Xaml.Media;
     using Microsoft.UI.Xaml.Media.Animation;
     using SeltaVo.Model;
-    using SeltaVo.View.Resources;
     using SeltaVo.View.Utility;
     using Microsoft.Graphics.Canvas;
     using Windows.Graphics.Printing;

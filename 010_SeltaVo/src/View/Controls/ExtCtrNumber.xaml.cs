@@ -10,7 +10,6 @@ using Tortenex.CrmDesktop.Common.Localization;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Settings;
-using SeltaVo.Utils.AppMessage;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 

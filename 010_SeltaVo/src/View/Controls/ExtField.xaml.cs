@@ -8,7 +8,6 @@ using Tortenex.CrmDesktop.Views.Controls;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
-using SeltaVo.ViewModel.SalesMonitor;
 using SeltaVo.ViewModel.InventoryMonitor;
 using Newtonsoft.Json.Linq;
 using SeltaVo.Model;

@@ -15,7 +15,6 @@ using SeltaVo.Settings;
 using SeltaVo.View.Controls.CLM;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using Field = Metadata.SeltaVo.Metadata.VaultObject.Field;
 
 namespace SeltaVo.View.Controls;

@@ -11,7 +11,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls
 {

@@ -12,7 +12,6 @@ using SeltaVo.Settings;
 using SeltaVo.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MySchedule;
-using SeltaVo.ViewModel.RecordEdit;
 using SeltaVo.ViewModel.Search;
 
 namespace SeltaVo.View.Controls

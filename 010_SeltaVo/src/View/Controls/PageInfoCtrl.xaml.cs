@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.VisualBasic;
 using SeltaVo.Settings;
-using SeltaVo.UI.PopOverManager;
 using SeltaVo.ViewModel;
 using Windows.Storage;
 using Windows.UI.Popups;

@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using System;
-using SeltaVo.View.Assets;
 using System.Collections;
 using System.Collections.Generic;
 using SeltaVo;

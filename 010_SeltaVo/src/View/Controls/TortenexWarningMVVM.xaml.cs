@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using SeltaVo.Settings;
-using Tortenex.CrmDesktop.Services.Implementation;
 
 namespace SeltaVo.View.Controls;
 

@@ -6,7 +6,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.EM;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Activity;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Microsoft.UI.Xaml;

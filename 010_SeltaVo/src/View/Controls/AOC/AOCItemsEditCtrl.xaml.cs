@@ -2,9 +2,7 @@ using Microsoft.UI.Xaml;
 using SeltaVo.ViewModel.Common;
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.View.AOC;
-using SeltaVo.View.Utils;
 using SeltaVo.ViewModel.AOC;
-using SeltaVo.View.Controls.Common;
 using SeltaVo.Settings;
 
 

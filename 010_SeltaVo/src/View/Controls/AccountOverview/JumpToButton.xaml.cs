@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Animation;
-using SeltaVo.View.Controls.EventDetailing;
 
 namespace SeltaVo.View.Controls.AccountOverview {
 	public sealed partial class JumpToButton : UserControl {

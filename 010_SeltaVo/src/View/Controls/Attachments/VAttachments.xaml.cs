@@ -3,20 +3,14 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.Utils;
-using SeltaVo.View.Utils;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.NotesAndAttachments;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Views.Controls.SimpleComponents;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.WindowsRuntime;
 using SeltaVo.Settings;
-using SeltaVo.View.Controls.Common;
-using SeltaVo.View.Extension;
 using SeltaVo.Model;
-using SeltaVo.Universal.Controls.Attachments;
 
-using SeltaVo.View.Controls.Menu;
 using CommunityToolkit.Mvvm.Input;
 
 namespace SeltaVo.View.Controls.Attachments

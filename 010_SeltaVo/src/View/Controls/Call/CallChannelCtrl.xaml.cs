@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using SeltaVo.Utils;
-using SeltaVo.Utils.AppMessage;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using WinRT;

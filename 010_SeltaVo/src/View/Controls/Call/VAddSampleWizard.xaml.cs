@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using SeltaVo.Model;
-using SeltaVo.View.Framework;
 using SeltaVo.ViewModel.Call;
 
 namespace SeltaVo.View.Controls.Call

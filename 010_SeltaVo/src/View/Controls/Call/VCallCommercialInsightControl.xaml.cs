@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.Metadata;
-using SeltaVo.Router.Core;
 using SeltaVo.View.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.Settings;

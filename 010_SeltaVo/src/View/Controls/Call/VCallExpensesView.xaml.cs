@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.CrmDesktop.Views.Core;
 using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel;
 

@@ -14,7 +14,6 @@ using SeltaVo.Model;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Views.Core;
 
 namespace SeltaVo.View.Controls.Call
 {

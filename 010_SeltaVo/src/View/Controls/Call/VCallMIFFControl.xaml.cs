@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.WinUI.UI.Controls;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.SynoTor.DesignModel;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.View.Utility;

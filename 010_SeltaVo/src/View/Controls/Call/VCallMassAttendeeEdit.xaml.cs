@@ -2,7 +2,6 @@ using AutoMapper;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
-using Tortenex.CrmDesktop.Views.Core;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 

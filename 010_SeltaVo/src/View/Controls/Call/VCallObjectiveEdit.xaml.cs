@@ -14,38 +14,24 @@ using SeltaVo.ViewModel.Call;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Result;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.MasterDetail;
 using SeltaVo.View.Utility;
-using SeltaVo.ViewModel.MD;
-using SeltaVo.ViewModel.SR;
-using SeltaVo.View.View;
-using SeltaVo.ViewModel.Settings;
 using SeltaVo.View.Dialog;
-using SeltaVo.View.MD;
 using Microsoft.UI.Xaml.Media.Imaging;
 
 using Microsoft.UI;
 using Microsoft.UI.Text;
-using SeltaVo.View.View.MD;
-using SeltaVo.View.SR;
 using ReactiveUI;
 using System.Reactive.Disposables;
-using Tortenex.CrmDesktop.ViewModels.MasterDetail;
 using SeltaVo.View.EM;
 using SeltaVo.ViewModel.Shared;
 using Microsoft.UI.Xaml.Documents;
 
 using SeltaVo.ViewModel.EM;
-using SeltaVo.Util.EM;
 using Metadata;
-using Tortenex.CrmDesktop.Common.Util;
 using Windows.Foundation;
-using SeltaVo.ViewModel.PDFExport;
 using SeltaVo.Util;
-using SeltaVo.ViewModel.Shared.eTMF;
 using SeltaVoNavigation.Views.eTMF;
 using static SeltaVo.ViewModel.Shared.IDocumentVersion;
-using SeltaVo.View.Controls.eTMF;
 using PInvoke;
 
 // To learn more about WinUI, the WinUI project structure,

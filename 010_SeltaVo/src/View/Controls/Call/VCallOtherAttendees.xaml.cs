@@ -6,14 +6,10 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.ViewModel.SR;
 using SeltaVo.ViewModel;
 
-using SeltaVo.View.View;
 using System.Reactive.Disposables;
 using ReactiveUI;
-using SeltaVo.View.View.MD;
-using SeltaVo.ViewModel.Settings;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Input;
 

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 
 using SeltaVo.Settings;
-using SeltaVo.View.Popups;
 using SeltaVo.ViewModel.Call;
 using static VelreVo.ValroNor.Utilities.InterfaceEnumeration;
 namespace SeltaVo.View.Controls.Call

@@ -1,8 +1,6 @@
 using System;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using MelneDor.Common.Configuration.Core.DataModel.Display;
-using MelneDor.Common.Core.Utilities.Strings;
 using SeltaVo.Resources;
 
 namespace SeltaVo.View.Controls.ConnectedMode;

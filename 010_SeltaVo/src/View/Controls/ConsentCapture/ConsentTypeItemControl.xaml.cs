@@ -1,8 +1,6 @@
 using Tortenex.CrmDesktop.Common.Services;
-using Tortenex.CrmDesktop.Common.Services.Logging;
 using Tortenex.CrmDesktop.Services;
 using Tortenex.CrmDesktop.Services.Logging;
-using Tortenex.CrmDesktop.ViewModels.UserActions;
 using Tortenex.CrmDesktop.Views.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

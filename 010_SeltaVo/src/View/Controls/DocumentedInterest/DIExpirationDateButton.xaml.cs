@@ -1,6 +1,3 @@
-using SeltaVo.Common.Controls;
-using SeltaVo.Common.Messages;
-using SeltaVo.Common.Utility;
 
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml;

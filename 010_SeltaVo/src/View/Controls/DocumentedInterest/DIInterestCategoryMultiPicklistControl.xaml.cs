@@ -1,9 +1,7 @@
 using System.Linq;
 
 using Tortenex.CrmDesktop.Common.Models.Visuals;
-using SeltaVo.Common.Controls;
 using SeltaVo.ViewModel.DocumentedInterest;
-using SeltaVo.View.Common;
 
 
 using Microsoft.UI.Xaml.Controls;

@@ -1,10 +1,6 @@
-using Tortenex.CrmDesktop.Common.Interfaces.Visual;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
-using Tortenex.CrmDesktop.Common.Models.Visuals.Colors;
 using Tortenex.CrmDesktop.Services.Interfaces;
 
-using SeltaVo.Common.Controls;
-using SeltaVo.Common.Utility;
 using SeltaVo.ViewModel.DocumentedInterest;
 
 using Microsoft.UI.Xaml.Controls;

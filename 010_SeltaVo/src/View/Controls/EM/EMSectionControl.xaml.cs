@@ -7,8 +7,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
-using Tortenex.CrmDesktop.Common.Interfaces.Controls;
-using SeltaVo.View.Controls.Sunrise;
 
 namespace SeltaVo.View.Controls.EM;
 

@@ -5,12 +5,9 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.Model;
 using SeltaVo.Service;
-using SeltaVo.Service.Notificiation;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View;
-using SeltaVo.View.Controls.Consent;
-using SeltaVo.ViewModel.EDC;
 
 namespace SeltaVo.View.Controls.Email
 {

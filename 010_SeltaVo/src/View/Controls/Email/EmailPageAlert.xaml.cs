@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using SeltaVo.Logger;
 using Windows.UI;
 
 namespace SeltaVo.View.Controls.Email;

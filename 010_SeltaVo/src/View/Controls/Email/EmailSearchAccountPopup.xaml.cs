@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
-using SeltaVo.Model.Email;
 using SeltaVo.Navigation;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Email;

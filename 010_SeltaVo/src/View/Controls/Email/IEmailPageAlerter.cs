@@ -1,4 +1,3 @@
-using MelneDor.Common.Interfaces.TortenexVqlControls;
 using SeltaVo.Resources;
 
 namespace SeltaVo.View.Controls.Email;

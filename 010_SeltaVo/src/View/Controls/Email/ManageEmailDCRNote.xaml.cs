@@ -6,18 +6,15 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Tortenex.CrmDesktop.VelreVo.View.Controls;
 using SeltaVo.Model.Network;
 using SeltaVo.Settings;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.ViewModel.Network;
-using SeltaVo.Utilities.AccessibilityUtil;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Input;
-using Tortenex.CrmDesktop.Common.Constants.TextID;
 
 namespace SeltaVo.View.Controls.Email
 {

@@ -14,8 +14,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Views.Features;
-using Tortenex.CrmDesktop.Views.Features.Email;
-using Tortenex.CrmDesktop.Views.Infrastructure.Converters;
 using Microsoft.Web.WebView2.Core;
 using ReactiveUI;
 using MelneDor.Common.Applications.Interfaces;

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using SeltaVo.Utils;
 using SeltaVo.Settings;
 using SeltaVo.Model;
-using SeltaVo.View.Controls.CallReport.MyDetails;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Services;
 using Windows.UI.Core;

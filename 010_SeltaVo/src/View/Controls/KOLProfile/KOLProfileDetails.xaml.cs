@@ -1,4 +1,3 @@
-using SeltaVo.View.Popup.Phone.MCCP;
 using SeltaVo.ViewModel.Account.KOLProfile;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

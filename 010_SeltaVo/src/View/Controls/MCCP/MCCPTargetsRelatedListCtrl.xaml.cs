@@ -1,7 +1,5 @@
-using SeltaVo.Impl.Commands;
 using SeltaVo.Localization;
 using SeltaVo.Settings;
-using SeltaVo.View.Popup.Phone.MCCP;
 using SeltaVo.ViewModel.MCCP;
 using Windows.Foundation;
 using Microsoft.UI.Xaml;

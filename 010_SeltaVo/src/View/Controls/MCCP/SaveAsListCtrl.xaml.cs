@@ -1,10 +1,6 @@
 using SeltaVo.Localization;
 using SeltaVo.Settings;
-using SeltaVo.Survey.EMail;
-using SeltaVo.ViewModel.Client;
-using SeltaVo.ViewModel.EM.Selectors;
 using SeltaVo.ViewModel.EM;
-using SeltaVo.ViewModel.LMS.AS;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

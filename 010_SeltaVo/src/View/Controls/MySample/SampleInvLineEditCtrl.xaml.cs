@@ -10,7 +10,6 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel.MySample;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces;
-using Tortenex.CrmDesktop.Common.Features.MetadataUtilities;
 namespace SeltaVo.View.Controls.MySample;
 // * @description Control for entering Sample Inventory Line Items
 // 

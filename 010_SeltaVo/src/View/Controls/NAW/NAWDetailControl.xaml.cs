@@ -28,15 +28,10 @@ using SeltaVo.Utils;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.View.Metadata.NAW;
-using SeltaVo.View.Shell;
 using Tortenex.CrmDesktop.Common.Extensions;
-using SeltaVo.Parallax;
-using SeltaVo.Model.ChildAccount;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
 using Tortenex.CrmDesktop.Universal;
-using SeltaVo.View.Converters.Base;
-using Tortenex.CrmDesktop.Views.Resources;
 using WinRT;
 
 

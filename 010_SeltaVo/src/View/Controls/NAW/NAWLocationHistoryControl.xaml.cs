@@ -3,7 +3,6 @@ using Tortenex.CrmDesktop.Universal;
 using SeltaVo.ViewModel.NAW;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using Tortenex.CrmDesktop.Common.Metadata;
 using Tortenex.CrmDesktop.Common.Services;
 namespace SeltaVo.View.Controls.NAW;
 //

@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Media;
 using Tortenex.CrmDesktop.Views;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.Model;
-using SeltaVo.AttachmentManager;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
 using SeltaVo.Settings;

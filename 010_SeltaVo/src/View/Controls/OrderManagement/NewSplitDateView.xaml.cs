@@ -10,13 +10,10 @@ using Tortenex.CrmDesktop.Views;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Service;
-using SeltaVo.ViewModel.OrderManagement.NewSplitDates;
 using CommunityToolkit.WinUI.UI.Animations;
 using Metadata.SeltaVo.Metadata;
 using SeltaVo.Settings;
 using System.Runtime.CompilerServices;
-using SeltaVo.ViewModel.OrderManagement.NewSplitFields;
-using SeltaVo.Taskbar;
 using SeltaVo.Localization;
 using SeltaVo.ViewModel.OrderManagement.NewSplitHeader;
 

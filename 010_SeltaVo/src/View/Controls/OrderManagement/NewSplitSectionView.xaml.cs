@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Settings;
-using SeltaVo.ViewModel.OrderManagement.Headers;
 using SeltaVo.ViewModel.OrderManagement.NewSplitHeader;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Views;

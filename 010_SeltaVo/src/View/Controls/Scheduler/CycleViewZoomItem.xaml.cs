@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
-using Tortenex.CrmDesktop.Services.IoC;
 
 namespace SeltaVo.View.Controls.Scheduler
 {

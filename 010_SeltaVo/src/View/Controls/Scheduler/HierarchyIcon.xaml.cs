@@ -1,5 +1,4 @@
 using SeltaVo.ViewModel;
-using SeltaVo.View.EM.EMRecordChip;
 using SeltaVo.ViewModel.MySchedule;
 using SeltaVo.View.Controls.SchedulerSidebar;
 using Microsoft.UI.Xaml;

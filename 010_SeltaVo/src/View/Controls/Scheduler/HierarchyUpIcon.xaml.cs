@@ -3,7 +3,6 @@ using SeltaVo.ViewModel;
 using TortenexConstants = SeltaVo.Utility.TortenexConstants;
 using SeltaVo.Utility;
 using SeltaVo.View.Controls.SchedulerSidebar;
-using SeltaVo.View.EM.EMRecordChip;
 using SeltaVo.ViewModel.MySchedule;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

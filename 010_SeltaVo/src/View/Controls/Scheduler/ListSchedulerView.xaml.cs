@@ -16,7 +16,6 @@ using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.MySchedule;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Logging;
-using SeltaVo.Sync.Engine;
 using SeltaVo.Sync.AutoSyncMerge;
 using Windows.Foundation;
 

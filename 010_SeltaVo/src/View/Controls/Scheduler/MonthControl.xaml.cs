@@ -10,18 +10,15 @@ using System.Collections.ObjectModel;
 using Tortenex.CrmDesktop.Views;
 using Windows.Foundation;
 using Microsoft.UI.Xaml.Controls.Primitives;
-using SeltaVo.View.Controls.Views;
 using SeltaVo.View.MySchedule;
 using Microsoft.UI;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.Model;
 using SeltaVo.Sync.AutoSyncMerge;
-using Tortenex.CrmDesktop.Common.Loc;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Views.Controls;
 using Microsoft.UI.Xaml.Media.Animation;
-using SeltaVo.View.Controls.Pagination;
 using SeltaVo.View.Utility;
 using System.Threading.Tasks;
 

@@ -10,7 +10,6 @@ using System.Diagnostics;
 using Tortenex.CrmDesktop.Services.Logging;
 using System.Threading.Tasks;
 using SeltaVo.ViewModel.MySchedule;
-using Tortenex.CrmDesktop.Services.Entity.EM.Scheduler;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI;

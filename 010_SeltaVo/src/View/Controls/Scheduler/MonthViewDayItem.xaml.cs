@@ -11,7 +11,6 @@ using SeltaVo.ViewModel.MySchedule;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.View.Controls.ConductMISCall;
 
 namespace SeltaVo.View.Controls.Scheduler
 {

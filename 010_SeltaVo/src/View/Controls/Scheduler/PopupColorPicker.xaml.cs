@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Mapping;
 using SeltaVo.Repository;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.View.Utility;

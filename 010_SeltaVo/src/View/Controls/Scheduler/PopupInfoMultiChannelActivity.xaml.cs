@@ -1,7 +1,6 @@
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.View.CLM;
-using SeltaVo.View.Controls.Sunrise;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
 using SeltaVo.ViewModel.MySchedule;
@@ -17,11 +16,9 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Navigation;
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.Controller.CLM;
 using Windows.ApplicationModel.Core;
 using Windows.UI.Core;
 using SynoTor.Services;
-using SeltaVo.ViewModel.AccountDisplay;
 using SeltaVo.ViewModel.Common;
 
 namespace SeltaVo.View.Controls.Scheduler

@@ -1,9 +1,6 @@
 using SeltaVo.Helper;
 using SeltaVo.View.Converter;
-using SeltaVo.View.Controls.Calendars;
-using SeltaVo.View.Dialogs;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Calendars;
 using CommunityToolkit.WinUI.Collections;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,7 +1,6 @@
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Logging;
-using Tortenex.CrmDesktop.ViewModel.SchedulerSidebar;
 using Tortenex.CrmDesktop.Views.Extensions;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using SeltaVo.View.Controls.SchedulerSidebar;
-using SeltaVo.View.Core.MySchedule;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Core;

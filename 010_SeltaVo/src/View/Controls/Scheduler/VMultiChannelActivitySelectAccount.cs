@@ -14,7 +14,6 @@ using SeltaVo.View.Controls.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using SeltaVo.ViewModel.MySchedule;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -34,7 +34,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.View.Utility;
-using SeltaVo.View.LandingPage;
 
 namespace SeltaVo.View.Controls.Scheduler
 {

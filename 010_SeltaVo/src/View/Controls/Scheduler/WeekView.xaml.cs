@@ -39,7 +39,6 @@ using Windows.Foundation;
 using CommonServiceLocator;
 using ReactiveUI;
 using Microsoft.UI.Xaml.Media.Animation;
-using Tortenex.CrmDesktop.Common.Features.ColorThemes;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.UI.Popups;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Input;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SeltaVo.Dao;
 using SeltaVo.Navigation;
 using SeltaVo.Settings;
 using SeltaVo.Utils;

@@ -7,7 +7,6 @@ using SeltaVo.View.Controls.SchedulerSidebar;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MySchedule;
 using SeltaVo.ViewModel.MySchedule.SchedulerSidebar;
-using SeltaVo.ViewModel.MySchedule.SchedulingTable;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Microsoft.UI.Xaml.Controls;

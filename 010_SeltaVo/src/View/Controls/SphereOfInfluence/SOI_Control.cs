@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.CrmDesktop.Common.Access;
 using Windows.UI;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;

@@ -10,7 +10,6 @@ using SeltaVo.ViewModel;
 using R = SeltaVo.Properties.Resources;
 using Tortenex.CrmDesktop.Common.Controls;
 using Tortenex.CrmDesktop.Common.Extensions;
-using Tortenex.CrmDesktop.SynoTor.Controllers.EM;
 using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View.Controls.SphereOfInfluence

@@ -13,7 +13,6 @@ using R = SeltaVo.Properties.Resources;
 using Tortenex.CrmDesktop.Common.Controls;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.SynoTor.Controllers.EM;
 using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View.Controls.SphereOfInfluence

@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Markup;
-using SeltaVo.Utils.AppMessage;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Suggestions;
 

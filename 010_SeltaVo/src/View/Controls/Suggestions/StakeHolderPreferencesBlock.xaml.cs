@@ -7,17 +7,10 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Navigation;
 using System.Threading.Tasks;
-using Tortenex.TortenexCloud.UX;
-using Tortenex.TortenexCloud.UX.Enums;
 using SeltaVo.Common;
 using SeltaVo.Models;
-using SeltaVo.View.Controls.AlignUI;
-using SeltaVo.View.LoginWizard.InitialSetup;
-using SeltaVo.View.SuggestionManager;
 using SeltaVo.View.Utility;
-using SeltaVo.ViewModel.AlignUI;
 using SeltaVo.ViewModel.Suggestions;
-using SeltaVo.ViewModel.Suggestions.Manager;
 using static SeltaVo.Common.TaskExtensions;
 
 namespace SeltaVo.View.Controls.Suggestions;

@@ -2,8 +2,6 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.TortenexCloud.UX;
-using Tortenex.TortenexCloud.UX.Enums;
 using SeltaVo.Common;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Suggestions;

@@ -1,11 +1,7 @@
 using CommunityToolkit.WinUI.UI.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Tortenex.TortenexCloud.UX;
-using Tortenex.TortenexCloud.UX.Enums;
-using SeltaVo.View.Controls.AlignUI;
 using SeltaVo.View.Utility;
-using SeltaVo.ViewModel.AlignUI;
 using SeltaVo.ViewModel.Suggestions;
 
 namespace SeltaVo.View.Controls.Suggestions;

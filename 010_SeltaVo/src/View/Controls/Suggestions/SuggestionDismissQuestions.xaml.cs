@@ -4,10 +4,7 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using ReactiveUI.Legacy;
 using Tortenex.CrmDesktop.Views;
-using Tortenex.TortenexCloud.UX;
-using Tortenex.TortenexCloud.UX.Enums;
 using SeltaVo.Common;
-using SeltaVo.Universal;
 using SeltaVo.ViewModel.Suggestions;
 
 namespace SeltaVo.View.Controls.Suggestions {

@@ -1,7 +1,5 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Tortenex.TortenexCloud.UX;
-using Tortenex.TortenexCloud.UX.Enums;
 using SeltaVo.Common;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Suggestions;

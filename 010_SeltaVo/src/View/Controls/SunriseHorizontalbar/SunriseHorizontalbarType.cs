@@ -1,4 +1,3 @@
-using SeltaVo.Logger;
 using SeltaVo.Sync;
 using SeltaVo.Utils;
 using SeltaVo.View.Metadata;

@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using SeltaVo.UICommon;
 using SeltaVo.ViewModel.Call.TDDD;
 
 namespace SeltaVo.View.Controls.Call.TDDD

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Data;
 using System;
 using CommonServiceLocator;
 using SeltaVo.Metadata;
-using SeltaVo.Utilities.Navigation;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MySchedule;

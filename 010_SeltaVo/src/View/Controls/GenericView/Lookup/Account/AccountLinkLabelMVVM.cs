@@ -8,7 +8,6 @@ using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.View.Metadata;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
-using SeltaVo.ViewModel.GenericVM.Lookup.Account;
 using SeltaVo.Settings;
 
 namespace SeltaVo.View.Controls.GenericView.Lookup.Account

@@ -12,7 +12,6 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
-using SeltaVo.ViewModel.GenericVM.Lookup.ProfessionalProvider;
 using SeltaVo.Settings;
 
 namespace SeltaVo.View.Controls.GenericView.Lookup.ChildAccount
