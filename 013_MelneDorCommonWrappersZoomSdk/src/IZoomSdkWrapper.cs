@@ -6,6 +6,7 @@ using DataModelsShared.RemoteMeeting;
 using Tortenex.CrmDesktop.Common.Features;
 using ZOOM_SDK_WRAP;
 using SDKError = ZOOM_SDK_WRAP.SDKError;
+using MeetingStatus = ZOOM_SDK_WRAP.MeetingStatus;
 using MelneDor.Common.Applications.MeetingSettings;
 
 namespace MelneDor.Common.Wrappers.ZoomSdk;

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using MelneDor.Common.Applications.ConferenceController;
-using MelneDor.Common.Applications.ConferenceController.Zoom;
 namespace MelneDor.Common.Wrappers.ZoomSdk
 {
     /// <summary>

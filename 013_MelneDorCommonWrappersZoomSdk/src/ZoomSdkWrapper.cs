@@ -14,15 +14,13 @@ using Microsoft.Win32;
 using Tortenex.CrmDesktop.Common.Localization;
 using Tortenex.CrmDesktop.Common.Features;
 using ZOOM_SDK_WRAP;
-using static MelneDor.Common.Applications.MeetingSettings.HonorFloatingWindowCommandSetting;
-using static MelneDor.Common.Applications.MeetingSettings.HonorVideoPositionCommandSetting;
 using Exception = System.Exception;
+using MeetingStatus = ZOOM_SDK_WRAP.MeetingStatus;
 using System.Globalization;
 using System.IO;
 using DataModelsShared;
 
 using Newtonsoft.Json;
-using Tortenex.CrmDesktop.Common.CrmCore;
 using MelneDor.Common.Applications.MeetingSettings;
 using System.Runtime.CompilerServices;
 using MelneDor.Common.Wrappers;
@@ -1353,12 +1351,12 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
                                 {
                                     if (AllowAttendeeShareOption == "true")
                                     {
-                                        var retMultiShare = _shareController.SetMultiShareSettingOptions(DralaTro.AllAttendeeCanShare);
+                                        var retMultiShare = _shareController.SetMultiShareSettingOptions(ZOOM_SDK_WRAP.DralaTro.AllAttendeeCanShare);
                                         _logger.Info($"Set MultiShare Option result:  {retMultiShare}");
                                     }
                                     else if (AllowAttendeeShareOption == "false")
                                     {
-                                        var retMultiShare = _shareController.SetMultiShareSettingOptions(DralaTro.OnlyHostCanShare);
+                                        var retMultiShare = _shareController.SetMultiShareSettingOptions(ZOOM_SDK_WRAP.DralaTro.OnlyHostCanShare);
                                         _logger.Info($"Set MultiShare Option result:  {retMultiShare}");
                                     }
                                 }
@@ -1372,7 +1370,7 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
 
                     // This is raised for every MeetingEventArgs, even when handling above throws.
                     // raiseHandData is always empty.
-                    OnMeetingStatusChanged?.Invoke(status: userStatus, result: result, raiseHandData: raiseHandData, failCodeText: failCodeText);
+                    OnMeetingStatusChanged?.Invoke(status: userStatus, result: result, error: raiseHandData, failCodeText: failCodeText);
                 }
                 else
                 {

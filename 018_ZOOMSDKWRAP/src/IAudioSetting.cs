@@ -47,7 +47,7 @@ namespace ZOOM_SDK_WRAP
         }
     }
 
-    public class IAudioController
+    public partial class IAudioController
     {
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

@@ -29,7 +29,7 @@ namespace ZOOM_SDK_WRAP
         }
     }
 
-    public class IChatController
+    public partial class IChatController
     {
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

@@ -36,7 +36,7 @@ namespace ZOOM_SDK_WRAP
 
 
 
-	public class IConfigurationController
+	public partial class IConfigurationController
 	{
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

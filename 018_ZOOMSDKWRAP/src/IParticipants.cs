@@ -115,7 +115,7 @@ namespace ZOOM_SDK_WRAP
         }
     }
 
-    public class IParticipantsController
+    public partial class IParticipantsController
     {
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

@@ -52,7 +52,7 @@ namespace ZOOM_SDK_WRAP
 
     
 
-    public class ISharingController
+    public partial class ISharingController
     {
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

@@ -4,7 +4,7 @@ namespace ZOOM_SDK_WRAP
 	/// Wraps a native user-info pointer without taking ownership; either constructor or setter may
 	/// replace it.
 	/// </summary>
-	public class IUserInfo
+	public partial class IUserInfo
 	{
 		unsafe private ZOOMSDK.IUserInfo* m_pInfo;
 

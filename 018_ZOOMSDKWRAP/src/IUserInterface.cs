@@ -70,7 +70,7 @@ namespace ZOOM_SDK_WRAP
 		}
 
 		
-	public class IUiController
+	public partial class IUiController
 	{
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

@@ -76,7 +76,7 @@ namespace ZOOM_SDK_WRAP
 		
 	}
 
-	public class IVideoController
+	public partial class IVideoController
 	{
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
         public IVideoController()

@@ -1,6 +1,6 @@
 namespace ZOOM_SDK_WRAP
 {
-	public class IWaitingRoomController
+	public partial class IWaitingRoomController
 	{
         unsafe private ZOOMSDK.IMeetingService* m_pInternalMeetingService;
 

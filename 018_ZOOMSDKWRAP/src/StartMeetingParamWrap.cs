@@ -51,7 +51,7 @@ namespace ZOOM_SDK_WRAP
     /// Start parameters for a logged-in user; flat value fields avoid marshalling a nested native
     /// struct.
     /// </summary>
-    public class StartParam4NormalUser
+    public partial class StartParam4NormalUser
     {
         public StartParam4NormalUser(UInt64 meetingNumber_, string vanityID_, Int32 hDirectShareAppWnd_, string customer_key_,
              [MarshalAs(UnmanagedType.U1)] bool isVideoOff_,
@@ -83,7 +83,7 @@ namespace ZOOM_SDK_WRAP
     /// <summary>
     /// Holds both parameter sets; userType says which one applies, so the other may be null.
     /// </summary>
-    public class StartParam
+    public partial class StartParam
     {
         public StartParam(int userType_, StartParam4NormalUser normalUserParam_, StartParam4WithoutLogin withoutLoginStart_)
         {

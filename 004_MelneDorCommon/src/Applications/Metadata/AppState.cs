@@ -24,5 +24,15 @@ public enum AppState
     /// </summary>
     MsAuthenticated,
     MsAuthAttemptedOnceADay,
-    Inactive
+    Inactive,
+    // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
+    // log-in (which drops to Offline), and the modes during which no update is offered.
+    AppStartup,
+    UserLoginFailed,
+    Offline,
+    UserCallMode,
+    UserHealthEdu,
+    UserESignOpen,
+    UserSyncing,
+    UserESigning
 }

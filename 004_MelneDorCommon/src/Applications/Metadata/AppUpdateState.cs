@@ -9,5 +9,7 @@ public enum AppUpdateState
     Required,
     Optional,
     OptionalConfirmed,
-    OptionalDeclined
+    OptionalDeclined,
+    // The installed version may no longer run (forced log-out): the update is installed without a prompt.
+    Leaked
 }

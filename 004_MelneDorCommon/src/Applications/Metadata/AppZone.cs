@@ -9,5 +9,7 @@ public enum AppZone
     AppWide,
     PopUp,
     // The app's own windows (VaultLogInVM marks them inactive while the sign-in browser is open).
-    AppWindow
+    AppWindow,
+    // The signed-in user's zone (the app's start records its start-up and log-in states there).
+    User
 }

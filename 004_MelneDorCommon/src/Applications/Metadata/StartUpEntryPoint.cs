@@ -7,5 +7,7 @@ public enum StartUpEntryPoint
 {
     CommandLineMain,
     CommandLineProtocol,
-    WebService
+    WebService,
+    // A second copy of the app handed its arguments to this, the first instance.
+    SecondInstanceLaunch
 }
