@@ -15,7 +15,7 @@ using SeltaVo.ViewModel.Survey;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
-namespace SeltaVo.View
+namespace SeltaVo.View.Utility
 {
     /// <summary>
     /// Opens records in the modal host and keeps track of whether an overlay is showing.

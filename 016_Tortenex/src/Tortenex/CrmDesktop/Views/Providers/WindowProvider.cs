@@ -44,7 +44,9 @@ namespace Tortenex.CrmDesktop.Views.Providers
 {
     public class WindowProvider :
         ReactiveUI.ReactiveObject,
-        ICrmWindowProvider
+        ICrmWindowProvider,
+        IWindowService,
+        IDialogService
     {
         /// <summary>
         /// This is the minimum height, in pixels, applied to every created dialog through its
@@ -982,6 +984,12 @@ namespace Tortenex.CrmDesktop.Views.Providers
             var result = await authBrowserWindow.ShowAuthWebPageAsync(authUri);
             signInWindow?.BringToFront();
             return result;
+        }
+
+        // The dialog service names the URL the browser ended on responseUrl; it is the same result.
+        async Task<(bool success, Uri responseUrl)> IDialogService.ShowAuthBrowserAsync(Uri authUri)
+        {
+            return await ShowAuthBrowserAsync(authUri);
         }
         #endregion
 
