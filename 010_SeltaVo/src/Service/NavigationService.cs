@@ -1235,6 +1235,45 @@ namespace SeltaVo.Service
             }
         }
 
+        public virtual void Navigate(Type sourcePageType)
+        {
+            Navigate(sourcePageType, null);
+        }
+
+        /// <summary>
+        /// Shows the page in the frame; OnFrameNavigated then pushes it onto the history. While the
+        /// navigation runs, merges follow the target page (InProgressNavigationMergeStatus). When a
+        /// merge changed or removed what the target page needs (NeedRefreshPage), the current page
+        /// is rebuilt instead. A media update deferred on a CLM page runs once the target is not one.
+        /// </summary>
+        public virtual void Navigate(Type sourcePageType, object parameter)
+        {
+            var navigationHelpers = ServiceLocator.Current.GetInstance<IAutoSyncNavigationHelpers>();
+            int previousStatus = BeginNavigationMergeStatus(!navigationHelpers.ShouldBlockMerge(sourcePageType));
+            ApplicationTapHandlingService.Show();
+            try
+            {
+                if (History.Count > 0 && NeedRefreshPage(sourcePageType, parameter))
+                {
+                    NavigateToCurrent();
+                    return;
+                }
+
+                if (_triggerMediaUpdateOnNextNav && !navigationHelpers.IsClmPageType(sourcePageType))
+                {
+                    _triggerMediaUpdateOnNextNav = false;
+                    ServiceLocator.Current.GetInstance<IMediaUpdateTrigger>().UpdatePresentationsAfterDataChange();
+                }
+
+                frame.Navigate(sourcePageType, parameter);
+            }
+            finally
+            {
+                ApplicationTapHandlingService.Hide();
+                EndNavigationMergeStatus(previousStatus);
+            }
+        }
+
         public void NavigateTo(VMBase vm)
         {
             if (vm != null)

@@ -13,8 +13,6 @@ using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Service;
-using SeltaVo.Service.Services.Session;
-using SeltaVo.Service.Storage;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.AccountDetail;
@@ -26,10 +24,8 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.AccountPlan;
 using SeltaVo.ViewModel.Interfaces;
 using SQLite;
-using Tortenex.CrmDesktop.SynoTor.Model.AccountPlanData;
 using SeltaVo.Model;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using SeltaVo.View.Controls.I18N;
 using SeltaVo.Service.InitializationHelpers;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
@@ -40,11 +36,9 @@ using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Markup;
-using SeltaVo.Service.async_;
 using SeltaVo.Service.Core;
 using System.Threading.Tasks;
 using SeltaVo.View.EM;
-using SeltaVo.View.EM.Editor;
 using SeltaVo.ViewModel.EM;
 using ThreadingUtil = SeltaVo.Utils.ThreadingUtil;
 
@@ -53,7 +47,7 @@ namespace SeltaVo.View
     /// <summary>
     /// A basic page that provides characteristics common to most applications.
     /// </summary>
-    public sealed partial class MasterDetailSectionPage : Page, IModalPage, SeltaVo.View.Controls.IRelatedSectionsHost
+    public sealed partial class MasterDetailSectionPage : Page, IModalPage, SeltaVo.View.IRelatedSectionsHost
     {
         private int titlebarGridRowIndex = 1;
         private int sunrisebarGridRowIndex = 2;

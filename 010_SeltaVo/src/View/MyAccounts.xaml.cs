@@ -10,9 +10,7 @@ using SeltaVo.Service.InitializationHelpers;
 using SeltaVo.Settings;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.MyAccounts;
-using SeltaVo.View.Metadata.AccountSearchSort;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Metadata.AccountSearchSort;
 using Tortenex.CrmDesktop.Common.Events;
 using Tortenex.CrmDesktop.ViewModels.Modals;
 

@@ -12,7 +12,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using SeltaVo.View.Metadata;
 using SeltaVo.Metadata;
-using DescribeLayoutConfig = Tortenex.CrmDesktop.Common.Features.DescribeLayoutConfig;
 using Windows.UI;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Microsoft.UI.Input;

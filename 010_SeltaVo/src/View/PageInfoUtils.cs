@@ -3,7 +3,6 @@ using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using LogHelper = SeltaVo.Logging.LoggerHelper;
 
 namespace SeltaVo.View
 {

@@ -4,13 +4,11 @@ using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
-using DescribeLayoutConfig = Tortenex.CrmDesktop.Common.Features.DescribeLayoutConfig;
 using Microsoft.UI.Xaml.Controls;
 using System.Collections.ObjectModel;
 using SeltaVo.View.Controls;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Troubleshooting;
 using SeltaVo.ViewModel.NotesAndAttachments;
 
 namespace SeltaVo.View

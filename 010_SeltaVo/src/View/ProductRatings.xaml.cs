@@ -16,14 +16,12 @@ using SeltaVo.View.Utility;
 using SeltaVo.Settings;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
-using SeltaVo.View.ListItems;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Universal;
 using Tortenex.CrmDesktop.ValroNor;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;
-using SeltaVo.Universal.EVMessages;
 
 namespace SeltaVo.View
 {

@@ -7,7 +7,7 @@ namespace SeltaVo.View
     using CommonServiceLocator;
     using SeltaVo.Service;
     using SeltaVo.Utils;
-    using SeltaVo.Utils.AppMessage;
+    using static SeltaVo.Utils.AppMessage;
     using SeltaVo.ViewModel.RelatedAccounts;
     using Microsoft.UI.Xaml;
     using Microsoft.UI.Xaml.Controls;

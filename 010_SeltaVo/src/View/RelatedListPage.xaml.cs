@@ -10,8 +10,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.CrmDesktop.Universal.Controls;
-using Tortenex.CrmDesktop.ViewModels.RelatedList;
 using SeltaVo.Infrastructure;
 using SeltaVo.Model;
 using SeltaVo.Service;

@@ -14,7 +14,6 @@ using SeltaVo.View.Utility;
 using SeltaVo.Metadata;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Service.InitializationHelpers;
-using SeltaVo.View.Controls.Base;
 using SeltaVo.ViewModel;
 using SeltaVo.Repository;
 using SeltaVo.Model;

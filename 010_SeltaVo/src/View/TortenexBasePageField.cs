@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Metadata;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Services.Presenters.ApproveWizard;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Settings;

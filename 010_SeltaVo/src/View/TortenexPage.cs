@@ -10,7 +10,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Common.Features.StringExtensions;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Universal;
@@ -22,13 +21,8 @@ using SeltaVo.Metadata;
 using SeltaVo.Repository;
 using SeltaVo.Sync;
 using CommonServiceLocator;
-using Tortenex.CrmDesktop.Common.PopupMessage;
 using SeltaVo.Model;
-using SeltaVo.ServiceInterface;
 using SeltaVo.Settings;
-using SeltaVo.Shared.Enums;
-using SeltaVo.Shared.QueryEngine;
-using SeltaVo.Sync.Controllers;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
@@ -36,13 +30,9 @@ using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using RelativeSource = Microsoft.UI.Xaml.Data.RelativeSource;
-using SeltaVo.ViewModel.TortenexControlService;
 using Tortenex.CrmDesktop.Views;
 using SeltaVo.Utils;
-using SeltaVo.View.Controls.DSComponents;
-using SeltaVo.View.Controls.ValidationErrorInfoBar;
 using SeltaVo.Shared;
-using SeltaVo.ViewModel.ViewModelContext;
 
 namespace SeltaVo.View
 {

@@ -1,13 +1,9 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
-using SeltaVo.View.Fields;
-using SeltaVo.View.Layouts;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Interfaces;
-using static SeltaVo.View.Fields.FieldConfiguration;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Objects;
 using SeltaVo.Metadata;
 
 // ReSharper disable once StringLiteralTypo

@@ -4,7 +4,6 @@ using SeltaVo.Service;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
-using SeltaVo.ViewModel.Objects;
 
 // ReSharper disable once CheckNamespace
 namespace SeltaVo.View

@@ -21,9 +21,6 @@ using Microsoft.UI.Text;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
-using Tortenex.CrmDesktop.Common.Adapters;
-using Tortenex.CrmDesktop.Common.Features.Converters;
-using Tortenex.CrmDesktop.Universal.Features;
 using static SeltaVo.View.Controls.TortenexSunriseHeader;
 
 namespace SeltaVo.View

@@ -1535,7 +1535,7 @@ namespace SeltaVo.Localization
         }
 
         // converts datetime to string for db
-        public static string DatetimeToString(DateTime datetime, CultureInfo culture, bool UTC)
+        public static string DatetimeToString(DateTime datetime, CultureInfo culture, bool UTC = false)
         {
             if (datetime == DateTime.MinValue)
             {

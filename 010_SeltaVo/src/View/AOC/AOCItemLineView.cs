@@ -5,7 +5,6 @@ using SeltaVo.Model;
 using SeltaVo.Model.AOC;
 using SeltaVo.ViewModel;
 using Metadata.SeltaVo.Metadata.VaultObject;
-using SeltaVo.MobileApp.Utility;
 using SeltaVo.ViewModel.AOC;
 
 namespace SeltaVo.View.AOC

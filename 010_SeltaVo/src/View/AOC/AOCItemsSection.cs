@@ -9,7 +9,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using SeltaVo.Metadata;
-using SeltaVo.View.Common.Controls.Templates;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.AOC;
 using SeltaVo.View.Metadata;

@@ -1,7 +1,6 @@
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Account;
-using SeltaVo.ViewModel.Factory;
 using SeltaVo.ViewModel.GenericVM;
 using SeltaVo.Model;
 using SeltaVo.View;

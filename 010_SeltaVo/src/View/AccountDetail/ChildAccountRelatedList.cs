@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tortenex.CrmDesktop.SynoTor.Services;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
 

@@ -1,6 +1,5 @@
 using SeltaVo.Localization;
 using SeltaVo.Model;
-using SeltaVo.Reports;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
 using SeltaVo.View.Metadata;

@@ -2,9 +2,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.UIUtils;
 using SeltaVo.Base;
-using Tortenex.VMobile.Logging;
 using SeltaVo.ViewModel.AccountPlan;
 
 namespace SeltaVo.View.AccountPlan

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Base;
 using SeltaVo.Service;
 using SeltaVo.ViewModel.AccountPlan;
-using Tortenex.VMobile.Logging;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.View.Validation;
 using SeltaVo.ViewModel.AccountProfiling;
 using SeltaVo.Model.AccountProfiling;
 using Tortenex.CrmDesktop.Common.Features;

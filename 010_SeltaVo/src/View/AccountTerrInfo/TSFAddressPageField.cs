@@ -4,7 +4,6 @@ using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.AccountTerritoryInfo;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

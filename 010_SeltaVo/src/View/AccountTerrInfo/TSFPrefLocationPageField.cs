@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.AccountTerritoryInfo;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

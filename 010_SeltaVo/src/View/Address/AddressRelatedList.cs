@@ -8,7 +8,6 @@ using Tortenex.CrmDesktop.Common.Utilities;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Triggers;
 using SeltaVo.ViewModel;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Services;

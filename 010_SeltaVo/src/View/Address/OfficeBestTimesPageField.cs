@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.CollaborationStudio;
 using SeltaVo.View.Metadata;
 
 namespace SeltaVo.View.Address

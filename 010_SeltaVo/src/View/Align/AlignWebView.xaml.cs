@@ -3,10 +3,8 @@ using Windows.Foundation;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.CrmDesktop.VelreVo.View;
 using SeltaVo.Service;
 using Microsoft.Web.WebView2.Core;
-using SeltaVo.View.Common;
 using SeltaVo.ViewModel.Align;
 using CommonServiceLocator;
 

@@ -5,19 +5,15 @@ using Microsoft.UI.Xaml.Media;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using SeltaVo.Model.Align;
-using SeltaVo.Model.Sort;
 using SeltaVo.View.Controls;
 using SeltaVo.Sync.Align;
 using SeltaVo.ViewModel;
-using SeltaVo.View.Assemblers;
 using Microsoft.UI.Xaml.Markup;
 using System.Linq;
 using System;
 using System.Collections.ObjectModel;
 using Microsoft.UI.Xaml.Controls.Primitives;
-using j = SeltaVo.Service.JsonHelper;
 using Windows.UI.Popups;
-using SeltaVo.ViewUtilities;
 
 namespace SeltaVo.View.Align
 {

@@ -11,8 +11,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using DynamicData;
 using SeltaVo.ViewModel.Align;
-using SeltaVo.ViewHelper;
-using SeltaVo.ViewHelper.Align;
 using SeltaVo.ViewModel;
 using Microsoft.UI.Input;
 using Tortenex.CrmDesktop.Common.Logging;

@@ -12,8 +12,6 @@ using SeltaVo.View.Utility;
 using SeltaVo.Service;
 using SeltaVo.Model.Align;
 using SeltaVo.Common;
-using SeltaVo.Common.CommonLogger;
-using SeltaVo.Resx.ALVIZOAlign;
 using SeltaVo.ViewModel.Align;
 
 namespace SeltaVo.View.Align

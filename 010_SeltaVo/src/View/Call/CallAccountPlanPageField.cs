@@ -13,7 +13,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using CommonServiceLocator;
 using SeltaVo.Common;
-using SeltaVo.Components.Controls;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Repository;

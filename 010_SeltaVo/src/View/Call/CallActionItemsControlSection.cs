@@ -8,17 +8,12 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.Xaml.Interactivity;
 
-using SeltaVo.Behaviors;
-using SeltaVo.Components.Controls;
 using SeltaVo.Localization;
 using SeltaVo.Model;
-using SeltaVo.Storyboarding;
 using SeltaVo.Utils;
 using SeltaVo.Common;
-using SeltaVo.MVVM.Command;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Dialogs.TimeCards;
 using Tortenex.CrmDesktop.Common.Core;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Settings;

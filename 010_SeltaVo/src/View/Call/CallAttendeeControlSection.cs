@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
-using SeltaVo.View.Controls.ClmPresentation;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;

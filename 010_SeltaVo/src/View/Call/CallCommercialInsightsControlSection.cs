@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Input;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using Tortenex.CrmDesktop.Services.ViewModels;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using SeltaVo.Localization;
 using SeltaVo.Model;

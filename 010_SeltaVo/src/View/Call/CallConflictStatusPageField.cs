@@ -8,9 +8,7 @@ using System;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Model;
 using SeltaVo.View.Converter;
-using SeltaVo.View.EventArguments;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Services;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 

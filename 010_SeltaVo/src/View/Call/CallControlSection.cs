@@ -6,7 +6,6 @@ using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Converter;
-using SeltaVo.View.Services;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Call

@@ -2,11 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Features;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Metadata;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Schema;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Service;
-using Tortenex.CrmDesktop.Common.Utils.Threading;
 using Tortenex.CrmDesktop.ValroNor.Interfaces;
 using SeltaVo.Service;
 using SeltaVo.Settings;
@@ -15,7 +10,6 @@ using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using Resource = Tortenex.CrmDesktop.Common.Properties.Resources;
 
 namespace SeltaVo.View.Call
 {

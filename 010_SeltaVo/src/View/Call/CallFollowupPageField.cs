@@ -8,9 +8,6 @@ using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel.Call;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Metadata;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Service;
-using Tortenex.CrmDesktop.Common.Interfaces.Core.Settings;
 
 namespace SeltaVo.View.Call
 {

@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml.Controls;
-using SeltaVo.Core.Repositories;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using SeltaVo.Settings;

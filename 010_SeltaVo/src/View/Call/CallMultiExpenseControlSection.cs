@@ -4,7 +4,6 @@ using SeltaVo.ViewModel;
 using Vml = SeltaVo.Metadata.VaultObject;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using SeltaVo.View.Page;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Call;
 using Metadata.SeltaVo.Metadata.VaultObject;

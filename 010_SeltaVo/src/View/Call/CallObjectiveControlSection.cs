@@ -15,12 +15,10 @@ using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Navigation;
 using SeltaVo.Utils;
-using SeltaVo.View.Extensions;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.CallObjectives;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using VelreVo.Common;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.ViewModel.Common;
 

@@ -6,7 +6,6 @@ using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Metadata.SeltaVo.Metadata.VaultLayout;
-using Tortenex.CrmDesktop.Common.UIUtils;
 using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.Repository;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Tortenex.CrmDesktop.Common.Dispatching;
 using Tortenex.CrmDesktop.Common.Features;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml;
@@ -8,12 +7,9 @@ using Microsoft.UI.Xaml.Data;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Universal.Commands;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Metadata.SeltaVo.MDL.PickList;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using SeltaVo.Common;
 using SeltaVo.Model;
-using SeltaVo.Platform.Model.Maps;
-using SeltaVo.Platform.Utils;
 using SeltaVo.Service;
 using SeltaVo.Utils;
 using SeltaVo.View.Metadata;
@@ -22,7 +18,6 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.Repository;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Controls.AccountPlan;
 
 namespace SeltaVo.View.Call;
 

@@ -11,7 +11,6 @@ using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
-using static SeltaVo.View.Metadata.DescribeControlConfigUtils;
 
 namespace SeltaVo.View.Call;
 

@@ -7,7 +7,6 @@ using SeltaVo.View.Controls.Call;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
-using static SeltaVo.View.Metadata.DescribeControlConfigUtils;
 
 namespace SeltaVo.View.Call;
 

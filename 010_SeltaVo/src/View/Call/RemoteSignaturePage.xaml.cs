@@ -4,7 +4,6 @@ using SeltaVo.Resources;
 using SeltaVo.Service;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.Call;
-using SeltaVo.View.Controls.Interfaces;
 using SeltaVo.ViewModel;
 using SeltaVo.Model;
 using System.Linq;
@@ -16,10 +15,7 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
-using Tortenex.CrmDesktop.Universal.Toast;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.View.Controls.DesignSystem.Buttons.Dropdown;
-using SeltaVo.Model.Universal;
 
 namespace SeltaVo.View.Call;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
-using SeltaVo.View.Util;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 

@@ -6,7 +6,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
-using SeltaVo.View.Util;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Call

@@ -26,7 +26,6 @@ using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel.Call;
 using Windows.Foundation;
 using System.Linq.Expressions;
-using MelneDor.Common.Model;
 using SeltaVo.ViewModel.EM;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Common.Features;
@@ -34,9 +33,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.ValroNor;
 using Tortenex.CrmDesktop.Views;
 using Tortenex.CrmDesktop.ViewModels.Features;
-using SeltaVo.ViewModel.IM;
-using SeltaVo.ViewModel.OM;
-using SeltaVo.View.EM.DetailingUI;
 using CommonServiceLocator;
 
 namespace SeltaVo.View.Call

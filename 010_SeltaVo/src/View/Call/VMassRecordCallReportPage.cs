@@ -6,28 +6,19 @@ using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Enums;
-using Tortenex.CrmDesktop.Common.Enums.Core.DescribeEnums;
 
 using MelneDor.Common;
 
 using SeltaVo.Common;
-using SeltaVo.Common.Strings;
-using SeltaVo.Common.Exceptions;
 using SeltaVo.Data;
-using SeltaVo.Data.DataService;
-using SeltaVo.LogService;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Model.SiteSettings;
-using SeltaVo.PubSub;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
-using SeltaVo.StringManager;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewServices;
 
 namespace SeltaVo.View.Call
 {

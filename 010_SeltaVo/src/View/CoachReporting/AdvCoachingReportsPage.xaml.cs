@@ -8,11 +8,8 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Service;
 using SeltaVo.ViewModel.CoachingReports;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Util;
-using MelneDor.ObjectFacade;
 using SeltaVo.ViewModel;
 using System.ComponentModel;
-using SeltaVo.View.Controls.RichTextEditorControl.Toolbar;
 using Windows.UI;
 
 namespace SeltaVo.View.CoachReporting {

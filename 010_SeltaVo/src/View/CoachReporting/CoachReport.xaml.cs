@@ -12,7 +12,6 @@ using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Enums;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 #nullable disable

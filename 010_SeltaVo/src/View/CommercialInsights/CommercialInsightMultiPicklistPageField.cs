@@ -4,6 +4,7 @@ using Microsoft.UI.Xaml.Data;
 using SeltaVo.Metadata;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
+using SeltaVo.View.Metadata;
 
 namespace SeltaVo.View.CommercialInsights
 {

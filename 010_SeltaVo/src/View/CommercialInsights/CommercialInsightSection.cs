@@ -1,7 +1,6 @@
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Universal;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.CommercialInsights

@@ -8,7 +8,6 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Contracts;
 using SeltaVo.View.Utility;
 using Microsoft.UI.Xaml;
-using SeltaVo.View.PageRender;
 using SeltaVo.Helper;
 using SeltaVo.Model;
 using SeltaVo.View.Metadata;

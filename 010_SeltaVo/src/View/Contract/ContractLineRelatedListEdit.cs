@@ -10,7 +10,6 @@ using SeltaVo.ViewModel.Contracts;
 using Microsoft.UI.Xaml;
 using SeltaVo.Model;
 using SeltaVo.Helper;
-using SeltaVo.View.Setting;
 using SeltaVo.View.Metadata;
 using Tortenex.CrmDesktop.Common.Features;
 

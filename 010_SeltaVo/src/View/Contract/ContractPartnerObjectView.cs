@@ -11,7 +11,6 @@ using SeltaVo.ViewModel.Interfaces;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI;
 using System.Collections.Generic;
-using SeltaVo.View.Utility.AnalyticsService;
 using Microsoft.UI.Xaml.Media.Animation;
 
 namespace SeltaVo.View.Contract

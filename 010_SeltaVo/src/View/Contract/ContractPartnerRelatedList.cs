@@ -11,14 +11,12 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel.Contracts;
 using SeltaVo.Utils;
 using SeltaVo.Repository;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Sync;
 using CommonServiceLocator;
 using SeltaVo.Service;
 using SeltaVo.Sync.AutoSyncMerge;
-using SeltaVo.ViewModel.VqlData;
 
 namespace SeltaVo.View.Contract
 {

@@ -1,14 +1,10 @@
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Permissions;
 using SeltaVo.Repository;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.ObjectField;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Contract;
 using SeltaVo.ViewModel.Contracts;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using SeltaVo.Utils;
 
 namespace SeltaVo.View.Contract

@@ -1,12 +1,8 @@
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Popup;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Contracts;
-using SeltaVo.ViewModel.Copay;
 using Prism;
-using SeltaVo.ViewModel.Extension;
-using SeltaVo.ViewModel.ManagedData.ManagedDataExtension;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 
 namespace SeltaVo.View.Contract

@@ -5,12 +5,8 @@ using SeltaVo.Model;
 using SeltaVo.View.Controls.GenericView.Lookup.Account;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Media;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.GenericVM.Lookup;
-using SeltaVo.ViewModel.GenericVM.Lookup.Account;
-using SeltaVo.ViewModel.LookupDataFetcher;
-using SeltaVo.ViewModel.Metadata;
 
 namespace SeltaVo.View.Contract
 {

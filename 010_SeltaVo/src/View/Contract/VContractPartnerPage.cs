@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Input;
 
 using Tortenex.CrmDesktop.Common.Features;
-using Metadata.SeltaVo.Metadata.Vault;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 
 using SeltaVo.Model;
@@ -21,7 +20,6 @@ using SeltaVo.ViewModel.NotesAndAttachments;
 using SeltaVo.ViewModel.Contracts;
 using SeltaVo.View.Metadata;
 using SeltaVo.Utils;
-using SeltaVo.View.Common;
 using CommonServiceLocator;
 using SeltaVo.Service;
 

@@ -2,7 +2,6 @@ using System;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using SeltaVo.Model;
-using SeltaVo.MetadataTools;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 

@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml.Data;
 using System;
-using SeltaVo.Model.Engine;
 using SeltaVo.Settings;
 
 namespace SeltaVo.View.Converter

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.ViewModel.Coaching.CoachingReport;
 using Microsoft.UI.Xaml.Data;
 using Tortenex.CrmDesktop.Common.Localization;
 using Tortenex.CrmDesktop.Common.Models.Visuals;

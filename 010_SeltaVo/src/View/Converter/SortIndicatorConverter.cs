@@ -15,7 +15,7 @@ namespace SeltaVo.View.Converter
             {
                 return "";
             }
-            else if (parameter is not global::Metadata.SeltaVo.Metadata.VaultObject.Field field)
+            if (parameter is not global::Metadata.SeltaVo.Metadata.VaultObject.Field field)
             {
                 return "";
             }

@@ -11,7 +11,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Models;
 
 namespace SeltaVo.View.Converter
 {

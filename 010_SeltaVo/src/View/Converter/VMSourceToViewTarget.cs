@@ -14,7 +14,6 @@ using SeltaVo.Service;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Models;
 using Tortenex.CrmDesktop.Common.Localization;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
@@ -76,7 +75,7 @@ namespace SeltaVo.View.Converter
 			{
 				//In readonly control, Ensure empty string doesn't break the date
 				//  formatter: Ex, last_mandatory_alert_scan_date__v = ''
-				if (param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.Datetime && value is DateTime)
+				if (param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.DateTime && value is DateTime)
 				{
 					var typedValue = (DateTime)value;
 					// DateTime.MinValue stands for an empty datetime and is shown as blank rather
@@ -157,7 +156,7 @@ namespace SeltaVo.View.Converter
 					case FieldType.Date:
 						return LocalizationUtils.DateToString(new DateTime?((DateTime)value), culture);
 
-					case FieldType.Datetime:
+					case FieldType.DateTime:
 						string dtStr = LocalizationUtils.DatetimeToString((DateTime)value, culture, false);
 						if (LocalizationUtils.ShouldDisplayTimeZone())
 						{
@@ -494,10 +493,10 @@ namespace SeltaVo.View.Converter
 				switch (field.Type)
 				{
 					case FieldType.Date:
-					case FieldType.Datetime:
+					case FieldType.DateTime:
 						if (value is string)
 						{
-							if (LocalizationUtils.ShouldDisplayTimeZone() && field.Type == FieldType.Datetime)
+							if (LocalizationUtils.ShouldDisplayTimeZone() && field.Type == FieldType.DateTime)
 							{
 								unformattedValue = LocalizationUtils.TargetStringToSourceDate(LocalizationUtils.RemoveTimeZoneShortName(value as string), param.CultureInfo);
 							}

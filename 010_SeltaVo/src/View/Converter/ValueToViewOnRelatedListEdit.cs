@@ -87,7 +87,7 @@ namespace SeltaVo.View.Converter
                 {
                     case FieldType.Date:
                         return LocalizationUtils.DateToString((DateTime)value, culture);
-                    case FieldType.Datetime:
+                    case FieldType.DateTime:
                         return LocalizationUtils.DatetimeToString((DateTime)value, culture, false);
                     case FieldType.Number:
                         {

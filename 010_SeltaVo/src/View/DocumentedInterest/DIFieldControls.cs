@@ -1,24 +1,18 @@
 using Metadata.SeltaVo.Metadata.VaultObject;
-using Metadata.SeltaVo.Metadata.VObject;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.State;
 using Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Controls.AccountComponents;
 using SeltaVo.View.Controls.DocumentedInterest;
 using SeltaVo.View.Controls.Suggestions;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Account;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Calls2;
-using SeltaVo.ViewModel.Documents;
 using SeltaVo.ViewModel.DocumentedInterest;
 using SeltaVo.ViewModel.Suggestions;
-using SeltaVo.ViewModel.TerritoryManagement;
 
 namespace SeltaVo.View.DocumentedInterest;
 

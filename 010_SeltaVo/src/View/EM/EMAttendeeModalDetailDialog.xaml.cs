@@ -15,7 +15,6 @@ using SeltaVo.Globalization;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Model.EM;
-using SeltaVo.Util.Parse;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.EM;
 using SeltaVo.ViewModel.EM;

@@ -14,7 +14,6 @@ using SeltaVo.View.Align;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel.EM;
 using SeltaVo.ViewModel.EM.NewEvent;
-using SeltaVo.Workflow;
 
 namespace SeltaVo.View.EM
 {

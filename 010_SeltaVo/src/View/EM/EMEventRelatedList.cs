@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.WinUI.UI.Controls;
 using CommunityToolkit.WinUI.UI.Controls.Primitives;
 using CommonServiceLocator;
-using Metadata.SeltaVo.Metadata.Page;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -34,7 +33,6 @@ using SeltaVo.View.EM;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.EM;
-using SeltaVo.View.Page;
 using Tortenex.CrmDesktop.Views.Features;
 
 namespace SeltaVo.View.EM

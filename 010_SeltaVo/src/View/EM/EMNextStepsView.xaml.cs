@@ -17,7 +17,6 @@ using Tortenex.CrmDesktop.Views.Features;
 using Microsoft.UI;
 using System.Drawing;
 using SeltaVo.Utils.JavaScriptHandler;
-using SeltaVo.View.Search;
 
 namespace SeltaVo.View.EM;
 

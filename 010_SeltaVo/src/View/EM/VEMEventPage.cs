@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using SeltaVo.View.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Features;

@@ -17,7 +17,6 @@ using Tortenex.CrmDesktop.ValroNor;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Data;
-using Tortenex.CrmDesktop.ValroNor.EmailService;
 
 namespace SeltaVo.View.Email
 {

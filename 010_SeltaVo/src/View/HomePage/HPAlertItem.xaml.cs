@@ -2,7 +2,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Web;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.SynoTor.Interfaces;
 using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.Service;

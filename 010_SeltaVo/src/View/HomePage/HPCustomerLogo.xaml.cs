@@ -54,7 +54,7 @@ namespace SeltaVo.View.HomePage
         /// <summary>
         /// This widget has no bottom app bar; reading or setting it throws.
         /// </summary>
-        public AppBar SectionBottomAppBar
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
         {
             get
             {

@@ -13,7 +13,6 @@ using SeltaVo.Service;
 using SeltaVo.Utils;
 using CommonServiceLocator;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.ClassicTask;
 
 namespace SeltaVo.View.HomePage
 {

@@ -14,7 +14,6 @@ using SeltaVo.Service;
 using CommonServiceLocator;
 using SeltaVo.View.HomePage.MultiChannel;
 using Tortenex.CrmDesktop.ValroNor;
-using SeltaVo.ViewModel.ClassicTask;
 
 namespace SeltaVo.View.HomePage
 {

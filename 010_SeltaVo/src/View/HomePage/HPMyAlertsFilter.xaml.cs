@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using SeltaVo;
 using SeltaVo.ViewModel.HomePage;
-using SeltaVo.ViewModel.ClassicTask;
 
 namespace SeltaVo.View.HomePage
 {

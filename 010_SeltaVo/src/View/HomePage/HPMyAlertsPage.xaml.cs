@@ -11,9 +11,7 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo;
 using SeltaVo.View.Controls;
 using SeltaVo.Service;
-using SeltaVo.View.HomePage.MyAlerts;
 using Tortenex.CrmDesktop.ValroNor;
-using SeltaVo.ViewModel.ClassicTask;
 
 namespace SeltaVo.View.HomePage
 {

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.Service;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Modals.HomePage;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 

@@ -13,7 +13,6 @@ using SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Model;
 using SeltaVo.Service;
-using SeltaVo.Service.Logging;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
@@ -44,7 +43,7 @@ namespace SeltaVo.View.HomePage
 
         private HPZoomTileAccountDelta _hpTile;
 
-	    private AppBar _bottomAppBar;
+	    private Microsoft.UI.Xaml.Controls.AppBar _bottomAppBar;
 
         private Flyout myFlyout = SeltaVo.View.Utility.ViewUtils.GetTortenexFlyout();
         private void myList_Loaded(object sender, RoutedEventArgs e)
@@ -383,7 +382,7 @@ namespace SeltaVo.View.HomePage
             service.AddParameter("HPSectionAccountDelta", (object)mapParam);
         }
 
-        public AppBar SectionBottomAppBar
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
         {
           get => this._bottomAppBar;
           set => this._bottomAppBar = value;

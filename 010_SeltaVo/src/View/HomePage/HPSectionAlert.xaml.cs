@@ -16,7 +16,7 @@ public sealed partial class HPSectionAlert : IHomePageWidgetWithNotification
     /// </summary>
     HPDataAlert _hpData;
     HPZoomTileAlert _hpTile;
-    AppBar _bottomAppBar;
+    Microsoft.UI.Xaml.Controls.AppBar _bottomAppBar;
 
     public HPSectionAlert()
     {
@@ -84,7 +84,7 @@ public sealed partial class HPSectionAlert : IHomePageWidgetWithNotification
 
     #endregion
 
-    public AppBar SectionBottomAppBar
+    public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
     {
         get
         {       

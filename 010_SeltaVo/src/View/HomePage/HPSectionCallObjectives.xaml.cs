@@ -37,7 +37,7 @@ namespace SeltaVo.View.HomePage
         private const string _ascendChar = "▲ ";
         private const string _decendChar = "▼ ";
         private List<HPSectionCallObjectivesListData> _sectionData;
-        private AppBar _bottomAppBar = null;
+        private Microsoft.UI.Xaml.Controls.AppBar _bottomAppBar = null;
 
         public HPSectionCallObjectives()
         {
@@ -343,7 +343,7 @@ namespace SeltaVo.View.HomePage
             }
         }
 
-        public AppBar SectionBottomAppBar 
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar 
         {
             get => _bottomAppBar;
             set => _bottomAppBar = value; 

@@ -3,10 +3,8 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using SeltaVo.View.Home.Controls;
 using SeltaVo.ViewModel.HomePage;
 using SeltaVo.Service;
-using SeltaVo.ViewModel.HomePage.HomePageObjects;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.ValroNor;
 
@@ -20,7 +18,7 @@ namespace SeltaVo.View.HomePage
         /// </summary>
         private HPDataCyclePlan _hpData;
         private HPZoomTileCyclePlan _hpTile;
-        private AppBar _bottomAppBar;
+        private Microsoft.UI.Xaml.Controls.AppBar _bottomAppBar;
 
         public HPSectionCyclePlan()
         {
@@ -95,7 +93,7 @@ namespace SeltaVo.View.HomePage
             // HPDataCyclePlan doesn't require special navigation parameters
         }
 
-        public AppBar SectionBottomAppBar
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
         {
             get
             {

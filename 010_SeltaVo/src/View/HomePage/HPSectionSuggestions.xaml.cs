@@ -3,9 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using SeltaVo.View.Home.Controls;
 using SeltaVo.ViewModel.HomePage;
-using SeltaVo.ViewModel.HomePage.HomePageObjects;
 using SeltaVo.Service;
 using Microsoft.UI.Xaml.Data;
 
@@ -15,7 +13,7 @@ namespace SeltaVo.View.HomePage
     {
         HPDataSuggestions _hpData;
         HPZoomTileSuggestions _hpTile;
-        private AppBar _bottomAppBarx;
+        private Microsoft.UI.Xaml.Controls.AppBar _bottomAppBarx;
 
         public HPSectionSuggestions()
         {
@@ -84,7 +82,7 @@ namespace SeltaVo.View.HomePage
             }
         }
 
-        public AppBar SectionBottomAppBar
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
         {
             get
             {

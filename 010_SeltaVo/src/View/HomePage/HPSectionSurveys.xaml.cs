@@ -10,7 +10,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata;
-using SeltaVo.Action;
 using SeltaVo.Service;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel.HomePage;

@@ -2,7 +2,7 @@ using CommonServiceLocator;
 using System;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
-using SeltaVo.View.Controls.GenListView;
+using static SeltaVo.View.Controls.GenListView;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.HomePage;
 using SeltaVo.ViewModel.Interfaces;

@@ -6,7 +6,6 @@ namespace SeltaVo.View.HomePage
     using Microsoft.UI.Xaml.Media;
     using System.Runtime.InteropServices.WindowsRuntime;
     using SeltaVo.View.Utility;
-    using SeltaVo.ViewModel.Metadata;
     using SeltaVo.ViewModel.Utility;
     using Windows.Foundation;
     using Windows.Foundation.Collections;

@@ -8,7 +8,6 @@ namespace SeltaVo.View.HomePage
     using SeltaVo.Service;
     using SeltaVo.ViewModel.HomePage;
     using Tortenex.CrmDesktop.ValroNor;
-    using SeltaVo.ViewModel.Metadata;
     using Microsoft.UI.Xaml.Navigation;
 
     public sealed partial class HPTerritoryAddsDropsPage : Page, IModalPage

@@ -16,7 +16,6 @@ using SeltaVo.ViewModel.HomePage;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
 using SeltaVo.Utils;
-using SeltaVo.ViewModel.ClassicTask;
 
 namespace SeltaVo.View.HomePage
 {

@@ -1,4 +1,3 @@
-using Semantics;
 using SeltaVo.View.Controls.GenericView.Lookup.Account;
 using SeltaVo.View.Metadata;
 

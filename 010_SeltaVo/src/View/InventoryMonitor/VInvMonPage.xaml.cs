@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tortenex.CrmDesktop.Services.Report;
 using Tortenex.CrmDesktop.Common;
-using Tortenex.CrmDesktop.ValroNor.CRMControls;
 using Tortenex.CrmDesktop.VelreVo;
-using Tortenex.CrmDesktop.VelreVo.CRMControls;
 using SeltaVo.Metadata;
 using SeltaVo.Settings;
 using SeltaVo.Utils;

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Service;
 using Tortenex.CrmDesktop.Common.Utils;
 using Tortenex.CrmDesktop.ValroNor.Services;
-using Tortenex.CrmDesktop.SynoTor.Common.Settings.Constants;
 using Tortenex.VExtensions;
 using SeltaVo.Common;
 using SeltaVo.Model;

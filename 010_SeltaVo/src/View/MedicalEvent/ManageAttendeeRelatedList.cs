@@ -14,7 +14,6 @@ using Tortenex.CrmDesktop.Universal;
 
 using Microsoft.UI.Xaml;
 using SeltaVo.ViewModel.Interfaces;
-using Tortenex.CrmDesktop.Views.ViewsUtil;
 
 using SeltaVo.Service;
 using CommonServiceLocator;

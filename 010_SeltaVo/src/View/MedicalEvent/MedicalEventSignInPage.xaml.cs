@@ -2,19 +2,13 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.PrismMvvm;
 using SeltaVo.View.Controls;
 using SeltaVo.ViewModel.MedicalEvent;
-using SeltaVo.ViewModel.MedicalEvent.MedicalEventSignIn;
 using SeltaVo.ViewModel.MyAccounts;
 using SeltaVo.View.Behaviors;
-using static SeltaVo.ViewModel.MyAccounts.VMMyAccountsViews;
 using Tortenex.CrmDesktop.ValroNor;
 using Microsoft.UI.Text;
 using Microsoft.UI;
-using SeltaVo.Svc.MedicalEvent;
-using SeltaVo.Clm.Shared;
-using SeltaVo.View.Controls.TemplateSelectors;
 
 namespace SeltaVo.View.MedicalEvent
 {

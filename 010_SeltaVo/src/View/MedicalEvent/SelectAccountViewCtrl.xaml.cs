@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using System.Collections.Generic;
 using SeltaVo.View.Controls;
-using SeltaVo.ViewModel.IntegratedSearch;
 using SeltaVo.ViewModel.MedicalEvent;
 using SeltaVo.ViewModel.MyAccounts;
 

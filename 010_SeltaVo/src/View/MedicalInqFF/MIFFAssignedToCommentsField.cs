@@ -2,7 +2,6 @@ using CommonServiceLocator;
 using System;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.CrmAccount;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml;

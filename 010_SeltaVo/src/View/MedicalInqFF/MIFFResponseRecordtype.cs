@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Common;
 using SeltaVo.ViewModel.MedicalInqFF;
-using static SeltaVo.View.Controls.TortenexPicklist;
 
 namespace SeltaVo.View.MedicalInqFF
 {

@@ -9,7 +9,6 @@ using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.MedicalInquiry;
 using SeltaVo.View.MedicalInquiryFFResponse;
-using SeltaVo.View.VMFieldPageField;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MedicalInqFF;
 using SeltaVo.ViewModel.MedicalInqFFResponse;
@@ -19,7 +18,6 @@ using static SeltaVo.View.Metadata.MedicalInqFFResponse.DescribeResponseDelivery
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml;
 using SeltaVo.View;
-using SeltaVo.View.Controls.GenericView.Button;
 using Microsoft.UI.Xaml.Data;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Views.Features;

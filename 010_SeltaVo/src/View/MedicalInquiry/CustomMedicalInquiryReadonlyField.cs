@@ -8,15 +8,10 @@ using Microsoft.UI.Xaml.Data;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Common.Interfaces.Logging;
-using Tortenex.CrmDesktop.Common.Interfaces.Session;
 using Tortenex.CrmDesktop.Services;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using SeltaVo.Model.Controls.Config;
-using SeltaVo.Model.V2.GenericEntity;
 using SeltaVo.View.Controls.GenericView.Lookup.User;
 using SeltaVo.ViewModel.GenericVM.Lookup;
-using SeltaVo.ViewModel.V2.GenericEntity;
 
 
 namespace SeltaVo.View.MedicalInquiry

@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Data;
 using SeltaVo.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Page;
 
 namespace SeltaVo.View.MedicalInquiry;
 

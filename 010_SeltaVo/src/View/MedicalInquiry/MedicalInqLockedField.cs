@@ -1,12 +1,9 @@
 using Microsoft.UI.Xaml;
 using SeltaVo.ViewModel;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.Signature;
-using SeltaVo.View.Controls.DesignSystem;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem;
 using SeltaVo.Common;
-using SeltaVo.View.Page;
 using CommonServiceLocator;
 
 namespace SeltaVo.View.MedicalInquiry;

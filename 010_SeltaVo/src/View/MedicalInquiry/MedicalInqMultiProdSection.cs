@@ -15,7 +15,6 @@ using SeltaVo.Model;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.ViewModel.Email;
-using SeltaVo.View.Page;
 using CommonServiceLocator;
 using ICommand = System.Windows.Input.ICommand;
 

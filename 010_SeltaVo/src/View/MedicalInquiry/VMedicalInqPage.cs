@@ -12,7 +12,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.Utils;
-using Tortenex.CrmDesktop.Universal.RichEditBox;
 
 namespace SeltaVo.View.MedicalInquiry
 {

@@ -5,23 +5,18 @@ using Microsoft.UI.Xaml.Automation.Provider;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.DataModel;
-using SeltaVo.DataModel.Schema;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Query;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.MedicalInquiryFFWorkflow;
 using DataGrid = CommunityToolkit.WinUI.UI.Controls.DataGrid;
 using Grid = Microsoft.UI.Xaml.Controls.Grid;
 using SeltaVo.View.Align;
 using SeltaVo.Service;
 using SeltaVo.Resources;
-using Tortenex.CrmDesktop.Common.Interfaces.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using static SeltaVo.View.Controls.SpacedStackPanel;
 using CommonServiceLocator;
-using SeltaVo.ViewModel.Generic;
 
 namespace SeltaVo.View.MedicalInquiryFFResponse
 {

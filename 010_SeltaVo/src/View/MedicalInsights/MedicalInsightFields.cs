@@ -13,6 +13,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
+using Metadata.SeltaVo.Metadata.VaultLayout;
 
 namespace SeltaVo.View.MedicalInsights
 {

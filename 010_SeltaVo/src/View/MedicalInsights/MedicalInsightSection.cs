@@ -11,9 +11,7 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.MedicalInsights;
-using Tortenex.CrmDesktop.Common.Interfaces.Common;
 using Tortenex.CrmDesktop.ViewModels.Features;
-using static SeltaVo.View.Controls.SpacedStackPanel;
 
 namespace SeltaVo.View.MedicalInsights
 {

@@ -13,20 +13,14 @@ using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Align;
 using SeltaVo.ViewModel.MedicalInsights;
-using VelreVo.Features.AlignObjectDetail.Features.Details;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using Vql =Tortenex.CrmDesktop.VqlAnalyzer.Vql;
 using SeltaVo.Service;
 using SeltaVo.Service.InitializationHelpers;
 using CommonServiceLocator;
 
 using System.Runtime.CompilerServices;
 using WinRT;
-using Tortenex.CrmDesktop.Common.Interfaces.Common;
-using Tortenex.CrmDesktop.Common.Interfaces.Models;
-using static SeltaVo.View.Controls.SpacedStackPanel;
-using SeltaVo.ViewModel.Generic;
 // To learn more about WinUI, the WinUI project structure,
 // and more about our project templates, see: http://aka.ms/winui-project-info.
 

@@ -11,8 +11,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.UI;
-using SeltaVo.Metadata.Utils;
 using SeltaVo.Model.Network;
 using SeltaVo.Repository;
 using SeltaVo.Settings;

@@ -7,7 +7,6 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Model;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Address;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 namespace SeltaVo.View.Metadata;

@@ -8,8 +8,6 @@ using System.Diagnostics;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.ConnectedMode;
-using SeltaVo.EM.EMWorkflow;
-using SeltaVo.Infrastructure.Workflow;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Settings;

@@ -2,7 +2,6 @@ using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Model.Lib;
 using SeltaVo.View.Metadata.AccountPartner;
 using SeltaVo.View.Metadata.AOC;
 using SeltaVo.View.Metadata.AccountPlan;

@@ -6,7 +6,6 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Metadata;
 using SeltaVo.Settings;
-using SeltaVo.Universal;
 using SeltaVo.View.Metadata.MySample;
 using SeltaVo.ViewModel;
 

@@ -9,16 +9,13 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
-using SeltaVo.Navigation.PageArguments;
 using SeltaVo.Utils;
 using SeltaVo.View.Metadata.AccountTerritoryInfo;
-using SeltaVo.View.Metadata.MyState;
 using SeltaVo.View.Metadata.OverviewAccountDetail;
-using SeltaVo.View.Metadata.RecordHistory;
 using SeltaVo.View.Metadata.Surveys;
-using SeltaVo.View.Metadata.TimeOff;
 using SeltaVo.View.Surveys;
 using SeltaVo.ViewModel;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 
 namespace SeltaVo.View.Metadata
 {

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.ContentPreview;
 using SeltaVo.Model;
 using SeltaVo.Navigation;
-using SeltaVo.Navigation.PageArguments;
 using SeltaVo.Utils;
-using SeltaVo.Utils.ContentH5Processor;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata.AccountTerritoryInfo;
 using SeltaVo.View.Metadata.UserDetail;

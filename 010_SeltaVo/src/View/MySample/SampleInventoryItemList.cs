@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Microsoft.UI.Xaml;
 using SeltaVo.Model;
 using SeltaVo.Repository;
-using SeltaVo.View.Controls.Related;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.MyCall;
 using SeltaVo.ViewModel;
 using Tortenex.CrmDesktop.Universal;
 

@@ -2,11 +2,9 @@ using System;
 using CommunityToolkit.WinUI.UI.Controls;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml.Data;
-using SeltaVo.Metadata.Describe;
 using SeltaVo.Model;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
-using static SeltaVo.Metadata.Describe.PickListInfo;
 
 namespace SeltaVo.View.MySample
 {

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Tortenex.CrmDesktop.Views.OrderManagement;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common;
-using SeltaVo.View.Global;
 using SeltaVo.Model;
 using SeltaVo.ViewModel.GenericVM;
 using SeltaVo.View.Controls;
@@ -17,7 +14,6 @@ using MelneDor.Common;
 using MelneDor.Common.Wrappers;
 using SeltaVo.Navigation;
 using SeltaVo.Common;
-using SeltaVo.Model.Gc;
 
 namespace SeltaVo.View.OrderManagement
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 
 using SeltaVo.ViewModel.OrderManagement;

@@ -10,7 +10,6 @@ using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 using FocusManager=Microsoft.UI.Xaml.Input.FocusManager;

@@ -11,7 +11,6 @@ using SeltaVo.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 
 namespace SeltaVo.View.OrderManagement

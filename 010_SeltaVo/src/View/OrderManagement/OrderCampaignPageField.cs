@@ -8,7 +8,6 @@ using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 using FocusManager=Microsoft.UI.Xaml.Input.FocusManager;

@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 
 namespace SeltaVo.View.OrderManagement
 {

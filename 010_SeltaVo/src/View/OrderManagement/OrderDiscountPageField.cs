@@ -5,7 +5,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.GenericView;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 

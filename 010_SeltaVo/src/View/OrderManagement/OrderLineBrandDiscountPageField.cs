@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using SeltaVo.View.Controls.GenericView;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Orders;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;

@@ -32,8 +32,6 @@ using Bind = Microsoft.UI.Xaml.Data.Binding;
 using BindMode = Microsoft.UI.Xaml.Data.BindingMode;
 using DefnField = Metadata.SeltaVo.Metadata.VaultObject.Field;
 using DefnFieldType = Metadata.SeltaVo.Metadata.VaultObject.FieldType;
-using DefnObject = Metadata.SeltaVo.Metadata.VaultObject.VaultObject;
-using DefnPage = Metadata.SeltaVo.Metadata.DefinedPage.Page;
 using FontWeights = Microsoft.UI.Text.FontWeights;
 using HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment;
 using ListView = Microsoft.UI.Xaml.Controls.ListView;
@@ -42,9 +40,6 @@ using SeltaVo.Settings;
 using VEFlyout = Microsoft.UI.Xaml.Controls.Flyout;
 using VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment;
 using VEView = SeltaVo.View;
-using Tortenex.CrmDesktop.Services.Interfaces.Navigation;
-using SeltaVo.Universal.Resources;
-using SeltaVo.Model.Application;
 
 namespace SeltaVo.View.OrderManagement
 {

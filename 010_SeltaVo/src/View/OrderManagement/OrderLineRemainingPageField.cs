@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
-using SeltaVo.Service.Preferences;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Converter;

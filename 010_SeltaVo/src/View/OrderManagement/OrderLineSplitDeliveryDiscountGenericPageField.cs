@@ -11,7 +11,6 @@ using System.Reactive.Linq;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Validation;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 using MDefnField = global::Metadata.SeltaVo.Metadata.VaultObject.Field;

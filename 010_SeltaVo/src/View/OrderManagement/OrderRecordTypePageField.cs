@@ -14,13 +14,10 @@ using SeltaVo.Settings;
 using Vanara.PInvoke;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
-using SeltaVo.View.Helper;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.AccountManagement;
 using SeltaVo.ViewModel.OrderManagement;
-using SeltaVo.ViewModel.OrderManagement.Contracts;
 
 namespace SeltaVo.View.OrderManagement
 {

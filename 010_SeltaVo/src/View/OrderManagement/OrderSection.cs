@@ -12,7 +12,6 @@ using SeltaVo.Model.OrderManagement;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Controls.OrderManagement;
-using SeltaVo.View.Helper;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel;
@@ -21,7 +20,6 @@ using SeltaVo.ViewModel.OrderManagement.NewSplitHeader;
 using Expander = SeltaVo.View.Controls.Expander;
 using Tortenex.CrmDesktop.Common.Features;
 using static SeltaVo.Model.OrderManagement.MOrder;
-using SeltaVo.View.Controls.AccountManagement;
 
 namespace SeltaVo.View.OrderManagement
 {

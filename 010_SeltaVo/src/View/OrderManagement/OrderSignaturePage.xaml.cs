@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Service.InitializationHelpers;
 using SeltaVo.Settings;
-using SeltaVo.View.Extensions;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.OrderManagement;
 using Tortenex.CrmDesktop.Common;

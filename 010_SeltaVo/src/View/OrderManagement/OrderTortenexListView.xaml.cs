@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml.Controls;
-using Tortenex.CrmDesktop.Views.Views.CustomControls;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 
  namespace SeltaVo.View.OrderManagement {

@@ -8,7 +8,6 @@ using CommonServiceLocator;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.Model;
-using Xaml.Extensions;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
@@ -24,7 +23,6 @@ using SeltaVo.Metadata;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Metadata.SeltaVo.Metadata.VaultObject;
-using MelneDor.Common.Base;
 
 namespace SeltaVo.View.OrderManagement
 {

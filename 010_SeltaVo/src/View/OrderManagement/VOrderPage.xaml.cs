@@ -28,7 +28,6 @@ using Microsoft.UI.Xaml.Automation;
 using Tortenex.CrmDesktop.Views.Features;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Data;
-using SeltaVo.View.Orders;
 
 
 namespace SeltaVo.View.OrderManagement

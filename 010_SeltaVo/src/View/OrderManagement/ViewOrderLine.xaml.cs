@@ -14,7 +14,7 @@ using SeltaVo.Model;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.View.ProductInformation;
 using SeltaVo.View.Utility;

@@ -5,7 +5,6 @@ using SeltaVo.View.Converter;
 using Microsoft.UI.Xaml;
 using PInvoke;
 using SeltaVo.ViewModel;
-using SeltaVo.View.Field.OverviewRow;
 
 namespace SeltaVo.View.OverviewAccountDetail
 {

@@ -14,7 +14,6 @@ using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
-using SeltaVo.View.Features;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;

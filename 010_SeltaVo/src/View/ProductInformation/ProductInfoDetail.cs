@@ -12,7 +12,6 @@ using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.View.Controls;
 using SeltaVo.Settings;
 using SeltaVo.View.Utility;
-using SeltaVo.ViewModel.Extension;
 
 public class ProductInfoDetail : IProductInfoTab {
 

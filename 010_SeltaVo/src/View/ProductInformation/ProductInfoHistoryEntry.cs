@@ -34,11 +34,11 @@ namespace SeltaVo.View.ProductInformation
             {
                 // Metadata is looked up on every read; without a field definition, the raw status
                 // value is shown.
-                Field field = _metadataProvider.GetFieldDefn("order__v", "order_status__v", true);
-                if (field != null) 
+                Field @field = _metadataProvider.GetFieldDefn("order__v", "order_status__v", true);
+                if (@field != null) 
                 {
                     // A conversion result that is not a string becomes null.
-                    return VMSourceToViewTarget.ConvertForView(Status, field, Culture, null, "order__v") as string;
+                    return VMSourceToViewTarget.ConvertForView(Status, @field, Culture, null, "order__v") as string;
                 }
                 return Status;
             }
@@ -53,10 +53,10 @@ namespace SeltaVo.View.ProductInformation
                 {
                     return string.Empty;
                 }
-                Field field = _metadataProvider.GetFieldDefn("order__v", "order_date__v", true);
-                if (field != null)
+                Field @field = _metadataProvider.GetFieldDefn("order__v", "order_date__v", true);
+                if (@field != null)
                 {
-                    return VMSourceToViewTarget.ConvertForView(OrderDate.Value, field, Culture, null, "order__v") as string;
+                    return VMSourceToViewTarget.ConvertForView(OrderDate.Value, @field, Culture, null, "order__v") as string;
                 }
                 // The fallback uses the culture's short date pattern.
                 return OrderDate.Value.ToString("d", Culture);
@@ -66,10 +66,10 @@ namespace SeltaVo.View.ProductInformation
         {
             get
             {
-                Field field = _metadataProvider.GetFieldDefn("order_line__v", "net_amount__v", true);
-                if (field != null)
+                Field @field = _metadataProvider.GetFieldDefn("order_line__v", "net_amount__v", true);
+                if (@field != null)
                 {
-                    return VMSourceToViewTarget.ConvertForView(NetAmount, field, Culture, null, "order_line__v") as string;
+                    return VMSourceToViewTarget.ConvertForView(NetAmount, @field, Culture, null, "order_line__v") as string;
                 }
                 return NetAmount.ToString(Culture);
             }
@@ -79,10 +79,10 @@ namespace SeltaVo.View.ProductInformation
         {
             get
             {
-                Field field = _metadataProvider.GetFieldDefn("order_line__v", "quantity__v", true);
-                if (field != null)
+                Field @field = _metadataProvider.GetFieldDefn("order_line__v", "quantity__v", true);
+                if (@field != null)
                 {
-                    return VMSourceToViewTarget.ConvertForView(Quantity, field, Culture, null, "order_line__v") as string;
+                    return VMSourceToViewTarget.ConvertForView(Quantity, @field, Culture, null, "order_line__v") as string;
                 }
                 return Quantity.ToString(Culture);
             }

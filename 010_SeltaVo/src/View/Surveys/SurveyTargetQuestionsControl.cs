@@ -1,6 +1,5 @@
 using SeltaVo.ViewModel;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.Metadata.Event;
 
 namespace SeltaVo.View.Surveys;
 

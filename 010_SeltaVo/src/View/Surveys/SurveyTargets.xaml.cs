@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Views.Controls.DesignSystem; 
 using SeltaVo.Model; 
 using SeltaVo.Service; 
-using SeltaVo.SVEngine.XTabs.Export; 
 using SeltaVo.Utils; 
 using SeltaVo.View.Controls; 
 using SeltaVo.View.Metadata; 

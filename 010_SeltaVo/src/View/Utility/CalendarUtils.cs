@@ -2,7 +2,6 @@ using SeltaVo.Metadata;
 using System;
 using System.Reactive;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.ViewModels.Callout.Record;
 using SeltaVo.ViewModel;
 using Windows.UI;
 

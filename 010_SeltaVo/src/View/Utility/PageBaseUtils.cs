@@ -30,9 +30,11 @@ public enum CachedSunrisebarType
 /// </summary>
 public enum NumberTypes
 {
-    Double,
+    Decimal,
     Currency,
     Percent,
     Integer,
-    Plain
+    Plain,
+    // NumberUtils.formatValue leaves a Normal value as it is given.
+    Normal
 }

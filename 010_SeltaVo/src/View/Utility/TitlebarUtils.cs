@@ -19,7 +19,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Services;
-using SeltaVo.ViewModel.Behaviors;
 using Tortenex.CrmDesktop.Services;
 using SeltaVo.View.Metadata;
 using Tortenex.CrmDesktop.Common;
@@ -27,20 +26,17 @@ using Tortenex.CrmDesktop.Common.Features;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.Model;
 using SeltaVo.View;
-using SeltaVo.View.Native;
 using SeltaVo.ViewModel.Interfaces;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Text;
 using SeltaVo.View.Controls;
-using SeltaVo.ViewModel.Pages;
 using Windows.ApplicationModel;
 using SeltaVo.Sync;
 using SeltaVo.View.MyInsights;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.ViewModel.Components;
 using Microsoft.UI.Windowing;
 
 namespace SeltaVo.View.Utility

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.Common;
-using SeltaVo.View.Converters;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Call;
 

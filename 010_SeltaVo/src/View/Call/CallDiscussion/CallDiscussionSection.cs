@@ -1,6 +1,5 @@
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Common;
-using SeltaVo.Converters;
 using SeltaVo.Model;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls;

@@ -1,5 +1,4 @@
 using DataModelsShared;
-using SeltaVo.Common.Interfaces;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;

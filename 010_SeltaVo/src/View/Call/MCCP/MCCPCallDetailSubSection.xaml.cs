@@ -2,9 +2,7 @@ using DataModelsShared;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
 using Tortenex.CrmDesktop.Common.Extensions;
-using SeltaVo.View.Call.MyVisitsSchedule;
 using SeltaVo.View.Controls;
-using SeltaVo.View.ModalPopup;
 using SeltaVo.ViewModel.Call;
 
 namespace SeltaVo.View.Call.MCCP

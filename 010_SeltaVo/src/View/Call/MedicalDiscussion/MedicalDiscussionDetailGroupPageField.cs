@@ -9,7 +9,6 @@ using Tortenex.CrmDesktop.Common.Features;
 
 using SeltaVo.Common;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Discussion;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;

@@ -10,13 +10,7 @@ using SeltaVo.View.Controls.GenericView.Lookup;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 
-using SeltaVo.Common.Enums;
-using SeltaVo.Common.Interfaces;
-using SeltaVo.Data.Enums.Common;
 using SeltaVo.Model;
-using SeltaVo.Model.Managers;
-using SeltaVo.Query.Statements.Anywhere;
-using SeltaVo.Query.VaultQueryAPI;
 using SeltaVo.Repository;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;

@@ -6,11 +6,9 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using System.Linq;
 using Tortenex.CrmDesktop.Common.Features;
-using SeltaVo.Common.Interfaces;
 using SeltaVo.Model;
 using SeltaVo.View.Controls.GenericView.Lookup;
 using SeltaVo.View.Metadata;
-using SeltaVo.View.ModalPopup;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.GenericVM.Lookup;
 

@@ -3,7 +3,6 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.ViewModel.EM.WalkIn;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
-using Tortenex.CrmDesktop.ValroNor.Attributes;
 using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

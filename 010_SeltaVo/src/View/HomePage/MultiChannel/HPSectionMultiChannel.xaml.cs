@@ -59,7 +59,7 @@ namespace SeltaVo.View.HomePage.MultiChannel
             }
         }
 
-        public AppBar SectionBottomAppBar
+        public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar
         {
             get { return _bottomAppBar; }
             set { _bottomAppBar = value; }

@@ -13,13 +13,11 @@ using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.View.Call;
 using SeltaVo.View.Call.CallDiscussion;
-using SeltaVo.View.Controls.Buttons.DS;
 using SeltaVo.View.Metadata.Call.CallDiscussion;
 using SeltaVo.ViewModel;
 using SeltaVo.View.Converter;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Controls.TortenexPicklist;
 using Tortenex.CrmDesktop.Common.Features;
 namespace SeltaVo.View.Metadata.Call
 {

@@ -2,13 +2,9 @@ using AutoMapper;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
-using SeltaVo.Behavior.Describe;
-using SeltaVo.Behavior.Native;
 using SeltaVo.Data;
-using SeltaVo.Framework.Extensions;
 using SeltaVo.View.Call;
 using SeltaVo.View.Converter;
-using DescribeDataType = Metadata.SeltaVo.Metadata.DescribeData.DataType;
 using VaultField = Metadata.SeltaVo.Metadata.VaultObject.Field;
 
 namespace SeltaVo.View.Metadata.Call

@@ -1,7 +1,6 @@
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.View.CallObjectives;
-using SeltaVo.ViewModel.CallObjectives;
 
 namespace SeltaVo.View.Metadata.CallObjectives;
 using global::Metadata.SeltaVo.Metadata.VaultObject;

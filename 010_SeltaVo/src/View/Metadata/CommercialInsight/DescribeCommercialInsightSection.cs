@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Extensions;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Repository;

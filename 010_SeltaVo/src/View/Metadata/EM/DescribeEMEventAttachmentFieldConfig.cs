@@ -3,7 +3,6 @@ namespace SeltaVo.View.Metadata.EM
     using global::Metadata.SeltaVo.Metadata.VaultObject;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
     using SeltaVo.Localization;
-    using SeltaVo.MetaCache;
     
     /// <summary>
     /// Attachment column config for events that gives shared labels to four system file fields.

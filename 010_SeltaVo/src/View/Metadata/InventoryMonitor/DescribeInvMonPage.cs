@@ -6,7 +6,6 @@ namespace SeltaVo.View.Metadata.InventoryMonitor
     using global::Metadata.SeltaVo.Metadata.VaultObject;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
     using SeltaVo.Localization;
-    using SeltaVo.MetaCache;
     using SeltaVo.Model;
     using SeltaVo.Settings;
     using SeltaVo.View.InventoryMonitor;

@@ -4,7 +4,6 @@ namespace SeltaVo.View.Metadata.InventoryMonitor
     using System.Linq;
     using global::Metadata.SeltaVo.Metadata.VaultObject;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
-    using SeltaVo.MetaCache;
     using CommonServiceLocator;
     
     /// <summary>

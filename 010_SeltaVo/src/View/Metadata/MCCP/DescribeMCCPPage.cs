@@ -2,7 +2,6 @@ namespace SeltaVo.View.Metadata.MCCP
 {
     using global::Metadata.SeltaVo.Metadata.VaultLayout;
     using global::Metadata.SeltaVo.Metadata.VaultObject;
-    using SeltaVo.MetaCache;
     
     internal class DescribeMCCPPage : DescribePageConfigBase
     {

@@ -2,7 +2,6 @@ namespace SeltaVo.View.Metadata.MCCP
 {
     using System.Collections.Generic;
     using global::Metadata.SeltaVo.Metadata.VaultObject;
-    using SeltaVo.MetaCache;
     using SeltaVo.Repository;
     
     public class DescribeMCCPTargetsRelatedListControl : DescribeRelatedListConfig

@@ -6,7 +6,6 @@ namespace SeltaVo.View.Metadata.MedicalEvent
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
     using SeltaVo.ConnectedMode;
     using SeltaVo.Localization;
-    using SeltaVo.MetaCache;
     using SeltaVo.Settings;
     using SeltaVo.Utils;
     using SeltaVo.View.MedicalEvent;

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using SeltaVo.Settings;
 using SeltaVo.View.OrderManagement;
-using SeltaVo.View.Utilities;
 using Metadata;
 
 namespace SeltaVo.View.Metadata.OrderManagement;

@@ -3,6 +3,7 @@ using Metadata.SeltaVo.Metadata.VaultLayout;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 
 namespace SeltaVo.View.Metadata.OverviewAccountDetail
 {

@@ -4,6 +4,7 @@ using Metadata.SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using SeltaVo.Metadata;
 using SeltaVo.View.Surveys;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 
 namespace SeltaVo.View.Metadata.Surveys
 {

@@ -2,7 +2,6 @@ using Metadata.SeltaVo.Metadata.VaultLayout;
 using SeltaVo.Metadata;
 using SeltaVo.Settings;
 using SeltaVo.View.Metadata.AccountTerritoryInfo;
-using SeltaVo.View.TSF;
 using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Metadata.TSF
