@@ -99,7 +99,7 @@ namespace SeltaVo.Utils
                         joinedListToReturn.Add(input);
                         // Only entries with a defined icon turn the button into Primary and set
                         // its icon. The other entries keep their own settings.
-                        if( expected.DSIconType == DSIconType.Undefined)
+                        if( expected.DSIconType == DSIconType._None)
                         {
                             // use default icon type here
                             break;
@@ -172,13 +172,13 @@ namespace SeltaVo.Utils
         {
             //Section1
             ActionsSection1 = new List<KeyAndSvgUri>();
-            ActionsSection1.Add(new KeyAndSvgUri("record_call__v", DSIconType.Call));
-            ActionsSection1.Add(new KeyAndSvgUri("launch_media__v", DSIconType.Video));
+            ActionsSection1.Add(new KeyAndSvgUri("record_call__v", DSIconType.RecordCall));
+            ActionsSection1.Add(new KeyAndSvgUri("launch_media__v", DSIconType.StartMedia));
             ActionsSection1.Add(new KeyAndSvgUri("send_email__v", DSIconType.Email));
             ActionsSection1.Add(new KeyAndSvgUri("send_approved_email__v", DSIconType.Email));
-            ActionsSection1.Add(new KeyAndSvgUri("new_key_medical_insight__v", DSIconType.MedicalInsight));
-            ActionsSection1.Add(new KeyAndSvgUri("generate_invitations__v", DSIconType.Attendees));
-            ActionsSection1.Add(new KeyAndSvgUri("generate_sign_in__v", DSIconType.SignIn));
+            ActionsSection1.Add(new KeyAndSvgUri("new_key_medical_insight__v", DSIconType.CreateMedicalInsight));
+            ActionsSection1.Add(new KeyAndSvgUri("generate_invitations__v", DSIconType.Invitation));
+            ActionsSection1.Add(new KeyAndSvgUri("generate_sign_in__v", DSIconType.Sign));
 
             //Section2
             ActionsSection2 = new List<KeyAndSvgUri>();
@@ -214,7 +214,7 @@ namespace SeltaVo.Utils
                 DSIconType = iconType;
             }
 
-            public KeyAndSvgUri(string key) : this(key, DSIconType.Undefined)
+            public KeyAndSvgUri(string key) : this(key, DSIconType._None)
             {
             }
 

@@ -196,7 +196,7 @@ public class LanguagesDisclaimers
 
         mSignaturePage
             =
-            _ConsentPages.FirstOrDefault(x => x.language__v == language && !IsSomething(x.disclaimer_country__v));
+            _ConsentPages.FirstOrDefault(x => x.language__v == language && !x.disclaimer_country__v.IsSomething());
         if (mSignaturePage is not null)
         {
             return mSignaturePage.disclaimer_text__v;

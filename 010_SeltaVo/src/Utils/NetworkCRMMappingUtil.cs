@@ -219,7 +219,7 @@ namespace SeltaVo.Utils
                                 var pickmapping =
                                     $"network_field_mapping__v in {ids}  AND crm_picklist_value__v = '{safeVal}'";
                                 var pickItem =
-                                       "network_reference_mapping__v".GetObjectsByQuery(new List<string>() { "network_reference_code__v" }, pickmapping).FirstOrDefault();
+                                       DataServiceUtils.GetObjectsByQuery("network_reference_mapping__v", new List<string>() { "network_reference_code__v" }, pickmapping).FirstOrDefault();
 
                                 if (pickItem != null)
                                 {
@@ -232,7 +232,7 @@ namespace SeltaVo.Utils
                                 var refmapping =
                                     $"network_field_mapping__v = {ids} AND crm_lookup_id__v = '{safeVal}'";
                                 var refItem =
-                                       "network_reference_mapping__v".GetObjectsByQuery(new List<string>() { "network_reference_code__v" }, refmapping).FirstOrDefault();
+                                       DataServiceUtils.GetObjectsByQuery("network_reference_mapping__v", new List<string>() { "network_reference_code__v" }, refmapping).FirstOrDefault();
                                 if (refItem != null)
                                 {
                                     pickVal = ((MNetworkReferenceMapping)refItem).network_reference_code__v;
@@ -311,7 +311,7 @@ namespace SeltaVo.Utils
                 string ids = mappingIds.ToCommaSeperated();
                 if (fld.Type == FieldType.Picklist)
                 {
-                    var items = "network_reference_mapping__v".GetObjectsByQuery(new List<string>
+                    var items = DataServiceUtils.GetObjectsByQuery("network_reference_mapping__v", new List<string>
                         {"crm_picklist_value__v", "network_reference_code__v"}, $"network_field_mapping__v in {ids} ");
                     if (items != null && items.Count > 0)
                     {
@@ -364,7 +364,7 @@ namespace SeltaVo.Utils
                 }
                 else
                 {
-                    var items = "network_reference_mapping__v".GetObjectsByQuery(new List<string>
+                    var items = DataServiceUtils.GetObjectsByQuery("network_reference_mapping__v", new List<string>
                         {"crm_lookup_id__v", "network_reference_code__v"}, $"network_field_mapping__v in {ids} ");
                     // Unlike the picklist branch, there is no null or count check on the query
                     // result before it is iterated.

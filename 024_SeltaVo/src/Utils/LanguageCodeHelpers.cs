@@ -11,7 +11,7 @@ namespace SeltaVo.Utils
         /// Falls back to the localized "Undefined" text only when asUndefinded is set; otherwise an
         /// empty result is returned as is.
         /// </summary>
-        public static string CodeNameToLanguage(string sObjectName, string recordType, string codeName, bool asUndefinded)
+        public static string CodeNameToLanguage(string sObjectName, string recordType, string codeName, bool asUndefinded = false)
         {
             string result = LocalizationUtils.CultureCodeNameToLanguage(sObjectName, recordType, codeName);
             if (string.IsNullOrEmpty(result) && asUndefinded)

@@ -2278,7 +2278,7 @@ namespace SeltaVo.View.OrderManagement
                 Height = 16,
                 Width = 16,
                 Margin = new Thickness(8),
-                DSIconType = DSIconType.filter,
+                DSIconType = DSIconType.Filter,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };

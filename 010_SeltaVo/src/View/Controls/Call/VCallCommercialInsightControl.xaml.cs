@@ -153,8 +153,8 @@ namespace SeltaVo.View.Controls.Call
                     DSButton deleteButton = new DSButton()
                     {
                         DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.SECONDARY,
-                        DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.ICON,
-                        DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.DELETE,
+                        DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
+                        DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.Delete,
                         Tag = container,
                         Margin = new Thickness(16, 0, 0, 0),
                         VerticalAlignment = VerticalAlignment.Top,

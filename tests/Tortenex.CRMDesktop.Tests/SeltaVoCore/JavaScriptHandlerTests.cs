@@ -1,0 +1,117 @@
+using System.Text;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
+using Metadata.SeltaVo.Metadata.VaultObject;
+using Newtonsoft.Json.Linq;
+using SeltaVo.Utils.JavaScriptHandler;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CRMDesktop.Tests.SeltaVo;
+using Xunit;
+
+namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
+{
+    /// <summary>
+    /// Page script requests answered by the request helpers: the real helpers, callbacks caught by a
+    /// recording helpers manager, the metadata (its database is the server's) a double.
+    /// </summary>
+    [Collection(nameof(ServiceLocatorCollection))]
+    public class JavaScriptHandlerTests
+    {
+        private sealed class Callbacks : IJavaScriptHelpersManager
+        {
+            public List<(string Name, string Arg)> Runs { get; } = new();
+
+            public void RunCallBack(string callBackFunctionName, string callBackArg) => Runs.Add((callBackFunctionName, callBackArg));
+
+            public void RunCallBack(string callBackFunctionName, StringBuilder callBackArg) => Runs.Add((callBackFunctionName, callBackArg.ToString()));
+        }
+
+        private static void UseMetadata(DescribeObjectResult describe)
+        {
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => (string)a[0] == describe.Name ? describe : null)).Service;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(metadata).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+        }
+
+        [Fact]
+        public async Task GetObjectMetadata_answers_the_fields_sorted_with_their_types_and_the_message_id()
+        {
+            UseMetadata(new DescribeObjectResult
+            {
+                Name = "account__v",
+                Fields = new[] { new Field { Name = "name__v", Type = FieldType.String }, new Field { Name = "birth_date__v", Type = FieldType.Date } },
+            });
+            var callbacks = new Callbacks();
+            var request = MyInsightsJavaScriptHelpers2.ParseJsonRequest("{\"command\":\"getObjectMetadata\",\"objectName\":\"account__v\",\"messageId\":7}");
+
+            await new GetObjectMetadataJavaScriptHelper(request, callbacks, new IdentityCcmTranslator()).RunRequest();
+
+            var (name, arg) = Assert.Single(callbacks.Runs);
+            Assert.Equal("postMessage", name);
+            var reply = JObject.Parse(arg);
+            Assert.True((bool)reply["success"]);
+            Assert.Equal(7, (int)reply["messageId"]);
+            Assert.Equal("account__v", (string)reply["data"]["object"]);
+            Assert.Equal(new[] { "birth_date__v:Date", "name__v:String" },
+                reply["data"]["fields"].Select(f => (string)f["name"] + ":" + (string)f["dataType"]));
+        }
+
+        [Fact]
+        public async Task An_unsupported_command_answers_failure_with_the_message_id()
+        {
+            var callbacks = new Callbacks();
+            var request = MyInsightsJavaScriptHelpers2.ParseJsonRequest("{\"command\":\"noSuchCommand\",\"messageId\":\"12\"}");
+
+            await new UnsupportedCommandJavaScriptHelper(request, callbacks).RunRequest();
+
+            var reply = JObject.Parse(Assert.Single(callbacks.Runs).Arg);
+            Assert.False((bool)reply["success"]);
+            Assert.Equal(12, (int)reply["messageId"]);
+        }
+
+        [Fact]
+        public void Error_numbers_the_helpers_raise_look_up_the_message_that_fits_their_arguments()
+        {
+            // setError looks a number up as its four-digit form.
+            string Message(int code, params string[] args) => JavaScriptHelpers.GetErrorMsg(code.ToString("D4"), args);
+
+            Assert.Equal("getObjectMetadata called with no object: {}",
+                Message(JSHelperError.BigFragments.MISSING_PARAMETER, "getObjectMetadata", "object", "{}"));
+            Assert.Equal("request called with invalid parameter timeout: -1",
+                Message(JSHelperError.BigFragments.BAD_CONFIG_PAYLOAD, "request", "timeout", "-1"));
+            Assert.Equal("No Internet connection.", Message(JSHelperError.BigFragments.CLIENT_EXCEPTION, "No Internet connection."));
+            Assert.Equal("Timeout value exceeded", Message(JSHelperError.BigFragments.TIMEOUT));
+            Assert.Equal("createRecord request failed: {}", Message(JavaScriptHandlerError.INVALID_FUNCTION_CALL, "createRecord", "{}"));
+            Assert.Equal("createRecord attempted to insert a value that exceeds the maximum length defined by the field constraints: call2__v.name__v",
+                Message(JavaScriptHandlerError.MAX_LENGTH_EXCEEDED, "createRecord", "call2__v", "name__v"));
+            Assert.Equal("No Access Granted", Message(JavaScriptHandlerError.GEO_LOCATION_API_ERROR));
+            Assert.Equal("Location Unavailable", Message(62));
+            Assert.Equal("newRecord called with a record type that is not valid", Message(1424));
+            Assert.Equal("viewRecord called with an unsupported object: x__v", Message(1510, "x__v"));
+            Assert.Equal("queryObject called with an invalid sort order: up", Message((int)NitroErrorCode.InvalidOrderTypeInOrderByForSearch, "up"));
+            Assert.Equal(string.Empty, Message(9999));
+        }
+
+        [Fact]
+        public void A_where_clause_loses_its_where_keyword_and_booleans_are_compared_as_text()
+        {
+            var (ok, where) = JavaScriptHelpers.GetTranslatedWhereClause(false, null, null, "WHERE status__v = 'active__v'", "account__v", ApiJsValues.QUERY_RECORDS, null);
+            Assert.True(ok);
+            Assert.Equal(" status__v = 'active__v'", where);
+
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetObjectField", a => new Field { Name = (string)a[0], Type = (string)a[0] == "do_not_call__v" ? FieldType.Boolean : FieldType.Number })).Service;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(metadata).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+
+            Assert.Equal("do_not_call__v = 'false' and rank__v = 1 and active__v = 'true'",
+                JavaScriptHelpers.FixWhereClauseBoolean("do_not_call__v = 0 and rank__v = 1 and active__v = TRUE", "account__v"));
+        }
+    }
+}
