@@ -563,9 +563,9 @@ namespace SeltaVo.Repository
         /// Like SearchLocalAccounts, but pairs each local id with the matched value, which is read
         /// as the network id. One account can appear once for each distinct value.
         /// </summary>
-        internal static List<Network.LocalAccountMatchingData> SearchLocalMatchingAccounts(IEnumerable<string> ids, string fieldName)
+        internal static List<ViewModel.Network.LocalAccountMatchingData> SearchLocalMatchingAccounts(IEnumerable<string> ids, string fieldName)
         {
-            var accounts = new List<Network.LocalAccountMatchingData>();
+            var accounts = new List<ViewModel.Network.LocalAccountMatchingData>();
             if (ids == null || ids.Count() == 0)
             {
                 return accounts;
@@ -582,7 +582,7 @@ namespace SeltaVo.Repository
                     {
                         while (reader.Read())
                         {
-                            var account = new Network.LocalAccountMatchingData();
+                            var account = new ViewModel.Network.LocalAccountMatchingData();
                             account.Id = reader.VGetString(0);
                             account.NetworkId = reader.VGetString(1);
                             accounts.Add(account);

@@ -134,7 +134,7 @@ namespace SeltaVo.Repository
                 {
                     product.Brand = product.GetParentProduct();
                 }
-                product.eProductType = EnumProductType.inventory_monitoring__v;
+                product.eProductType = EnumProductType.Inventory_Monitoring;
 
                 return product;
             }

@@ -31,13 +31,12 @@ namespace SeltaVo.Utils
         {
             return MetadataProvider.GetFieldDefn(
                 "html_report__v",
-                "object_recordtype__v",
-                isSystemSys: true) != null;
+                "object_recordtype__v") != null;
         }
 
         public static bool IsFilterByObjectRecordTypeEnabled(List<MHTMLReport> reports, string objRecordType)
         {
-            return IsFilterByObjectRecordTypeEnabled(reports, objRecordType, MetadataProvider.GetFieldDefn("html_report__v", "object_recordtype__v", isSystemSys: true));
+            return IsFilterByObjectRecordTypeEnabled(reports, objRecordType, MetadataProvider.GetFieldDefn("html_report__v", "object_recordtype__v"));
         }
 
         public static bool IsFilterByObjectRecordTypeEnabled(List<MHTMLReport> reports, string objRecordType, MetadataField objectRecordTypeFld)
@@ -99,7 +98,7 @@ namespace SeltaVo.Utils
 
         public static IEnumerable<MHTMLReport> SortByXPageOrder(IEnumerable<MHTMLReport> reports)
         {
-            return SortByXPageOrder(reports, MetadataProvider.GetFieldDefn("html_report__v", "sort_order__v", isSystemSys: true));
+            return SortByXPageOrder(reports, MetadataProvider.GetFieldDefn("html_report__v", "sort_order__v"));
         }
 
         public static IEnumerable<MHTMLReport> SortByXPageOrder(IEnumerable<MHTMLReport> reports, MetadataField sortOrderField)

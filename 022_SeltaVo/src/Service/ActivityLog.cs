@@ -164,6 +164,16 @@ namespace SeltaVo.Service
         }
 
         /// <summary>
+        /// The same line by the names some callers give its fields: category, type and details are
+        /// the process, object name and description, the other five the free-form fields in order.
+        /// </summary>
+        public static void updateActionLog(string category, string type, string details, string objectId,
+            string objectName, string title, string viewObjId, string parentId)
+        {
+            updateActionLog(category, type, details, objectId, objectName, title, viewObjId, parentId, logid.noId);
+        }
+
+        /// <summary>
         /// Awaited here rather than returned directly, so exceptions surface through this method.
         /// </summary>
         public static async Task<string> GetActivityLogsFromTxtFile()

@@ -18,5 +18,13 @@ namespace SeltaVo.Model
         public bool is_escalated__v { get; set; }
         public string state__v { get; set; }
         #endregion
+
+        /// <summary>The state__v values callers compare with.</summary>
+        public static class state__v_enumvalues
+        {
+            public const string new_state__v = "new_state__v";
+            public const string solved_state__v = "solved_state__v";
+            public const string closed_state__v = "closed_state__v";
+        }
     }
 }

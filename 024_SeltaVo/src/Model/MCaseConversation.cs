@@ -14,5 +14,11 @@ namespace SeltaVo.Model
         public string case__v { get; set; }
         public string conversation_direction__v { get; set; }
         #endregion
+
+        /// <summary>The conversation_direction__v values callers compare with.</summary>
+        public static class conversation_direction__v_enumvalues
+        {
+            public const string outbound__v = "outbound__v";
+        }
     }
 }

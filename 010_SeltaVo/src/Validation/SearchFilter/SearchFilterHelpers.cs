@@ -100,11 +100,11 @@ namespace SeltaVo.Validation.SearchFilter
                     {
                         return ExpectedResultType.Invalid;
                     }
-                    else if (field.Type != FieldType.reference && i != parts.Length - 1)
+                    else if (field.Type != FieldType.Object && i != parts.Length - 1)
                     {
                         return ExpectedResultType.Invalid;
                     }
-                    else if (field.Type == FieldType.reference)
+                    else if (field.Type == FieldType.Object)
                     {
                         objName = field.ReferenceTo; // Gets the next object to check.
                     }
@@ -119,15 +119,15 @@ namespace SeltaVo.Validation.SearchFilter
                     // Types without a case here, including reference, are treated as String.
                     switch (field.Type)
                     {
-                        case FieldType.boolean:
-                            return ExpectedResultType.Bool;
-                        case FieldType.number:
-                            return ExpectedResultType.Number;
-                        case FieldType.date:
-                        case FieldType.datetime:
+                        case FieldType.Boolean:
+                            return ExpectedResultType.Boolean;
+                        case FieldType.Number:
+                            return ExpectedResultType.Numerical;
+                        case FieldType.Date:
+                        case FieldType.DateTime:
                             return ExpectedResultType.Date;
-                        case FieldType.multi_value:
-                            return ExpectedResultType.MultiValue;
+                        case FieldType.Picklist:
+                            return ExpectedResultType.PickList;
                         default:
                             return ExpectedResultType.String;
                     }
@@ -259,7 +259,7 @@ namespace SeltaVo.Validation.SearchFilter
                     }
                     
                     if (lk == null) { throw new FilterExpressionExecption("InValidReference"); }
-                    if (lk.Type != FieldType.reference || String.IsNullOrEmpty(lk.ReferenceTo)) { throw new FilterExpressionExecption("InValidReference"); }
+                    if (lk.Type != FieldType.Object || String.IsNullOrEmpty(lk.ReferenceTo)) { throw new FilterExpressionExecption("InValidReference"); }
                     bool isOnLayout = i == 1 && (metadataProvider.IsFieldOnEditLayout(currentObject.SObjName, currentObject.object_type__v, fldName));
                     object fieldValue = GetObjectValue(isOnLayout, currentObject, fldName, IgnoreMemory: !isOnLayout, allowTruncateId: false);
 
