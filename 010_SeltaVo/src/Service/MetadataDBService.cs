@@ -75,7 +75,7 @@ public class MetadataDbService : IMetadataDbService
                     return null;
                 }
 
-                using (var command = conn.CreateCommand($"select Data from {tableName} where ObjectName = '{EscapeSql(objectName)}'"))
+                var command = conn.CreateCommand($"select Data from {tableName} where ObjectName = '{EscapeSql(objectName)}'");
                 {
                     try
                     {
@@ -121,7 +121,7 @@ public class MetadataDbService : IMetadataDbService
         {
             using (conn.Lock())
             {
-                using (var command = conn.CreateCommand("select Data from DescribeLayout where ObjectName = '" + EscapeSql(objectName) + "'"))
+                var command = conn.CreateCommand("select Data from DescribeLayout where ObjectName = '" + EscapeSql(objectName) + "'");
                 {
                     try
                     {
@@ -157,7 +157,7 @@ public class MetadataDbService : IMetadataDbService
     public bool DoesTableExist(string table, SQLite.SQLiteConnection connection = null)
     {
         var conn = connection ?? this._dbConnectionProvider.CreateConnection(_dbConnectionProvider.DbName);
-        using (var command = conn.CreateCommand(string.Format("PRAGMA TABLE_INFO({0})", table)))
+        var command = conn.CreateCommand(string.Format("PRAGMA TABLE_INFO({0})", table));
         {
             try
             {
@@ -517,10 +517,10 @@ public class MetadataDbService : IMetadataDbService
         {
             using (conn.Lock())
             {
-                using (var command = new SQLite.SQLiteCommand(conn)
+                var command = new SQLite.SQLiteCommand(conn)
                 {
                     CommandText = "Select id, name__v, status__v, person_type__v, link__sys, api_name__v, object_name__v from object_type__v"
-                })
+                };
                 {
                     try
                     {
@@ -1139,7 +1139,7 @@ public class MetadataDbService : IMetadataDbService
         }
 
         using var conn = this._dbConnectionProvider.CreateConnection(this._dbConnectionProvider.DbName);
-        using (var command = conn.CreateCommand())
+        var command = conn.CreateCommand();
         {
             try
             {
@@ -1229,7 +1229,7 @@ public class MetadataDbService : IMetadataDbService
 
         using (var conn = this._dbConnectionProvider.CreateConnection(this._dbConnectionProvider.DbName))
         {
-            using (var command = conn.CreateCommand())
+            var command = conn.CreateCommand();
             {
                 try
                 {
@@ -1243,7 +1243,7 @@ public class MetadataDbService : IMetadataDbService
                         AccountUtils.clearPrimaryParent(id);
                     }
 
-                    if (!MobileTransactionUtils.checkForExistingErrorObject(conn, id, TransactionType.Delete))
+                    if (!MobileTransactionUtils.checkForExistingErrorObject(conn, id, TransactionType.DeleteObject))
                     {
                         // REPLACE keeps one pending-delete row per id, so deleting the same record
                         // twice does not add a second entry.
@@ -1275,7 +1275,7 @@ public class MetadataDbService : IMetadataDbService
                     if (doRes != null
                         && doRes.ChildRelationships != null)
                     {
-                        using (var command2 = conn.CreateCommand())
+                        var command2 = conn.CreateCommand();
                         {
                             foreach (ChildRelationship child in doRes.ChildRelationships)
                             {
@@ -1361,7 +1361,7 @@ public class MetadataDbService : IMetadataDbService
                     {
                         command.CommandText = "Select id from call2_sample_cancel__v where call2_sample__v='" + safeId + "'";
 
-                        using (var command2 = conn.CreateCommand())
+                        var command2 = conn.CreateCommand();
                         {
                             try
                             {
@@ -1418,7 +1418,7 @@ public class MetadataDbService : IMetadataDbService
         }
 
         using var conn = this._dbConnectionProvider.CreateConnection(this._dbConnectionProvider.DbName);
-        using (var command = conn.CreateCommand())
+        var command = conn.CreateCommand();
         {
             try
             {

@@ -33,8 +33,8 @@ namespace SeltaVo.Service
             {
                 var resultTask = await Task.WhenAny(uploadTask, cancelTcs.Task);
                 // A canceled wait, a faulted upload and an upload still running all report
-                // Canceled; only a successful upload reports Synced.
-                return uploadTask.IsCompletedSuccessfully ? ObjectSyncListenerResult.Synced : ObjectSyncListenerResult.Canceled;
+                // Cancelled; only a successful upload reports Finished.
+                return uploadTask.IsCompletedSuccessfully ? ObjectSyncListenerResult.Finished : ObjectSyncListenerResult.Cancelled;
             }
         }
 

@@ -537,7 +537,7 @@ namespace SeltaVo.Sync
 
         private void PurgeSavedRecordsForContextID(SQLiteConnection conn, string contextID)
         {
-            using (SQLiteCommand command = conn.CreateCommand())
+            SQLiteCommand command = conn.CreateCommand();
             {
                 try
                 {
@@ -554,7 +554,7 @@ namespace SeltaVo.Sync
 
         private void UpdateCompletedContextTable(SQLiteConnection conn, string contextID)
         {
-            using (SQLiteCommand command = conn.CreateCommand())
+            SQLiteCommand command = conn.CreateCommand();
             {
                 try
                 {
@@ -572,7 +572,7 @@ namespace SeltaVo.Sync
 
         private void SaveDataFeedRecordToDB(SQLiteConnection conn, string contextID, string objectType, string objectID, string objectMobileID, string lastModifiedDate, string isDeleted, string details)
         {
-            using (SQLiteCommand command = conn.CreateCommand())
+            SQLiteCommand command = conn.CreateCommand();
             {
                 try
                 {
@@ -609,7 +609,7 @@ namespace SeltaVo.Sync
         {
             int count = 0;
 
-            using (SQLiteCommand command = conn.CreateCommand())
+            SQLiteCommand command = conn.CreateCommand();
             {
                 try
                 {
@@ -638,7 +638,7 @@ namespace SeltaVo.Sync
         /// </summary>
         private void SaveLastEventMetadataToDB(string deviceID, SQLiteConnection conn, long? lastEventID)
         {
-            using (SQLiteCommand command = conn.CreateCommand())
+            SQLiteCommand command = conn.CreateCommand();
             {
                 try
                 {
@@ -657,7 +657,7 @@ namespace SeltaVo.Sync
                     }
 
                     // Only save information from current org
-                    using (SQLiteCommand deleteCommand = conn.CreateCommand())
+                    SQLiteCommand deleteCommand = conn.CreateCommand();
                     {
                         deleteCommand.CommandText = "Delete from AutoSyncMetaDataResponse_vod where DeviceID != :1";
                         deleteCommand.Bind(":1", deviceID);
@@ -677,7 +677,7 @@ namespace SeltaVo.Sync
 
             using (SQLiteConnection conn = DbFunc.NewDbConn)
             {
-                using (SQLiteCommand command = conn.CreateCommand())
+                SQLiteCommand command = conn.CreateCommand();
                 {
                     try
                     {
@@ -711,7 +711,7 @@ namespace SeltaVo.Sync
         {
             using (SQLiteConnection conn = DbFunc.NewDbConn)
             {
-                using (SQLiteCommand command = conn.CreateCommand())
+                SQLiteCommand command = conn.CreateCommand();
                 {
                     try
                     {

@@ -115,21 +115,21 @@ namespace SeltaVo.Sync
                             var TransactionData = reader.VGetString(TransactionDataC);
                             switch (tType)
                             {
-                                case TransactionType.REPORT:
+                                case TransactionType.CallReport:
                                     CallReport report = SerializeUtility.FromBase64String<CallReport>(TransactionData);
                                     ctx.Reports.Add(report);
                                     break;
-                                case TransactionType.DELETE:
+                                case TransactionType.DeleteObject:
                                     ObjectSync deleteObject = SerializeUtility.FromBase64String<ObjectSync>(TransactionData);
                                     ctx.DeleteObjects.Add(deleteObject);
                                     break;
-                                case TransactionType.MASTER_DETAIL:
+                                case TransactionType.MasterDetailObject:
                                     MasterDetailObject md = SerializeUtility.FromBase64String<MasterDetailObject>(TransactionData);
                                     ctx.MasterDetailTransactions.Add(md);
                                     break;
-                                case TransactionType.OTHER:
+                                case TransactionType.ObjectSync:
                                     ObjectSync obj = SerializeUtility.FromBase64String<ObjectSync>(TransactionData);
-                                    // An OTHER transaction that is a delete is applied with the
+                                    // An ObjectSync transaction that is a delete is applied with the
                                     // deletes, not with the other objects.
                                     if (obj.IsDelete)
                                     {
@@ -140,19 +140,19 @@ namespace SeltaVo.Sync
                                         ctx.OtherObjects.Add(obj);
                                     }
                                     break;
-                                case TransactionType.CALL_OBJ:
+                                case TransactionType.CallObjective:
                                     ObjectSync callObj = SerializeUtility.FromBase64String<ObjectSync>(TransactionData);
                                     ctx.CallObjectives.Add(callObj);
                                     break;
-                                case TransactionType.ORDER:
+                                case TransactionType.OrderObject:
                                     OrderObject od = SerializeUtility.FromBase64String<OrderObject>(TransactionData);
                                     ctx.OrderTransactions.Add(od);
                                     break;
-                                case TransactionType.EXPENSE:
+                                case TransactionType.ExpenseObject:
                                     ExpenseObject ex = SerializeUtility.FromBase64String<ExpenseObject>(TransactionData);
                                     ctx.ExpenseTransactions.Add(ex);
                                     break;
-                                case TransactionType.UPDATE:
+                                case TransactionType.UpdateObject:
                                     UpdateObject uo = SerializeUtility.FromBase64String<UpdateObject>(TransactionData);
                                     ctx.UpdateObjects.Add(uo);
                                     break;

@@ -318,7 +318,7 @@ namespace SeltaVo.Sync {
                             updateQueueCommand.Bind(":2", otherObject.Data["id"]);
                             updateQueueCommand.Bind(":7", mobileId);
                             updateQueueCommand.Bind(":3", otherObject.SObjectType);
-                            updateQueueCommand.Bind(":4", TransactionType.INSERT_UPDATE.ToString());
+                            updateQueueCommand.Bind(":4", TransactionType.ObjectSync.ToString());
                             updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(otherObject));
                             updateQueueCommand.Bind(":6", transactionContext.GroupId);
                             updateQueueCommand.ExecuteNonQuery();
@@ -345,7 +345,7 @@ namespace SeltaVo.Sync {
                             updateQueueCommand.Bind(":2", callObjective.Data["id"]);
                             updateQueueCommand.Bind(":7", mobileId);
                             updateQueueCommand.Bind(":3", callObjective.SObjectType);
-                            updateQueueCommand.Bind(":4", TransactionType.CALL_OBJECTIVE.ToString());
+                            updateQueueCommand.Bind(":4", TransactionType.CallObjective.ToString());
                             updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(callObjective));
                             updateQueueCommand.Bind(":6", transactionContext.GroupId);
                             updateQueueCommand.ExecuteNonQuery();
@@ -370,7 +370,7 @@ namespace SeltaVo.Sync {
                                 updateQueueCommand.Bind(":7", string.Empty);
                             }
                             updateQueueCommand.Bind(":3", deleteObject.SObjectType);
-                            updateQueueCommand.Bind(":4", TransactionType.DELETE.ToString());
+                            updateQueueCommand.Bind(":4", TransactionType.DeleteObject.ToString());
                             updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(deleteObject));
                             updateQueueCommand.Bind(":6", transactionContext.GroupId);
                             updateQueueCommand.ExecuteNonQuery();
@@ -396,7 +396,7 @@ namespace SeltaVo.Sync {
                                 updateQueueCommand.Bind(":7", string.Empty);
                             }
                             updateQueueCommand.Bind(":3", updateObject.SObjectType);
-                            updateQueueCommand.Bind(":4", TransactionType.UPDATE.ToString());
+                            updateQueueCommand.Bind(":4", TransactionType.UpdateObject.ToString());
                             updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(updateObject));
                             updateQueueCommand.Bind(":6", transactionContext.GroupId);
                             updateQueueCommand.ExecuteNonQuery();
@@ -420,7 +420,7 @@ namespace SeltaVo.Sync {
                             // Call reports are always queued with the fixed object type call2__v,
                             // whatever their own type is.
                             updateQueueCommand.Bind(":3", "call2__v");
-                            updateQueueCommand.Bind(":4", TransactionType.CALL2.ToString());
+                            updateQueueCommand.Bind(":4", TransactionType.CallReport.ToString());
                             updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(report));
                             updateQueueCommand.Bind(":6", transactionContext.GroupId);
                             updateQueueCommand.ExecuteNonQuery();
@@ -446,7 +446,7 @@ namespace SeltaVo.Sync {
                                 updateQueueCommand.Bind(":2", masterDetailTransaction.ParentTransaction.Data["id"]);
                                 updateQueueCommand.Bind(":7", mobileId);
                                 updateQueueCommand.Bind(":3", masterDetailTransaction.ParentTransaction.SObjectType);
-                                updateQueueCommand.Bind(":4", TransactionType.MASTER_DETAIL.ToString());
+                                updateQueueCommand.Bind(":4", TransactionType.MasterDetailObject.ToString());
                                 updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(masterDetailTransaction));
                                 updateQueueCommand.Bind(":6", transactionContext.GroupId);
                                 updateQueueCommand.ExecuteNonQuery();
@@ -471,7 +471,7 @@ namespace SeltaVo.Sync {
                                 updateQueueCommand.Bind(":2", orderTransaction.ParentTransaction.Data["id"]);
                                 updateQueueCommand.Bind(":7", mobileId);
                                 updateQueueCommand.Bind(":3", orderTransaction.ParentTransaction.SObjectType);
-                                updateQueueCommand.Bind(":4", TransactionType.ORDER.ToString());
+                                updateQueueCommand.Bind(":4", TransactionType.OrderObject.ToString());
                                 updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(orderTransaction));
                                 updateQueueCommand.Bind(":6", transactionContext.GroupId);
                                 updateQueueCommand.ExecuteNonQuery();
@@ -496,7 +496,7 @@ namespace SeltaVo.Sync {
                                 updateQueueCommand.Bind(":2", expenseTransactionItem.HeaderId);
                                 updateQueueCommand.Bind(":7", mobileId);
                                 updateQueueCommand.Bind(":3", "expense_header__v");
-                                updateQueueCommand.Bind(":4", TransactionType.EXPENSE.ToString());
+                                updateQueueCommand.Bind(":4", TransactionType.ExpenseObject.ToString());
                                 updateQueueCommand.Bind(":5", SerializeUtility.ToBase64String(expenseTransactionItem));
                                 updateQueueCommand.Bind(":6", transactionContext.GroupId);
                                 updateQueueCommand.ExecuteNonQuery();
@@ -583,21 +583,21 @@ namespace SeltaVo.Sync {
                             string transactionData = dr.VGetString(dataOrdinal);
 
                             switch (transactionType) {
-                            case TransactionType.CALL2:
+                            case TransactionType.CallReport:
                                 var r = SerializeUtility.FromBase64String<CallReport>(transactionData);
                                 mtc.Reports.Add(r);
                                 break;
-                            case TransactionType.DELETE:
+                            case TransactionType.DeleteObject:
                                 var d = SerializeUtility.FromBase64String<ObjectSync>(transactionData);
                                 mtc.DeleteObjects.Add(d);
                                 break;
-                            case TransactionType.MASTER_DETAIL:
+                            case TransactionType.MasterDetailObject:
                                 var m = SerializeUtility.FromBase64String<MasterDetailObject>(transactionData);
                                 mtc.MasterDetailTransactions.Add(m);
                                 break;
-                            case TransactionType.INSERT_UPDATE:
+                            case TransactionType.ObjectSync:
                                 var n = SerializeUtility.FromBase64String<ObjectSync>(transactionData);
-                                // An INSERT_UPDATE row flagged as a delete is loaded into
+                                // An ObjectSync row flagged as a delete is loaded into
                                 // DeleteObjects.
                                 if (n.IsDelete) {
                                     mtc.DeleteObjects.Add(n);
@@ -606,19 +606,19 @@ namespace SeltaVo.Sync {
                                     mtc.OtherObjects.Add(n);
                                 }
                                 break;
-                            case TransactionType.CALL_OBJECTIVE:
+                            case TransactionType.CallObjective:
                                 var o = SerializeUtility.FromBase64String<ObjectSync>(transactionData);
                                 mtc.CallObjectives.Add(o);
                                 break;
-                            case TransactionType.ORDER:
+                            case TransactionType.OrderObject:
                                 var p = SerializeUtility.FromBase64String<OrderObject>(transactionData);
                                 mtc.OrderTransactions.Add(p);
                                 break;
-                            case TransactionType.EXPENSE:
+                            case TransactionType.ExpenseObject:
                                 var q = SerializeUtility.FromBase64String<ExpenseObject>(transactionData);
                                 mtc.ExpenseTransactions.Add(q);
                                 break;
-                            case TransactionType.UPDATE:
+                            case TransactionType.UpdateObject:
                                 var f = SerializeUtility.FromBase64String<UpdateObject>(transactionData);
                                 mtc.UpdateObjects.Add(f);
                                 break;
@@ -683,7 +683,7 @@ namespace SeltaVo.Sync {
                             string transaction_data = dr.VGetString(dataOrdinal);
 
                             switch (transactionType) {
-                            case TransactionType.CALL2:
+                            case TransactionType.CallReport:
                                 var r = SerializeUtility.FromBase64String<CallReport>(transaction_data);
                                 var errorReport = MobileTransactionUtils.getCallReportErrorTransaction(conn, r.Data["id"], r.Data.ContainsKey("mobile_id__v") ? r.Data["mobile_id__v"] : string.Empty);
                                 if (errorReport != null)
@@ -693,18 +693,18 @@ namespace SeltaVo.Sync {
                                     r.PurgeData(specialObjectHistory0);
                                 mtc.Reports.Add(r);
                                 break;
-                            case TransactionType.DELETE:
+                            case TransactionType.DeleteObject:
                                 var d = SerializeUtility.FromBase64String<ObjectSync>(transaction_data);
                                 if (d != null) {
-                                    // A delete is dropped from this upload while an INSERT_UPDATE
+                                    // A delete is dropped from this upload while an ObjectSync
                                     // error still exists for the same id. The continue moves on to
                                     // the next row.
-                                    if (MobileTransactionUtils.checkForExistingErrorObject(conn, d.Data["id"], TransactionType.INSERT_UPDATE))
+                                    if (MobileTransactionUtils.checkForExistingErrorObject(conn, d.Data["id"], TransactionType.ObjectSync))
                                         continue;
                                 }
                                 mtc.DeleteObjects.Add(d);
                                 break;
-                            case TransactionType.MASTER_DETAIL:
+                            case TransactionType.MasterDetailObject:
                                 var m = SerializeUtility.FromBase64String<MasterDetailObject>(transaction_data);
                                 if (m.ParentTransaction != null) {
                                     var mobileId = m.ParentTransaction.Data.ContainsKey("mobile_id__v") ? m.ParentTransaction.Data["mobile_id__v"] : string.Empty;
@@ -717,11 +717,11 @@ namespace SeltaVo.Sync {
                                 }
                                 mtc.MasterDetailTransactions.Add(m);
                                 break;
-                            case TransactionType.INSERT_UPDATE:
+                            case TransactionType.ObjectSync:
                                 var n = SerializeUtility.FromBase64String<ObjectSync>(transaction_data);
                                 mtc.OtherObjects.Add(n);
                                 break;
-                            case TransactionType.CALL_OBJECTIVE:
+                            case TransactionType.CallObjective:
                                 var o = SerializeUtility.FromBase64String<ObjectSync>(transaction_data);
                                 var mobileId1 = o.Data.ContainsKey("mobile_id__v") ? o.Data["mobile_id__v"] : string.Empty;
                                 var errorCallObjective = MobileTransactionUtils.getCallObjectiveErrorTransaction(conn, o.Data["id"], mobileId1);
@@ -732,7 +732,7 @@ namespace SeltaVo.Sync {
                                     o.PurgeData(specialObjectHistory1);
                                 mtc.CallObjectives.Add(o);
                                 break;
-                            case TransactionType.ORDER:
+                            case TransactionType.OrderObject:
                                 var p = SerializeUtility.FromBase64String<OrderObject>(transaction_data);
                                 if (p.ParentTransaction != null) {
                                     var mobileId = p.ParentTransaction.Data.ContainsKey("mobile_id__v") ? p.ParentTransaction.Data["mobile_id__v"] : string.Empty;
@@ -745,11 +745,11 @@ namespace SeltaVo.Sync {
                                 }
                                 mtc.OrderTransactions.Add(p);
                                 break;
-                            case TransactionType.EXPENSE:
+                            case TransactionType.ExpenseObject:
                                 var q = SerializeUtility.FromBase64String<ExpenseObject>(transaction_data);
                                 mtc.ExpenseTransactions.Add(q);
                                 break;
-                            case TransactionType.UPDATE:
+                            case TransactionType.UpdateObject:
                                 var u = SerializeUtility.FromBase64String<UpdateObject>(transaction_data);
                                 // For UPDATE rows the ids are read through OriginalValue, the same
                                 // way they were written.

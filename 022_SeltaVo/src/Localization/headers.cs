@@ -375,7 +375,7 @@ namespace SeltaVo.Service
         void WriteToActivityLog(string process, string objectName, string description, string syncId);
         void WriteToActivityLog(string process, string objectName, string description, string syncId, string retryCount);
         void WriteToActivityLog(string process, string objectId, string description, string syncId, ActivityLog.logid logId);
-        void WriteToActivityLog(string process, string objectName, string description, string param1, string param2, string param3, string param4, string param5, ActivityLog.logid logId);
+        void WriteToActivityLog(string process, string objectName, string description, string param1, string param2, string param3, string param4, string param5, ActivityLog.logid logId = ActivityLog.logid.noId);
     }
 }
 

@@ -3527,5 +3527,36 @@ namespace SeltaVo.Metadata
         public const string TBL_DESCRIBELAYOUT_NEW = "DescribeLayoutNew";
         public const string TBL_CONTENTDOCUMENT = "contentdocument__v";
         public const string TBL_DOCUMENT_CAP = "Document";
+
+        // Names the transaction builder (CommFunc) uses for the objects above.
+        public const string ACCOUNT_OBJECT = OBJ_ACCOUNT;
+        public const string ACCOUNT_LIST_ITEM_OBJECT = OBJ_ACCOUNT_LIST_ITEM;
+        public const string AFFILIATION_OBJECT = OBJ_AFFILIATION;
+        public const string ATTACHMENT_OBJECT = OBJ_ATTACHMENT;
+        public const string CALL2_OBJECT = OBJ_CALL;
+        public const string CHILD_AFFILIATION_FIELD = FLD_CHILD_AFFILIATION;
+        public const string CYCLE_PLAN_OBJECT = OBJ_CYCLE_PLAN;
+        public const string DYNAMIC_ATTRIBUTES_OBJECT = OBJ_DYNAMIC_ATTRIBUTE;
+        public const string MCHANNEL_CONSENT_OBJECT = OBJ_MULTICHANNEL_CONSENT;
+        public const string MEDICAL_INQUIRY_OBJECT = OBJ_MEDICAL_INQUIRY;
+        public const string ORDER_OBJECT = OBJ_ORDER;
+        public const string ORDER_LINE_OBJECT = OBJ_ORDER_LINE;
+        public const string PERSON_OBJECT = OBJ_PERSON;
+        public const string QUESTION_RESPONSE_OBJECT = OBJ_QUESTION_RESPONSE;
+        public const string USER_DETAIL_OBJECT = OBJ_USER_DETAIL;
+        /// <summary>
+        /// Territory specific fields: sent under the type label TRANSACTION_TYPE_TERRITORY_FIELD.
+        /// </summary>
+        public const string TERRITORY_FIELD_OBJECT = OBJ_TSF;
+        public const string SUBMITTED_TERR_STATUS = STATUS_SUBMITTED;
+        public const string SAVED_TERR_STATUS = STATUS_SAVED;
+        /// <summary>
+        /// The account object of a multichannel activity; its deletes are sent in bulk batches.
+        /// </summary>
+        public const string MchannelActivityAccountObjectName = "multichannel_activity_account__v";
+        /// <summary>
+        /// Type of the transaction group that carries the deletes of a send.
+        /// </summary>
+        public const string DELETE_TRANS = "DELETE";
     }
 }

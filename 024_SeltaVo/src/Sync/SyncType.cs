@@ -36,6 +36,57 @@ namespace SeltaVo.Sync
         /// <summary>
         /// The sync type MobileTransactionContext passes when it clears the upload stamps of call reports.
         /// </summary>
-        small = 5
+        small = 5,
+
+        /// <summary>
+        /// Names the sync code uses for the kinds above: a full refresh (forced, user-started or
+        /// first-time) replaces metadata and data, a replace (realignment) replaces data only.
+        /// </summary>
+        SYNC_REFRESH = FullRefresh,
+        FULL_REFRESH = FullRefresh,
+        FORCED = FullRefresh,
+        Full = FullRefresh,
+        FullSync = FullRefresh,
+        SYNC_REPLACE = DataRefresh,
+        REALIGNED = DataRefresh,
+        SYNC_UPDATE = MetadataOnly,
+        INCREMENTAL = Sync,
+        Refresh = Sync,
+        AUTO_SEND = AutoSend,
+
+        /// <summary>
+        /// Metadata request of a full refresh before the transactions are sent: neither refresh nor update.
+        /// </summary>
+        EMPTY = 6,
+
+        /// <summary>
+        /// A change of the user's data filter.
+        /// </summary>
+        FILTER = 7,
+
+        /// <summary>
+        /// Transactions stamped as submitted before they are sent.
+        /// </summary>
+        SUBMITTED = 8,
+
+        /// <summary>
+        /// An upload only (no download).
+        /// </summary>
+        Upload = 9,
+
+        /// <summary>
+        /// The automatic (background) upload of a single context.
+        /// </summary>
+        Automatic = 10,
+
+        /// <summary>
+        /// Upload made by the auto sync download: a failing status stops its retries.
+        /// </summary>
+        AutoSyncDownload = 11,
+
+        /// <summary>
+        /// Real-time sync of the update queue.
+        /// </summary>
+        RealTime = 12
     }
 }

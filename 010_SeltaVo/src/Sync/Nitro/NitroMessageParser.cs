@@ -377,7 +377,7 @@ public class NitroMessageParser : INitroMessageParser
                     // the column list can differ between rows.
                     var insertCommand = nitroConnection.CreateCommand();
                     var recordCount = 0;
-                    while (reader.ReadNextRecord(ref curRow))
+                    while (reader.ReadNextRecord(out curRow))
                     {
                         var insertBinding = 1;
                         var insertColNames = new List<string>();

@@ -470,7 +470,7 @@ public class ObjectIdSyncService : IObjectIdSyncService
     /// </summary>
     public IReadOnlyList<string> GetExistingObjectIds(string objectName, string syncId)
     {
-        using var command = DbFunc.NewPooledConn.CreateCommand();
+        var command = DbFunc.NewPooledConn.CreateCommand();
         // Only rows with IsNew_vod='false' are compared, so records created locally and not yet
         // uploaded are never counted as missing on the server and deleted.
         command.CommandText = $"Select id from \"{objectName.Replace("\"", "\"\"")}\" where IsNew_vod='false'";

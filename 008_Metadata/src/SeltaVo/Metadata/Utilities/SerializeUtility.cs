@@ -15,7 +15,7 @@ namespace SeltaVo.Metadata.Utilities
     /// Helpers that turn objects into text. The Meta methods GZip then base64 the data, while the
     /// data-contract methods do no compression.
     /// </summary>
-    public sealed class SerializeUtility
+    public static class SerializeUtility
     {
         /// <summary>
         /// XML-serializes, GZips and base64-encodes. Any exception is swallowed and null is
@@ -272,7 +272,7 @@ namespace SeltaVo.Metadata.Utilities
         /// Takes a base 64 string that has been compressed and decompresses it
         /// </summary>
         /// <returns>The decompressed data as a string</returns>
-        public static string DecompressBase64StringThatHasCompressedData(string base64String)
+        public static string DecompressBase64StringThatHasCompressedData(this string base64String)
         {
             // Null or empty input gives an empty string; bad base64 still throws, because the
             // decode happens before the try.
