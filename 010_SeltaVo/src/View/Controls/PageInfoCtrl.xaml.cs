@@ -7,7 +7,6 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel;
 using Windows.Storage;
 using Windows.UI.Popups;
-using PageInfoViewModel = SeltaVo.ViewModel.VMEM.VMDetails.EMDetailsPageInfoViewModel;
 namespace SeltaVo.View.Controls
 {
     public sealed partial class PageInfoCtrl : UserControl

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Localization;
 using SeltaVo.Settings;

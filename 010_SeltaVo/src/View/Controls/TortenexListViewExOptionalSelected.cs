@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml;
+using SeltaVo.View.Controls.ConnectedMode;
 
 namespace SeltaVo.View.Controls
 {

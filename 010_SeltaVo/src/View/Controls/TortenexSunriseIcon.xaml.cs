@@ -9,7 +9,7 @@ using System.CodeDom.Compiler;
 
 namespace SeltaVo.View.Controls
 {
-    public sealed partial class TortenexSunriseIcon : UserControl, IComponentConnector
+    public sealed partial class TortenexSunriseIcon : UserControl
     {
         /// <summary>
         /// State selects which of the four image URIs is shown; any value not listed falls back to

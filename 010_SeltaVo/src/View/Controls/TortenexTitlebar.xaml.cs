@@ -9,7 +9,7 @@ using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Controls
 {
-    public sealed partial class TortenexTitlebar : UserControl, IComponentConnector
+    public sealed partial class TortenexTitlebar : UserControl
     {
         public TortenexTitlebar()
         {

@@ -18,7 +18,7 @@ using WinRT;
 
 namespace SeltaVo.View.Controls
 {
-    [System.Runtime.InteropServices.GeneratedBindableCustomProperty()]
+    [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class ValidationErrorInfoBar
       : global::Microsoft.UI.Xaml.Controls.InfoBar,
       global::Microsoft.UI.Xaml.Markup.IComponentConnector

@@ -19,7 +19,7 @@ using Windows.System;
 
 namespace SeltaVo.View.Controls
 {
-    [System.Runtime.InteropServices.GeneratedBindableCustomProperty()]
+    [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class ValidationErrorPill
       : global::Microsoft.UI.Xaml.Controls.UserControl,
       global::Microsoft.UI.Xaml.Markup.IComponentConnector

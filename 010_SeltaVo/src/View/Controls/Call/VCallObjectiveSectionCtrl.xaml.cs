@@ -31,8 +31,6 @@ using SeltaVo.ViewModel.EM;
 using Metadata;
 using Windows.Foundation;
 using SeltaVo.Util;
-using SeltaVoNavigation.Views.eTMF;
-using static SeltaVo.ViewModel.Shared.IDocumentVersion;
 using PInvoke;
 
 // To learn more about WinUI, the WinUI project structure,

@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Media;
 
 using SeltaVo.Settings;
 using SeltaVo.ViewModel.Call;
-using static VelreVo.ValroNor.Utilities.InterfaceEnumeration;
 namespace SeltaVo.View.Controls.Call
 {
     public sealed partial class VCallSampleEditLicensePopup : UserControl

@@ -11,6 +11,9 @@ using SeltaVo.View;
 
 namespace SeltaVo.View.Controls.Email
 {
+    /// <summary>
+    /// None is the default, so a new alert has no type.
+    /// </summary>
     public enum EmailAlertType
     {
         None,
@@ -22,7 +25,9 @@ namespace SeltaVo.View.Controls.Email
         OptInSignatureRequired,
         OptInSignatureInvite,
         ConsentCaptureRequired,
-        MemberEmailBlocked
+        MemberEmailBlocked,
+        AccountProductRestriction,
+        AccountSegmentRestriction
     };
 
     /// <summary>

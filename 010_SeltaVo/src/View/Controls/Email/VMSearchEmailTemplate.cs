@@ -9,7 +9,6 @@ using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Email;
 using SeltaVo.ViewModel;
-using Console = SeltaVo.Utils.Console;
 
 namespace SeltaVo.View.Controls.Email
 {

@@ -14,7 +14,7 @@ namespace SeltaVo.View.Controls.MySample;
 // * @description Control for entering Sample Inventory Line Items
 // 
 
-public sealed partial class SampleInvLineEditCtrl : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class SampleInvLineEditCtrl : UserControl
 {
     private bool _isAscend;
     private string _columnSelected = "";

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Tortenex.CrmDesktop.ValroNor;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Network;
-using static SeltaVo.Navigation.Helpers.NavigationHelper;
 
 namespace SeltaVo.View.Controls.NAW
 {

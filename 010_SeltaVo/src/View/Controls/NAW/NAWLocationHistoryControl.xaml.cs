@@ -9,7 +9,7 @@ namespace SeltaVo.View.Controls.NAW;
 // * @description Control For Location history grid in Create Pharmacy UI
 // 
 
-public sealed partial class NAWLocationHistoryControl : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class NAWLocationHistoryControl : UserControl
 {
     /// <summary>
     /// Hosts the location history grid; all content and bindings come from the XAML, so the

@@ -11,7 +11,7 @@ using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Interfaces;
 namespace SeltaVo.View.Controls.NAW;
 
-public sealed partial class VNAWAddressGrid : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class VNAWAddressGrid : UserControl
 {
     /// <summary>
     /// Resolved from the service locator when the control is constructed, so the locator must be

@@ -18,7 +18,6 @@ using Windows.Storage;
 using SeltaVo.ViewModel.NotesAndAttachments;
 using Tortenex.CrmDesktop.Views;
 using Tortenex.CrmDesktop.ValroNor;
-using WindowsTabbedApps.Services;
 
 namespace SeltaVo.View.Controls.NotesAndAttachments
 {

@@ -14,7 +14,6 @@ using SeltaVoBase;
 using Microsoft.UI;
 using SeltaVo.ViewModel.NotesAndAttachments;
 using Tortenex.CrmDesktop.ValroNor;
-using WindowsTabbedApps.Services;
 using Windows.Storage;
 using Windows.System;
 using SeltaVo.Utils;

@@ -1,4 +1,3 @@
-using Microsoft.UI.UIAutomation;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Model;

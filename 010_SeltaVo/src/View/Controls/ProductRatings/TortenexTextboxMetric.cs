@@ -8,7 +8,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
-using ViewModelShared.ViewModel;
 
 namespace SeltaVo.View.Controls.ProductRatings
 {

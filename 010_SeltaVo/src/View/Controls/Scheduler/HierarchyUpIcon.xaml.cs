@@ -1,6 +1,6 @@
 using SeltaVo.Repository;
 using SeltaVo.ViewModel;
-using TortenexConstants = SeltaVo.Utility.TortenexConstants;
+using TortenexConstants = SeltaVo.Utils.TortenexConstants;
 using SeltaVo.Utility;
 using SeltaVo.View.Controls.SchedulerSidebar;
 using SeltaVo.ViewModel.MySchedule;

@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Windows.ApplicationModel.Core;
 using Windows.UI.Core;
-using SynoTor.Services;
 using SeltaVo.ViewModel.Common;
 
 namespace SeltaVo.View.Controls.Scheduler

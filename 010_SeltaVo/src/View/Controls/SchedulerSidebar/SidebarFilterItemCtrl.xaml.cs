@@ -13,7 +13,6 @@ using SeltaVo.ViewModel;
 using Windows.Foundation;
 using Windows.UI;
 using static System.Runtime.CompilerServices.RuntimeHelpers;
-using UI;
 
 
 namespace SeltaVo.View.Controls.SchedulerSidebar

@@ -11,10 +11,8 @@ namespace SeltaVo.View.Controls.SignatureCtrl
     /// SignatureBox.
     /// </summary>
     [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedTypeAttribute(typeof(WinRT.VelreVoVtableClasses.SeltaVo_View_EM_EMRecordChipViewWinRTTypeDetails))]
     public sealed partial class SignatureBox : 
-        global::Microsoft.UI.Xaml.Controls.UserControl,
-        global::Microsoft.UI.Xaml.Markup.IComponentConnector
+        global::Microsoft.UI.Xaml.Controls.UserControl
     {
         private SignatureCanvasCaptureStrokes _captureStrokes;
 

@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.ViewModel;
-using R = SeltaVo.Properties.Resources;
 using Tortenex.CrmDesktop.Common.Controls;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Common.Features;

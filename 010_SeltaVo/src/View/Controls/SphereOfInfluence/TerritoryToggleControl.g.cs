@@ -9,10 +9,8 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
     /// TerritoryToggleControl.
     /// </summary>
     [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IUIElementOverrides")]
-    [global::WinRT.WinRTExposedTypeAttribute(typeof(WinRT.VelreVoVtableClasses.SeltaVo_View_EM_EMRecordChipViewWinRTTypeDetails))]
     public sealed partial class TerritoryToggleControl :
-        global::Microsoft.UI.Xaml.Controls.UserControl,
-        global::Microsoft.UI.Xaml.Markup.IComponentConnector
+        global::Microsoft.UI.Xaml.Controls.UserControl
     {
         /// <summary>
         /// InsideTerritoryCheckChanged.

@@ -11,7 +11,6 @@ using SeltaVo.Common;
 using SeltaVo.Models;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Suggestions;
-using static SeltaVo.Common.TaskExtensions;
 
 namespace SeltaVo.View.Controls.Suggestions;
 

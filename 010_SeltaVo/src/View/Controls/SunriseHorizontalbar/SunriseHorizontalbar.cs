@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
 namespace SeltaVo.View.Controls.SunriseHorizontalbar
