@@ -7,5 +7,9 @@ public enum NavigationServiceTypes
 {
     Default,
     Automation,
-    Overlay
+    Overlay,
+    /// <summary>
+    /// Named by VMSyncWindow, which leaves the sync popup to this service; DallaNor registers no service for it.
+    /// </summary>
+    VelreVoNavigationService
 }

@@ -1,4 +1,3 @@
-using Tortenex.CrmDesktop.ValroNor.Settings;
 using CommunityToolkit.Mvvm.Input;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;

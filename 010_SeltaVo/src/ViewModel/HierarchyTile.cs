@@ -10,7 +10,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Services.Interfaces;
-using Tortenex.CrmDesktop.UI.VaultComponents.Controls.VaultCalls;
 using Tortenex.CrmDesktop.ViewModels.Webview;
 using SeltaVo.Metadata;
 using SeltaVo.Model;

@@ -16,7 +16,6 @@ using SeltaVo.ViewModel.Scheduler;
 using SeltaVo.ViewModel.MySchedule;
 using static SeltaVo.Model.SchedulerEvent;
 using SeltaVo.Model.ModalData.Recurrence;
-using SeltaVo.ViewModel.Scheduler.Controls;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Localization;
@@ -24,7 +23,6 @@ using SeltaVo.ViewModel.MyAccounts.Controls;
 using SeltaVo.ViewModel.EM_ManageSheet;
 using SeltaVo.Service;
 
-using SeltaVo.Actions.SidebarSchedulerItem;
 using SeltaVo.Calendar.Types.Exchange.Native;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Service.DataCache;

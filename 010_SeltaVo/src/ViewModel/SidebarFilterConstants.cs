@@ -7,7 +7,7 @@ using SeltaVo.Model;
 using SeltaVo.Model.Survey;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
-using FieldType = SeltaVo.Metadata.VaultObject.FieldType;
+using FieldType = Metadata.SeltaVo.Metadata.VaultObject.FieldType;
 
 
 namespace SeltaVo.ViewModel
@@ -33,7 +33,7 @@ namespace SeltaVo.ViewModel
         };
         
         public static readonly List<FieldType> SupportedFieldTypes = new List<FieldType>
-            { FieldType.YesNo, FieldType.YesNo, FieldType.Number, FieldType.DateOnly, FieldType.DateTime, FieldType.Text, FieldType.Email, FieldType.PickList };
+            { FieldType.Boolean, FieldType.Boolean, FieldType.Number, FieldType.Date, FieldType.DateTime, FieldType.String, FieldType.Email, FieldType.Picklist };
 
         public static string EqualsTo => "=";
         public static string NotEquals => "!=";
@@ -108,18 +108,18 @@ namespace SeltaVo.ViewModel
         {
             switch (ctrlType)
             {
-                case FieldType.YesNo:
+                case FieldType.Boolean:
                     return new SidebarCheckBoxType(tableName, propertyName);
                 case FieldType.Email:
-                case FieldType.Text:
+                case FieldType.String:
                     return new SidebarTextType(tableName, propertyName);
                 case FieldType.Number:
                     return new SidebarDecimalType(tableName, propertyName);
-                case FieldType.DateOnly:
+                case FieldType.Date:
                     return new SidebarDateOnlyType(tableName, propertyName);
                 case FieldType.DateTime:
                     return new SidebarDateOnlyType(tableName, propertyName);
-                case FieldType.PickList:
+                case FieldType.Picklist:
                 {
                     // if is multi value -> return multi select type
                     var metadata = MetadataProvider.GetObjectField(propertyName, tableName);

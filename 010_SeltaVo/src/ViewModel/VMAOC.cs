@@ -12,7 +12,6 @@ using SeltaVo.Model;
 using SeltaVo.Model.AOC;
 using SeltaVo.Repository;
 using SeltaVo.View.AOC;
-using SeltaVo.ViewModel.Account.Signature;
 using SeltaVo.ViewModel.AOC;
 using Windows.UI.Popups;
 

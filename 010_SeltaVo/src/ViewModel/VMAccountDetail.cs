@@ -56,8 +56,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment;
 using CommonServiceLocator;
-using SeltaVo.Repository.Service;
-using SeltaVo.Settings.Account;
 
 namespace SeltaVo.ViewModel
 {

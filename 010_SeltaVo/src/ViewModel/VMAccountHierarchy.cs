@@ -10,12 +10,10 @@ namespace SeltaVo.ViewModel
     using System.Threading.Tasks;
     using CommonServiceLocator;
     using Database;
-    using ExtensionMethods;
     using Model;
     using Model.GlobalAccounts;
     using Repository;
     using Settings;
-    using Settings.SOI;
     using Service;
     using Sync.AutoSyncMerge;
     using Sync;

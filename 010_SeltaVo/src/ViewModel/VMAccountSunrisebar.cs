@@ -13,14 +13,12 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
 using SeltaVo.Navigation;
 using SeltaVo.Service;
-using SeltaVo.View.Signature;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Metadata;
 using SeltaVo.View.AccountDetail;
 using SeltaVo.ViewModel.KOL;
 using SeltaVo.ViewModel.PhysicianDetail;
 using SeltaVo.ViewModel.ProductRating;
-using SeltaVo.ViewModel.Timeline;
 using SeltaVo.ViewModel.Account.KOLProfile;
 using SeltaVo.ViewModel.Account.Overview;
 

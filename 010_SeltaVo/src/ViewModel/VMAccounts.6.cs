@@ -24,7 +24,6 @@ using SeltaVo.Repository;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View;
-using SeltaVo.View.Account;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.MyAccounts;

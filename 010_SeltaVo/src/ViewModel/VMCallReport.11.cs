@@ -20,7 +20,6 @@ namespace SeltaVo.ViewModel {
     using SeltaVo.View.Call;
     using SeltaVo.ViewModel.VQL;
     using SeltaVo.ViewModel.Email;
-    using SeltaVo.Universal;
     using SeltaVo.Loader;
     using static SeltaVo.Service.Olfactory.StringifyFunctions;
     using SeltaVo.Metadata;
@@ -30,12 +29,9 @@ namespace SeltaVo.ViewModel {
     using Tortenex.CrmDesktop.Services;
     using Tortenex.CrmDesktop.Services.Data.DataMgmt;
     using Tortenex.CrmDesktop.Common;
-    using Tortenex.CrmDesktop.Common.Enums.Application;
-    using Tortenex.CrmDesktop.Common.Enums.Presentation;
     using Tortenex.CrmDesktop.Common.Enums.Database;
     using Tortenex.CrmDesktop.Common.Enums.Modules;
     using Tortenex.CrmDesktop.Common.Interfaces.Data.Repository;
-    using Tortenex.CrmDesktop.Common.Models.Application;
     using Tortenex.CrmDesktop.Common.Models.Data;
     using Tortenex.CrmDesktop.Common.Models.Data.Repository;
     using Tortenex.CrmDesktop.Common.Models.General;

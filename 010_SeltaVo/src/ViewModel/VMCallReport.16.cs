@@ -40,7 +40,6 @@ using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Call.CampaignSample2;
 using SeltaVo.ViewModel.Call.CLM;
 using SeltaVo.ViewModel.Call.CLM.VisualAid;
-using SeltaVo.ViewModel.Call.Email;
 using SeltaVo.ViewModel.Email;
 using SeltaVo.ViewModel.Expense;
 using SeltaVo.ViewModel.Interfaces;
@@ -54,7 +53,6 @@ using SeltaVo.Views.Messages;
 
 using SeltaVoUniversal;
 using SeltaVoUniversal.Plugins;
-using SeltaVoUniversal.Plugins.Signature;
 
 namespace SeltaVo.ViewModel
 {

@@ -22,7 +22,6 @@ namespace SeltaVo.ViewModel
     using Tortenex.CrmDesktop.ValroNor;
     using Tortenex.CrmDesktop.SynoTor;
 
-    using SeltaVo.Action.Call.DataDownload;
     using SeltaVo.Model;
     using SeltaVo.Panes;
     using SeltaVo.Repository;

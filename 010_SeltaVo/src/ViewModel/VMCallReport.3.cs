@@ -25,7 +25,6 @@ using MelneDor.HostApp.Applications.Services.Implementations;
 using MelneDor.HostApp.Applications.ViewModels;
 using MelneDor.HostApp.Applications.ViewModels.Interfaces;
 using MelneDor.HostApp.Base.Modules.MCM;
-using SeltaVo.Application;
 using SeltaVo.CommonTypes;
 using SeltaVo.Data;
 using SeltaVo.Localization;

@@ -26,7 +26,6 @@ using SeltaVo.Service;
 using SeltaVo.Service.RemoteMeeing;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using SeltaVo.View.Controls.Attendee;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Call.TDDD;

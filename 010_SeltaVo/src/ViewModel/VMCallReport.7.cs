@@ -25,7 +25,6 @@ using Tortenex.CrmDesktop.ValroNor;
 using Tortenex.CrmDesktop.SynoTor;
 using Tortenex.CrmDesktop.SeltaVoDevice;
 using Tortenex.CrmDesktop.SeltaVoSync;
-using Tortenex.CrmDesktop.Services.SeltaVo.ClickStream;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.SyncMessage;
 using SeltaVo.ViewModel.Call;

@@ -31,7 +31,6 @@ namespace SeltaVo.ViewModel
 	using SeltaVo.Events;
 	using SeltaVo.Validation;
 
-	using Tortenex.CrmDesktop.Services.Extensions;
 	using Microsoft.UI;
 	using Microsoft.UI.Xaml.Controls;
 
@@ -40,7 +39,6 @@ namespace SeltaVo.ViewModel
 	using Tortenex.CrmDesktop.Services.Features;
 	using SeltaVo.Base;
 	using SeltaVo.Model;
-	using Tortenex.CrmDesktop.Application;
     using DynamicData;
 	using SeltaVo.ViewModel.Call.S2S;
     using StringExtensions = Tortenex.CrmDesktop.Common.Features.StringExtensions;
@@ -56,7 +54,6 @@ namespace SeltaVo.ViewModel
 	using SeltaVo.Service.DataPersister;
 	using SeltaVo.Service.PathOfSelectionTracking;
 	using Microsoft.UI.Xaml;
-	using Universal.Components.Dialogs;
 	using SeltaVo.ViewModel.Call.CallFollowup;
 	using SeltaVo.ViewModel.Email;
 	using SeltaVo.Repository;

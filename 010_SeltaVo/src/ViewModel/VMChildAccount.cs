@@ -15,7 +15,6 @@ using SeltaVo.Settings;
 using static SeltaVo.Sync.MobileTransactionUploadResponse.MobileTransactionData.MobileTransaction;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Interfaces;
-using Tortenex.CrmDesktop.Common.Interfaces.Universal;
 using Microsoft.UI.Xaml;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -14,7 +14,6 @@ using SeltaVo.Repository;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
 using SeltaVo.Navigation;
-using SeltaVo.View.Signature;
 using SeltaVo.Metadata;
 using SeltaVo.View.AccountDetail;
 using SeltaVo.ViewModel.ProductRating;

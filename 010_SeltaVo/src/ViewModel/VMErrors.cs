@@ -41,7 +41,6 @@ using SeltaVo.ViewModel.ActionButton;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.CallCommand;
 using SeltaVo.ViewModel.KeyMessage;
-using SeltaVo.ViewModel.Controls;
 using SeltaVo.ViewModel.Call;
 
 

@@ -1,4 +1,4 @@
-using SeltaVo.View.Controls.ExtCtrNumber;
+using static SeltaVo.View.Controls.ExtCtrNumber;
 using SeltaVo.Settings;
 
 namespace SeltaVo.ViewModel

@@ -15,7 +15,6 @@ namespace SeltaVo.ViewModel.AOC
     using SeltaVo.View.Controls;
     using SeltaVo.View.Controls.AOC;
     using SeltaVo.View.Utility;
-    using SeltaVo.ViewModel.Controls.MeetingTouchControls;
     using CommunityToolkit.Mvvm.Input;
     using Tortenex.CrmDesktop.Common.Features;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -21,7 +21,6 @@ using SeltaVo.Model.Align;
 using Windows.ApplicationModel.Core;
 using System.Linq.Expressions;
 using Microsoft.UI.Dispatching;
-using SeltaVo.Login;
 using SeltaVo.DataLayer;
 using SeltaVo.Common.Align;
 using SeltaVo.View.Align;

@@ -17,7 +17,6 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Database.Base;
 using SeltaVo.ViewModel.Interfaces;
-using SeltaVo.ViewModel.Settings;
 using MelneDor.Common.Applications.Models;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces;

@@ -8,7 +8,6 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Storage;
-using Tortenex.CrmDesktop.Common.Interfaces.Universal;
 using Tortenex.CrmDesktop.ValroNor.Core;
 using Tortenex.CrmDesktop.Common.Features;
 using SeltaVo.Localization;

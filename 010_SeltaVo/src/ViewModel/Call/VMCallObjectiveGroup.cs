@@ -13,7 +13,6 @@ using SeltaVo.Utils;
 using SeltaVo.Constant;
 using SeltaVo.Service.SetupProduct.Question;
 using SeltaVo.Resources;
-using SeltaVo.ViewModel.Application.CallObjective;
 using Tortenex.CrmDesktop.Common.Utilities;
 using static SeltaVo.Utils.AppMessage;
 using SeltaVo.ViewModel.Command;

@@ -12,7 +12,6 @@ using SeltaVo.Repository;
 using SeltaVo.Utils.Devices;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using SeltaVo.View.Common.Helpers;
 using SeltaVo.View.Utility;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Xaml;

@@ -4,7 +4,6 @@ using SeltaVo.Repository;
 using SeltaVo.Utils;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.ITkm;
-using Tortenex.CrmDesktop.Common.Interfaces.ITkm.Enum;
 using Tortenex.CrmDesktop.Common.Interfaces.ITkm.TKM21;
 using SeltaVo.ViewModel.Interfaces;
 

@@ -12,7 +12,6 @@ using System.Reflection;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
-using SeltaVo.ViewModel.DataService;
 using SeltaVo.Settings;
 using SeltaVo.Localization;
 using SeltaVo.ViewModel.Interfaces;

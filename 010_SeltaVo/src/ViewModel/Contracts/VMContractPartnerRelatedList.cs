@@ -6,7 +6,6 @@ using SeltaVo.Model;
 using SeltaVo.Metadata;
 using SeltaVo.Repository;
 using SeltaVo.Service;
-using SeltaVo.ViewModel.DataService;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
 using SeltaVo.ViewModel.Interfaces;

@@ -21,7 +21,6 @@ using SeltaVo.Metadata;
 using SeltaVo.Model.EloquaWrapper;
 using SeltaVo.Model;
 using SeltaVo.Settings;
-using SeltaVo.Actions;
 using SeltaVo.ViewModel.ActionButton;
 using SeltaVo.Shared;
 using SeltaVo.ViewModel.DetailPages;
@@ -31,14 +30,11 @@ using SeltaVo.ViewModel.MyLibrary;
 using SeltaVo.ViewModel.MyLibrary.Detail;
 using SeltaVo.ViewModel.MyLibrary.Detail.Metadata;
 using SeltaVo.ViewModel.MyLibrary.Detail.Picklist;
-using SeltaVo.ViewModel.MyLibrary.Event;
 using SeltaVo.ViewModel.OnDeviceCoaching.Metadata;
 using SeltaVo.ViewModel.OnDeviceCoaching.Detailed;
 using SeltaVo.ViewModel.Popover;
 using SeltaVo.ViewModel.ReferencesUsed.SubView;
-using Tortenex.CrmDesktop.Common.Metadata.Service;
 using Tortenex.CrmDesktop.Services.Database;
-using Tortenex.CrmDesktop.Services.Metadata.Entities;
 
 
 namespace SeltaVo.ViewModel.DocumentedInterest

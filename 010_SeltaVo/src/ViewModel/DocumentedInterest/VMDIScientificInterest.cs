@@ -14,7 +14,6 @@ using Tortenex.CrmDesktop.Common.ViewModels.Misc;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel.Popover;
-using Tortenex.CrmDesktop.Common.Metadata.Service;
 using SeltaVo.ViewModel.DetailPages;
 
 namespace SeltaVo.ViewModel.DocumentedInterest

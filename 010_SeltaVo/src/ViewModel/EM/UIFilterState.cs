@@ -5,16 +5,6 @@ using Tortenex.CrmDesktop.Universal;
 
 namespace SeltaVo.ViewModel.EM;
 
-public enum EMFilterType
-{
-	Date,
-	Qualification,
-	Status,
-	ObjectType,
-	Product,
-	Account
-}
-
 /// <summary>
 /// Wrapper around filters shown in the UI to allow multiple checkable options.
 /// </summary>

@@ -20,7 +20,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Repository;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Properties;
 using SeltaVo.Repository.EM;
-using SeltaVo.Services.EM.ViewModelBuilder;
 using SeltaVo.Sync;
 using SeltaVo.View;
 using SeltaVo.View.EM;

@@ -13,7 +13,6 @@ using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.View.Controls.Mobile;
-using SeltaVo.View.Controls.Popup;
 using SeltaVo.View.Pages.BaseControl;
 using SeltaVo.ViewModel.ApprovedEmail;
 using SeltaVo.ViewModel.ConsentLayout;

@@ -7,7 +7,6 @@ using SeltaVo.Model;
 using SeltaVo.Params;
 using SeltaVo.Service;
 using SeltaVo.Utils;
-using SeltaVo.View.Constants;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.View.Controls.TabCtrl;
 using SeltaVo.View.Email;

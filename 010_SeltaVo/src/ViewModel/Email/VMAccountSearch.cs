@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.Data.LookupDataFetcher;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.Utils;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Subjects;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.FieldMetadata.Runtime;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.Utilities;

@@ -30,14 +30,12 @@ using VDocument.PurePdf;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.Utils.Log;
-using SeltaVo.ViewModel.Metadata;
 using MelneDor.Common.Sync;
 using Vanara.PInvoke;
 using SeltaVo.View.Controls.Email;
 using System.Collections.Immutable;
 using static QRCoder.PayloadGenerator;
 using SeltaVo.View;
-using SeltaVo.VqlAnalyzer;
 using SeltaVo.ViewModel.CRM.VqlStudio;
 
 namespace SeltaVo.ViewModel.Email

@@ -17,7 +17,6 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Views;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.Engage.EDC.Utils;
 using SeltaVo.Exceptions;
 using SeltaVo.HtmlSanitization;
 using SeltaVo.Model;
@@ -29,7 +28,6 @@ using SeltaVo.Sync;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.Email;
-using SeltaVo.View.Utils;
 using SeltaVo.View.Virtualization;
 using SeltaVo.ViewModel;
 

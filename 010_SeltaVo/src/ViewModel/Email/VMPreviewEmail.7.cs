@@ -39,8 +39,6 @@ using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Applications.Services.Utils;
 using MelneDor.Common.Models.ThrowawayModels;
 using SeltaVo;
-using SeltaVo.Environment;
-using SeltaVo.Environment.UWP;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Navigation;
@@ -53,7 +51,6 @@ using SeltaVo.View.Controls.AccountListPane;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.ViewModel;
 using SeltaVo.Utils;
-using SeltaVo.ViewModel.Vault;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Localization;
 

@@ -14,7 +14,6 @@ using SeltaVo.Settings;
 using SeltaVo.View.Utility;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.Services.Core.Localization;
 using SeltaVo.Sync.PODMSync;
 using SeltaVo.ViewModel.CLM;
 using SeltaVo.ViewModel.Interfaces;
@@ -36,7 +35,6 @@ using Tortenex.CrmDesktop.Services.Database.ResourceFiles;
 using Tortenex.CrmDesktop.Services.Core.Tools;
 using SeltaVo.Sync.AutoSyncMerge;
 using CommunityToolkit.Mvvm.Input;
-using Tortenex.CrmDesktop.Universal.Extensions;
 using System.Collections;
 
 namespace SeltaVo.ViewModel.HomePage

@@ -26,7 +26,6 @@ using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.Search;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Data.Interfaces;
-using Tortenex.CrmDesktop.Services.SeltaVoData.MetadataProvider;
 using Tortenex.CrmDesktop.Services.SeltaVoData.MobileDataProvider;
 namespace SeltaVo.ViewModel.HomePage
 {

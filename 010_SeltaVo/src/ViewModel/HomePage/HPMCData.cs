@@ -5,7 +5,6 @@ using SeltaVo.Database;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
-using SeltaVo.SQLite;
 using SeltaVo.View;
 
 namespace SeltaVo.ViewModel.HomePage;

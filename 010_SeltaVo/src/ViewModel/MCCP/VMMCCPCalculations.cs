@@ -11,7 +11,6 @@ using SeltaVo.Exceptions;
 using SeltaVo.Model;
 using SeltaVo.Model.MCCP;
 using SeltaVo.Repository;
-using SeltaVo.Universal;
 using SeltaVo.Utils;
 using SeltaVo.View;
 using SeltaVo.View.Controls.MCCP;

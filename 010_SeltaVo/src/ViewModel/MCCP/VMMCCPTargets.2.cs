@@ -71,7 +71,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private bool _isValidCreateListName;
         public bool IsValidCreateListName
         {
             get => _isValidCreateListName;

@@ -17,7 +17,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.MCCP;
 using SeltaVo.ViewModel.Services;
 using Windows.Foundation;
-using Metadata.SeltaVo.Metadata.Object;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Localization;

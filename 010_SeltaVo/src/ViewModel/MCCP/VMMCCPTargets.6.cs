@@ -10,8 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services;
-using Tortenex.CrmDesktop.Services.Metadata;
-using Tortenex.CrmDesktop.Services.Metadata.Fields;
 using Tortenex.CrmDesktop.Universal.Navigations;
 using SeltaVo.Model;
 using MelneDor.Common;

@@ -110,7 +110,6 @@ namespace SeltaVo.ViewModel.MCCP
 
 
         #region DeleteFilterCommand
-        private RelayCommand<object> _deleteFilterCommand;
         public RelayCommand<object> DeleteFilterCommand
         {
             get
@@ -149,7 +148,6 @@ namespace SeltaVo.ViewModel.MCCP
 
 
         #region DeleteSelectedFilterCommand
-        private RelayCommand<object> _deleteSelectedFilterCommand;
         public RelayCommand<object> DeleteSelectedFilterCommand
         {
             get
@@ -210,7 +208,6 @@ namespace SeltaVo.ViewModel.MCCP
 
 
         #region Select All / Deselect All Targets
-        private RelayCommand<MCCPTargets> _selectAllCommand;
         public RelayCommand<MCCPTargets> SelectAllCommand
         {
             get
@@ -239,7 +236,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private RelayCommand<MCCPTargets> _deselectAllCommand;
         public RelayCommand<MCCPTargets> DeselectAllCommand
         {
             get
@@ -264,7 +260,6 @@ namespace SeltaVo.ViewModel.MCCP
 
 
         #region Add to List button
-        private bool _showAddToListButton;
         public bool ShowAddToListButton
         {
             get
@@ -287,7 +282,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private bool _enableAddToListButton;
         public bool EnableAddToListButton
         {
             get
@@ -301,7 +295,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private bool _enableSendToSchedulerButton;
         public bool EnableSendToSchedulerButton {
             get
             {
@@ -348,7 +341,6 @@ namespace SeltaVo.ViewModel.MCCP
         /// Internal so code outside this class can hand over the view's selection.
         /// OnCreateListCreateCommand reads it and then clears it.
         /// </summary>
-        internal IList<object> _selectedTargets = null;
         public IList<object> SelectedTargets
         {
             get
@@ -362,7 +354,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private string _accountListNameLabel = null;
         public string AccountListNameLabel
         {
             get
@@ -449,7 +440,6 @@ namespace SeltaVo.ViewModel.MCCP
             }
         }
 
-        private RelayCommand _sendToSchedulerCommand;
         public RelayCommand SendToSchedulerCommand
         {
             get
@@ -493,7 +483,6 @@ namespace SeltaVo.ViewModel.MCCP
         }
         #endregion
         #region Create List
-        private RelayCommand _createListCreateCommand;
         public RelayCommand CreateListCreateCommand
         {
             get => _createListCreateCommand ?? (_createListCreateCommand = new RelayCommand(OnCreateListCreateCommand));

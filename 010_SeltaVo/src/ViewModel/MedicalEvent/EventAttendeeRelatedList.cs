@@ -12,7 +12,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
-using SeltaVo.ViewModel.Settings;
 using SeltaVo.Settings;
 using CommonServiceLocator;
 

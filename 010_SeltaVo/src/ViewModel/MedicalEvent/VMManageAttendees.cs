@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
 using SeltaVo.ConnectedMode;
-using SeltaVo.LookupDataFetcher;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Navigation;

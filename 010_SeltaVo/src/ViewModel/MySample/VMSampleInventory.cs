@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Model;
 using SeltaVo.Settings;
-using SeltaVo.Settings.Enum;
 using SeltaVo.Utils;
 using SeltaVo.View;
 using DataObject = SeltaVo.Model.SObject;

@@ -31,7 +31,6 @@ using SeltaVo.Location;
 using SeltaVo.Presentation;
 using SeltaVo.Repository.ViewModelConverters;
 using SeltaVo.Utilities.Common;
-using SeltaVo.Repository.Wrappers.VelreVo;
 
 namespace SeltaVo.ViewModel.MySchedule
 {

@@ -22,7 +22,6 @@ using SeltaVo.View.Utility;
 using ICD.ViewModels.Shared.Services.Search;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
-using Tortenex.CrmDesktop.VqlAnalyzer.Constants;
 using SeltaVo.ViewModel.MyTerritory;
 using SeltaVo.Model;
 using SeltaVo.Model.MCCP;

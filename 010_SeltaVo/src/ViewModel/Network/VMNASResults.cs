@@ -22,7 +22,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Logging;
 using Tortenex.CrmDesktop.Common.Models.Core;
-using Tortenex.CrmDesktop.Metadata;
 using Tortenex.CrmDesktop.Services.Dto.GlobalAccountSearch;
 using Tortenex.CrmDesktop.Services.Dto.NetworkAccountSearch;
 using Tortenex.CrmDesktop.Services.Interfaces;

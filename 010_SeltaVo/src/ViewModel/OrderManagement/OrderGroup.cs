@@ -11,7 +11,6 @@ using SeltaVo.ViewModel.OrderManagement.OrderLine;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Metadata;
-using SeltaVo.Model.Extensions;
 using System;
 using CommunityToolkit.Mvvm.Input;
 

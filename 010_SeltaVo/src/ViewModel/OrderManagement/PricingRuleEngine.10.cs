@@ -6,7 +6,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Runtime.Versioning;
 using Tortenex.CrmDesktop.ViewModels.OrderManagement;
-using SeltaVo.Core.Localization;
 using SeltaVo.Model;
 using SeltaVo.Utility;
 using SeltaVo.View;

@@ -8,7 +8,6 @@ using SeltaVo.Infrastructure.Services.Telemetry;
 using SeltaVo.Model;
 using SeltaVo.Validation;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
-using Tortenex.CommunityToolkit.Wrappers;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.DataLayer;
 using MDataModels=Tortenex.CrmDesktop.Common.Interfaces.DataLayer.DataModels;

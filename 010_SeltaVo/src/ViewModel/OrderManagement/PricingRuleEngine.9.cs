@@ -1,4 +1,3 @@
-using com.tortenex.clm.productFilterLib.Model;
 using CommunityToolkit.Mvvm.Messaging;
 using Metadata;
 using System;

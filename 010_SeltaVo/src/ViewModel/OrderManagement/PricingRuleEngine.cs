@@ -5,7 +5,6 @@ using System.Linq;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using CommonServiceLocator;
 using SeltaVo.Model.OrderManagement;
-using SeltaVo.Model.Product;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;

@@ -12,7 +12,6 @@ using SeltaVo.Utils.OrderManagement;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel.Email;
-using SeltaVo.ViewModel.Metadata;
 using SeltaVo.ViewModel.OrderManagement.DateTimeUsage;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 using SQLite;

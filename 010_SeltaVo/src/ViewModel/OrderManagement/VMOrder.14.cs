@@ -10,7 +10,6 @@ using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Repository;
-using SeltaVo.Repository.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.OrderManagement;

@@ -42,7 +42,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        private SeltaVo.ViewModel.MyInsights.VMOrderXPage _vmOrderXPage;
         public SeltaVo.ViewModel.MyInsights.VMOrderXPage VMOrderXPage
         {
             get
@@ -83,7 +82,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         //Record here the relatedlist sortproperty and its direction
         public RelatedlistSortCmdParam RelatedlistSortCmdParam { get; set; }
 
-        private VMSmartEditWarning _vmSmartEdit;
         public VMSmartEditWarning VMSmartEditWarning
         {
             get
@@ -175,8 +173,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         public bool PurgeOldDeliveries { get; set; }
         public string RelatedIMToRemove { get; set; }
         // OrderType Attribute
-        // Backing Variable
-        private MObjectType _orderType;
         // Public Accessor
         public MObjectType OrderType
         {
@@ -204,7 +200,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        private RelayCommand _accountChangedCommand;
         public RelayCommand AccountChangedCommand
         {
             get
@@ -213,7 +208,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        private RelayCommand _recordTypeChangedCommand;
         public RelayCommand RecordTypeChangedCommand
         {
             get
@@ -223,8 +217,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // OrderCampaign Attribute 
-        // Backing Variable
-        MOrderCampaign _orderCampaign;
 
         public MOrderCampaign OrderCampaign
         {
@@ -274,8 +266,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // OrderContract Attribute
-        // Backing Variable
-        MContract _orderContract;
         public MContract OrderContract
         {
             get { return _orderContract; }
@@ -332,8 +322,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 
 
         // PriceBook Attribute 
-        // Backing Variable
-        MAccountPartner _priceBook;
         public MAccountPartner PriceBook
         {
             get { return _priceBook; }
@@ -354,7 +342,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // AccountPartnerPayer
-        MAccountPartner _apPayer;
 
         public MAccountPartner AccountPartnerPayer
         {
@@ -374,7 +361,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // AccountPartnerDeliveryLocation
-        MAccountPartner _apDeliveryAddress;
 
         public MAccountPartner AccountPartnerDeliveryAdddress
         {
@@ -394,7 +380,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // AccountPartnerWholesaler
-        MAccountPartner _apWholesaler;
 
         public MAccountPartner AccountPartnerWholesaler
         {
@@ -665,7 +650,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         internal OrderRule NetAmtDiscount { get; set; }
 
         // QtyLimit Attribute
-        OrderRule _qtyLimit;
 
         public OrderRule QtyLimit
         {
@@ -688,7 +672,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // DeliveryQtyLimit Attribute
-        OrderRule _deliveryQtyLimit;
 
         public OrderRule DeliveryQtyLimit
         {
@@ -734,7 +717,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // ListAmtLimit Attribute
-        OrderRule _listAmtLimit;
 
         public OrderRule ListAmtLimit
         {
@@ -766,7 +748,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // DeliveryListAmtLimit Attribute
-        OrderRule _deliveryListAmtLimit;
 
         public OrderRule DeliveryListAmtLimit
         {
@@ -798,7 +779,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // NetAmtLimig Attribute
-        OrderRule _netAmtLimit;
 
         public OrderRule NetAmtLimit
         {
@@ -830,7 +810,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
 
         // DeliveryNetAmtLimit Attribute
-        OrderRule _deliveryNetAmtLimit;
 
         public OrderRule DeliveryNetAmtLimit
         {
@@ -861,7 +840,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        bool _discountOverLimit;
         internal bool DiscountOverLimit
         {
             get
@@ -878,7 +856,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        string _discountOverLimitMsg;
         internal string DiscountOverLimitMsg
         {
             get
@@ -953,7 +930,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        ObservableCollection<ProductViewGroup> _productViewGroups;
         public ObservableCollection<ProductViewGroup> ProductViewGroups
         {
             get { return _productViewGroups; }
@@ -974,7 +950,6 @@ namespace SeltaVo.ViewModel.OrderManagement
         }
         #endregion
         //New Review Properties
-        string _logoImage;
         public string LogoImage
         {
             get
@@ -990,7 +965,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
         }
-        bool _showRequestReceipt;
         public bool ShowRequestReceipt
         {
             get
@@ -1006,7 +980,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
         }
-        string _companyName;
         public string CompanyName
         {
             get
@@ -1069,7 +1042,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 return _orignalStatus;
             }
         }
-        string _rawSignature;
         public string RawSignature
         {
             get
@@ -1097,7 +1069,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 return !String.IsNullOrEmpty(_rawSignature);
             }
         }
-        RelayCommand _acceptSignatureCommand;
         /// <summary>
         /// Accepts an Order's signature
         /// </summary>
@@ -1113,7 +1084,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 return _acceptSignatureCommand;
             }
         }
-        RelayCommand _cancelSignatureCommand;
         /// <summary>
         /// Cancels out of an Order's signature
         /// </summary>
@@ -1151,7 +1121,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             NavigationService.Navigate("order__v", this);
             RawSignature = String.Empty;
         }
-        VMOrderLine _selectedLine;
         /// <summary>
         /// Currently selected Order Line in ListView
         /// </summary>
@@ -1168,7 +1137,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
         }
-        VMOrderLine _rlSelectedLine;
         /// <summary>
         /// A line item that is selected for a quantity update or deletion in a Related List cell.
         /// </summary>
@@ -1206,7 +1174,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
         }
-        OrderProduct _selectedProduct;
 
         /// <summary>
         /// Currently selected Product in ListView
@@ -1244,7 +1211,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                     return false;
             }
         }
-        VMOrderLine _selectedProductLine;
         /// <summary>
         /// Product on ProductListView that is selected for line item creation
         /// </summary>
@@ -1265,7 +1231,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
         }
-        bool _areLinesExpanded;
         public bool AreLinesExpanded
         {
             get { return _areLinesExpanded; }
@@ -1288,7 +1253,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 
         public bool NewProductSelected { get; private set; }
 
-        string _productFilterId;
 
         /// <summary>
         /// The Product Id To Filter the Prodcut by. The related ProductView will automatically be scrolled to where that Product is found.
@@ -1322,7 +1286,6 @@ namespace SeltaVo.ViewModel.OrderManagement
             _productFilterId = null;
         }
 
-        OrderAssortment _selectedAssortment;
         public OrderAssortment SelectedAssortment
         {
             get { return _selectedAssortment; }
@@ -1431,7 +1394,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 
         public Assortment.VMAssortment VMAssortment { get; private set; }
 
-        private bool? _enhancedBundleSupported;
         public bool EnhancedBundlePacksSupported
         {
             get

@@ -15,7 +15,6 @@ using SeltaVo.Repository;
 using SeltaVo.Resources;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using SeltaVo.Universal.Controls;
 using SeltaVo.Utils;
 using SeltaVo.Utils.Kit;
 using SeltaVo.ViewModel.Email;

@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using DataModelsShared.Extensions;
 using Prism.Commands;
 using Prism.Events;
 using ReactiveUI;
@@ -34,7 +33,6 @@ using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.View.OrderManagement;
 using SeltaVo.View.OrderManagement.OrderLine;
-using SeltaVo.ViewModel.Controls;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 

@@ -23,7 +23,6 @@ using SeltaVo.Service;
 using SeltaVo.Service.Common;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using SeltaVo.View.Common;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel.Email;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;

@@ -5,7 +5,6 @@ using SeltaVo.Model;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Repository;
 using SeltaVo.View.OrderManagement;
-using SeltaVo.View.Product.Product.Components.OrderComponent;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 
 namespace SeltaVo.ViewModel.OrderManagement

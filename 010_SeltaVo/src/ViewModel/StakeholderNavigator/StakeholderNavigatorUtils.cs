@@ -7,7 +7,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Dependency;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Interfaces.UI;
 using Tortenex.CrmDesktop.Common.Localization;
-using Tortenex.CrmDesktop.Services.Settings;
 using Tortenex.CrmDesktop.Services.UI;
 using SeltaVo.Model;
 using SeltaVo.Repository;

@@ -7,7 +7,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using Tortenex.CrmDesktop.ValroNor.Constants;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

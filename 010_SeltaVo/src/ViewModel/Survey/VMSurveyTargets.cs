@@ -9,7 +9,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using Tortenex.CrmDesktop.Views.General.AlertFilter;
 using Tortenex.CrmDesktop.Api.Services;
-using Tortenex.CrmDesktop.Views.Lookup;
 using SeltaVo.Settings;
 
 namespace SeltaVo.ViewModel.Survey

@@ -3,7 +3,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Settings;
-using SeltaVo.Universal.Features.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SeltaVo.View.Controls;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Metadata.SeltaVo.Metadata.ObjectType;
 using MelneDor.Common.Applications.Interfaces.Core.Auth;
 using SeltaVo.Extensions;
 using SeltaVo.Localization;

@@ -1,6 +1,5 @@
 using System;
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Name;
 using SeltaVo.Model;
@@ -12,7 +11,6 @@ using Microsoft.UI.Xaml;
 using CommonServiceLocator;
 using System.Linq;
 using SeltaVo.Model.Notification;
-using MelneDor.Common.Wrappers.Logger;
 using System.Xml.Schema;
 using SeltaVo.ObjectTypes;
 using SynoTor;

@@ -1,7 +1,5 @@
 using Microsoft.UI.Xaml;
-using MelneDor.Common.Wrappers.Logger;
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Name;
 using SeltaVo.Model;

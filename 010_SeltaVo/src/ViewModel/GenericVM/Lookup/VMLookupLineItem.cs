@@ -1,5 +1,4 @@
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Name;
 using SeltaVo.Model;
@@ -12,7 +11,6 @@ using CommonServiceLocator;
 using System.Collections.Generic;
 using System.Linq;
 using SeltaVo.Model.Notification;
-using MelneDor.Common.Wrappers.Logger;
 using System.Xml.Schema;
 using System.Collections;
 using SeltaVo.ObjectTypes;

@@ -1,5 +1,4 @@
 using SeltaVo.Metadata;
-using SeltaVo.Metadata.Extensions;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Name;
 using SeltaVo.Model;
@@ -11,7 +10,6 @@ using Microsoft.UI.Xaml;
 using CommonServiceLocator;
 using System.Linq;
 using SeltaVo.Model.Notification;
-using MelneDor.Common.Wrappers.Logger;
 using System.Xml.Schema;
 using SeltaVo.ObjectTypes;
 using SynoTor;

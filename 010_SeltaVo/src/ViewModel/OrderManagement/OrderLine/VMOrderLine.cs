@@ -15,7 +15,6 @@ using SeltaVo.Model.OrderManagement;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Repository;
-using SeltaVo.Repository.Metadata;
 using SeltaVo.Settings;
 using SeltaVo.View;
 using SeltaVo.View.Metadata;

@@ -60,5 +60,11 @@ public enum FieldType
     /// <summary>
     /// What EnumWithErrorHandlingJsonConverter gives for a type name that is none of the above.
     /// </summary>
-    Unknown
+    Unknown,
+
+    /// <summary>
+    /// An email field; the scheduler sidebar filters it as text (SidebarFilterConstants).
+    /// </summary>
+    [EnumMember(Value="Email")]
+    Email
 }
