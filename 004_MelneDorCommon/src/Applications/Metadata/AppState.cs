@@ -12,6 +12,18 @@ public enum AppState
     ReadyToLogIn,
     LoggingIn,
     Authenticated,
+    // The host app's states (AppStateProvider, MSIntegrationAuthServiceStateProvider): the media library's start,
+    // the CLM player opened from it or from an agenda, the offline modes that a player opening keeps, and the
+    // Microsoft sign-in state before and after the first report.
+    Startup,
+    MediaLibraryDownloading,
+    MediaLibraryToggledOffline,
+    ProductSamplesToggledOffline,
+    ClmPlayer,
+    AgendaClmPlayer,
+    LoggedInOfflineClmPlayer,
+    LoggedInProductSamplesOffline,
+    MSUnAuthenticated,
     CallStarting,
     InCall,
     EventMeetingStarting,
@@ -23,6 +35,7 @@ public enum AppState
     /// Tracks Microsoft sign-in so that it is attempted at most once a day.
     /// </summary>
     MsAuthenticated,
+    MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
     Inactive
 }

@@ -7,6 +7,8 @@ public enum AppZone
 {
     Unknown,
     AppWide,
+    // The app's start, where AppStateProvider records its first state.
+    Startup,
     PopUp,
     // The app's own windows (VaultLogInVM marks them inactive while the sign-in browser is open).
     AppWindow

@@ -5,18 +5,16 @@ using Tortenex.CrmDesktop.ViewModels.Interfaces.Services;
 using Tortenex.CrmDesktop.Views.Interfaces;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Common.Features;
-using MelneDor.Common.Applications.Interfaces.Additional.Windows;
 using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Utils;
 using MelneDor.Common.Wrappers;
-using MelneDor.HostApp.Applications.Downloads.DownloadController;
 using MelneDor.HostApp.Applications.ViewModels;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using MelneDor.HostApp.Applications.Downloads;
 using MelneDor.HostApp.Applications.ViewModels.Interfaces;
-using Tortenex.CrmDesktop.ViewModels.Features.Legacy;
+using static Tortenex.CrmDesktop.ViewModels.Features.Legacy;
 using Tortenex.CrmDesktop.Views.Features;
 
 

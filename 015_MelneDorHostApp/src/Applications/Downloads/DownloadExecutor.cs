@@ -495,7 +495,7 @@ namespace MelneDor.HostApp.Applications.Downloads
 
             string zipFilePath = fileService.BuildPath(new[] { path, downloadFileName });
 
-            if (fileService.ExtractToDirectory(zipFilePath, path, ZipOverwrite.Yes))
+            if (fileService.ExtractToDirectory(zipFilePath, path, ZipOverwrite.Always))
             {
                 // crc.txt is written only after a good extract. IsDownloaded checks for it, so a
                 // failed unzip never looks finished.

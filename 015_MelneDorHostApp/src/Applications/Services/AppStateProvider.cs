@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.ViewModels.Interfaces.Providers;
 using MelneDor.Common.Applications.Metadata;
+using MelneDor.Common.Applications.Infrastructure;
 using MelneDor.Common.Applications.Infrastructure.Reactive;
 using ReactiveUI;
 using System;

@@ -471,7 +471,7 @@ namespace MelneDor.HostApp.Applications.Services {
                 client.DefaultRequestHeaders.Add("Authorization", restapiRequestContext.SecurityToken);
             }
             else {
-                client.DefaultRequestHeaders.Add("Authorization", "Basic " + StringHelper.Base64Encode(credentials));
+                client.DefaultRequestHeaders.Add("Authorization", "Basic " + StringUtils.Base64Encode(credentials));
             }
 
             client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(new ProductHeaderValue("MelneDor_Host", "1.0")));

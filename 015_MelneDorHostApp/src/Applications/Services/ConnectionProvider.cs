@@ -41,8 +41,8 @@ public class ConnectionProvider : ReactiveObject, IConnectionProvider
         lock (Connections)
         {
             Connections.Clear();
-            Connections.Add(new Tortenex.CrmDesktop.ViewModels.Models.Connection(LocalizationService.GetLocalizedText(LocalizedMessageType.PRODUCTION_CONNECTION_NAME), "https://login.salesforce.com", ConnectionType.PRODUCTION));
-            Connections.Add(new Tortenex.CrmDesktop.ViewModels.Models.Connection(LocalizationService.GetLocalizedText(LocalizedMessageType.TEST_CONNECTION_NAME), "https://test.salesforce.com", ConnectionType.TEST));
+            Connections.Add(new Tortenex.CrmDesktop.ViewModels.Models.Connection(LocalizationService.GetLocalizedText(LocalizedMessageType.PRODUCTION_CONNECTION_NAME), "https://login.salesforce.com", ConnectionType.Production));
+            Connections.Add(new Tortenex.CrmDesktop.ViewModels.Models.Connection(LocalizationService.GetLocalizedText(LocalizedMessageType.TEST_CONNECTION_NAME), "https://test.salesforce.com", ConnectionType.Sandbox));
         }
 
         if (!string.IsNullOrEmpty(customConnections))
@@ -79,7 +79,7 @@ public class ConnectionProvider : ReactiveObject, IConnectionProvider
         {
             // Only custom entries are saved, since the built-in ones are recreated on load;
             // trailing or leading '~' are trimmed.
-            return string.Join("~", Connections.Where(x => x.ConnectionType == ConnectionType.CUSTOM).Select(x => x.ToString()).ToArray()).Trim('~');
+            return string.Join("~", Connections.Where(x => x.ConnectionType == ConnectionType.Custom).Select(x => x.ToString()).ToArray()).Trim('~');
         }
     }
 
@@ -103,7 +103,7 @@ public class ConnectionProvider : ReactiveObject, IConnectionProvider
                 retVal = Connections.FirstOrDefault(x => x.DisplayName.ToLowerInvariant() == hostLabelFixed.ToLowerInvariant());
                 if (retVal == null)
                 {
-                    retVal = new Tortenex.CrmDesktop.ViewModels.Models.Connection(hostLabelFixed, hostUrlFixed, ConnectionType.CUSTOM);
+                    retVal = new Tortenex.CrmDesktop.ViewModels.Models.Connection(hostLabelFixed, hostUrlFixed, ConnectionType.Custom);
                     Connections.Add(retVal);
 
                     // Re-sorting the whole list by name moves production and test among the custom

@@ -72,7 +72,7 @@ namespace MelneDor.HostApp.Applications.Services
                     nameof(IsUserMSGraphAuthenticated),
                     nameof(MSIntegrationAuthRestApiClient),
                     "Microsoft authentication URL is empty",
-                    SeltaVoConstants.kInvalidLogId);
+                    ActivityLog.INVALIDLOGID);
 
                 // An empty server setting is recorded as not authenticated, which may also trigger
                 // the sign-in prompt.
@@ -124,7 +124,7 @@ namespace MelneDor.HostApp.Applications.Services
                         "Call",
                         "call2__v",
                         errorMessage,
-                        SeltaVoConstants.kInvalidLogId);
+                        ActivityLog.INVALIDLOGID);
                 }
             }
             catch (Exception exc)
@@ -134,7 +134,7 @@ namespace MelneDor.HostApp.Applications.Services
                     "Call",
                     "call2__v",
                     errorMessage,
-                    SeltaVoConstants.kInvalidLogId);
+                    ActivityLog.INVALIDLOGID);
             }
 
             // Leaves the provider untouched, so a transient network failure does not sign the user
@@ -226,9 +226,9 @@ namespace MelneDor.HostApp.Applications.Services
 
         public async Task OnMSAuthResponse(AppActivationTarget dialogTarget)
         {
-            // Only a return to the My Schedule tab counts as success; any other activation target
+            // Only a successful Microsoft sign-in counts as success; any other activation target
             // is treated as failure.
-            var authenticated = dialogTarget == AppActivationTarget.MyScheduleTab;
+            var authenticated = dialogTarget == AppActivationTarget.MSAuthSuccess;
             
             // requestFromMySchedule is forced false here so this result can still prompt when the
             // other conditions allow it.
@@ -237,7 +237,7 @@ namespace MelneDor.HostApp.Applications.Services
             // attempt state.
             HasUserAttemptedMSGraphAuth = !authenticated; // if they chose "try again" we don't want to prompt them again in the same session
             // Clears any earlier "not now" choice, so later checks may prompt again.
-            ServiceLocator.Current.GetInstance<IMSAuthProvider>().SetNotNow(value: false);
+            ServiceLocator.Current.GetInstance<IMSAuthProvider>().SetNotNow(theVal: false);
 
             var vm = new MSResponseModalVM
             {

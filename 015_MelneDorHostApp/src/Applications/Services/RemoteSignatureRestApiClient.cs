@@ -41,7 +41,7 @@ namespace MelneDor.HostApp.Applications.Services
             {
                 _logWrapper.Info("RemoteSignatureRestApiClient 'RequestSignature' is called");
                 var response = await RetryRequestAsync<RemoteSignaturePostResponse>(RestApiVersion.v3,
-                    (httpClient) => postSignatureRequest(jsonPayload, imgPath, "hcp-proxy/signature-requests", httpClient), logRequest: false);
+                    (httpClient) => postSignatureRequest(jsonPayload, imgPath, "hcp-proxy/signature-requests", httpClient));
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(RequestSignature)}' result: {response?.Status ?? "FAILURE"}");
                 return response;
             }
@@ -60,7 +60,7 @@ namespace MelneDor.HostApp.Applications.Services
                 _logWrapper.Info("RemoteSignatureRestApiClient 'UpdateSignatureRequest' is called");
                 var content = new StringContent("{\"status\" : \"" + status + "\"}", Encoding.UTF8, "application/json");
                 var response = await RetryRequestAsync<UpdateSignatureRequest>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.PutAsync($"hcp-proxy/engage-message/async-signature-requests/" + id, content), logRequest: false);
+                    async (httpClient) => await httpClient.PutAsync($"hcp-proxy/engage-message/async-signature-requests/" + id, content));
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(UpdateSignatureRequest)}' result: {response?.Status ?? "FAILURE"}");
 
                 return response;
@@ -79,7 +79,7 @@ namespace MelneDor.HostApp.Applications.Services
             {
                 _logWrapper.Info("RemoteSignatureRestApiClient 'RequestAsyncSignature' is called");
                 var response = await RetryRequestAsync<AsyncSignaturePostResponse>(RestApiVersion.v3,
-                    (httpClient) => postSignatureRequest(jsonPayload, imgPath, "hcp-proxy/engage-message/async-signature-requests", httpClient), logRequest: false);
+                    (httpClient) => postSignatureRequest(jsonPayload, imgPath, "hcp-proxy/engage-message/async-signature-requests", httpClient));
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(RequestAsyncSignature)}' result: {response?.Status ?? "FAILURE"}");
                 return response;
             }
@@ -145,7 +145,7 @@ namespace MelneDor.HostApp.Applications.Services
                     {
                         StringContent content = new StringContent(jsonPayload, Encoding.UTF8, "application/json");
                         return await httpClient.PostAsync($"hcp-proxy/channels", content);
-                    }, logRequest: false);
+                    });
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CreateAsyncSignatureRequestChannel)}' result: {response?.Status ?? "FAILURE"}");
                 return response;
             }
@@ -163,7 +163,7 @@ namespace MelneDor.HostApp.Applications.Services
             {
                 _logWrapper.Info("RemoteSignatureRestApiClient 'CheckAsyncChannelStatus' is called");
                 var response = await RetryRequestAsync<CheckAsyncChannelStatusResponse>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/channels/" + channelId), logRequest: false);
+                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/channels/" + channelId));
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CheckAsyncChannelStatus)}' result: {response?.Status ?? "FAILURE"}");
 
                 return response;
@@ -185,7 +185,7 @@ namespace MelneDor.HostApp.Applications.Services
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CheckForAsyncSignatureCapture)}' is called for signId: {signId}");
 
                 var response = await RetryRequestAsync<RemoteSignatureCaptureResponse>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/engage-message/async-signature-requests/{signId}"), logRequest: false);
+                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/engage-message/async-signature-requests/{signId}"));
 
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CheckForAsyncSignatureCapture)}' result: {response?.Status ?? "FAILURE"}");
 
@@ -209,7 +209,7 @@ namespace MelneDor.HostApp.Applications.Services
                     return null;
 
                 var response = await RetryRequestAsync<RemoteSignatureCaptureResponse>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/signatures/{signId}"), logRequest: false);
+                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/signatures/{signId}"));
 
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CheckForSignatureCapture)}' result: {response?.Status ?? "FAILURE"}");
 
@@ -233,7 +233,7 @@ namespace MelneDor.HostApp.Applications.Services
                     return null;
 
                 var response = await RetryRequestAsync<RemoteSignatureCancelResponse>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.DeleteAsync($"hcp-proxy/signature-requests/{signId}"), logRequest: false);
+                    async (httpClient) => await httpClient.DeleteAsync($"hcp-proxy/signature-requests/{signId}"));
 
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(CancelSignatureCapture)}' result: {response?.Status ?? "FAILURE"}");
 
@@ -254,7 +254,7 @@ namespace MelneDor.HostApp.Applications.Services
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(GetRemoteSignatureAttendees)}' is called for meeting id: {tortenexRemoteMeetingId}");
 
                 var response = await RetryRequestAsync<RemoteSignatureAttendeesResponse>(RestApiVersion.v3,
-                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/attendees/{tortenexRemoteMeetingId}"), logRequest: false);
+                    async (httpClient) => await httpClient.GetAsync($"hcp-proxy/attendees/{tortenexRemoteMeetingId}"));
 
                 _logWrapper.Info($"{nameof(RemoteSignatureRestApiClient)} '{nameof(GetRemoteSignatureAttendees)}' result: {response?.Status ?? "FAILURE"}");
 

@@ -210,7 +210,7 @@ namespace MelneDor.HostApp.Applications.Services
                 if (parsedAppArgument.ContainsQueryParameter(AppArgumentQueryParam.Code))
                 {
                     var (accToken, refToken) = await ProcessCodeAsync(parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.Code));
-                    retVal = new OAuthResponse(accToken, refToken);
+                    retVal = new OAuthResponse(accToken, refToken, null, null);
                 }
                 // Otherwise just process the tokens after extracting them from the query parameters.
                 else
@@ -218,7 +218,7 @@ namespace MelneDor.HostApp.Applications.Services
                     var accToken = parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.AccessToken);
                     var refToken = refreshToken ?? parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.RefreshToken);
                     var envUrl = parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.InstanceUrl);
-                    var idUrl = parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.IdentityUrl);
+                    var idUrl = parsedAppArgument.GetQueryParameter(AppArgumentQueryParam.Id);
                     if (!string.IsNullOrEmpty(accToken + refToken + envUrl + idUrl))
                     {
                         retVal = new OAuthResponse(accToken, refToken, envUrl, idUrl);

@@ -58,7 +58,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         void OpenFiltersPopup(Flyout flyout);
         void InitLabels();
 
-        (List<string> AtsKeywords, List<string> Labels, List<IMediaLibraryClmPresentationViewModel> FilteredPresentations) GetFilteredPresentations(IEnumerable<IMediaLibraryClmPresentationViewModel> presentations);
+        (List<string> filteredIds, List<string> uiFilteredIds, List<IMediaLibraryClmPresentationViewModel> presentations) GetFilteredPresentations(IEnumerable<IMediaLibraryClmPresentationViewModel> presentations);
 
         VmClmLabelFilter SelectedLabel { get; }
         IDirectoryViewModel SelectedDirectory { get; }

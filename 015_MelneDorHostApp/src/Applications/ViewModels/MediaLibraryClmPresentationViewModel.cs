@@ -24,9 +24,9 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Localization;
-using Tortenex.CrmDesktop.Common.Metadata.Constants;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.ViewModels.Features;
+using Tortenex.CrmDesktop.ViewModels.Core;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary;
 using Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary;
@@ -41,7 +41,6 @@ using MelneDor.Common.Applications.Services.Utils;
 using MelneDor.Common.Applications.Utils;
 using MelneDor.Common.Wrappers;
 using MelneDor.HostApp.Applications.Downloads;
-using MelneDor.HostApp.Applications.Metadata;
 using MelneDor.HostApp.Applications.Models;
 using MelneDor.HostApp.Applications.Services;
 using MelneDor.HostApp.Utils;
@@ -895,7 +894,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         private void OnStartSlideshow()
         {
             IsSelected = true;
-            this.OpenSelectedPresentation?.Invoke(this, ClmPlayerEditMode.Readonly, ClmPresentState.SlideShow);
+            this.OpenSelectedPresentation?.Invoke(this, ClmPlayerEditMode.None, ClmPresentState.SlideShow);
         }
 
         private void OnUnloaded()
@@ -2698,7 +2697,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         public delegate void DownloadPresentationDelegate(MediaLibraryClmPresentationViewModel pres);
         public delegate void DuplicatePresentationDelegate(MediaLibraryClmPresentationViewModel pres);
         public delegate void OpenAddLablesDelegate(MediaLibraryClmPresentationViewModel pres);
-        public delegate void OpenSelectedPresentationDelegate(MediaLibraryClmPresentationViewModel pres, ClmPlayerEditMode clmPlayerEditMode = ClmPlayerEditMode.Readonly, ClmPresentState clmPresentState = default);
+        public delegate void OpenSelectedPresentationDelegate(MediaLibraryClmPresentationViewModel pres, ClmPlayerEditMode clmPlayerEditMode = ClmPlayerEditMode.None, ClmPresentState clmPresentState = default);
         public delegate void SendPresentationDelegate();
         public delegate void UpdateSelectedPresentationDelegate(MediaLibraryClmPresentationViewModel pres);
     }

@@ -562,17 +562,17 @@ namespace MelneDor.HostApp.Applications.ViewModels
             // other column maps to an empty string, and an empty string maps back to null.
             switch (column)
             {
-                case Tortenex.CrmDesktop.ViewModels.Features.Columns.PresentationName:
+                case Tortenex.CrmDesktop.ViewModels.Features.Columns.Name:
                     return PRES_NAME_COLUMN_NAME;
                 case Tortenex.CrmDesktop.ViewModels.Features.Columns.Product:
                     return PRODUCT_COLUMN_NAME;
-                case Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaDownload:
+                case Tortenex.CrmDesktop.ViewModels.Features.Columns.DownloadStatus:
                     return DOWNLOADSTATUS_COLUMN_NAME;
-                case Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaStatus:
+                case Tortenex.CrmDesktop.ViewModels.Features.Columns.Status:
                     return STATUS_COLUMN_NAME;
-                case Tortenex.CrmDesktop.ViewModels.Features.Columns.Used:
+                case Tortenex.CrmDesktop.ViewModels.Features.Columns.LastOpened:
                     return LAST_OPENED_COLUMN_NAME;
-                case Tortenex.CrmDesktop.ViewModels.Features.Columns.Favorite:
+                case Tortenex.CrmDesktop.ViewModels.Features.Columns.Favorites:
                     return FAVORITES_COLUMN_NAME;
                 case Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaType:
                     return MEDIATYPE_COLUMN_NAME;
@@ -600,17 +600,17 @@ namespace MelneDor.HostApp.Applications.ViewModels
             switch (columnName)
             {
                 case PRES_NAME_COLUMN_NAME:
-                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.PresentationName;
+                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.Name;
                 case PRODUCT_COLUMN_NAME:
                     return Tortenex.CrmDesktop.ViewModels.Features.Columns.Product;
                 case DOWNLOADSTATUS_COLUMN_NAME:
-                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaDownload;
+                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.DownloadStatus;
                 case STATUS_COLUMN_NAME:
-                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaStatus;
+                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.Status;
                 case LAST_OPENED_COLUMN_NAME:
-                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.Used;
+                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.LastOpened;
                 case FAVORITES_COLUMN_NAME:
-                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.Favorite;
+                    return Tortenex.CrmDesktop.ViewModels.Features.Columns.Favorites;
                 case MEDIATYPE_COLUMN_NAME:
                     return Tortenex.CrmDesktop.ViewModels.Features.Columns.MediaType;
                 default:

@@ -68,13 +68,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
         /// </summary>
         public MediaLibraryDateTimeFilterValue(string name, object value, bool isSelected, bool isUndefined, metadata.FieldType fieldType) : base(name, value, isSelected, isUndefined)
         {
-            if (fieldType == metadata.FieldType.datetime)
+            if (fieldType == metadata.FieldType.DateTime)
             {
                 // Datetime values are stored as database strings and converted to local time for
                 // display.
                 LocalValue = LocalizationHelper.convertDBStringToLocalDateTime(value?.ToString());
             }
-            if (fieldType == metadata.FieldType.date)
+            if (fieldType == metadata.FieldType.Date)
             {
                 if (DateTime.TryParse(value?.ToString(), out DateTime d))
                 {

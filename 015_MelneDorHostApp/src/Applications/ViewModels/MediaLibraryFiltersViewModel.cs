@@ -19,7 +19,6 @@ using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
 using MelneDor.Common.Applications.Models.Events;
 using SeltaVo.Service;
-using MediaLibraryClmPresentationViewModel = MelneDor.Common.Applications.Models.MediaLibraryClmPresentationViewModel;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Features;

@@ -2,6 +2,7 @@ using System;
 
 using Microsoft.UI.Xaml.Media.Imaging;
 
+using MelneDor.Common.Applications.Infrastructure;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 

@@ -132,7 +132,6 @@ using Tortenex.CrmDesktop.Views.Utilities.KeyMessages;
 using Tortenex.CrmDesktop.Wrappers;
 using Tortenex.CrmDesktop.Wrappers.Assemblies;
 using Tortenex.CrmDesktop.Wrappers.ZoomSdk.Assembly;
-using static MelneDor.HostApp.Applications.Downloads.DownloadController;
 
 namespace MelneDor.HostApp.Applications.ViewModels
 {

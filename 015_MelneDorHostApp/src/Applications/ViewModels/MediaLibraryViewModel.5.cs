@@ -35,7 +35,7 @@ using SeltaVo.Settings;
 
 namespace MelneDor.HostApp.Applications.ViewModels
 {
-    public partial class MediaLibraryViewModel : BindableBaseThreadSafe, MelneDor.HostApp.Applications.Interfaces.IMediaLibraryViewModel, Tortenex.CrmDesktop.Common.Interfaces.IMediaLibraryViewModelCommon, Tortenex.CrmDesktop.ViewModels.Interfaces.ISendPresentationParentContainer, Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary.INewPresentationNaming, SeltaVo.ViewModel.IMediaUpdateTrigger, Tortenex.CrmDesktop.ViewModels.Interfaces.Providers.IMediaLibraryPresentationProvider
+    public partial class MediaLibraryViewModel : BindableBaseThreadSafe, MelneDor.HostApp.Applications.ViewModels.IMediaLibraryViewModel, Tortenex.CrmDesktop.Common.Interfaces.IMediaLibraryViewModelCommon, Tortenex.CrmDesktop.ViewModels.Interfaces.ISendPresentationParentContainer, Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary.INewPresentationNaming, SeltaVo.ViewModel.IMediaUpdateTrigger, Tortenex.CrmDesktop.ViewModels.Interfaces.Providers.IMediaLibraryPresentationProvider
     {
         #region AI Chat
         private async Task LoadEarlierMessagesAsync()
@@ -281,7 +281,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             _eventAggregator.GetEvent<ReloadAdminColumnsEvent>().Publish();
         }
 
-        private void launchClmPlayer(IMediaLibraryClmPresentationViewModel presentation, GoToSlideParameters goToSlideParameters = null, ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.NoEditing)
+        private void launchClmPlayer(IMediaLibraryClmPresentationViewModel presentation, GoToSlideParameters goToSlideParameters = null, ClmPlayerEditMode initialEditMode = ClmPlayerEditMode.None)
         {
             // In find-presentation mode the find flags must reach the player, so a parameter
             // object is created if the caller did not pass one.

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Models.Events;
-using MelneDor.Common.Applications.Models.Metadata;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Applications.Services.Utils;
 using MelneDor.Common.Wrappers.Delegates;
@@ -44,7 +43,6 @@ using SeltaVo.AI;
 using Microsoft.Win32;
 using Tortenex.CrmDesktop.Common.Dialogs;
 using Tortenex.CrmDesktop.Common.Enums;
-using Tortenex.CrmDesktop.Common.Models.Result.Engage.ClmContent.Metadata;
 using Tortenex.CrmDesktop.Common.Models.ParameterModels;
 using Tortenex.CrmDesktop.Common.Settings;
 using Tortenex.CrmDesktop.Common.Wrappers.Settings.Platform;
@@ -159,7 +157,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             if (SelectedPresentation is MediaLibraryClmPresentationViewModel launchPresentation)
             {
-                OpenSelectedPresentation(launchPresentation, ClmPlayerEditMode.Normal, ClmPresentState.PresentNow);
+                OpenSelectedPresentation(launchPresentation, ClmPlayerEditMode.None, ClmPresentState.PresentNow);
             }
         }
 
@@ -186,7 +184,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                             slideNumber = selectedPresentation.Slides.IndexOf(selectedSlide);
                         }
 
-                        launchClmPlayer(selectedPresentation, new GoToSlideParameters(slideNumber, false, ClmPresentState.NoState, ""), ClmPlayerEditMode.Normal);
+                        launchClmPlayer(selectedPresentation, new GoToSlideParameters(slideNumber, false, ClmPresentState.NoState, ""), ClmPlayerEditMode.None);
                         LogSelectedSlideRank();
                         return;
                     }

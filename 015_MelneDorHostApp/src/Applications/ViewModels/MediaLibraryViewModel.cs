@@ -253,7 +253,6 @@ namespace MelneDor.HostApp.Applications.ViewModels
 		private RelayCommand _deletePresentationCommand;
 		private RelayCommand _editPresentationCommand;
 		private RelayCommand _addLabelsCommand;
-		private ISendPresentationVM _sendPresentationVM;
 		private readonly ISendPresentationDataService _sharePresentationDataService;
 		private double _tileViewMinimumWidth;
 		private string _findPresentationCloseLabel;
