@@ -37,5 +37,15 @@ public enum AppState
     MsAuthenticated,
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
-    Inactive
+    Inactive,
+    // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
+    // log-in (which drops to Offline), and the modes during which no update is offered.
+    AppStartup,
+    UserLoginFailed,
+    Offline,
+    UserCallMode,
+    UserHealthEdu,
+    UserESignOpen,
+    UserSyncing,
+    UserESigning
 }
