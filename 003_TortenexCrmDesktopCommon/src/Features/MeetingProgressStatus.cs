@@ -20,5 +20,14 @@ public enum MeetingProgressStatus
     /// <summary>
     /// Waiting for the host to connect
     /// </summary>
-    WaitingForHost
+    WaitingForHost,
+    /// <summary>
+    /// The name the call mode gives the no-meeting state (same value as Idle).
+    /// </summary>
+    None = Idle,
+    /// <summary>
+    /// The meeting has closed after it was ended, so an automatic next step (such as starting
+    /// another meeting) can go ahead.
+    /// </summary>
+    Closed4AutoAction
 }
