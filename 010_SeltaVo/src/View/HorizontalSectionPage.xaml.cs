@@ -12,6 +12,7 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
+using InitializationHelpers = SeltaVo.Service.InitializationHelpers;
 
 namespace SeltaVo.View;
 

@@ -29,6 +29,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DynamicData.Binding;
 using WinRT;
+using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View
 {

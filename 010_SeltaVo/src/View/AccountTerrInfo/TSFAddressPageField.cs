@@ -4,6 +4,7 @@ using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.Web.WebView2.Core;
 using System.Web;
 using System.Windows;
-using Tortenex.CrmDesktop.Views.Common;
 using MelneDor.Common;
 using MelneDor.Common.Logging;
 using SeltaVo.Model;

@@ -13,7 +13,7 @@ using System.ComponentModel;
 using Windows.UI;
 
 namespace SeltaVo.View.CoachReporting {
-    public sealed partial class AdvCoachingReportsPage : Page, IComponentConnector {
+    public sealed partial class AdvCoachingReportsPage : Page {
 
         public VMAdvCoachingReportsPage VM { get; private set; }
         private INavigationService _navigationService;

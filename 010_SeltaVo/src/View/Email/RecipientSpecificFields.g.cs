@@ -11,7 +11,7 @@ using Microsoft.UI.Xaml.Shapes;
 
 namespace SeltaVo.View.Email
 {
-    public sealed partial class RecipientSpecificFields : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class RecipientSpecificFields : global::Microsoft.UI.Xaml.Controls.UserControl
     {
         private readonly global::Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider _metadataProvider = global::CommonServiceLocator.ServiceLocator.Current.GetInstance<global::Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
 

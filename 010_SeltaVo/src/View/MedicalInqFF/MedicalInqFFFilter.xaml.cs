@@ -11,7 +11,6 @@ using Microsoft.UI.Xaml.Shapes;
 
 namespace SeltaVo.View.MedicalInqFF
 {
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.VelreVoVtableClasses.SeltaVo_View_EM_EMRecordChipViewWinRTTypeDetails))]
     public sealed partial class MedicalInqFFFilter : UserControl
     {
 

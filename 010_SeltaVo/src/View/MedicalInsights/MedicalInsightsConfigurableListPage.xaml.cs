@@ -26,7 +26,6 @@ using WinRT;
 
 namespace SeltaVo.View.MedicalInsights
 {
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.VelreVoVtableClasses.SeltaVo_View_Align_VTerritoryProjectsListWinRTTypeDetails))]
     public sealed partial class MedicalInsightsConfigurableListPage : Page
     {
         // Using the view model created to manage data binding in the UI

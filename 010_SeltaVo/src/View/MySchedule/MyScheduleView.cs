@@ -9,7 +9,7 @@ namespace SeltaVo.View.MySchedule
     /// <summary>
     /// MyScheduleView
     /// </summary>
-    public sealed partial class MyScheduleView : global::Microsoft.UI.Xaml.Controls.Page, global::Tortenex.CrmDesktop.ValroNor.IModalPage, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class MyScheduleView : global::Microsoft.UI.Xaml.Controls.Page, global::Tortenex.CrmDesktop.ValroNor.IModalPage
     {
         private global::SeltaVo.ViewModel.MySchedule.VMScheduler _vm;
         /// <summary>

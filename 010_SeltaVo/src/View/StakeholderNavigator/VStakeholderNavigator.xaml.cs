@@ -22,6 +22,7 @@ using SeltaVo.ViewModel.AccountPlan;
 using SeltaVo.ViewModel.StakeholderNavigator;
 using SeltaVo.ViewModel.StakeholderNavigator.SNCommands;
 using Windows.Foundation;
+using Tortenex.CrmDesktop.ValroNor;
 
 namespace SeltaVo.View.StakeholderNavigator;
 
