@@ -49,6 +49,18 @@ namespace DataModelsShared.RemoteSignature
             /// Specifically, when attendee declines to provide a signature.
             /// </summary>
             Required = 8,
+            /// <summary>
+            /// The signature request is being sent to the attendee.
+            /// </summary>
+            Sending = 9,
+            /// <summary>
+            /// The attendee has started signing.
+            /// </summary>
+            Started = 10,
+            /// <summary>
+            /// The request reached the attendee and the host is waiting for the signature.
+            /// </summary>
+            Waiting = 11,
         }
 
         /// <summary>
