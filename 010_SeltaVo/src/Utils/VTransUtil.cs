@@ -148,7 +148,7 @@ namespace SeltaVo.Utils
 			}
 			else
 			{
-				tempBufferValues = dataSvc.ToBufferValues(sobject);
+				tempBufferValues = dataSvc.ToBufferValues(sobject, false);
 				tempBufferValues["IsNew_vod"] = "true";
 				tempBufferValues["IsChanged_vod"] = "false";
 				tempBufferValues["IsDeleted"] = "false";

@@ -28,23 +28,24 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
         {
             var folders = new CommonFolderPathProvider { BaseFolder = _folder };
             _db = new DbConnectionProvider(folders);
-            var describe = new DescribeObjectResult
+            var objects = new[]
             {
-                Name = "documented_interest__v",
-                Fields = new[]
-                {
-                    ("id", FieldType.Id), ("mobile_id__v", FieldType.String), ("account__v", FieldType.Object),
+                Describe("documented_interest__v", ("id", FieldType.Id), ("mobile_id__v", FieldType.String), ("account__v", FieldType.Object),
                     ("documented_interest_text__v", FieldType.String), ("scientific_interest__v", FieldType.Object),
                     ("documented_interest_status__v", FieldType.Picklist), ("expiration_date__v", FieldType.Date),
-                    ("calculated_expiration_date__v", FieldType.Date),
-                }.Select(f => new Field { Name = f.Item1, Type = f.Item2 }).ToArray(),
-            };
+                    ("calculated_expiration_date__v", FieldType.Date)),
+                Describe("tortenex_settings__v", ("id", FieldType.Id), ("application_profile__v", FieldType.String), ("status__v", FieldType.Picklist)),
+                Describe("attachment__sys", ("id", FieldType.Id), ("attachment_id__sys", FieldType.String), ("file_name__sys", FieldType.String),
+                    ("format__sys", FieldType.String), ("md5checksum__sys", FieldType.String), ("object_name__sys", FieldType.String),
+                    ("object_record_id__sys", FieldType.String), ("size__sys", FieldType.Number), ("modified_date__sys", FieldType.DateTime)),
+            }.ToDictionary(d => d.Name);
+            DescribeObjectResult Of(object name) => objects.GetValueOrDefault((string)name);
             var metadata = Fake<IMetadataProvider>.Create(
-                ("GetDescribeObjectResult", a => (string)a[0] == describe.Name ? describe : null),
-                ("GetObjectFields", _ => describe.Fields),
-                ("GetFieldDefn", a => describe.Fields.FirstOrDefault(f => f.Name == (string)a[1])),
-                ("GetObjectField", a => describe.Fields.FirstOrDefault(f => f.Name == (string)a[0])),
-                ("DoesFieldExist", a => (object)describe.Fields.Any(f => f.Name == (string)a[1])),
+                ("GetDescribeObjectResult", a => Of(a[0])),
+                ("GetObjectFields", a => Of(a[0])?.Fields),
+                ("GetFieldDefn", a => Of(a[0])?.Fields.FirstOrDefault(f => f.Name == (string)a[1])),
+                ("GetObjectField", a => Of(a[1])?.Fields.FirstOrDefault(f => f.Name == (string)a[0])),
+                ("DoesFieldExist", a => (object)(Of(a[0])?.Fields.Any(f => f.Name == (string)a[1]) ?? false)),
                 ("GetSysFields", _ => Array.Empty<string>()),
                 ("GetUserInfo", _ => new GetUserInfoResult { userId = "U1" }));
             var builder = new ContainerBuilder();
@@ -55,10 +56,16 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             ServiceLocator.SetLocatorProvider(() => locator);
             DispatcherHelper.Initialize(true);
 
-            _db.SqliteConn.Execute("CREATE TABLE documented_interest__v (id TEXT PRIMARY KEY, IsChanged_vod TEXT, IsNew_vod TEXT, IsDeleted TEXT, UploadTimeStamp TEXT, " +
-                string.Join(", ", describe.Fields.Where(f => f.Name != "id").Select(f => f.Name + " TEXT")) + ")");
+            foreach (var o in objects.Values)
+            {
+                _db.SqliteConn.Execute($"CREATE TABLE {o.Name} (id TEXT PRIMARY KEY, IsChanged_vod TEXT, IsNew_vod TEXT, IsDeleted TEXT, UploadTimeStamp TEXT, " +
+                    string.Join(", ", o.Fields.Where(f => f.Name != "id").Select(f => f.Name + " TEXT")) + ")");
+            }
             _db.GetPooledConnection(_db.DbName);
         }
+
+        private static DescribeObjectResult Describe(string name, params (string Name, FieldType Type)[] fields) =>
+            new DescribeObjectResult { Name = name, Fields = fields.Select(f => new Field { Name = f.Name, Type = f.Type }).ToArray() };
 
         public void Dispose()
         {
@@ -90,6 +97,30 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             Assert.Equal(new DateTime(2026, 9, 30), found.Single(d => d.id == "m5").expiration_date__v);
             Assert.Equal(new[] { "DI3", "DI7" }, RepoDocumentedInterests.GetDocumentedInterests(new HashSet<string> { "DI3", "DI7" }).Select(d => d.id).OrderBy(i => i));
             Assert.Empty(RepoDocumentedInterests.GetDocumentedInterests(new HashSet<string>()));
+        }
+
+        private void Logo(string id, string settingsId, string fileName, string modified)
+        {
+            _db.SqliteConn.Execute("INSERT INTO attachment__sys (id, attachment_id__sys, object_name__sys, object_record_id__sys, file_name__sys, modified_date__sys, IsDeleted) VALUES (?, ?, 'tortenex_settings__v', ?, ?, ?, 'false')",
+                id, id, settingsId, fileName, modified);
+        }
+
+        [Fact]
+        public void Logos_come_from_the_profiles_settings_and_else_from_the_default_settings_newest_first()
+        {
+            _db.SqliteConn.Execute("INSERT INTO tortenex_settings__v (id, application_profile__v, status__v, IsDeleted) VALUES ('TS0', '', 'active__v', 'false'), ('TS1', 'oncology', 'active__v', 'false'), ('TS2', 'cardio', 'inactive__v', 'false')");
+            Logo("AT1", "TS0", "order_logo.png", "2026-01-01T10:00:00.000Z");
+            Logo("AT2", "TS0", "order_logo.jpg", "2026-02-01T10:00:00.000Z");
+            Logo("AT3", "TS0", "order_logo.pdf", "2026-03-01T10:00:00.000Z");
+            Logo("AT4", "TS1", "consent_logo.gif", "2026-01-01T10:00:00.000Z");
+            Logo("AT5", "TS0", "signature-call-ack.png", "2026-01-01T10:00:00.000Z");
+
+            Assert.Equal("AT2", RepoAttachment.GetOrderLogo()?.attachment_id__sys);
+            Assert.Equal("AT4", RepoAttachment.GetConsentLogo("oncology")?.attachment_id__sys);
+            // The profile has settings but no such image, or only inactive settings: the default settings' image.
+            Assert.Equal("AT5", RepoAttachment.GetCallAcknowledgement("oncology")?.attachment_id__sys);
+            Assert.Equal("AT5", RepoAttachment.GetCallAcknowledgement("cardio")?.attachment_id__sys);
+            Assert.Null(RepoAttachment.GetConsentLogo("cardio"));
         }
     }
 }

@@ -56,7 +56,7 @@ namespace SeltaVo.Repository.EM
             ds.SelectFields = selectFields;
             ds.WhereClause = predicate?.ToWhereClause();
             ds.Execute(true);
-            List<SObject> objs = ds.GetSObjects();
+            IList<SObject> objs = ds.GetSObjects();
             return objs.Cast<T>().ToList();
         }
 
@@ -95,7 +95,7 @@ namespace SeltaVo.Repository.EM
             ds.SelectFields = selectFields;
             ds.WhereClause = predicate.ToWhereClause();
             ds.Execute(true);
-            List<SObject> objs = ds.GetSObjects();
+            IList<SObject> objs = ds.GetSObjects();
             return objs.Cast<T>().FirstOrDefault();
         }
 
@@ -157,7 +157,7 @@ namespace SeltaVo.Repository.EM
             }
             // LocalDBOnly saves without an upload log entry. SaveAndUpload also starts an
             // automatic send.
-            if (mode != EMUpdateMode.Neither)
+            if (mode != EMUpdateMode.InMemoryOnly)
             {
                 ds.SkipUploadLog = mode == EMUpdateMode.LocalDBOnly;
 
