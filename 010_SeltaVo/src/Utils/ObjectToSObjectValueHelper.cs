@@ -35,7 +35,7 @@ namespace SeltaVo.Utils
             {
                 switch (field.Type)
                 {
-                    case FieldType.Double:
+                    case FieldType.Number:
                         // A double field with scale 0 holds whole numbers. For example "42" and
                         // 42.0 both end up as 42.
                         if (field.Scale == 0) // number [actually integral] type gets "double" 
@@ -161,7 +161,7 @@ namespace SeltaVo.Utils
                             string tmStr = value as string;
                             if (tmStr != null)
                             {
-                                DateTime? Tm = tmStr.ConvertDBStringToLocalTime();
+                                DateTime? Tm = LocalizationUtils.ConvertDBStringToLocalTime(tmStr);
                                 success = Tm.HasValue;
                                 if (success)
                                     sobj.SetValue(field.Name, Tm.Value);
@@ -174,7 +174,6 @@ namespace SeltaVo.Utils
                         }
                         sobj.SetValue(field.Name, value);
                         break;
-                    case FieldType.Int:
                     case FieldType.Currency:
                     default:
                         // When processing the object data from dataservice during Sync -

@@ -29,17 +29,17 @@ namespace SeltaVo.Utils.JavaScriptHandler
         public const string CREATE_RECORD_FUNCTION_NAME = "createRecord";
         public const string UPDATE_RECORD_FUNCTION_NAME = "updateRecord";
 
-        // Supported fieldTypes
+        // Supported fieldTypes (vault types: whole numbers, int or long, are Number fields, text areas LongText)
         private readonly List<FieldType> _validCreateUpdateFieldTypes = new List<FieldType>()
         {
             FieldType.String,
             FieldType.Boolean,
-            FieldType.Long,
-            FieldType.Int,
-            FieldType.Date,
-            FieldType.Datetime,
             FieldType.Number,
-            FieldType.Text,
+            FieldType.Number,
+            FieldType.Date,
+            FieldType.DateTime,
+            FieldType.Number,
+            FieldType.LongText,
         };
 
         //Params
@@ -357,7 +357,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                     // Date
                     case FieldType.Date:
-                    case FieldType.Datetime:
+                    case FieldType.DateTime:
                         {
                             var val = LocalizationUtils.getDateFromString(kvpField.Value.ToString());
                             if (val == null)
@@ -371,7 +371,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                         }
 
                     // Int / Long / Number
-                    case FieldType.Int:
+                    case FieldType.Number:
                         {
                             if (fieldDefn.IsIntegralType)
                             {
@@ -429,7 +429,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                     // Prefer having both String and Text case in the same case statement.
                     case FieldType.String:
-                    case FieldType.Text:
+                    case FieldType.LongText:
                         {
                             // Only a JSON string is accepted here; a number or bool sent for a
                             // text field is rejected rather than converted.
