@@ -25,7 +25,7 @@ namespace SeltaVo.Sync
         /// forceStatusChanged allows an event to be raised even when the status is unchanged.
         /// </summary>
         void UpdateStatus(AutoSyncStatus syncStatus, bool forceStatusChanged = false);
-        void UpdateStatus_Error(AutoSyncStatus syncStatus, string error);
+        void UpdateStatus_Error(AutoSyncStatus syncStatus, string error = null);
         /// <summary>
         /// Progress overload; uploadCount is expected to run from zero up to uploadTotalCount.
         /// </summary>

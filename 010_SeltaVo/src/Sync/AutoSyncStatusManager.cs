@@ -58,7 +58,7 @@ public class AutoSyncStatusManager : IAutoSyncStatusManager
         });
     }
 
-    public void UpdateStatus_Error(AutoSyncStatus syncStatus, string error)
+    public void UpdateStatus_Error(AutoSyncStatus syncStatus, string error = null)
     {
         bool hasStatusChanged;
         bool hasUploadCountChanged;

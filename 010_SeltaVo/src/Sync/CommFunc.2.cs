@@ -163,7 +163,7 @@ namespace SeltaVo.Sync
                     }
 
                     // Determine whether to Refresh or Incremental
-                    var ignoreDelta = new HashSet<string>();
+                    ISet<string> ignoreDelta = new HashSet<string>();
                     // GetSyncType may add to ignoreDelta, which is why it is passed by ref. Only
                     // the FORCED and FILTER results change the flow below.
                     SyncType syncType = RefreshUtils.GetSyncType(conn, ref ignoreDelta);

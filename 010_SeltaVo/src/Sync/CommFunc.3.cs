@@ -111,7 +111,7 @@ namespace SeltaVo.Sync
                         }
                         else if (errorCount > 0)
                         {
-                            ActivityLog.updateActionLog("Sync", "", "Upload completed with " + errorCount + " errors.", CommFunc.syncId, logType: ActivityLog.logid.REFRESH_UPLOAD_WITH_ERRORS);
+                            ActivityLog.updateActionLog("Sync", "", "Upload completed with " + errorCount + " errors.", CommFunc.syncId, logId: ActivityLog.logid.REFRESH_UPLOAD_WITH_ERRORS);
                         }
                     }
                     // These sends run whether or not the upload had errors, as long as it did not
@@ -176,7 +176,7 @@ namespace SeltaVo.Sync
                         }
                     }
                     // Error transactions are applied whether or not the download succeeded.
-                    ErrorTransactionUtils.ApplyErrorTransactions(conn, silenceErrors: false);
+                    ErrorTransactionUtils.ApplyErrorTransactions(conn, false);
 
                     // Allow the database to push Media updates once the deferral is released
                     mediaUpdateDeferral.Dispose();
@@ -215,7 +215,7 @@ namespace SeltaVo.Sync
                             while (rdr.Read())
                                 count += 1;
 
-                            ActivityLog.updateActionLog("Sync", "", "Finished full refresh. " + count.ToString() + " objects.", CommFunc.syncId, logType: ActivityLog.logid.FULL_REFRESH_FINISHED);
+                            ActivityLog.updateActionLog("Sync", "", "Finished full refresh. " + count.ToString() + " objects.", CommFunc.syncId, logId: ActivityLog.logid.FULL_REFRESH_FINISHED);
                         }
                     }
                     catch (Exception)
@@ -236,11 +236,11 @@ namespace SeltaVo.Sync
                     {
                         if (uploaderrorCount == 0)
                         {
-                            ActivityLog.updateActionLog("Sync", "", MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_UPLOAD_SUCCESSFUL, MessageCatalogConstants.MSG_CAT_TABLET), CommFunc.syncId, logType: ActivityLog.logid.SYNC_UPLOAD_SUCCESSFUL);
+                            ActivityLog.updateActionLog("Sync", "", MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_UPLOAD_SUCCESSFUL, MessageCatalogConstants.MSG_CAT_TABLET), CommFunc.syncId, logId: ActivityLog.logid.SYNC_UPLOAD_SUCCESSFUL);
                         }
                         else
                         {
-                            ActivityLog.updateActionLog("Sync", "", "Upload completed with " + uploaderrorCount + " errors.", CommFunc.syncId, logType: ActivityLog.logid.SYNC_UPLOAD_WITH_ERRORS);
+                            ActivityLog.updateActionLog("Sync", "", "Upload completed with " + uploaderrorCount + " errors.", CommFunc.syncId, logId: ActivityLog.logid.SYNC_UPLOAD_WITH_ERRORS);
                         }
                         // Elapsed and working seconds are formatted with the invariant culture so
                         // the log reads 12.34, not 12,34, on every locale.
@@ -258,7 +258,7 @@ namespace SeltaVo.Sync
 
                         ActivityLog.updateActionLog("SyncError", "", "SyncErrorDuration = " + syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat) + " seconds.", "Refresh", syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), errorString, CommFunc.syncId, "", ActivityLog.logid.SYNCERROR_REFRESH);
                     }
-                    ActivityLog.updateActionLog("Sync", "", "Refresh Complete", CommFunc.syncId, logType: ActivityLog.logid.REFRESH_COMPLETE);
+                    ActivityLog.updateActionLog("Sync", "", "Refresh Complete", CommFunc.syncId, logId: ActivityLog.logid.REFRESH_COMPLETE);
                     await ActivityLogSendReceive();
 
                     // syncStats is set at the start of this method, so this check is always true
@@ -295,7 +295,7 @@ namespace SeltaVo.Sync
                     syncStats.Stop();
                     if (uploaderrorCount > 0)
                     {
-                        ActivityLog.updateActionLog("Sync", "", "Upload completed with " + uploaderrorCount + " errors.", CommFunc.syncId, logType: ActivityLog.logid.SYNC_UPLOAD_WITH_ERRORS);
+                        ActivityLog.updateActionLog("Sync", "", "Upload completed with " + uploaderrorCount + " errors.", CommFunc.syncId, logId: ActivityLog.logid.SYNC_UPLOAD_WITH_ERRORS);
                     }
                     ActivityLog.updateActionLog("SyncCancel", "", "SyncCancelDuration = " + syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat) + " seconds.", "Refresh", syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), CommFunc.syncId, "", "", ActivityLog.logid.SYNCCANCEL_REFRESH);
                     await ActivityLogSendReceive();
@@ -321,7 +321,7 @@ namespace SeltaVo.Sync
         /// <summary>
         /// Runs the automatic upload unless another sync is already waiting for the sync lock.
         /// </summary>
-        public static async Task AutoSendIfLockAvailable(CancellationToken cancelToken)
+        public static async Task AutoSendIfLockAvailable(CancellationToken cancelToken = default)
         {
             // If any caller is already waiting on the lock, this auto upload is dropped rather
             // than queued behind it. The check and the lock are separate steps, so another caller
@@ -426,7 +426,7 @@ namespace SeltaVo.Sync
                     // grouped apart from other syncs.
                     syncId = "SYNCID" + System.Guid.NewGuid().ToString();
                     string logText = "Auto sending shadow account submitted.";
-                    ActivityLog.updateActionLog("Autosend", "", logText, syncId, logType: ActivityLog.logid.AUTOSEND_START_SHADOW_ACCOUNT);
+                    ActivityLog.updateActionLog("Autosend", "", logText, syncId, logId: ActivityLog.logid.AUTOSEND_START_SHADOW_ACCOUNT);
 
                     if (!(await RefreshSessionForOnline()))
                     {

@@ -631,10 +631,10 @@ public static partial class CommFunc
 		DisplayLocker.LockScreen();
 		syncStats = new SyncStats();
 		SyncStopwatchProxy.Instance.Begin();
-		_syncProgressStatus.ResetSyncProgress(forceCompletion: true);
+		_syncProgressStatus.ResetSyncProgress(true);
 		syncStats.SyncType = "user_full_sync__v";
 		syncStats.UploadSuccessful = true;
-		UpdateProgressUI(refresh: false);
+		UpdateProgressUI(false);
 		// The connection overload performs the actual refresh; this method wraps it with logging,
 		// tracking and cleanup.
 		bool flag = await FirstRefresh((SQLiteConnection)DbConnectionProvider.SqliteConn, cancellationToken);
@@ -654,7 +654,7 @@ public static partial class CommFunc
 		if (flag)
 		{
 			ProcessAttachmentFields();
-			await doPostSyncProcessing(cancellationToken, ignoreErrors: true);
+			await doPostSyncProcessing(cancellationToken, true);
 			SeltaVo.Service.ActivityLog.updateActionLog("SyncTime", "", "SyncTime = " + syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat) + " seconds.", "Refresh", syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), syncId, SyncStopwatchProxy.Instance.ReportWorking().ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), "", SeltaVo.Service.ActivityLog.logid.RefreshFirstTime);
 		}
 		else
@@ -667,7 +667,7 @@ public static partial class CommFunc
 			SeltaVo.Service.ActivityLog.updateActionLog("SyncError", "", "SyncErrorDuration = " + syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), "Initial Refresh", syncStats.TotalSeconds.ToString("#0.00", CultureInfo.InvariantCulture.NumberFormat), value, syncId, "", SeltaVo.Service.ActivityLog.logid.SyncError);
 		}
 		SeltaVo.Service.ActivityLog.updateActionLog("Sync", "", "Refresh Complete", syncId, "", "", "", "", SeltaVo.Service.ActivityLog.logid.SyncTimeEnd);
-		await ActivityLogSendReceive(online: false);
+		await ActivityLogSendReceive(false);
 		if (flag)
 		{
 			// A successful refresh that leaves no logged-in user id is still reported as a

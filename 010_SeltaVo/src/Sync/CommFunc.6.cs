@@ -169,9 +169,10 @@ namespace SeltaVo.Sync
         }
 
         /// <summary>
-        /// Overload for callers with no object type filter; passes an empty list.
+        /// Overload for callers with no object type filter; passes an empty list. Without a range and
+        /// type it is the metadata pass of an incremental sync (0 to 100).
         /// </summary>
-        public static Task<bool> MetadataSendReceive(SQLiteConnection conn, string session_id, CancellationToken cancelToken, int startProgress, int endProgress, SyncType syncType, bool isAutoSend)
+        public static Task<bool> MetadataSendReceive(SQLiteConnection conn, string session_id, CancellationToken cancelToken = default, int startProgress = 0, int endProgress = 100, SyncType syncType = SyncType.INCREMENTAL, bool isAutoSend = false)
         {
             return MetadataSendReceive(conn, session_id, cancelToken, startProgress, endProgress, syncType, isAutoSend, new List<string>());
         }
@@ -646,7 +647,7 @@ namespace SeltaVo.Sync
         /// <summary>
         /// The uploader is looked up once and cached in a static field for later calls.
         /// </summary>
-        public static Task<int> TransactionSend(CancellationToken cancellationToken, SyncType syncType)
+        public static Task<int> TransactionSend(CancellationToken cancellationToken, SyncType syncType = SyncType.Sync)
         {
             if (_mobileTransactionUploader == null)
             {

@@ -482,7 +482,7 @@ namespace SeltaVo.Sync
         /// Does nothing while no progress status exists. hasError can only set Error to true and
         /// never clears an earlier error.
         /// </summary>
-        internal static void ReportMessage(string message, bool hasError)
+        internal static void ReportMessage(string message, bool hasError = false)
         {
             if (_syncProgressStatus != null)
             {

@@ -198,7 +198,7 @@ public class ObjectIdSyncService : IObjectIdSyncService
                     {
                         // The CLM helper tables are rebuilt and swapped before the commit, so the
                         // committed state already includes them.
-                        bool hasChanges = await RepoSync.BuildClmHelperTables(ParseUtils.Synced, ParseUtils.Refreshed, isMetadataFullSync: true);
+                        bool hasChanges = await RepoSync.BuildClmHelperTables(ParseUtils.Synced, ParseUtils.Refreshed, true);
                         if (hasChanges)
                         {
                             await RepoSync.SwapClmHelperTables(ParseUtils.Synced, ParseUtils.Refreshed);
@@ -486,6 +486,6 @@ public class ObjectIdSyncService : IObjectIdSyncService
 
     private void LogActivity(string objectName, string syncId, string message, bool isError = false)
     {
-        ActivityLog.updateActionLog(isError ? "SyncError" : "Sync", $"ObjectsSyncService: {objectName}", message, logid: ActivityLog.logid.SyncAccountTracking, syncId: syncId);
+        ActivityLog.updateActionLog(isError ? "SyncError" : "Sync", $"ObjectsSyncService: {objectName}", message, syncId, logId: ActivityLog.logid.SyncAccountTracking);
     }
 }
