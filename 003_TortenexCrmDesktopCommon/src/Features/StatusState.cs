@@ -15,5 +15,8 @@ public enum StatusState
     Unknown,
     Invalid,
     Valid,
-    Pending
+    Pending,
+    // Read by the call sample status control: None shows no status, Loading while validity is checked.
+    None,
+    Loading
 }

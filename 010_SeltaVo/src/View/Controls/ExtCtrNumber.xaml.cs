@@ -12,6 +12,7 @@ using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
+using static SeltaVo.Utils.AppMessage;
 
 namespace SeltaVo.View.Controls;
 

@@ -129,7 +129,7 @@ namespace SeltaVo.View.Controls
                             yObj = field.ActivePicklistValues.FirstOrDefault(p => p.Name == yObj.ToString())?.Label ??
                                    string.Empty;
                         }
-                        else if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.RichTextArea &&
+                        else if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.RichText &&
                                  xObj is string xObjString && yObj is string and not null)
                         {
                             // Rich text sorts by its visible text once the HTML markup is removed.

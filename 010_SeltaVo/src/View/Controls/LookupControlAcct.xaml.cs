@@ -16,6 +16,7 @@ using SeltaVo.View.Controls.CLM;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
 using Field = Metadata.SeltaVo.Metadata.VaultObject.Field;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls;
 

@@ -11,6 +11,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls
 {

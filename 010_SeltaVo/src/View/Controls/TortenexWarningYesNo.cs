@@ -11,7 +11,7 @@ namespace SeltaVo.View.Controls
     /// </summary>
     public class TortenexWarningYesNo : TortenexWarning
     {
-        public TortenexWarningYesNo(String msg, RoutedEventHandler action, RoutedEventHandler noAction) : base(msg,
+        public TortenexWarningYesNo(String msg, RoutedEventHandler action, RoutedEventHandler noAction = null) : base(msg,
             MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_YES, "Common", "Yes"),
             MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_NO, "Common", "No"), action, noAction)
         {

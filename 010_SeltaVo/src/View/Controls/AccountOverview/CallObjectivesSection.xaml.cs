@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Animation;
+using static SeltaVo.Utils.AppMessage;
 
 namespace SeltaVo.View.Controls.AccountOverview {
 	public sealed partial class CallObjectivesSection : UserControl {

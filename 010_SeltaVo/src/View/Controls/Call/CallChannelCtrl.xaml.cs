@@ -13,6 +13,7 @@ using SeltaVo.Utils;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using WinRT;
+using static SeltaVo.Utils.AppMessage;
 
 #nullable enable
 namespace SeltaVo.View.Controls.Call;

@@ -18,6 +18,7 @@ using SeltaVo.ViewModel.MySchedule;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Windows.UI.Popups;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls.Scheduler;
 

@@ -13,6 +13,7 @@ using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Markup;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Suggestions;
+using static SeltaVo.Utils.AppMessage;
 
 public class RichTextBlockHelper
     {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 
@@ -21,5 +23,56 @@ public static class VisualTreeExtensions
             parent = VisualTreeHelper.GetParent(parent);
         }
         return null;
+    }
+
+    /// <summary>
+    /// The visual ancestors of the element, nearest first (the element itself not counted), as TortenexFlyout and the
+    /// list controls walk up to their page or to an item that carries attributes.
+    /// </summary>
+    public static IEnumerable<DependencyObject> GetAncestors(this DependencyObject element)
+    {
+        DependencyObject parent = element == null ? null : VisualTreeHelper.GetParent(element);
+        while (parent != null)
+        {
+            yield return parent;
+            parent = VisualTreeHelper.GetParent(parent);
+        }
+    }
+
+    /// <summary>
+    /// The visual descendants of the element that are a T, level by level (the children first, then their children),
+    /// the element itself not counted.
+    /// </summary>
+    public static IEnumerable<T> GetDescendantsOfType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        if (element == null)
+        {
+            yield break;
+        }
+
+        var queue = new Queue<DependencyObject>();
+        queue.Enqueue(element);
+        while (queue.Count > 0)
+        {
+            var current = queue.Dequeue();
+            int count = VisualTreeHelper.GetChildrenCount(current);
+            for (int i = 0; i < count; i++)
+            {
+                var child = VisualTreeHelper.GetChild(current, i);
+                if (child is T match)
+                {
+                    yield return match;
+                }
+                queue.Enqueue(child);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The first visual descendant of the element that is a T in the order of GetDescendantsOfType, or null.
+    /// </summary>
+    public static T GetFirstDescendantOfType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetDescendantsOfType<T>().FirstOrDefault();
     }
 }
