@@ -7,7 +7,11 @@ public enum AppZone
 {
     Unknown,
     AppWide,
+    // The app's start, where AppStateProvider records its first state.
+    Startup,
     PopUp,
     // The app's own windows (VaultLogInVM marks them inactive while the sign-in browser is open).
-    AppWindow
+    AppWindow,
+    // The signed-in user's zone (the app's start records its start-up and log-in states there).
+    User
 }
