@@ -73,7 +73,6 @@ namespace MelneDor.HostApp.Applications.ViewModels.Progress { }
 namespace MelneDor.HostApp.Applications.ViewModels.Services.Sync { }
 namespace MelneDor.HostApp.Applications.Views.Controls { }
 namespace MelneDor.HostApp.Applications.Views.Flyouts { }
-namespace MelneDor.HostApp.DisplayFunctions { }
 namespace MelneDor.HostApp.Models { }
 namespace MelneDor.HostApp.Presentation.ViewModels { }
 namespace MelneDor.HostApp.Services { }

@@ -13,6 +13,9 @@ namespace Tortenex.CrmDesktop.ViewModels.Features
         BadFileStructure,
         Error,
         // The status converters show this besides the others (with the same text as any unlisted status).
-        DownloadRequired
+        DownloadRequired,
+        // A presentation the user may not download (StatusToDownloadDisabledImgVisibilityConverter shows the
+        // disabled-download image for it).
+        Unauthorized
     }
 }

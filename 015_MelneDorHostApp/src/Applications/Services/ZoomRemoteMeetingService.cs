@@ -106,7 +106,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
                         // Init failures are uploaded with system info so they can be diagnosed
                         // remotely, then reported to the user and to the remote meeting API.
                         ServiceLocator.Current.GetInstance<IEngageLogUploadService>()
-                            .UploadLog(Common.Applications.Metadata.EngageLogMessageType.ZoomMeetingError,
+                            .UploadLog(Common.Applications.Metadata.EngageLogMessageType.ZoomInitFailed,
                                 Common.Applications.Metadata.RunTimeInfo.GetSystemInfoString(),
                                 sdkResponse.Message, null, null, null, null);
                         MeetingStartFailText =
@@ -176,7 +176,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
                     else
                     {
                         ServiceLocator.Current.GetInstance<IEngageLogUploadService>()
-                            .UploadLog(Common.Applications.Metadata.EngageLogMessageType.ZoomMeetingError,
+                            .UploadLog(Common.Applications.Metadata.EngageLogMessageType.ZoomInitFailed,
                                 Common.Applications.Metadata.RunTimeInfo.GetSystemInfoString(),
                                 sdkResponse.Message, null, null, null, null);
                         PublishMeetingStatus(RemoteMeetingStatus.Failed);
@@ -324,7 +324,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
             foreach (RemoteMeetingModel.MeetingData.Permission permission in _remoteMeetingModel.Data.Permissions)
             {
                 _logger.Info("Permission received: " + permission.Name);
-                if (permission.Name == PermissionType.ShareViewOnlyOption.ToString())
+                if (permission.Name == PermissionType.ONLINE_ALLOW_ATTENDEES_SHARE.ToString())
                 {
                     _logger.Info("Allow Attendee Share Option set to true");
                     _zoomSdkWrapper.AllowAttendeeShareOption = "true";
@@ -447,7 +447,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
             // The remote meeting API is told about every status, including ones that publish no
             // local event.
             SeltaVo.Service.RemoteMeeing.IRemoteMeetingServiceAPI apiCall = ServiceLocator.Current.GetInstance<SeltaVo.Service.RemoteMeeing.IRemoteMeetingServiceAPI>();
-            apiCall.OnMeetingStatusChangedEvent(status, result, error, failCodeText);
+            apiCall.OnMeetingStatusChangedEvent((DataModelsShared.RemoteMeeting.MeetingStatus)status, result, error, failCodeText);
         }
         catch (Exception ex)
         {

@@ -29,7 +29,7 @@ namespace MelneDor.HostApp.Presentation.Views
             InitializeComponent();
 
             AppWindow.Closing += AppScreenSharingWindow_Closing;
-            WindowState = WindowState.Normal;
+            WindowState = WindowState.Restored;
             Width = 942;
             Height = 695;
             MinWidth = 942;

@@ -11,7 +11,7 @@ using System.Reactive.Disposables;
 using Tortenex.CrmDesktop.Views.Windows;
 using MelneDor.HostApp.Applications.ViewModels;
 using MelneDor.HostApp.Applications.Views;
-using MelneDor.HostApp.DisplayFunctions;
+using DisplayFunctions;
 
 namespace MelneDor.HostApp.Presentation.Views
 {
@@ -79,8 +79,8 @@ namespace MelneDor.HostApp.Presentation.Views
         /// </summary>
         public void ResetCoordinates()
         {
-            DpiScale dpiScale = MelneDor.HostApp.DisplayFunctions.Display.GetWindowDPIScale(this._window.WindowHandle);
-            int left = (int)((MelneDor.HostApp.DisplayFunctions.Display.WorkArea().Width / 2.0) - ((ActualWidth * dpiScale.DpiScaleX) / 2.0));
+            DpiScale dpiScale = global::DisplayFunctions.Display.GetWindowDPIScale(this._window.WindowHandle);
+            int left = (int)((global::DisplayFunctions.Display.WorkArea().Width / 2.0) - ((ActualWidth * dpiScale.DpiScaleX) / 2.0));
 
             _window.AppWindow.Move(new global::Windows.Graphics.PointInt32(left, 0));
         }
@@ -161,11 +161,11 @@ namespace MelneDor.HostApp.Presentation.Views
             else if (_InDragMode && _grabbedDragPoint)
             {
                 Windows.Foundation.Point mousePoint = Tortenex.CrmDesktop.DisplayFunctions.Mouse.GetMousePosition();
-                DisplayInfo displayInfoFromWindow = MelneDor.HostApp.DisplayFunctions.Display.FindFromPoint(mousePoint);
+                DisplayInfo displayInfoFromWindow = global::DisplayFunctions.Display.FindFromPoint(mousePoint);
                 // Only the X offset follows the mouse. The bar moves horizontally from where it
                 // was grabbed.
                 int newLeft = (int)(_origScreenLeft + mousePoint.X - _initScreenPoint.X);
-                DisplayInfo displayInfoFromLeft = MelneDor.HostApp.DisplayFunctions.Display.FindFromPoint(new Windows.Foundation.Point((float)newLeft, (float)(int)mousePoint.Y));
+                DisplayInfo displayInfoFromLeft = global::DisplayFunctions.Display.FindFromPoint(new Windows.Foundation.Point((float)newLeft, (float)(int)mousePoint.Y));
                 
                 // Set the new top if moving to a different display 
                 int newTop = _window.AppWindow.Position.Y;
@@ -215,7 +215,7 @@ namespace MelneDor.HostApp.Presentation.Views
                 MainBorder.Measure(new Windows.Foundation.Size(Double.PositiveInfinity, Double.PositiveInfinity));
                 if (!MainBorder.DesiredSize.IsEmpty)
                 {
-                    DpiScale dpiScale = MelneDor.HostApp.DisplayFunctions.Display.GetWindowDPIScale(this._window.WindowHandle);
+                    DpiScale dpiScale = global::DisplayFunctions.Display.GetWindowDPIScale(this._window.WindowHandle);
                     // The margins are added and the result is converted to physical pixels, so the
                     // client area matches the border exactly at any DPI.
                     this._window.AppWindow.ResizeClient(new global::Windows.Graphics.SizeInt32((int)((MainBorder.DesiredSize.Width + MainBorder.Margin.Left + MainBorder.Margin.Right) * dpiScale.DpiScaleX), (int)((MainBorder.DesiredSize.Height + MainBorder.Margin.Top + MainBorder.Margin.Bottom) * dpiScale.DpiScaleY)));

@@ -27,7 +27,7 @@ namespace MelneDor.HostApp.Presentation.Views
 
             if (view == null)
             {
-                return new RectItemAdapter(new Rect());
+                return new RectItemAdapter(new Windows.Foundation.Rect());
             }
 
             return new RectItemAdapter(DrawingArea.GetDwmThumbnailPlacement(ContainerListView, view));
@@ -41,7 +41,7 @@ namespace MelneDor.HostApp.Presentation.Views
                 {
                     // The ancestor GridView is looked up once and cached; a null result is retried
                     // on the next access.
-                    _containerListView = this.DrawingArea.GetAncestorOfType<GridView>();
+                    _containerListView = PositionExtension.GetAncestorOfType<GridView>(this.DrawingArea);
                 }
                 
                 return _containerListView;

@@ -114,7 +114,7 @@ public partial class VaultLogInView : VaultLogInViewBase, ILogInView
                                 ? Visibility.Visible
                                 : Visibility.Collapsed;
                         MS365SignInView.Visibility =
-                            viewMode == VaultLogInViewMode.Ms365SignIn
+                            viewMode == VaultLogInViewMode.MS365SignIn
                                 ? Visibility.Visible
                                 : Visibility.Collapsed;
                     })
