@@ -275,9 +275,9 @@ namespace SeltaVo.Sync
                                         && response.Message == "Re-registration required.")
                                     {
                                         _activityLogWrapper.WriteToActivityLog(
-                                            status:     SyncStatus.SyncError.ToString(),
-                                            tag:        "AutoSyncDownloadManager",
-                                            activity:   "Sync server requires device ID re-registration. Requesting new device ID...");
+                                            SyncStatus.SyncError.ToString(),
+                                            "AutoSyncDownloadManager",
+                                            "Sync server requires device ID re-registration. Requesting new device ID...");
                                         // A new device ID with a null cursor makes the next poll
                                         // start the feed from the beginning.
                                         deviceID    = await autoSyncDownloader.GetDeviceIDAsync(true, true, forceRefresh: true, _cts.Token);

@@ -1061,7 +1061,7 @@ namespace SeltaVo.Sync
                 }
 
                 //add mobile SObject types and build mobileObject
-                mobileCommunication.SendObjectTypes.UnionWith(mobileTransactionObject.MasterDetailTransactions.Select(txns => txns.ObjectType).Distinct());
+                mobileCommunication.SendObjectTypes.UnionWith(mobileTransactionObject.MasterDetailTransactions.Select(txns => txns.SObjectType).Distinct());
                 // Master-detail groups are written after all the single records, so they can
                 // reference those records through idMap.
                 foreach (MasterDetailObject mdObject in mobileTransactionObject.MasterDetailTransactions)

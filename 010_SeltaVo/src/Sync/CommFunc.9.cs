@@ -113,7 +113,7 @@ public static partial class CommFunc
                     // Expense transactions are likewise all loaded and narrowed to the single
                     // header with this id.
                     var expTransactions = ExpenseObject.GetExpenseTransactions(conn, new List<ObjectSync>());
-                    ExpenseObject expObject = expTransactions.FirstOrDefault(e => e.Id == id);
+                    ExpenseObject expObject = expTransactions.FirstOrDefault(e => e.HeaderId == id);
                     if (expObject == null) return (false, null);
                     context = new MobileTransactionContext(new List<CallReport>(), new List<ObjectSync>(), new List<ObjectSync>(), new List<UpdateObject>(), new List<MasterDetailObject>(), new List<OrderObject>());
                     context.ExpenseTransactions = new List<ExpenseObject> { expObject };

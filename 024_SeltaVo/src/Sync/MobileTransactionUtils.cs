@@ -729,7 +729,7 @@ namespace SeltaVo.Sync
             }
         }
 
-        public static void writeErrors(SQLiteConnection conn, List<ObjectSync> objects, bool isDelete)
+        public static void writeErrors(SQLiteConnection conn, List<ObjectSync> objects, bool isDelete = false)
         {
             foreach (var report in objects)
             {

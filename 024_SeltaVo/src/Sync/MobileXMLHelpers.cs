@@ -252,7 +252,14 @@ namespace SeltaVo.Sync
             I,
             U,
             VI,
-            VU
+            VU,
+            // The names the binder upload uses: a new binder is inserted, a new version of an
+            // existing one is a version insert, the approval of that version a version update,
+            // and the expiry of a binder an update.
+            Create = I,
+            Update = VI,
+            Transfer = VU,
+            Delete = U
         }
         /// <summary>
         /// Resolved on every access through the service locator, so the current registration is

@@ -1523,6 +1523,16 @@ namespace SeltaVo.Sync
             get { return _synced;  }
         }
 
+        /// <summary>
+        /// Sets the analytics sync period to end today: 23:59:59 local time, written in UTC as
+        /// yyyy-MM-ddTHH:mm:ss.fffZ.
+        /// </summary>
+        public static void updateAnalyticsTimestamp(SQLiteConnection conn)
+        {
+            var endOfToday = DateTime.Today.AddDays(1).AddSeconds(-1).ToUniversalTime();
+            updateAnalyticsTimestamp(conn, endOfToday.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         public static void updateAnalyticsTimestamp(SQLiteConnection conn, string timestamp)
         {
             var cmd = conn.CreateCommand();

@@ -101,3 +101,49 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
         }
     }
 }
+
+namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
+{
+    /// <summary>
+    /// The upload queue repair that runs before an object sync is awaited (real SQLite).
+    /// </summary>
+    public class UploadQueueRepairTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("crm-queue-").FullName;
+        private readonly SQLiteConnection _conn;
+
+        public UploadQueueRepairTests()
+        {
+            _conn = new SQLiteConnection(Path.Combine(_folder, "queue.db"));
+        }
+
+        public void Dispose()
+        {
+            _conn.Close();
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void Rows_without_a_group_get_one_each_and_rows_without_data_are_dropped()
+        {
+            VaultObjectSyncQueuePopulator.FixQueueErrors(_conn); // no queue table yet: nothing to do
+            _conn.Execute("CREATE TABLE UpdateQueue_vod (Id INTEGER PRIMARY KEY AUTOINCREMENT, SObjectId TEXT, TransactionData TEXT, GroupId TEXT)");
+            _conn.Execute("INSERT INTO UpdateQueue_vod (SObjectId, TransactionData, GroupId) VALUES " +
+                "('a', 'x', NULL), ('b', 'y', ''), ('c', '', 'G1'), ('d', 'z', 'G1'), ('e', NULL, NULL)");
+
+            VaultObjectSyncQueuePopulator.FixQueueErrors(_conn);
+
+            var rows = _conn.Query<QueueRow>("SELECT SObjectId, GroupId FROM UpdateQueue_vod ORDER BY Id");
+            Assert.Equal(new[] { "a", "b", "d" }, rows.Select(r => r.SObjectId));
+            Assert.Equal("G1", rows[2].GroupId);
+            Assert.All(rows, r => Assert.False(string.IsNullOrEmpty(r.GroupId)));
+            Assert.NotEqual(rows[0].GroupId, rows[1].GroupId);
+        }
+
+        public class QueueRow
+        {
+            public string SObjectId { get; set; }
+            public string GroupId { get; set; }
+        }
+    }
+}

@@ -685,7 +685,7 @@ namespace SeltaVo.Sync.AutoSyncMerge
                     return string.Empty;
                 }
             }
-            else if (value != null && field != null && (field.Type == FieldType.ObjectReference
+            else if (value != null && field != null && (field.Type == FieldType.Object
                                             || (field.Type == FieldType.Picklist && field.Multivalue)))
             {
                 // We are storing ObjectReference as semicolon string always.

@@ -1185,14 +1185,15 @@ namespace SeltaVo.Sync.Vault
         }
 
         /// <summary>
-        /// Waits 5 seconds, then forces a network authentication check. A false result makes
-        /// callers stop retrying.
+        /// Waits 5 seconds, then forces a network authentication check (the auth service checks
+        /// the session over the network; no confirmation dialog in the background). A false result
+        /// makes callers stop retrying.
         /// </summary>
         private async Task<bool> DelayAndCheckSession()
         {
             await Task.Delay(WaitForRetryMillisecs);
 
-            return await ServiceLocator.Current.GetInstance<IAuthService>().EnsureAuthenticated(forceNetwork: true);
+            return await ServiceLocator.Current.GetInstance<IAuthService>().EnsureAuthenticated(false);
         }
 
         /// <summary>
@@ -1218,7 +1219,7 @@ namespace SeltaVo.Sync.Vault
         {
             get {
                 if (!_waitSecondsBeforeHpcrDataSync.HasValue) {
-                    string optionValue = ServiceLocator.Current.GetInstance<IDebugOptionsProvider>().GetDebugOptionValue(OptionName.WAIT_SECONDS_BEFORE_HPCR);
+                    string optionValue = ServiceLocator.Current.GetInstance<IDebugOptionsProvider>().GetDebugOptionValue(OptionName.WaitSecondsBeforeHpcrDataSync);
                     _waitSecondsBeforeHpcrDataSync = int.TryParse(optionValue, out int setValue) ? setValue : 0;
                 }
 
