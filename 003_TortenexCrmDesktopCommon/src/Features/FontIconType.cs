@@ -36,5 +36,9 @@ public enum FontIconType
     Next,
     Previous,
     PreviousPage,
-    SkipForward
+    SkipForward,
+    // Icons InfoLine asks for; FontIconGlyphLookup has no glyph for them, so LookupGlyph gives null.
+    Caution,
+    ErrorWarning,
+    Information
 }

@@ -9,6 +9,9 @@ namespace Tortenex.CrmDesktop.Common.Features
         Error,
         Informational,
         Success,
-        Warning
+        Warning,
+        // Read by InfoLine, which shows each of these in its own colour.
+        Caution,
+        None
     }
 }

@@ -18,7 +18,7 @@ namespace SeltaVo.View.Controls.AccountOverview {
 		private void TextBlock_Tapped(object sender, TappedRoutedEventArgs e) {
 			// Tapping the section title broadcasts which section was clicked; the control keeps no
 			// reference to any receiver.
-			AccountOverviewSectionTitleClickedMessage.Send(new AccountOverviewSectionsMessage(Utils.AccountOverviewSections.CALLOBJECTIVES));
+			AccountOverviewSectionTitleClickedMessage.Send(new AccountOverviewSectionsMessage(Utils.AccountOverviewSections.CallObjectives));
 		}
 	}
 }
