@@ -7,5 +7,11 @@ public enum ExpirationDateBehavior
 {
     None,
     Renew,
-    Expire
+    Expire,
+    // What the documented-interest list offers besides renew and expire (VMDocumentedInterest),
+    // and the date kinds VMDIExpirationDate labels.
+    NoChange = None,
+    Optional,
+    Required,
+    NoExpiration
 }

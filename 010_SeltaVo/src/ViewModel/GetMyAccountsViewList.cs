@@ -40,7 +40,7 @@ namespace SeltaVo.ViewModel
             // The filter drops account location views when hasFLSAccess is true; a view is kept if
             // the user owns it, if it is public with an empty profile, or if it is public and its
             // profile__v contains the user's application profile.
-            List<view__v> viewList = await ServiceLocator.Current.GetInstance<IDbCrudService<Tortenex.CrmDesktop.Common.Models.Database.view__v>>()
+            IList<view__v> viewList = await ServiceLocator.Current.GetInstance<IDbCrudService<Tortenex.CrmDesktop.Common.Models.Database.view__v>>()
                 .LoadItemsAsync(x => (!hasFLSAccess || x.source__v != "account_location__v") &&
                                      ((x.ownerid__v == user.userId) ||
                                      ((x.public__v == "true") && (x.profile__v == string.Empty)) ||

@@ -174,7 +174,7 @@ namespace SeltaVo.ViewModel
 					else
 						result = _unavailableMsg;
 				}
-				else if (FieldInfo.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.PicklistType)
+				else if (FieldInfo.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist)
 				{
 					if (FieldInfo.Multivalue)
 					{
@@ -210,19 +210,19 @@ namespace SeltaVo.ViewModel
 			// the view converter.
 			switch (FieldInfo.Type)
 			{
-				case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateType:
+				case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
 					if (val is DateTime?)
 						valString = LocalizationUtils.DateToString(((DateTime?)val).Value, LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern);
 					else if (val is DateTime dt)
 						valString = LocalizationUtils.DateToString(dt, LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern);
 					break;
-				case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTimeType:
+				case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime:
 					if (val is DateTime?)
 						valString = LocalizationUtils.DateToString(((DateTime?)val).Value, LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern) + " " + LocalizationUtils.DateToString(((DateTime?)val).Value, LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern);
 					else if (val is DateTime dt3)
 						valString = LocalizationUtils.DateToString(dt3, LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern) + " " + LocalizationUtils.DateToString(dt3, LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern);
 					break;
-				case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.FormulaType:     //formula field
+				case var _ when FieldInfo.FormulaField:     //formula field
 					valString = VMSourceToViewTarget.ConvertForView(valString, FieldInfo, LocalizationUtils.Culture, null) as string;  // use extended converter for view
 					break;
 				default:

@@ -121,7 +121,7 @@ namespace SeltaVo.ViewModel
                         // A checkbox controller, or a controller with no metric configuration,
                         // leaves the dependent picklist editable because no default selection
                         // would ever drive it.
-                        if (controllingField.Type == FieldType.Checkbox || !nameToMetricConfigs.ContainsKey(controllingField.Name))
+                        if (controllingField.Type == FieldType.Boolean || !nameToMetricConfigs.ContainsKey(controllingField.Name))
                         {
                             Enabled.Add(vField.Key, true);
                             // If a controlling field is a checkbox or is missing a default product then we must allow the
@@ -309,7 +309,7 @@ namespace SeltaVo.ViewModel
                 {
                     VaultObjectField controllingField = _metadataProvider.GetObjectField(dependentField.ControllingField, "product_metrics__v", true);
 
-                    if (controllingField.Type == FieldType.Checkbox)
+                    if (controllingField.Type == FieldType.Boolean)
                     {
                         object controllingValueRaw = Metric.GetValue(dependentField.ControllingField);
                         bool cflagValue = false;

@@ -346,7 +346,7 @@ namespace SeltaVo.ViewModel
                                 useDisplayColumns = true;
                             }
                         }
-                        else if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.MultiValuePickList)
+                        else if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist && field.Multivalue)
                         {
                             retval.Add(convertedValue);
                         }

@@ -517,7 +517,6 @@ namespace SeltaVo.ViewModel.ReferencesUsed.SubView { }
 namespace SeltaVo.ViewModel.Remote { }
 namespace SeltaVo.ViewModel.Remote.Shared { }
 namespace SeltaVo.ViewModel.RemoteMeeting { }
-namespace SeltaVo.ViewModel.Repository { }
 namespace SeltaVo.ViewModel.SCBehavior__c { }
 namespace SeltaVo.ViewModel.SampleRequest { }
 namespace SeltaVo.ViewModel.Scheduler { }
@@ -535,7 +534,6 @@ namespace SeltaVo.ViewModel.SmartLabels { }
 namespace SeltaVo.ViewModel.SmartLabels.TableGeneration { }
 namespace SeltaVo.ViewModel.Submission { }
 namespace SeltaVo.ViewModel.Survey__v { }
-namespace SeltaVo.ViewModel.Sync { }
 namespace SeltaVo.ViewModel.UI { }
 namespace SeltaVo.ViewModel.User { }
 namespace SeltaVo.ViewModel.Util { }

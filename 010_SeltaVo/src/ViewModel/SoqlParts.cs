@@ -146,7 +146,7 @@ namespace SeltaVo.ViewModel
                                     // to compare them as dates instead of strings.
                                     strBuilder.Append("date(").Append(fieldName).Append(") ").Append(operatorPart).Append(" date(").Append(fieldValue).Append(") ");
                                     break;
-                                case FieldType.Datetime:
+                                case FieldType.DateTime:
                                     strBuilder.Append("datetime(").Append(fieldName).Append(") ").Append(operatorPart).Append(" datetime(").Append(fieldValue).Append(") ");
                                     break;
                                 case FieldType.Number:
@@ -501,7 +501,7 @@ namespace SeltaVo.ViewModel
                 else
                 {
                     RelationName = partFrom;
-                    IReadOnlyList<Field> fields = _metadataProvider.GetObjectFields("account__v");
+                    IEnumerable<Field> fields = _metadataProvider.GetObjectFields("account__v");
                     foreach (Field field in fields)
                     {
                         if (field.RelationshipOutboundName == RelationName && !string.IsNullOrEmpty(field.ReferenceTo))

@@ -83,7 +83,7 @@ namespace SeltaVo.ViewModel
 			{
 				// True only when the header, primary sort column and its field info are all
 				// present and the field is of Text type.
-				return HeaderData != null && HeaderData.SortColumnPrimary != null && HeaderData.SortColumnPrimary.FieldInfo != null && HeaderData.SortColumnPrimary.FieldInfo.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Text;
+				return HeaderData != null && HeaderData.SortColumnPrimary != null && HeaderData.SortColumnPrimary.FieldInfo != null && HeaderData.SortColumnPrimary.FieldInfo.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.String;
 			}
 		}
 

@@ -46,7 +46,6 @@ using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.MedicalInqFF;
 using SeltaVo.ViewModel.Remote.Shared;
 using SeltaVo.ViewModel.SignatureControl;
-using SeltaVo.ViewModel.Sync;
 using SeltaVo.Views.Call;
 using SeltaVo.Views.Call.RemoteCall;
 using SeltaVo.Views.Messages;

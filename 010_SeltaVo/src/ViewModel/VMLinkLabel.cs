@@ -667,8 +667,8 @@ namespace SeltaVo.ViewModel
                             // order id, name, start date, end date, status.
                             string id = reader.VGetString(0);
                             string name = reader.VGetString(1);
-                            var startDate = new ColumnData(reader.VGetString(2), FieldType.DateType);
-                            var endDate = new ColumnData(reader.VGetString(3), FieldType.DateType);
+                            var startDate = new ColumnData(reader.VGetString(2), FieldType.Date);
+                            var endDate = new ColumnData(reader.VGetString(3), FieldType.Date);
                             ColumnData status = new ColumnData(reader.VGetString(4), FieldType.StringType);
                             // The status picklist value name is replaced by its active label. A
                             // value with no active match keeps its raw name.
@@ -962,7 +962,7 @@ namespace SeltaVo.ViewModel
                                                         p.name__v,
                                                         new ColumnData(p.title__v, FieldType.StringType),
                                                         new ColumnData(accountName, FieldType.StringType),
-                                                        new ColumnData(LocalizationUtils.DateToString(p.date__v, LocalizationUtils.Culture), p.date__v, FieldType.DateType),
+                                                        new ColumnData(LocalizationUtils.DateToString(p.date__v, LocalizationUtils.Culture), p.date__v, FieldType.Date),
                                                         default(ColumnData),
                                                         default(ColumnData),
                                                         default(ColumnData),
@@ -1099,8 +1099,8 @@ namespace SeltaVo.ViewModel
                         if (today.CompareTo(s.end_date__v.Value) <= 0)
                         {
                             summaries.Add(new GenericObjectSummary(s.id, s.name__v,
-                                                    new ColumnData(LocalizationUtils.DateToString(s.start_date__v, LocalizationUtils.Culture), s.start_date__v, FieldType.DateType),
-                                                    new ColumnData(LocalizationUtils.DateToString(s.end_date__v, LocalizationUtils.Culture), s.end_date__v, FieldType.DateType),
+                                                    new ColumnData(LocalizationUtils.DateToString(s.start_date__v, LocalizationUtils.Culture), s.start_date__v, FieldType.Date),
+                                                    new ColumnData(LocalizationUtils.DateToString(s.end_date__v, LocalizationUtils.Culture), s.end_date__v, FieldType.Date),
                                                     default(ColumnData),
                                                     default(ColumnData),
                                                     default(ColumnData), default(ColumnData), default(ColumnData), default(ColumnData),

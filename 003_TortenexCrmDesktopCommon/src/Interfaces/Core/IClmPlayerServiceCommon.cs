@@ -6,7 +6,21 @@ namespace Tortenex.CrmDesktop.Common.Interfaces.Core;
 public enum FieldPermission
 {
     View,
-    Edit
+    Edit,
+
+    // The names the metadata checks are called with elsewhere. IMetadataProvider.Verify tells two
+    // cases apart: an editable field (ReadWrite) and a field that exists (everything else).
+    Read = View,
+    READ = View,
+    READABLE = View,
+    CanRead = View,
+    Queryable = View,
+    isVisible = View,
+    None = View,
+    ReadWrite = Edit,
+    WRITABLE = Edit,
+    isEditable = Edit,
+    Create = Edit
 }
 
 public interface IClmPlayerServiceCommon

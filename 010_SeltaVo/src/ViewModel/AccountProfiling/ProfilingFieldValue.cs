@@ -122,8 +122,8 @@ namespace SeltaVo.ViewModel.AccountProfiling
 				{
 					FieldType.Date when _currentValue is System.DateTime dt =>
 						LocalizationUtils.DateToString(dt, LocalizationUtils.Culture),
-					FieldType.Datetime when _currentValue is System.DateTime dt =>
-						LocalizationUtils.DatetimeToString(dt, LocalizationUtils.Culture),
+					FieldType.DateTime when _currentValue is System.DateTime dt =>
+						LocalizationUtils.DatetimeToString(dt, LocalizationUtils.Culture, false),
 					FieldType.Number when _currentValue is System.IFormattable f =>
 						f.ToString(null, LocalizationUtils.Culture),
 					_ => _currentValue.ToString()

@@ -84,7 +84,7 @@ namespace SeltaVo.ViewModel.Call
             }
 
             _selectedQty = _sample.quantity__v;
-            if (_product.Product.eProductType == EnumProductType.TYPE_BRC)
+            if (_product.Product.eProductType == EnumProductType.BRC)
             {
                 // For BRC products an empty lot on the sample matches the lot whose id is empty.
                 _selectedLot = _product.Lots.FirstOrDefault(x => x.name__v == _sample.lot__v || _sample.lot__v == string.Empty && x.id == string.Empty);

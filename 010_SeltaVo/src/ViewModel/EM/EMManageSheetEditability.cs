@@ -87,7 +87,7 @@ public sealed class EMManageSheetEditability
         // A field must appear on the layout for that object type and must not be read-only there.
         // Absent from the layout means not editable.
         return _layoutFieldDataByObjectType.TryGetValue(objectTypeId, out Dictionary<string, PageLayoutFieldData>? layoutFields) &&
-               layoutFields.TryGetValue(field.Name, out PageLayoutFieldData? layoutField) && !layoutField.IsReadOnly;
+               layoutFields.TryGetValue(field.Name, out PageLayoutFieldData layoutField) && !layoutField.IsReadOnly;
     }
 
     public HashSet<string> DetermineReadOnlyFieldsByRule(SObject record)
@@ -228,8 +228,8 @@ public sealed class EMManageSheetEditability
     {
         return field.Type switch
         {
-            FieldType.Text => field.IsTimeOnly || !field.IsUrl,
-            FieldType.Number or FieldType.Percent or FieldType.Currency or FieldType.Picklist or FieldType.Boolean => true,
+            FieldType.String => field.IsTimeOnly || !field.IsUrl,
+            FieldType.Number or FieldType.Currency or FieldType.Picklist or FieldType.Boolean => true,
             _ => false
         };
     }

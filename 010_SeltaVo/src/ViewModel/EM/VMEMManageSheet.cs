@@ -985,7 +985,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 			// column; per cell the formatted text is cached by raw value.
 			_formatRawValue = field.Type switch {
 				FieldType.ObjectReference => FormatObjectReference(field),
-				FieldType.Number when field.IsPercent => value => Tortenex.CrmDesktop.Common.Localization.ValueFormatter.ValueToDisplayString(value, field, LocalizationUtils.Culture) ?? string.Empty,
+				FieldType.Number when field.IsPercent => value => Tortenex.CrmDesktop.Common.Localization.ValueFormatter.ValueToDisplayString(value, field, LocalizationUtils.Culture, false) ?? string.Empty,
 				_ when field.IsTimeOnly => value => LocalizationUtils.TimeToString(value, LocalizationUtils.Culture),
 				_ => value => ValueFormatterAPI.ValueToFormatString(value, field)
 			};

@@ -531,8 +531,8 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
                 case FieldType.BOOLEAN:
                     result = Compare(lhs, rhs, CompareValues<bool>);
                     break;
-                case FieldType.DATE:
-                case FieldType.DATETIME:
+                case FieldType.Date:
+                case FieldType.DateTime:
                     result = Compare(lhs, rhs, CompareValues<DateTime>);
                     break;
                 case FieldType.NUMBER:

@@ -304,7 +304,7 @@ namespace SeltaVo.ViewModel.Email
                     if (f != null)
                     {
                         // Reference fields are shown as their link label rather than the raw id.
-                        if (f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference)
+                        if (f.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Lookup)
                         {
                             TortenexLinkLabelConverter conv = new TortenexLinkLabelConverter();
                             val = conv.Convert(obj.GetValue(refName), typeof(String), new TortenexLinkLabelConverterParameter() { Model = obj, Field = f }, string.Empty);
@@ -359,7 +359,7 @@ namespace SeltaVo.ViewModel.Email
                         {
                             // Only real reference fields that name a target object can be
                             // followed. Any other field ends the walk.
-                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Lookup || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return string.Empty;
                             }
@@ -407,7 +407,7 @@ namespace SeltaVo.ViewModel.Email
                     {
                         return f != null;
                     }
-                    return f != null && f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.TextArea;
+                    return f != null && f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.LongText;
                 }
                 else
                 {
@@ -424,7 +424,7 @@ namespace SeltaVo.ViewModel.Email
                         }
                         else
                         {
-                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Lookup || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return false;
                             }
@@ -484,7 +484,7 @@ namespace SeltaVo.ViewModel.Email
                         }
                         else
                         {
-                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference || string.IsNullOrEmpty(f.ReferenceTo))
+                            if (f.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Lookup || string.IsNullOrEmpty(f.ReferenceTo))
                             {
                                 return null;
                             }

@@ -44,13 +44,13 @@ namespace SeltaVo.ViewModel.GenericFilters
                         switch (field.Type)
                         {
                             case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
-                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime:
                                 // Relative periods are tried first, and only text that is not one
                                 // is parsed as a fixed date in the invariant culture.
                                 RelativeDate relativeDate = ParseRelativeDateUtils.GetRelativeDate(val);
                                 if (relativeDate == null)
                                 {
-                                    collection.Add(value.TargetStringToSourceDate(CultureInfo.InvariantCulture));
+                                    collection.Add(LocalizationUtils.TargetStringToSourceDate(value, CultureInfo.InvariantCulture));
                                 }
                                 else
                                 {
@@ -92,7 +92,7 @@ namespace SeltaVo.ViewModel.GenericFilters
                                 }
                                 break;
 
-                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Boolean:
                                 collection.Add(ValueFormatter.ValueToBoolean(value));
                                 break;
 

@@ -237,11 +237,11 @@ namespace SeltaVo.ViewModel.GenericFilters
                             case (global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number):
                                 convertType = typeof(decimal);
                                 break;
-                            case (global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Checkbox):
+                            case (global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Boolean):
                                 convertType = typeof(bool);
                                 break;
                             case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
-                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Datetime:
+                            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime:
                                 convertType = typeof(DateTime);
                                 break;
                             default:

@@ -496,7 +496,7 @@ namespace SeltaVo.ViewModel.GenericFilters
                         return false;
                 }
             }
-            if (fld.Type == FieldType.DATE || fld.Type == FieldType.DATETIME)
+            if (fld.Type == FieldType.Date || fld.Type == FieldType.DateTime)
             {
                 if (!values.All(x => x is RelativeDate))
                 {
@@ -521,7 +521,7 @@ namespace SeltaVo.ViewModel.GenericFilters
                 case ExpressionType.GreaterThanOrEqual:
                 case ExpressionType.LessThan:
                 case ExpressionType.LessThanOrEqual:
-                    if (fld.IsNumberFieldType || fld.Type == FieldType.DATE || fld.Type == FieldType.DATETIME)
+                    if (fld.IsNumberFieldType || fld.Type == FieldType.Date || fld.Type == FieldType.DateTime)
                     {
                         return true;
                     }

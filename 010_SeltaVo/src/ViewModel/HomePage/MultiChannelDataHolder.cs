@@ -94,8 +94,8 @@ namespace SeltaVo.ViewModel.HomePage
                 // that lookup fails. The activity's own url__v is used only when site__v is empty.
                 if(MCA != null && !string.IsNullOrEmpty(MCA.site__v))
                 {
-                    var field = _metadataProvider.GetDescribeObjectResult("site__v", null);
-                    if (field != null)
+                    var @field = _metadataProvider.GetDescribeObjectResult("site__v", null);
+                    if (@field != null)
                     {
                         if (DataServiceUtils.GetObjectFromId("site__v", MCA.site__v, new List<string> { "url__v" }, null) is MSite site)
                         {

@@ -187,13 +187,13 @@ public partial class VMMCCPTargets : TortenexObservableObject {
         if (SelectedFieldPickListIndex1 > 0 && FieldPickList != null && FieldPickList.Count > SelectedFieldPickListIndex1) {
             switch (FieldPickList[SelectedFieldPickListIndex1].FieldType) {
                 case FieldType.BooleanType:
-                case FieldType.ReferenceType:
-                case FieldType.PicklistType:
+                case FieldType.Lookup:
+                case FieldType.Picklist:
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = EqualsText, OperatorType = MCCPExpressionType.Equal });
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = NotEqualToText, OperatorType = MCCPExpressionType.NotEqual });
                     break;
-                case FieldType.DateType:
-                case FieldType.DateTimeType:
+                case FieldType.Date:
+                case FieldType.DateTime:
                 case FieldType.NumberType:
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = EqualsText, OperatorType = MCCPExpressionType.Equal });
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = NotEqualToText, OperatorType = MCCPExpressionType.NotEqual });
@@ -240,7 +240,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                 FieldPickList.Count > SelectedFieldPickListIndex1) {
                 // ShowValue is first set false here for picklist fields. RenderValueField then
                 // sets it true again once the entries are loaded.
-                if (FieldPickList[SelectedFieldPickListIndex1].FieldType == FieldType.PicklistType) {
+                if (FieldPickList[SelectedFieldPickListIndex1].FieldType == FieldType.Picklist) {
                     ShowValue = false;
                 } else {
                     ShowValue = true;
@@ -273,13 +273,13 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                         ShowTimePicker = false;
                         ShowStatusCmb = false;
                         return;
-                    case FieldType.DateType:
-                    case FieldType.DateTimeType:
+                    case FieldType.Date:
+                    case FieldType.DateTime:
                         ShowValueTextbox = false;
                         ShowTimePicker = true;
                         ShowStatusCmb = false;
                         return;
-                    case FieldType.PicklistType:
+                    case FieldType.Picklist:
                         // The combo entries are rebuilt from the repository every time, and each
                         // stored value is given a localized label.
                         if (StatusList != null)
@@ -331,7 +331,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                     // A reference field gets a combo only when it is the cycle plan target
                     // location and a current cycle plan exists. Any other reference field breaks
                     // out of the switch and leaves the visibility flags as they were.
-                    case FieldType.ReferenceType:
+                    case FieldType.Lookup:
                         if (StatusList != null)
                             StatusList.Clear();
 

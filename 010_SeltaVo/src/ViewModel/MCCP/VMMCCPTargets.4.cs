@@ -445,7 +445,7 @@ namespace SeltaVo.ViewModel.MCCP
                     case VOFieldType.DateTime:
                         // Dates are read in the app's localization culture, not the invariant
                         // culture used for numbers. Unparseable text gives a null DateTime?.
-                        comparisonValue = this.ValueText.TargetStringToSourceDate(LocalizationUtils.Culture);
+                        comparisonValue = LocalizationUtils.TargetStringToSourceDate(this.ValueText, LocalizationUtils.Culture);
                         if (comparisonValue != null)
                         {
                             comparisonValueType = typeof(DateTime);

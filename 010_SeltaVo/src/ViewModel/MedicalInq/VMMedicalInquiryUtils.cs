@@ -59,31 +59,31 @@ namespace SeltaVo.ViewModel.MedicalInq
         {
             switch (fieldName)
             {
-                case MMedicalInquiry.address_line_1__v:
+                case nameof(MMedicalInquiry.address_line_1__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_MED_INQ_ADDRESS_LINE_1,
                         MessageCatalogConstants.MSG_CAT_MEDICALINQUIRY,
                         MessageCatalogConstants.DEF_MED_INQ_ADDRESS_LINE_1);
 
-                case MMedicalInquiry.address_line_2__v:
+                case nameof(MMedicalInquiry.address_line_2__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_MED_INQ_ADDRESS_LINE_2,
                         MessageCatalogConstants.MSG_CAT_MEDICALINQUIRY,
                         MessageCatalogConstants.DEF_MED_INQ_ADDRESS_LINE_2);
-                case MMedicalInquiry.city__v:
+                case nameof(MMedicalInquiry.city__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_CITY,
                         MessageCatalogConstants.MSG_CAT_COMMON,
                         MessageCatalogConstants.DEF_COMMON_CITY);
 
-                case MMedicalInquiry.state_province__v:
+                case nameof(MMedicalInquiry.state_province__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_STATE_PROVINCE,
                         MessageCatalogConstants.MSG_CAT_COMMON,
                         MessageCatalogConstants.DEF_COMMON_STATE_PROVINCE);
 
-                case MMedicalInquiry.zip__v:
+                case nameof(MMedicalInquiry.zip__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_MED_INQ_ZIP,
                         MessageCatalogConstants.MSG_CAT_MEDICALINQUIRY,
                         MessageCatalogConstants.DEF_MED_INQ_ZIP);
 
-                case MMedicalInquiry.country__v:
+                case nameof(MMedicalInquiry.country__v):
                     return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_MED_INQ_COUNTRY,
                         MessageCatalogConstants.MSG_CAT_MEDICALINQUIRY,
                         MessageCatalogConstants.DEF_MED_INQ_COUNTRY);

@@ -183,7 +183,7 @@ namespace SeltaVo.ViewModel.MedicalInsights
                         switch (field.Type)
                         {
                             case (FieldType.String):
-                            case (FieldType.TextArea):
+                            case (FieldType.LongText):
                             case (FieldType.LongTextArea):
                                 string fieldValue = Model.GetValue(fieldName) as string;
                                 if (!string.IsNullOrEmpty(fieldValue))

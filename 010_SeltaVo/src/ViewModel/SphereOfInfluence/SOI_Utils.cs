@@ -58,8 +58,8 @@ namespace SeltaVo.ViewModel.SphereOfInfluence
         {
             get
             {
-                Field field = MetadataProvider.GetObjectField("to_account_affiliation_count__v", "affiliation__v", true);
-                return field != null && field.Editable;
+                Field @field = MetadataProvider.GetObjectField("to_account_affiliation_count__v", "affiliation__v", true);
+                return @field != null && @field.Editable;
             }
         }
 

@@ -590,7 +590,7 @@ namespace SeltaVo.ViewModel.StakeholderNavigator {
             }
 
             // Gets the name of the record of the id
-            if (field.Type == FieldType.Reference) {
+            if (field.Type == FieldType.Lookup) {
                 var displayString = string.Empty;
 
                 // Looks up reference
@@ -615,7 +615,7 @@ namespace SeltaVo.ViewModel.StakeholderNavigator {
                 }
             }
 
-            return ValueFormatter.ValueToDisplayString(fldValue, field, new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name));
+            return ValueFormatter.ValueToDisplayString(fldValue, field, new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name), false);
         }
         
         public static Dictionary<string, object> GetFieldValueDict(object value, object displayValue) {

@@ -198,7 +198,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                     _currentMonth = value;
                     // Notifies only on a real change, so bindings are not refreshed by setting the
                     // same value again.
-                    RaisePropertyChanged(() => CurrentMonth);
+                    RaisePropertyChanged(nameof(CurrentMonth));
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_isOnRight != value)
                 {
                     _isOnRight = value;
-                    RaisePropertyChanged(() => IsOnRight);
+                    RaisePropertyChanged(nameof(IsOnRight));
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_activityType != value)
                 {
                     _activityType = value;
-                    RaisePropertyChanged(() => ActivityType);
+                    RaisePropertyChanged(nameof(ActivityType));
                 }
             }
         }
@@ -37,7 +37,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_count != value)
                 {
                     _count = value;
-                    RaisePropertyChanged(() => Count);
+                    RaisePropertyChanged(nameof(Count));
                 }
             }
         }
@@ -50,7 +50,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_name != value)
                 {
                     _name = value;
-                    RaisePropertyChanged(() => Name);
+                    RaisePropertyChanged(nameof(Name));
                 }
             }
         }

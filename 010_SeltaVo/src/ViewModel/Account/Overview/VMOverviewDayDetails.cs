@@ -53,7 +53,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_ActivityDate != value)
                 {
                     _ActivityDate = value;
-                    RaisePropertyChanged(() => ActivityDate);
+                    RaisePropertyChanged(nameof(ActivityDate));
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_isVisible != value)
                 {
                     _isVisible = value;
-                    RaisePropertyChanged(() => IsVisible);
+                    RaisePropertyChanged(nameof(IsVisible));
 
                     //Update the vmActivity Details to also only show if the day is visible
                     foreach (var item in _DayActivities)
@@ -201,7 +201,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                     {
                         item.IsOnRight = _isOnRight;
                     }
-                    RaisePropertyChanged(() => IsOnRight);
+                    RaisePropertyChanged(nameof(IsOnRight));
                 }
             }
         }

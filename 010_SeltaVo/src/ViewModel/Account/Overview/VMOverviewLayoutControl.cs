@@ -330,7 +330,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                 if (_saveCommand != value)
                 {
                     _saveCommand = value;
-                    RaisePropertyChanged(() => SaveCommand);
+                    RaisePropertyChanged(nameof(SaveCommand));
                 }
             }
         }
