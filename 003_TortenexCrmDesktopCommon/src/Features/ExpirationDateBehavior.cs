@@ -8,10 +8,12 @@ public enum ExpirationDateBehavior
     None,
     Renew,
     Expire,
-    // What the documented-interest list offers besides renew and expire (VMDocumentedInterest),
-    // and the date kinds VMDIExpirationDate labels.
+    // The names the documented-interest pages use. VMDocumentedInterest offers NoChange ("Current
+    // Expiration at {0}", the date may be missing), Renew ("Renew to {0}") and Expire ("Expire
+    // Today", no date); VMDIExpirationDate labels the same three as Optional, Required and
+    // NoExpiration.
     NoChange = None,
-    Optional,
-    Required,
-    NoExpiration
+    Optional = NoChange,
+    Required = Renew,
+    NoExpiration = Expire
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SeltaVo.Localization;
+using SeltaVo.Metadata;
 using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel

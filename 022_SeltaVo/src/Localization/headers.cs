@@ -336,7 +336,25 @@ namespace SeltaVo.Metadata
         EDIT = 1,
         NEW = 2,
         CLONE = 3,
-        VIEW_LIST = 4
+        VIEW_LIST = 4,
+
+        // The names VMBase, its view models and TortenexPage use for the five states above:
+        // Details and ViewAll show a record or its full view, Insert and Clone start a new one.
+        Details = VIEW,
+        View = VIEW,
+        Edit = EDIT,
+        Insert = NEW,
+        New = NEW,
+        Clone = CLONE,
+        ViewAll = VIEW_LIST,
+
+        // States of their own: a record created, edited or viewed from My Data, data search or
+        // research (TortenexPage tells these apart from the five above).
+        Create = 5,
+        CreateFromResearch = 6,
+        EditFromMyData = 7,
+        ViewFromMyData = 8,
+        ViewFromDataSearch = 9
     }
 }
 

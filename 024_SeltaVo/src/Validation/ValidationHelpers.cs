@@ -76,7 +76,7 @@ namespace SeltaVo.Validation
 			return retValue;
 		}
 
-		public static string RunValidationRule(ValidationRule rule, Model.SObject sobj, Dictionary<string, SObject> extraFields)
+		public static string RunValidationRule(ValidationRule rule, Model.SObject sobj, Dictionary<string, SObject> extraFields = null)
 		{
 			// Unparsed rules and null records never block a save.
 			if (!rule.ParsedOK || sobj is null)

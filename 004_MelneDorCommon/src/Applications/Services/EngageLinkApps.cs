@@ -9,5 +9,9 @@ public enum EngageLinkApps
     QRCode,
     WhatsApp,
     LINEWORKS,
-    ApprovedEmail
+    ApprovedEmail,
+    // The link app and the business-meeting app, as the engage link setting names them; the call
+    // share-link popup offers copy and QR code by them (VmShareLinkShareSelectionModallControl).
+    App,
+    Virtual_Meeting
 }

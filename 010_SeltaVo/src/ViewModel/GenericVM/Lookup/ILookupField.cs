@@ -8,5 +8,13 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
 
     /// <summary>Whether this is the first cell of its row.</summary>
     bool IsFirstItem { get; set; }
+
+    /// <summary>The cell's value; VMLookup filters and sorts the header row by it.</summary>
+    object Value { get; }
+
+    /// <summary>The field a column sorts by, and this cell's text for that sort.</summary>
+    string SortFieldName { get; }
+
+    string SortValue { get; }
   }
 }

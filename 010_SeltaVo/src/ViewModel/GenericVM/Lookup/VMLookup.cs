@@ -37,7 +37,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
             _sortItems = new RelayCommand<object>(Sort);
             _parent = ParentSobj;
             _fldName = FieldName;
-            var criteriaFilter = new LookupCriteriaFilter(_parent, _fldName, SObjectName, true);
+            var criteriaFilter = new SeltaVo.LookupCriteriaFilter.LookupCriteriaFilter(_parent, _fldName, SObjectName, true);
             var criteriaPredicate = criteriaFilter.GetCriteriaPredicate();
             CriteriaFilterPredicate = AddPreventSelfReferencingPredicateIfNeeded(criteriaPredicate, _parent, _fldName, SObjectName);
             _controllingFieldPredicate = controllingFieldPredicate;

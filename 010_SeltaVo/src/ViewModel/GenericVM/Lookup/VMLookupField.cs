@@ -45,7 +45,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
         // A null result is never cached, so a field whose converted value is null is reconverted
         // on every read.
         if (_cachedValue == null) {
-          if (_fld.Type == FieldType.Html) {
+          if (_fld.Type == FieldType.RichText) {
             TortenexLinkLabelConverter conv = new TortenexLinkLabelConverter();
             TortenexLinkLabelConverterParameter pm = new TortenexLinkLabelConverterParameter() {
               Model = _sobj,
