@@ -3,7 +3,8 @@ namespace ClmPlayer;
 public enum StartingWindowState
 {
     Normal = 0,
-    Maximized = 1
+    Maximized = 1,
+    FullScreen = 2
 }
 
 public enum SharingStatus

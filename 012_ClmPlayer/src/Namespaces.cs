@@ -1,10 +1,8 @@
 // Namespaces that this part's first-commit files import (using directives) but whose types none of them
 // name, and that no part declares. Declaring them keeps those using directives valid without editing the files.
-namespace ClmPlayer.Actions { }
 namespace ClmPlayer.Browser.Interfaces { }
 namespace ClmPlayer.ComponentModel { }
 namespace ClmPlayer.Constants { }
-namespace ClmPlayer.Content { }
 namespace ClmPlayer.ContentViewers { }
 namespace ClmPlayer.Controllers.Execution { }
 namespace ClmPlayer.Controls { }

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
+using ClmPlayer;
 using ClmPlayer.Utils;
 using ClmPlayer.WebsitePresentation;
 using CommonServiceLocator;
@@ -53,7 +54,7 @@ namespace ClmPlayerPPT
 			_isPresenting = isPresenting;
 			_onSlideChanged = onSlideChanged;
 			_kmTracker = ServiceLocator.Current.GetInstance<IKeyMessageTracker>();
-			_kmTracker.PresentationType = PlayerType.PowerPointPlayer;
+			_kmTracker.PresentationType = PlayerType.PPT;
 
 			// A starting index of 0 is stored as -1, so "first slide" and "not given" end up as
 			// the same value.
@@ -141,7 +142,7 @@ namespace ClmPlayerPPT
 
 			if (!_logicalPresentation.IsTraining)
 			{
-				_eventAggregator.GetEvent<ClmPlayerPresentStateChangedEvent>().Publish(new ClmPlayerWindowInfo(IntPtr.Zero, CLM_PLAYER_WINDOW_STATE.PRESENT)
+				_eventAggregator.GetEvent<ClmPlayerPresentStateChangedEvent>().Publish(new ClmPlayerWindowInfo(IntPtr.Zero, CLM_PLAYER_WINDOW_STATE.PRESENT_MODE)
 				{
 					PresentationId = _logicalPresentation.Id
 				});
@@ -154,7 +155,7 @@ namespace ClmPlayerPPT
 
 			// Close-and-save is published for training and non-training calls alike, once tracking
 			// has started.
-			_eventAggregator.GetEvent<ClmPlayerCloseAndSaveEvent>().Publish(new ClmPlayerCloseAndSaveParams(_logicalPresentation.Id));
+			_eventAggregator.GetEvent<ClmPlayerCloseAndSaveEvent>().Publish(new ClmPlayerCloseAndSaveParams(_logicalPresentation.Id, false));
 
 		}
 
@@ -170,7 +171,7 @@ namespace ClmPlayerPPT
 			// The window is set back to normal before the requested state is applied, so the final
 			// state comes only from _startingWindowState.
 			documentWindow.WindowState = PpWindowState.ppWindowNormal;
-			documentWindow.WindowState = _startingWindowState == StartingWindowState.Maximize ? PpWindowState.ppWindowMaximized : PpWindowState.ppWindowNormal;
+			documentWindow.WindowState = _startingWindowState == StartingWindowState.Maximized ? PpWindowState.ppWindowMaximized : PpWindowState.ppWindowNormal;
 			documentWindow.Activate();
 			_pptInstance.Activate();
 			ReleaseCOMObject(ref documentWindow);

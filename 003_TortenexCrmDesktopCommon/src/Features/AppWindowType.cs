@@ -17,6 +17,7 @@ public enum AppWindowType
     CalledFailedDialog,
     Root,
     Presentation,
+    EndSessionPrompt,
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
     Login = SignIn
 }

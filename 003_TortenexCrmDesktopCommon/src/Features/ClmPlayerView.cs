@@ -20,6 +20,7 @@ public enum ClmPresentState
 {
     Normal,
     Present,
+    Static
 }
 
 public enum ClmContentSource

@@ -306,7 +306,7 @@ public class WebView2WebBrowser : ClmPlayerWebBrowser
         try
         {
             // Overlays open only while presenting, and only one overlay at a time.
-            if (PresentMode == ClmPresentState.None) 
+            if (PresentMode == ClmPresentState.Normal) 
             {
                 return;
             }
@@ -402,7 +402,7 @@ public class WebView2WebBrowser : ClmPlayerWebBrowser
                 return;
             }
 
-            if (PresentMode == ClmPresentState.None) 
+            if (PresentMode == ClmPresentState.Normal) 
             {
                 return;
             }
@@ -470,7 +470,7 @@ public class WebView2WebBrowser : ClmPlayerWebBrowser
         {
             // In slide mode the navigation controls, and optionally hidden scrollbars, are
             // injected; in HTML preview the page is frozen instead.
-            if (PresentMode == ClmPresentState.Slides)
+            if (PresentMode == ClmPresentState.Present)
             {
                 WebView2Browser.ExecuteScriptAsync(_presentModeNaviControls.GetInjectableJS());
                 if (_disableScrollBars)

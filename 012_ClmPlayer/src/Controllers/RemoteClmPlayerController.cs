@@ -134,7 +134,7 @@ namespace ClmPlayer.Controllers
                 if (window != null)
                 {
                     var hwnd = window.WindowHandle;
-                    _eventAggregator.GetEvent<ClmPlayerOpenedEvent>().Publish(new ClmPlayerWindowInfo(hwnd, CLM_PLAYER_WINDOW_STATE.NORMAL));
+                    _eventAggregator.GetEvent<ClmPlayerOpenedEvent>().Publish(new ClmPlayerWindowInfo(hwnd, CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE));
                     _eventAggregator.GetEvent<RemoteClmPlayerOpenedEvent>().Publish(this);
 
                     // Detaching before attaching keeps a single handler when this runs again for
@@ -178,7 +178,7 @@ namespace ClmPlayer.Controllers
             var win = (sender as WindowBase);
             if (win != null)
             {
-                _eventAggregator.GetEvent<ClmPlayerLocationChangedEvent>().Publish(new ClmPlayerWindowInfo(win.WindowHandle, CLM_PLAYER_WINDOW_STATE.NORMAL));
+                _eventAggregator.GetEvent<ClmPlayerLocationChangedEvent>().Publish(new ClmPlayerWindowInfo(win.WindowHandle, CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE));
 
             }
         }

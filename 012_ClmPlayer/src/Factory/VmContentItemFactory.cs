@@ -30,7 +30,7 @@ namespace ClmPlayer.Factory
                 {
                     switch (mediaType)
                     {
-                        case MediaType.MediaType_Html:
+                        case MediaType.Html:
                             {
                                 // An HTML slide switches to image display only when a preview
                                 // image exists and is not a thumbnail file (path containing
@@ -38,20 +38,20 @@ namespace ClmPlayer.Factory
                                 var webImgPath = ClmUtils.GetFirstValidPath(slide.KeyMessage, ClmUtils.GetValidPreviewImgFilenames(slide.KeyMessage));
                                 if (!string.IsNullOrWhiteSpace(webImgPath) && !webImgPath.ToLower().Contains("\\thumb.".ToLower()))
                                 {
-                                    mediaTypeCheckForWebImgExist = MediaType.MediaType_Image;
+                                    mediaTypeCheckForWebImgExist = MediaType.Img;
                                 }
                             }
                             break;
                         // Video slides are always shown as a still image in static mode.
-                        case MediaType.MediaType_Video:
-                            mediaTypeCheckForWebImgExist = MediaType.MediaType_Image;
+                        case MediaType.Video:
+                            mediaTypeCheckForWebImgExist = MediaType.Img;
                             break;
                     }
                 }
 
                 switch (mediaTypeCheckForWebImgExist)
                 {
-                    case MediaType.MediaType_Html:
+                    case MediaType.Html:
                         contentItem = new VmWebContentItem(slide.KeyMessage, slide, fileSystemService, presentMode, isFixedSize);                       
                         // Links the shared resource key message only when both the list and the
                         // slide's SharedResource id are set; if no id matches, SharedKeyMessage
@@ -61,13 +61,13 @@ namespace ClmPlayer.Factory
                             (contentItem as VmWebContentItem).SharedKeyMessage = sharedResourceKeyMsgs.FirstOrDefault(x => slide.KeyMessage.SharedResource.Equals(x.KeyMessageId));
                         }
                         break;
-                    case MediaType.MediaType_Pdf:
+                    case MediaType.Pdf:
                         contentItem = new VmPdfJsContentItem(slide.KeyMessage, slide, fileSystemService, presentMode);
                         break;
-                    case MediaType.MediaType_Image:
+                    case MediaType.Img:
                         contentItem = new VmImgContentItem(slide.KeyMessage, slide, fileSystemService, presentMode);
                         break;
-                    case MediaType.MediaType_Video:
+                    case MediaType.Video:
                         contentItem = new VmVideoContentItem(slide.KeyMessage, slide, fileSystemService, presentMode);
                         break;
                     // Unknown media types fall back to the base content item.

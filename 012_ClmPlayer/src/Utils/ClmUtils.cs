@@ -155,29 +155,29 @@ namespace ClmPlayer.Utils
 
             if (validHtmlIndexFilenames.Exists(x => fileSystemService.FileExists(Path.Combine(keyMsgRoot, x))))
             {
-                return MediaType.HTML;
+                return MediaType.Html;
             }
             else if (validPdfFilenames.Exists(x => fileSystemService.FileExists(Path.Combine(keyMsgRoot, x))))
             {
-                return MediaType.PDF;
+                return MediaType.Pdf;
             }
             else if (validImgFilenames.Exists(x => fileSystemService.FileExists(Path.Combine(keyMsgRoot, x))))
             {
-                return MediaType.IMAGE;
+                return MediaType.Img;
             }
             else if (validVideoFilenames.Exists(x => fileSystemService.FileExists(Path.Combine(keyMsgRoot, x))))
             {
-                return MediaType.VIDEO;
+                return MediaType.Video;
             }
             else if (isPptxKeyMsg(keyMsgRoot, fileSystemService))
             {
-                return MediaType.PPTX;
+                return MediaType.Pptx;
             }
             else if (supportWebsitePresentation)
             {
-                return MediaType.WEB;
+                return MediaType.Web;
             }
-            return MediaType.UNKNOWN;
+            return MediaType.Invalid;
         }
 
 
@@ -188,7 +188,7 @@ namespace ClmPlayer.Utils
         public static bool IsKeyMessageNotDownloaded(LogicalKeyMessage keyMsg, IFileSystemService fileSystemService)
         {
             MediaType messageType = GetMediaType(keyMsg, fileSystemService, false);
-            return messageType == MediaType.UNKNOWN;
+            return messageType == MediaType.Invalid;
         }
 
         /// <summary>

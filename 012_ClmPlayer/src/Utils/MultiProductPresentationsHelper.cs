@@ -36,7 +36,7 @@ namespace ClmPlayer.Utils
             {
                 if (!_enabled.HasValue)
                 {
-                    _enabled = _featureFlags.FeatureIsEnabled(FeatureFlagName.MultiProducts);
+                    _enabled = _featureFlags.FeatureIsEnabled(FeatureFlagName.MultiProductPresentationsJSAPI);
                 }
 
                 return _enabled.Value;

@@ -315,8 +315,8 @@ namespace ClmPlayer.Utils
                     {
                         // Going through Restore and then Normal forces the single-screen window
                         // out of any maximized or minimized state.
-                        _presenterWindow.WindowState = MsWindowState.Restore;
-                        _presenterWindow.WindowState = MsWindowState.Normal;
+                        _presenterWindow.WindowState = MsWindowState.Restored;
+                        _presenterWindow.WindowState = MsWindowState.Restored;
                     }
                     SetScreenSwapInProgress(false);
                 });
@@ -425,7 +425,7 @@ namespace ClmPlayer.Utils
                         // have been closed before it runs.
                         if (slideshowWindow != null && slideshowWindow.WindowHandle != 0)
                         {
-                            slideshowWindow.WindowState = MsWindowState.Restore;
+                            slideshowWindow.WindowState = MsWindowState.Restored;
                             slideshowWindow.MoveAndResizeMultipleScreens(windowPos.Left, windowPos.Top, windowPos.Width, windowPos.Height);
                             slideshowWindow.Height = windowPos.Height;//Setting again to ensure the height persists
                             _slideshowMirrorSource?.ClmPlayerVM?.UpdateWindowStateEx(viewState);
@@ -508,7 +508,7 @@ namespace ClmPlayer.Utils
 
                     if (isPresenterView)
                     {
-                        window.WindowState = MsWindowState.Restore;
+                        window.WindowState = MsWindowState.Restored;
                     }
                     else
                     {

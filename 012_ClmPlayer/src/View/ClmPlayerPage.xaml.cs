@@ -196,15 +196,15 @@ namespace ClmPlayer.View
 
                 slideTrayWindow.ColumnDefinitions.Add(new ColumnDefinition
                 {
-                    Width = GridLengthHelper.Auto
+                    Width = GridLength.Auto
                 });
                 slideTrayWindow.ColumnDefinitions.Add(new ColumnDefinition
                 {
-                    Width = GridLengthHelper.FromValueAndType(1, GridUnitType.Star)
+                    Width = new GridLength(1, GridUnitType.Star)
                 });
                 slideTrayWindow.ColumnDefinitions.Add(new ColumnDefinition
                 {
-                    Width = GridLengthHelper.Auto
+                    Width = GridLength.Auto
                 });
 
                 var slideTray = new SlideTrayUserControl()
@@ -479,7 +479,7 @@ namespace ClmPlayer.View
             // The floating windows are created the first time the presenting state is reached. The
             // null checks in InitTransparentWindows keep a later return to presenting from
             // creating them again.
-            if (ViewModel is { PresentMode: ClmPresentState.Presenting })
+            if (ViewModel is { PresentMode: ClmPresentState.Present })
             {
                 InitTransparentWindows();
             }
@@ -743,15 +743,15 @@ namespace ClmPlayer.View
                     // Save the proper last slide note open height again 
                     _previousHeightSlideNotes = rowSlideNotes.Height.Value > 10 ? rowSlideNotes.Height.Value : 40;
 
-                    rowGridSplitter.Height = GridLengthHelper.FromPixels(0);
+                    rowGridSplitter.Height = new GridLength(0);
                     rowSlideNotes.Height = new GridLength(0);
                 }
                 else if (ViewModel.CanShowSlideNotes
                     && ViewModel.VMBottomNavBar.AreSlideNotesOpen)
                 {
                     // The splitter row is 4 px tall only while the notes are shown.
-                    rowGridSplitter.Height = GridLengthHelper.FromPixels(4);
-                    rowSlideNotes.Height = GridLengthHelper.FromPixels(_previousHeightSlideNotes);
+                    rowGridSplitter.Height = new GridLength(4);
+                    rowSlideNotes.Height = new GridLength(_previousHeightSlideNotes);
                 }
             }
             catch (Exception exception)
@@ -759,7 +759,7 @@ namespace ClmPlayer.View
                 // On failure the notes and the splitter are collapsed and the error is logged, not
                 // thrown.
                 _previousHeightSlideNotes = rowSlideNotes.Height.Value;
-                rowGridSplitter.Height = GridLengthHelper.FromPixels(0);
+                rowGridSplitter.Height = new GridLength(0);
                 rowSlideNotes.Height = new GridLength(0);
 
                 ServiceLocator.Current.GetInstance<ILogWrapper>().Error(exception);
@@ -870,7 +870,7 @@ namespace ClmPlayer.View
                             // Ctrl+S has two meanings. While presenting it opens the slide tray,
                             // or activates the parent window if the tray is already open. In any
                             // other mode it saves the presentation.
-                            if (ViewModel.PresentMode == ClmPresentState.Presenting) // opening/focusing slide tray in client mode
+                            if (ViewModel.PresentMode == ClmPresentState.Present) // opening/focusing slide tray in client mode
                             {
                                 if (ViewModel.IsSlideTrayEnabled)
                                 {
@@ -1173,7 +1173,7 @@ namespace ClmPlayer.View
         /// <returns></returns>
         bool IsToolBarEnabled => ViewModel != null
                         && ViewModel.ParentWindow != null
-                        && ViewModel.PresentMode == ClmPresentState.Presenting
+                        && ViewModel.PresentMode == ClmPresentState.Present
                         && !ViewModel.PresenterView.AreSlideshowActionsDisabled
                         && !ViewModel.IsMediaUnavailable
                         && !ViewModel.IsSlideTrayOpen

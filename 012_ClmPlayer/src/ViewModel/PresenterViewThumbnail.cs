@@ -14,13 +14,6 @@ using MelneDor.Common.Applications.Models;
 
 namespace ClmPlayer.ViewModel
 {
-    public enum PresenterViewThumbBorder
-    {
-        Unselected,
-        Selected,
-        KeyboardFocus
-    }
-
     public enum SubPresSlideGrouping
     {
         None,

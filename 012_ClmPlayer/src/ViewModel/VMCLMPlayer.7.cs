@@ -10,7 +10,6 @@ using ClmPlayer.Interfaces;
 using ClmPlayer.Utils;
 using ClmPlayer.View;
 using ClmPlayer.View.Controls;
-using ClmPlayer.View.ViewUtils.BrowserUtils;
 using ClmPlayer.Metadata;
 using ClmPlayer.Modal;
 using CommonServiceLocator;
@@ -314,7 +313,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
     private void OnReturnToPresenterView()
     {
         ApplyZoomAction(ZoomAction.Reset);
-        PresenterView.Open(ClmInitialPresenterViewState.Current);
+        PresenterView.Open(ClmInitialPresenterViewState.Default);
     }
 
     /// <summary>
@@ -414,7 +413,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
             HashSet<string> currentAccounts = _callReportService.ChildCalls.Select(x => x.account__v).Where(x => x.IsSomething()).ToHashSet();
             selectorVm.AccountVM.FilterAccounts(currentAccounts);
             selectorVm.AccountVM.IsMultiSelect = true;
-            selectorVm.AccountVM.AccountLabelSelection = AccountLabelSelection.DescriptionAndState;
+            selectorVm.AccountVM.AccountLabelSelection = AccountLabelSelection.Attendee;
         }
         
         await selectorVm.Init(keyMessages);
@@ -452,7 +451,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
     /// </summary>
     public async Task<ExecResult> ShowModal(IModalVM modalVM)
     {
-        var result = ExecResult.Cancel;
+        var result = ExecResult.NoOp;
         // If the presenter view is open, show the modal there
         if (PresenterView?.IsOpen == true)
         {
@@ -617,7 +616,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
             _parentWindow?.Focus();
             
         }
-        SetPresentState(ClmPresentState.Closed, false);
+        SetPresentState(ClmPresentState.Normal, false);
 
         if (activateParentWindow)
         {

@@ -54,7 +54,7 @@ namespace ClmPlayer.ViewModel
                                   Tortenex.CrmDesktop.Common.Interfaces.Services.IFileSystemService fileSystemService, ILogUtils logUtils, IMultiProductPresentationsHelper multiProductPresentationHelper,
                                   IPresentModeNavigationControls presentModeNaviControls, VMClmPlayer clmPlayer, IEventAggregator eventAggregator, IMinSlideViewingDuration slideViewingDuration)
         {
-            _presentMode = ClmPresentState.FULL_PRESENTATION;
+            _presentMode = ClmPresentState.Normal;
 
             _keyMessageTracker = slideManager;
             this.Pres = pres;
@@ -451,13 +451,13 @@ namespace ClmPlayer.ViewModel
                         {
                             // The browser is blanked before its mode changes, so the old page is
                             // not shown under the new mode.
-                            WebBrowser.NavigateToUrl(null);
+                            WebBrowser.NavigateToUrl(null, MEDIA_TYPE.Unknown);
                             WebBrowser.PresentMode = value;
                         }
 
                         // Full presentation mode does not show a sub-presentation on its own. The
                         // viewer returns to the parent, which rebuilds the items there.
-                        if(_isSubPres && value == ClmPresentState.FULL_PRESENTATION)
+                        if(_isSubPres && value == ClmPresentState.Normal)
                         {
                             GoToParentPres();
                         }
@@ -474,7 +474,7 @@ namespace ClmPlayer.ViewModel
 
                             // Present mode skips hidden slides. If the current slide is hidden,
                             // the next visible one is used instead.
-                            if (value == ClmPresentState.PRESENT_MODE)
+                            if (value == ClmPresentState.Present)
                             {
                                 // The boolean result is not needed. When nothing visible is found,
                                 // the out value stays at the current index.
@@ -632,7 +632,7 @@ namespace ClmPlayer.ViewModel
         {
             // Rotations are saved only when every existing item was built in present mode. A mixed
             // or full-mode list is not saved.
-            if (this.ContentItems == null || this.ContentItems.Any(x => x.PresentMode != ClmPresentState.PRESENT_MODE))
+            if (this.ContentItems == null || this.ContentItems.Any(x => x.PresentMode != ClmPresentState.Present))
                 return;
 
             foreach (var item in this.ContentItems)
@@ -647,7 +647,7 @@ namespace ClmPlayer.ViewModel
             newVmItem.Init(this.WebBrowser);
             newVmItem.IsViewed = IsKeyMsgViewed(newVmItem.KeyMessage.KeyMessageId);
             // A saved rotation is restored by slide id, and only for present-mode items.
-            if (newVmItem.PresentMode == ClmPresentState.PRESENT_MODE && _contentItemsRotation.TryGetValue(newVmItem.SlideId, out RotationState rotationValue))
+            if (newVmItem.PresentMode == ClmPresentState.Present && _contentItemsRotation.TryGetValue(newVmItem.SlideId, out RotationState rotationValue))
             {
                 newVmItem.InitRotation(rotationValue);
             }
@@ -659,7 +659,7 @@ namespace ClmPlayer.ViewModel
             var callReportService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICallReportService>();
             // During a call in present mode, viewed state comes from the call's tracker, not the
             // viewer's own tracker.
-            if (callReportService.IsCallModeEnabled && PresentMode == ClmPresentState.PRESENT_MODE)
+            if (callReportService.IsCallModeEnabled && PresentMode == ClmPresentState.Present)
             {
                 var callKeyMessageTracker = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICallKeyMessageTracker>();
                 return callKeyMessageTracker.IsKeyMsgViewed(id);
@@ -767,7 +767,7 @@ namespace ClmPlayer.ViewModel
         public bool IsSubPresViewed(string subPresId)
         {
             var callReportService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICallReportService>();
-            if (callReportService.IsCallModeEnabled && PresentMode == ClmPresentState.PRESENT_MODE)
+            if (callReportService.IsCallModeEnabled && PresentMode == ClmPresentState.Present)
             {
                 var callKeyMessageTracker = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICallKeyMessageTracker>();
                 bool isViewed = callKeyMessageTracker.IsSubPresViewed(subPresId);
@@ -837,7 +837,7 @@ namespace ClmPlayer.ViewModel
         {
             // History is kept only in present mode. Nothing is recorded during rebuilds or inside
             // an unviewed sub-presentation.
-            if (SkipLastSlideUpdateLock.isSet() || PresentMode != ClmPresentState.PRESENT_MODE || IsLastSlideDisabledForSubPres || _stackLastSlides == null)
+            if (SkipLastSlideUpdateLock.isSet() || PresentMode != ClmPresentState.Present || IsLastSlideDisabledForSubPres || _stackLastSlides == null)
             {
                 return;
             }
@@ -1197,7 +1197,7 @@ namespace ClmPlayer.ViewModel
                         {
                             // When several presentations share the id, the helper chooses one,
                             // given the current key message and the page's XamlRoot.
-                            presentationToShow = _multiProductPresentationHelper.SelectOne(this.CurrentKeyMessage, match, _clmPlayer?.ClmPlayerPage?.XamlRoot);
+                            presentationToShow = _multiProductPresentationHelper.SelectOne(this.CurrentKeyMessage, match, _clmPlayer?.ClmPlayerPage?.XamlRoot, true);
                         }
                         else
                         {

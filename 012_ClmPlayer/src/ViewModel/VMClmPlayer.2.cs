@@ -38,7 +38,6 @@ using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using Tortenex.CrmDesktop.Views;
 using Tortenex.CrmDesktop.Views.Controls;
 using Tortenex.CrmDesktop.Views.Windows;
-using Tortenex.CrmDesktop.Views.Windows.Dialogs;
 using MelneDor.Common.Applications.Extensions;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Models.Events;
@@ -61,7 +60,6 @@ using Windows.Storage;
 using CommonServiceLocator;
 using WinRT.Interop;
 using Microsoft.UI.Xaml;
-using WpfResources = ClmPlayer.View.Resources;
 
 namespace ClmPlayer.ViewModel;
 
@@ -404,7 +402,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
     /// <summary>
     /// Only the Duplicate edit mode counts as new. Other modes work on an existing presentation.
     /// </summary>
-    public bool IsNew => EditMode == ClmPlayerEditMode.Duplicate;
+    public bool IsNew => EditMode == ClmPlayerEditMode.New;
 
     public event EventHandler<IList> CloseProductSelectorFlyoutRequested;
 
@@ -467,7 +465,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
                 {
                     ShowError(
                         _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_ERROR, MessageCatalogConstants.MSG_CAT_COMMON, "Error"),
-                        MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_MAXIMUM_SELECTED_ITEMS, MessageCatalogConstants.MSG_CAT_COMMON, MessageCatalogConstants.DEF_COMMON_MAXIMUM_SELECTED_ITEMS, MaxMultiSelectItems.ToString()),
+                        SeltaVo.Settings.MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_MAXIMUM_SELECTED_ITEMS, MessageCatalogConstants.MSG_CAT_COMMON, MessageCatalogConstants.DEF_COMMON_MAXIMUM_SELECTED_ITEMS, MaxMultiSelectItems.ToString()),
                         _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_OK, MessageCatalogConstants.MSG_CAT_COMMON, "OK"),
                         DialogSize.Medium
                         );
@@ -518,7 +516,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
                 {
                     ShowError(
                         _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_ERROR, MessageCatalogConstants.MSG_CAT_COMMON, "Error"),
-                        MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_MAXIMUM_SELECTED_ITEMS, MessageCatalogConstants.MSG_CAT_COMMON, MessageCatalogConstants.DEF_COMMON_MAXIMUM_SELECTED_ITEMS, MaxMultiSelectItems.ToString()),
+                        SeltaVo.Settings.MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_MAXIMUM_SELECTED_ITEMS, MessageCatalogConstants.MSG_CAT_COMMON, MessageCatalogConstants.DEF_COMMON_MAXIMUM_SELECTED_ITEMS, MaxMultiSelectItems.ToString()),
                         _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_OK, MessageCatalogConstants.MSG_CAT_COMMON, "OK"),
                         DialogSize.Medium
                         );
@@ -605,7 +603,7 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
     /// <summary>
     /// Notes can be shown only in presentation mode, even when the slides carry notes.
     /// </summary>
-    public bool CanShowSlideNotes => HasSlideNotes && PresentMode == ClmPresentState.Presentation;
+    public bool CanShowSlideNotes => HasSlideNotes && PresentMode == ClmPresentState.Present;
 
     /// <summary>
     /// Scans the items for slide notes after priming each distinct backing document with its
@@ -752,6 +750,6 @@ public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresent
     /// <summary>
     /// The setting is read on every access and defaults to false when it is absent.
     /// </summary>
-    private bool isClmNavBarHideContent => SettingsManager.GetBooleanSetting("clm_nav_bar_hide_content__v", "tortenex_settings__v", false);
+    private bool isClmNavBarHideContent => Utils.SettingsManager.GetBooleanSetting("clm_nav_bar_hide_content__v", "tortenex_settings__v", false);
 
 }

@@ -1,7 +1,3 @@
-using LogicalCollection =
-    MelneDor.Common.Applications.Models.Core.LogicalCollection<
-        MelneDor.Common.Applications.Services.CustomPresentationMasterSlideCollectionModelParameters,
-        Tortenex.Data.CollectionUtil.CollectionAndRecordTypeModel>;
 using ClmPlayer.Controls;
 using ClmPlayer.Exceptions;
 using ClmPlayer.Interfaces;
@@ -66,7 +62,6 @@ using Vanara.PInvoke;
 using Tortenex.CrmDesktop.Common.Helpers.FileHelper;
 using MelneDor.Common;
 using Tortenex.CrmDesktop.Views.Features;
-using Application = Tortenex.CrmDesktop.Common.Application;
 using Tortenex.CrmDesktop.ValroNor.Service.Labels;
 using Tortenex.CrmDesktop.ValroNor.Interfaces.Service.Labels;
 using SeltaVo.Model.Labels;
@@ -78,7 +73,7 @@ namespace ClmPlayer.ViewModel
     public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresentationCore, ISendPresentationParentContainer, ISlideshowMirrorSource, IVMClmPlayer, IModalHost
     {
         #region View Init Members
-        private ResizeMode _resizeMode = ResizeMode.Both;
+        private ResizeMode _resizeMode = ResizeMode.CanResize;
         private double _maxHeight = double.PositiveInfinity;
         private double _minHeight = 600;
         private double _minWidth = 900;
@@ -197,7 +192,7 @@ namespace ClmPlayer.ViewModel
 
             // Present mode is marked pending here rather than entered directly, because the player
             // is not yet set up at this point.
-            IsPresentModePending = presentState == ClmPresentState.Presenting;
+            IsPresentModePending = presentState == ClmPresentState.Present;
             _fromReload = fromReload;
             _ignoreAutoLaunchSetting = ignoreAutoLaunchSetting;
 
@@ -317,7 +312,7 @@ namespace ClmPlayer.ViewModel
             // Edit Mode Subscribes to the _player's state, but updates the buttons and other
             // UI elements within the Player
             AddRxDisposable(this.WhenAnyValue(x => x.EditMode)
-                                .Subscribe(x => VMBottomNavBar.IsPlayerEditMode = x != ClmPlayerEditMode.NotEditing));
+                                .Subscribe(x => VMBottomNavBar.IsPlayerEditMode = x != ClmPlayerEditMode.None));
             // This handler is observed on the UI scheduler because it updates UI elements. The
             // bottom-nav-bar edit flag above is set synchronously on each change.
             AddRxDisposable(this.WhenAnyValue(x => x.EditMode)
@@ -364,7 +359,7 @@ namespace ClmPlayer.ViewModel
             // when enabled.
             AddRxDisposable(this.WhenAnyValue(x => x.IsSendPresentationButtonEnabled, x => x.PresentMode, x => x.IsNewOrEditMode)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(x => IsSendPresentationButtonVisible = (x.Item1 && x.Item2 == ClmPresentState.Editing && !x.Item3)));
+                .Subscribe(x => IsSendPresentationButtonVisible = (x.Item1 && x.Item2 == ClmPresentState.Normal && !x.Item3)));
 
             // Non-short-circuit OR: any one of find mode, full-screen popup, modal or prompt, or
             // new/edit mode blocks presenting.
@@ -380,7 +375,7 @@ namespace ClmPlayer.ViewModel
                    .BindTo(this, x => x.IsShowingAnyPopup));
 
             // Counts popups only while presenting. In any other mode this stays false.
-            AddRxDisposable(this.WhenAnyValue(x => x.IsShowingAnyPopup, x => x.PresentMode, (isShowingAnyPopup, presentMode) => isShowingAnyPopup && presentMode == ClmPresentState.Presenting)
+            AddRxDisposable(this.WhenAnyValue(x => x.IsShowingAnyPopup, x => x.PresentMode, (isShowingAnyPopup, presentMode) => isShowingAnyPopup && presentMode == ClmPresentState.Present)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .BindTo(this, x => x.IsShowingAnyPopupInPresentMode));
             

@@ -66,9 +66,9 @@ namespace ClmPlayer.ViewModel
             // case-insensitively, and that window is not closed. Events for this presentation,
             // null info and closed windows are ignored. No metric log is sent for this end.
             if (info != null && !string.Equals(info.PresentationId, Pres.Id, StringComparison.OrdinalIgnoreCase) &&
-                info.PresentMode != CLM_PLAYER_WINDOW_STATE.CLOSED && PresentMode == ClmPresentState.Presenting)
+                info.PresentMode != CLM_PLAYER_WINDOW_STATE.CLOSED && PresentMode == ClmPresentState.Present)
             {
-                OnEndPresentMode(sendMetricLog: false, isClmForceClosed: false);
+                OnEndPresentMode(false, false);
             }
         }
             
@@ -81,7 +81,7 @@ namespace ClmPlayer.ViewModel
         {
             // When isCreate is false every command is set to null. The slide-editing commands come
             // from the thumbnail pane and are also null when that pane does not exist yet.
-            EditModeButtonCommand = isCreate ? new RelayCommand(() => EditMode = ClmPlayerEditMode.InProgress) : null; 
+            EditModeButtonCommand = isCreate ? new RelayCommand(() => EditMode = ClmPlayerEditMode.Edit) : null; 
             CancelEditModeCommand = isCreate ? new RelayCommand(OnCancelEditMode) : null;
             CloseButtonCommand = isCreate ? new RelayCommand(() => { CloseClmPlayer(); }) : null; 
             CancelEditModeDoNotSaveCmd = isCreate ? new RelayCommand(CancelEditModeDoNotSave) : null;
@@ -176,7 +176,7 @@ namespace ClmPlayer.ViewModel
         {
             // Confirmation is needed for any new presentation, and for an existing one only when
             // it has unsaved changes. Otherwise edit mode is dropped at once.
-            if (EditMode == ClmPlayerEditMode.New || (EditMode == ClmPlayerEditMode.InProgress && Pres.IsChanged))
+            if (EditMode == ClmPlayerEditMode.New || (EditMode == ClmPlayerEditMode.Edit && Pres.IsChanged))
             {
                 IsCloseConfirmationOpen = true;
                 return;
@@ -195,7 +195,7 @@ namespace ClmPlayer.ViewModel
                 // Only the first switch into InProgress captures the rollback copy. A repeated
                 // InProgress change must not overwrite the untouched original with the edited
                 // clone.
-                case ClmPlayerEditMode.InProgress when _editRollbackPres == null:
+                case ClmPlayerEditMode.Edit when _editRollbackPres == null:
                     // The original stays aside and editing happens on a deep clone. Leaving edit
                     // mode can then discard every edit by swapping the original back in.
                     _editRollbackPres = Pres;
@@ -208,9 +208,9 @@ namespace ClmPlayer.ViewModel
                     // The current view is remembered so that leaving edit mode can restore it;
                     // editing itself always uses thumbnails.
                     _preEditModeClmSlideViewMode = VMBottomNavBar.ClmSlideViewMode;
-                    VMBottomNavBar.ClmSlideViewMode = ClmSlideViewMode.Thumbnails;
+                    VMBottomNavBar.ClmSlideViewMode = ClmSlideViewMode.SlideSorter;
                     break;
-                case ClmPlayerEditMode.Off:
+                case ClmPlayerEditMode.None:
                     // Undo history belongs to one edit session and is dropped when the session
                     // ends, whether it was saved or not.
                     _slideHistory.Clear();
@@ -250,7 +250,7 @@ namespace ClmPlayer.ViewModel
                     break;
             }
 
-            IsNewOrEditMode = EditMode != ClmPlayerEditMode.Off;
+            IsNewOrEditMode = EditMode != ClmPlayerEditMode.None;
             UpdateEditModeButtonVisibility();
             UpdateMenus();
 
@@ -268,7 +268,7 @@ namespace ClmPlayer.ViewModel
             // slides and available media, outside edit and find modes.
             IsEditModeButtonVisible = Pres != null && _customPresentationService.GetIsPresentationEditable(Pres)
                                       && Pres.ExistingPresentationSlides.Count > 0 && Pres.IsCustom
-                                      && !Pres.IsTraining && EditMode == ClmPlayerEditMode.Off
+                                      && !Pres.IsTraining && EditMode == ClmPlayerEditMode.None
                                       && !IsMediaUnavailable && !IsAnyFindPresentationMode;
         }
 
@@ -276,9 +276,9 @@ namespace ClmPlayer.ViewModel
         {
             // Presenting is stopped when call mode is turned off. A null call report service
             // leaves the state as it is.
-            if (_callReportService is { IsCallModeEnabled: false } && PresentMode == ClmPresentState.Presenting)
+            if (_callReportService is { IsCallModeEnabled: false } && PresentMode == ClmPresentState.Present)
             {
-                SetPresentState(ClmPresentState.Off);
+                SetPresentState(ClmPresentState.Normal);
             }
 
             UpdateEditModeButtonVisibility();
@@ -399,7 +399,7 @@ namespace ClmPlayer.ViewModel
                 // Thumbnails are shown for an empty presentation, find modes, editing or a
                 // requested sorter start. A null slide list does not compare equal to 0 and so
                 // opens the browser view.
-                RequestClmSlideViewMode(Pres.ExistingPresentationSlides?.Count == 0 || IsAnyFindPresentationMode || EditMode is ClmPlayerEditMode.New or ClmPlayerEditMode.InProgress || InitialSlideSorterMode ? ClmSlideViewMode.Thumbnails : ClmSlideViewMode.Browser);
+                RequestClmSlideViewMode(Pres.ExistingPresentationSlides?.Count == 0 || IsAnyFindPresentationMode || EditMode is ClmPlayerEditMode.New or ClmPlayerEditMode.Edit || InitialSlideSorterMode ? ClmSlideViewMode.SlideSorter : ClmSlideViewMode.Normal);
                 if (IsFindPresentationMode)
                 {
                     ShowBottomNavBar = false;
@@ -426,33 +426,33 @@ namespace ClmPlayer.ViewModel
         private WindowState ClmPlayerStateToWindowState(ClmPlayerWindowState clmPlayerState) => clmPlayerState switch
         {
             ClmPlayerWindowState.Maximized => WindowState.Maximized,
-            ClmPlayerWindowState.Minimized => WindowState.Normal,
-            ClmPlayerWindowState.Fullscreen => WindowState.FullScreen,
-            _ => WindowState.Normal
+            ClmPlayerWindowState.Normal => WindowState.Restored,
+            ClmPlayerWindowState.FullScreen => WindowState.FullScreen,
+            _ => WindowState.Restored
         };
 
         private ClmPlayerWindowState WindowStateToClmPlayerState(WindowState windowState) => windowState switch
         {
-            WindowState.FullScreen => ClmPlayerWindowState.Fullscreen,
+            WindowState.FullScreen => ClmPlayerWindowState.FullScreen,
             WindowState.Maximized => ClmPlayerWindowState.Maximized,
-            WindowState.Normal => ClmPlayerWindowState.Minimized,
-            _ => ClmPlayerWindowState.Minimized
+            WindowState.Restored => ClmPlayerWindowState.Normal,
+            _ => ClmPlayerWindowState.Normal
         };
 
-        private ClmPlayerWindowState ParentWindowState => ParentWindow == null ? ClmPlayerWindowState.Minimized : WindowStateToClmPlayerState(ParentWindow.WindowState);
+        private ClmPlayerWindowState ParentWindowState => ParentWindow == null ? ClmPlayerWindowState.Normal : WindowStateToClmPlayerState(ParentWindow.WindowState);
 
         // This sets the current view state to match the current host window state.
         private void UpdateCurrentViewState()
         {
             // In find modes the view is always treated as minimized, whatever the host window
             // state is.
-            SetCurrentViewState(IsAnyFindPresentationMode ? ClmPlayerWindowState.Minimized : ParentWindowState);
+            SetCurrentViewState(IsAnyFindPresentationMode ? ClmPlayerWindowState.Normal : ParentWindowState, false);
         }
 
         // This synchronizes the current view state when the host window is altered.
         public void UpdateWindowState(WindowState windowState)
         {
-            SetCurrentViewState(WindowStateToClmPlayerState(windowState));
+            SetCurrentViewState(WindowStateToClmPlayerState(windowState), false);
         }
 
         private void init()
@@ -460,7 +460,7 @@ namespace ClmPlayer.ViewModel
             try
             {
                 EditMode = InitialEditMode;
-                PresentMode = ClmPresentState.Off;
+                PresentMode = ClmPresentState.Normal;
                 // Without a parent window there are no screen utilities, so _screenUtils must be
                 // null-checked where it is used.
                 _screenUtils = ParentWindow == null ? null : new ScreenUtils(_parentWindow);  
@@ -580,7 +580,7 @@ namespace ClmPlayer.ViewModel
                             FocusClmContentWindow();
                         }));
 
-                    SetPresentState(ClmPresentState.Off);
+                    SetPresentState(ClmPresentState.Normal);
                     // When the first slide's notes are already known, the notes panel opens
                     // immediately. Otherwise they are looked up asynchronously.
                     if (!string.IsNullOrEmpty(VmClmContentViewer?.CurrentKeyMessage?.SlideNotes))
@@ -590,7 +590,7 @@ namespace ClmPlayer.ViewModel
                     }
                     else
                     {
-                        UpdateHasSlideNotesAsync();
+                        UpdateHasSlideNotesAsync(true);
                     }
                 }
             }

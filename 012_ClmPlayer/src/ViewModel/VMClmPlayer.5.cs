@@ -34,7 +34,6 @@ using Tortenex.CrmDesktop.Common.Settings;
 using Tortenex.CrmDesktop.Common.Utilities;
 using static Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper;
 using Tortenex.CrmDesktop.ViewModels;
-using Model = SeltaVo.Model.Model;
 using Tortenex.CrmDesktop.WinHandles;
 using Tortenex.CrmDesktop.ViewModels.Providers;
 using Tortenex.CrmDesktop.Views.Windows;
@@ -45,7 +44,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Tortenex.CrmDesktop.Theme;
 using Microsoft.Web.WebView2.Core;
-using static ClmPlayer.Interfaces.ClmConstants;
 
 namespace ClmPlayer.ViewModel
 {
@@ -73,7 +71,7 @@ namespace ClmPlayer.ViewModel
 
                 // Outside presenting, only next and previous slide are processed here; every other
                 // action falls through to the caller by returning false.
-                if (PresentMode != ClmPresentState.Presenting && eAction != Actions.NextSlide && eAction != Actions.PreviousSlide)
+                if (PresentMode != ClmPresentState.Present && eAction != Actions.NextSlide && eAction != Actions.PreviousSlide)
                 {
                     return false;
                 }
@@ -228,7 +226,7 @@ namespace ClmPlayer.ViewModel
             if (_Pres.IsFixedSize && IsPresenting)
             {
                 BorderStyle = IsSlideshowWindowed
-                    ? ClmBorderStyles.FixedSizeBorderInWindow
+                    ? ClmBorderStyles.Static
                     : ClmBorderStyles.None;
                 ResizeMode = Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanMinimize;
                 IsMaximizeButtonEnabled = false;
@@ -236,18 +234,18 @@ namespace ClmPlayer.ViewModel
             else
             {
                 BorderStyle = CurrentViewState == ClmPlayerWindowState.Normal
-                    ? ClmBorderStyles.Normal
+                    ? ClmBorderStyles.Resizing
                     : ClmBorderStyles.None;
                 // A resize grip is offered only in a normal window that is not presenting.
                 // Presenting or maximized windows can only be minimized.
-                ResizeMode = CurrentViewState == ClmPlayerWindowState.Normal && PresentMode == ClmPresentState.NotPresenting
-                    ? Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanResizeWithGrip
+                ResizeMode = CurrentViewState == ClmPlayerWindowState.Normal && PresentMode == ClmPresentState.Normal
+                    ? Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanResize
                     : Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanMinimize;
                 IsMaximizeButtonEnabled = true;
             }
             // Remembers the last state a user could restore to. Full-screen presenting is excluded
             // so that leaving a slideshow never restores into full screen.
-            if (PresentMode == ClmPresentState.NotPresenting || IsSlideshowWindowed)
+            if (PresentMode == ClmPresentState.Normal || IsSlideshowWindowed)
             {
                 LastNormalOrWindowedViewState = CurrentViewState;
             }
@@ -269,7 +267,7 @@ namespace ClmPlayer.ViewModel
             // The view mode cannot change while presenting, and then the method returns false. The
             // thumbnail zero-data state, the bottom bar and the UI properties are still refreshed
             // either way.
-            if (PresentMode != ClmPresentState.Presenting)
+            if (PresentMode != ClmPresentState.Present)
             {
                 ClmSlideViewMode = clmSlideViewMode;
                 ScrollToSelection();
@@ -424,7 +422,7 @@ namespace ClmPlayer.ViewModel
                     // The closed event always reports the Normal state, whatever the window was
                     // showing when it closed.
                     _eventAggregator.GetEvent<ClmPlayerClosedEvent>().Publish(
-                        new ClmPlayerWindowInfo(associatedWindowHandle, CLM_PLAYER_WINDOW_STATE.Normal));
+                        new ClmPlayerWindowInfo(associatedWindowHandle, CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE));
                 }
             }
             catch (Exception ex)
@@ -449,9 +447,9 @@ namespace ClmPlayer.ViewModel
                     nint associatedWindowHandle = _parentWindow.WindowHandle;
                     // The state maps as follows: not presenting gives Normal, a windowed slideshow
                     // gives Windowed, and any other presenting gives FullScreen.
-                    var windowState = PresentMode == ClmPresentState.NotPresenting
-                        ? CLM_PLAYER_WINDOW_STATE.Normal
-                        : (IsSlideshowWindowed ? CLM_PLAYER_WINDOW_STATE.Windowed : CLM_PLAYER_WINDOW_STATE.FullScreen);
+                    var windowState = PresentMode == ClmPresentState.Normal
+                        ? CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE
+                        : (IsSlideshowWindowed ? CLM_PLAYER_WINDOW_STATE.PRESENT_MODE_WINDOWED : CLM_PLAYER_WINDOW_STATE.PRESENT_MODE);
                     _eventAggregator.GetEvent<ClmPlayerPresentStateChangedEvent>().Publish(
                         new ClmPlayerWindowInfo(associatedWindowHandle, windowState)
                         {
@@ -750,7 +748,7 @@ namespace ClmPlayer.ViewModel
             {
                 // Setting Normal first makes sure that the change to Minimized is applied as a
                 // real state change.
-                _parentWindow.WindowState = WindowState.Normal;
+                _parentWindow.WindowState = WindowState.Restored;
                 _parentWindow.WindowState = WindowState.Minimized;
             }
         }
@@ -845,10 +843,10 @@ namespace ClmPlayer.ViewModel
         /// <summary>
         /// Determines whether the current entry point is valid for Present in Engage.
         /// </summary>
-        /// <returns>True if the entry point is <see cref="EngageLogEntryPoint.Start"/>. If false, <see cref="isPresentInEngageEnabled"/> will always return false.</returns>
+        /// <returns>True if the entry point is <see cref="EngageLogEntryPoint.StartMeeting"/>. If false, <see cref="isPresentInEngageEnabled"/> will always return false.</returns>
         public static bool IsValidPresentInEngageEntryPoint()
         {
-            return RunTimeInfo.EngageLogEntryPointStart == EngageLogEntryPoint.Start;
+            return RunTimeInfo.EngageLogEntryPointStart == EngageLogEntryPoint.StartMeeting;
         }
 
         private void fullScreenClicked(object s, RoutedEventArgs e)
@@ -985,7 +983,7 @@ namespace ClmPlayer.ViewModel
 
         private void PresenterViewStart()
         {
-            Present(true, initPresenterViewState: ClmInitialPresenterViewState.Open);
+            Present(true, presenterViewStateOverride: ClmInitialPresenterViewState.Open);
         }
     }
 }

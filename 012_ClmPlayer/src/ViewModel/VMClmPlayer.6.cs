@@ -13,15 +13,12 @@ using Tortenex.CrmDesktop.Views.Windows;
 using MelneDor.Common.Applications.Models.Events;
 using Tortenex.CrmDesktop.Views.Utils;
 using ClmPlayer.Manager;
-using static ClmPlayer.Actions.ClmPlayerActionCommand;
-using ActionCommand = MelneDor.Common.Applications.Models.ActionCommands.ActionCommand;
 using ClmPlayer.Utils;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Microsoft.UI.Xaml.Media;
-using ClmPlayer.Actions;
 using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Metadata;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -39,10 +36,8 @@ using System.Collections.Concurrent;
 using MelneDor.Common.Applications.Services.DataModels.Sfdc.Clm;
 using Microsoft.UI.Xaml.Controls;
 using ClmPlayer.Uno;
-using static ClmPlayer.Actions.FavoriteActions;
 using MelneDor.Common.Applications.Interfaces.Repos;
 using ClmPlayer.Model;
-using MelneDor.Common.Applications.Metadata.BusinessFunctions;
 using ClmPlayer.Model.EngageBaseApps.Meeting;
 using MelneDor.Common.Applications.Models.Analytics;
 using Tortenex.CrmDesktop.Common.Interfaces.Msal;
@@ -110,24 +105,24 @@ namespace ClmPlayer.ViewModel
                         appStateProvider.AppState != AppState.DetailedProductView &&
                         appStateProvider.AppState != AppState.MediaLibrary)
                     {
-                        var startCallModelResult = await _callReportService.StartCallMode();
+                        var startCallModelResult = await _callReportService.StartCallMode(null);
 
                         switch (startCallModelResult)
                         {
                             // BlockPresentMode leaves cancelPresentMode false, so present mode
                             // still starts; only the other two results cancel it.
-                            case StartCallModeResult.BlockPresentMode:
+                            case StartCallModeResult.Success:
                                 cancelPresentMode = false;
                                 break;
 
-                            case StartCallModeResult.CancelPresentMode:
+                            case StartCallModeResult.MediaLibraryNotCurrentlySelectedFail:
                                 // The return value is ignored; this only offers to bring the media
                                 // library forward before cancelling.
                                 await CheckIfMediaLibraryPageSelected();
                                 cancelPresentMode = true;
                                 break;
 
-                            case StartCallModeResult.ShowPresentModeAsNormal:
+                            case StartCallModeResult.GeneralFail:
                                 cancelPresentMode = true;
                                 break;
                         }
@@ -140,7 +135,7 @@ namespace ClmPlayer.ViewModel
                         {
                             presenterViewStateOverride = ClmInitialPresenterViewState.Open;
                         }
-                        SetPresentState(ClmPresentState.Preview, presentInEngage, newWindowedState, presenterViewStateOverride);
+                        SetPresentState(ClmPresentState.Present, presentInEngage, newWindowedState, presenterViewStateOverride);
                     }
                 }
             }
@@ -148,7 +143,7 @@ namespace ClmPlayer.ViewModel
             {
                 // Runs even when presenting is blocked, cancelled or throws: a hidden presentation
                 // that did not end up in Preview is closed rather than left open unseen.
-                if (PresentMode != ClmPresentState.Preview)
+                if (PresentMode != ClmPresentState.Present)
                 {
                     if (Pres != null && Pres.IsHidden)
                     {
@@ -176,11 +171,11 @@ namespace ClmPlayer.ViewModel
 
             switch (activateMediaLibraryModalVM.SelectedResponse)
             {
-                case Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary.SelectedResponse.Yes:
+                case Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary.SelectedResponse.SwitchToMedialLibrary:
                     ServiceLocator.Current.GetInstance<IWindowService>().BringToFront(AppWindowType.MediaLibrary, false);
                     break;
 
-                case Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary.SelectedResponse.No:
+                case Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary.SelectedResponse.Cancel:
                     return false;
 
                 default:
@@ -219,7 +214,7 @@ namespace ClmPlayer.ViewModel
                     }
 
                     // Toggles: Normal goes to Preview, and any other state returns to Normal.
-                    SetPresentState(PresentMode == ClmPresentState.Normal ? ClmPresentState.Preview : ClmPresentState.Normal, false, ClmInitialWindowedState.Default, presStateOverride);
+                    SetPresentState(PresentMode == ClmPresentState.Normal ? ClmPresentState.Present : ClmPresentState.Normal, false, ClmInitialWindowedState.Default, presStateOverride);
                     await _callReportService?.StartPreviewMode();
                 });
             });
@@ -271,7 +266,7 @@ namespace ClmPlayer.ViewModel
                 }
 
                 // Presenting
-                if (presentState == ClmPresentState.Preview)
+                if (presentState == ClmPresentState.Present)
                 {
                     // Cannot enter present mode while editing existing or new pres
                     if (IsNewOrEditMode)

@@ -10,12 +10,10 @@ using Microsoft.UI.Xaml.Media;
 using ClmPlayer.Converters;
 using ClmPlayer.Interfaces;
 using ClmPlayer.Labels;
-using ClmPlayer.Metadata.Call;
 using ClmPlayer.Services;
 using ClmPlayer.TransitionExperience;
 using ClmPlayer.Utils;
 using ClmPlayer.ContentViewers;
-using ClmPlayer.Web;
 using ClmPlayer.View.Controls;
 using ClmPlayer.Metadata;
 using Tortenex.CrmDesktop.Common;
@@ -117,7 +115,7 @@ namespace ClmPlayer.ViewModel
         {
             if (isClmNavBarHideContent)
             {
-                ClearCLMPlayerBlur(ClmBlurType.CLMNavigationAction);
+                ClearCLMPlayerBlur(ClmBlurType.CLM_NAV_BAR_HIDE_CONTENT);
             }
         }
 
@@ -127,7 +125,7 @@ namespace ClmPlayer.ViewModel
             CloseNaviPopup();
             if (isClmNavBarHideContent)
             {
-                DisableCLMPlayerForBlur(ClmBlurType.CLMNavigationAction);
+                DisableCLMPlayerForBlur(ClmBlurType.CLM_NAV_BAR_HIDE_CONTENT);
             }
         }
 
@@ -175,7 +173,7 @@ namespace ClmPlayer.ViewModel
         {
             if (isClmNavBarHideContent)
             {
-                ClearCLMPlayerBlur(ClmBlurType.CLMNavigationAction);
+                ClearCLMPlayerBlur(ClmBlurType.CLM_NAV_BAR_HIDE_CONTENT);
             }
             IsSlideTrayOpen = false;
         }
@@ -221,7 +219,7 @@ namespace ClmPlayer.ViewModel
             grid.Children.Add(separator);
         }
 
-        void AddPopupTextItem(Grid grid, Action command, bool isEnabled, string text, string shortcut)
+        void AddPopupTextItem(Grid grid, Action command, bool isEnabled, string text, string shortcut = null)
         {
             var textBlock = new TextBlock
             {
@@ -253,7 +251,7 @@ namespace ClmPlayer.ViewModel
             AddPopupItem(grid, command, isEnabled, text, image);
         }
 
-        void AddPopupItem(Grid grid, Action command, bool isEnabled, string text, FrameworkElement uiElement)
+        void AddPopupItem(Grid grid, Action command, bool isEnabled, string text, FrameworkElement uiElement = null)
         {
             // Each item gets a fixed 36-pixel row. The label column takes the remaining width, and
             // the trailing element column sizes to its content.
@@ -339,7 +337,7 @@ namespace ClmPlayer.ViewModel
         {
             // Don't freeze an in-progress editor. Defer the blur until
             // edit mode ends.
-            if (blurType == ClmBlurType.PresentationUpdated && EditMode != ClmPlayerEditMode.None)
+            if (blurType == ClmBlurType.MEDIA_HAS_BEEN_UPDATED && EditMode != ClmPlayerEditMode.None)
             {
                 _pendingEditModeBlur = (blurType, isRefreshPresentationEnabled);
                 return;
@@ -355,9 +353,9 @@ namespace ClmPlayer.ViewModel
             // the slide tray can still be driven; every other type locks them too.
             switch (blurType)
             {
-                case ClmBlurType.None:
+                case ClmBlurType.NONE:
                     break;
-                case ClmBlurType.CLMNavigationAction:
+                case ClmBlurType.CLM_NAV_BAR_HIDE_CONTENT:
                     break;
                 default:
                     if (VMThumbnailPane != null)
@@ -383,7 +381,7 @@ namespace ClmPlayer.ViewModel
             // None leaves both message texts unchanged from the previous blur.
             switch (blurType)
             {
-                case ClmBlurType.PresentationUnavailable:
+                case ClmBlurType.PRESENTATION_UNAVAILABLE:
                     // The wording depends on whether a call is in progress: call mode with a
                     // parent call gets the call-specific message, anything else the media-session
                     // one.
@@ -392,15 +390,15 @@ namespace ClmPlayer.ViewModel
                             _messageService.GetMessageText(SeltaVo.Settings.MessageCatalogConstants.MSG_CORE2_PRES_NOT_AVAILABLE_IN_MEDIA_SESSION, SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_CORE2, "This presentation is not available for this media session");
                     UnavailableMediaText2 = string.Empty;
                     break;
-                case ClmBlurType.MediaUnavailable:
+                case ClmBlurType.MEDIA_UNAVAILABLE_INTERACTION:
                     UnavailableMediaText = _messageService.GetMessageText(SeltaVo.Settings.MessageCatalogConstants.MSG_MEDIA_UNAVAILABLE_INTERACTION, SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_CLM, "This media no longer available.");
                     UnavailableMediaText2 = string.Empty;
                     break;
-                case ClmBlurType.PresentationUpdated:
+                case ClmBlurType.MEDIA_HAS_BEEN_UPDATED:
                     UnavailableMediaText = _messageService.GetMessageText(SeltaVo.Settings.MessageCatalogConstants.MSG_MEDIA_HAS_BEEN_UPDATED, SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_CLM, "Media has been updated");
                     UnavailableMediaText2 = _messageService.GetMessageText(SeltaVo.Settings.MessageCatalogConstants.MSG_REFRESH_TO_SEE_CHANGES, SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_CLM, "Refresh to see changes.");
                     break;
-                case ClmBlurType.CLMNavigationAction:
+                case ClmBlurType.CLM_NAV_BAR_HIDE_CONTENT:
                     UnavailableMediaText = string.Empty;
                     UnavailableMediaText2 = string.Empty;
                     break;
@@ -428,7 +426,7 @@ namespace ClmPlayer.ViewModel
                     VMThumbnailPane.ThumbnailPanelEnabled = true;
                 }
                 IsMediaUnavailable = false;
-                MediaUnavailableType = ClmBlurType.None;
+                MediaUnavailableType = ClmBlurType.NONE;
                 UpdateMenus();
             }
         }
@@ -702,7 +700,7 @@ namespace ClmPlayer.ViewModel
             }
 
             var customPresSvc = ServiceLocator.Current.GetInstance<ICustomPresentationService>();
-            var saved = customPresSvc.SaveCustomPresentation(Pres, false, EditMode == ClmPlayerEditMode.EditZone);
+            var saved = customPresSvc.SaveCustomPresentation(Pres, false, EditMode == ClmPlayerEditMode.Edit);
             if (saved)
             {
                 // Commit any hidden-slide state staged this session.

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CommonServiceLocator;
 using ClmPlayer.Browser;
-using ClmPlayer.Content;
 using ClmPlayer.Enums;
 using ClmPlayer.Interfaces;
 using ClmPlayer.MessageHandler;
@@ -56,15 +55,11 @@ using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using MessageCatalogConstants = SeltaVo.Settings.MessageCatalogConstants;
-using SaveNewPresentationResult = Tortenex.CrmDesktop.ViewModels.Controls.SavePresentation.SaveNewPresentationResult;
-using StagedSlide = ClmPlayer.Content.StagedSlide;
 
 namespace ClmPlayer.ViewModel
 {
     public partial class VMClmPlayer : VMBase, INavigationActionTarget, ISavePresentationCore, ISendPresentationParentContainer, ISlideshowMirrorSource, IVMClmPlayer, IModalHost
     {
-        private IMessageService _messageService;
-
         // Presenter View
         public IPresenterView PresenterView
         {
@@ -115,7 +110,7 @@ namespace ClmPlayer.ViewModel
 
         public bool IsPresenting
         {
-            get { return PresentMode == ClmPresentState.Presentation; }
+            get { return PresentMode == ClmPresentState.Present; }
         }
 
         public SharingInEngageStatus SharingThisPresStatus
@@ -658,7 +653,7 @@ namespace ClmPlayer.ViewModel
         {
             // The zoom is reset even when not presenting, and before the early return.
             ApplyZoomAction(ZoomAction.Reset);
-            if (PresentMode != ClmPresentState.Presentation)
+            if (PresentMode != ClmPresentState.Present)
                 return;
 
             IsSlideshowWindowed = !IsSlideshowWindowed;
@@ -676,10 +671,10 @@ namespace ClmPlayer.ViewModel
             // the prompt completes.
             await DispatcherHelper.CheckBeginInvokeOnUiAsync(async () =>
             {
-                if (PresentMode != ClmPresentState.Presentation)
+                if (PresentMode != ClmPresentState.Present)
                 {
                     if (await CheckForUnsavedChanges(false))
-                        SetPresentState(ClmPresentState.Presentation, false, ClmInitialWindowedState.WINDOWED, ClmInitialPresenterViewState.NONE);
+                        SetPresentState(ClmPresentState.Present, false, ClmInitialWindowedState.Windowed, ClmInitialPresenterViewState.DoNotOpen);
                     else
                         result = false;
                 }
@@ -689,7 +684,7 @@ namespace ClmPlayer.ViewModel
 
         public void EnsureFullscreen(bool fullscreen)
         {
-            if (PresentMode != ClmPresentState.Presentation)
+            if (PresentMode != ClmPresentState.Present)
                 return;
 
             // Fullscreen re-applies the whole present state, while windowed only restores the
@@ -720,12 +715,12 @@ namespace ClmPlayer.ViewModel
             // editing, not already presenting, and only with a thumbnail.
             if (IsFindPresentationMode || IsNewOrEditMode)
                 return;
-            if (slideThumbnailVM == null || PresentMode != ClmPresentState.None)
+            if (slideThumbnailVM == null || PresentMode != ClmPresentState.Normal)
                 return;
 
             // Jumps to the slide before presenting so the show opens on it.
             VmClmContentViewer?.GoToSlide(slideThumbnailVM.SlideIndex);
-            await Present(false, ClmInitialWindowedState.FULLSCREEN, ClmInitialPresenterViewState.NONE);
+            await Present(false, ClmInitialWindowedState.Fullscreen, ClmInitialPresenterViewState.DoNotOpen);
         }
 
         public async Task<ImageSource> GetCurrentClmContentCapture()

@@ -31,7 +31,6 @@ using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Models.Contexts;
-using Tortenex.CrmDesktop.Native.Windows;
 using Tortenex.CrmDesktop.ViewModels.Controls;
 using Tortenex.CrmDesktop.ViewModels.Controls.Labels;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
@@ -419,7 +418,7 @@ namespace ClmPlayer.ViewModel
             // available to return to when leaving full screen.
             set
             {
-                if (value != ClmPlayerWindowState.FULLSCREEN)
+                if (value != ClmPlayerWindowState.FullScreen)
                     _lastNormalOrWindowedViewState = value;
             }
         }
@@ -756,7 +755,7 @@ namespace ClmPlayer.ViewModel
         /// The refresh button is offered only for the Offline blur type. Other unavailable-media
         /// types show the text without a refresh action.
         /// </summary>
-        public bool IsRefreshPresentationVisible => MediaUnavailableType == ClmBlurType.Offline;
+        public bool IsRefreshPresentationVisible => MediaUnavailableType == ClmBlurType.OFFLINE;
 
         #endregion Refresh Presentation/Media Unavailable
 

@@ -89,7 +89,7 @@ namespace ClmPlayer.ViewModel
         {
             // When mirroring is off locally and the source is not already suspended, the status
             // shown is SharingPaused; otherwise the source's own status is used as is.
-            if ((false == IsMirroringActive) && (_slideshowMirrorSource.SharingThisPresStatus != SharingInEngageStatus.Suspended))
+            if ((false == IsMirroringActive) && (_slideshowMirrorSource.SharingThisPresStatus != SharingInEngageStatus.SharingPaused))
             {
                 // presentation was active, but then suspended voluntarily in Engage
                 IsSharingInEngage = SharingInEngageStatus.SharingPaused;

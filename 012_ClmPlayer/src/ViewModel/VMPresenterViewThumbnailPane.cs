@@ -102,7 +102,7 @@ namespace ClmPlayer.ViewModel
             }
             set
             {
-                RaiseAndSetIfChangedTS(ref _thumbnails, value, nameof(Thumbnails));
+                this.RaiseAndSetIfChangedTS(ref _thumbnails, value, nameof(Thumbnails));
             }
         }
 
@@ -121,7 +121,7 @@ namespace ClmPlayer.ViewModel
                 // thumbnail reports IsSelected.
                 if (_selectedThumbnail != null)
                     _selectedThumbnail.IsSelected = false;
-                RaiseAndSetIfChangedTS(ref _selectedThumbnail, value, nameof(SelectedThumbnail));
+                this.RaiseAndSetIfChangedTS(ref _selectedThumbnail, value, nameof(SelectedThumbnail));
                 if (_selectedThumbnail != null)
                     _selectedThumbnail.IsSelected = true;
             }
@@ -166,7 +166,7 @@ namespace ClmPlayer.ViewModel
             }
             set
             {
-                RaiseAndSetIfChangedTS(ref _scrollBarThumbWidth, value, nameof(ScrollBarThumbWidth));
+                this.RaiseAndSetIfChangedTS(ref _scrollBarThumbWidth, value, nameof(ScrollBarThumbWidth));
             }
         }
 
@@ -301,7 +301,7 @@ namespace ClmPlayer.ViewModel
             var vmThumb = new VMPresenterViewThumbnail(
                 ClmPlayerVM.VmClmContentViewer,
                 _messageService,
-                subPres.ExistingPresentationSlides.Count == 1 ? PresenterViewThumbnailState.GroupedSubPresBlackSlide : PresenterViewThumbnailState.GroupedSubPresSlide,
+                subPres.ExistingPresentationSlides.Count == 1 ? PresenterViewThumbnailState.GroupedSubPresSingleSlide : PresenterViewThumbnailState.GroupedSubPresSlide,
                 subPres,
                 null,
                 -1)
@@ -528,7 +528,7 @@ namespace ClmPlayer.ViewModel
             }
             set
             {
-                RaiseAndSetIfChangedTS(ref _contextMenuTargetThumbnail, value, nameof(ContextMenuTargetThumbnail));
+                this.RaiseAndSetIfChangedTS(ref _contextMenuTargetThumbnail, value, nameof(ContextMenuTargetThumbnail));
             }
         }
 
@@ -543,7 +543,7 @@ namespace ClmPlayer.ViewModel
             }
             private set
             {
-                RaiseAndSetIfChangedTS(ref _isHideSlideAvailable, value, nameof(IsHideSlideAvailable));
+                this.RaiseAndSetIfChangedTS(ref _isHideSlideAvailable, value, nameof(IsHideSlideAvailable));
             }
         }
 
@@ -555,7 +555,7 @@ namespace ClmPlayer.ViewModel
             }
             private set
             {
-                RaiseAndSetIfChangedTS(ref _hideSlideLabel, value, nameof(HideSlideLabel));
+                this.RaiseAndSetIfChangedTS(ref _hideSlideLabel, value, nameof(HideSlideLabel));
             }
         }
 

@@ -157,7 +157,7 @@ namespace ClmPlayer.ViewModel
             {
                 NextSlideClmContentViewerVM = new VMClmContentViewer(pres, 0, VmClmPlayer.SubPresentations, VmClmPlayer.SharedResourceKeyMsgs, ServiceLocator.Current.GetInstance<IKeyMessageTracker>(), VmClmPlayer.AllPresentations, ServiceLocator.Current.GetInstance<IFileSystemService>(), _logger, ServiceLocator.Current.GetInstance<IMultiProductPresentationsHelper>(), VmClmPlayer.NaviControls, VmClmPlayer, ServiceLocator.Current.GetInstance<IEventAggregator>(), ServiceLocator.Current.GetInstance<IMinSlideViewingDuration>());
                 NextSlideClmContentViewerVM.InitBrowser();
-                NextSlideClmContentViewerVM.PresentMode = ClmPresentState.None;
+                NextSlideClmContentViewerVM.PresentMode = ClmPresentState.Normal;
             }
         }
 
@@ -574,7 +574,7 @@ namespace ClmPlayer.ViewModel
         {
             get
             {
-                return VmClmPlayer?.PresentMode == ClmPresentState.PresentMode;
+                return VmClmPlayer?.PresentMode == ClmPresentState.Present;
             }
         }
 
@@ -639,7 +639,7 @@ namespace ClmPlayer.ViewModel
                     if (!_lastFindPresentationMode)
                         _mediaLibraryViewMode = vmSelectedDataViewModeProvider.SelectedDataViewMode;
 
-                    vmSelectedDataViewModeProvider.SelectedDataViewMode = DataViewMode.Tile;
+                    vmSelectedDataViewModeProvider.SelectedDataViewMode = DataViewMode.TileView;
                 }
                 else
                 {
@@ -717,7 +717,7 @@ namespace ClmPlayer.ViewModel
                     else if (IsFindPresentationOpen)
                     {
                         if (IsFindPresentationClmPlayerVisible)
-                            FindPresentationClmPlayerVM?.CloseClmPlayer(bForce: false);
+                            FindPresentationClmPlayerVM?.CloseClmPlayer(false);
 
                         OnFindPresentationClose();
                         args.isCancelled = true;

@@ -48,7 +48,6 @@ using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.LogManager;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
-using Tortenex.CrmDesktop.Common.Log;
 using Tortenex.CrmDesktop.Common.Models.Core;
 using Tortenex.CrmDesktop.Common.Services;
 using Tortenex.CrmDesktop.Common.Settings;
@@ -894,7 +893,7 @@ namespace ClmPlayer.ViewModel
 				if (_parentWindow != null)
 				{
 					IntPtr windowHandle = _parentWindow.WindowHandle;
-					var windowState = IsSlideshowWindowed ? CLM_PLAYER_WINDOW_STATE.WINDOWED : CLM_PLAYER_WINDOW_STATE.FULLSCREEN;
+					var windowState = IsSlideshowWindowed ? CLM_PLAYER_WINDOW_STATE.PRESENT_MODE_WINDOWED : CLM_PLAYER_WINDOW_STATE.PRESENT_MODE;
 					_eventAggregator.GetEvent<ClmPlayerPresentStateChangedEvent>().Publish(new ClmPlayerWindowInfo(windowHandle, windowState) { PresentationId = Pres.Id });
 				}
 			}
@@ -1042,7 +1041,7 @@ namespace ClmPlayer.ViewModel
 			{
 				// The state is set to Normal before Minimized so the change registers even if the
 				// window is in another state.
-				_parentWindow.WindowState = WindowState.Normal;
+				_parentWindow.WindowState = WindowState.Restored;
 				_parentWindow.WindowState = WindowState.Minimized;
 			}
 		}
@@ -1087,7 +1086,7 @@ namespace ClmPlayer.ViewModel
 
 		public static bool IsValidPresentInEngageEntryPoint()
 		{
-			return RunTimeInfo.EngageLogEntryPointStart == EngageLogEntryPoint.CallReport;
+			return RunTimeInfo.EngageLogEntryPointStart == EngageLogEntryPoint.StartCallReport;
 		}
 
 		private void fullScreenClicked(object s, RoutedEventArgs e)
@@ -2814,7 +2813,7 @@ namespace ClmPlayer.ViewModel
 			set => SetProperty(ref _sendPresentationVM, value);
 		}
 
-		private bool isClmNavBarHideContent => SettingsManager.GetBooleanSetting("clm_nav_bar_hide_content__v", "tortenex_settings__v", false);
+		private bool isClmNavBarHideContent => Utils.SettingsManager.GetBooleanSetting("clm_nav_bar_hide_content__v", "tortenex_settings__v", false);
 
 		public bool IsMaximizeButtonEnabled
 		{
@@ -2871,14 +2870,14 @@ namespace ClmPlayer.ViewModel
 				{
 					switch (zoomSharingStatus.Status)
 					{
-						case SharingStatus.Sharing_Self_Send_Begin:
-						case SharingStatus.Sharing_Resume:
+						case ZOOM_SDK_WRAP.SharingStatus.Sharing_Self_Send_Begin:
+						case ZOOM_SDK_WRAP.SharingStatus.Sharing_Resume:
 							sharingStatus = SharingInEngageStatus.Sharing;
 							break;
-						case SharingStatus.Sharing_Self_Send_End:
+						case ZOOM_SDK_WRAP.SharingStatus.Sharing_Self_Send_End:
 							sharingStatus = SharingInEngageStatus.NotSharing;
 							break;
-						case SharingStatus.Sharing_Pause:
+						case ZOOM_SDK_WRAP.SharingStatus.Sharing_Pause:
 							sharingStatus = SharingInEngageStatus.SharingPaused;
 							break;
 					}
@@ -3080,7 +3079,7 @@ namespace ClmPlayer.ViewModel
 				_windowProvider.Hide(AppWindowType.EndSessionPrompt); //hide popup if internet gone
 			}
 
-			var status = _hasInternet ? RemoteClmStatus.Connected : RemoteClmStatus.Error;
+			var status = _hasInternet ? RemoteClmStatus.Connected : RemoteClmStatus.NoInternetConnection;
 			// The status change is applied on the UI thread because it updates bound properties
 			// and toolbar state.
 			await _parentWindow.RunOnUIAsync(() =>
@@ -3312,7 +3311,7 @@ namespace ClmPlayer.ViewModel
 		{
 			int timeout;
 			var options = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDebugOptionsProvider>();
-			return options != null && int.TryParse(options.GetDebugOptionValue(OptionName.EngageMeetingsSessionInactivityTimeoutMs), out timeout) && timeout > 0 ? timeout : DefaultInactivityTimeout;
+			return options != null && int.TryParse(options.GetDebugOptionValue(OptionName.RemoteClmInactivityTimeout), out timeout) && timeout > 0 ? timeout : DefaultInactivityTimeout;
 		}
 
 		public async Task ShowSyncNeededPrompt()

@@ -166,7 +166,7 @@ public class VMRemoteClmThumbnailPane : ReactiveObject
 
       // Raised at low UI priority through the parent window; with no parent window nothing is
       // raised.
-      parent.ForceOnUILow(() => TortenexUniversalHackUtil.execute_event(ThumbnailSelectionChanged, null, null));
+      parent.ForceOnUILow(() => ThumbnailSelectionChanged?.Invoke(null, null));
     }
   }
 
@@ -235,7 +235,7 @@ public class VMRemoteClmThumbnailPane : ReactiveObject
     // SlideIndex is the position in ExistingPresentationSlides, and UpdateSelected and the focus
     // methods rely on it matching the position in Thumbnails.
     foreach (var slide in Pres.ExistingPresentationSlides) {
-      Thumbnails.Add(new VMThumbnail(slide, i) {
+      Thumbnails.Add(new VMThumbnail(slide, i, false) {
                                                  IsSelected = false,
                                                });
       i++;

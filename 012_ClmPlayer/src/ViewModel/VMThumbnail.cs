@@ -315,7 +315,7 @@ namespace ClmPlayer.ViewModel
             _unselectedBorderBrush = new SolidColorBrush { Opacity = 0 };
             _fileSystemHelper = CommonServiceLocator.ServiceLocator.Current.GetInstance<IFileSystemService>();
 
-            _selectedBorderBrush = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.ToolPanelSelectedBorder);
+            _selectedBorderBrush = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.AccentFillColorDefaultBrush);
             _hoverBorderBrush = GetThemeBrush("SystemAccentDisabledColor", _hoverBorderColor);
             _keyboardFocusBorderBrush = GetThemeBrush("SystemKeyboardFocusBorderColor", _keyboardFocusBorderColor);
 

@@ -166,7 +166,7 @@ namespace ClmPlayer.ViewModel
 
             // Detect elements draged into the left slide pane
             if (Mouse.GetMouseButtonStateNative(MouseButton.Left) == MouseButtonState.Pressed &&
-                _vmClmPlayer.PresentMode == ClmPresentState.NegotiatedWorkflow)
+                _vmClmPlayer.PresentMode == ClmPresentState.Normal)
             {
                 // Task.Delay continues on a pool thread, so the notification is marshalled back to
                 // the UI thread. The delay lets a drag that started with this press begin before
@@ -323,7 +323,7 @@ namespace ClmPlayer.ViewModel
 
         public ClmPresentState PresentState
         {
-            get { return _PresentState?.Value ?? ClmPresentState.NegotiatedWorkflow; }
+            get { return _PresentState?.Value ?? ClmPresentState.Normal; }
         }
 
         public IVMNoSlidesZeroDataStateControl NoSlidesZeroDataStateVM
@@ -384,7 +384,7 @@ namespace ClmPlayer.ViewModel
 
             // When the player returns to NegotiatedWorkflow, keyboard focus snaps back to the
             // selected thumbnail.
-            AddRxDisposable(_vmClmPlayer.WhenAnyValue(vm => vm.PresentMode).Where(vm => vm == ClmPresentState.NegotiatedWorkflow)
+            AddRxDisposable(_vmClmPlayer.WhenAnyValue(vm => vm.PresentMode).Where(vm => vm == ClmPresentState.Normal)
                 .Subscribe((_) => ResetKeyboardSelectedThumbnail()));
 
             AddRxDisposable(this._vmClmPlayer.WhenAnyValue(x => x.IsFindPresentationMode, x => x.IsPresentModeFindPresentationMode, x => x.EditMode, x => x.ClmSlideViewMode)
@@ -474,12 +474,12 @@ namespace ClmPlayer.ViewModel
             // instead of this player's edit mode.
             AllowDrop = _customPresentationService.IsAssemblePresentationsEnabled &&
                         this.Pres.IsCustom &&
-                        this.PresentState == ClmPresentState.NegotiatedWorkflow &&
+                        this.PresentState == ClmPresentState.Normal &&
                         !this.VMClmPlayer.IsAnyFindPresentationMode &&
                         this.VMClmPlayer.EditMode != ClmPlayerEditMode.None &&
                         !this.Pres.IsTraining;
             AllowDragDrop = _customPresentationService.IsAssemblePresentationsEnabled &&
-                            this.VMClmPlayer.PresentMode == ClmPresentState.NegotiatedWorkflow &&
+                            this.VMClmPlayer.PresentMode == ClmPresentState.Normal &&
                             !this.VMClmPlayer.IsPresentModeFindPresentationMode &&
                             !this.Pres.IsTraining &&
                             ((!IClmWindowingLayout.IsSingleWindow && this._clmPlayerServiceCommon.IsEditModePending) ||
@@ -545,7 +545,7 @@ namespace ClmPlayer.ViewModel
 
         public void UpdateCopyPasteState()
         {
-            bool presenterMode = _vmClmPlayer.PresentMode == ClmPresentState.NegotiatedWorkflow;
+            bool presenterMode = _vmClmPlayer.PresentMode == ClmPresentState.Normal;
             bool isCustomPresentation = _customPresentationService.IsAssemblePresentationsEnabled;
             bool editMode = _vmClmPlayer.IsNewOrEditMode;
             // A null Pres counts as not training here, but several checks below dereference Pres

@@ -515,7 +515,7 @@ namespace ClmPlayer.ViewModel
 					return;
 				}
 
-				var isAttachField = field.Field.Type == FieldType.AugmentedData;
+				var isAttachField = field.Field.Type == FieldType.Attachment;
 
 				var objId = string.Empty;
 				if (string.IsNullOrEmpty(reqParams.ObjectId))
@@ -744,7 +744,7 @@ namespace ClmPlayer.ViewModel
 						await reqParams.SaveObjectFieldNotAvailableError(sfdcObjName, reqParams.ObjectBeforeDocModelConvertion, val.Key);
 						return;
 					}
-					else if (field.Field.Type == FieldType.AugmentedData)
+					else if (field.Field.Type == FieldType.Attachment)
 					{
 						attachmentFields.Add(field.Name);
 						var serializedFieldValue = Newtonsoft.Json.JsonConvert.SerializeObject(val.Value);
@@ -1011,7 +1011,7 @@ namespace ClmPlayer.ViewModel
 				var fieldInfo = await GetField(reqParams.Object, fieldName);
 				if (fieldInfo.IsSuccess)
 				{
-					if (fieldInfo.Field.Type == FieldType.AugmentedData)
+					if (fieldInfo.Field.Type == FieldType.Attachment)
 					{
 						attachFields.Add(fieldInfo);
 					}
@@ -1366,12 +1366,12 @@ namespace ClmPlayer.ViewModel
 		{
 			switch (attachmentFieldValidationResult.Item1)
 			{
-				case AttachmentFieldValidationResult.ErrorFileTooLarge:
+				case AttachmentFieldValidationResult.OverMaxSize:
 					return new QueryRecordResult(false, 1062, new string[] { apiRequest, attachmentFieldValidationResult.Item2 });
-				case AttachmentFieldValidationResult.ErrorNotATextFile:
+				case AttachmentFieldValidationResult.WrongFileType:
 					return new QueryRecordResult(false, 1061, new string[] { apiRequest, attachmentFieldValidationResult.Item2 });
-				case AttachmentFieldValidationResult.ErrorFileSizeNullOrEmpty:
-				case AttachmentFieldValidationResult.ErrorInvalidFile:
+				case AttachmentFieldValidationResult.MissingData:
+				case AttachmentFieldValidationResult.Exception:
 					return new QueryRecordResult(false, 1031, new string[] { apiRequest, string.Empty }); //file for attachment field cannot be downloaded due to restrictions
 				default:
 					return null;
@@ -1445,7 +1445,7 @@ namespace ClmPlayer.ViewModel
 									var field = fields.FirstOrDefault(f => f.Name.Equals(property.Name, StringComparison.CurrentCultureIgnoreCase))?.Field;
 									if (field != null)
 									{
-										if (field.Type == FieldType.Datetime || field.Type == FieldType.Date)
+										if (field.Type == FieldType.DateTime || field.Type == FieldType.Date)
 										{
 											if (property.Value.ToString() == string.Empty)
 											{
@@ -1456,7 +1456,7 @@ namespace ClmPlayer.ViewModel
 											DateTime.TryParse(property.Value.ToString(), out datetime);
 
 											string localizedDateString = null;
-											if (field.Type == FieldType.Datetime)
+											if (field.Type == FieldType.DateTime)
 											{
 												localizedDateString = LocalizationHelper.DatetimeToString(datetime, System.Globalization.CultureInfo.InvariantCulture, true);
 
@@ -1470,7 +1470,7 @@ namespace ClmPlayer.ViewModel
 												property.Value = localizedDateString;
 											}
 										}
-										else if (field.Type == FieldType.AugmentedData && property.Value != null && property.Value.ToString().IsSomething() && id.IsSomething())
+										else if (field.Type == FieldType.Attachment && property.Value != null && property.Value.ToString().IsSomething() && id.IsSomething())
 										{
 											if (!populatedAttachement.TryGetValue(id, out var properties))
 											{
@@ -1565,7 +1565,7 @@ namespace ClmPlayer.ViewModel
 			{
 				_stopwatch.Stop();
 
-				_engageLogUploadService?.UploadLog(EngageLogMessageType.JavaScriptGetEllapasedTime, request, query, $"{_stopwatch.ElapsedMilliseconds}", $"{numOfRecords}",
+				_engageLogUploadService?.UploadLog(EngageLogMessageType.QueryRecordRunTime, request, query, $"{_stopwatch.ElapsedMilliseconds}", $"{numOfRecords}",
 					attachFields.Count > 0 ? string.Join(',', attachFields.Select(x => x.Name)) : null);
 			}
 		}
@@ -2250,7 +2250,7 @@ namespace ClmPlayer.ViewModel
 					callId = _dataUtils.GetCallReportId();
 				}
 				string url = ServiceLocator.Current.GetInstance<IApprovedEmailComposer>().ComposeApprovedEmail_JSApi(
-					callId, etName, emailFragments, ApprovedEmailLocation.SlideJS);
+					callId, etName, emailFragments, ApprovedEmailLocation.clm);
 				if (url != null)
 				{
 					_processWrap.Run(url);
@@ -2681,7 +2681,7 @@ namespace ClmPlayer.ViewModel
 					{
 						switch (translationResult.Status)
 						{
-							case FieldValueToObjectModelStatus.NotApplicable:
+							case FieldValueToObjectModelStatus.NoOp:
 								break;
 							case FieldValueToObjectModelStatus.Success:
 								fieldValue = translationResult.FieldValue;
@@ -3494,7 +3494,7 @@ namespace ClmPlayer.ViewModel
 										{
 											switch (translationResult.Status)
 											{
-												case FieldValueToObjectModelStatus.NotApplicable:
+												case FieldValueToObjectModelStatus.NoOp:
 													break;
 												case FieldValueToObjectModelStatus.Success:
 													fieldValue = translationResult.FieldValue;

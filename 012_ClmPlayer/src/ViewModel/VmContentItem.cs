@@ -11,6 +11,7 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using CommonServiceLocator;
 using SeltaVo.Settings;
+using MessageManager = ClmPlayer.Utils.MessageManager;
 using System.Diagnostics.CodeAnalysis;
 
 namespace ClmPlayer.ViewModel

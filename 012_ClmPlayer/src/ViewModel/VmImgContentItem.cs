@@ -87,7 +87,7 @@ namespace ClmPlayer.ViewModel
             {
                 // Image media uses its own image files; any other media type falls back to preview
                 // images.
-                List<string> imageList = ClmUtils.GetMediaType(KeyMessage, _fileSystemHelper, KeyMessage.IsWebsitePresentationSupported) == MediaType.IMAGE
+                List<string> imageList = ClmUtils.GetMediaType(KeyMessage, _fileSystemHelper, KeyMessage.IsWebsitePresentationSupported) == MediaType.Img
                     ? ClmUtils.GetValidImageFilenames(KeyMessage)
                     : ClmUtils.GetValidPreviewImgFilenames(KeyMessage);
                 
@@ -154,7 +154,7 @@ namespace ClmPlayer.ViewModel
                 }
                 else 
                 {
-                    ImageSrc = _fileSystemHelper.GetBitmapImageFromFile(Path);
+                    ImageSrc = _fileSystemHelper.GetBitmapImageFromFile(Path, 0, false);
                 }
             }
             catch (Exception ex)
@@ -193,8 +193,8 @@ namespace ClmPlayer.ViewModel
             {
                 // Zoom is allowed only while presenting and only when the key message's disabled
                 // actions do not contain zoom__v, compared ignoring case.
-                _zoomAndPan.IsZoomAndPanEnabled = _presentMode == ClmPresentState.Presenting && (KeyMessage.DisableActions == null || !KeyMessage.DisableActions.Contains("zoom__v", StringComparison.OrdinalIgnoreCase));
-                _zoomAndPan.IsRotationEnabled = _presentMode == ClmPresentState.Presenting;
+                _zoomAndPan.IsZoomAndPanEnabled = _presentMode == ClmPresentState.Present && (KeyMessage.DisableActions == null || !KeyMessage.DisableActions.Contains("zoom__v", StringComparison.OrdinalIgnoreCase));
+                _zoomAndPan.IsRotationEnabled = _presentMode == ClmPresentState.Present;
                 // Zoom is reset on every attach, but rotation is restored from the saved value
                 // right after.
                 _zoomAndPan.ResetZoom();

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using ClmPlayer.Metadata;
+using ClmPlayer.Utils;
 using CommonServiceLocator;
 using CommunityToolkit.Mvvm.Input;
 using Prism.Events;

@@ -23,7 +23,7 @@ namespace ClmPlayer.ViewModel
         public bool IsDisableZoom => KeyMessage != null && !String.IsNullOrWhiteSpace(KeyMessage.DisableActions) && KeyMessage.DisableActions.Contains("zoom__v", StringComparison.OrdinalIgnoreCase);
 
         public VmPdfJsContentItem(LogicalKeyMessage key, LogicalPresentationSlide slide, Tortenex.CrmDesktop.Common.Interfaces.Services.IFileSystemService fileSystemService, Tortenex.CrmDesktop.Common.Features.ClmPresentState presentMode)
-            : base(key, slide, fileSystemService, presentMode)
+            : base(key, slide, fileSystemService, presentMode, false)
         {
             // The callbacks are wired before the browser exists, so every script call and overlay
             // request from pdf.js goes through this item's guarded wrappers.
@@ -162,7 +162,7 @@ namespace ClmPlayer.ViewModel
 
                 // The second argument is true only in offline full-screen mode, so the request
                 // handler can act differently when offline.
-                _pdfJsApiUtils.HandleRequest(WebView2WebBrowser.PrepRequest(request), _presentMode == Tortenex.CrmDesktop.Common.Features.ClmPresentState.FS_OFFLINE);
+                _pdfJsApiUtils.HandleRequest(WebView2WebBrowser.PrepRequest(request), _presentMode == Tortenex.CrmDesktop.Common.Features.ClmPresentState.Present);
             }
             catch (Exception ex)
             {

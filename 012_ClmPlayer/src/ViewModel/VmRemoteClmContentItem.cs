@@ -11,6 +11,7 @@ using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Data.Dao;
 using SeltaVo.Settings;
+using MessageManager = ClmPlayer.Utils.MessageManager;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace ClmPlayer.ViewModel

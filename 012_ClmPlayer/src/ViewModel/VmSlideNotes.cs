@@ -245,7 +245,7 @@ background: rgba(0, 0, 0, 0.6);
             this.Browser.CoreWebView2.NavigationStarting += CoreWebView2_NavigationStarting;
 
             // The loaded flag is raised on the UI thread because it may be bound.
-            InvokeOnUI(() => { IsLoaded = true; });
+            Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper.CheckBeginInvokeOnUi(() => { IsLoaded = true; });
         }
 
         private void CoreWebView2_NewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs e)

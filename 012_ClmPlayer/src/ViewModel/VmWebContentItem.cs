@@ -24,6 +24,7 @@ namespace ClmPlayer.ViewModel
         ClmPlayerWebBrowser WebBrowser { get; }
         LogicalKeyMessage SharedKeyMessage { get; set; }
         FrameworkElement Browser { get; }
+        VmOverlay OverlayVm { get; set; }
     }
 
     /// <summary>
@@ -104,7 +105,7 @@ namespace ClmPlayer.ViewModel
             _clmPlayerWebBrowser?.InitSharedResourcesHelper(KeyMessage, SharedKeyMessage);
             // Fixed sizing applies only when the slide is fixed size and the player is showing the
             // presentation.
-            _clmPlayerWebBrowser?.NavigateToUrl(_address, GetMediaType(), _isFixedSize && this._presentMode == ClmPresentState.ShowPresentation);
+            _clmPlayerWebBrowser?.NavigateToUrl(_address, GetMediaType(), _isFixedSize && this._presentMode == ClmPresentState.Present);
             _clmPlayerWebBrowser.OverlayUpdated = overlayUpdated;
         }
 
@@ -213,7 +214,7 @@ namespace ClmPlayer.ViewModel
             this.ZoomUtils = zoomUtils;
             // Zoom is enabled only while presenting and when the key message's DisableActions does
             // not contain zoom__v, ignoring case.
-            this.ZoomUtils.IsZoomEnabled = this._presentMode == ClmPresentState.ShowPresentation && (this.KeyMessage.DisableActions == null || !this.KeyMessage.DisableActions.Contains("zoom__v", StringComparison.OrdinalIgnoreCase));
+            this.ZoomUtils.IsZoomEnabled = this._presentMode == ClmPresentState.Present && (this.KeyMessage.DisableActions == null || !this.KeyMessage.DisableActions.Contains("zoom__v", StringComparison.OrdinalIgnoreCase));
         }
 
         public override void CleanUp()

@@ -69,7 +69,7 @@ namespace ClmPlayer.ViewModel
                         _vmSecondaryOverlay = new VmWebview2WebOverlay(_webView2Browser);
                         break;
 
-                    case OverlayType.pdf:
+                    case OverlayType.pdfJs:
                         _vmSecondaryOverlay = new VmWebview2PdfJsOverlay(_webView2Browser, _resourceHelper);
                         (_vmSecondaryOverlay as VmWebview2PdfJsOverlay).SetIsNewOverlayAllowed(false);
                         break;

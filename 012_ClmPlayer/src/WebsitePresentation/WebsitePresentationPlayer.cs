@@ -118,7 +118,7 @@ namespace ClmPlayer.WebsitePresentation
                 ServiceLocator.Current.GetInstance<ILogWrapper>(),
                 redactLinkTrackerUrl: true);
 
-            // Resolution runs with link-tracker URLs redacted, as requested through the
+            // The link-tracker value is kept out of the logged URL, as requested through the
             // constructor argument above.
             var resolvedLink = visitor.Resolve();
 
@@ -137,7 +137,7 @@ namespace ClmPlayer.WebsitePresentation
             // The slide-change callback fires before any tracking or call-mode work, so the
             // desktop app learns of the presentation even if later steps throw; First() throws on
             // an empty slide list, so StartBrowsing must have returned true first.
-            _onSlideChanged?.Invoke(_presentation.Id, _presentation.MobileId, _presentation.PresentationSlides.First().KeyMessage.KeyMessageId, "WebSite Presentation", ClmPresentState.Presentation, true);
+            _onSlideChanged?.Invoke(_presentation.Id, _presentation.MobileId, _presentation.PresentationSlides.First().KeyMessage.KeyMessageId, "WebSite Presentation", ClmPresentState.Present, true);
 
             // Training presentations enter preview mode instead of a call; the same service is
             // resolved again here and may be null.
@@ -150,7 +150,7 @@ namespace ClmPlayer.WebsitePresentation
                 }
             }
 
-            _kmTracker.PresentMode = ClmPresentState.Presentation;
+            _kmTracker.PresentMode = ClmPresentState.Present;
             await _kmTracker.StartViewingNewSlide(_presentation.PresentationSlides[0].KeyMessage, _presentation);
 
             // Outside training, start a call mode

@@ -24,5 +24,15 @@ public enum AppState
     /// </summary>
     MsAuthenticated,
     MsAuthAttemptedOnceADay,
-    Inactive
+    Inactive,
+    EngageMeeting,
+    RemoteClm,
+    CoBrowse,
+    Parent,
+    DetailedProductView,
+    MediaLibrary,
+    SkypeForBusiness_Call,
+    SendMessageInProgress,
+    OpenSentEmailInProgress,
+    PresentationsViewerOutsideCallMode
 }

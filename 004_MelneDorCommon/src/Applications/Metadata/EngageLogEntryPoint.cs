@@ -10,5 +10,6 @@ public enum EngageLogEntryPoint
     ViewMediaLibrary,
     StartMedia,
     DatabaseRefresh,
-    StartCallReport
+    StartCallReport,
+    PresenterView
 }

@@ -27,5 +27,6 @@ public enum EngageLogMessageType
     CLM,
     DataGridLoader,
     RemoteClmFailed,
-    RemoteClmInviteOnlyFailed
+    RemoteClmInviteOnlyFailed,
+    SkellyMetadata
 }

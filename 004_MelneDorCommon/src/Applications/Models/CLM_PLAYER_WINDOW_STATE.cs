@@ -10,6 +10,8 @@ namespace MelneDor.Common.Applications.Models
         /// </summary>
         NOT_PRESENT_MODE,
         PRESENT_MODE,
-        PRESENT_MODE_WINDOWED
+        PRESENT_MODE_WINDOWED,
+        CLOSED,
+        START
     }
 }

@@ -34,7 +34,7 @@ public partial class VClmContentViewer : UserControl
         if (ViewModel is { PresentMode: ClmPresentState.Present }
             && ViewModel.ClmPlayer.NaviControls.ProcessNaviKey(global::Windows.System
                 .VirtualKey.Application,
-                DisplayFunctions.Keyboard.GetModifierKeys(), null))
+                Tortenex.CrmDesktop.DisplayFunctions.Keyboard.GetModifierKeys(), null))
         {
             e.Handled = true;
         }
@@ -43,7 +43,7 @@ public partial class VClmContentViewer : UserControl
     private void ContentMainGrid_KeyDown(object sender, KeyRoutedEventArgs e)
     {
         if (ViewModel?.ClmPlayer.NaviControls.ProcessNaviKey(e.Key,
-                DisplayFunctions.Keyboard.GetModifierKeys(), null) ?? false)
+                Tortenex.CrmDesktop.DisplayFunctions.Keyboard.GetModifierKeys(), null) ?? false)
         {
             e.Handled = true;
         }

@@ -358,16 +358,16 @@ namespace ClmPlayer.View.Controls
             // Up and Down are swallowed because the thumbnails sit in a single horizontal row.
             switch (e.Key)
             {
-                case Windows.System.VirtualKey.Right:
+                case global::Windows.System.VirtualKey.Right:
                     ViewModel.GoNextSlide();
                     e.Handled = true;
                     break;
-                case Windows.System.VirtualKey.Left:
+                case global::Windows.System.VirtualKey.Left:
                     ViewModel.GoPrevSlide();
                     e.Handled = true;
                     break;
-                case Windows.System.VirtualKey.Up:
-                case Windows.System.VirtualKey.Down:
+                case global::Windows.System.VirtualKey.Up:
+                case global::Windows.System.VirtualKey.Down:
                     // do nothing
                     e.Handled = true;
                     break;

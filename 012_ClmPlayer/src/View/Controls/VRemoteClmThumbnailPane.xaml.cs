@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Features;
-using Tortenex.CrmDesktop.Metadata;
 using Tortenex.CrmDesktop.ViewModels.Features.ClmFullWindowPopup;
 using Tortenex.CrmDesktop.Views.Utils;
 using Tortenex.CrmDesktop.WinHandles.Features.ClmFullWindowPopups;
@@ -29,7 +28,6 @@ using ValroNor.Repositories;
 using ClmPlayer.ViewModel.Features.ClmFullWindowPopup;
 using Tortenex.CrmDesktop.Views.Windows;
 using MelneDor.Common;
-using MelneDor.Common.Wrappers.Log;
 using Tortenex.CrmDesktop.Common.ViewModels;
 using Tortenex.CrmDesktop.ValroNor.Repositories.State;
 using WinUIEx;
@@ -118,7 +116,7 @@ namespace ClmPlayer.View.Controls
                 }));
 
                 // The pane starts as if not presenting, which gives the dimmed 0.85 background.
-                UpdateBackgroundOpacity(ClmPresentState.Sub);
+                UpdateBackgroundOpacity(ClmPresentState.Normal);
             }
             else
             {
@@ -131,7 +129,7 @@ namespace ClmPlayer.View.Controls
         /// </summary>
         private void UpdateBackgroundOpacity(ClmPresentState presentState)
         {
-            if (presentState == ClmPresentState.Main)
+            if (presentState == ClmPresentState.Present)
             {
                 // This changes the brush declared in the XAML, so it only affects this grid's
                 // background.
@@ -353,7 +351,7 @@ namespace ClmPlayer.View.Controls
         private global::Windows.Foundation.Point GetCursorDropPosition()
         {
             var window = this.ViewModel.VMClmPlayer.ParentWindow;
-            var scaleFactor = Display.GetWindowDPIScale(window.WindowHandle);
+            var scaleFactor = DisplayFunctions.Display.GetWindowDPIScale(window.WindowHandle);
             Win32Wrapper.Win32Point screen = default(Win32Wrapper.Win32Point);
             Win32Wrapper.GetCursorPos(ref screen);
             // Converting to window-client coordinates has to happen before the DPI division,
@@ -438,7 +436,7 @@ namespace ClmPlayer.View.Controls
         /// </summary>
         private static void CreateKeybdInput(ref Win32Wrapper.INPUT inp, Win32Wrapper.VirtualKeyShort wVK, Win32Wrapper.KEYEVENTF flag)
         {
-            inp.type = Win32Wrapper.InputType.INPUT_KEYBOARD;
+            inp.type = Win32Wrapper.InputType.KEYBOARD;
             inp.U.ki = new Win32Wrapper.KEYBDINPUT
             {
                 wVk = wVK,

@@ -4,6 +4,7 @@ using System.Linq;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Views.Windows;
 using DynamicData;
+using DynamicData.Binding;
 using Newtonsoft.Json;
 using ReactiveUI;
 using System.Reactive.Linq;
@@ -186,7 +187,7 @@ namespace ClmPlayer.View.Controls
                 AddRxDisposable(vm.WhenAnyValue(vm => vm.VMClmPlayer.EditMode).ObserveOn(RxApp.MainThreadScheduler).Subscribe(UpdateSlidesMenuFlyout));
                 // Also update slides edit actions while the edit mode change is pending
                 AddRxDisposable(ServiceLocator.Current.GetInstance<IClmPlayerServiceCommon>().WhenAnyValue(x => x.IsEditModePending)
-                    .ObserveOn(RxApp.MainThreadScheduler).Subscribe(isEditModePending => UpdateSlidesMenuFlyout(isEditModePending ? ClmPlayerEditMode.EditMode : ClmPlayerEditMode.ViewMode)));
+                    .ObserveOn(RxApp.MainThreadScheduler).Subscribe(isEditModePending => UpdateSlidesMenuFlyout(isEditModePending ? ClmPlayerEditMode.Edit : ClmPlayerEditMode.None)));
 
                 // Unsubscribe before subscribing, so repeated loads do not register InitDragDrop
                 // twice.
@@ -197,7 +198,7 @@ namespace ClmPlayer.View.Controls
 
         private void UpdateSlidesMenuFlyout(ClmPlayerEditMode editMode)
         {
-            if (editMode == ClmPlayerEditMode.ViewMode)
+            if (editMode == ClmPlayerEditMode.None)
             {
                 DisableSlidesMenuFlyout();
                 return;
@@ -245,7 +246,7 @@ namespace ClmPlayer.View.Controls
         private void UpdateBackgroundOpacity(ClmPresentState presentState)
         {
             // Fully opaque while presenting; otherwise 85% opacity.
-            if (presentState == ClmPresentState.Presenting)
+            if (presentState == ClmPresentState.Present)
             {
                 mainGrid.Background.Opacity = 1;
             }
@@ -705,7 +706,7 @@ namespace ClmPlayer.View.Controls
                 e.Data.SetData("CC80A0CB-05BC-4BC5-92E8-CE61CD8D60EE", this.ViewModel.PresentationId);
 
                 // Both Copy and Move are offered; DragOver in the target pane picks one.
-                e.Data.RequestedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.Copy | Windows.ApplicationModel.DataTransfer.DataPackageOperation.Move;
+                e.Data.RequestedOperation = global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.Copy | global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.Move;
             }
             catch (Exception)
             {
@@ -766,21 +767,21 @@ namespace ClmPlayer.View.Controls
                         // to drop them, so the indicator is cleared. A count of zero means the
                         // drag did not start in this pane.
                         slidesBelongToSameBundle = (_draggedSlideCount > 0) && (_draggedSlideCount >= lvSlides.Items.Count);
-                        e.AcceptedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.Move;
+                        e.AcceptedOperation = global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.Move;
                     }
                     else if (this.ViewModel.IsPresentationTraining(presentationId))
                     {
-                        e.AcceptedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.None;
+                        e.AcceptedOperation = global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.None;
                         dragUIOverride.IsGlyphVisible = true;
                     }
                     else
                     {
-                        e.AcceptedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.Copy;
+                        e.AcceptedOperation = global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.Copy;
                     }
                 }
                 else
                 {
-                    e.AcceptedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.None;
+                    e.AcceptedOperation = global::Windows.ApplicationModel.DataTransfer.DataPackageOperation.None;
                 }
 
                 try
@@ -925,7 +926,7 @@ namespace ClmPlayer.View.Controls
         private Point GetCursorDropPosition()
         {
             var wnd = this.ViewModel.VMClmPlayer.ParentWindow;
-            var dpiScale = Display.GetWindowDPIScale(wnd.WindowHandle);
+            var dpiScale = DisplayFunctions.Display.GetWindowDPIScale(wnd.WindowHandle);
 
             var pos = default(Win32Wrapper.Win32Point);
             Win32Wrapper.GetCursorPos(ref pos);

@@ -35,7 +35,7 @@ namespace ClmPlayer.View.Converter
         /// <returns>A transparent brush</returns>
         public object ConvertBack(object value, System.Type targetType, object parameter, string language)
         {
-            return new SolidColorBrush(Colors.Transparent);
+            return new SolidColorBrush(Microsoft.UI.Colors.Transparent);
         }
     }
 }

@@ -16,8 +16,8 @@ namespace ClmPlayer.View.Converter
             bool state = (bool)value;
             // Both brushes are looked up on every call, so a theme change shows up on the next
             // conversion.
-            Brush normalBackground = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.SearchTextForeground);
-            Brush disableBackground = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.SearchTextForeground_Disabled);
+            Brush normalBackground = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.TextFillColorPrimaryBrush);
+            Brush disableBackground = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.TextFillColorDisabledBrush);
 
             if (!state)
             {

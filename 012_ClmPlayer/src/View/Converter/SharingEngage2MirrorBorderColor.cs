@@ -24,7 +24,7 @@ namespace ClmPlayer.View.Converter
         {
             // Only Sharing and SharingPaused get a visible color. NotSharing, other statuses and
             // non-status values stay transparent.
-            Color value4BorderColor = Colors.Transparent;
+            Color value4BorderColor = Microsoft.UI.Colors.Transparent;
             if (value is SharingInEngageStatus)
             {
                 SharingInEngageStatus sharingInEngageStatus = (SharingInEngageStatus)value;
@@ -50,7 +50,7 @@ namespace ClmPlayer.View.Converter
         /// <returns>A transparent brush</returns>
         public object ConvertBack(object value, System.Type targetType, object parameter, string language)
         {
-            return new SolidColorBrush(Colors.Transparent);
+            return new SolidColorBrush(Microsoft.UI.Colors.Transparent);
         }
     }
 }

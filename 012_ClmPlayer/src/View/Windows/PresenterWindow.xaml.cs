@@ -44,7 +44,7 @@ public partial class PresenterWindow : WindowBase, IHostWindow
 
         this.ResizeMode = this._vm.PresenterView.IsSingleScreen
             ? Tortenex.CrmDesktop.Views.Windows.ResizeMode.NoResize
-            : Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanResizeWithGrip;
+            : Tortenex.CrmDesktop.Views.Windows.ResizeMode.CanResize;
         var style = Win32Wrapper.GetWindowLong(this.WindowHandle, Win32Wrapper.GwlStyle);
         // 0x80000 is the system-menu window style bit; clearing it drops the caption buttons, so
         // closing goes through Window_Closing and the view model.

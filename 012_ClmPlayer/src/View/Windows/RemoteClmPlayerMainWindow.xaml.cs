@@ -98,7 +98,7 @@ namespace ClmPlayer.View.Windows
             Height = 643;
             MinWidth = 500;
             MinHeight = 470;
-            SetIcon("VaultLogo.ico");
+            this.SetIcon("VaultLogo.ico");
         }
 
         private void OnWindowAppearanceChange()
@@ -132,7 +132,7 @@ namespace ClmPlayer.View.Windows
                         this.WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.Maximized;
                         break;
                     case ClmPlayer.ViewModel.VMRemoteClmPlayer.ViewState.Normal:
-                        this.WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.Normal;
+                        this.WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.Restored;
                         break;
                     case ClmPlayer.ViewModel.VMRemoteClmPlayer.ViewState.FullScreen:
                         this.WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.FullScreen;

@@ -37,7 +37,7 @@ namespace ClmPlayer.View.Windows
             MinWidth = 0;
             SetWindowBackgroundTransparent();
             WindowStyle = Tortenex.CrmDesktop.Views.Windows.WindowStyle.None;
-            WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.Normal;
+            WindowState = Tortenex.CrmDesktop.Views.Windows.WindowState.Restored;
             ResizeMode = Tortenex.CrmDesktop.Views.Windows.ResizeMode.NoResize;
             IsAlwaysOnTop = true;
             ShowInTaskBar = false;

@@ -7,5 +7,9 @@ public enum ClmPlayerWindowState
 {
     Normal,
     Maximized,
-    FullScreen   
+    FullScreen,
+    PreviewMode,
+    Windowed,
+    Compact,
+    Flyout
 }

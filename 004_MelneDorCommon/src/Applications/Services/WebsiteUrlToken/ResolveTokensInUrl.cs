@@ -24,6 +24,10 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
         /// </summary>
         bool _invalidTokenAsBlank;
         /// <summary>
+        /// Indicate if the value of the linkTracker token is kept out of the logged result
+        /// </summary>
+        bool _redactLinkTrackerUrl;
+        /// <summary>
         /// Wrapper for logging
         /// </summary>
         private ILogWrapper _logger;
@@ -47,8 +51,9 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
         /// Create the Object with the token resolvers
         /// </summary>
         /// <param name="tokenResolvers"></param>
-        public ResolveTokensInUrl(String url, List<IUrlTokenResolver> tokenResolvers, ILogWrapper logger = null, bool invalidTokenAsBlank = true)
+        public ResolveTokensInUrl(String url, List<IUrlTokenResolver> tokenResolvers, ILogWrapper logger = null, bool invalidTokenAsBlank = true, bool redactLinkTrackerUrl = false)
         {
+            this._redactLinkTrackerUrl = redactLinkTrackerUrl;
             this.TokenResolvers = tokenResolvers ?? new List<IUrlTokenResolver>();
             this.Url = url.IsSomething() ? url : string.Empty;
             this._tokenMap = ExtractTokensToMap();
@@ -74,6 +79,7 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
                     _tokenMap = Resolve(_tokenMap, provider);
                 }
                 var resolvedURL = this.Url;
+                var loggedURL = this.Url;
                 foreach (var item in _tokenMap)
                 {
                     // With _invalidTokenAsBlank false, unresolved tokens stay in the output
@@ -88,11 +94,15 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
                         // Every occurrence is replaced, so a token repeated in the URL is
                         // resolved once and filled in everywhere.
                         resolvedURL = Regex.Replace(resolvedURL, token, _ => resolvedValue);
+                        // With redaction on, the logged URL shows the linkTracker token in place
+                        // of its value.
+                        var loggedValue = _redactLinkTrackerUrl && item.Key == "linkTracker" ? "{{linkTracker}}" : resolvedValue;
+                        loggedURL = Regex.Replace(loggedURL, token, _ => loggedValue);
                     }
                 }
-                // The resolved URL is logged as-is, including any resolved field values it now
-                // carries.
-                _logger?.Info($"ResolveTokensInUrl Result: Input=[{Url}], Resolved=[{resolvedURL}]");
+                // The resolved URL is logged with any resolved field values it now carries; only the
+                // linkTracker value is left out where redaction was asked for.
+                _logger?.Info($"ResolveTokensInUrl Result: Input=[{Url}], Resolved=[{loggedURL}]");
                 return resolvedURL;
             }
             // Reached when the URL has no tokens or no resolvers were given. The URL is then
