@@ -11,6 +11,11 @@ namespace Tortenex.CrmDesktop.ViewModels.Features
         Downloading,
         UpdateNeeded,
         BadFileStructure,
-        Error
+        Error,
+        // The status converters show this besides the others (with the same text as any unlisted status).
+        DownloadRequired,
+        // A presentation the user may not download (StatusToDownloadDisabledImgVisibilityConverter shows the
+        // disabled-download image for it).
+        Unauthorized
     }
 }

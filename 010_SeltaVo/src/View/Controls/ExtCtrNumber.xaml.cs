@@ -10,9 +10,9 @@ using Tortenex.CrmDesktop.Common.Localization;
 using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Settings;
-using SeltaVo.Utils.AppMessage;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
+using static SeltaVo.Utils.AppMessage;
 
 namespace SeltaVo.View.Controls;
 

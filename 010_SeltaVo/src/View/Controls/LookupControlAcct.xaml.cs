@@ -15,8 +15,8 @@ using SeltaVo.Settings;
 using SeltaVo.View.Controls.CLM;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using Field = Metadata.SeltaVo.Metadata.VaultObject.Field;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls;
 

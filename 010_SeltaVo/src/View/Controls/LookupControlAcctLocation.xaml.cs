@@ -11,7 +11,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.LookupDataFetcher;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls
 {

@@ -4,11 +4,9 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.VisualBasic;
 using SeltaVo.Settings;
-using SeltaVo.UI.PopOverManager;
 using SeltaVo.ViewModel;
 using Windows.Storage;
 using Windows.UI.Popups;
-using PageInfoViewModel = SeltaVo.ViewModel.VMEM.VMDetails.EMDetailsPageInfoViewModel;
 namespace SeltaVo.View.Controls
 {
     public sealed partial class PageInfoCtrl : UserControl

@@ -6,7 +6,6 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.EM;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
-using SeltaVo.ViewModel.Activity;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Microsoft.UI.Xaml;
@@ -19,7 +18,7 @@ using WinRT;
 
 namespace SeltaVo.View.Controls
 {
-    [System.Runtime.InteropServices.GeneratedBindableCustomProperty()]
+    [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class UserMetricsCtrl
       : global::Microsoft.UI.Xaml.Controls.UserControl,
       global::Microsoft.UI.Xaml.Markup.IComponentConnector

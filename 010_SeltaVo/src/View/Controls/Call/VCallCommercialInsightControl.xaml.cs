@@ -5,7 +5,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
 using SeltaVo.Metadata;
-using SeltaVo.Router.Core;
 using SeltaVo.View.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.Settings;
@@ -153,8 +152,8 @@ namespace SeltaVo.View.Controls.Call
                     DSButton deleteButton = new DSButton()
                     {
                         DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.SECONDARY,
-                        DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.ICON,
-                        DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.DELETE,
+                        DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
+                        DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.Delete,
                         Tag = container,
                         Margin = new Thickness(16, 0, 0, 0),
                         VerticalAlignment = VerticalAlignment.Top,

@@ -6,9 +6,7 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 
 using SeltaVo.Settings;
-using SeltaVo.View.Popups;
 using SeltaVo.ViewModel.Call;
-using static VelreVo.ValroNor.Utilities.InterfaceEnumeration;
 namespace SeltaVo.View.Controls.Call
 {
     public sealed partial class VCallSampleEditLicensePopup : UserControl

@@ -5,15 +5,15 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.Model;
 using SeltaVo.Service;
-using SeltaVo.Service.Notificiation;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View;
-using SeltaVo.View.Controls.Consent;
-using SeltaVo.ViewModel.EDC;
 
 namespace SeltaVo.View.Controls.Email
 {
+    /// <summary>
+    /// None is the default, so a new alert has no type.
+    /// </summary>
     public enum EmailAlertType
     {
         None,
@@ -25,7 +25,9 @@ namespace SeltaVo.View.Controls.Email
         OptInSignatureRequired,
         OptInSignatureInvite,
         ConsentCaptureRequired,
-        MemberEmailBlocked
+        MemberEmailBlocked,
+        AccountProductRestriction,
+        AccountSegmentRestriction
     };
 
     /// <summary>

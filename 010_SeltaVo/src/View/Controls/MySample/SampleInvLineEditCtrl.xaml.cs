@@ -10,12 +10,11 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel.MySample;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces;
-using Tortenex.CrmDesktop.Common.Features.MetadataUtilities;
 namespace SeltaVo.View.Controls.MySample;
 // * @description Control for entering Sample Inventory Line Items
 // 
 
-public sealed partial class SampleInvLineEditCtrl : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class SampleInvLineEditCtrl : UserControl
 {
     private bool _isAscend;
     private string _columnSelected = "";

@@ -6,21 +6,18 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using SeltaVo.ViewModel;
-using SeltaVo.AttachmentManager;
 using SeltaVo.Service;
 using SeltaVo.Localization;
 using SeltaVoBase;
 using SeltaVo.Settings;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Windows.System;
-using SeltaVo.Dialog;
 using SeltaVo.Utils;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage;
 using SeltaVo.ViewModel.NotesAndAttachments;
 using Tortenex.CrmDesktop.Views;
 using Tortenex.CrmDesktop.ValroNor;
-using WindowsTabbedApps.Services;
 
 namespace SeltaVo.View.Controls.NotesAndAttachments
 {

@@ -1,9 +1,8 @@
 using SeltaVo.Repository;
 using SeltaVo.ViewModel;
-using TortenexConstants = SeltaVo.Utility.TortenexConstants;
+using TortenexConstants = SeltaVo.Utils.TortenexConstants;
 using SeltaVo.Utility;
 using SeltaVo.View.Controls.SchedulerSidebar;
-using SeltaVo.View.EM.EMRecordChip;
 using SeltaVo.ViewModel.MySchedule;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

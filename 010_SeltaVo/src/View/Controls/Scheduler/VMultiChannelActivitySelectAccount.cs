@@ -14,11 +14,11 @@ using SeltaVo.View.Controls.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.LookupDataFetcher;
 using SeltaVo.ViewModel.MySchedule;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Windows.UI.Popups;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Controls.Scheduler;
 

@@ -6,20 +6,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using SeltaVo.Implementation;
-using SeltaVo.PresenterGenerator;
 using SeltaVo.Settings;
-using SeltaVo.View.Controls.Calls;
 using SeltaVo.View.Controls.Call;
-using SeltaVo.View.Controls.Form;
-using SeltaVo.View.Controls.Presentation;
-using SeltaVo.View.Controls.Report;
 using SeltaVo.View.Controls.Scheduler;
 using SeltaVo.ViewModel;
 using Windows.Foundation;
 using Windows.UI;
 using static System.Runtime.CompilerServices.RuntimeHelpers;
-using UI;
 
 
 namespace SeltaVo.View.Controls.SchedulerSidebar

@@ -11,9 +11,9 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Markup;
-using SeltaVo.Utils.AppMessage;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Suggestions;
+using static SeltaVo.Utils.AppMessage;
 
 public class RichTextBlockHelper
     {

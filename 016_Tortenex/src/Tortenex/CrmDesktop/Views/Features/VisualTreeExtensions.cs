@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 
@@ -24,30 +26,63 @@ public static class VisualTreeExtensions
     }
 
     /// <summary>
-    /// The first visual descendant of the element that is a T (the element itself not counted), searched depth first
-    /// in child order, or null when there is none; views use it to reach the ScrollViewer inside a ListView.
+    /// The visual ancestors of the element, nearest first (the element itself not counted), as TortenexFlyout and the
+    /// list controls walk up to their page or to an item that carries attributes.
     /// </summary>
-    public static T GetVisualChildByType<T>(this DependencyObject element) where T : DependencyObject
+    public static IEnumerable<DependencyObject> GetAncestors(this DependencyObject element)
+    {
+        DependencyObject parent = element == null ? null : VisualTreeHelper.GetParent(element);
+        while (parent != null)
+        {
+            yield return parent;
+            parent = VisualTreeHelper.GetParent(parent);
+        }
+    }
+
+    /// <summary>
+    /// The visual descendants of the element that are a T, level by level (the children first, then their children),
+    /// the element itself not counted.
+    /// </summary>
+    public static IEnumerable<T> GetDescendantsOfType<T>(this DependencyObject element) where T : DependencyObject
     {
         if (element == null)
         {
-            return null;
+            yield break;
         }
-        int count = VisualTreeHelper.GetChildrenCount(element);
-        for (int i = 0; i < count; i++)
+
+        var queue = new Queue<DependencyObject>();
+        queue.Enqueue(element);
+        while (queue.Count > 0)
         {
-            DependencyObject child = VisualTreeHelper.GetChild(element, i);
-            if (child is T match)
+            var current = queue.Dequeue();
+            int count = VisualTreeHelper.GetChildrenCount(current);
+            for (int i = 0; i < count; i++)
             {
-                return match;
-            }
-            T descendant = child.GetVisualChildByType<T>();
-            if (descendant != null)
-            {
-                return descendant;
+                var child = VisualTreeHelper.GetChild(current, i);
+                if (child is T match)
+                {
+                    yield return match;
+                }
+                queue.Enqueue(child);
             }
         }
-        return null;
+    }
+
+    /// <summary>
+    /// The first visual descendant of the element that is a T in the order of GetDescendantsOfType, or null.
+    /// </summary>
+    public static T GetFirstDescendantOfType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetDescendantsOfType<T>().FirstOrDefault();
+    }
+
+    /// <summary>
+    /// The first visual descendant of the element that is a T, as <see cref="GetFirstDescendantOfType{T}"/> finds it,
+    /// or null; views use it to reach the ScrollViewer inside a ListView.
+    /// </summary>
+    public static T GetVisualChildByType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetFirstDescendantOfType<T>();
     }
 
     /// <summary>
@@ -55,6 +90,6 @@ public static class VisualTreeExtensions
     /// </summary>
     public static T GetFirstVisualChild<T>(this DependencyObject element) where T : DependencyObject
     {
-        return element.GetVisualChildByType<T>();
+        return element.GetFirstDescendantOfType<T>();
     }
 }
