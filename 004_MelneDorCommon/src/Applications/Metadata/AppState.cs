@@ -38,6 +38,18 @@ public enum AppState
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
     Inactive,
+<<<<<<< HEAD
+    EngageMeeting,
+    RemoteClm,
+    CoBrowse,
+    Parent,
+    DetailedProductView,
+    MediaLibrary,
+    SkypeForBusiness_Call,
+    SendMessageInProgress,
+    OpenSentEmailInProgress,
+    PresentationsViewerOutsideCallMode
+=======
     // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
     // log-in (which drops to Offline), and the modes during which no update is offered.
     AppStartup,
@@ -48,4 +60,5 @@ public enum AppState
     UserESignOpen,
     UserSyncing,
     UserESigning
+>>>>>>> main
 }
