@@ -13,6 +13,8 @@ namespace Tortenex.CrmDesktop.Common.Features
         Failure,
         // A modal's positive and negative buttons (ModalVM) end it with these.
         Positive = Success,
-        Negative = Failure
+        Negative = Failure,
+        // The user declined (CallModeVM.EndCall when the end-call prompt is cancelled).
+        Cancelled
     }
 }

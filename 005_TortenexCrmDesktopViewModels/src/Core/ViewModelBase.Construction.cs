@@ -1,3 +1,4 @@
+using CommonServiceLocator;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
@@ -19,5 +20,11 @@ namespace Tortenex.CrmDesktop.ViewModels.Core
             Activator = new ViewModelActivator();
             this.WhenActivated(disposable => HandleActivation(disposable));
         }
+
+        /// <summary>
+        /// A service that a view model's field takes from the service locator on first use, not while the view
+        /// model is built (CallModeVM's services).
+        /// </summary>
+        protected static Lazy<T> CreateLazy<T>() => new Lazy<T>(() => ServiceLocator.Current.GetInstance<T>());
     }
 }

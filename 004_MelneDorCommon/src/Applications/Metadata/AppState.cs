@@ -47,5 +47,12 @@ public enum AppState
     UserHealthEdu,
     UserESignOpen,
     UserSyncing,
-    UserESigning
+    UserESigning,
+    // The engage list's meeting selection and completion, during which the call-mode banner may show (CallModeVM).
+    ENGAGE_LIST_ENGAGE_SELECT,
+    ENGAGE_LIST_ENGAGE_COMPLETE,
+    // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
+    CallMode = UserCallMode,
+    CALL_MODE = UserCallMode,
+    CALL_MODE_COMPLETE = CallOrEventMeetingEnded
 }

@@ -13,5 +13,8 @@ public enum AppZone
     // The app's own windows (VaultLogInVM marks them inactive while the sign-in browser is open).
     AppWindow,
     // The signed-in user's zone (the app's start records its start-up and log-in states there).
-    User
+    User,
+    // The host app's call-mode banner and remote meetings (CallModeVM, AppInitService).
+    CALL_MODE,
+    RemoteMeeting
 }

@@ -54,7 +54,6 @@ using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using RelayCommand = Tortenex.CrmDesktop.Common.Localization.RelayCommand;
 using SDKSharingStatus = ZOOM_SDK_WRAP.SharingStatus;
 
 namespace MelneDor.HostApp.Applications.Services

@@ -293,7 +293,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     if (obj.PresentMode != default(CLM_PLAYER_WINDOW_STATE))
                     {
                         tempClmPlayerState = CLM_PLAYER_STATE.PRESENT_MODE_DIFFERENT_SCREEN;
-                        if ((obj.PresentMode == CLM_PLAYER_WINDOW_STATE.FULLSCREEN) && (View != null))
+                        if ((obj.PresentMode == CLM_PLAYER_WINDOW_STATE.PRESENT_MODE) && (View != null))
                         {
                             var callModeWindow = View as CallModeWindow;
                             if (callModeWindow != null)
