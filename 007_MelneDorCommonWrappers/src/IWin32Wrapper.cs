@@ -25,5 +25,10 @@ namespace MelneDor.Common.Wrappers
         /// A picture of the window's current content, or null when it cannot be taken.
         /// </summary>
         BitmapSource PrintWindow(IntPtr windowId);
+
+        /// <summary>
+        /// The running Windows' major version (10 for Windows 10 and 11).
+        /// </summary>
+        int GetWindowsMajorVersion();
     }
 }

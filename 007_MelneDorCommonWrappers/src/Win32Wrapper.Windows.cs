@@ -23,6 +23,12 @@ namespace MelneDor.Common.Wrappers
 
         private delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
 
+        /// <summary>
+        /// The major version the system reports (.NET reads it without the compatibility shim, so Windows 10 and 11
+        /// both give 10).
+        /// </summary>
+        public int GetWindowsMajorVersion() => Environment.OSVersion.Version.Major;
+
         [DllImport("user32.dll", EntryPoint = "FindWindowW", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern IntPtr FindWindow(string className, string windowName);
 

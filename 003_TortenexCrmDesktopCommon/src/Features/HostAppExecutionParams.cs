@@ -24,7 +24,11 @@ public enum HostAppExecutionParamsParsingStatus
     // parsed and usable, parsing failed.
     Pending = NoArguments,
     Success = Valid,
-    Fail = Invalid
+    Fail = Invalid,
+    // The names the host app's start (AppInitService) reads them under.
+    SuccessfullyParsed = Valid,
+    NotParsed = NoArguments,
+    ParsingFailed = Invalid
 }
 
 public enum HostOperationType

@@ -51,6 +51,10 @@ public enum AppState
     // The engage list's meeting selection and completion, during which the call-mode banner may show (CallModeVM).
     ENGAGE_LIST_ENGAGE_SELECT,
     ENGAGE_LIST_ENGAGE_COMPLETE,
+    // The host app's start (AppInitService): the meeting manager it starts in, the media library and a remote meeting.
+    MeetingMgr,
+    MediaLibrary,
+    RemoteMeeting,
     // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
     CallMode = UserCallMode,
     CALL_MODE = UserCallMode,

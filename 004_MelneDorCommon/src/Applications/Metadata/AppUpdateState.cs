@@ -11,5 +11,7 @@ public enum AppUpdateState
     OptionalConfirmed,
     OptionalDeclined,
     // The installed version may no longer run (forced log-out): the update is installed without a prompt.
-    Leaked
+    Leaked,
+    // An update has been applied; launch links then only bring the window forward (AppInitService).
+    Done
 }

@@ -9,5 +9,7 @@ public enum StartUpEntryPoint
     CommandLineProtocol,
     WebService,
     // A second copy of the app handed its arguments to this, the first instance.
-    SecondInstanceLaunch
+    SecondInstanceLaunch,
+    // The host app's own start, once its first window is up (AppInitService).
+    RegularStartup
 }

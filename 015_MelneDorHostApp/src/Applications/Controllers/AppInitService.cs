@@ -189,7 +189,7 @@ namespace MelneDor.HostApp.Applications.Controllers
             // This raises the per-host HTTP connection cap before any service opens connections.
             ServicePointManager.DefaultConnectionLimit = 20;
 
-            _windowProvider.ShowExclusively(AppWindowType.LogIn, true);
+            _windowProvider.ShowExclusively(AppWindowType.Login, true);
 
             RunTimeInfo.StartUpEntryPoint = StartUpEntryPoint.RegularStartup;
 
@@ -395,18 +395,18 @@ namespace MelneDor.HostApp.Applications.Controllers
                     #region Start meeting flow
                     // MeetingId takes priority over CallId when both are present. With neither,
                     // the entry point is NewMediaLibrary.
-                    var logEntryPoint = EngageLogEntryPoint.None;
+                    var logEntryPoint = EngageLogEntryPoint.Unknown;
                     if(!string.IsNullOrEmpty(SessionContextProvider.MeetingContext.MeetingId))
                     {
-                        logEntryPoint = EngageLogEntryPoint.StartedMeeting;
+                        logEntryPoint = EngageLogEntryPoint.StartMeeting;
                     }
                     else if (!string.IsNullOrEmpty(SessionContextProvider.MeetingContext.CallId))
                     {
-                        logEntryPoint = EngageLogEntryPoint.FullEDetail;
+                        logEntryPoint = EngageLogEntryPoint.StartCallReport;
                     }
                     else
                     {
-                        logEntryPoint = EngageLogEntryPoint.NewMediaLibrary; // Default scenario, eg not "new meeting", not "join meeting" and not "full eDetail" 
+                        logEntryPoint = EngageLogEntryPoint.ViewMediaLibrary; // Default scenario, eg not "new meeting", not "join meeting" and not "full eDetail" 
                     }
                     RunTimeInfo.EngageLogEntryPointStart = logEntryPoint;
 
@@ -421,7 +421,7 @@ namespace MelneDor.HostApp.Applications.Controllers
                         // Only check for here if we are in a suitable scenario
                         if (RunTimeInfo.LoginCompleteDateTime.HasValue == false ||
                                             parsedAppArgs.ArgCount == 0 ||
-                                            !parsedAppArgs.AnyArg(x => x.ContainsQueryParameter(AppArgumentQueryParam.Token)))
+                                            !parsedAppArgs.AnyArg(x => x.ContainsQueryParameter(AppArgumentQueryParam.SecurityToken)))
                         {
                             _windowProvider.BringRootToFront();
                         }
@@ -447,7 +447,7 @@ namespace MelneDor.HostApp.Applications.Controllers
                         else
                         {
                             browserInstallerService.InstallFinished = new BrowserInstallerService.ShowMediaLibraryDelegate(JoinMeeting);
-                            await browserInstallerService.StartWebView2RuntimeInstall();
+                            await browserInstallerService.StartWebView2RuntimeInstall(true);
                         }
                     }
                     else if (!string.IsNullOrEmpty(sessionContextProvider.MeetingContext.MeetingId)) // Start Meeting flow (launch CRM)
@@ -460,7 +460,7 @@ namespace MelneDor.HostApp.Applications.Controllers
                         else
                         {
                             browserInstallerService.InstallFinished = new BrowserInstallerService.ShowMediaLibraryDelegate(startMeeting);
-                            await browserInstallerService.StartWebView2RuntimeInstall();
+                            await browserInstallerService.StartWebView2RuntimeInstall(true);
                         }
                     }
                     else // Main flow (launch CRM only - do not launch Remote Meeting nor Offline Meeting)
@@ -626,7 +626,7 @@ namespace MelneDor.HostApp.Applications.Controllers
             // This is posted to the UI thread and may not have run yet when Start is called below.
             DispatcherHelper.CheckBeginInvokeOnUi(() =>
             {
-                _windowProvider.Hide(AppWindowType.LogIn);
+                _windowProvider.Hide(AppWindowType.Login);
                 _engageService.CloseScreenSharing(true); //If we are going to start a meeting - then we can close the screen share before hand...
             });
 
@@ -644,7 +644,7 @@ namespace MelneDor.HostApp.Applications.Controllers
         {
             DispatcherHelper.CheckBeginInvokeOnUi(() =>
             {
-                _windowProvider.Hide(AppWindowType.LogIn);
+                _windowProvider.Hide(AppWindowType.Login);
                 _engageService.CloseScreenSharing(true); //If we are going to start a meeting - then we can close the screen share before hand...
             });
 
@@ -1017,16 +1017,16 @@ namespace MelneDor.HostApp.Applications.Controllers
                 vm.ViewMode = VaultLogInViewMode.MS365SignIn;
                 vm.MS365SignInVM.LoadLabels();
 
-                _windowProvider.Show(AppWindowType.LogIn);
-                _windowProvider.BringToFront(AppWindowType.LogIn, false);
-                _windowProvider.SetRootZone(AppWindowType.LogIn);
+                _windowProvider.Show(AppWindowType.Login);
+                _windowProvider.BringToFront(AppWindowType.Login, false);
+                _windowProvider.SetRootZone(AppWindowType.Login);
             });
         }
 
         private async Task ShowMainPage()
         {
             await ShowMediaLibrary();
-            _windowProvider.Hide(AppWindowType.LogIn);
+            _windowProvider.Hide(AppWindowType.Login);
         }
 
         private void InitApplicationType()
