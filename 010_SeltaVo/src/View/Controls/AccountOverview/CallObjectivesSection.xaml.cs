@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Animation;
+using static SeltaVo.Utils.AppMessage;
 
 namespace SeltaVo.View.Controls.AccountOverview {
 	public sealed partial class CallObjectivesSection : UserControl {
@@ -17,7 +18,7 @@ namespace SeltaVo.View.Controls.AccountOverview {
 		private void TextBlock_Tapped(object sender, TappedRoutedEventArgs e) {
 			// Tapping the section title broadcasts which section was clicked; the control keeps no
 			// reference to any receiver.
-			AccountOverviewSectionTitleClickedMessage.Send(new AccountOverviewSectionsMessage(Utils.AccountOverviewSections.CALLOBJECTIVES));
+			AccountOverviewSectionTitleClickedMessage.Send(new AccountOverviewSectionsMessage(Utils.AccountOverviewSections.CallObjectives));
 		}
 	}
 }
