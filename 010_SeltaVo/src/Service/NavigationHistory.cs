@@ -34,6 +34,7 @@ using SeltaVo.ViewModel.HomePage;
 using SeltaVo.ViewModel.MCCP;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.RelatedAccounts;
+using Tortenex.CrmDesktop.Views.Interfaces;
 
 namespace SeltaVo.Service;
 

@@ -730,8 +730,8 @@ namespace SeltaVo.Service
                 {
                     var accountId = vm.Model.id;
                     var account = DataServiceUtils.GetObjectFromId("account__v", accountId) as MAccount;
-                    var defaultProfileLayout = TortenexSettings.GetIntegerWithDefault("default_account_profile__v", defValue: 0);
-                    var isDefaultKOLProfilePref = TortenexSettings.GetIntegerWithDefault("default_kol_profile__v", defValue: 0) == 1;
+                    var defaultProfileLayout = TortenexSettings.GetIntegerWithDefault("default_account_profile__v");
+                    var isDefaultKOLProfilePref = TortenexSettings.GetIntegerWithDefault("default_kol_profile__v") == 1;
                     var isSpectrum = Tortenex.CrmDesktop.Common.Features.LegacySupport.LegacyApplicationType == LegacyApplicationType.Spectrum;
                     var hasOverviewLayout = _metadataProvider.Value.GetDescribeObjectResult("account_overview_layout__v") != null;
                     // The flag bits of the profile setting mean opposite things on each side. On
@@ -1587,18 +1587,18 @@ namespace SeltaVo.Service
             {
                 if (IsCurrentPageHomePage())
                 {
-                    return NavigationTab.NavigationTabHome;
+                    return NavigationTab.Home;
                 }
                 else if (IsNavigatedViewModelMediaLibaryRootVM())
                 {
-                    return NavigationTab.NavigationTabMediaLibrary;
+                    return NavigationTab.Media;
                 }
                 else if (GetCurrentPageType() == typeof(SeltaVo.View.SettingsPane.OptionsPage))
                 {
-                    return NavigationTab.NavigationTabOptions;
+                    return NavigationTab.Options;
                 }
 
-                return NavigationTab.NavigationTabNone;
+                return NavigationTab.Unknown;
             }
         }
 

@@ -30,6 +30,7 @@ using System.Threading.Tasks;
 using DynamicData.Binding;
 using WinRT;
 using SeltaVo.ViewModel.SphereOfInfluence;
+using Microsoft.UI.Xaml.Controls.Primitives;
 
 namespace SeltaVo.View
 {

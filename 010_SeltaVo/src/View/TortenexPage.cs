@@ -999,7 +999,7 @@ namespace SeltaVo.View
                     // Show the DCR Submit notes as popup
                     IModalHost _mediaLibraryViewRootVM = (IModalHost)ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>();
                     var result = await _mediaLibraryViewRootVM.ShowModal((IModalVM)vMBaseDCR.DCRSubmitNotes);
-                    if (result == ExecResult.Completed)
+                    if (result == ExecResult.Positive)
                         vm.Save(false, true);
                 }
                 else

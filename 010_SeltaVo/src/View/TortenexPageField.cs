@@ -35,6 +35,7 @@ using CommonServiceLocator;
 using Tortenex.CrmDesktop.Views.Controls;
 using Metadata.SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata.VaultObject;
+using BooleanToVisibilityConverter = SeltaVo.View.Converter.BooleanToVisibilityConverter;
 
 
 namespace SeltaVo.View;
@@ -142,7 +143,7 @@ public class TortenexPageField : TortenexBasePageField
                 Converter = new BooleanToVisibilityConverter(),
                 Mode = BindingMode.OneWay,
             };
-            ctrlReturn.SetBinding(VisibilityProperty, binding);
+            ctrlReturn.SetBinding(UIElement.VisibilityProperty, binding);
         }
 
         return ctrlReturn;
@@ -254,7 +255,7 @@ public class TortenexPageField : TortenexBasePageField
                     Converter = new BooleanToVisibilityConverter(),
                     Mode = BindingMode.OneWay
                 };
-                label.SetBinding(VisibilityProperty, binding);
+                label.SetBinding(UIElement.VisibilityProperty, binding);
             }
 
             return label;
@@ -279,7 +280,7 @@ public class TortenexPageField : TortenexBasePageField
                     Converter = new BooleanToVisibilityConverter(),
                     Mode = BindingMode.OneWay
                 };
-                label.SetBinding(VisibilityProperty, binding);
+                label.SetBinding(UIElement.VisibilityProperty, binding);
             }
             return label;
         }
@@ -484,7 +485,7 @@ public class TortenexPageField : TortenexBasePageField
 
                         _froalaRichTextEditor.LabelOverrides = new FroalaRichTextEditorLabels
                         {
-                            CharacterCountLabel = VaultCrmCommonMessageManager.FormatCharacterCountMessage(),
+                            CharacterCountLabel = VaultCrmCommonMessageManager.FormatCharacterCountMessage("${num_chars}"),
                             HyperlinkMenuEditLinkLabel = VaultCrmCommonMessageManager.EditLinkMessage,
                             HyperlinkMenuRemoveLinkLabel = VaultCrmCommonMessageManager.RemoveLinkMessage,
                             HyperlinkMenuOpenInBrowserLabel = VaultCrmCommonMessageManager.OpenInBrowserMessage,
@@ -754,7 +755,7 @@ public class TortenexPageField : TortenexBasePageField
             // sizes to its content.
             _froalaRichTextEditor.Mode = Parent.ParentPage.IsEditMode
                                             ? EditorMode.EditRead
-                                            : EditorMode.Read;
+                                            : EditorMode.ViewOnly;
 
             _froalaRichTextEditor.HorizontalAlignment = HorizontalAlignment.Stretch;
             _froalaRichTextEditor.VerticalAlignment = VerticalAlignment.Stretch;
@@ -1024,7 +1025,7 @@ public class TortenexPageField : TortenexBasePageField
                 Converter = new BooleanToVisibilityConverter()
             };
 
-            requiredLine.SetBinding(VisibilityProperty, isRequiredBinding);
+            requiredLine.SetBinding(UIElement.VisibilityProperty, isRequiredBinding);
             containerCtrl.Children.Add(ctrl);
             containerCtrl.Children.Add(requiredLine);
 
@@ -1122,7 +1123,7 @@ public class TortenexPageField : TortenexBasePageField
 
         var fieldErrorVisibilityPath = $"{fieldErrorPath}.Count";
         var countBinding = new PropertyPath(fieldErrorVisibilityPath);
-        errorListView.SetBinding(VisibilityProperty, new Binding
+        errorListView.SetBinding(UIElement.VisibilityProperty, new Binding
         {
             Path = countBinding,
             Converter = Application.Current.Resources["CountToVisibility"] as CountToVisibility,
@@ -1466,7 +1467,7 @@ public class TortenexPageField : TortenexBasePageField
         // new values.
         VMField.BeforeChangeValue = vmBase.Model.GetValue(fieldName);
 
-        return new DCRInfo(vmBaseDCR.HasPendingDRC(fieldName), dcrType);
+        return new DCRInfo(vmBaseDCR.HasPendingDRC(fieldName), dcrType, false);
     }
 
     internal override DCRInfo CreatePendingDCRInfo()

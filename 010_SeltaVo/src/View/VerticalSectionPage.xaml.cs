@@ -47,6 +47,7 @@ using Microsoft.UI.Xaml.Media.Animation;
 using ZoomInfo = SeltaVo.View.ZoomInfo;
 using SeltaVo.Service.InitializationHelpers;
 using SeltaVo.Utils;
+using FocusManager = Microsoft.UI.Xaml.Input.FocusManager;
 
 namespace SeltaVo.View
 {

@@ -5,6 +5,7 @@ using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
+using Microsoft.UI.Xaml.Data;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

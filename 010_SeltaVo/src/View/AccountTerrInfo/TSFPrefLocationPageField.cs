@@ -4,6 +4,7 @@ using SeltaVo.Common;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
+using Microsoft.UI.Xaml.Data;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

@@ -11,6 +11,7 @@ using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
+using BooleanToVisibilityConverter = SeltaVo.View.Converter.BooleanToVisibilityConverter;
 
 namespace SeltaVo.View.Call;
 

@@ -8,6 +8,7 @@ using SeltaVo.Model;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
+using BooleanToVisibilityConverter = SeltaVo.View.Converter.BooleanToVisibilityConverter;
 
 namespace SeltaVo.View.Call;
 

@@ -67,11 +67,11 @@ namespace SeltaVo.View.Call
                 {
                     _callChannelControlledFields = [];
                     var fields = _metadataProvider.GetObjectFields("call2__v");
-                    foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field field in fields)
+                    foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field @field in fields)
                     {
-                        if (!string.IsNullOrEmpty(field.ControllingField) && field.ControllingField.Equals("call_channel__v"))
+                        if (!string.IsNullOrEmpty(@field.ControllingField) && @field.ControllingField.Equals("call_channel__v"))
                         {
-                            _callChannelControlledFields.Add(field);
+                            _callChannelControlledFields.Add(@field);
                         }
                     }
                 }

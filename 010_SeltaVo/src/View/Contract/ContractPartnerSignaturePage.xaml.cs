@@ -37,6 +37,7 @@ using SeltaVo.ViewModel.Contracts;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.NotesAndAttachments;
 using SeltaVo.Metadata;
+using Expander = SeltaVo.View.Controls.Expander;
 
 namespace SeltaVo.View.Contract
 {

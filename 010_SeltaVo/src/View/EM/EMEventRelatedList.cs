@@ -417,7 +417,7 @@ namespace SeltaVo.View.EM
             };
             // The manage button is bound to the source count so it hides or shows as records are
             // added or removed; CountToVisibility decides how the count maps to a visibility.
-            menuButton.SetBinding(VisibilityProperty, new Binding
+            menuButton.SetBinding(UIElement.VisibilityProperty, new Binding
             {
                 Source = SourceColl,
                 Path = new PropertyPath("Count"),

@@ -17,6 +17,7 @@ using SeltaVo.Model;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
 using SeltaVo.Settings;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 
 namespace SeltaVo.View.HomePage
 {

@@ -51,8 +51,8 @@ namespace SeltaVo.View.InventoryMonitor
             });
             // The combo box shows only when more than one record type exists; with a count below 2
             // the read-only text box shows instead, so exactly one of the two is visible.
-            _recordTypes.SetBinding(VisibilityProperty, new Binding { Path = new PropertyPath("ObjectTypes.Count"), Mode = BindingMode.OneWay, Converter = new CountGreaterThanVisibility(), ConverterParameter = 1 });
-            textBox.SetBinding(VisibilityProperty, new Binding { Path = new PropertyPath("ObjectTypes.Count"), Mode = BindingMode.OneWay, Converter = new CountLessThanVisibility(), ConverterParameter = 2 });
+            _recordTypes.SetBinding(UIElement.VisibilityProperty, new Binding { Path = new PropertyPath("ObjectTypes.Count"), Mode = BindingMode.OneWay, Converter = new CountGreaterThanVisibility(), ConverterParameter = 1 });
+            textBox.SetBinding(UIElement.VisibilityProperty, new Binding { Path = new PropertyPath("ObjectTypes.Count"), Mode = BindingMode.OneWay, Converter = new CountLessThanVisibility(), ConverterParameter = 2 });
             grid.Children.Add(_recordTypes);
             grid.Children.Add(textBox);
             return grid;

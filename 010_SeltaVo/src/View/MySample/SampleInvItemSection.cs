@@ -16,6 +16,7 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Expander = SeltaVo.View.Controls.Expander;
 
 namespace SeltaVo.View.MySample
 {

@@ -8,6 +8,7 @@ using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.NAW;
 using SeltaVo.ViewModel;
+using Expander = SeltaVo.View.Controls.Expander;
 
 namespace SeltaVo.View.NAW
 {	

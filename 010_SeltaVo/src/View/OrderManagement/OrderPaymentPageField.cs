@@ -10,6 +10,7 @@ using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
+using BooleanToVisibilityConverter = SeltaVo.View.Converter.BooleanToVisibilityConverter;
 
 namespace SeltaVo.View.OrderManagement
 {

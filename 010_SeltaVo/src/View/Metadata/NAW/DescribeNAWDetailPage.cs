@@ -93,10 +93,10 @@ namespace SeltaVo.View.Metadata.NAW
                 // found.
                 if (string.IsNullOrEmpty(_billingLabel))
                 {
-                    var field = MetadataProvider.GetFieldDefn("address__v", "billing_cda__v", true);
-                    if (field != null)
+                    var @field = MetadataProvider.GetFieldDefn("address__v", "billing_cda__v", true);
+                    if (@field != null)
                     {
-                        _billingLabel = field.Label;
+                        _billingLabel = @field.Label;
                     }
                 }
 
@@ -110,10 +110,10 @@ namespace SeltaVo.View.Metadata.NAW
             {
                 if (string.IsNullOrEmpty(_businessLabel))
                 {
-                    var field = MetadataProvider.GetFieldDefn("address__v", "business_cda__v", true);
-                    if (field != null)
+                    var @field = MetadataProvider.GetFieldDefn("address__v", "business_cda__v", true);
+                    if (@field != null)
                     {
-                        _businessLabel = field.Label;
+                        _businessLabel = @field.Label;
                     }
                 }
 
@@ -127,10 +127,10 @@ namespace SeltaVo.View.Metadata.NAW
             {
                 if (string.IsNullOrEmpty(_homeLabel))
                 {
-                    var field = MetadataProvider.GetFieldDefn("address__v", "home_cda__v", true);
-                    if (field != null)
+                    var @field = MetadataProvider.GetFieldDefn("address__v", "home_cda__v", true);
+                    if (@field != null)
                     {
-                        _homeLabel = field.Label;
+                        _homeLabel = @field.Label;
                     }
                 }
 
@@ -144,10 +144,10 @@ namespace SeltaVo.View.Metadata.NAW
             {
                 if (string.IsNullOrEmpty(_mailingLabel))
                 {
-                    var field = MetadataProvider.GetFieldDefn("address__v", "mailing__v", true);
-                    if (field != null)
+                    var @field = MetadataProvider.GetFieldDefn("address__v", "mailing__v", true);
+                    if (@field != null)
                     {
-                        _mailingLabel = field.Label;
+                        _mailingLabel = @field.Label;
                     }
                 }
 
@@ -161,10 +161,10 @@ namespace SeltaVo.View.Metadata.NAW
             {
                 if (string.IsNullOrEmpty(_shippingLabel))
                 {
-                    var field = MetadataProvider.GetFieldDefn("address__v", "shipping_cda__v", true);
-                    if (field != null)
+                    var @field = MetadataProvider.GetFieldDefn("address__v", "shipping_cda__v", true);
+                    if (@field != null)
                     {
-                        _shippingLabel = field.Label;
+                        _shippingLabel = @field.Label;
                     }
                 }
 
