@@ -4,6 +4,7 @@ using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json.Linq;
+using SeltaVo.Sync.Nitro;
 using SeltaVo.Utils.JavaScriptHandler;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -112,6 +113,26 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 
             Assert.Equal("do_not_call__v = 'false' and rank__v = 1 and active__v = 'true'",
                 JavaScriptHelpers.FixWhereClauseBoolean("do_not_call__v = 0 and rank__v = 1 and active__v = TRUE", "account__v"));
+        }
+
+        [Fact]
+        public void A_Nitro_record_query_runs_the_fields_filter_sort_and_limit_the_page_asked_for()
+        {
+            var queries = new List<string>();
+            string[] columns = { "name__v", "units__v" };
+            var nitro = Fake<INitroDbRepository>.Create(
+                ("GetDescribeNitroObject", a => (string)a[0] == "sales__v" ? new DescribeNitroObject() : null),
+                ("DoesNitroFieldExist", a => (object)columns.Contains((string)a[1])),
+                ("QueryNitroData", a => { queries.Add((string)a[0]); return new List<Dictionary<string, object>> { new(), new() }; }));
+            var helpers = new NitroJavaScriptHelpers(nitro.Service);
+            var args = new Dictionary<string, object>
+            {
+                ["callBack"] = "cb", ["objectName"] = "sales__v", ["fields"] = "name__v, units__v",
+                ["where"] = "WHERE units__v > 5", ["sort"] = "[\"units__v desc\", \"name__v\"]", ["limit"] = "10",
+            };
+
+            Assert.Equal(2, helpers.QueryRecord(args, new IdentityCcmTranslator(), null));
+            Assert.Equal("SELECT name__v,units__v FROM sales__v WHERE  units__v > 5  ORDER BY units__v desc, name__v COLLATE NOCASE LIMIT 10", Assert.Single(queries));
         }
     }
 }
