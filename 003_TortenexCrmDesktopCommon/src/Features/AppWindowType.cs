@@ -18,5 +18,7 @@ public enum AppWindowType
     Root,
     Presentation,
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
-    Login = SignIn
+    Login = SignIn,
+    // The e-mail service brings the main window (Root) to the front under this name.
+    Primary = Root
 }

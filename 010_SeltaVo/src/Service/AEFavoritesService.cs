@@ -241,7 +241,7 @@ namespace SeltaVo.Service
             dataSrv.Execute(true);
 
             var validDocs = dataSrv.GetSObjects().Cast<MApprovedDocument>().ToList();
-            var userProducts = new SearchProductData(includeChildProducts: false, excludeCLMProducts: false).GetAllProducts();
+            var userProducts = new SearchProductData(false, false).GetAllProducts();
             // An entry survives only if a matching allowed document exists and the user has that
             // product with the same detail group; no group on the entry must meet no group on the
             // product.

@@ -62,7 +62,7 @@ namespace SeltaVo.Service
                 var _navigationService = ServiceLocator.Current.GetInstance<INavigationService>();
 
                 var vmBase = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(
-                    null, "sent_email__v", obj.id, Metadata.eObjectState.New, oParams);
+                    null, "sent_email__v", obj.id, Metadata.eObjectState.NEW, oParams);
                 _navigationService.Navigate("ApprovedEmailPage", vmBase);
                 return true;
             }
