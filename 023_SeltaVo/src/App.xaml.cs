@@ -29,6 +29,11 @@ namespace SeltaVo
         static Window _window;
 
         /// <summary>
+        /// The running application; view models read its resources as App.Current.Resources.
+        /// </summary>
+        public static Application Current => Application.Current;
+
+        /// <summary>
         /// Resolve the main window of the application
         /// </summary>
         public static void InitiailizeApp()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SeltaVo.Model;
+using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
 {

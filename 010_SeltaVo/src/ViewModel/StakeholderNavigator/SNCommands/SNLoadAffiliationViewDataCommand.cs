@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using SeltaVo.Model;
+using SeltaVo.ViewModel.SphereOfInfluence;
 using SeltaVo.Repository;
 
 namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands;

@@ -1,4 +1,5 @@
 using SeltaVo.Model;
+using SeltaVo.ViewModel.SphereOfInfluence;
 using SeltaVo.Repository;
 
 namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands;
