@@ -16,6 +16,7 @@ using SeltaVo.Utils;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.MCCP;
 using SeltaVo.ViewModel.MCCP;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.MCCP;
 

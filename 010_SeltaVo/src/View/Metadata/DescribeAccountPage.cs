@@ -30,6 +30,12 @@ namespace SeltaVo.View.Metadata
         #region properties
         private ITortenexAccountSettingsProvider _tortenexSettingsProvider;
         private List<MDCRFieldType> _dcrFieldTypes;
+        /// <summary>
+        /// The DCR field types of this object for the login user's country and this page's object type, read once.
+        /// </summary>
+        public List<MDCRFieldType> DCRFieldTypes => _dcrFieldTypes ??= _autoMapper.Map<List<MDCRFieldType>>(
+            ServiceLocator.Current.GetInstance<global::Tortenex.CrmDesktop.Services.Interfaces.IDataChangeRequestService>()
+                .GetDCRFieldTypesByCountryCode(global::Tortenex.CrmDesktop.Common.Features.VObjectName.Account, ObjectType, global::SeltaVo.Model.MUser.LoginUser?.country_code__v));
         public bool HasDynamicAttributes { get; set; }
         public bool HasRatings { get; set; }
         public bool HasSOI { get; set; }

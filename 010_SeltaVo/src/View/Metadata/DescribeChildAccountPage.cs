@@ -24,6 +24,12 @@ internal partial class DescribeChildAccountPage(
     private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
     private readonly IMapper _autoMapper = ServiceLocator.Current.GetInstance<IMapper>();
     private List<MDCRFieldType> _dcrFieldTypes;
+    /// <summary>
+    /// The DCR field types of this object for the login user's country and this page's object type, read once.
+    /// </summary>
+    public List<MDCRFieldType> DCRFieldTypes => _dcrFieldTypes ??= _autoMapper.Map<List<MDCRFieldType>>(
+        ServiceLocator.Current.GetInstance<global::Tortenex.CrmDesktop.Services.Interfaces.IDataChangeRequestService>()
+            .GetDCRFieldTypesByCountryCode(global::Tortenex.CrmDesktop.Common.Features.VObjectName.ChildAccount, ObjectType, global::SeltaVo.Model.MUser.LoginUser?.country_code__v));
     internal bool HasTSF;
     public bool HasRatings { get; set; } = false;
 

@@ -78,6 +78,12 @@ internal class DescribeAddressPage : DescribePageConfigBase
     }
     
     private List<MDCRFieldType>? _dcrFieldTypes;
+    /// <summary>
+    /// The DCR field types of this object for the login user's country and this page's object type, read once.
+    /// </summary>
+    public List<MDCRFieldType> DCRFieldTypes => _dcrFieldTypes ??= _autoMapper.Map<List<MDCRFieldType>>(
+        ServiceLocator.Current.GetInstance<global::Tortenex.CrmDesktop.Services.Interfaces.IDataChangeRequestService>()
+            .GetDCRFieldTypesByCountryCode(global::Tortenex.CrmDesktop.Common.Features.VObjectName.Address, ObjectType, global::SeltaVo.Model.MUser.LoginUser?.country_code__v));
     private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
     private readonly IMapper _autoMapper = ServiceLocator.Current.GetInstance<IMapper>();
 

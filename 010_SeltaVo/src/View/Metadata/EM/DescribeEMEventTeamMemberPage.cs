@@ -5,6 +5,7 @@ using SeltaVo.Localization;
 using SeltaVo.Model.EM;
 using Tortenex.CrmDesktop.Common.Extensions;
 using Tortenex.CrmDesktop.Universal;
+using Rule = SeltaVo.View.Metadata.EM.LayoutRules;
 
 namespace SeltaVo.View.Metadata.EM
 {
