@@ -38,7 +38,17 @@ public enum AppState
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
     Inactive,
-<<<<<<< HEAD
+    // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
+    // log-in (which drops to Offline), and the modes during which no update is offered.
+    AppStartup,
+    UserLoginFailed,
+    Offline,
+    UserCallMode,
+    UserHealthEdu,
+    UserESignOpen,
+    UserSyncing,
+    UserESigning,
+    // The meetings, screens and activities that the CLM players check before they start call mode or a share.
     EngageMeeting,
     RemoteClm,
     CoBrowse,
@@ -49,16 +59,4 @@ public enum AppState
     SendMessageInProgress,
     OpenSentEmailInProgress,
     PresentationsViewerOutsideCallMode
-=======
-    // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
-    // log-in (which drops to Offline), and the modes during which no update is offered.
-    AppStartup,
-    UserLoginFailed,
-    Offline,
-    UserCallMode,
-    UserHealthEdu,
-    UserESignOpen,
-    UserSyncing,
-    UserESigning
->>>>>>> main
 }
