@@ -8,7 +8,7 @@ namespace ClmPlayer.Utils;
 /// <summary>
 /// Handles the calls that the bundled pdf.js viewer page posts to the host, in the form
 /// "pdfjs:function(arguments)": "pdfjs:ready()" when the viewer can open a file, and
-/// "pdfjs:openLink(uri[, callback])" when a link in the document is clicked. A link to a PDF opens
+/// "pdfjs:openLink('uri'[, callback])" when a link in the document is clicked. A link to a PDF opens
 /// a pdf.js overlay, any other link an HTML overlay; links are followed only where clicks are
 /// allowed and a new overlay may be opened. Where a callback name is given, the viewer is told
 /// through the script runner whether the link was opened (true) or left to it (false).
@@ -105,26 +105,33 @@ public class PdfJsApiUtils : IPdfJsApiUtils
     }
 
     /// <summary>
-    /// Splits "'uri', callback" into the uri and, where the part after the last comma is a script
-    /// name (such as window.onLinkOpened), that callback; quotes around each are dropped, so a uri may
-    /// itself hold commas.
+    /// Splits "'uri', callback" into the uri and the callback name; the callback is read only after a
+    /// quoted uri, so an unquoted argument is taken whole as the uri, commas included.
     /// </summary>
     private static string[] splitArguments(string argumentList)
     {
-        if (string.IsNullOrWhiteSpace(argumentList))
+        string text = argumentList?.Trim();
+        if (string.IsNullOrEmpty(text))
         {
             return Array.Empty<string>();
         }
-        int comma = argumentList.LastIndexOf(',');
-        if (comma >= 0)
+        char quote = text[0];
+        int close = quote == '\'' || quote == '"' ? text.IndexOf(quote, 1) : -1;
+        if (close < 0)
         {
-            string last = unquote(argumentList.Substring(comma + 1));
-            if (Regex.IsMatch(last, "^[A-Za-z_$][\\w$]*(\\.[A-Za-z_$][\\w$]*)*$"))
+            return new[] { unquote(text) };
+        }
+        string uri = text.Substring(1, close - 1);
+        string rest = text.Substring(close + 1).Trim();
+        if (rest.StartsWith(","))
+        {
+            string callback = unquote(rest.Substring(1));
+            if (Regex.IsMatch(callback, "^[A-Za-z_$][\\w$]*(\\.[A-Za-z_$][\\w$]*)*$"))
             {
-                return new[] { unquote(argumentList.Substring(0, comma)), last };
+                return new[] { uri, callback };
             }
         }
-        return new[] { unquote(argumentList) };
+        return new[] { uri };
     }
 
     private static string unquote(string value)
