@@ -192,8 +192,8 @@ namespace ClmPlayer.ViewModel
                     _slideHistory.Clear();
                     NotifyUndoRedoState();
                     break;
-                // Only the first switch into InProgress captures the rollback copy. A repeated
-                // InProgress change must not overwrite the untouched original with the edited
+                // Only the first switch into Edit captures the rollback copy. A repeated
+                // Edit change must not overwrite the untouched original with the edited
                 // clone.
                 case ClmPlayerEditMode.Edit when _editRollbackPres == null:
                     // The original stays aside and editing happens on a deep clone. Leaving edit
@@ -231,7 +231,7 @@ namespace ClmPlayer.ViewModel
                         {
                             VMThumbnailPane.SelectFirstSlide();
                         }
-                        // Clearing the rollback allows the next InProgress change to capture a
+                        // Clearing the rollback allows the next Edit change to capture a
                         // fresh copy.
                         _editRollbackPres = null;
                         VMBottomNavBar.ClmSlideViewMode = _preEditModeClmSlideViewMode;
@@ -444,7 +444,7 @@ namespace ClmPlayer.ViewModel
         // This sets the current view state to match the current host window state.
         private void UpdateCurrentViewState()
         {
-            // In find modes the view is always treated as minimized, whatever the host window
+            // In find modes the view is always treated as Normal, whatever the host window
             // state is.
             SetCurrentViewState(IsAnyFindPresentationMode ? ClmPlayerWindowState.Normal : ParentWindowState, false);
         }

@@ -354,7 +354,7 @@ namespace ClmPlayer.ViewModel
 
             // A null scheduler makes ToProperty emit synchronously, so PresentState is current as
             // soon as the constructor returns. Before it emits, the getter falls back to
-            // NegotiatedWorkflow.
+            // Normal.
             this._PresentState = _vmClmPlayer.WhenAnyValue(vm => vm.PresentMode)
                 .ToProperty(this, x => x.PresentState, scheduler:null);
             AddRxDisposable(_PresentState);
@@ -382,7 +382,7 @@ namespace ClmPlayer.ViewModel
                     }
                 }));
 
-            // When the player returns to NegotiatedWorkflow, keyboard focus snaps back to the
+            // When the player returns to Normal, keyboard focus snaps back to the
             // selected thumbnail.
             AddRxDisposable(_vmClmPlayer.WhenAnyValue(vm => vm.PresentMode).Where(vm => vm == ClmPresentState.Normal)
                 .Subscribe((_) => ResetKeyboardSelectedThumbnail()));
