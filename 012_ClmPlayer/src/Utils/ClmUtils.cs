@@ -141,8 +141,8 @@ namespace ClmPlayer.Utils
 
         /// <summary>
         /// Checks run in a fixed priority: HTML, then PDF, image, video, PPTX. A folder holding
-        /// both an index.html and a PDF is reported as HTML. WEB is returned only when the caller
-        /// allows it and nothing else matched; otherwise the result is UNKNOWN.
+        /// both an index.html and a PDF is reported as Html. Web is returned only when the caller
+        /// allows it and nothing else matched; otherwise the result is Invalid.
         /// </summary>
         public static MediaType GetMediaType(LogicalKeyMessage keyMsg, IFileSystemService fileSystemService, bool supportWebsitePresentation = false)
         {
@@ -183,7 +183,7 @@ namespace ClmPlayer.Utils
 
         /// <summary>
         /// Here "not downloaded" means no recognised content file is present. The website fallback
-        /// is disabled so that a missing folder cannot report WEB.
+        /// is disabled so that a missing folder cannot report Web.
         /// </summary>
         public static bool IsKeyMessageNotDownloaded(LogicalKeyMessage keyMsg, IFileSystemService fileSystemService)
         {
