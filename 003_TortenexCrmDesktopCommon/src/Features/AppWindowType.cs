@@ -6,6 +6,8 @@ namespace Tortenex.CrmDesktop.Common.Features;
 public enum AppWindowType
 {
     None,
+    // A start-up splash window; SyncManager hides it before sign-in (where none is registered, Hide does nothing).
+    Splash,
     SignIn,
     MediaLibrary,
     ScreenSharing,

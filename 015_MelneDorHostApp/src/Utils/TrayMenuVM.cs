@@ -266,11 +266,11 @@ namespace MelneDor.HostApp.Utils
             {
                 if (_callModeVM.IsShowing)
                 {
-                    _callModeVM.HideCallModeWindow(suspendApplication: true);
+                    _callModeVM.HideCallModeWindow(isUserTriggered: true);
                 }
                 else
                 {
-                    _callModeVM.ShowCallModeWindow(suspendApplication: true);
+                    _callModeVM.ShowCallModeWindow(isUserTriggered: true);
                 }
             });
         }
@@ -296,7 +296,7 @@ namespace MelneDor.HostApp.Utils
                 // For example, 1.2345 s formats as "1.235", using invariant culture so the decimal
                 // point never becomes a comma.
                 DateTime endQuit = DateTime.Now;
-                await ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog(EngageLogMessageType.AppQuit, endQuit.Subtract(startQuit).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), LocalizationHelper.ConvertSourceDatetimeToDBString(startQuit), LocalizationHelper.ConvertSourceDatetimeToDBString(endQuit), null, null, null);
+                await ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog(EngageLogMessageType.WindowsQuitTime, endQuit.Subtract(startQuit).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), LocalizationHelper.ConvertSourceDatetimeToDBString(startQuit), LocalizationHelper.ConvertSourceDatetimeToDBString(endQuit), null, null, null);
 
                 // When CloseApp fails, the process keeps running and the tray menu stays usable.
                 bool quitSuccessful = await ServiceLocator.Current.GetInstance<INavigationServiceBase>().CloseApp();

@@ -51,9 +51,9 @@ public enum AppState
     // The engage list's meeting selection and completion, during which the call-mode banner may show (CallModeVM).
     ENGAGE_LIST_ENGAGE_SELECT,
     ENGAGE_LIST_ENGAGE_COMPLETE,
-    // The host app's start (AppInitService): the meeting manager it starts in, the media library and a remote meeting.
+    // The host app's start (AppInitService): the meeting manager it starts in and a remote meeting (the media library's
+    // state comes with the CLM player's members).
     MeetingMgr,
-    MediaLibrary,
     RemoteMeeting,
     // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
     CallMode = UserCallMode,

@@ -13,5 +13,11 @@ public enum AppUpdateState
     // The installed version may no longer run (forced log-out): the update is installed without a prompt.
     Leaked,
     // An update has been applied; launch links then only bring the window forward (AppInitService).
-    Done
+    Done,
+    // The media library's update banner and download-all button watch these (UpdateService itself reports
+    // Required/Optional).
+    UpdateAvailable,
+    IsDownloadingUpdate,
+    IsInstallPending,
+    UPDATE_AVAILABLE = UpdateAvailable
 }

@@ -126,7 +126,7 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
       foreach (var item in fieldNames)
       {
         // Skip rich text, formula, rollup and attachment fields, and currency fields that cannot be displayed
-        var field = presDescribe.Fields.FirstOrDefault(field => field.Name == item && field.Type != FieldType.RichTextArea &&
+        var field = presDescribe.Fields.FirstOrDefault(field => field.Name == item && field.Type != FieldType.RichText &&
           !field.FormulaField &&
           !field.Rollup &&
           !field.IsAttachment &&
@@ -179,7 +179,7 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
 
       // Keyed by column name rather than by target object, so two columns pointing at the same
       // object each get their own copy.
-      foreach (var column in _adminDefinedColumns.Where(c => c.Field.Type == FieldType.Reference))
+      foreach (var column in _adminDefinedColumns.Where(c => c.Field.Type == FieldType.Lookup))
       {
         var key = column.Name;
 
@@ -302,13 +302,13 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
                     }
 
                     break;
-                  case FieldType.Date:
+                  case FieldType.DateTime:
                     fieldValues.Add(column.Name, reader.VGetDateTime(ordinalIndex));
                     break;
-                  case FieldType.Format:
+                  case FieldType.Date:
                     fieldValues.Add(column.Name, reader.VGetDate(ordinalIndex));
                     break;
-                  case FieldType.Text:
+                  case FieldType.String:
                     if (column.Field.IsTimeOnly)
                       fieldValues.Add(column.Name, reader.VGetTime(ordinalIndex));
                     else
@@ -420,7 +420,7 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
       var strValue = value.ToString();
 
       // Resolve Reference fields
-      if (field.Type == FieldType.Reference && _fieldReferenceCache != null)
+      if (field.Type == FieldType.Lookup && _fieldReferenceCache != null)
       {
         var key = field.Name;
         if (_fieldReferenceCache.TryGetValue(key, out var refCache))

@@ -43,10 +43,10 @@ public class ClmPlayerWindowManager : IClmPlayerWindowManager, IDisposable
     {
         lock (_LockObj)
         {
-            // A repeated open event keeps the existing state instead of resetting it to edit.
+            // A repeated open event keeps the existing state instead of resetting it to not presenting.
             if (!_windows.ContainsKey(windowInfo.WindowId))
             {
-                _windows.Add(windowInfo.WindowId, CLM_PLAYER_WINDOW_STATE.EDIT);
+                _windows.Add(windowInfo.WindowId, CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE);
             }
         }
     }
@@ -85,11 +85,11 @@ public class ClmPlayerWindowManager : IClmPlayerWindowManager, IDisposable
     }
 
     /// <summary>
-    /// Unknown window handles report EDIT, the same as a tracked window in edit mode.
+    /// Unknown window handles report NOT_PRESENT_MODE, the same as a tracked window that is not presenting.
     /// </summary>
     public CLM_PLAYER_WINDOW_STATE IsClmPlayerWindowInPresentMode(nint windowId)
     {
-        CLM_PLAYER_WINDOW_STATE ret = CLM_PLAYER_WINDOW_STATE.EDIT;
+        CLM_PLAYER_WINDOW_STATE ret = CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE;
         lock (_LockObj)
         {
             if (_windows.ContainsKey(windowId))

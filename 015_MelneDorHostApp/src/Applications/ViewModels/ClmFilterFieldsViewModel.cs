@@ -198,7 +198,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     if (!currencyValues.ContainsKey(id))
                     {
                         string currencyValue = ValueFormatter.ValueToDisplayString(
-                        reader.ValString(abbreviationOrdinal), abbField, new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name));
+                        reader.ValString(abbreviationOrdinal), abbField, new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name), false);
                         currencyValues.Add(id, currencyValue);
                     }
                 }
@@ -208,7 +208,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
         private bool CanDisplayCurrencyFilter()
         {
-            return !ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled() && _metadata.CheckFLS("clm_presentation__v", "local_currency__sys", throwException: false) && _dataBaseService.MainDbConn.DoesTableExist("currency__sys");
+            return !ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled() && _metadata.CheckFLS("clm_presentation__v", "local_currency__sys", checkUpdateable: false) && _dataBaseService.MainDbConn.DoesTableExist("currency__sys");
         }
 
         public MediaLibraryFilterItem BuildFilterItem(string filterFieldName, IEnumerable<IMediaLibraryClmPresentationViewModel> presentations, MediaLibraryFilterItem.OnFilterValuesUpdatedDelegate filterValueUpdated, string undefinedLabel, IsSavedFilterValueSelectedDelegate isSavedFilterValueSelected)
@@ -280,7 +280,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                 switch (fld.Type)
                 {
-                    case FieldType.ReferenceExplicit:
+                    case FieldType.Lookup:
                         string lookupObj = fld.ReferenceTo;
                         if (string.IsNullOrEmpty(lookupObj))
                         {
@@ -317,7 +317,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         // the view model is recreated.
                         updateFilterFieldReferenceCache(fld, ids);
                         break;
-                    case FieldType.Multipicklist:
+                    case FieldType.Picklist:
                         // A non-string value here makes Cast throw; the catch below then logs it
                         // and the field gets no filter.
                         var list = valueList?.Select(x => x.Value).Cast<string>().ToList();
@@ -357,11 +357,11 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                     if (fld.Type == FieldType.Date || fld.Type == FieldType.DateTime)
                     {
-                        values.Add(new MediaLibraryDateTimeFilterValue(fvalue, value.Value, isSavedFilterValueSelected(item.FilterName, fvalue), fieldType: fld.Type));
+                        values.Add(new MediaLibraryDateTimeFilterValue(fvalue, value.Value, isSavedFilterValueSelected(item.FilterName, fvalue), false, fieldType: fld.Type));
                     }
                     else
                     {
-                        values.Add(new MediaLibraryFilterValue(fvalue, value.Value, isSavedFilterValueSelected(item.FilterName, fvalue)));
+                        values.Add(new MediaLibraryFilterValue(fvalue, value.Value, isSavedFilterValueSelected(item.FilterName, fvalue), false));
                     }
                 }
 
@@ -374,7 +374,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 // because the HashSet step only keeps non-empty entries.
                 if (valueList.Any(x => x.Value is null or ""))
                 {
-                    values.Add(new MediaLibraryFilterValue(undefinedLabel, null, isSavedFilterValueSelected(item.FilterName, null), isPlaceholder: true));
+                    values.Add(new MediaLibraryFilterValue(undefinedLabel, null, isSavedFilterValueSelected(item.FilterName, null), isUndefined: true));
                 }
 
                 item.FilterValues = new ObservableCollection<MediaLibraryFilterValue>(values);
@@ -428,7 +428,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             }
             switch (fld.Type)
             {
-                case FieldType.ReferenceExplicit:
+                case FieldType.Lookup:
                     // A field whose referenced table did not exist gets no cache entry, so all its
                     // values resolve to null and the filter shows at most the undefined choice.
                     if (_filterFieldReferenceCache.ContainsKey(fld.Name))

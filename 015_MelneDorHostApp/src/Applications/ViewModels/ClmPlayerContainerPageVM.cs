@@ -327,7 +327,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     // it back.
                     _mediaLibraryViewMode =
                         FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode;
-                    FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode = DataViewMode.Tile;
+                    FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode = DataViewMode.TileView;
                 }
                 else
                 {
@@ -380,7 +380,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                             FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode;
                     }
 
-                    FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode = DataViewMode.Tile;
+                    FindPresentationMediaLibraryRootVM.MediaLibraryTopBarViewModel.SelectedDataViewMode = DataViewMode.TileView;
                 }
                 else
                 {

@@ -17,7 +17,8 @@ using MelneDor.HostApp.Applications.Models;
 using MelneDor.HostApp.Applications.Services;
 using MelneDor.HostApp.Applications.Services.ServicesWrapper;
 using MelneDor.HostApp.Presentation.Extensions;
-using SeltaVo.Metadata.VaultObject;
+using Metadata.SeltaVo.Metadata.VaultObject;
+using NaturalSort.Extension;
 using SeltaVo.Settings;
 
 namespace MelneDor.HostApp.Applications.ViewModels;

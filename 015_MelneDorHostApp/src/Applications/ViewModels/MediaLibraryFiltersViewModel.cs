@@ -19,6 +19,8 @@ using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
 using MelneDor.Common.Applications.Models.Events;
 using SeltaVo.Service;
+using Metadata.SeltaVo.Metadata.VaultObject;
+using NaturalSort.Extension;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Features;

@@ -314,9 +314,9 @@ namespace MelneDor.HostApp.Applications.ViewModels
             }
         }
 
-        public bool IsTileViewSelected => DataViewMode.Tile == SelectedDataViewMode;
+        public bool IsTileViewSelected => DataViewMode.TileView == SelectedDataViewMode;
 
-        public bool IsListViewSelected => SelectedDataViewMode == DataViewMode.List;
+        public bool IsListViewSelected => SelectedDataViewMode == DataViewMode.ListView;
 
         public bool IsUpdating
         {
@@ -618,7 +618,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         private void UpdateTimeState()
         {
             // With no pending update the state is always Recent, whatever the download time.
-            if (_appUpdateStateProvider.AppUpdateState == AppUpdateState.UPDATE_NONE)
+            if (_appUpdateStateProvider.AppUpdateState == AppUpdateState.None)
             {
                 TimeSinceUpdate = TimeSinceUpdate.Recent;
                 return;
@@ -762,12 +762,12 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
 		private void listviewSelected() 
 		{
-			SelectedDataViewMode = DataViewMode.List; 
+			SelectedDataViewMode = DataViewMode.ListView; 
 		}
 
 		private void tileviewSelected() 
 		{
-			SelectedDataViewMode = DataViewMode.Tile; 
+			SelectedDataViewMode = DataViewMode.TileView; 
 		}
 
         /// <summary>
@@ -840,7 +840,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         private async Task QuitApp()
         {
             // A false result means the user chose to stay, and nothing has been torn down yet.
-            var shouldExit = await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(isSessionSync: true, isCloseApp: false);
+            var shouldExit = await ServiceLocator.Current.GetInstance<IClmPlayerService>().CheckForUnsavedChanges(isAppQuitting: true, hideCancel: false);
             if (!shouldExit)
             {
                 return;
@@ -858,7 +858,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             var processOverallTime = endQuit.Subtract(startQuit);
             // Duration uses invariant culture with three decimals, for example 1.25 s becomes
             // "1.250", so the log format does not depend on locale.
-            await ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog(EngageLogMessageType.APP_QUIT_COMPLETE, processOverallTime.TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), LocalizationHelper.ConvertSourceDatetimeToDBString(startQuit), LocalizationHelper.ConvertSourceDatetimeToDBString(endQuit), null, null, null);
+            await ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog(EngageLogMessageType.WindowsQuitTime, processOverallTime.TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture), LocalizationHelper.ConvertSourceDatetimeToDBString(startQuit), LocalizationHelper.ConvertSourceDatetimeToDBString(endQuit), null, null, null);
 
             bool quit = await ServiceLocator.Current.GetInstance<INavigationServiceBase>().CloseApp();
             if (quit)

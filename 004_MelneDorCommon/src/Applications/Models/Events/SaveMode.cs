@@ -8,5 +8,7 @@ public enum SaveMode
     CacheOnly,
     Database,
     Grid,
-    Staged
+    Staged,
+    // Labels edited from the media library's filters (MediaLibraryFiltersViewModel).
+    Edit
 }

@@ -20,7 +20,7 @@ namespace MelneDor.HostApp.Applications.ViewModels.Features;
 /// </summary>
 public class PresentationComparer : IComparer<IMediaLibraryClmPresentationViewModel>
 {
-    public Columns SortColumn { get; } = Columns.PresName;
+    public Columns SortColumn { get; } = Columns.Name;
 
     public bool IsSortDescending { get; }
 
@@ -115,11 +115,11 @@ public class PresentationComparer : IComparer<IMediaLibraryClmPresentationViewMo
 
     private int CompareDynamicColumns(IMediaLibraryClmPresentationViewModel item1, IMediaLibraryClmPresentationViewModel item2)
     {
-        if (SortDynamicColumn.Field.Type == FieldType.DateType || SortDynamicColumn.Field.Type == FieldType.DateTimeType || SortDynamicColumn.Field.IsTimeOnly)
+        if (SortDynamicColumn.Field.Type == FieldType.Date || SortDynamicColumn.Field.Type == FieldType.DateTime || SortDynamicColumn.Field.IsTimeOnly)
         {
             return CompareDateTimeValues(item1, item2);
         }
-        else if (SortDynamicColumn.Field.Type == FieldType.Integer)
+        else if (SortDynamicColumn.Field.Type == FieldType.Number)
         {
             if (SortDynamicColumn.Field.IsCurrency)
                 return CompareCurrencyValues(item1, item2);
@@ -230,23 +230,23 @@ public class PresentationComparer : IComparer<IMediaLibraryClmPresentationViewMo
     {
         switch (SortColumn)
         {
-            case Columns.PresScore:
+            case Columns.Score:
                 return CompareScores(item1, item2);
-            case Columns.PresName:
+            case Columns.Name:
                 return (CompareStringValues(item1.Name, item2.Name));
-            case Columns.PresProduct:
+            case Columns.Product:
                 return (CompareStringValues(item1.Product, item2.Product));
-            case Columns.PresStatus:
+            case Columns.DownloadStatus:
                 // Status is compared by its text name, not by its numeric value.
                 return (CompareStringValues(item1.Status.ToString(), item2.Status.ToString()));
-            case Columns.PresLastOpened:
+            case Columns.LastOpened:
                 return CompareLastOpened(item1, item2);
-            case Columns.PresIsFavorite:
+            case Columns.Favorites:
                 // This column and the media type column ignore IsSortDescending.
                 return (item1.IsFavorite.CompareTo(item2.IsFavorite));
-            case Columns.PresApprovedStatus:
+            case Columns.Status:
                 return (CompareStringValues(item1.ApprovedStatusLabel, item2.ApprovedStatusLabel));
-            case Columns.Type:
+            case Columns.MediaType:
                 return CompareMediaType(item1, item2);
             default:
                 return default(int);
