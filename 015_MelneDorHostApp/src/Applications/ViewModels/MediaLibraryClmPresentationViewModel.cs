@@ -54,7 +54,6 @@ using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Shapes;
 using ZoomTestWPF.SupportingCode;
 
 namespace MelneDor.HostApp.Applications.ViewModels
@@ -113,7 +112,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 this.RaiseAndSetIfChangedTS(ref _Status, value);
                 // StatusChanged is queued on the UI thread at low priority, so the flags derived
                 // from status update after this setter returns.
-                DispatcherHelper.ForceBeginInvokeOnUi(StatusChanged, DispatcherQueuePriority.Low);
+                DispatcherHelper.ForceBeginInvokeOnUi(StatusChanged, Microsoft.UI.Dispatching.DispatcherQueuePriority.Low);
             }
         }
 
@@ -674,14 +673,14 @@ namespace MelneDor.HostApp.Applications.ViewModels
         {
             get
             {
-                PlayerType openMode = PlayerType.Singular;
+                PlayerType openMode = PlayerType.Embedded;
                 if (_mediaTypeUtils.IsPowerPointPresentation(this))
                 {
-                    openMode = PlayerType.PowerPoint;
+                    openMode = PlayerType.PPT;
                 }
                 else if (_mediaTypeUtils.IsWebsitePresentation(this))
                 {
-                    openMode = PlayerType.Website;
+                    openMode = PlayerType.WebsitePresentation;
                 }
 
                 return openMode;
@@ -856,7 +855,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
         public IShareProperties SendPresentationProps => this;
 
-        public SendPresentationType SendType => SendPresentationType.PresentationType;
+        public SendPresentationType SendType => SendPresentationType.Presentation;
 
         public string Link => string.Empty;
 
@@ -931,7 +930,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             switch (officeApp)
             {
-                case PlayerType.PowerPoint:
+                case PlayerType.PPT:
                     result.Add(".pptx");
                     result.Add(".ppt");
                     break;
@@ -1368,7 +1367,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 if (KeyMessages.Any())
                 {
                     var dbUtils = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDataBaseUtils>();
-                    MediaType = KeyMessages.First().GetMediaType(_fileSystemService, ClmHelperService.IsWebsitePresentationSupported(this.KeyMessages));
+                    MediaType = ClmUtils.GetMediaType(KeyMessages.First(), _fileSystemService, ClmHelperService.IsWebsitePresentationSupported(this.KeyMessages));
                 }
             }
             catch (Exception)
@@ -1723,7 +1722,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             if (IsOpenPresentationVisible)
             {
-                if (OpenWith == PlayerType.PowerPoint || OpenWith == PlayerType.Website)
+                if (OpenWith == PlayerType.PPT || OpenWith == PlayerType.WebsitePresentation)
                 {
                     AddMoreActionButton(openContextMenu, this.OpenPresentationLabel, this.OnStartSlideshowCommand);
                 }
@@ -2588,7 +2587,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             bool inCallMode = callReportSvc is null ? false : callReportSvc.IsCallModeEnabled;
 
             this.IsDuplicatePresentationVisible = _customPresentationService.IsAssemblePresentationsEnabled &&
-                                                  (this.OpenWith != PlayerType.PowerPoint) &&
+                                                  (this.OpenWith != PlayerType.PPT) &&
                                                   this.IsDownloaded && !MediaLibraryRootVM.IsAnyFindPresentationMode && !inCallMode &&
                                                   !IsTraining && !IsWebsitePresentation;
 

@@ -130,7 +130,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 			{
 				this.RaisePropertyChanged(nameof(AllNavItems));
 				this.RaisePropertyChanged(nameof(BottomNavItems));
-			});
+			}, Microsoft.UI.Dispatching.DispatcherQueuePriority.Normal);
 		}
 
 		public IBottomAppBarNavSupport VmBottomBar { get => _vmBottomBar; }
@@ -589,7 +589,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             if (IClmWindowingLayout.IsSingleWindow &&
                 IsSingleWindowClmPlayerMatchingPresentation(presentState.PresentationId))
             {
-                ShowMainNavigationPane(presentState.PresentMode == CLM_PLAYER_WINDOW_STATE.NORMAL);
+                ShowMainNavigationPane(presentState.PresentMode == CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE);
                 UpdateWindowTitle();
             }
         }
@@ -764,7 +764,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 						_vmBottomBar = ServiceLocator.Current.GetInstance<IBottomAppBarNavSupport>();
 						_vmBottomBar.Init();
 					}
-				});
+				}, Microsoft.UI.Dispatching.DispatcherQueuePriority.Normal);
 		}
 
         private void UpdateOpenPresentation(IMediaLibraryClmPresentationViewModel updatedPresVM)
@@ -996,7 +996,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 .ToList();
             var logicalKeyMessages = ((ICustomPresentationServiceInner)ServiceLocator.Current.GetInstance<ICustomPresentationService>()).GetKeyMessages(keyMessageStrings);
             await selectorVm.Init(logicalKeyMessages);
-            if (await ShowModal(selectorVm) != ExecResult.OK)
+            if (await ShowModal(selectorVm) != ExecResult.Positive)
                 return false;
 
             var selectedAcct = selectorVm.AccountVM.SelectedAccount.Account;
@@ -1010,7 +1010,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             {
                 var objTypeVM = ServiceLocator.Current.GetInstance<IClmObjectTypeSelectorVm>();
                 objTypeVM.InitVm(selectedAcct.Id, selectedAcct.ObjectTypeId, defaultCallType);
-                if (await ShowModal(objTypeVM) == ExecResult.OK)
+                if (await ShowModal(objTypeVM) == ExecResult.Positive)
                 {
                     selectedCallRecId = objTypeVM.SelectedObjectType.id;
                 }
@@ -1046,7 +1046,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             selectorVm.AccountVM.AccountLabelSelection = AccountLabelSelection.NamesASCII;
 
             await selectorVm.Init(logicalKeyMessages);
-            if (await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(selectorVm) == ExecResult.OK)
+            if (await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(selectorVm) == ExecResult.Positive)
             {
                 var selectedAccountIds = selectorVm.AccountVM.SelectedAccounts.Select(x => x.Id).ToHashSet();
 

@@ -124,7 +124,7 @@ public class MSResponseModalVM : ModalVM
     private void CloseModal()
     {
         // The using block releases what FinishModal returns at once; it has no body of its own.
-        using (FinishModal(ExecResult.Ok)) { }
+        using (FinishModal(ExecResult.Positive)) { }
     }
 
     public RelayCommand OkCommand { get; }
@@ -182,7 +182,7 @@ public class MSSignInModalVM : ModalVM
         // finishes.
         var microsoftAuthProvider = ServiceLocator.Current.GetInstance<IMSAuthProvider>();
        	microsoftAuthProvider.SetNotNow(true);
-        using (FinishModal(ExecResult.Ok)) { }
+        using (FinishModal(ExecResult.Positive)) { }
     }
 
     private void SignIn()
@@ -192,7 +192,7 @@ public class MSSignInModalVM : ModalVM
         // The returned task is not awaited, so the modal closes while the sign-in launch may still
         // be running, and a failure in it is not seen here.
         msIntegrationAuthService.LaunchMSIntegrationServiceAuthAsync(sessionContext.AuthContext.MSAuthServerUrl, MSIntegrationProduct.OUTLOOK);
-        using (FinishModal(ExecResult.Ok)) { }
+        using (FinishModal(ExecResult.Positive)) { }
     }
 }
 
