@@ -565,7 +565,7 @@ namespace MelneDor.HostApp.Applications.Services
 
             var startIndex = goToSlideParameters == null ? 0 : goToSlideParameters.StartIndex;
             var shareOnZoom = goToSlideParameters != null && goToSlideParameters.ShareOnZoom;
-            var presentState = goToSlideParameters == null ? ClmPresentState.Edit : goToSlideParameters.PresentState;
+            var presentState = goToSlideParameters == null ? ClmPresentState.Normal : goToSlideParameters.PresentState;
             var blockLaunch = false;
             try
             {
@@ -591,7 +591,7 @@ namespace MelneDor.HostApp.Applications.Services
                         // Switching an open edit-mode player to present carries over the windowed
                         // and presenter-view state of the originating presentation.
                         if (presentState == ClmPresentState.Present &&
-                            openedPresentation.ClmPlayer.PresentMode == ClmPresentState.Edit)
+                            openedPresentation.ClmPlayer.PresentMode == ClmPresentState.Normal)
                         {
                             GetOriginatingPresentationState(goToSlideParameters, out var originatingWindowedState, out var originatingPresenterViewState);
 
@@ -882,7 +882,7 @@ namespace MelneDor.HostApp.Applications.Services
             var startIndex = goToSlideParameters == null ? 0 : goToSlideParameters.StartIndex;
             var shareOnZoom = goToSlideParameters != null && goToSlideParameters.ShareOnZoom;
             
-            var presentState = goToSlideParameters == null ? ClmPresentState.Edit : goToSlideParameters.PresentState;
+            var presentState = goToSlideParameters == null ? ClmPresentState.Normal : goToSlideParameters.PresentState;
             var findPresentationMode = goToSlideParameters is { IsFindPresentationMode: true };
             var presentModeFindPresentationMode = goToSlideParameters is { IsPresentModeFindPresentationMode: true };
             var fromReload = goToSlideParameters?.FromReload ?? false;
@@ -995,7 +995,7 @@ namespace MelneDor.HostApp.Applications.Services
                 if (openedPresentation?.ClmPlayerContainerPageVM is { IsFindPresentationVisible: true })
                 {
                     var mainPlayer = openedPresentation.ClmPlayer;
-                    if (mainPlayer?.PresentMode == ClmPresentState.Edit)
+                    if (mainPlayer?.PresentMode == ClmPresentState.Normal)
                     {
                         var findPresentationViewModel = CreateClmPlayerVM(pres, keyMessages, goToSlideParameters);
                         openedPresentation.ClmPlayerContainerPageVM.OpenFindPresentationClmPlayer(findPresentationViewModel);

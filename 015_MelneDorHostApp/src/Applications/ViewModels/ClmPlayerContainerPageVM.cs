@@ -116,7 +116,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             AddRxDisposable(this
                 .WhenAnyValue(x => x.IsAnyFullScreenPopupOpen, x => x.ClmPlayerVM.IsShowingAnyPopupInPresentModeOrPresenterView, x => x.ClmPlayerVM.PresentMode,
                     (isAnyPopupOpen, isClmPlayerAnyPopupInPresentModeOrPresenterView, clmPlayerPresentMode) =>
-                        (isAnyPopupOpen || isClmPlayerAnyPopupInPresentModeOrPresenterView) && clmPlayerPresentMode == ClmPresentState.Presenting)
+                        (isAnyPopupOpen || isClmPlayerAnyPopupInPresentModeOrPresenterView) && clmPlayerPresentMode == ClmPresentState.Present)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .BindTo(this, x => x.IsShowingAnyPopupInPresentMode));
 
@@ -214,7 +214,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         {
             // Reacts only to the player showing the same presentation as the main one, and only
             // while presenting. IsSomething excludes a missing id.
-            if (sender is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Presenting &&
+            if (sender is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Present &&
                 ClmPlayerVM != null &&
                 vmClmPlayer.Pres.Id.IsSomething() &&
                 vmClmPlayer.Pres.Id.Equals(ClmPlayerVM.Pres.Id))
@@ -240,7 +240,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             {
                 // Skipped while the presenter view is open, so navigation there is never cancelled
                 // by this page.
-                if (sender is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Presenting &&
+                if (sender is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Present &&
                     ClmPlayerVM is { PresenterView: { IsOpen: false } } &&
                     vmClmPlayer.Pres.Id.IsSomething() &&
                     vmClmPlayer.Pres.Id.Equals(ClmPlayerVM.Pres.Id))
@@ -305,7 +305,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             // The side panel shows only for a custom presentation in the single-window layout, in
             // editing state and in new or edit mode.
             IsFindPresentationVisible = IsFindPresentationAvailable &&
-                ClmPlayerVM.PresentMode == ClmPresentState.Editing && ClmPlayerVM.IsNewOrEditMode;
+                ClmPlayerVM.PresentMode == ClmPresentState.Normal && ClmPlayerVM.IsNewOrEditMode;
             // Room for two tiles plus 30 of spacing. For example, a tile minimum of 200 gives 430.
             // When the panel is hidden the width is 0.
             FindPresentationPaneMinimumWidth = IsFindPresentationVisible
@@ -660,7 +660,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         /// Present-mode find is available only while the main player is presenting.
         /// </summary>
         public bool IsPresentModeFindPresentationAvailable =>
-            ClmPlayerVM?.PresentMode == ClmPresentState.Presenting;
+            ClmPlayerVM?.PresentMode == ClmPresentState.Present;
 
         /// <summary>
         /// IsPresentModeFindPresentationOpen determines visibility of find presentation while in present mode

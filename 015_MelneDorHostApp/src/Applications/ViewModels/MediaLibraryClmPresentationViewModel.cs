@@ -893,7 +893,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         private void OnStartSlideshow()
         {
             IsSelected = true;
-            this.OpenSelectedPresentation?.Invoke(this, ClmPlayerEditMode.None, ClmPresentState.SlideShow);
+            this.OpenSelectedPresentation?.Invoke(this, ClmPlayerEditMode.None, ClmPresentState.Present);
         }
 
         private void OnUnloaded()

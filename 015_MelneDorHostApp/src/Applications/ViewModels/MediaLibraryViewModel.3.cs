@@ -372,7 +372,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             // A new or duplicated presentation is never launched while the single open player is
             // presenting.
-            if (clmPlayerInfo != null && !clmPlayerInfo.IsEmpty && clmPlayerInfo.ClmPlayer is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Presenting)
+            if (clmPlayerInfo != null && !clmPlayerInfo.IsEmpty && clmPlayerInfo.ClmPlayer is IVMClmPlayer vmClmPlayer && vmClmPlayer.PresentMode == ClmPresentState.Present)
             {
                 return;
             }
@@ -590,7 +590,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     await LaunchRemoteClmPlayer(selectedPresentation,
                         new GoToSlideParameters(obj.StartIndex,
                             isShared,
-                            ClmPresentState.Presenting,
+                            ClmPresentState.Present,
                             obj.OriginatingPresentationId,
                             false));
                 }
@@ -601,7 +601,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         _sharedSourceKeyMessages,
                         new GoToSlideParameters(obj.StartIndex,
                             isShared,
-                            ClmPresentState.Presenting,
+                            ClmPresentState.Present,
                             obj.OriginatingPresentationId,
                             false)
                         {

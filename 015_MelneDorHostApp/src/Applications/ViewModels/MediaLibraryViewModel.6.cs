@@ -59,7 +59,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             // is still missing.
             var presentationsToProcess = presentationsToRefresh.Where(x => 
                 x.Status == PresentationStatus.NotUpdated || 
-                (x.KeyMessages.IsWebsitePresentationSupported() && !x.IsAllKeyMessagesDownloaded())).ToList();
+                (ClmHelperService.IsWebsitePresentationSupported(x.KeyMessages) && !x.IsAllKeyMessagesDownloaded())).ToList();
 
             if (presentationsToProcess.Any())
             {
@@ -70,7 +70,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     {
                         // Website presentations are queued but never shown as Downloading on the
                         // slide list or in conversations.
-                        if (!pres.KeyMessages.IsWebsitePresentationSupported())
+                        if (!ClmHelperService.IsWebsitePresentationSupported(pres.KeyMessages))
                         {
                             pres.Status = PresentationStatus.Downloading;
                             SlideListVM.UpdateSlideStatus(pres.PresId, PresentationStatus.Downloading, true);
@@ -93,7 +93,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             {
                 // When nothing needs downloading, the status of every requested presentation is
                 // refreshed instead, including presentations that were skipped.
-                UpdatePresentationsDownloadStatus(presentationsToRefresh.Select(x => x.PresId), isSelective: false);
+                UpdatePresentationsDownloadStatus(presentationsToRefresh.Select(x => x.PresId), forceShowErrorAtEndIfNotFinishDownload: false);
             }
             IsMediaSyncing = this._downloadController.IsActive();
         }
@@ -215,7 +215,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     neededUpdates.AddRange(hiddenNeededUpdates);
                 }
 
-                var presentationsWithWebsite = _allPresentations.Where(x => x.KeyMessages.IsWebsitePresentationSupported()).ToList();
+                var presentationsWithWebsite = _allPresentations.Where(x => ClmHelperService.IsWebsitePresentationSupported(x.KeyMessages)).ToList();
 
                 if (presentationsWithWebsite.Any())
                 {
@@ -248,7 +248,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         var downloadInfos = new List<KeyMessageDownloadInfo>();
                         foreach (var pres in neededUpdates)
                         {
-                            if (!pres.KeyMessages.IsWebsitePresentationSupported())
+                            if (!ClmHelperService.IsWebsitePresentationSupported(pres.KeyMessages))
                             {
                                 pres.Status = PresentationStatus.Downloading;
                             }
@@ -257,7 +257,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                         foreach (var pres in neededToDownload)
                         {
-                            if (!pres.KeyMessages.IsWebsitePresentationSupported())
+                            if (!ClmHelperService.IsWebsitePresentationSupported(pres.KeyMessages))
                             {
                                 pres.Status = PresentationStatus.Downloading;
                             }
@@ -269,7 +269,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         // throw inside the UI callback.
                         foreach (var pres in presentationsRequiringAutoDownload)
                         {
-                            if (!pres.KeyMessages.IsWebsitePresentationSupported())
+                            if (!ClmHelperService.IsWebsitePresentationSupported(pres.KeyMessages))
                             {
                                 pres.Status = PresentationStatus.Downloading;
                             }

@@ -157,7 +157,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             if (SelectedPresentation is MediaLibraryClmPresentationViewModel launchPresentation)
             {
-                OpenSelectedPresentation(launchPresentation, ClmPlayerEditMode.None, ClmPresentState.PresentNow);
+                OpenSelectedPresentation(launchPresentation, ClmPlayerEditMode.None, ClmPresentState.Present);
             }
         }
 
@@ -184,7 +184,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                             slideNumber = selectedPresentation.Slides.IndexOf(selectedSlide);
                         }
 
-                        launchClmPlayer(selectedPresentation, new GoToSlideParameters(slideNumber, false, ClmPresentState.NoState, ""), ClmPlayerEditMode.None);
+                        launchClmPlayer(selectedPresentation, new GoToSlideParameters(slideNumber, false, ClmPresentState.Normal, ""), ClmPlayerEditMode.None);
                         LogSelectedSlideRank();
                         return;
                     }

@@ -256,6 +256,10 @@ namespace MelneDor.HostApp.Applications.ViewModels
 		private readonly ISendPresentationDataService _sharePresentationDataService;
 		private double _tileViewMinimumWidth;
 		private string _findPresentationCloseLabel;
+		private string _whatWouldYouLikeLabel;
+		private string _findResearchLabel;
+		private string _askTortenexAILabel;
+		private string _recentConversationLabel;
 		private string _findPresentationTitleLabel;
 		private string _findPresentationDescriptionLabel;
 		private string _findPresentationPlaceholderLabel;

@@ -641,7 +641,7 @@ namespace MelneDor.HostApp.Presentation.Views
                 if (navi != null && navi.DataContext is INavVM vm && !string.IsNullOrWhiteSpace(vm.ToolTip))
                 {
                     var transform = navi.TransformToVisual(null);
-                    var rect = new Rect(
+                    var rect = new Windows.Foundation.Rect(
                         transform.TransformPoint(new Point(0, 0))
                                .X,
                         transform.TransformPoint(new Point(0, 0))
