@@ -75,4 +75,21 @@ public static class VisualTreeExtensions
     {
         return element.GetDescendantsOfType<T>().FirstOrDefault();
     }
+
+    /// <summary>
+    /// The first visual descendant of the element that is a T, as <see cref="GetFirstDescendantOfType{T}"/> finds it,
+    /// or null; views use it to reach the ScrollViewer inside a ListView.
+    /// </summary>
+    public static T GetVisualChildByType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetFirstDescendantOfType<T>();
+    }
+
+    /// <summary>
+    /// The same lookup as <see cref="GetVisualChildByType{T}"/>: the first visual descendant that is a T, or null.
+    /// </summary>
+    public static T GetFirstVisualChild<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetFirstDescendantOfType<T>();
+    }
 }
