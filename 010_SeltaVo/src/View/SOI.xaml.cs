@@ -16,14 +16,12 @@ using SeltaVo.Repository;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.CLM;
 using SeltaVo.ViewModel.Interfaces;
-using SeltaVo.ViewModel.Interfaces.Order;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.SphereOfInfluence;
 using SeltaVo.View.Utility;
 using SeltaVo.Service;
 using SeltaVo.Settings;
-using SeltaVo.Universal;
-using SeltaVo.Utils.AppMessage;
+using static SeltaVo.Utils.AppMessage;
 using Tortenex.CrmDesktop.ValroNor;
 using System;
 using System.Linq;
@@ -31,6 +29,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DynamicData.Binding;
 using WinRT;
+using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View
 {

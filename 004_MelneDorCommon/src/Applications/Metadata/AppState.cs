@@ -38,6 +38,16 @@ public enum AppState
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
     Inactive,
+    EngageMeeting,
+    RemoteClm,
+    CoBrowse,
+    Parent,
+    DetailedProductView,
+    MediaLibrary,
+    SkypeForBusiness_Call,
+    SendMessageInProgress,
+    OpenSentEmailInProgress,
+    PresentationsViewerOutsideCallMode,
     // The user zone's states that the app's start (App.xaml.cs) records and watches: start-up, a failed
     // log-in (which drops to Offline), and the modes during which no update is offered.
     AppStartup,
@@ -47,5 +57,15 @@ public enum AppState
     UserHealthEdu,
     UserESignOpen,
     UserSyncing,
-    UserESigning
+    UserESigning,
+    // The engage list's meeting selection and completion, during which the call-mode banner may show (CallModeVM).
+    ENGAGE_LIST_ENGAGE_SELECT,
+    ENGAGE_LIST_ENGAGE_COMPLETE,
+    // The host app's start (AppInitService): the meeting manager it starts in, the media library (above) and a remote meeting.
+    MeetingMgr,
+    RemoteMeeting,
+    // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
+    CallMode = UserCallMode,
+    CALL_MODE = UserCallMode,
+    CALL_MODE_COMPLETE = CallOrEventMeetingEnded
 }

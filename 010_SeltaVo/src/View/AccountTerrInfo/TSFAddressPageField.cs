@@ -4,7 +4,7 @@ using SeltaVo.Common;
 using SeltaVo.Model;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
-using SeltaVo.ViewModel.AccountTerritoryInfo;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.AccountTerrInfo
 {

@@ -8,15 +8,12 @@ using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.Service;
 using SeltaVo.ViewModel.CoachingReports;
 using SeltaVo.View.Controls;
-using SeltaVo.View.Util;
-using MelneDor.ObjectFacade;
 using SeltaVo.ViewModel;
 using System.ComponentModel;
-using SeltaVo.View.Controls.RichTextEditorControl.Toolbar;
 using Windows.UI;
 
 namespace SeltaVo.View.CoachReporting {
-    public sealed partial class AdvCoachingReportsPage : Page, IComponentConnector {
+    public sealed partial class AdvCoachingReportsPage : Page {
 
         public VMAdvCoachingReportsPage VM { get; private set; }
         private INavigationService _navigationService;

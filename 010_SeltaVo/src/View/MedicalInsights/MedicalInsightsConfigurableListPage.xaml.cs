@@ -13,26 +13,19 @@ using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Align;
 using SeltaVo.ViewModel.MedicalInsights;
-using VelreVo.Features.AlignObjectDetail.Features.Details;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using Vql =Tortenex.CrmDesktop.VqlAnalyzer.Vql;
 using SeltaVo.Service;
 using SeltaVo.Service.InitializationHelpers;
 using CommonServiceLocator;
 
 using System.Runtime.CompilerServices;
 using WinRT;
-using Tortenex.CrmDesktop.Common.Interfaces.Common;
-using Tortenex.CrmDesktop.Common.Interfaces.Models;
-using static SeltaVo.View.Controls.SpacedStackPanel;
-using SeltaVo.ViewModel.Generic;
 // To learn more about WinUI, the WinUI project structure,
 // and more about our project templates, see: http://aka.ms/winui-project-info.
 
 namespace SeltaVo.View.MedicalInsights
 {
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.VelreVoVtableClasses.SeltaVo_View_Align_VTerritoryProjectsListWinRTTypeDetails))]
     public sealed partial class MedicalInsightsConfigurableListPage : Page
     {
         // Using the view model created to manage data binding in the UI
