@@ -130,13 +130,19 @@ namespace CommunityToolkit.WinUI.UI.Controls
     /// <summary>One cell: shows its column's element for the row's item, and becomes the current cell when pressed.</summary>
     public class DataGridCell : ContentControl
     {
-        internal DataGridCell(DataGridRow row, DataGridColumn column)
+        /// <summary>A cell that markup creates (e.g. for a style's target); it belongs to no row until the grid makes one.</summary>
+        public DataGridCell()
         {
-            OwningRow = row;
-            OwningColumn = column;
             HorizontalContentAlignment = HorizontalAlignment.Stretch;
             VerticalContentAlignment = VerticalAlignment.Stretch;
             IsTabStop = false;
+        }
+
+        internal DataGridCell(DataGridRow row, DataGridColumn column)
+            : this()
+        {
+            OwningRow = row;
+            OwningColumn = column;
             Style style = column.CellStyle ?? row.OwningGrid?.CellStyle;
             if (style is not null)
             {
@@ -157,7 +163,7 @@ namespace CommunityToolkit.WinUI.UI.Controls
         /// <summary>Draws the grid lines the DataGrid asks for as this cell's right (vertical) and bottom (horizontal) border.</summary>
         internal void ApplyGridLines()
         {
-            DataGrid grid = OwningRow.OwningGrid;
+            DataGrid grid = OwningRow?.OwningGrid;
             if (grid is null)
             {
                 return;
@@ -180,10 +186,9 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
         private Windows.Foundation.Point? _pressPoint;
         private double? _resizeStartWidth;
 
-        internal DataGridColumnHeader(DataGrid owningGrid, DataGridColumn column)
+        /// <summary>A header that markup creates (e.g. for a style's target); it belongs to no column until the grid makes one.</summary>
+        public DataGridColumnHeader()
         {
-            OwningGrid = owningGrid;
-            OwningColumn = column;
             HorizontalContentAlignment = HorizontalAlignment.Stretch;
             VerticalContentAlignment = VerticalAlignment.Center;
             IsTabStop = false;
@@ -191,17 +196,29 @@ namespace CommunityToolkit.WinUI.UI.Controls.Primitives
             Loading += (s, e) => Background ??= new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Transparent);
         }
 
+        internal DataGridColumnHeader(DataGrid owningGrid, DataGridColumn column)
+            : this()
+        {
+            OwningGrid = owningGrid;
+            OwningColumn = column;
+        }
+
         internal DataGrid OwningGrid { get; }
 
         internal DataGridColumn OwningColumn { get; }
 
-        private bool CanResize => OwningColumn.CanUserResize;
+        private bool CanResize => OwningColumn?.CanUserResize == true;
 
         private bool OnResizeGrip(PointerRoutedEventArgs e) => CanResize && e.GetCurrentPoint(this).Position.X >= ActualWidth - ResizeGripWidth;
 
         protected override void OnPointerPressed(PointerRoutedEventArgs e)
         {
             base.OnPointerPressed(e);
+            if (OwningGrid is null || OwningColumn is null)
+            {
+                return;
+            }
+
             _pressPoint = e.GetCurrentPoint(OwningGrid).Position;
             _resizeStartWidth = OnResizeGrip(e) ? OwningColumn.ActualWidth : null;
             CapturePointer(e.Pointer);
