@@ -38,6 +38,7 @@ public enum AppState
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
     Inactive,
+    // The meetings, screens and activities that the CLM players check before they start call mode or a share.
     EngageMeeting,
     RemoteClm,
     CoBrowse,
