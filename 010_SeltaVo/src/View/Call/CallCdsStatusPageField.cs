@@ -56,7 +56,7 @@ namespace SeltaVo.View.Call
                     ? new PropertyPath("ChildCallModeAddress.cds_status__v")
                     : new PropertyPath(this.PageFieldBinding.Path.Path),
                 Converter = this.PageFieldBinding.Converter,
-                FallbackValue = Tortenex.CrmDesktop.Common.Features.StatusState.Warning,
+                FallbackValue = Tortenex.CrmDesktop.Common.Features.StatusState.Pending,
             };
             ctrl.SetBinding(VCallSampleStatus.StatusProperty, statusBinding);
 

@@ -40,7 +40,7 @@ namespace SeltaVo.View.Call
                     new PropertyPath($"{nameof(VMCallReport.ChildCallModeAddress)}.dea_status__v") : 
                     new PropertyPath(PageFieldBinding.Path.Path),
                 Converter = PageFieldBinding.Converter,
-                FallbackValue = StatusState.RED,
+                FallbackValue = StatusState.Invalid,
                 Mode = BindingMode.OneWay
             };
 

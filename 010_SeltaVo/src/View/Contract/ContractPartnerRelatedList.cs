@@ -17,6 +17,7 @@ using SeltaVo.Sync;
 using CommonServiceLocator;
 using SeltaVo.Service;
 using SeltaVo.Sync.AutoSyncMerge;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Contract
 {

@@ -6,6 +6,7 @@ using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Contracts;
 using SeltaVo.Utils;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Contract
 {

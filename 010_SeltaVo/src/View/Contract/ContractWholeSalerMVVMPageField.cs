@@ -7,6 +7,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.GenericVM.Lookup;
+using static SeltaVo.ViewModel.LookupDataFetcher;
 
 namespace SeltaVo.View.Contract
 {

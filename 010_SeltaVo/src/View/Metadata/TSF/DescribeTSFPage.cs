@@ -17,8 +17,8 @@ namespace SeltaVo.View.Metadata.TSF
 
         protected override DescribeSectionConfig CreateSectionConfig(DescribeLayoutSection section)
         {
-            // isTSF is passed as false on this page.
-            return new View.Metadata.AccountTerritoryInfo.DescribeAcctTerrInfoSection(this, isTSF: false, section);
+            // The TSF page is not inside an account page.
+            return new View.Metadata.AccountTerritoryInfo.DescribeAcctTerrInfoSection(this, bInsideAccountPage: false, section);
         }
     }
 }
