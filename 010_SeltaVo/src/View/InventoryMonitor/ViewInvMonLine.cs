@@ -357,7 +357,7 @@ namespace SeltaVo.View.InventoryMonitor
 
 
                 // set control ItemsPresenter so horz scroll bars appear when content exceeds min width
-                ItemsPresenter iPresenter = _linesListView.FindChildControl<ItemsPresenter>("ScrollViewerItemsPresenter");
+                ItemsPresenter iPresenter = Utility.ViewUtils.FindChildControl<ItemsPresenter>(_linesListView, "ScrollViewerItemsPresenter");
                 if (iPresenter != null)
                 {
                     iPresenter.MinWidth = (double)_minColWidth;

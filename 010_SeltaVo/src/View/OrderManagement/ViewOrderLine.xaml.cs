@@ -1158,7 +1158,7 @@ namespace SeltaVo.View.OrderManagement
                     scrollHeader.MinWidth = (double)_minColWidth;
                 }
 
-                var itemsPresenter = _linesListView.FindChildControl<ItemsPresenter>("ScrollViewerItemsPresenter");
+                var itemsPresenter = Utility.ViewUtils.FindChildControl<ItemsPresenter>(_linesListView, "ScrollViewerItemsPresenter");
                 if (itemsPresenter != null)
                 {
                     itemsPresenter.MinWidth = (double)_minColWidth;
