@@ -30,7 +30,6 @@ using Tortenex.CrmDesktop.Services.UI.Utils;
 using Tortenex.CrmDesktop.Universal.Backplane;
 using Tortenex.CrmDesktop.ValroNor.Managers;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.App.Configuration;
 using SeltaVo.Core.Interfaces.Providers;
 using SeltaVo.Interfaces;
 using SeltaVo.Model;
@@ -45,7 +44,7 @@ using SeltaVo.ViewModel.Form;
 using SeltaVo.ViewModel.Form.Fields;
 using SeltaVo.ViewModel.Mobile;
 using SeltaVo.ViewModel.Selecting;
-using TortenexObservableObject = Tortenex.CrmDesktop.Universal.Comparers.TortenexObservableObject;
+using TortenexObservableObject = SeltaVo.ViewModel.TortenexObservableObject;
 using SeltaVo.View.Controls.Email;
 
 namespace SeltaVo.ViewModel.Email

@@ -7,6 +7,7 @@ using SeltaVo.Model;
 using SeltaVo.Model.MySchedule;
 using SeltaVo.Service;
 using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.MySchedule.SchedulerSidebar;
 using SeltaVo.ViewModel.Features;
 using SeltaVo.Repository;
 using SeltaVo.Settings;

@@ -300,7 +300,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             }
         }
 
-        public MOrderLine CreateMOrderLine(VMOrder order, MProduct selectedGroup, long? quantity)
+        public MOrderLine CreateMOrderLine(VMOrder order, MProduct selectedGroup, long? quantity = null)
         {
             var mOrderLine = SObjectBuilder.CreateNewInstance("order_line__v", order.OrderLineRecordType?.id) as MOrderLine;
             mOrderLine.product__v = Product.id;
