@@ -64,6 +64,13 @@ public enum AppState
     // The host app's start (AppInitService): the meeting manager it starts in, the media library (above) and a remote meeting.
     MeetingMgr,
     RemoteMeeting,
+    // The CRM module and its email pop-out window, where a remote-meeting start failure goes to the meeting service
+    // (RemoteMeetingViewModel), and the sync and backup runs during which no update is offered (MediaLibraryViewModel).
+    SeltaVoModule,
+    EmailPopoutWindow,
+    LegacySyncInProgress,
+    MediaLibrarySyncInProgress,
+    BackupInProgress,
     // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
     CallMode = UserCallMode,
     CALL_MODE = UserCallMode,

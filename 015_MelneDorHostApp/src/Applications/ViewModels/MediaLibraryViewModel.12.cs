@@ -25,10 +25,6 @@ using SeltaVo.Settings;
 
 namespace MelneDor.HostApp.Applications.ViewModels;
 
-public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibraryViewModel
-{
-}
-
 /// <summary>
 /// Holds a sort key and direction. Descending is true for a reverse order.
 /// </summary>
