@@ -7,5 +7,7 @@ public enum MediaLibraryNavType
 {
     None,
     MediaLibrary,
-    Settings
+    Settings,
+    // The navigation entry the media library shows while a modal page is open (MediaLibraryRootVM).
+    ModalContext
 }

@@ -15,5 +15,7 @@ public enum Actions
     MouseMove,
     ZoomIn,
     ZoomOut,
-    ResetZoom
+    ResetZoom,
+    // A new presentation is started while this one is open (ClmPlayerContainerPageVM first closes its popups).
+    eStartNewPres
 }

@@ -354,7 +354,9 @@ namespace SeltaVo.Metadata
         CreateFromResearch = 6,
         EditFromMyData = 7,
         ViewFromMyData = 8,
-        ViewFromDataSearch = 9
+        ViewFromDataSearch = 9,
+        // A record shown in a modal page (the media library hides its tabs for it).
+        ViewModal = 10
     }
 }
 

@@ -606,7 +606,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                 // Only media mode shows the presentation title; normal and present modes keep the
                 // app name.
-                if (clmPlayer?.PresentMode == ClmPresentState.mediamode)
+                if (clmPlayer?.PresentMode == ClmPresentState.Static)
                 {
                     WindowTitle = clmPlayer.Title;
                     return;
@@ -645,7 +645,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         public void NavigateToMediaLibrary(bool bringWindowToFront = false)
         {
             if (bringWindowToFront)
-                ServiceLocator.Current.GetInstance<IWindowService>().BringToFront(AppWindowType.Main);
+                ServiceLocator.Current.GetInstance<IWindowService>().BringToFront(AppWindowType.MediaLibrary);
 
             NavigateToMediaLibrary(null);
         }
@@ -855,7 +855,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             _navItems.ForEach(navItem =>
             {
                 var isMediaLibrary = navItem is MediaLibraryNavVM { NavType: MediaLibraryNavType.MediaLibrary };
-				var isEnabled = navItem.PageType == NavigationTab.Clm;
+				var isEnabled = navItem.PageType == NavigationTab.Media;
 				// While call mode is on, only CLM tabs and the media library tab stay enabled.
 				// With call mode off every tab is enabled and its tooltip is cleared.
 				isEnabled = isMediaLibrary || isEnabled || !isCallModeEnabled;
@@ -869,7 +869,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     // replaces the tab_name token.
                     var callErrorMsg = isAccountCall ? _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_CALL, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a call is initiated") :
                                                        _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_MEDIA_SESSION, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a media session is initiated");
-                    navItem.ToolTip = callErrorMsg.ReplaceVaultTokensInMessage(new Dictionary<string, string> { { "tab_name", navItem.Title } });
+                    navItem.ToolTip = SeltaVo.Settings.MessageManager.ReplaceVaultTokensInMessage(callErrorMsg, new Dictionary<string, string> { { "tab_name", navItem.Title } });
                 }
             });
 
@@ -877,7 +877,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 			{
 				// Bottom bar items have no media library exemption; only CLM pages stay enabled
 				// during call mode.
-				var isEnabled = navItem.PageType == NavigationTab.Clm;
+				var isEnabled = navItem.PageType == NavigationTab.Media;
 				isEnabled = isEnabled || !isCallModeEnabled;
 				navItem.IsEnabled = isEnabled;
 				if (isEnabled)
@@ -887,13 +887,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
 					var callErrorMsg = isAccountCall ? _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_CALL, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a call is initiated") :
 													   _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_MEDIA_SESSION, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a media session is initiated");
 
-					navItem.ToolTip = callErrorMsg.ReplaceVaultTokensInMessage(new Dictionary<string, string> { { "tab_name", navItem.Title } });
+					navItem.ToolTip = SeltaVo.Settings.MessageManager.ReplaceVaultTokensInMessage(callErrorMsg, new Dictionary<string, string> { { "tab_name", navItem.Title } });
 				}
 			});
 
 			VmBottomBar?.BottomNavItems?.ForEach(navItem =>
 			{
-				var isEnabled = navItem.PageType == NavigationTab.Clm;
+				var isEnabled = navItem.PageType == NavigationTab.Media;
 				isEnabled = isEnabled || !isCallModeEnabled;
 				navItem.IsEnabled = isEnabled;
 				if (isEnabled)
@@ -902,7 +902,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 				{
 					var callErrorMsg = isAccountCall ? _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_CALL, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a call is initiated") :
 													   _messageService.GetMessageText(MessageCatalogConstants.MSG_CORE2_TAB_IS_UNAVAILABLE_IN_MEDIA_SESSION, MessageCatalogConstants.MSG_CAT_CORE2, "{tab_name} is unavailable while a media session is initiated");
-					navItem.ToolTip = callErrorMsg.ReplaceVaultTokensInMessage(new Dictionary<string, string> { { "tab_name", navItem.Title } });
+					navItem.ToolTip = SeltaVo.Settings.MessageManager.ReplaceVaultTokensInMessage(callErrorMsg, new Dictionary<string, string> { { "tab_name", navItem.Title } });
 				}
 			});
             // Forces the view to refresh selection after enable states change.
@@ -954,17 +954,17 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 await ShowModal(doneSelectionVM);
                 // Cancel leaves call mode running. OK continues only if the account and record
                 // type selection succeeds.
-                if (doneSelectionVM.SelectedResponse == SelectedResponse.VMDoneSelectionModal_Cancel)
+                if (doneSelectionVM.SelectedResponse == SelectedResponse.Cancel)
                 {
                     return;
                 }
-                if (doneSelectionVM.SelectedResponse == SelectedResponse.VMDoneSelectionModal_Ok)
+                if (doneSelectionVM.SelectedResponse == SelectedResponse.SelectAccount)
                 {
                     if (!await SelectAccountAndRecType())
                         return;
                 }
-                // if the response is VMDoneSelectionModal_SaveForLater then we do not need any more information from the rep.
-                else if (doneSelectionVM.SelectedResponse == SelectedResponse.VMDoneSelectionModal_SaveForLater)
+                // if the response is SaveForLater then we do not need any more information from the rep.
+                else if (doneSelectionVM.SelectedResponse == SelectedResponse.SaveForLater)
                 {
                     // OnSaveForLater calls EndCallMode again. Save-for-later is then active, so
                     // the second pass skips this prompt. After it returns, the outer call also
@@ -1043,7 +1043,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
             selectorVm.AccountVM.FilterAccounts(childAccountIds);
             selectorVm.AccountVM.IsMultiSelect = true;
-            selectorVm.AccountVM.AccountLabelSelection = AccountLabelSelection.NamesASCII;
+            selectorVm.AccountVM.AccountLabelSelection = AccountLabelSelection.Account;
 
             await selectorVm.Init(logicalKeyMessages);
             if (await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(selectorVm) == ExecResult.Positive)
