@@ -8,6 +8,7 @@ using MelneDor.Common.Parameters;
 using MelneDor.Common.Wrappers;
 using MelneDor.HostApp.Applications.Services;
 using MelneDor.HostApp.Applications.ViewModels;
+using MelneDor.HostApp.Applications.ViewModels.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
@@ -135,6 +136,23 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             }
             Assert.Equal(string.Empty, MediaLibraryColumns.getColumnSortName(Columns.Score));
             Assert.Null(MediaLibraryColumns.ColumnNameToEnum(""));
+        }
+
+        private static IMediaLibraryClmPresentationViewModel Pres(string name, DateTime? opened = null, double points = 0, int modifiedDay = 1) =>
+            Fake<IMediaLibraryClmPresentationViewModel>.Create(("get_Name", _ => name), ("get_LastOpened", _ => opened),
+                ("get_MatchPoints", _ => points), ("get_PresLastModifiedDate", _ => new DateTime(2026, 1, modifiedDay))).Service;
+
+        [Fact]
+        public void TheLibrarySortKeepsMissingValuesLastInBothDirections_AndBreaksScoreTiesByName()
+        {
+            var items = new[] { Pres("", new DateTime(2026, 3, 1)), Pres("Beta"), Pres("alpha", new DateTime(2026, 2, 1)), Pres("Gamma", new DateTime(2026, 4, 1)) };
+
+            Assert.Equal(new[] { "Gamma", "Beta", "alpha", "" }, items.OrderBy(x => x, new PresentationComparer(Columns.Name, true)).Select(x => x.Name));
+            Assert.Equal(new[] { "alpha", "", "Gamma", "Beta" }, items.OrderBy(x => x, new PresentationComparer(Columns.LastOpened)).Select(x => x.Name));
+            Assert.Equal(new[] { "Gamma", "", "alpha", "Beta" }, items.OrderBy(x => x, new PresentationComparer(Columns.LastOpened, true)).Select(x => x.Name));
+
+            var scored = new[] { Pres("b", points: 2), Pres("a", points: 2), Pres("c", points: 2, modifiedDay: 5), Pres("d", points: 9) };
+            Assert.Equal(new[] { "d", "c", "a", "b" }, scored.OrderBy(x => x, new PresentationComparer(Columns.Score, true)).Select(x => x.Name));
         }
     }
 }
