@@ -375,7 +375,7 @@ namespace SeltaVo.Service
                 return null;
             }
 
-            return GetObjectFields(objectName).FirstOrDefault(field => fieldNameCaseSensitive ? string.Equals(field.Name, fieldName) : field.Name.IsStringsEqualCaseInsensitive(fieldName));
+            return GetObjectFields(objectName).FirstOrDefault(field => fieldNameCaseSensitive ? string.Equals(field.Name, fieldName) : StringUtils.IsStringsEqualCaseInsensitive(field.Name, fieldName));
         }
 
         public string GetObjectFieldLabel(string fieldName, string objectName, string defaultLabel = "")
@@ -641,7 +641,7 @@ namespace SeltaVo.Service
                     "account__v" => VObjectTypeName.Account,
                     "address__v" => VObjectTypeName.Address,
                     "child_account__v" => VObjectTypeName.ChildAccount,
-                    _ => VObjectTypeName.Invalid,
+                    _ => VObjectTypeName.Unknown,
                  };
                 return dataChangeRequestServices.CanCreateDCRRecords(typeName);
             }
@@ -684,7 +684,7 @@ namespace SeltaVo.Service
                     "account__v" => VObjectTypeName.Account,
                     "address__v" => VObjectTypeName.Address,
                     "child_account__v" => VObjectTypeName.ChildAccount,
-                    _ => VObjectTypeName.Invalid,
+                    _ => VObjectTypeName.Unknown,
                 };
                 return dataChangeRequestServices.CanCreateDCRRecords(typeName);
             }
@@ -1034,7 +1034,7 @@ namespace SeltaVo.Service
                 Field? field = result.Fields.FirstOrDefault(x => x.Name == "related_order__v");
                 if (field != null)
                 {
-                    field.Type = FieldType.Reference;
+                    field.Type = FieldType.Lookup;
                     field.ReferenceTo = "order__v";
                     // A fixed relationship name is set so every device treats related_order__v the
                     // same way.
@@ -1053,7 +1053,7 @@ namespace SeltaVo.Service
                 Field? field = result.Fields.FirstOrDefault(f => f.Name == "group_name__v");
                 if (field != null)
                 {
-                    field.Type = FieldType.Reference;
+                    field.Type = FieldType.Lookup;
                     field.ReferenceTo = "group__sys";
                     // Setting the outbound name lets the describe-based query include
                     // group_name__v.
@@ -1994,7 +1994,7 @@ namespace SeltaVo.Service
             {
                 DescribeSearchLayout searchResult = new() { SObjectName = objectName };
 
-                List<string> fieldNames = describeObjectResult.Fields.Where(x => x.ListColumn && x.Type != FieldType.RichTextArea)
+                List<string> fieldNames = describeObjectResult.Fields.Where(x => x.ListColumn && x.Type != FieldType.RichText)
                                     .OrderBy(x => x.Order)
                                     .Select(x => x.Name)
                                     .ToList();
@@ -2313,8 +2313,8 @@ namespace SeltaVo.Service
 
         private bool Verify(FieldPermission permission, Field field)
         {
-            // Only ReadWrite needs Editable. Any other permission passes for a field that exists.
-            return field.Editable || permission != FieldPermission.ReadWrite;
+            // Only Edit needs Editable. Any other permission passes for a field that exists.
+            return field.Editable || permission != FieldPermission.Edit;
         }
     }
 }
