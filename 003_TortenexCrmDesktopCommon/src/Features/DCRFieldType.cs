@@ -9,5 +9,12 @@ public enum DCRFieldType
     dcr__v,
     dcr_editable__v,
     dcr_required__v,
-    dcr_editable_required__v
+    dcr_editable_required__v,
+    // The kinds of change-request marker a page field shows (DCRInfo): a change-request field, a required one,
+    // one with modify history or a change request, and a field with a change still pending.
+    DCR,
+    Required,
+    ModifyHistory,
+    DCRRequest,
+    Pending
 }

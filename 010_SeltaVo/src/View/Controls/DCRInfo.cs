@@ -21,7 +21,7 @@ namespace SeltaVo.View.Controls
         private bool _isRequired;
         private bool _isPending;
 
-        public DCRInfo(bool hasPendingDCR, DCRFieldType dcrType, bool displayPendingDCRIcon)
+        public DCRInfo(bool hasPendingDCR, DCRFieldType dcrType, bool displayPendingDCRIcon = false)
         {
             _dcrType = dcrType;
             _hasPendingDCR = hasPendingDCR;
