@@ -12,6 +12,9 @@ namespace Tortenex.CrmDesktop.Common.Features
         Warning,
         // Read by InfoLine, which shows each of these in its own colour.
         Caution,
-        None
+        None,
+        // Names the network account search uses (VMNASResults): its error bar defaults to Medium.
+        Info = Informational,
+        Medium = Error
     }
 }

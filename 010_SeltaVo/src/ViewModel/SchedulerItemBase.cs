@@ -14,7 +14,6 @@ using SeltaVo.ViewModel.MyAccounts;
 using static SeltaVo.Settings.MessageCatalogConstants;
 using SeltaVo.ViewModel.Scheduler;
 using SeltaVo.ViewModel.MySchedule;
-using static SeltaVo.Model.SchedulerEvent;
 using SeltaVo.Model.ModalData.Recurrence;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Common.Features;

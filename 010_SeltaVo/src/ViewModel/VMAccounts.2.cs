@@ -40,7 +40,6 @@ using SeltaVo.XMLMessaging.XMLObject.Interactions;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using System.Data;
-using UI = SeltaVo.ViewModel.Universal;
 using Windows.ApplicationModel.DataTransfer;
 
 namespace SeltaVo.ViewModel

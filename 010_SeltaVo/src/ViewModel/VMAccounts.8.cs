@@ -28,7 +28,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
-using static Tortenex.CrmDesktop.Common.Constants;
+using Tortenex.CrmDesktop.Common.Constants;
 using SeltaVo.Core;
 using MelneDor.Common.Applications.Interfaces;
 using Tortenex.CrmDesktop.Common.Models.Core;

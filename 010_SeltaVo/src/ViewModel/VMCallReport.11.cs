@@ -21,7 +21,6 @@ namespace SeltaVo.ViewModel {
     using SeltaVo.ViewModel.VQL;
     using SeltaVo.ViewModel.Email;
     using SeltaVo.Loader;
-    using static SeltaVo.Service.Olfactory.StringifyFunctions;
     using SeltaVo.Metadata;
     using CommonServiceLocator;
     using Tortenex.CrmDesktop.Services.Init;

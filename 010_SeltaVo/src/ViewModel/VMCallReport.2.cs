@@ -42,7 +42,6 @@ using System.Xml.Linq;
 using Tortenex.CrmDesktop.Common.Common.Logging;
 using DynamicData.PLinq;
 using Tortenex.CrmDesktop.SynoTor;
-using static Tortenex.CrmDesktop.SynoTor.EngageMetadataService;
 using DataModelsShared.Schedule;
 using Microsoft.UI.Xaml.Media;
 using CommonServiceLocator;

@@ -9,7 +9,6 @@ using AutoMapper;
 
 using SeltaVo.Common;
 using SeltaVo.Utils.PublicServices;
-using static SeltaVo.Metadata.Constants;
 using Tortenex.CrmDesktop.Services.VaultServices;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;

@@ -43,7 +43,6 @@ namespace SeltaVo.ViewModel
 	using SeltaVo.ViewModel.Call.S2S;
     using StringExtensions = Tortenex.CrmDesktop.Common.Features.StringExtensions;
     using global::Metadata.SeltaVo.Metadata.VaultObject;
-	using MessageBox = Universal.Components.CDAlertBox;
 
     using SeltaVo.ViewModel.Call;
 	using SeltaVo.ViewModel.MedicalInqFF;
@@ -58,7 +57,6 @@ namespace SeltaVo.ViewModel
 	using SeltaVo.ViewModel.Email;
 	using SeltaVo.Repository;
 	using SeltaVo.Repository.RemoteMeeting;
-	using static SeltaVo.ViewModel.VMTeam;
 
 	public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemoteMeeting, IModal, IHpcrVM
     {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Tortenex.CrmDesktop.Services.NavigationAndConfirm;
-using static Tortenex.CrmDesktop.Services.NavigationAndConfirm.NavigationPathData;
 using Tortenex.SELTAVO.MessageCatalog;
 using Tortenex.CrmDesktop.Common.Features;
 

@@ -1164,7 +1164,7 @@ namespace SeltaVo.ViewModel
             }
         }
 
-        public (bool is_configured, VmTortenexSunriseBottomBarItem item) MediaTabConfiguration => _mediaTabConfiguration;
+        public (bool Visible, VmTortenexSunriseBottomBarItem TabContent) MediaTabConfiguration => _mediaTabConfiguration;
 
         /* Nav Item Specific Versions */
         private bool isMyPlanEnabled()

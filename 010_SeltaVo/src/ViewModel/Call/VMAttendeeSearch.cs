@@ -15,7 +15,6 @@ using SeltaVo.View;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.DetailEntries;
 using SeltaVo.View.Controls.MyAccounts;
-using SeltaVo.ViewModel.VMCallReport.MyAcctSearch;
 
 namespace SeltaVo.ViewModel.Call
 {

@@ -33,7 +33,7 @@ namespace SeltaVo.ViewModel.EM
 
         public override bool? CanCreateOverride() => _attachmentListViewModel.AreAttachmentsCreatable;
 
-        public override (bool editable, bool deletable)? ResolveRowActions(SObject model) =>
+        public override (bool IsEditable, bool IsDeleteable)? ResolveRowActions(SObject model) =>
             (_attachmentListViewModel.AreAttachmentsEditable, _attachmentListViewModel.AreAttachmentsDeletable);
 
         public override object PrepareCreate(MEMEvent emEvent, string objectName, string eventFieldName) =>

@@ -30,7 +30,7 @@ namespace SeltaVo.ViewModel.EM
 
         public override double RowHeight => 52;
 
-        public override (Type Type, object ViewModel)? ResolveCreateNavigation(MEMEvent emEvent)
+        public override (Type TargetType, object Parameter)? ResolveCreateNavigation(MEMEvent emEvent)
         {
             return (VMEMAttendeeSelector.PageType, new VMEMAttendeeSelector(emEvent));
         }

@@ -76,10 +76,10 @@ namespace SeltaVo.ViewModel.EM
         /// Non-null only for uploadable materials; both flags false keep the actions out of single
         /// and multi selection.
         /// </summary>
-        public override (bool SingleSelectionOnly, bool MultiSelection)? ResolveRowActions(SObject model)
+        public override (bool IsEditable, bool IsDeleteable)? ResolveRowActions(SObject model)
         {
             if (model is MEMEventMaterial material && MeetsUploadCriteria(material))
-                return (SingleSelectionOnly: false, MultiSelection: false);
+                return (IsEditable: false, IsDeleteable: false);
             return null;
         }
 

@@ -13,7 +13,7 @@ public class EMEventSpeakerObjectStrategy : EMManageSheetObjectStrategyBase
         _event = @event;
     }
 
-    public override (Type Type, object ViewModel)? ResolveCreateNavigation(MEMEvent emEvent)
+    public override (Type TargetType, object Parameter)? ResolveCreateNavigation(MEMEvent emEvent)
     {
         // Only when exactly one creatable speaker object type exists does the sheet go straight to
         // the selector; otherwise null is returned and the caller handles the choice.

@@ -242,7 +242,7 @@ public class EMManageSheetObjectStrategyBase : IEMManageSheetObjectStrategy
          return null;
      }
 
-     public virtual (Type Type, object ViewModel)? ResolveCreateNavigation(MEMEvent emEvent)
+     public virtual (Type TargetType, object Parameter)? ResolveCreateNavigation(MEMEvent emEvent)
      {
          return null;
      }

@@ -298,7 +298,7 @@ namespace SeltaVo.ViewModel.EM
         /// <summary>
         /// Every id is recorded for lookups, but only named speakers are shown and searched.
         /// </summary>
-        public void addSpeaker(string id, string name, (int sortOrder, string label) label)
+        public void addSpeaker(string id, string name, (int position, string label) label)
         {
             speakerIds.Add(id);
             if (name != null)

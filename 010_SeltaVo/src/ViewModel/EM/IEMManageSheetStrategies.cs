@@ -46,7 +46,7 @@ public interface IEMManageSheetObjectStrategy
 
     string ResolveRecordName(SObject model);
 
-    (Type, object)? ResolveCreateNavigation(MEMEvent emEvent);
+    (Type TargetType, object Parameter)? ResolveCreateNavigation(MEMEvent emEvent);
 
     /// <summary>
     /// Builds the context used when creating a record linked to the event through eventFieldName.
@@ -58,7 +58,7 @@ public interface IEMManageSheetObjectStrategy
     /// </summary>
     bool? CanCreateOverride();
 
-    (bool, bool)? ResolveRowActions(SObject model);
+    (bool IsEditable, bool IsDeleteable)? ResolveRowActions(SObject model);
 
     /// <summary>
     /// Builds the context that the edit view uses.

@@ -30,7 +30,7 @@ namespace SeltaVo.ViewModel.EM;
 /// <summary>
 /// Provides the ViewModel for the Select/Manage Attendees Page.
 /// </summary>
-public class VMEMAttendeeSelector : VMEMRecordSelector
+public partial class VMEMAttendeeSelector : VMEMRecordSelector
 {
 #region Constructors
 

@@ -28,7 +28,7 @@ namespace SeltaVo.ViewModel.EM
     /// </summary>
     public class VMEMEventDetail : VMEMObject, IHasRelatedSectionsBehavior
     {
-        internal override MEMEvent Event => Model as MEMEvent;
+        internal override MEMEvent? Event => Model as MEMEvent;
 
         public VMEMNextSteps NextStepsViewModel { get; private set; }
 
@@ -216,7 +216,7 @@ namespace SeltaVo.ViewModel.EM
                 }
 
                 // Add event materials
-                var materials = eventMaterialService.GenerateEventMaterials(Event, false, null).Materials;
+                var materials = eventMaterialService.GenerateEventMaterials(Event, false, null).eventMaterialsToCreate;
 
                 eventMaterials.AddRange(materials);
                 CalculateFormulaFields(eventMaterials);

@@ -30,9 +30,7 @@ using SeltaVo.SQLiteEngine;
 using SeltaVo.Utils;
 using SeltaVo.Validation;
 using SeltaVo.ViewModel.Call;
-using static SeltaVo.ViewModel.Email.EmailPlugin;
 using SeltaVo.Data;
-using static SeltaVo.Utils.EmailPageUtils;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.View.Email;
 

@@ -30,7 +30,6 @@ using Tortenex.CrmDesktop.Services.UI.Utils;
 using Tortenex.CrmDesktop.Universal.Backplane;
 using Tortenex.CrmDesktop.ValroNor.Managers;
 using MelneDor.Common.Applications.Services;
-using SeltaVo.App.Configuration;
 using SeltaVo.Core.Interfaces.Providers;
 using SeltaVo.Interfaces;
 using SeltaVo.Model;

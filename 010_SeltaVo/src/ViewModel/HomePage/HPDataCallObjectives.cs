@@ -18,7 +18,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
-using TortenexObservableObject = SeltaVo.Utils.TortenexObservableObject;
+using TortenexObservableObject = SeltaVo.ViewModel.TortenexObservableObject;
 
 namespace SeltaVo.ViewModel.HomePage
 {

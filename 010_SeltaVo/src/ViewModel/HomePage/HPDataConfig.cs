@@ -6,7 +6,7 @@ using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
-using TortenexObservableObject = SeltaVo.Utils.TortenexObservableObject;
+using TortenexObservableObject = SeltaVo.ViewModel.TortenexObservableObject;
 
 namespace SeltaVo.ViewModel.HomePage
 {   

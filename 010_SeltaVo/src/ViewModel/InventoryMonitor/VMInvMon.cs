@@ -42,8 +42,6 @@ using SeltaVo.ViewModel.InventoryMonitor.Assortment;
 using SeltaVo.ViewModel.InventoryMonitoring;
 using SeltaVo.ViewModel.MyInsights;
 using SeltaVo.ViewModel.OrderManagement;
-using static SeltaVo.Repository.API.V3.RepoInventoryMonitorings;
-using static SeltaVo.Repository.RepoOrganizations;
 
 namespace SeltaVo.ViewModel.InventoryMonitor
 {

@@ -8,7 +8,6 @@ using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
-using static SeltaVo.Repository.MCCPEnum;
 using System.Text;
 using Prism.Events;
 using SeltaVo.Service.MsgHub;

@@ -13,8 +13,6 @@ using SeltaVo.Repository;
 using SeltaVo.Settings;
 using SeltaVo.Localization;
 using SeltaVo.View.MedicalInquiry;
-using static SeltaVo.Model.SQLiteAPI;
-using static SeltaVo.Settings.GlobalsAPI;
 using static SeltaVo.Repository.DataServiceUtils;
 
 namespace SeltaVo.ViewModel.MedicalInqFF

@@ -2,7 +2,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.View.MedicalInquiry;
 using SeltaVo.ViewModel.MedicalInqFF;
-using static SeltaVo.Model.SQLiteAPI;
 using static SeltaVo.Repository.DataServiceUtils;
 
 namespace SeltaVo.ViewModel.MedicalInqFFResponse

@@ -11,7 +11,6 @@ using SeltaVo.Utility;
 using SeltaVo.View;
 using SeltaVo.View.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
-using static SeltaVo.View.OrderManagement.Pricing;
 using static SeltaVo.ViewModel.OrderManagement.VMOrder;
 
 namespace SeltaVo.ViewModel.OrderManagement

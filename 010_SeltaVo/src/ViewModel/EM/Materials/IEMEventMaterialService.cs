@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SeltaVo.Model;
 using SeltaVo.Model.EM;
 using SeltaVo.Repository.Core;
 using SeltaVo.Repository.EM;
@@ -29,7 +30,7 @@ public interface IEMEventMaterialService
     /// <returns>Tuple of Lists of two types of Event Materials: Fully Initialized Objects (In case, the 'related object' will be added locally and 'requires section' = TRUE)
     /// as well as Partially Initialized Objects (In case, the final approved doc version will be resolved, the related EM Event Material set to 'PENDING',
     // and Metadata Sync or 'Get related Approved Document' command should be issued from the base page.</returns>
-    (List<MEMEventMaterial>, List<MEMEventMaterial>) GenerateEventMaterials(MEMEvent emEvent, bool shouldDeleteOutdatedRecords,
+    (List<MEMEventMaterial> eventMaterialsToCreate, List<MEMEventMaterial> eventMaterialsToDelete) GenerateEventMaterials(MEMEvent emEvent, bool shouldDeleteOutdatedRecords,
         HashSet<string> objectTypes = null);
 
     /// <summary>

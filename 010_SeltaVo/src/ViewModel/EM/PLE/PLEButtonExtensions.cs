@@ -1,5 +1,4 @@
 using System;
-using PLEMenuItem = SeltaVo.Model.SupportingClasses.MenuItem<SeltaVo.ViewModel.EM.PLE.PLEButtonCommand>;
 
 namespace SeltaVo.ViewModel.EM.PLE
 {

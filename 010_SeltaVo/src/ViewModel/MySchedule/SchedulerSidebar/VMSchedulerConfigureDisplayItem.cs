@@ -4,7 +4,7 @@ using System.Diagnostics;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using SeltaVo.Settings;
-using static SeltaVo.ViewModel.MySchedule.SchedulerSidebar.SidebarFilterConstants;
+using static SeltaVo.ViewModel.SidebarFilterConstants;
 
 namespace SeltaVo.ViewModel.MySchedule.SchedulerSidebar;
 
