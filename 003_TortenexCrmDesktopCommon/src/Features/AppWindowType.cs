@@ -6,6 +6,8 @@ namespace Tortenex.CrmDesktop.Common.Features;
 public enum AppWindowType
 {
     None,
+    // A start-up splash window; SyncManager hides it before sign-in (where none is registered, Hide does nothing).
+    Splash,
     SignIn,
     MediaLibrary,
     ScreenSharing,
@@ -19,5 +21,7 @@ public enum AppWindowType
     Presentation,
     EndSessionPrompt,
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
-    Login = SignIn
+    Login = SignIn,
+    // The e-mail service brings the main window (Root) to the front under this name.
+    Primary = Root
 }
