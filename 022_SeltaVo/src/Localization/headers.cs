@@ -345,6 +345,7 @@ namespace SeltaVo.Metadata
         Edit = EDIT,
         Insert = NEW,
         New = NEW,
+        Add = NEW,
         Clone = CLONE,
         ViewAll = VIEW_LIST,
 

@@ -28,7 +28,7 @@ namespace SeltaVo.ViewModel.EM
     /// </summary>
     public class VMEMEventDetail : VMEMObject, IHasRelatedSectionsBehavior
     {
-        internal override MEMEvent? Event => Model as MEMEvent;
+        internal override MEMEvent Event => Model as MEMEvent;
 
         public VMEMNextSteps NextStepsViewModel { get; private set; }
 

@@ -5,6 +5,7 @@ using SeltaVo.ViewModel.EM.PLE;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Repository;
 using SeltaVo.Repository.EM;
+using SeltaVo.Model.EM;
 using CommonServiceLocator;
 using SeltaVo.Metadata;
 using SeltaVo.Localization;

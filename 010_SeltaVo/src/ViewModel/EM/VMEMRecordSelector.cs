@@ -45,6 +45,7 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
 
     public abstract string GetNavTitle();
     protected abstract string GetObjectLabel(int count);
+    protected abstract string FormatSelectingDuplicateRecordErrorMessage();
 
     public MEMEvent Event { get; }
 

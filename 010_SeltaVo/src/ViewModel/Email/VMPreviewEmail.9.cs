@@ -733,36 +733,6 @@ namespace SeltaVo.ViewModel.Email
             }
         }
 
-        private async Task<string> ResolveCustomContentAttachmentAsync(CustomContentToken query)
-        {
-            try
-            {
-                if (query == null || query.Results == null || query.Results.Count == 0)
-                {
-                    return null;
-                }
-
-                // This is the counterpart of ResolveCustomContentValue and handles only attachment
-                // fields.
-                if (!query.IsAttachment)
-                {
-                    return null;
-                }
-
-                var rawValue = query.Results[0].GetValue(query.SelectField)?.ToString();
-                if (rawValue == null)
-                {
-                    return null;
-                }
-
-                return await ResolveCustomContentAttachmentValueAsync(rawValue);
-            }
-            catch
-            {
-                return null;
-            }
-        }
-
         private bool CanAccessWhereClauseFields(string whereClause, string fromObject)
         {
             // Quoted literals are blanked out first, so text inside quotes is never taken as a
