@@ -44,7 +44,7 @@ using SeltaVo.ViewModel.Form;
 using SeltaVo.ViewModel.Form.Fields;
 using SeltaVo.ViewModel.Mobile;
 using SeltaVo.ViewModel.Selecting;
-using TortenexObservableObject = Tortenex.CrmDesktop.Universal.Comparers.TortenexObservableObject;
+using TortenexObservableObject = SeltaVo.ViewModel.TortenexObservableObject;
 using SeltaVo.View.Controls.Email;
 
 namespace SeltaVo.ViewModel.Email
