@@ -59,7 +59,7 @@ namespace SeltaVo.View.Controls
         //Controls for the top part of the lookup
         private Grid _topOverlayGrid = new Grid { Style = Application.Current.Resources["GridContentDialogTopOverlayStyle"] as Style, HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch, Padding = new Thickness(0) };
 
-        private Tortenex.CrmDesktop.Views.Controls.NoSearchResultControl _noResults = new Tortenex.CrmDesktop.Views.Controls.NoSearchResultControl { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
+        private SeltaVo.View.Controls.NoSearchResultControl _noResults = new SeltaVo.View.Controls.NoSearchResultControl { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
         private Grid _noResultsGrid = new Grid();
         private SearchCtrl _searchBox;
         private const int TITLE_PANEL_HEIGHT = 44;

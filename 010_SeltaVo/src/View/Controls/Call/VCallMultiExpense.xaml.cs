@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Input;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Localization;
 using SeltaVo.Model;
+using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel.Call;
 using CalendarDatePicker = Microsoft.UI.Xaml.Controls.CalendarDatePicker;

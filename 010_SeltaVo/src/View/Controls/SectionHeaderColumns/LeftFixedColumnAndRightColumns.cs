@@ -131,7 +131,7 @@ namespace SeltaVo.View.Controls.SectionHeaderColumns
                     // Example: a 1200 px window with 4 columns gives 1200 / 4 - 1 = 299 px per
                     // column. This uses the window width, not the header's own width, and it
                     // replaces every width given in the parameters.
-                    var width = new GridLength(Tortenex.CrmDesktop.Universal.App.Window.Bounds.Width / ColumnWidthIndexer.Count - 1);
+                    var width = new GridLength(SeltaVo.App.Window.Bounds.Width / ColumnWidthIndexer.Count - 1);
                     foreach (var columnWidth in ColumnWidthIndexer)
                     {
                         columnWidth.Width = width;

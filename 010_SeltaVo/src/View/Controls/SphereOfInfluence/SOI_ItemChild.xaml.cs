@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.ViewModel;
-using R = SeltaVo.Properties.Resources;
 using Tortenex.CrmDesktop.Common.Controls;
 using Tortenex.CrmDesktop.Common.Extensions;
 using SeltaVo.ViewModel.SphereOfInfluence;
