@@ -108,7 +108,7 @@ namespace SeltaVo.View.Controls.MyAccounts
             // is active, so bulk updates do not echo back one item at a time.
             if (vm?.ListViewMassSelectionMode == false && vm.IsTableTabChecked)
             {
-                if (sender is CheckBox checkBox && checkBox.Tag is AccountDetail acc)
+                if (sender is CheckBox checkBox && checkBox.Tag is global::SeltaVo.ViewModel.MyAccounts.AccountDetail acc)
                 {
                     // Acts only when the item's flag and the selected list disagree, which keeps
                     // the same account from being added twice.
@@ -127,7 +127,7 @@ namespace SeltaVo.View.Controls.MyAccounts
 
             if (vm?.ListViewMassSelectionMode == false && vm.IsTableTabChecked)
             {
-                if (sender is CheckBox checkBox && checkBox.Tag is AccountDetail acc)
+                if (sender is CheckBox checkBox && checkBox.Tag is global::SeltaVo.ViewModel.MyAccounts.AccountDetail acc)
                 {
                     // Removes the account only if it is still in the selected list, so repeated
                     // events do nothing.
@@ -161,7 +161,7 @@ namespace SeltaVo.View.Controls.MyAccounts
         /// </summary>
         private void CheckBox_OnTapped(object sender, TappedRoutedEventArgs e)
         {
-            if (sender is CheckBox checkBox && checkBox.Tag is AccountDetail accountDetail)
+            if (sender is CheckBox checkBox && checkBox.Tag is global::SeltaVo.ViewModel.MyAccounts.AccountDetail accountDetail)
             {
                 // Seldom the checkbox.Checked event is not firing, try to forcely set the select property by Tapped event.
                 accountDetail.IsSelected = accountDetail.IsSelected;

@@ -212,7 +212,7 @@ namespace SeltaVo.View.Controls.ProductRatings
                 var metricScale = metricDefn.Scale;
 
                 // Rating is a number but behaves like a picklist, round value to the correct scale
-                if (metricDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.NumberField)
+                if (metricDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number)
                 {
                     decimal? roundedValue = (tb.Value is not null) ? Math.Round(tb.Value.Value, metricScale) : null;
 
