@@ -151,7 +151,7 @@ namespace SeltaVo.ViewModel
             {
                 if (tableName == "child_account__v")
                 {
-                    localizedTableName = MessageManager.getMessageCatalogWithDefault("LOCATION_CHILD_ACCOUNT", MessageCatalogConstants.MSG_CAT_COMMON);
+                    localizedTableName = MessageManager.getMessageCatalogWithDefault("LOCATION_CHILD_ACCOUNT", MessageCatalogConstants.MSG_CAT_COMMON, "");
 
                     if (!string.IsNullOrEmpty(localizedTableName))
                     {
@@ -160,7 +160,7 @@ namespace SeltaVo.ViewModel
                 }
                 else if (tableName == "childaccount_tsf__v")
                 {
-                    localizedTableName = MessageManager.getMessageCatalogWithDefault("LOCATION_TERRITORY_FIELD", MessageCatalogConstants.MSG_CAT_COMMON);
+                    localizedTableName = MessageManager.getMessageCatalogWithDefault("LOCATION_TERRITORY_FIELD", MessageCatalogConstants.MSG_CAT_COMMON, "");
                     
                     if (!string.IsNullOrEmpty(localizedTableName))
                     {
