@@ -388,7 +388,7 @@ namespace SeltaVo.ViewModel.Email
         /// Does nothing while the WebView is missing or still starting. The first call only creates
         /// the CoreWebView2 and returns, so the preview appears on a later call.
         /// </summary>
-        public async Task UpdateHTML()
+        public async Task UpdateHtml()
         {
             if (_webviewer == null || _isWebViewInitializing)
                 return;

@@ -44,7 +44,7 @@ namespace SeltaVo.ViewModel.Email
         /// share customContentReplayIndices, so customContent values keep being consumed in order
         /// across the outer template and its fragments.
         /// </summary>
-        public async Task<string> getTokenProcessedHtml(string html, bool confirm = false, string emailAddress = "", bool isCalculateSendToMail = false, bool allowProcessEmailFragments=true, Dictionary<string,int> customContentReplayIndices=null)
+        public async Task<string> getTokenProcessedHtml(string html, bool confirm = false, string fragmentId = "", bool isTemplateFragment = false, bool allowProcessEmailFragments=true, Dictionary<string,int> customContentReplayIndices=null)
         {
             if (string.IsNullOrEmpty(html))
                 return html;

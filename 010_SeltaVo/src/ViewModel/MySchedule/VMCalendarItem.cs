@@ -3080,8 +3080,8 @@ namespace SeltaVo.ViewModel.MySchedule
         {
             get
             {
-                Field field = _metadataProvider.GetFieldDefn("medical_event__v", "event_type__v");
-                if (IsDataMedicalEvent && MedicalEventData != null && field != null)
+                Field @field = _metadataProvider.GetFieldDefn("medical_event__v", "event_type__v");
+                if (IsDataMedicalEvent && MedicalEventData != null && @field != null)
                 {
                     return MedicalEventData.event_type__v;
                 }
@@ -3102,8 +3102,8 @@ namespace SeltaVo.ViewModel.MySchedule
         {
             get
             {
-                Field field = _metadataProvider.GetFieldDefn("medical_event__v", "object_type__v");
-                if (IsDataMedicalEvent && MedicalEventData != null && field != null)
+                Field @field = _metadataProvider.GetFieldDefn("medical_event__v", "object_type__v");
+                if (IsDataMedicalEvent && MedicalEventData != null && @field != null)
                 {
                     return MyScheduleMedicalEventFunc.MedicalEventRecordTypeName(MedicalEventData);
                 }
@@ -3116,8 +3116,8 @@ namespace SeltaVo.ViewModel.MySchedule
         {
             get
             {
-                Field field = _metadataProvider.GetFieldDefn("time_off_territory__v", "object_type__v");
-                if (IsDataToT && ToTData != null && field != null)
+                Field @field = _metadataProvider.GetFieldDefn("time_off_territory__v", "object_type__v");
+                if (IsDataToT && ToTData != null && @field != null)
                 {
                     return MyScheduleTotFunc.GetTotRecordTypeName(ToTData);
                 }

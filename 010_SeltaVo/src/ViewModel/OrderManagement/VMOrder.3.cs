@@ -51,7 +51,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
              // LoadRulesIM fills InvMonForPricingRules. While a linked inventory check is
              // unsubmitted, signing is blocked with a message. Once it is submitted, the order
              // opens in edit mode instead of going to signing.
-             LoadRulesIM(signatureIM: false);
+             LoadRulesIM(calledBefore: false);
             if(InvMonForPricingRules != null && InvMonForPricingRules.inventory_monitoring_status__v != "submitted__v")
             {
                 Utils.AppMessage.ShowOrderImWarningMessage.Send(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_RELATED_IM_NOT_SUBMITTED_vod, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, 
@@ -129,7 +129,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
                 MessageUtils.DisplayPageRefreshNeeded("Order Submission");
                 return;
             }
-            LoadRulesIM(signatureIM: false);
+            LoadRulesIM(calledBefore: false);
             if(InvMonForPricingRules != null && InvMonForPricingRules.inventory_monitoring_status__v != "submitted__v")
             {
                 Utils.AppMessage.ShowOrderImWarningMessage.Send(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_RELATED_IM_NOT_SUBMITTED_vod, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, 

@@ -153,7 +153,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             RuleEngine.OnCalculateOrder();
         }
 
-        internal void UpdateBundlePackQuantities(bool fromSmartEdit, HashSet<string> deletedLines = null)
+        internal void UpdateBundlePackQuantities(bool fromSmartEdit = false, HashSet<string> deletedLines = null)
         {
             if (!EnhancedBundlePacksSupported)
                 return;

@@ -454,7 +454,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
 
         foreach (var orderProduct in items)
         {
-            foreach (var orderLine in orderProduct.GetOrderLines(this, MProduct.ProductNone))
+            foreach (var orderLine in orderProduct.GetOrderLines(this, MProduct.ProductNone, true))
             {
                 orderLine.InitContractLine();
                 // Lines whose contract line is outside the valid timeframe for the order date are

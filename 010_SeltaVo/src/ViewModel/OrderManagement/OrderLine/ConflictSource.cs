@@ -1,4 +1,4 @@
-namespace SeltaVo.ViewModel.OrderManagement
+namespace SeltaVo.ViewModel.OrderManagement.OrderLine
 {
     /// <summary>
     /// The level a conflicting pricing rule was found at.
