@@ -33,7 +33,7 @@ namespace SeltaVo.ViewModel.MySchedule
       // value would shift all start times.
       MyScheduleCallCycleFunc.baseCycleDate = SchedulerInfo.BaseCycleDate;
 
-      var enableAcctParentDisplay = Settings.TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v");
+      var enableAcctParentDisplay = Settings.TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v", false);
       // Keyed by item id, so a duplicate entry id throws from Add before the item reaches
       // listData.
       Dictionary<string, VMCalendarItem> listScheduleCycleItem = new();

@@ -238,7 +238,7 @@ namespace SeltaVo.ViewModel.MySchedule
       // parent in the list.
       List<MCall> listChild = new List<MCall>();
 
-      var enableAcctParentDisplay = Settings.TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v");
+      var enableAcctParentDisplay = Settings.TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v", false);
       Dictionary<string, VMCalendarItem> cacheListParent = new();
       AccountPreferredOrPrimary cacheAcctPrefPrimaryData = null;
 

@@ -7,6 +7,14 @@ namespace SeltaVo.ViewModel.Call
     {
         Day,
         Week,
-        Scheduler
+        Scheduler,
+        None,
+        Native,
+        CallCycle,
+        CallNotesWeb,
+        MySchedule,
+        CalendarSidebar,
+        CST_TERRITORY,
+        PlanCallFromMyScheduleDialog
     }
 }
