@@ -519,7 +519,6 @@ namespace SeltaVo.ViewModel.Remote.Shared { }
 namespace SeltaVo.ViewModel.RemoteMeeting { }
 namespace SeltaVo.ViewModel.SCBehavior__c { }
 namespace SeltaVo.ViewModel.SampleRequest { }
-namespace SeltaVo.ViewModel.Scheduler { }
 namespace SeltaVo.ViewModel.ScreenLock { }
 namespace SeltaVo.ViewModel.Search { }
 namespace SeltaVo.ViewModel.Selecting { }

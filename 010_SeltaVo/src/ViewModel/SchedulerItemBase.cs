@@ -12,7 +12,6 @@ using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.ViewModel.MyAccounts;
 using static SeltaVo.Settings.MessageCatalogConstants;
-using SeltaVo.ViewModel.Scheduler;
 using SeltaVo.ViewModel.MySchedule;
 using SeltaVo.Model.ModalData.Recurrence;
 using SeltaVo.Settings;

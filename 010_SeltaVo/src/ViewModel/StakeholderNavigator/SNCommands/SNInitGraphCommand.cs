@@ -7,6 +7,7 @@ using AutoMapper;
 using SeltaVo.Model;
 using MelneDor.Common.Logging;
 using SeltaVo.ViewModel.StakeholderNavigator;
+using SeltaVo.ViewModel.SphereOfInfluence;
 using DataModelsShared;
 using SeltaVo.ViewModel.AccountPlan;
 using SeltaVo.Settings;

@@ -3,6 +3,7 @@ using ReactiveUI;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.View.Controls;
+using SeltaVo.ViewModel.SphereOfInfluence;
 using Scheduler = System.Reactive.Concurrency.Scheduler;
 
 namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands;
