@@ -121,6 +121,17 @@ namespace MelneDor.Common.Wrappers
         [DllImport("user32.dll")]
         public static extern IntPtr WindowFromPoint(Win32Point point);
 
+        /// <summary>The ancestor of a window: gaFlags 1 the parent, 2 the root, 3 the root owner.</summary>
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetAncestor(IntPtr hWnd, uint gaFlags);
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool IsIconic(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetForegroundWindow();
+
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool ScreenToClient(IntPtr hWnd, ref Win32Point lpPoint);

@@ -10,5 +10,7 @@ public enum ClmBlurType
     MEDIA_UNAVAILABLE_INTERACTION,
     MEDIA_HAS_BEEN_UPDATED,
     CLM_NAV_BAR_HIDE_CONTENT,
-    OFFLINE
+    OFFLINE,
+    // The player is blurred until the call starts.
+    CALL_NOT_STARTED
 }

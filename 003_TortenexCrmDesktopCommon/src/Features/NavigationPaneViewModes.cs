@@ -13,5 +13,9 @@ public enum NavigationPaneViewModes
     Training,
     WebsitePresentations,
     // The e-mail history pane (NavigationModeToIconConverter gives it the AI star icon).
-    EmailHistory
+    EmailHistory,
+    // Media stored on this machine only (filtered like the CLM presentations).
+    LocalMedia,
+    // The downloads pane (the media library hides its download status column there).
+    Downloads
 }

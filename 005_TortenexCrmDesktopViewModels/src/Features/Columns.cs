@@ -14,6 +14,7 @@ namespace Tortenex.CrmDesktop.ViewModels.Features
         Favorites,
         More,
         Score,
-        MediaType
+        MediaType,
+        DateUpdated
     }
 }

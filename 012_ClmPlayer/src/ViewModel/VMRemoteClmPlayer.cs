@@ -102,6 +102,7 @@ namespace ClmPlayer.ViewModel
 			MEDIA_UNAVAILABLE_INTERACTION,
 			MEDIA_HAS_BEEN_UPDATED,
 			CLM_NAV_BAR_HIDE_CONTENT,
+			CALL_NOT_STARTED,
 		}
 
 		public enum InitialWindowedState

@@ -37,6 +37,17 @@ namespace MelneDor.Common.Applications.Infrastructure
             return newValue;
         }
 
+        /// <summary>
+        /// Reads a backing field written by RaiseAndSetIfChangedTS, with a full fence so the value
+        /// last written on another thread is seen.
+        /// </summary>
+        public static TRet GetWithTS<TObj, TRet>(this TObj reactiveObject, ref TRet backingField)
+            where TObj : IReactiveObject
+        {
+            System.Threading.Thread.MemoryBarrier();
+            return backingField;
+        }
+
         public static void RaisePropertyChangedTS<TSender>(this TSender reactiveObject, [CallerMemberName] string? propertyName = default)
             where TSender : IReactiveObject
         {

@@ -28,5 +28,10 @@ public enum EngageLogMessageType
     DataGridLoader,
     RemoteClmFailed,
     RemoteClmInviteOnlyFailed,
-    SkellyMetadata
+    SkellyMetadata,
+    MediaLibrary_AdvancedSearch,
+    AdvancedSearchCompleted,
+    PRESENTATION_LIST_DETAILS,
+    BadData,
+    CallReporting_Failure
 }

@@ -18,6 +18,7 @@ public class ConversationViewModel : ReactiveObject
 
     private string _conversationId = Guid.NewGuid().ToString();
     private string _title;
+    private bool _isSummarizing;
     /// <summary>
     /// One shared instance for every conversation, so Contains and Remove find it by reference.
     /// </summary>
@@ -44,6 +45,15 @@ public class ConversationViewModel : ReactiveObject
             var parsedTitle = value?.ReplaceLineEndings(" ");
             this.RaiseAndSetIfChangedTS(ref _title, parsedTitle);
         }
+    }
+
+    /// <summary>
+    /// True while the server is still making the conversation's title.
+    /// </summary>
+    public bool IsSummarizing
+    {
+        get => _isSummarizing;
+        set => this.RaiseAndSetIfChangedTS(ref _isSummarizing, value);
     }
 
     public BatchObservableCollection<AiChatItem> ChatItems { get; } = new BatchObservableCollection<AiChatItem>();

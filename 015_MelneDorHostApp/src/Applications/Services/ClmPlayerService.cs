@@ -55,6 +55,7 @@ using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SDKSharingStatus = ZOOM_SDK_WRAP.SharingStatus;
+using ConstantsClm = ClmPlayer.Metadata.ConstantsClm;
 
 namespace MelneDor.HostApp.Applications.Services
 {
@@ -83,7 +84,7 @@ namespace MelneDor.HostApp.Applications.Services
         private bool? _isSharedResourcesEnabled;
         private WindowBase _mediaLibraryWindow;
         private string _zoomSharedPresentationId;
-        private SharingStatus _zoomSharingStatus = SharingStatus.None;
+        private SharingStatus _zoomSharingStatus = SharingStatus.NotSharing;
         private ClmPlayerWindowState _lastNonFullScreenWindowState;
 
 
@@ -192,7 +193,7 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     DispatcherHelper.CheckBeginInvokeOnUi(() =>
                     {
-                        player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                        player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                     });
                 }
             }
@@ -236,7 +237,7 @@ namespace MelneDor.HostApp.Applications.Services
                         // it.
                         if (currentVersionMcl == null)
                         {
-                            player.DisableCLMPlayerForBlur(ClmBlurType.PresentationRemoved, true);
+                            player.DisableCLMPlayerForBlur(ClmBlurType.PRESENTATION_UNAVAILABLE, true);
 
                             continue;
                         }
@@ -257,14 +258,14 @@ namespace MelneDor.HostApp.Applications.Services
 
                         if (currentVersionMcl.Name != player_presentation.Name)
                         {
-                            player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                            player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                             
                             continue;
                         }
 
                         if (currentVersionMcl.Presentation.LegacyIPadContentMode != player_presentation.LegacyIPadContentMode)
                         {
-                            player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                            player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                             continue;
                         }
                         // SymmetricExceptWith leaves only the ids present on one side but not
@@ -277,7 +278,7 @@ namespace MelneDor.HostApp.Applications.Services
 
                         if (player_presentation_productIds.Count > 0)
                         {
-                            player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                            player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                             continue;
                         }
 
@@ -292,7 +293,7 @@ namespace MelneDor.HostApp.Applications.Services
 
                             if (!string.Equals(keywordsSlidesPresOne, keywordsSlidesPresTwo))
                             {
-                                player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                                player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                                 continue;
                             }
                         }
@@ -303,7 +304,7 @@ namespace MelneDor.HostApp.Applications.Services
                             player_keywordsIds.SymmetricExceptWith(currentVersionMcl_keywordsIds);
                             if (player_keywordsIds.Count > 0)
                             {
-                                player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                                player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                                 continue;
                             }
                         }
@@ -314,7 +315,7 @@ namespace MelneDor.HostApp.Applications.Services
                         var currentPresActiveSlides = player_presentation.PresentationSlides.Where(x => !x.IsDeleted);
                         if (newPresActiveSlides?.Count() != currentPresActiveSlides?.Count())
                         {
-                            player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                            player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                             continue;
                         }
                         else //same slide count
@@ -339,7 +340,7 @@ namespace MelneDor.HostApp.Applications.Services
                                 if (dbNewKeyMessage is null)//sub-KeyMessage was deleted
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         false);
                                     break;
                                 }
@@ -356,7 +357,7 @@ namespace MelneDor.HostApp.Applications.Services
                                             s.KeyMessage?.KeyMessageId ==
                                             newVersionSlide.KeyMessage.KeyMessageId);
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         isPresentationAdded);
                                     break;
                                 }
@@ -367,7 +368,7 @@ namespace MelneDor.HostApp.Applications.Services
                                      dbNewKeyMessage.MediaFileCrc))
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         false);
                                     break;
                                 }
@@ -386,7 +387,7 @@ namespace MelneDor.HostApp.Applications.Services
                                         oldKeyMessageSlideNotes))
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         true);
                                     break;
                                 }
@@ -400,7 +401,7 @@ namespace MelneDor.HostApp.Applications.Services
                                         oldKeyMessageDisabledActions))
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         true);
                                     break;
                                 }
@@ -415,7 +416,7 @@ namespace MelneDor.HostApp.Applications.Services
                                 if (profIdsVersion.Count > 0)
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         true);
                                     break;
                                 }
@@ -430,7 +431,7 @@ namespace MelneDor.HostApp.Applications.Services
                                     oldVersionSlide.IsHidden)
                                 {
                                     player.DisableCLMPlayerForBlur(
-                                        ClmBlurType.SubKeyMessageModified,
+                                        ClmBlurType.MEDIA_HAS_BEEN_UPDATED,
                                         true);
                                     break;
                                 }
@@ -457,7 +458,7 @@ namespace MelneDor.HostApp.Applications.Services
                                     var newSharedResources = currentVersionMcl.GetAllKeyMessages()?.Where(x => x.IsSharedResource).ToList();
                                     if (currentSharedResources?.Count != newSharedResources?.Count)
                                     {
-                                        player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, true);
+                                        player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, true);
                                     }
                                     else
                                     {
@@ -470,7 +471,7 @@ namespace MelneDor.HostApp.Applications.Services
                                         // so the player is blurred.
                                         if (intersect.Count() != newSharedResources.Count)
                                         {
-                                            player.DisableCLMPlayerForBlur(ClmBlurType.SubKeyMessageModified, false);
+                                            player.DisableCLMPlayerForBlur(ClmBlurType.MEDIA_HAS_BEEN_UPDATED, false);
                                         }
                                     }
                                 }
@@ -624,7 +625,7 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     blockLaunch = LaunchPPTPlayer(pres);
                 }
-                else if (pres.OpenWith == PlayerType.WEBSITE)
+                else if (pres.OpenWith == PlayerType.WebsitePresentation)
                 {
                     blockLaunch = LaunchWebsitePlayer(pres);
                 }
@@ -738,7 +739,7 @@ namespace MelneDor.HostApp.Applications.Services
         /// </summary>
         private bool LaunchWebsitePlayer(IMediaLibraryClmPresentationViewModel pres)
         {
-            var WebsitePlayer = new ClmPlayer.WebsitePresentation.WebsitePresentationPlayer(_eventAggregator, pres.Presentation, false, OnSlideChanged);
+            var WebsitePlayer = new ClmPlayer.WebsitePresentation.WebsitePresentationPlayer(_eventAggregator, pres.Presentation, false, OnSlideChanged, 0);
             if (_openedPresentations.TryGetValue(pres.PresId, out var openedPresentation))
             {
                 openedPresentation.ClmPlayerWebsite = WebsitePlayer;
@@ -783,7 +784,7 @@ namespace MelneDor.HostApp.Applications.Services
                 return false;
             }
 
-            var pptPlayer = new ClmPlayerPPTApp(_eventAggregator, pres.Presentation, false, OnSlideChanged);
+            var pptPlayer = new ClmPlayerPPTApp(_eventAggregator, pres.Presentation, false, OnSlideChanged, 0);
 
             Dictionary<string, string> parameters = new()
             {
@@ -1050,7 +1051,7 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     originatingWindowedState = originalPlayer.IsSlideshowWindowed
                         ? ClmInitialWindowedState.Windowed
-                        : ClmInitialWindowedState.Normal;
+                        : ClmInitialWindowedState.Fullscreen;
                     originatingPresenterViewState = originalPlayer.PresenterView.CarryoverState;
 
                     // close current Engage app opened CLM presentation window
@@ -1064,7 +1065,7 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     originatingWindowedState = originalPlayer.IsSlideshowWindowed
                         ? ClmInitialWindowedState.Windowed
-                        : ClmInitialWindowedState.Normal;
+                        : ClmInitialWindowedState.Fullscreen;
                     originatingPresenterViewState =
                         new(){ OpenState = originalPlayer.PresenterView.CarryoverState.OpenState,};
                 }
@@ -1111,7 +1112,7 @@ namespace MelneDor.HostApp.Applications.Services
             // Init runs after navigation or activation, so the page or window already exists when
             // the container starts.
             clmContainerPageVM.Init();
-            _eventAggregator.GetEvent<ClmPlayerOpenedEvent>().Publish(new ClmPlayerWindowInfo());
+            _eventAggregator.GetEvent<ClmPlayerOpenedEvent>().Publish(new ClmPlayerWindowInfo(newWindow?.WindowHandle ?? IntPtr.Zero));
 
             return true;
         }
@@ -1317,7 +1318,7 @@ namespace MelneDor.HostApp.Applications.Services
 
         private void StartNewShareOnGoToSlide(IntPtr windowId, IAppScreenSharingController appScreenSharingController, bool isShareSoundEnabled, bool isOptimizeVideoEnabled)
         {
-            appScreenSharingController.StartNewShare(windowId, CLM_PLAYER_WINDOW_STATE.FullScreen, isShareSoundEnabled, isOptimizeVideoEnabled);
+            appScreenSharingController.StartNewShare(windowId, CLM_PLAYER_WINDOW_STATE.PRESENT_MODE, isShareSoundEnabled, isOptimizeVideoEnabled);
         }
 
         /// <summary>
@@ -1776,7 +1777,7 @@ namespace MelneDor.HostApp.Applications.Services
                 _eventAggregator.GetEvent<PauseViewingSlideEvent>().Publish();
 
                 //update itemisMediaUnavailable= true
-                openedPresentation.ClmPlayer?.DisableCLMPlayerForBlur(ClmBlurType.CallNotStarted, true);
+                openedPresentation.ClmPlayer?.DisableCLMPlayerForBlur(ClmBlurType.CALL_NOT_STARTED, true);
             });
 
         }
@@ -1806,7 +1807,7 @@ namespace MelneDor.HostApp.Applications.Services
                         await openedPresentation.GetKeyMessageTracker(false).OnCallSessionEnd();
                         DispatcherHelper.CheckBeginInvokeOnUi(() =>
                         {
-                            openedPresentation.ClmPlayer?.ClearCLMPlayerBlur(ClmBlurType.CallNotStarted);
+                            openedPresentation.ClmPlayer?.ClearCLMPlayerBlur(ClmBlurType.CALL_NOT_STARTED);
                         });
                     }
                     if (openedPresentation.RemoteClmPlayer != null)
@@ -1814,7 +1815,7 @@ namespace MelneDor.HostApp.Applications.Services
                         await openedPresentation.GetKeyMessageTracker(true).OnCallSessionEnd();
                         DispatcherHelper.CheckBeginInvokeOnUi(() =>
                         {
-                            openedPresentation.RemoteClmPlayer?.VMRemoteClmPlayer?.ClearCLMPlayerBlur(ClmPlayer.ViewModel.VMRemoteClmPlayer.BlurType.CallNotStarted);
+                            openedPresentation.RemoteClmPlayer?.VMRemoteClmPlayer?.ClearCLMPlayerBlur(ClmPlayer.ViewModel.VMRemoteClmPlayer.BlurType.CALL_NOT_STARTED);
                         });
                     }
                 }
@@ -1822,7 +1823,7 @@ namespace MelneDor.HostApp.Applications.Services
             finally
             {
                 //clear the call history
-                CallKeyMessageDurationProvider.Instance.Clear();
+                ServiceLocator.Current.GetInstance<ICallKeyMessageTracker>().ClearHistory();
                 _eventAggregator.GetEvent<CallFinalWriteCompleteEvent>().Publish();
             }
         }
@@ -1893,7 +1894,7 @@ namespace MelneDor.HostApp.Applications.Services
             if (obj.Status == SDKSharingStatus.Sharing_Self_Send_End)
             {
                 _zoomSharedPresentationId = null;
-                _zoomSharingStatus = SharingStatus.None;
+                _zoomSharingStatus = SharingStatus.NotSharing;
                 UpdateSharingStatus(_zoomSharingStatus);
             }
             else if (obj.Status == SDKSharingStatus.Sharing_Pause)
@@ -1935,7 +1936,7 @@ namespace MelneDor.HostApp.Applications.Services
                 }
                 else
                 {
-                    pair.ClmPlayer?.GetKeyMessageTracker()?.UpdateZoomSharingStatus(SharingStatus.None);
+                    pair.ClmPlayer?.GetKeyMessageTracker()?.UpdateZoomSharingStatus(SharingStatus.NotSharing);
                 }
             }
         }
@@ -1957,11 +1958,11 @@ namespace MelneDor.HostApp.Applications.Services
                 return;
             }
 
-            if (window.PresentMode == CLM_PLAYER_WINDOW_STATE.Edit)
+            if (window.PresentMode == CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE)
             {
                 StopSharing();
             }
-            else if (window.PresentMode != CLM_PLAYER_WINDOW_STATE.Edit && _zoomSharingStatus == SharingStatus.Sharing)
+            else if (window.PresentMode != CLM_PLAYER_WINDOW_STATE.NOT_PRESENT_MODE && _zoomSharingStatus == SharingStatus.Sharing)
             {
                 tracker.UpdateZoomSharingStatus(SharingStatus.Sharing);
             }
@@ -2052,7 +2053,7 @@ namespace MelneDor.HostApp.Applications.Services
             var openedPresentation = GetOpenedClmPlayerInfo(pres.PresId, pres.Presentation.MobileId);
             if (openedPresentation is not null && !openedPresentation.IsEmpty)
             {
-                openedPresentation.ClmPlayer?.DisableCLMPlayerForBlur(ClmBlurType.PresentationRemoved, true);
+                openedPresentation.ClmPlayer?.DisableCLMPlayerForBlur(ClmBlurType.PRESENTATION_UNAVAILABLE, true);
                 openedPresentation.ClmPlayerPPT?.Close();
                 openedPresentation.ClmPlayerWebsite?.Close();
             }
@@ -2227,10 +2228,10 @@ namespace MelneDor.HostApp.Applications.Services
                     var player = openedPresentation.ClmPlayer;
                     windowedState = player.IsSlideshowWindowed
                         ? ClmInitialWindowedState.Windowed
-                        : ClmInitialWindowedState.Normal;
+                        : ClmInitialWindowedState.Fullscreen;
                     presenterViewState = player.PresenterView.IsOpen
                         ? ClmInitialPresenterViewState.Open
-                        : ClmInitialPresenterViewState.Collapsed;
+                        : ClmInitialPresenterViewState.DoNotOpen;
 
                     return true;
                 }
@@ -2292,7 +2293,7 @@ namespace MelneDor.HostApp.Applications.Services
                     }
                 }
 
-                var gotoSlideParams = new ClmPlayer.ViewModel.VMTortenexApi.GotoSlideParams(ClmPlayer.ViewModel.VMTortenexApi.GotoSlideParams.GoToSlideType.GOTO_SLIDE_PARAMS_WITH_KEY_MSG_ID_AND_PRESID_ONLY)
+                var gotoSlideParams = new ClmPlayer.ViewModel.VMTortenexApi.GotoSlideParams(ClmPlayer.ViewModel.VMTortenexApi.GotoSlideParams.GoToSlideType.gotoSlide)
                 {
                     KeyMessage = keyMsgMediaFileName,
                     PresentationId = selectedPresentation.Presentation.PresentationId

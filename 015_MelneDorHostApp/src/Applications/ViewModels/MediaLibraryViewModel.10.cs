@@ -80,13 +80,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     // media type for every slide of this match, whichever presentation the slide
                     // comes from.
                     var keyMessage = downloadedKeyMessages.FirstOrDefault(x => x.AdvancedSearchMatchId == matchId);
-                    foreach (var presentationVM in presVMByKeyMessageId[matchId].OrderBy(x => x.Title).ThenByDescending(x => x.LastOpened))
+                    foreach (var presentationVM in presVMByKeyMessageId[matchId].OrderBy(x => x.Name).ThenByDescending(x => x.LastOpened))
                     {
                         var isContentVersionSupported = ClmHelperService.IsWebsitePresentationSupported(presentationVM.Slides.Select(s => s.KeyMessage));
                         // Status is loaded here because its current value is copied into each
                         // PresentationSlide built below.
                         presentationVM.TriggerInitialStatusLoad();
-                        foreach (var slide in presentationVM.Slides.Where(x => x.KeyMessage?.AdvancedSearchMatchId == matchId).OrderBy(x => x.Position))
+                        foreach (var slide in presentationVM.Slides.Where(x => x.KeyMessage?.AdvancedSearchMatchId == matchId).OrderBy(x => x.DisplayOrder))
                         {
                             presentationSlides.Add(new PresentationSlide(presentationVM.Presentation,
                                                                                     slide,
@@ -451,7 +451,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 {
                     // In table mode the property is cleared first, so assigning the same item
                     // again still counts as a change.
-                    if (SelectedDataViewMode == DataViewMode.Table)
+                    if (SelectedDataViewMode == DataViewMode.ListView)
                     {
                         SelectedPresentation = null;
                     }

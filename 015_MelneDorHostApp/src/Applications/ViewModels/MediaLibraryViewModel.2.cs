@@ -162,7 +162,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                 {
                 });
 
-        IsEnhancedSearchTestingEnabled = _FeatureFlagProvider.FeatureIsEnabled(FeatureFlagName.EnhancedSearchTestingEnabled);
+        IsEnhancedSearchTestingEnabled = _FeatureFlagProvider.FeatureIsEnabled(FeatureFlagName.EnhancedSearchTesting);
 
         _callReportService = ServiceLocator.Current.GetInstance<ICallReportService>();
 
@@ -254,7 +254,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
         Search = ReactiveCommand.CreateFromObservable((string searchTerm) => _mediaService.Search(searchTerm, AttributeFacets));
 
         RefreshSlideLastOpenedDate = ReactiveCommand.Create<string>(
-            (searchTerm) => _favoritesUtils.UpdateSlideLastOpenedDate(searchTerm)
+            (searchTerm) => UpdateSlideLastOpenedDate(searchTerm)
         );
 
         Cancel = ReactiveCommand.Create<string>(_ => { }, Search.IsExecuting);
@@ -397,13 +397,11 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                  && x.Item2 != AppState.MediaLibrarySyncInProgress
                  && x.Item2 != AppState.BackupInProgress);
 
-        canUpdateNowObservable
-            .Subscribe(canUpdateNow => { CanUpdateNowInProgress = canUpdateNow; });
+        _CanUpdateNow = new ObservableAsPropertyHelper<bool>(canUpdateNowObservable, _ => RaisePropertyChanged(nameof(CanUpdateNow)), false);
 
-        updateDownloadProgressObservable
-            .Subscribe(progressPercent => { UpdateDownloadProgress = progressPercent; });
+        _IsUpdateAvailable = new ObservableAsPropertyHelper<bool>(updateDownloadProgressObservable, _ => RaisePropertyChanged(nameof(IsUpdateAvailable)), false);
 
-        _UpdateNow = ReactiveCommand.Create(() => _UpdateService.UpdateFromDisk(), canUpdateNowObservable);
+        _UpdateNow = ReactiveCommand.CreateFromTask(async () => { await _UpdateService.UpdateAppAsync(); }, canUpdateNowObservable);
 
         MediaLibraryTopBarVM.UpdateNow = _UpdateNow;
         MediaLibraryTopBarVM.LogOut = _logOutProvider.LogOut;
@@ -419,7 +417,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
             .Skip(1)
             .Subscribe(x =>
             {
-                GetPresentations(true);
+                RefreshPresentationsFromDB();
             });
 
         MediaLibraryTopBarVM.WhenAnyValue(vm => vm.IsSearchStandard, vm => vm.IsSearchAdvanced)
@@ -503,7 +501,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 
                         if (MediaLibraryTopBarVM != null && MediaLibraryTopBarVM.IsSearchStandard)
                         {
-                            MediaLibraryTopBarVM.StandardSearchText = "";
+                            MediaLibraryTopBarVM.SetUnitTestSearchText("");
                             MediaLibraryTopBarVM.SearchText = "";
                         }
 
@@ -553,7 +551,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 
                     SearchedAndFilteredPresentations.Clear();
                     _presentations.Clear();
-                    GetPresentations(true);
+                    RefreshPresentationsFromDB();
                 });
 
         // A context menu refresh is skipped only while call mode is on and a parent call exists.

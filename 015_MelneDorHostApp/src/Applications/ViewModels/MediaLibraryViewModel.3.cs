@@ -216,13 +216,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
             // fallbacks below rely on it.
             if (NavigationViewModes.Count == 0)
             {
-                NavigationViewModes.Add(new NavigationModeOption(mediaAIMessage, NavigationPaneViewModes.MediaAgent));
-                NavigationViewModes.Add(new NavigationModeOption(presentationsTitle, NavigationPaneViewModes.Presentations));
-                NavigationViewModes.Add(new NavigationModeOption(mediaTabTitle, NavigationPaneViewModes.MyPresetations, _customPresentationService.IsAssemblePresentationsEnabled)); //custom/asseble presentations feature flag
+                NavigationViewModes.Add(new NavigationModeOption(mediaAIMessage, NavigationPaneViewModes.MediaAi));
+                NavigationViewModes.Add(new NavigationModeOption(presentationsTitle, NavigationPaneViewModes.CLMPresentations));
+                NavigationViewModes.Add(new NavigationModeOption(mediaTabTitle, NavigationPaneViewModes.MyPresentations, _customPresentationService.IsAssemblePresentationsEnabled)); //custom/asseble presentations feature flag
 
-                NavigationViewModes.Add(new NavigationModeOption(websitesTitle, NavigationPaneViewModes.Websites, IsWebsitePresentationsEnabled));
+                NavigationViewModes.Add(new NavigationModeOption(websitesTitle, NavigationPaneViewModes.WebsitePresentations, IsWebsitePresentationsEnabled));
                 NavigationViewModes.Add(new NavigationModeOption(favoritesTitle, NavigationPaneViewModes.Favorites, IsFavoritesEnabled));
-                NavigationViewModes.Add(new NavigationModeOption(recentsTitle, NavigationPaneViewModes.Recents));
+                NavigationViewModes.Add(new NavigationModeOption(recentsTitle, NavigationPaneViewModes.Recent));
                 NavigationViewModes.Add(new NavigationModeOption(trainingTitle, NavigationPaneViewModes.Training, IsTrainingEnabled));
                 // When media AI is disabled, the backing field is set directly and skips the
                 // property setter. The change notifications below are raised in both cases.
@@ -240,10 +240,10 @@ namespace MelneDor.HostApp.Applications.ViewModels
             else
             {
                 // Capture the current selection if any, then update. Media Agent is default if enabled, else use Presentations
-                NavigationModeOption currentSelection = NavigationViewModes.FirstOrDefault(x => x.Mode == NavigationPaneViewModes.Presentations) ?? NavigationViewModes[1];
+                NavigationModeOption currentSelection = NavigationViewModes.FirstOrDefault(x => x.Mode == NavigationPaneViewModes.CLMPresentations) ?? NavigationViewModes[1];
                 if (_mediaAgentService.IsMediaAiEnabled)
                 {
-                    currentSelection = NavigationViewModes.FirstOrDefault(x => x.Mode == NavigationPaneViewModes.MediaAgent) ?? NavigationViewModes[0];
+                    currentSelection = NavigationViewModes.FirstOrDefault(x => x.Mode == NavigationPaneViewModes.MediaAi) ?? NavigationViewModes[0];
                 }
 
                 // A selected tab whose feature has just been disabled moves to the fallback before
@@ -256,11 +256,11 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 {
                     SelectedNavigationViewMode = currentSelection; //technically we do need to update the selection
                 }
-                if(SelectedNavigationViewMode.Mode == NavigationPaneViewModes.Websites && !IsWebsitePresentationsEnabled)
+                if(SelectedNavigationViewMode.Mode == NavigationPaneViewModes.WebsitePresentations && !IsWebsitePresentationsEnabled)
                 {
                     SelectedNavigationViewMode = currentSelection; //technically we do need to update the selection
                 }
-                if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.MediaAgent && !_mediaAgentService.IsMediaAiEnabled)
+                if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.MediaAi && !_mediaAgentService.IsMediaAiEnabled)
                 {
                     SelectedNavigationViewMode = currentSelection;
                 }
@@ -271,14 +271,14 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 {
                     switch (navItem.Mode)
                     {
-                    case NavigationPaneViewModes.MediaAgent:
+                    case NavigationPaneViewModes.MediaAi:
                         navItem.IsVisible = _mediaAgentService.IsMediaAiEnabled;
                         navItem.Title = mediaAIMessage;
                         break;
-                    case NavigationPaneViewModes.Presentations:
+                    case NavigationPaneViewModes.CLMPresentations:
                         navItem.Title = presentationsTitle;
                         break;
-                    case NavigationPaneViewModes.MyPresetations:
+                    case NavigationPaneViewModes.MyPresentations:
                         navItem.IsVisible = _customPresentationService.IsAssemblePresentationsEnabled;
                         navItem.Title = mediaTabTitle;
                         break;
@@ -286,14 +286,14 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         navItem.IsVisible = IsFavoritesEnabled;
                         navItem.Title = favoritesTitle;
                         break;
-                    case NavigationPaneViewModes.Recents:
+                    case NavigationPaneViewModes.Recent:
                         navItem.Title = recentsTitle;
                         break;
                     case NavigationPaneViewModes.Training:
                         navItem.IsVisible = IsTrainingEnabled;
                         navItem.Title = trainingTitle;
                         break;
-                    case NavigationPaneViewModes.Websites:
+                    case NavigationPaneViewModes.WebsitePresentations:
                         navItem.IsVisible = IsWebsitePresentationsEnabled;
                         navItem.Title = websitesTitle;
                         break;
@@ -314,7 +314,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         private void OnAddLabelComplete(AddLabelsCompletedEventParams eventParams)
         {
             // true add - valid save states are - Originating = Cancel or save
-            if (eventParams != null && eventParams.SaveMode == SaveMode.Reset)
+            if (eventParams != null && eventParams.SaveMode == SaveMode.Staged)
             {
                 return;
             }
@@ -704,7 +704,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             //check on any Downloading or Downloaded
             // handle edge case of app closed during a download - present pre-filled bar that won't go away and couldn't be re-launched
             IEnumerable<string> presIds = Presentations.Where(x => x.Status == PresentationStatus.Downloaded || x.Status == PresentationStatus.Downloading).Select(x => x.PresId);
-            UpdatePresentationsDownloadStatus(presIds);
+            UpdatePresentationsDownloadStatus(presIds, false);
         }
 
         /// <summary>

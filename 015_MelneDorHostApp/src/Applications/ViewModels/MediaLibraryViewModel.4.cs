@@ -333,7 +333,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 		}
 	}
 
-	public bool IsMediaAgentTabSelected => _selectedNavigationViewMode?.Mode == NavigationPaneViewModes.MediaAgent;
+	public bool IsMediaAgentTabSelected => _selectedNavigationViewMode?.Mode == NavigationPaneViewModes.MediaAi;
 
 
 
@@ -362,7 +362,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 			{
 				return false;
 			}
-			if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.MyLibrary || !MediaLibraryTopBarVM.IsAllowingAdvancedSearch)
+			if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.MyPresentations || !MediaLibraryTopBarVM.IsAllowingAdvancedSearch)
 			{
 				return false;
 			}
@@ -746,7 +746,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 		{
 			_SelectedDataViewMode = value;
 			RaisePropertyChanged("SelectedDataViewMode");
-			if (_SelectedDataViewMode == DataViewMode.Grid)
+			if (_SelectedDataViewMode == DataViewMode.TileView)
 			{
 				resetSort();
 			}
@@ -1025,14 +1025,11 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 		conv.AddThinkingItem();
 		try
 		{
-			IReadOnlyList<MediaAiChatResult> results = await _aiClient.MediaAiAgentRuleAsync(conv.ConversationId, rule.id, MediaTabName.MediaLibrary);
+			IReadOnlyList<MediaAiChatResult> results = await _aiClient.MediaAiAgentRuleAsync(conv.ConversationId, rule.id, MediaTabName.AgentTab);
 			DispatcherHelper.CheckBeginInvokeOnUi(delegate
 			{
 				conv.RemoveThinkingItem();
-				foreach (MediaAiChatResult result in results)
-				{
-					conv.AddResult(result);
-				}
+				conv.AddMediaResponse(results);
 				// The results may arrive after the user has switched to another conversation. They
 				// are still added to their own conversation, but only the conversation on screen
 				// acts on them.
@@ -1065,19 +1062,15 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 			_logger.Error(ex);
 			DispatcherHelper.CheckBeginInvokeOnUi(delegate
 			{
-				Logger logger2 = _logger;
+				var logger2 = _logger;
 				string text = "API call failed with error: " + ex.Message;
 				Console.WriteLine(text);
 				logger2.Error(text);
 				conv.RemoveThinkingItem();
 				// The retry item lets the user resend. The next send removes it before it adds a
 				// new thinking item.
-				conv.AddRetryItem();
-				conv.AddResult(new MediaAiChatResult
-				{
-					IsError = true,
-					Content = ex.Message ?? "Unknown Error occurred."
-				});
+				conv.AddRetryItem(() => _ = SendAgentRuleRequestAsync(conv, rule, label));
+				conv.AddMediaResponse([new MediaAiChatResult(ex.Message ?? "Unknown Error occurred.")]);
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
 				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)
@@ -1116,14 +1109,11 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 		conv.AddThinkingItem();
 		try
 		{
-			IReadOnlyList<MediaAiChatResult> results = await _aiClient.MediaAiChatAsync(conv.ConversationId, prompt, MediaTabName.MediaLibrary);
+			IReadOnlyList<MediaAiChatResult> results = await _aiClient.MediaAiChatAsync(conv.ConversationId, prompt, MediaTabName.AgentTab);
 			DispatcherHelper.CheckBeginInvokeOnUi(delegate
 			{
 				conv.RemoveThinkingItem();
-				foreach (MediaAiChatResult result in results)
-				{
-					conv.AddResult(result);
-				}
+				conv.AddMediaResponse(results);
 				if (conv == SelectedConversation)
 				{
 					HandleMediaAiResults(results);
@@ -1152,12 +1142,8 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 			DispatcherHelper.CheckBeginInvokeOnUi(delegate
 			{
 				conv.RemoveThinkingItem();
-				conv.AddRetryItem();
-				conv.AddResult(new MediaAiChatResult
-				{
-					IsError = true,
-					Content = ex.Message ?? "Unknown Error occurred."
-				});
+				conv.AddRetryItem(() => _ = SendAiPromptRequestAsync(conv, prompt));
+				conv.AddMediaResponse([new MediaAiChatResult(ex.Message ?? "Unknown Error occurred.")]);
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
 				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)

@@ -148,7 +148,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                                 Title = summary.Title
                             };
 
-                            var messages = await _aiClient.GetMessagesBeforeAsync(summary.Id);
+                            var messages = await _aiClient.GetMessagesBeforeAsync(summary.Id, null);
 
                             vm.AddMessages(messages);
 
@@ -356,7 +356,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 // without prompting the user, unlike local launches.
                 if (presentationToOpen.IsDownloaded)
                 {
-                    _clmPlayerService.LaunchRemoteClmPlayer(presentationToOpen, _sharedSourceKeyMessages, req.SendPresentationVM, new GoToSlideParameters(req.StartIndex, false, ClmPresentState.Getting, req.OriginatingPresentationId, false));
+                    _clmPlayerService.LaunchRemoteClmPlayer(presentationToOpen, _sharedSourceKeyMessages, req.SendPresentationVM, new GoToSlideParameters(req.StartIndex, false, ClmPresentState.Normal, req.OriginatingPresentationId, false));
                 }
             }
         }
@@ -419,7 +419,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             DispatcherHelper.CheckBeginInvokeOnUi(() =>
             {
                 RaisePropertyChanged(nameof(Presentations));
-                RaisePropertyChanged(nameof(PresentationNameHeaderLabel));
+                RaisePropertyChanged(nameof(MediaNameHeaderLabel));
                 RaisePropertyChanged(nameof(PresentationProductHeaderLabel));
                 
                 RaisePropertyChanged(nameof(SelectedPresentation));

@@ -669,7 +669,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         {
             // The advanced text mode is switched back to standard while the pane shows text
             // highlights.
-            if (_selectedNavigationViewMode?.Mode == NavigationPaneViewModes.TextHighlight &&
+            if (_selectedNavigationViewMode?.Mode == NavigationPaneViewModes.MyPresentations &&
                 MediaLibraryTopBarVM?.TextSearchMode == TextSearchMode.Advanced)
             {
                 MediaLibraryTopBarVM.TextSearchMode = TextSearchMode.Standard;

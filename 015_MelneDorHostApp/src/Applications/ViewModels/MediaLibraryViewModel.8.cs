@@ -218,7 +218,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 var matchingVMPresentation = Presentations.FirstOrDefault(x => x.PresId == presentationSlide.Presentation.Id);
                 if (matchingVMPresentation != null)
                 {
-                    matchingVMPresentation.DownloadPresentationCommand.Execute();
+                    matchingVMPresentation.DownloadPresentationCommand.Execute(null);
                 }
             }
         }
@@ -254,7 +254,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             UpdateContextMenuLabels();
             // In the favourites view, a change in favourite status changes which items are listed,
             // so the search runs again when refreshing on favourite changes is turned on.
-            if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.MyFavorites && _refreshPanelWhenFavoriteStatusChanged)
+            if (SelectedNavigationViewMode.Mode == NavigationPaneViewModes.Favorites && _refreshPanelWhenFavoriteStatusChanged)
             {
                 Search.ExecuteSafe();
             }
@@ -477,13 +477,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 // Local media and CLM presentations leave out training items and presentations
                 // that have a website-type key message.
                 case NavigationPaneViewModes.LocalMedia or
-                    NavigationPaneViewModes.ClmPresentations:
+                    NavigationPaneViewModes.CLMPresentations:
                     return [.. AllPresentations.Where(x => !x.IsTraining && !HasWebsiteTypeKeyMessage(x))];
                 case NavigationPaneViewModes.MyPresentations:
                     return [.. AllPresentations.Where(x => _customPresentationService.GetIsPresentationViewableInMyPresentations(x.Presentation) && !x.IsTraining && !HasWebsiteTypeKeyMessage(x))];
-                case NavigationPaneViewModes.MyFavorites:
+                case NavigationPaneViewModes.Favorites:
                     return [.. AllPresentations.Where(x => x.IsFavorite && !x.IsTraining)];
-                case NavigationPaneViewModes.History:
+                case NavigationPaneViewModes.Recent:
                     // Keeps the MaxConversationHistoryCount most recently opened presentations,
                     // then sorts them by name for display; items that were never opened are left
                     // out.
@@ -493,7 +493,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                                                  .OrderBy(x => x.Name)];
                 case NavigationPaneViewModes.Training:
                     return [.. AllPresentations.Where(x => x.IsTraining)];
-                case NavigationPaneViewModes.WebsiteModal:
+                case NavigationPaneViewModes.WebsitePresentations:
                     return [.. AllPresentations.Where(x => x.IsWebsitePresentation)];
             }
             return AllPresentations;

@@ -158,7 +158,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
         // Results are applied only if they belong to the text now in the search box, or if both
         // texts are blank. Results from an older query are dropped.
         if (result.Item1 == MediaLibraryTopBarVM.StandardSearchText
-            || (result.Item1.IsNothing(trimNulls: true) && MediaLibraryTopBarVM.StandardSearchText.IsNothing(trimNulls: true)))
+            || (result.Item1.IsNothing(considerWhiteSpaceNothing: true) && MediaLibraryTopBarVM.StandardSearchText.IsNothing(considerWhiteSpaceNothing: true)))
         {
             _SearchStopwatch.Stop();
             bool changedCollection = false;
@@ -222,7 +222,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                             if (_clmPlayerService.SingleWindowCurrentlyOpenClmPlayerInfo is { IsEmpty: false, ClmPlayer.Pres: { } openPres })
                             {
                                 var foundCurrentlyOpenClm = searchedPresentations.SingleOrDefault(x =>
-                                    (string.Equals(x.Presentation.Id, openPres.Id) || openPres.MobileId.IsSomething(trimNulls: true) &&
+                                    (string.Equals(x.Presentation.Id, openPres.Id) || openPres.MobileId.IsSomething(considerWhiteSpaceNothing: true) &&
                                      string.Equals(x.Presentation.MobileId, openPres.MobileId)));
                                 if (foundCurrentlyOpenClm is not null)
                                 {
@@ -231,7 +231,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                             }
                         }
 
-                        presToRemove.AddRange(searchedPresentations.Where(x => x.MediaType == MediaType.WebsiteClm));
+                        presToRemove.AddRange(searchedPresentations.Where(x => x.MediaType == MediaType.WebsitePresentation));
                         presToRemove.AddRange(searchedPresentations.Where(x => x.IsTraining));
                         presToRemove.AddRange(searchedPresentations.Where(x => x.IsWebsitePresentation));
 
@@ -369,13 +369,13 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
             {
                 if (rank > 0)
                 {
-                    logHeler.UploadLog(EngageLogMessageType.SearchComplete, _UniqueSearchId,
+                    logHeler.UploadLog(EngageLogMessageType.SearchMetricsWindows, _UniqueSearchId,
                         _SearchStopwatch.ElapsedMilliseconds.ToString(), $"query: {MediaLibraryTopBarVM.StandardSearchText}", rank.ToString(),
                         (++_PresentationLaunchCount).ToString());
                 }
                 else
                 {
-                    logHeler.UploadLog(EngageLogMessageType.SearchComplete, _UniqueSearchId,
+                    logHeler.UploadLog(EngageLogMessageType.SearchMetricsWindows, _UniqueSearchId,
                         _SearchStopwatch.ElapsedMilliseconds.ToString(), $"query: {MediaLibraryTopBarVM.StandardSearchText}");
                 }
             });

@@ -277,5 +277,73 @@ namespace MelneDor.HostApp.Applications.ViewModels
 		/// yields a ContentSearchResponse.
 		/// </summary>
 		private ReactiveCommand<string, Tortenex.CrmDesktop.ViewModels.Models.MediaLibrary.ContentSearchResponse> PerformAdvancedSearch { get; }
+
+		private int _notifyCount;
+		private string _mergingProgressText = string.Empty;
+		private double _mergingProgressValue;
+
+		/// <summary>
+		/// The number of presentations in FinalPresentations, kept in step with every change set.
+		/// </summary>
+		public int NotifyCount
+		{
+			get => _notifyCount;
+			set => SetProperty(ref _notifyCount, value, nameof(NotifyCount));
+		}
+
+		/// <summary>
+		/// Text and value of the merge progress; logging out clears both.
+		/// </summary>
+		public string MergingProgressText
+		{
+			get => _mergingProgressText;
+			set => SetProperty(ref _mergingProgressText, value, nameof(MergingProgressText));
+		}
+
+		public double MergingProgressValue
+		{
+			get => _mergingProgressValue;
+			set => SetProperty(ref _mergingProgressValue, value, nameof(MergingProgressValue));
+		}
+
+		/// <summary>
+		/// Picking another conversation starts the prompt box empty, so a draft typed for one
+		/// conversation is never sent to another.
+		/// </summary>
+		private void UpdatePromptText()
+		{
+			PromptText = string.Empty;
+		}
+
+		/// <summary>
+		/// Drops the advanced (slide) search results and the response they came from.
+		/// </summary>
+		private void ClearAdvancedSearchResults()
+		{
+			_LastParameterizedSearchResponse = null;
+			SlideListVM?.ClearSearchResults();
+		}
+
+		/// <summary>
+		/// The server names the conversation in its answers: the conversation on screen takes the
+		/// server's conversation id (later title polls and messages use it) and, once made, its
+		/// title; the citations are then checked against the library.
+		/// </summary>
+		private void HandleMediaAiResults(IReadOnlyList<MediaAiChatResult> results)
+		{
+			var conversation = SelectedConversation;
+			var named = results?.LastOrDefault(r => !string.IsNullOrWhiteSpace(r.ConversationId));
+			if (conversation == null || named == null)
+			{
+				return;
+			}
+
+			conversation.ConversationId = named.ConversationId;
+			if (!string.IsNullOrWhiteSpace(named.ConversationTitle))
+			{
+				conversation.Title = named.ConversationTitle;
+			}
+			ValidateCitations();
+		}
 	}
 }

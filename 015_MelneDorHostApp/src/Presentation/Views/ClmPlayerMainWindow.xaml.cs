@@ -116,7 +116,7 @@ namespace MelneDor.HostApp.Presentation.Views
             {
                 // The backdrop flag is true only while the presentation is in PresentInit.
                 SetMicaOrAcrylicBackdrop(ViewModel.ClmPlayerContainerPageVM.ClmPlayerVM.PresentMode ==
-                                         ClmPresentState.PresentInit);
+                                         ClmPresentState.Present);
             }
         }
 
@@ -132,7 +132,7 @@ namespace MelneDor.HostApp.Presentation.Views
         {
             // Runs without a null check on ViewModel, unlike the other handlers.
             if (ViewModel.ClmPlayerContainerPageVM.ClmPlayerVM.SharingThisPresStatus ==
-                SharingInEngageStatus.SharingInPresentMode &&
+                SharingInEngageStatus.Sharing &&
                 ViewModel.ClmPlayerContainerPageVM.ClmPlayerVM.IsPresenting)
             {
                 // Brings the window to the front only when sharing is in present mode and
@@ -211,7 +211,7 @@ namespace MelneDor.HostApp.Presentation.Views
             if (_firstActivation)
             {
                 _firstActivation = true;
-                WindowStyle = WindowStyle.Tool;
+                WindowStyle = WindowStyle.ToolWindow;
             }
 
             // The keyboard hook is active only while this window is activated and is released on

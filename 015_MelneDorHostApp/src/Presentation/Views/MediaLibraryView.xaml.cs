@@ -187,7 +187,7 @@ public partial class MediaLibraryView : IMediaLibraryView
             return;
         }
 
-        if (_DataContext?.SelectedDataViewMode == DataViewMode.ItemsView)
+        if (_DataContext?.SelectedDataViewMode == DataViewMode.TileView)
         {
             UpdateSelectedPresentationInItemsView(selectedPresentation);
         }
@@ -199,7 +199,7 @@ public partial class MediaLibraryView : IMediaLibraryView
 
     private void UpdateSelectedPresentationInItemsView(IMediaLibraryClmPresentationViewModel selectedPresentation)
     {
-        if (_DataContext?.SelectedDataViewMode != DataViewMode.ItemsView)
+        if (_DataContext?.SelectedDataViewMode != DataViewMode.TileView)
         {
             return;
         }
@@ -408,7 +408,7 @@ public partial class MediaLibraryView : IMediaLibraryView
         {
             StatusColumn.Visibility = _DataContext.IsStatusColumnEnabled ? Visibility.Visible : Visibility.Collapsed;
 
-            bool hasDownloadProperty = _DataContext.SelectedNavigationViewMode?.Mode == Tortenex.CrmDesktop.Common.Features.NavigationPaneViewModes.DOWNLOADS;
+            bool hasDownloadProperty = _DataContext.SelectedNavigationViewMode?.Mode == Tortenex.CrmDesktop.Common.Features.NavigationPaneViewModes.Downloads;
             DownloadStatusColumn.Visibility = hasDownloadProperty ? Visibility.Collapsed : Visibility.Visible;
         }
     }
@@ -526,7 +526,7 @@ public partial class MediaLibraryView : IMediaLibraryView
 
             switch (dataContext.SelectedDataViewMode)
             {
-                case DataViewMode.ItemsView:
+                case DataViewMode.TileView:
                     switch (PresentationsWrapPanel.SelectionMode)
                     {
                         case ItemsViewSelectionMode.Single:
@@ -608,7 +608,7 @@ public partial class MediaLibraryView : IMediaLibraryView
 
         switch (dataContext.SelectedDataViewMode)
         {
-            case DataViewMode.ItemsView:
+            case DataViewMode.TileView:
                 switch (PresentationsWrapPanel.SelectionMode)
                 {
                     case ItemsViewSelectionMode.Single:
@@ -930,7 +930,7 @@ public partial class MediaLibraryView : IMediaLibraryView
 
     private void PresentationsWrapPanel_SelectionChanged(ItemsView sender, ItemsViewSelectionChangedEventArgs args)
     {
-        if (_DataContext?.SelectedDataViewMode != DataViewMode.ItemsView)
+        if (_DataContext?.SelectedDataViewMode != DataViewMode.TileView)
         {
             return;
         }
@@ -1081,7 +1081,7 @@ public partial class MediaLibraryView : IMediaLibraryView
         // In the favorites mode, admin columns go right after Name. Otherwise they go after
         // LastOpened. They are inserted in the order they are defined, each placed after the one
         // before it.
-        var lastStaticColumn = _DataContext.SelectedNavigationViewMode?.Mode is Tortenex.CrmDesktop.Common.Features.NavigationPaneViewModes.FAVORITES
+        var lastStaticColumn = _DataContext.SelectedNavigationViewMode?.Mode is Tortenex.CrmDesktop.Common.Features.NavigationPaneViewModes.Favorites
                                    ? NameColumn
                                    : LastOpenedColumn;
 
@@ -1126,7 +1126,7 @@ public partial class MediaLibraryView : IMediaLibraryView
                                              !field.Field.IsDateRelatedType &&
                                              !field.Field.IsTimeOnly &&
                                              field.Field.Type != FieldType.Number &&
-                                             field.Field.Type != FieldType.MultiObjectRef;
+                                             field.Field.Type != FieldType.Object;
                             DataTemplate columnTemplate = CreateTextTemplate(field.Field.Name, hasToolTip);
 
                             addColumn = new DataGridTemplateColumn

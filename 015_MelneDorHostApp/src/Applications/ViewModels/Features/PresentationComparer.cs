@@ -248,6 +248,8 @@ public class PresentationComparer : IComparer<IMediaLibraryClmPresentationViewMo
                 return (CompareStringValues(item1.ApprovedStatusLabel, item2.ApprovedStatusLabel));
             case Columns.MediaType:
                 return CompareMediaType(item1, item2);
+            case Columns.DateUpdated:
+                return CompareNullableValues<DateTime>(item1.PresLastModifiedDate, item2.PresLastModifiedDate);
             default:
                 return default(int);
         }
