@@ -84,6 +84,14 @@ namespace Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary
         /// </summary>
         void SetUnitTestSearchText(string searchTerm);
 
+        /// <summary>
+        /// Parks the search text and mode and blanks the search; ResetSearchFromOnHold brings
+        /// them back.
+        /// </summary>
+        void ResetSearchOnHold();
+
+        void ResetSearchFromOnHold();
+
         IMediaLibraryFiltersViewModelCommon FiltersVm { get; }
 
         bool IsFullScreenPopupOpen { get; set; }

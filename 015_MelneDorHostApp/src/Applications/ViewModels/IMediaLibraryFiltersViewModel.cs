@@ -58,6 +58,14 @@ namespace MelneDor.HostApp.Applications.ViewModels
         void OpenFiltersPopup(Flyout flyout);
         void InitLabels();
 
+        /// <summary>
+        /// Parks the applied filters, label and directory and clears them;
+        /// ResetOriginalAppliedFilters applies them again.
+        /// </summary>
+        void ResetAppliedFiltersOnHold();
+
+        void ResetOriginalAppliedFilters();
+
         (List<string> filteredIds, List<string> uiFilteredIds, List<IMediaLibraryClmPresentationViewModel> presentations) GetFilteredPresentations(IEnumerable<IMediaLibraryClmPresentationViewModel> presentations);
 
         VmClmLabelFilter SelectedLabel { get; }

@@ -688,6 +688,67 @@ public class MediaLibraryFiltersViewModel : ReactiveObject, IMediaLibraryFilters
         applyFilters();
     }
 
+    private List<(IMediaLibraryFilterItem filter, List<MediaLibraryFilterValue> selectedValues)> _filtersOnHold;
+    private ClmPresentationLabel _labelOnHold;
+    private IDirectoryViewModel _directoryOnHold;
+    private bool _hasFiltersOnHold;
+
+    /// <summary>
+    /// Parks the applied filters (with the values selected in them), the label and the directory,
+    /// then clears them as the reset button does, so a find-presentation mode starts unfiltered.
+    /// </summary>
+    public void ResetAppliedFiltersOnHold()
+    {
+        _filtersOnHold = _savedFilters?.Select(f => (f, f.FilterValues?.Where(v => v.IsSelected).ToList() ?? [])).ToList();
+        _labelOnHold = _savedLabel;
+        _directoryOnHold = DirectoryVM?.SelectedDirectory;
+        _hasFiltersOnHold = true;
+        resetFilters();
+    }
+
+    /// <summary>
+    /// Applies again what ResetAppliedFiltersOnHold parked: the values are selected again and the
+    /// filters rebuilt from them (getSavedFilterValue), the label and directory are selected again,
+    /// and the presentations filtered. Without anything parked nothing changes.
+    /// </summary>
+    public void ResetOriginalAppliedFilters()
+    {
+        if (!_hasFiltersOnHold)
+        {
+            return;
+        }
+        _hasFiltersOnHold = false;
+
+        if (_filtersOnHold != null)
+        {
+            foreach (var (_, selectedValues) in _filtersOnHold)
+            {
+                foreach (var value in selectedValues)
+                {
+                    value.IsSelected = true;
+                }
+            }
+            _savedFilters = _filtersOnHold.Select(x => x.filter).ToList();
+        }
+        _savedLabel = _labelOnHold;
+
+        InitFilters();
+        InitLabelFilter();
+        if (_directoryOnHold != null && DirectoryVM != null)
+        {
+            DirectoryVM.SelectDirectory(_directoryOnHold);
+            DirectoryVM.Apply();
+        }
+
+        _filtersOnHold = null;
+        _labelOnHold = null;
+        _directoryOnHold = null;
+
+        OnApplyFilters?.Invoke();
+        this.RaisePropertyChanged(nameof(IsFiltersApplied));
+        this.RaisePropertyChanged(nameof(SelectedLabelName));
+    }
+
     /// <summary>
     /// Clears the saved filter values, the label and the directory, then notifies without going
     /// through applyFilters, so _savedLabel and _savedFilters stay null.

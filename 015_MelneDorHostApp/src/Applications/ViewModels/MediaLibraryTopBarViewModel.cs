@@ -1001,6 +1001,33 @@ namespace MelneDor.HostApp.Applications.ViewModels
             IsAllowingAdvancedSearch = _settingsService?.GetSetting("clm_content_search__v", "multichannel_settings__v") == "1";
         }
 
+        private (string searchText, TextSearchMode textSearchMode)? _searchOnHold;
+
+        /// <summary>
+        /// Parks the search text and mode (a find-presentation mode starts with an empty search)
+        /// and blanks the search box.
+        /// </summary>
+        public void ResetSearchOnHold()
+        {
+            _searchOnHold = (SearchText, TextSearchMode);
+            SearchText = string.Empty;
+        }
+
+        /// <summary>
+        /// Brings back the search parked by ResetSearchOnHold, once; without one nothing changes.
+        /// </summary>
+        public void ResetSearchFromOnHold()
+        {
+            if (_searchOnHold is not { } onHold)
+            {
+                return;
+            }
+
+            _searchOnHold = null;
+            TextSearchMode = onHold.textSearchMode;
+            SearchText = onHold.searchText;
+        }
+
         /// <summary>
         /// Sets both texts directly, skipping the mode-driven sync of StandardSearchText.
         /// </summary>
