@@ -171,6 +171,20 @@ namespace MelneDor.Common.Wrappers
             return text.ToString();
         }
 
+        /// <summary>
+        /// The window's screen rectangle; false (rect left as it was) when the handle is not a window.
+        /// </summary>
+        public static bool GetWindowRect(IntPtr windowId, ref Rect rect)
+        {
+            if (!GetWindowRect(windowId, out RECT windowRect))
+            {
+                return false;
+            }
+
+            rect = new Rect(windowRect.Left, windowRect.Top, windowRect.Right - windowRect.Left, windowRect.Bottom - windowRect.Top);
+            return true;
+        }
+
         public BitmapSource PrintWindow(IntPtr windowId)
         {
             if (!GetWindowRect(windowId, out RECT rect))

@@ -37,6 +37,7 @@ using MelneDor.HostApp.Applications.ViewModels.Interfaces;
 using MelneDor.HostApp.Presentation.ViewModels;
 using SeltaVo.Navigation;
 using SeltaVo.Sync.AutoSyncMerge;
+using SeltaVo.View.SettingsPane;
 using SeltaVo.ViewModel;
 using Windows.Foundation;
 using WinUIEx;
