@@ -115,13 +115,13 @@ public class RepoAccountProfiling
 
     public static readonly Dictionary<string, FieldType> DynamicAttributeFieldTypeLookup = new()
     {
-        { DYNAMIC_ATTRIBUTE_TYPE__V.TEXT__V, FieldType.string_type },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.PICKLIST__V, FieldType.picklist },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.TEXT_AREA__V, FieldType.string_type },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.CHECKBOX__V, FieldType.boolean },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.DATE__V, FieldType.date },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.DATETIME__V, FieldType.datetime },
-        { DYNAMIC_ATTRIBUTE_TYPE__V.NUMBER__V, FieldType.number }
+        { DYNAMIC_ATTRIBUTE_TYPE__V.TEXT__V, FieldType.String },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.PICKLIST__V, FieldType.Picklist },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.TEXT_AREA__V, FieldType.String },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.CHECKBOX__V, FieldType.Boolean },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.DATE__V, FieldType.Date },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.DATETIME__V, FieldType.DateTime },
+        { DYNAMIC_ATTRIBUTE_TYPE__V.NUMBER__V, FieldType.Number }
     };
 
     /// <summary>
@@ -404,7 +404,7 @@ public class RepoAccountProfiling
 
                         if (valueKey.Object == Field.DYNAMIC_ATTRIBUTE_OBJECT)
                         {
-                            var fieldType = FieldType.string_type;
+                            var fieldType = FieldType.String;
                             var dynamicAttributeConfiguration = DynamicAttributeConfigurations.FirstOrDefault(config => config.attribute_name__v == valueKey.field__v);
                             // The value type comes from the configuration's record type. Without a
                             // configuration or a known type, the value is read as a string.
@@ -417,7 +417,7 @@ public class RepoAccountProfiling
                             List<VMProfilingPicklistEntry> picklistEntries = null;
                             // Only picklist dynamic attributes get option entries. Other types get
                             // null.
-                            if (fieldType == FieldType.picklist)
+                            if (fieldType == FieldType.Picklist)
                             {
                                 picklistEntries = BuildDynamicAttributePicklistEntries(dynamicAttributeConfiguration);
                             }
@@ -568,9 +568,9 @@ public class RepoAccountProfiling
 
         switch (fieldDefn.Type)
         {
-            case FieldType.boolean:
+            case FieldType.Boolean:
                 return rdr.ValStringAsBool(index);
-            case FieldType.number:
+            case FieldType.Number:
                 if (fieldDefn.IsIntegralType)
                 {
                     // Return the native value matching the declared width
@@ -618,11 +618,11 @@ public class RepoAccountProfiling
                     }
                     return null;
                 }
-            case FieldType.datetime:
+            case FieldType.DateTime:
                 return rdr.VGetDateTime(index);
-            case FieldType.date:
+            case FieldType.Date:
                 return rdr.VGetDate(index);
-            case FieldType.string_type:
+            case FieldType.String:
                 return rdr.VGetString(index);
             default:
                 return rdr.Val(index) ?? string.Empty;
@@ -637,20 +637,20 @@ public class RepoAccountProfiling
     {
         switch (fieldType)
         {
-            case FieldType.boolean:
+            case FieldType.Boolean:
                 return rdr.ValStringAsBool(index);
-            case FieldType.number:
+            case FieldType.Number:
                 var text = rdr.ValString(index);
                 // Dynamic numbers are stored as text and parsed with the invariant culture. Empty
                 // or NULL gives null.
                 return string.IsNullOrEmpty(text)
                     ? null
                     : decimal.Parse(text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
-            case FieldType.datetime:
+            case FieldType.DateTime:
                 return rdr.VGetDateTime(index);
-            case FieldType.date:
+            case FieldType.Date:
                 return rdr.VGetDate(index);
-            case FieldType.string_type:
+            case FieldType.String:
                 return rdr.VGetString(index);
             default:
                 return rdr.Val(index) ?? string.Empty;
@@ -1197,7 +1197,7 @@ public class RepoAccountProfiling
 
             // Numeric range check: number fields must not be below their declared minimum or
             // above their declared maximum. Values that don't parse as a decimal are not checked here.
-            if (errorMessage == null && fieldDefn.Type == FieldType.number &&
+            if (errorMessage == null && fieldDefn.Type == FieldType.Number &&
                 decimal.TryParse(fieldValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var numericValue))
             {
                 // For example, with MinValue 0 and MaxValue 100, entering 150 fails. Integral

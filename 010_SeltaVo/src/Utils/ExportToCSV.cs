@@ -123,7 +123,7 @@ namespace SeltaVo.Utils
                     else
                         stringFromColumPropertyValue = "";
                     break;
-                case FieldType.Datetime:
+                case FieldType.DateTime:
                     if ((col.GetValue(ad) is DateTime valueAsDatetime))
                         stringFromColumPropertyValue = LocalizationUtils.DatetimeToString(valueAsDatetime, CultureInfo.InvariantCulture, true);
                     else

@@ -99,7 +99,7 @@ namespace SeltaVo.Utils
             var fieldName = keyValuePair.Key;
             switch (fieldDefn.Type)
             {
-                case FieldType.Double:
+                case FieldType.Number:
                     if (fieldDefn.IsIntegralType)
                     {
                         if (fieldDefn.IsSystemInt32)
@@ -210,7 +210,7 @@ namespace SeltaVo.Utils
                     }
                     break;
 
-                case FieldType.Reference:
+                case FieldType.Object:
                     if (!string.IsNullOrEmpty(fieldDefn.ReferenceTo))
                     {
                         string whatConnType = fieldDefn.ReferenceTo;
@@ -237,7 +237,7 @@ namespace SeltaVo.Utils
                     sobj.SetValue(fieldName, valToSet);
                     break;
 
-                case FieldType.MultiPicklist:
+                case FieldType.Picklist:
                     object multiPicklistVal = RetrieveMultiPicklist(valToSet, fieldDefn);
                     sobj.SetValue(fieldName, multiPicklistVal);
                     break; 
@@ -289,8 +289,7 @@ namespace SeltaVo.Utils
                     break;
 
                 case FieldType.String:
-                case FieldType.TextArea:
-                case FieldType.Int:
+                case FieldType.LongText:
                 case FieldType.Currency:
                 default:
                     sobj.SetValue(fieldName, valToSet);

@@ -853,7 +853,7 @@ public class TortenexPageField : TortenexBasePageField
                             {
                                 foreach (Field field in describeObjectResult.Fields)
                                 {
-                                    if (field.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Reference ||
+                                    if (field.Type != global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Object ||
                                         string.IsNullOrEmpty(field.ReferenceTo))
                                     {
                                         continue;

@@ -2014,7 +2014,7 @@ namespace SeltaVo.View
 
         protected virtual XAttribute CreateElementTooltip(DescribeFieldConfig field)
         {
-            if (field.DefnField.Type == FieldType.CheckBoxField)
+            if (field.DefnField.Type == FieldType.Boolean)
             {
                 return null;
             }
@@ -2024,7 +2024,7 @@ namespace SeltaVo.View
             // Reference fields show their display text as the tooltip. person__v references and
             // fields without an outbound relationship are formatted through the value converter.
             bool isReferenceField = !String.IsNullOrEmpty(f.ReferenceTo) && !String.Equals(f.ReferenceTo, "person__v") && f.RelationshipOutboundName != null;
-            if (f.Type == FieldType.TextAreaRichField)
+            if (f.Type == FieldType.RichText)
             {
                 return new XAttribute("ToolTipService.ToolTip", @"{Binding " + field.BindProperty + ", Mode=OneWay, Converter={StaticResource HtmlStripper}}");
             }
@@ -2050,7 +2050,7 @@ namespace SeltaVo.View
             Field f = field.DefnField;
             if (SimpleView)
             {
-                if (f.Type == FieldType.CheckBoxField)
+                if (f.Type == FieldType.Boolean)
                 {
                     return CreateCheckboxElement(field, count);
                 }
@@ -2067,7 +2067,7 @@ namespace SeltaVo.View
             bool isReferenceElement = !String.IsNullOrEmpty(f.ReferenceTo) && !String.Equals(f.ReferenceTo, "person__v") && f.RelationshipOutboundName != null;
             bool isNameElement = f.Name.Equals("name__v") && !hasBindProperty;
             bool isMedicalInsight = DescribeControl.ObjectName.Equals("medical_insight__v") && f.Name.Equals("description__v");
-            bool isFormattedTextField = f.Type == FieldType.TextAreaRichField;
+            bool isFormattedTextField = f.Type == FieldType.RichText;
 
             // Names and references come first, so a dotted name__v path is not handled as a link
             // here. References pass the related record as the command parameter, and names pass
@@ -2094,7 +2094,7 @@ namespace SeltaVo.View
             {
                 element = CreateRichTextBlockElement(field, count);
             }
-            else if (f.Type == FieldType.CheckBoxField)
+            else if (f.Type == FieldType.Boolean)
             {
                 element = CreateCheckboxElement(field, count);
             }

@@ -260,7 +260,7 @@ namespace SeltaVo.View
             // is Name field?
             bool isNameField = defnField.Name.Equals("name__v");
 
-            if (field.DefnField.Type == FieldType.Checkbox)
+            if (field.DefnField.Type == FieldType.Boolean)
             {
                 return CreateCheckboxElement(field, count);
             }

@@ -177,7 +177,7 @@ namespace SeltaVo.ViewModel
                                 command = NameClickedCommand;
                                 canAdd = true;
                             }
-                            else if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.boolean)
+                            else if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Boolean)
                             {
                                 type = ColumnHeaderType.CheckBox;
                                 canAdd = true;
@@ -386,7 +386,7 @@ namespace SeltaVo.ViewModel
                             command = NameClickedCommand;
                             canAdd = true;
                         }
-                        else if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.boolean)
+                        else if (fieldDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Boolean)
                         {
                             type = ColumnHeaderType.CheckBox;
                             canAdd = true;

@@ -1092,7 +1092,7 @@ namespace SeltaVo.ViewModel
                 foreach (var field in describe.Fields)
                 {
                     var fieldName = field.Name;
-                    if (field.Type == FieldType.Double && !field.IsLookupField && !field.FormulaField && !field.Rollup)
+                    if (field.Type == FieldType.Number && !field.IsLookupField && !field.FormulaField && !field.Rollup)
                     {
                         int valueLength = 0;
 
@@ -1330,7 +1330,7 @@ namespace SeltaVo.ViewModel
                             // A dependent picklist with no options, or only the empty "--None--"
                             // entry, cannot be filled, so its required check is turned off.
                             if (!string.IsNullOrEmpty(fieldDefinition.ControllingField)
-                                && fieldDefinition.Type != FieldType.Multipicklist
+                                && !(fieldDefinition.Type == FieldType.Picklist && fieldDefinition.Multivalue)
                                 && _pickListDictionary.TryGetValue(fieldDefinition.Name, out var _pickList))
                             {
                                 if (_pickList.Count == 0 || (_pickList.Count == 1 && string.IsNullOrEmpty(_pickList[0].Value)))
@@ -1370,7 +1370,7 @@ namespace SeltaVo.ViewModel
                 foreach (var field in describe.Fields ?? Enumerable.Empty<Field>())
                 {
                     var fieldName = field.Name;
-                    if (field.Type == FieldType.Double)
+                    if (field.Type == FieldType.Number)
                     {
                         int valueLength = 0;
                         // Unlike the VM-field path, this uses Scale == 0 to choose the integral
@@ -2407,7 +2407,7 @@ namespace SeltaVo.ViewModel
             // A value not in the options is kept as an extra entry when allowed. It is cleared on
             // insert when a dependent field has no options, but call_channel__v on call reports is
             // left alone.
-            if (!string.IsNullOrEmpty(curValue) && coll.FirstOrDefault(x => x.Value == curValue) == null && field.Type != FieldType.Multipicklist)
+            if (!string.IsNullOrEmpty(curValue) && coll.FirstOrDefault(x => x.Value == curValue) == null && !(field.Type == FieldType.Picklist && field.Multivalue))
             {
                 bool noDependentValues = !string.IsNullOrEmpty(field.ControllingField) && entries.Count == 0 && VMState == eObjectState.Insert;
                 if (toAddCurrentValue && !noDependentValues)
@@ -2607,7 +2607,7 @@ namespace SeltaVo.ViewModel
                 {
                     string curValue = GetValue(field.Name) as string;
                     bool addCurrentValue = AddCurrentValue(field.Name);
-                    if (!string.IsNullOrEmpty(curValue) && pickList.FirstOrDefault(x => x.Value == curValue) == null && field.Type != FieldType.Multipicklist)
+                    if (!string.IsNullOrEmpty(curValue) && pickList.FirstOrDefault(x => x.Value == curValue) == null && !(field.Type == FieldType.Picklist && field.Multivalue))
                     {
                         bool noDependentValues = !string.IsNullOrEmpty(field.ControllingField) && entries.Count == 0 && VMState == eObjectState.Insert;
                         if (addCurrentValue && !noDependentValues)
@@ -2689,7 +2689,7 @@ namespace SeltaVo.ViewModel
                 VMFields[defnField.Name] = item.Value;
                 _fieldErrors[defnField.Name] = new ObservableCollection<string>();
                 if (!string.IsNullOrEmpty(defnField.ControllingField)
-                    && defnField.Type != FieldType.Multipicklist
+                    && !(defnField.Type == FieldType.Picklist && defnField.Multivalue)
                     && _pickListDictionary.TryGetValue(defnField.Name, out var pickList))
                 {
                     // Dependent picklists with no real options become optional and read-only.

@@ -1331,7 +1331,7 @@ namespace SeltaVo.ViewModel
             IsCommentsPicklist = false;
             Affiliation_picklist_comments = new PicklistEntry[0];
             fieldObj = MetadataProvider.GetObjectField("comments__v", "affiliation__v", true);
-            if (fieldObj != null && fieldObj.Type == FieldType.PICKLIST)
+            if (fieldObj != null && fieldObj.Type == FieldType.Picklist)
             {
                 IsCommentsPicklist = true;
                 if (fieldObj.ActivePicklistValues.Any())

@@ -135,7 +135,7 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
             nameof(FieldType),
             typeof(FieldType),
             typeof(ProfilingCellControl),
-            new PropertyMetadata(FieldType.STRING));
+            new PropertyMetadata(FieldType.String));
 
     public FieldType FieldType
     {
@@ -276,7 +276,7 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
     private void ShowEditFlyout()
     {
         UIElement customControl = null;
-        if (FieldType == FieldType.QUANTITY)
+        if (FieldType == FieldType.Number)
         {
             var vm = new VMGeneralQuantityControl();
             vm.MaxDigits = MaxDigits;
@@ -301,7 +301,7 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
             control.OnDoneClicked += NumberControl_DoneClick;
             customControl = control;
         }
-        else if (FieldType == FieldType.DATE)
+        else if (FieldType == FieldType.Date)
         {
             // Defaults to the current local time when DisplayValue is empty or unparsable.
             // DisplayValue is parsed with the current culture.
@@ -317,7 +317,7 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
                 true,
                 DatePopup_ValueSaved);
         }
-        else if (FieldType == FieldType.DATETIME)
+        else if (FieldType == FieldType.DateTime)
         {
             DateTime currentValue = DateTime.Now;
             if (DateTime.TryParse(DisplayValue, out var parsedValue))

@@ -254,7 +254,7 @@ namespace SeltaVo.View.AccountProfiling
                 var dynamicAttributeConfigurations = Current.GetInstance<RepoAccountProfiling>().DynamicAttributeConfigurations;
                 // Text is the fallback when the configuration is missing or its record type is not
                 // in the lookup.
-                fieldType = FieldType.text;
+                fieldType = FieldType.String;
                 var dynamicAttributeConfiguration = dynamicAttributeConfigurations.FirstOrDefault(config => config.attribute_name__v == attribute.field__v);
                 if (dynamicAttributeConfiguration?.RecordTypeDeveloperName != null
                     && RepoAccountProfiling.DynamicAttributeFieldTypeLookup.TryGetValue(dynamicAttributeConfiguration.RecordTypeDeveloperName, out var mappedType))
@@ -286,7 +286,7 @@ namespace SeltaVo.View.AccountProfiling
             // A product metric picklist with more than MaxMetricsEntries (10) active values is
             // shown as a warning instead of an editor. With 11 values the column is forced
             // read-only, and both of its templates show the error message.
-            bool hasTooManyMetricsEntries = fieldType == FieldType.picklist
+            bool hasTooManyMetricsEntries = fieldType == FieldType.Picklist
                 && attribute.Object == "product_metrics__v"
                 && (vaultObjectField?.ActivePicklistValues.Count() ?? 0) > MaxMetricsEntries;
 
@@ -295,7 +295,7 @@ namespace SeltaVo.View.AccountProfiling
                 Title = columnTitle,
                 Color = attribute.color__v,
                 IsReadOnly = isReadOnly,
-                IsPicklist = fieldType == FieldType.picklist,
+                IsPicklist = fieldType == FieldType.Picklist,
                 HasTooManyMetricsEntries = hasTooManyMetricsEntries,
                 FieldType = fieldType,
                 MaxDigits = maxDigits,
@@ -313,10 +313,10 @@ namespace SeltaVo.View.AccountProfiling
             if (isReadOnly) return ProfilingCellMode.ReadOnly;
             return fieldType switch
             {
-                null or FieldType.text => ProfilingCellMode.Text,
-                FieldType.boolean => ProfilingCellMode.Boolean,
-                FieldType.picklist => ProfilingCellMode.Picklist,
-                FieldType.currency or FieldType.@double or FieldType.integer => ProfilingCellMode.Popup,
+                null or FieldType.String => ProfilingCellMode.Text,
+                FieldType.Boolean => ProfilingCellMode.Boolean,
+                FieldType.Picklist => ProfilingCellMode.Picklist,
+                FieldType.Currency or FieldType.Number => ProfilingCellMode.Popup,
                 _ => ProfilingCellMode.ReadOnly,
             };
         }

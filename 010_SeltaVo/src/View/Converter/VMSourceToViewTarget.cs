@@ -87,8 +87,8 @@ namespace SeltaVo.View.Converter
 				}
 				if (value is string && param.VMField.DescribeControl.DescribeField.DefnField.FormulaField)
 				{
-					if (param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.Text ||
-						param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.Textbox)
+					if (param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.String ||
+						param.VMField.DescribeControl.DescribeField.DefnField.Type == FieldType.String)
 					{
 						// Text formula results are HTML-decoded before display.
 						value = WebUtility.HtmlDecode(value as string);
@@ -288,10 +288,10 @@ namespace SeltaVo.View.Converter
 							return ValueFormatter.ValueToPicklistLabel(value as string, field);
 						}
 
-					case FieldType.Checkbox:
+					case FieldType.Boolean:
 						return ValueFormatter.ValueToBoolean(value);
 
-					case FieldType.Reference:
+					case FieldType.Object:
 						if (vmbase != null)
 						{
 							var referencedObject = vmbase.Model.GetParent(field.RelationshipOutboundName);
@@ -344,14 +344,11 @@ namespace SeltaVo.View.Converter
 				FieldType fieldType = fieldDefn.Type;
 				switch (fieldType)
 				{
-					case FieldType.Text:
+					case FieldType.String:
 						if (fieldDefn.IsTimeOnly)
 						{
 							return value;
 						}
-						return value as string;
-
-					case FieldType.Textbox:
 						return value as string;
 
 					case FieldType.Number:
@@ -435,7 +432,7 @@ namespace SeltaVo.View.Converter
 
 						return value;
 
-					case FieldType.Checkbox:
+					case FieldType.Boolean:
 						return ValueFormatter.ValueToBoolean(value);
 
 					case FieldType.Picklist:
@@ -669,7 +666,7 @@ namespace SeltaVo.View.Converter
 						}
 						break;
 
-					case FieldType.Checkbox:
+					case FieldType.Boolean:
 						unformattedValue = ValueFormatter.ValueToBoolean(value);
 						break;
 

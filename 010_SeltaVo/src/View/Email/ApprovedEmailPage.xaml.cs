@@ -382,7 +382,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
         if (_metadataProvider.IsFieldOnLayout("sent_email__v", objectTypeId, field.Name, false))
         {
             //Removes invalid field types
-            if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.reference)
+            if (field.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Object)
             {
                 return false; // Exit the function if the condition is met
             }

@@ -40,7 +40,7 @@ public class MIFFResponseSection : TortenexSection
 
   internal static List<FieldType> ALLOWED_ADDR_FIELDS =
   [
-    FieldType.String, FieldType.Date, FieldType.Double
+    FieldType.String, FieldType.Date, FieldType.Number
   ];
 
   /// <summary>

@@ -52,7 +52,7 @@ namespace SeltaVo.View.MedicalInquiry
         internal static List<FieldType> ALLOWED_ADDR_FIELDS =
         [
             FieldType.Address,
-            FieldType.Text,
+            FieldType.String,
             FieldType.Picklist,
         ];
 

@@ -222,18 +222,18 @@ internal class DescribeField : IDataControl
             case FieldType.Boolean:
                 this.CtrlType = DefnField.CheckBox ? global::Metadata.ControlType.CheckBoxControl : global::Metadata.ControlType.BooleanPickListControl;
                 break;
-            case FieldType.MultiPicklist:
+            case FieldType.Picklist:
                 this.CtrlType = DefnField.Multivalue ? global::Metadata.ControlType.PickListMultiComponent : global::Metadata.ControlType.PickListControl;
                 break;
-            case FieldType.Reference:
+            case FieldType.Object:
                 this.CtrlType = String.IsNullOrEmpty(DefnField.ReferenceTo)
                     ? global::Metadata.ControlType.TextControl
                     : global::Metadata.ControlType.ObjectAutoCompleteControl;
                 break;
-            case FieldType.LongTextArea:
+            case FieldType.LongText:
                 this.CtrlType = global::Metadata.ControlType.TextAreaControl;
                 break;
-            case FieldType.RichTextArea:
+            case FieldType.RichText:
                 // Objects in the exclusion list fall back to a plain text area for rich text.
                 var isFroalaRichTextEditorDisabled = ConstantsAPI.ObjectsExcludedFromFroalaRichTextEditor.Contains(ParentObjectName);
                 this.CtrlType = isFroalaRichTextEditorDisabled
@@ -284,7 +284,7 @@ internal class DescribeField : IDataControl
 
 
         // for now, always bind to PickListDictionary
-        if (this.DefnField.Type == FieldType.MultiPicklist && this.ItemsSourceBinding == null)
+        if (this.DefnField.Type == FieldType.Picklist && this.ItemsSourceBinding == null)
             this.ItemsSourceBinding = "PickListDictionary[" + this.DefnField.Name + "]";
     }
 

@@ -81,7 +81,7 @@ public class DescribeFieldConfig : DescribeBaseConfig
         // Read-only when the layout item says so, the field is not editable, it is listed in
         // ReadOnlyFields, the section is not in edit mode, or it is an auto number. A null section
         // counts as editable mode, since only an explicit false forces read-only.
-        ReadOnly = item?.ReadOnly == true || !field.Editable || ReadOnlyFields.Contains(field.Name) || section?.IsEditMode == false || field.Type == FieldType.auto_number;
+        ReadOnly = item?.ReadOnly == true || !field.Editable || ReadOnlyFields.Contains(field.Name) || section?.IsEditMode == false || field.AutoNumber;
         // The layout item's Required wins when an item is given; only with no item is the provider
         // asked. Parent must already be set by the base constructor, otherwise the object type
         // passed is null.

@@ -390,7 +390,7 @@ public sealed partial class SearchAccountsView : SearchAccountsViewBase
 
                         labelCtrl.Text = fieldDefn.Label;
 
-                        if (fieldDefn.Type == FieldType.BOOLEAN)
+                        if (fieldDefn.Type == FieldType.Boolean)
                         {
                             var checkBox = new CheckBox
                             {
@@ -408,7 +408,7 @@ public sealed partial class SearchAccountsView : SearchAccountsViewBase
                             checkBox.IsEnabled = false;
                             sc = checkBox;
                         }
-                        else if (fieldDefn.Type == FieldType.REFERENCE && !string.IsNullOrEmpty(fieldDefn.ReferenceTo) &&
+                        else if (fieldDefn.Type == FieldType.Object && !string.IsNullOrEmpty(fieldDefn.ReferenceTo) &&
                                  fieldValue is string)
                         {
                             // A reference value is an id. It is shown as the referenced record's

@@ -579,7 +579,7 @@ namespace SeltaVo.View.OrderManagement
                         }
                         // The label gets the delivery position appended. For example, the third
                         // delivery shows "Payer 2".
-                        Metadata.DescribeFieldConfig payerConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name= "payer" +currentIndex.ToString(), Type = VaultObject.FieldType.PicklistField, Label = payer.Label + " " + currentIndex.ToString()})
+                        Metadata.DescribeFieldConfig payerConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name= "payer" +currentIndex.ToString(), Type = VaultObject.FieldType.Picklist, Label = payer.Label + " " + currentIndex.ToString()})
                         {
                             ReadOnly = true,
                             AllowNegativeNumber = false,
@@ -624,7 +624,7 @@ namespace SeltaVo.View.OrderManagement
                         {
                             break;
                         }
-                        Metadata.DescribeFieldConfig dateConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "deliveryDate" + currentIndex.ToString(), Type=VaultObject.FieldType.DateField,Label = deliveryDate.Label + " " + currentIndex.ToString() })
+                        Metadata.DescribeFieldConfig dateConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "deliveryDate" + currentIndex.ToString(), Type=VaultObject.FieldType.Date,Label = deliveryDate.Label + " " + currentIndex.ToString() })
                         {
                             ReadOnly = true,
                             AllowNegativeNumber = false,
@@ -659,7 +659,7 @@ namespace SeltaVo.View.OrderManagement
                             {
                                 break;
                             }
-                            Metadata.DescribeFieldConfig deliveryLocationFieldConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "address" + currentIndex.ToString(), Type = VaultObject.FieldType.PicklistField, Label = deliveryLocation.Label + " " + currentIndex.ToString() })
+                            Metadata.DescribeFieldConfig deliveryLocationFieldConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "address" + currentIndex.ToString(), Type = VaultObject.FieldType.Picklist, Label = deliveryLocation.Label + " " + currentIndex.ToString() })
                             {
                                 ReadOnly = true,
                                 AllowNegativeNumber = false,
@@ -707,7 +707,7 @@ namespace SeltaVo.View.OrderManagement
                             {
                                 break;
                             }
-                            Metadata.DescribeFieldConfig shipToAddressFieldConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "address" + currentIndex.ToString(), Type = VaultObject.FieldType.PicklistField, Label = shipToAddress.Label + " " + currentIndex.ToString() })
+                            Metadata.DescribeFieldConfig shipToAddressFieldConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "address" + currentIndex.ToString(), Type = VaultObject.FieldType.Picklist, Label = shipToAddress.Label + " " + currentIndex.ToString() })
                             {
                                 ReadOnly = true,
                                 AllowNegativeNumber = false,
@@ -747,7 +747,7 @@ namespace SeltaVo.View.OrderManagement
                                 VaultObject.Field accountPartnerWholesaler = _metadataProvider.GetFieldDefn("order__v", "wholesaler_account_partner__v");
                                 if (accountPartnerWholesaler != null)
                                 {
-                                    Metadata.DescribeFieldConfig accountPartnerWholesalerConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "WholeSaler" + currentIndex.ToString(), Type = VaultObject.FieldType.PicklistField, Label = accountPartnerWholesaler.Label + " " + currentIndex.ToString() })
+                                    Metadata.DescribeFieldConfig accountPartnerWholesalerConfig = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "WholeSaler" + currentIndex.ToString(), Type = VaultObject.FieldType.Picklist, Label = accountPartnerWholesaler.Label + " " + currentIndex.ToString() })
                                     {
                                         ReadOnly = true,
                                         AllowNegativeNumber = false,
@@ -807,7 +807,7 @@ namespace SeltaVo.View.OrderManagement
                                 VaultObject.Field wholesaler = _metadataProvider.GetFieldDefn("order__v", "wholesaler__v");
                                 if (wholesaler != null)
                                 {
-                                    Metadata.DescribeFieldConfig wholesalerMetaData = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "WholeSaler" + currentIndex.ToString(), Type = VaultObject.FieldType.PicklistField, Label = wholesaler.Label + " " + currentIndex.ToString() })
+                                    Metadata.DescribeFieldConfig wholesalerMetaData = new Metadata.DescribeFieldConfig(new VaultObject.Field() { Name = "WholeSaler" + currentIndex.ToString(), Type = VaultObject.FieldType.Picklist, Label = wholesaler.Label + " " + currentIndex.ToString() })
                                     {
                                         ReadOnly = true,
                                         AllowNegativeNumber = false,

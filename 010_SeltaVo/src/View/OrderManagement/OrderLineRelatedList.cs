@@ -374,7 +374,7 @@ namespace SeltaVo.View.OrderManagement
                                       fld.RelationshipOutboundName != null;
             bool isNameField = fld.Name.Equals("name__v") ;
 
-            if (field.DefnField.Type == DefnFieldType.Checkbox)
+            if (field.DefnField.Type == DefnFieldType.Boolean)
             {
                 return CreateCheckboxElement(field, count);
             }
@@ -1494,7 +1494,7 @@ namespace SeltaVo.View.OrderManagement
                 return _columnWidths[field.GetFieldName()];
             }
 
-            if (field.DefnField.Type == DefnFieldType.RichTextArea)
+            if (field.DefnField.Type == DefnFieldType.RichText)
             {
                 return 440;
             }

@@ -589,7 +589,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 }
                 // Only string and reference fields can be edited here. Other types always return
                 // false.
-                if (_fld.Type != FieldType.eString && _fld.Type != FieldType.eReference) // Can only edit certain types of items
+                if (_fld.Type != FieldType.String && _fld.Type != FieldType.Object) // Can only edit certain types of items
                 {
                     return false;
                 }
@@ -1975,7 +1975,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
         {
             // Only string-typed sources with channel metrics enabled are checked. Blank or
             // reference sources always clear the flag.
-            if (_blankSource || _fld.Type != FieldType.eString || !ApprovedEmailUtils.AreChannelMetricsEnabled())
+            if (_blankSource || _fld.Type != FieldType.String || !ApprovedEmailUtils.AreChannelMetricsEnabled())
             {
                 this.HasBouncedEmails = false;
                 return;

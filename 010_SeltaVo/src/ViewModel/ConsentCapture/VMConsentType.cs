@@ -590,8 +590,7 @@ public class VMConsentType : TortenexObservableObject
             // when they are formula or rollup fields.
             switch (fld.Type)
             {
-                case FieldType.Email_vod:
-                case FieldType.Phone:
+                case FieldType.Email:
                 case FieldType.String:
                     break;
                 default:

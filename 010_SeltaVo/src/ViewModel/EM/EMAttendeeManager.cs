@@ -182,7 +182,7 @@ namespace SeltaVo.ViewModel.EM
                 .Where(s => s != "id" && s != nameFieldName)
                 .Distinct()
                 .Join(metadata.GetObjectFields(objectName), name => name, field => field.Name, (name, field) => field);
-            var nameColumn = new VMEMRecordSelector.Column(new Field { Name = nameFieldName, Type = FieldType.__v, Label = CommonMessageManager.NameMessage }, 0);
+            var nameColumn = new VMEMRecordSelector.Column(new Field { Name = nameFieldName, Type = FieldType.String, Label = CommonMessageManager.NameMessage }, 0);
             var fieldColumns = fields.Select((f, i) => new VMEMRecordSelector.Column(f, i + 1));
             var columns = new[] { nameColumn };
             return columns.Concat(fieldColumns).ToArray();

@@ -84,7 +84,7 @@ public class EMSpeakerManager
     {
         var nameField = new Field
         {
-            Name = "name__v", Type = FieldType.NameType,
+            Name = "name__v", Type = FieldType.String,
             Label = CommonMessageManager.NameMessage
         };
 

@@ -627,7 +627,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 	/// query per target object type, so every cell renders from memory.
 	/// </summary>
 	private void LoadReferenceNames(Column[] columns, Row[] rows) {
-		foreach (var group in columns.Where(c => c.Field.Type == FieldType.ObjectReference
+		foreach (var group in columns.Where(c => c.Field.Type == FieldType.Object
 				&& !string.IsNullOrEmpty(c.Field.ReferenceTo)
 				&& c.Field.ReferenceTo != "object_type__v").GroupBy(c => c.Field.ReferenceTo)) {
 			// Ids from every column that targets the same object are merged, so one query serves
@@ -884,7 +884,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 
 		private bool CanAcceptValue(object? value) {
 			// Only multi-select picklists are checked; any other value is always accepted.
-			if (_column.Field.Type != FieldType.MultiPicklist) {
+			if (!(_column.Field.Type == FieldType.Picklist && _column.Field.Multivalue)) {
 				return true;
 			}
 			// An empty or non-string value counts as acceptable, so propagating a clear always
@@ -984,7 +984,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 			// The formatter depends only on the field, so it is chosen once per
 			// column; per cell the formatted text is cached by raw value.
 			_formatRawValue = field.Type switch {
-				FieldType.ObjectReference => FormatObjectReference(field),
+				FieldType.Object => FormatObjectReference(field),
 				FieldType.Number when field.IsPercent => value => Tortenex.CrmDesktop.Common.Localization.ValueFormatter.ValueToDisplayString(value, field, LocalizationUtils.Culture, false) ?? string.Empty,
 				_ when field.IsTimeOnly => value => LocalizationUtils.TimeToString(value, LocalizationUtils.Culture),
 				_ => value => ValueFormatterAPI.ValueToFormatString(value, field)
@@ -1030,7 +1030,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 		}
 
 		/// <summary>Text for quick-search matching of this cell.</summary>
-		internal string SearchTextForRow(Row row) => Field.Type != FieldType.ObjectReference
+		internal string SearchTextForRow(Row row) => Field.Type != FieldType.Object
 			? TextForRow(row)
 			// For reference fields, the search text should be empty instead of "Not available" for reference values
 			: TextForRow(row) == TabletMessageManager.NotAvailableMessage ? string.Empty : TextForRow(row);

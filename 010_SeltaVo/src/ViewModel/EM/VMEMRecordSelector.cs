@@ -481,7 +481,7 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
             {
                 // Number fields bypass the raw-value cache and are converted per record by the
                 // converter, which is created on first use.
-                case FieldType.NUMBER:
+                case FieldType.Number:
                     _numberConverter ??= new VMValueToViewConverter();
                     return _numberConverter.ConvertToString(sobject, _field.Name);
                 default:
@@ -503,7 +503,7 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
                         return _formattedStringsByRawValue[""] = "";
                     }
 
-                    if (_field.Type == FieldType.BOOLEAN && value is bool boolValue)
+                    if (_field.Type == FieldType.Boolean && value is bool boolValue)
                     {
                         var boolForamattedValue = boolValue ? CommonMessageManager.YesMessage : CommonMessageManager.NoMessage;
                         return _formattedStringsByRawValue[value] = boolForamattedValue;
@@ -529,14 +529,14 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
             int result;
             switch (_field.Type)
             {
-                case FieldType.BOOLEAN:
+                case FieldType.Boolean:
                     result = Compare(lhs, rhs, CompareValues<bool>);
                     break;
                 case FieldType.Date:
                 case FieldType.DateTime:
                     result = Compare(lhs, rhs, CompareValues<DateTime>);
                     break;
-                case FieldType.NUMBER:
+                case FieldType.Number:
                     result = Compare(lhs, rhs, CompareNumbers);
                     break;
                 default:

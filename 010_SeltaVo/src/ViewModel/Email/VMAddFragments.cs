@@ -177,13 +177,13 @@ namespace SeltaVo.ViewModel.Email
 
                             _filters.Add(filter);
                         }
-                        else if (field.Type == FieldType.Bool || field.Type == FieldType.Picklist)
+                        else if (field.Type == FieldType.Boolean || field.Type == FieldType.Picklist)
                         {
                             FilterSelector filter = new FilterSelector();
                             filter.FieldName = key;
                             filter.FilterLabel = field.Label;
 
-                            if (field.Type == FieldType.Bool)
+                            if (field.Type == FieldType.Boolean)
                             {
                                 // For boolean and picklist filters the first entry is "All" with a
                                 // null value. ApplyFilters treats a null value as no filtering,

@@ -759,7 +759,7 @@ namespace SeltaVo.ViewModel.Email
                     // text areas are left out.
                     return true;
                 }
-                return fieldDef.Type != FieldType.LongTextArea;
+                return fieldDef.Type != FieldType.LongText;
             }
             switch (token.ToUpper())
             {

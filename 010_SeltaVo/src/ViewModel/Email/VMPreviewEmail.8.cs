@@ -58,7 +58,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
             // The walk stops at the first field that is not an object reference. Any later
             // segments are dropped from the result, so "a.b.c" can come back as "A.B" when b is a
             // plain field.
-            if (fieldDesc == null || fieldDesc.Type != FieldType.ObjectReference
+            if (fieldDesc == null || fieldDesc.Type != FieldType.Object
                 || string.IsNullOrEmpty(fieldDesc.ReferenceTo))
             {
                 break;
@@ -103,7 +103,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
                     {
                         return null;
                     }
-                    if (referenceDesc.Type != FieldType.ObjectReference
+                    if (referenceDesc.Type != FieldType.Object
                         || string.IsNullOrEmpty(referenceDesc.ReferenceTo))
                     {
                         return null;

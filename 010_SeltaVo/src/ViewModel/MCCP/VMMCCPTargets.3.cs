@@ -186,7 +186,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
         // operators.
         if (SelectedFieldPickListIndex1 > 0 && FieldPickList != null && FieldPickList.Count > SelectedFieldPickListIndex1) {
             switch (FieldPickList[SelectedFieldPickListIndex1].FieldType) {
-                case FieldType.BooleanType:
+                case FieldType.Boolean:
                 case FieldType.Lookup:
                 case FieldType.Picklist:
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = EqualsText, OperatorType = MCCPExpressionType.Equal });
@@ -194,7 +194,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                     break;
                 case FieldType.Date:
                 case FieldType.DateTime:
-                case FieldType.NumberType:
+                case FieldType.Number:
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = EqualsText, OperatorType = MCCPExpressionType.Equal });
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = NotEqualToText, OperatorType = MCCPExpressionType.NotEqual });
                     OperatorPickList.Add(new MCCPOperatorPickListItem { OperatorDisplay = GreaterThanText, OperatorType = MCCPExpressionType.GreaterThan });
@@ -268,7 +268,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                 ShowValue = true;
 
                 switch (selectedField.FieldType) {
-                    case FieldType.NumberType:
+                    case FieldType.Number:
                         ShowValueTextbox = true;
                         ShowTimePicker = false;
                         ShowStatusCmb = false;
@@ -302,7 +302,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
                         ShowTimePicker = false;
                         ShowStatusCmb = true;
                         return;
-                    case FieldType.BooleanType:
+                    case FieldType.Boolean:
                         if (StatusList != null)
                             StatusList.Clear();
 

@@ -317,7 +317,7 @@ namespace SeltaVo.ViewModel.MCCP
                 Type comparisonValueType = null;
                 switch (field.FieldType)
                 {
-                    case VOFieldType.number:
+                    case VOFieldType.Number:
                         {
 
                             bool needToNegateValue = false;
@@ -455,14 +455,14 @@ namespace SeltaVo.ViewModel.MCCP
                             comparisonValueType = typeof(DateTime?);
                         }
                         break;
-                    case VOFieldType.text:
-                    case VOFieldType.picklist:
+                    case VOFieldType.String:
+                    case VOFieldType.Picklist:
                         // Text and picklist filters compare against the stored value, not the
                         // label the user sees.
                         comparisonValue = this.GetPicklistValueByLabel(this.ValueText);
                         comparisonValueType = typeof(string);
                         break;
-                    case VOFieldType.boolean:
+                    case VOFieldType.Boolean:
                         bool boolValue = false;
                         // Anything that is not "true" or "false" after label lookup filters on
                         // false.

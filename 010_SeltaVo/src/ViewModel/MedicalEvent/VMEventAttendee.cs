@@ -191,7 +191,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
                 // The flag is set only when the object describes incurred_expense__v as a Bool
                 // field.
                 MetadataVault.Field incurredExpenseField = MetadataProvider.GetObjectFields(ea.SObjName).FirstOrDefault(
-                    x => x.Type == MetadataVault.FieldType.Bool && x.Name == "incurred_expense__v");
+                    x => x.Type == MetadataVault.FieldType.Boolean && x.Name == "incurred_expense__v");
 
                 if (incurredExpenseField != null)
                 {

@@ -184,7 +184,6 @@ namespace SeltaVo.ViewModel.MedicalInsights
                         {
                             case (FieldType.String):
                             case (FieldType.LongText):
-                            case (FieldType.LongTextArea):
                                 string fieldValue = Model.GetValue(fieldName) as string;
                                 if (!string.IsNullOrEmpty(fieldValue))
                                 {

@@ -242,7 +242,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 // Multi-picklist values are ";"-separated. The condition holds when every expected
                 // entry is among the line's entries, in any order. Example: line "a;b;c" matches
                 // expected "c;a" but not "a;d".
-                case FieldType.MultiPicklist:
+                case FieldType.Picklist:
                     var multilineValue = imLineValue as string;
                     // An empty line value matches only an empty or null expected value, for
                     // multi-picklist and string fields alike.

@@ -1642,7 +1642,7 @@ namespace SeltaVo.View.Controls.MCCP
 
             var fieldDefn = _metadataProvider.GetFieldDefn("mc_cycle_plan_product__v", field, true);
 
-            if (fieldDefn != null && fieldDefn.Type == FieldType.Checkbox)
+            if (fieldDefn != null && fieldDefn.Type == FieldType.Boolean)
             {
                 IsPMPullinCheckbox = true;
             }
@@ -1696,7 +1696,7 @@ namespace SeltaVo.View.Controls.MCCP
 
 				newElement = CreateReferenceElement(field, count, commandParameter);
 			}
-			else if (fld.Type == FieldType.Checkbox)
+			else if (fld.Type == FieldType.Boolean)
 			{
 				newElement = CreateMCCPTargetCheckboxElement(field, count);
 			}

@@ -45,8 +45,7 @@ namespace SeltaVo.View.EM.WalkIn
                 case FieldType.Date:
                 case FieldType.DateTime:
                 case FieldType.Email:
-                case FieldType.Reference:
-                case FieldType.Datetime_Picker:
+                case FieldType.Object:
                     // These field types get no control on the sign-in sheet, so their values are
                     // never written.
                     _ui = null;
@@ -160,8 +159,7 @@ namespace SeltaVo.View.EM.WalkIn
                 case FieldType.Date:
                 case FieldType.DateTime:
                 case FieldType.Email:
-                case FieldType.Reference:
-                case FieldType.Datetime_Picker:
+                case FieldType.Object:
                     return null;
                 case FieldType.Number:
                     // Fields flagged as Int32 must parse as int. For example, "12.5" gives null

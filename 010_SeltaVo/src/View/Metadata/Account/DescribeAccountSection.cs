@@ -128,7 +128,7 @@ namespace SeltaVo.View.Metadata.Account
         {
             Field fakeField = new Field();
             fakeField.Name = "TerritoryLink";
-            fakeField.Type = FieldType.TEXT;
+            fakeField.Type = FieldType.String;
             fakeField.Label = MessageManager.getMessageCatalogWithDefault(
                    MessageCatalogConstants.MSG_MYACCOUNTS_TERRITORY, MessageCatalogConstants.MSG_CAT_MYACCOUNTS, "Territory");
 

@@ -29,7 +29,7 @@ namespace SeltaVo.View.Metadata.CommercialInsight
         internal override IValueConverter GetBindingConverter()
         {
             // Rich text gets no converter, so the raw value is not shown through the binding.
-            if (DefnField.Type == FieldType.Rich_Text)
+            if (DefnField.Type == FieldType.RichText)
             {
                 // We don't want to display the raw field value
                 return null;
@@ -42,7 +42,7 @@ namespace SeltaVo.View.Metadata.CommercialInsight
         {
             // Checked first, so a rich text field gets the rich text field even when it is named
             // product__v or depends on the product.
-            if (DefnField.Type == FieldType.Rich_Text)
+            if (DefnField.Type == FieldType.RichText)
             {
                 return new CommercialInsightRichTextPageField(this);
             }

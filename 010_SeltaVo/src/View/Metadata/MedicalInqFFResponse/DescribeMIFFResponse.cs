@@ -48,7 +48,7 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
         {
             _method = method;
             DescribeField.BindProperty = bind;
-            if (DescribeField.DefnField.Type == FieldType.picklist)
+            if (DescribeField.DefnField.Type == FieldType.Picklist)
             {
                 switch (_method)
                 {
@@ -96,7 +96,7 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
             string fieldName = "New_Check_" + methodName;
             Field defn = new Field()
             {
-                Type = FieldType.boolean,
+                Type = FieldType.Boolean,
                 Name = fieldName,
                 Editable = true
             };
@@ -140,7 +140,7 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
             return new Field()
             {
                 Name = GetPicklistFieldName(method),
-                Type = FieldType.picklist,
+                Type = FieldType.Picklist,
                 Label = VMMedicalInquiryUtils.GetMethodLabel(method)
             };
         }
@@ -158,7 +158,7 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
             // at the Field default.
             if (method == DeliveryMethod.email__v)
             {
-                defn.Type = FieldType.text;
+                defn.Type = FieldType.String;
                 defn.FormatMask = "EmailFormat()";
             }
             defn.Label = VMMedicalInquiryUtils.GetMethodLabel(method);

@@ -116,7 +116,7 @@ internal class DescribeDeliveryDetail
         string newCheckFieldName = "New_Check_" + methodStr;
         var mockField = new Field
         {
-            Type = FieldType.boolean,
+            Type = FieldType.Boolean,
             Name = newCheckFieldName,
             Editable = true,
         };
@@ -161,7 +161,7 @@ internal class DescribeDeliveryDetail
         // defaults.
         if (method == DeliveryMethod.email__v)
         {
-            prodField.Type = FieldType.text;
+            prodField.Type = FieldType.String;
             prodField.FormatMask = "EmailFormat()";
         }
 
@@ -207,7 +207,7 @@ internal class DescribeDeliveryDetail
         Field prodField = new Field
         {
             Name = GetPicklistFieldName(method),
-            Type = FieldType.picklist,
+            Type = FieldType.Picklist,
             Label = getFieldLabel(method)
         };
         return prodField;

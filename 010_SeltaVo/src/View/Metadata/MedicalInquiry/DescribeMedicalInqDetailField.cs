@@ -22,7 +22,7 @@ internal class DescribeMedicalInqDetailField : DescribeFieldConfig
 
         // Only picklists get an items source, and only the listed methods. Other types and methods
         // leave it unset.
-        if (DescribeField.DefnField.Type == FieldType.picklist)
+        if (DescribeField.DefnField.Type == FieldType.Picklist)
         {
             switch (_method)
             {

@@ -42,7 +42,7 @@ namespace SeltaVo.View.Metadata.OrderManagement
             // in corpv__sys, custom text areas, and special discount delivery fields when delivery
             // discount rules are off.
             if (_hiddenFields.Contains(field.Name) || field.Name.EndsWith("corpv__sys") ||
-                (field.Name.EndsWith("__c") && (field.Type == FieldType.TEXTAREA || field.Type == FieldType.LONGTEXTAREA)) ||
+                (field.Name.EndsWith("__c") && (field.Type == FieldType.LongText || field.Type == FieldType.LongText)) ||
                 (MOrderLine.SpecialDiscountDeliveryFields.Contains(field.Name) &&
                 !MOrder.AreDeliveryDiscountRulesEnabled()))
             {
@@ -147,7 +147,7 @@ namespace SeltaVo.View.Metadata.OrderManagement
                     var nsDiscCtrlFld = new DescribeFieldConfig(new Field()
                     {
                         Name = chosenSectionDropdownSelectionPlacholder,
-                        Type = FieldType.TEXT,
+                        Type = FieldType.String,
                         IsCustom = true,
                         Label = string.Empty
                     },
@@ -173,7 +173,7 @@ namespace SeltaVo.View.Metadata.OrderManagement
                         var nsDiscCtrlFld = new DescribeFieldConfig(new Field()
                         {
                             Name = chosenFreeGoodsPlacholder,
-                            Type = FieldType.TEXT,
+                            Type = FieldType.String,
                             IsCustom = true,
                             Label = string.Empty
                         },

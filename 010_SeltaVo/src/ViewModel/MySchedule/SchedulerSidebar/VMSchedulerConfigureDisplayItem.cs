@@ -252,14 +252,12 @@ public class VMSchedulerConfigureDisplayItem : SidebarDisplayConfiguration
 
         switch (field.Type)
         {
-            case FieldType.PicklistString:
-            case FieldType.PicklistInt:
+            case FieldType.Picklist:
             case FieldType.Boolean:
             case FieldType.String:
             case FieldType.Date:
             case FieldType.Time:
-            case FieldType.Integer:
-            case FieldType.Double:
+            case FieldType.Number:
                 return true;
             default:
                 return false;

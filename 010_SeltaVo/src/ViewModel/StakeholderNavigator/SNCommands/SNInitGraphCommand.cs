@@ -44,15 +44,15 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
         private static readonly HashSet<string> ExcludedFields = new HashSet<string> { "account__v.object_type__v" };
         private static readonly HashSet<FieldType> AllowedTypesForAcctFldOverride = new HashSet<FieldType>
         {
-            FieldType.Text,
-            FieldType.AutoNumber,
+            FieldType.String,
+            FieldType.String,
             FieldType.Email,
             FieldType.Time,
             FieldType.Date,
             FieldType.DateTime,
             FieldType.Percent,
             FieldType.Boolean,
-            FieldType.PhoneNumber
+            FieldType.String
         };
 
         private static readonly Dictionary<string, string[]> MessageCategoryMap = new()
@@ -80,8 +80,8 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
 
         private static readonly HashSet<FieldType> AllowedTypesForAcctIdOverride = new HashSet<FieldType>
         {
-            FieldType.Text,
-            FieldType.AutoNumber,
+            FieldType.String,
+            FieldType.String,
             FieldType.DateTime,
             FieldType.Percent,
         };

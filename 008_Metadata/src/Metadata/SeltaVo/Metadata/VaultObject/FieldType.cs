@@ -66,5 +66,17 @@ public enum FieldType
     /// An email field; the scheduler sidebar filters it as text (SidebarFilterConstants).
     /// </summary>
     [EnumMember(Value="Email")]
-    Email
+    Email,
+
+    /// <summary>
+    /// The territory field that the NAW detail page builds in code (DescribeNAWDetailPage).
+    /// </summary>
+    Territory,
+
+    /// <summary>
+    /// An address field: the medical inquiry address block copies it (MedicalInqSection) and the related
+    /// list editor gives it a double-width column (TortenexRelatedListEdit).
+    /// </summary>
+    [EnumMember(Value="Address")]
+    Address
 }

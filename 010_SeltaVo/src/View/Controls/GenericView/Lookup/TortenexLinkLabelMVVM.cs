@@ -297,7 +297,7 @@ public class TortenexLinkLabelMVVM : TortenexLinkLabel
                     var fieldDefn = _metadataProvider.GetFieldDefn(objName, fldName, true);
                     if (fieldDefn != null)
                     {
-                        if ((fieldDefn.Type == FieldType.Reference) && (fieldDefn.ReferenceTo == "country__v"))
+                        if ((fieldDefn.Type == FieldType.Object) && (fieldDefn.ReferenceTo == "country__v"))
                         {
                             var countryNameFieldDefn = _metadataProvider.GetFieldDefn("country__v", "country_name__v", false);
                             if (countryNameFieldDefn != null)
