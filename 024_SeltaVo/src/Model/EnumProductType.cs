@@ -33,5 +33,17 @@ namespace SeltaVo.Model
         HVPromotional,
         [DescriptionEnumValue("Inventory_Monitoring")]
         Inventory_Monitoring,
+
+        // Other names that callers read for the members above.
+        ProductGroup = Product_Group, // RepoOrderProducts (bundle groups)
+        eProductTypeGroup = Product_Group, // OrderProduct (IsGroup, bundle packs)
+        Group = Product_Group, // ContractProduct.IsGroup
+        eProductTypeDetailGroup = Detail_Group, // RepoDynamicAttribute
+        eProductTypeKitItem = Kit_Item, // OrderProduct
+        PrintedMaterial = BRC, // RepoVMCallReport: these go to BRCProducts
+        PromotionalMaterial = Promotional, // RepoVMCallReport: these go to PromoProducts
+        PromotionalMaterialHighValue = HVPromotional, // RepoVMCallReport: these go to HVPromoProducts
+        TRANSACTABLE = Sample, // VMAgenticCallSamplesSection: the samples given with BRC on a group call
+        TRANSACTABLE_ALT = Alt_Sample, // VMAgenticCallSamplesSection
     }
 }
