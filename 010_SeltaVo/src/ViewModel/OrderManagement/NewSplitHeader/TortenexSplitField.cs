@@ -343,7 +343,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                     // Typed fields other than hyperlinks go through the view converter with the
                     // order's culture. Everything else is shown as a short date or as plain
                     // ToString.
-                    if (BaseField != null && BaseField.Type != FieldType.HyperLink)
+                    if (BaseField != null && !BaseField.IsUrl)
                     {
                         return VMSourceToViewTarget.ConvertForView(FieldValue, BaseField, _order.Model?.GetCultureInfo() ?? LocalizationUtils.Culture, _order, "order__v").ToString();
                     }
