@@ -11,6 +11,15 @@ public enum DSButtonStyle
     Borderless,
     Flyout,
     PageField,
+    // Design-system tiers and tones read by the 010 pages (TortenexPage, VCallReportPage,
+    // VMedicalInqPage, VContractPartnerPage, VCoachReportDetailPage, VTaskPage).
+    Tertiary,
+    TertiaryHighEmphasis,
+    TertiaryDestructive,
+    Tonal,
+    Destructive,
+    Caution,
+    Attention,
     // DSButton reads Custom (keep the style set on the button) under this name.
     Link = Custom
 }

@@ -679,7 +679,7 @@ namespace SeltaVo.View
                 ActionItemClick = Button_Click,
                 ActionTag = "btnRecordCall",
             
-                DSButtonStyle = DSButtonStyle.Filled,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.Primary,
                 DSIconType = DSIconType.CallRecord,
             };
@@ -697,7 +697,7 @@ namespace SeltaVo.View
                 ActionItemClick = Button_Click,
                 ActionTag = "btnMedia",
             
-                DSButtonStyle = DSButtonStyle.Filled,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.Primary,
                 DSIconType = DSIconType.LaunchMedia,
             };
@@ -718,7 +718,7 @@ namespace SeltaVo.View
                     ActionItemClick = Button_Click,
                     ActionTag = "btnNewOrder",
                 
-                    DSButtonStyle = DSButtonStyle.Filled,
+                    DSButtonStyle = DSButtonStyle.Accent,
                     DSButtonType = DSButtonType.Primary,
                     DSIconType = DSIconType.Order,
                 };
@@ -735,7 +735,7 @@ namespace SeltaVo.View
                 ActionItemClick = Button_Click,
                 ActionTag = "btnViewAccount",
             
-                DSButtonStyle = DSButtonStyle.Filled,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.Secondary,
             };
             actionItems.Add(viewAccount);
@@ -750,7 +750,7 @@ namespace SeltaVo.View
                 ActionItemClick = Button_Click,
                 ActionTag = "btnSOI",
             
-                DSButtonStyle = DSButtonStyle.Filled,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.Secondary,
             };
             actionItems.Add(viewSpehere);
@@ -772,7 +772,7 @@ namespace SeltaVo.View
                 
                     IsRedColor = true,
                 
-                    DSButtonStyle = DSButtonStyle.Filled,
+                    DSButtonStyle = DSButtonStyle.Accent,
                     DSButtonType = DSButtonType.Secondary,
                 };
                 actionItems.Add(delete);

@@ -249,7 +249,7 @@ namespace SeltaVo.View
                             DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"),
                             CommandPath = "GoOnlineCommand",
                             CommandParameter = "PlacementTargetButton",
-                            DSButtonStyle = DSButtonStyle.Secondary,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.Standard
                         };
                         items.Add(goOnlineAction);
@@ -267,7 +267,7 @@ namespace SeltaVo.View
                         Key = "Clone",
                         DisplayName = string.IsNullOrEmpty(cloneButton.DescribeLayoutAction.Label) ? MessageManager.getMessageCatalogWithDefault("copy__v", MessageCatalogConstants.MSG_CAT_VAULTCRM_COMMON, "Copy") : cloneButton.DescribeLayoutAction.Label,
                         CommandPath = cloneButton.CommandBinding.Path?.Path,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Standard
                     };
                     items.Add(cloneAction);
@@ -284,7 +284,7 @@ namespace SeltaVo.View
                         Key = "Edit",
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_EDIT, MessageCatalogConstants.MSG_CAT_COMMON, "EDIT"),
                         CommandPath = editButton.CommandBinding.Path?.Path,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Standard
                     };
                     items.Add(editAction);
@@ -300,7 +300,7 @@ namespace SeltaVo.View
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DELETE, MessageCatalogConstants.MSG_CAT_COMMON, "Delete"),
                         ActionItemClick = this.DeleteBtn_Click,
                         IsRedColor = true,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Standard
                     };
                     items.Add(deleteAction);
@@ -462,7 +462,7 @@ namespace SeltaVo.View
                 ActionItemClick = SaveAndCreate_Tapped,
                 DisplayName = label,
                 DSButtonType = DSButtonType.Standard,
-                DSButtonStyle = DSButtonStyle.Primary
+                DSButtonStyle = DSButtonStyle.Accent
             };
         }
 
@@ -473,7 +473,7 @@ namespace SeltaVo.View
                 CommandPath = "Commandcancel__v",
                 DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_CANCEL, MessageCatalogConstants.MSG_CAT_COMMON, "Cancel"),
                 DSButtonType = DSButtonType.Standard,
-                DSButtonStyle = DSButtonStyle.Primary
+                DSButtonStyle = DSButtonStyle.Accent
             };
         }
 
@@ -503,7 +503,7 @@ namespace SeltaVo.View
             {
                 CommandPath = "CloseOverlay",
                 DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DONE, MessageCatalogConstants.MSG_CAT_COMMON, "Done"),
-                DSButtonStyle = DSButtonStyle.Primary,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.Standard
             };
         }
@@ -562,7 +562,7 @@ namespace SeltaVo.View
                 ActionItemClick = AddAttachmentButton_Click,
                 CommandParameter = "PlacementTargetButton",
                 DSButtonType = DSButtonType.Standard,
-                DSButtonStyle = DSButtonStyle.Secondary
+                DSButtonStyle = DSButtonStyle.Default
             };
         }
 
@@ -604,7 +604,7 @@ namespace SeltaVo.View
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("CAPTURE_PHOTO", MessageCatalogConstants.MSG_CAT_IPAD, "Capture Photo"),
                     CommandPath = "Commandattachfromcamera__v",
-                    DSButtonStyle = DSButtonStyle.Secondary,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Standard
                 });
             }
@@ -615,7 +615,7 @@ namespace SeltaVo.View
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("PHOTO_LIBRARY", MessageCatalogConstants.MSG_CAT_IPAD, "Photo Library"),
                     CommandPath = "Commandattachfromphotolibrary__v",
-                    DSButtonStyle = DSButtonStyle.Secondary,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Standard
                 });
             }
@@ -634,7 +634,7 @@ namespace SeltaVo.View
             {
                 DisplayName = label,
                 CommandPath = "Commandsign__v",
-                DSButtonStyle = forFlyout ? DSButtonStyle.Secondary : DSButtonStyle.Primary,
+                DSButtonStyle = forFlyout ? DSButtonStyle.Default : DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.StandardNoBackground,
                 DSIconType = DSIconType.Signature
             };
@@ -660,7 +660,7 @@ namespace SeltaVo.View
                 OverrideCommand = command,
                 DSIconType = DSIconType.MediaIcon,
                 DSButtonType = DSButtonType.StandardNoBackground,
-                DSButtonStyle = DSButtonStyle.Secondary
+                DSButtonStyle = DSButtonStyle.Default
             };
         }
         protected virtual ActionItem BuildSignActionItem(ICommand command, string label)
@@ -682,7 +682,7 @@ namespace SeltaVo.View
                 OverrideCommand = command,
                 DSIconType = DSIconType.Signature,
                 DSButtonType = DSButtonType.StandardNoBackground,
-                DSButtonStyle = DSButtonStyle.Secondary
+                DSButtonStyle = DSButtonStyle.Default
             };
         }
 

@@ -66,7 +66,7 @@ internal class VChildAccountPage : TortenexPage
                             {
                                 RelativeSource = new RelativeSource { Mode = RelativeSourceMode.Self }
                             },
-                            DSButtonStyle = DSButtonStyle.Basic,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.Ghost,
                             DSIconType = DSIconType.ChannelCall,
                         };
@@ -76,7 +76,7 @@ internal class VChildAccountPage : TortenexPage
                         ActionItem btnLaunchMedia = new()
                         {
                             CommandPath = "Commandlaunch_media__v",
-                            DSButtonStyle = DSButtonStyle.Basic,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.Ghost,
                             DSIconType = DSIconType.ChannelEmail,
                         };

@@ -266,7 +266,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("MAKE_PRIMARY", MessageCatalogConstants.MSG_CAT_IPAD, "Make Primary"),
                     CommandPath = "MakePrimaryCommand",
-                    DSButtonStyle = DSButtonStyle.Regular,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Primary,
                 });
             }
@@ -276,7 +276,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_RECORD_CALL, MessageCatalogConstants.MSG_CAT_TABLET, "Record a Call"),
                     CommandPath = "RecordACallCommand",
-                    DSButtonStyle = DSButtonStyle.Regular,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Primary,
                 });
             }
@@ -286,7 +286,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("VIEW_ACCOUNT", MessageCatalogConstants.MSG_CAT_IPAD, "View Account"),
                     CommandPath = "ViewAccountCommand",
-                    DSButtonStyle = DSButtonStyle.Regular,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Primary,
                 });
             }

@@ -1812,7 +1812,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("CAPTURE_PHOTO", MessageCatalogConstants.MSG_CAT_IPAD, "Capture Photo"),
                     CommandPath = nameof(this.Commandattachfromcamera__v),
-                    DSButtonStyle = DSButtonStyle.Normal,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.None
                 });
             }
@@ -1822,7 +1822,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("PHOTO_LIBRARY", MessageCatalogConstants.MSG_CAT_IPAD, "Photo Library"),
                     CommandPath = nameof(this.Commandattachfromphotolibrary__v),
-                    DSButtonStyle = DSButtonStyle.Normal,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.None
                 });
             }

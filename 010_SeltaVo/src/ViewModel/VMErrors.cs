@@ -1101,7 +1101,7 @@ namespace SeltaVo.ViewModel
                             RelativeSource = new Microsoft.UI.Xaml.Data.RelativeSource() { Mode = RelativeSourceMode.Self }
                         },
                         ActionTag = errorItem,
-                        DSButtonStyle = DSButtonStyle.ActionMenu,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.Default
                     });
                 }
@@ -1115,7 +1115,7 @@ namespace SeltaVo.ViewModel
                         CommandParameter = "PlacementTargetButton",
                         ActionTag = errorItem,
                         IsRedColor = true,
-                        DSButtonStyle = DSButtonStyle.ActionMenu,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.Default
                     });
                 }
@@ -1127,7 +1127,7 @@ namespace SeltaVo.ViewModel
                         CommandPath = nameof(UndoCommand),
                         CommandParameter = "PlacementTargetButton",
                         ActionTag = errorItem,
-                        DSButtonStyle = DSButtonStyle.ActionMenu,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.Default
                     });
                 }
@@ -1139,7 +1139,7 @@ namespace SeltaVo.ViewModel
                         CommandPath = nameof(UndeleteCommand),
                         CommandParameter = "PlacementTargetButton",
                         ActionTag = errorItem,
-                        DSButtonStyle = DSButtonStyle.ActionMenu,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.Default
                     });
                 }
@@ -1152,7 +1152,7 @@ namespace SeltaVo.ViewModel
                         CommandPath = nameof(UnlockEditCommand),
                         CommandParameter = "PlacementTargetButton",
                         ActionTag = errorItem,
-                        DSButtonStyle = DSButtonStyle.ActionMenu,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.Default
                     });
                 }

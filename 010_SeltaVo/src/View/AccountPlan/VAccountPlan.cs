@@ -50,7 +50,7 @@ namespace SeltaVo.View.AccountPlan
         protected override ActionItem buildTitleMoreButton()
         {
             var moreAction = base.buildTitleMoreButton();
-            moreAction.DSButtonStyle = DSButtonStyle.Secondary;
+            moreAction.DSButtonStyle = DSButtonStyle.Default;
             return moreAction;
         }
 
@@ -70,7 +70,7 @@ namespace SeltaVo.View.AccountPlan
                     Key = "AccountPlan",
                     DisplayName = addMedInsightBtn.DescribeLayoutAction.Label,
                     CommandPath = "Commandnew_key_medical_insight__v",
-                    DSButtonStyle = DSButtonStyle.Primary,
+                    DSButtonStyle = DSButtonStyle.Accent,
                     DSButtonType = DSButtonType.TextIcon,
                     DSIconType = DSIconType.Plus,
                     CommandParameter = "PlacementTargetButton"

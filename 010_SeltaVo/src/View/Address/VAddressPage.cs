@@ -60,7 +60,7 @@ namespace SeltaVo.View.Address
                             var actionItem = new ActionItem()
                             {
                                 DSIconType = DSIconType.subject_line__v,
-                                DSButtonStyle = DSButtonStyle.primary_button__v,
+                                DSButtonStyle = DSButtonStyle.Accent,
                                 DSButtonType = DSButtonType.icon__v,
                                 CommandPath = "Commandrecord_call__v"
                             };
@@ -72,7 +72,7 @@ namespace SeltaVo.View.Address
                             var actionItem = new ActionItem()
                             {
                                 DSIconType = DSIconType.media_presentation_1__v,
-                                DSButtonStyle = DSButtonStyle.primary_button__v,
+                                DSButtonStyle = DSButtonStyle.Accent,
                                 DSButtonType = DSButtonType.icon__v,
                                 CommandPath = "Commandlaunch_media__v"
                             };
@@ -140,7 +140,7 @@ namespace SeltaVo.View.Address
                     Key = record_call.DescribeLayoutAction.Name,
                     DisplayName = record_call.DescribeLayoutAction.Label,
                     DSIconType = DSIconType.subject_line__v,
-                    DSButtonStyle = DSButtonStyle.drop_down_panel_menu_item__v,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.icon_text_left__v,
                     CommandPath = "Commandrecord_call__v"
                 };
@@ -154,7 +154,7 @@ namespace SeltaVo.View.Address
                     Key = launch_media.DescribeLayoutAction.Name,
                     DisplayName = launch_media.DescribeLayoutAction.Label,
                     DSIconType = DSIconType.media_presentation_1__v,
-                    DSButtonStyle = DSButtonStyle.drop_down_panel_menu_item__v,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.icon_text_left__v,
                     CommandPath = "Commandlaunch_media__v"
                 };

@@ -61,7 +61,7 @@ namespace SeltaVo.View.Call
             this._jumpActionsFlyout.Content = new JumpToAttendee(vm, accountAttendees, this._jumpActionsFlyout);
             return new ActionItem(null) {
                 DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_JUMP_TO_ATTENDEE, MessageCatalogConstants.MSG_CAT_CALLREPORT, "Jump to"),
-                DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Secondary,
+                DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Default,
                 DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.None,
                 ActionItemClick = (s, args) =>
                 {

@@ -34,7 +34,7 @@ namespace SeltaVo.View.CallObjectives
             {
                 // The titlebar variant is a large primary button; elsewhere it is a secondary
                 // action item, and both branches share these two values.
-                DSButtonStyle style = titlebar ? DSButtonStyle.ButtonStylePrimary : DSButtonStyle.ButtonStyleSecondary;
+                DSButtonStyle style = titlebar ? DSButtonStyle.Accent : DSButtonStyle.Default;
                 DSButtonType type = titlebar ? DSButtonType.Large : DSButtonType.ActionItem;
                 // Without an association the button routes through a command path instead of a
                 // click handler, so the record action is resolved by whatever binds that path.

@@ -51,12 +51,12 @@ namespace SeltaVo.View.CommercialInsights
                         DisplayName = ViewModel.SubmitCmdVM.Label,
                         OverrideCommand = ViewModel.SubmitCmdVM.Command,
                         DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.None,
-                        DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Secondary
+                        DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Default
                     };
 
                     itemsToRightPanel.Add(submitItem);
 
-                    titleSaveItem.DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Primary;
+                    titleSaveItem.DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent;
                 }
             }
             else

@@ -428,7 +428,7 @@ namespace SeltaVo.View.Contract
 								DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"),
 								CommandPath = "GoOnlineCommand",
 								CommandParameter = "PlacementTargetButton",
-								DSButtonStyle = DSButtonStyle.FlyoutItem,
+								DSButtonStyle = DSButtonStyle.Flyout,
 								DSButtonType = DSButtonType.AccentButton
 							};
 
@@ -448,7 +448,7 @@ namespace SeltaVo.View.Contract
 						DisplayName = string.IsNullOrEmpty(cloneButton.DescribeLayoutAction.Label) ? 
 						SeltaVo.Settings.MessageManager.getMessageCatalogWithDefault("copy__v", SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_VAULTCRM_COMMON, "Copy") : cloneButton.DescribeLayoutAction.Label,
 						CommandPath = cloneButton.CommandBinding.Path?.Path,
-						DSButtonStyle = DSButtonStyle.FlyoutItem,
+						DSButtonStyle = DSButtonStyle.Flyout,
 						DSButtonType = DSButtonType.AccentButton
 					};
 
@@ -468,7 +468,7 @@ namespace SeltaVo.View.Contract
 							MessageCatalogConstants.MSG_CAT_COMMON, 
 							"EDIT"),
 						CommandPath = editBtn.CommandBinding.Path?.Path,
-						DSButtonStyle = DSButtonStyle.FlyoutItem,
+						DSButtonStyle = DSButtonStyle.Flyout,
 						DSButtonType = DSButtonType.AccentButton
 					};
 
@@ -483,7 +483,7 @@ namespace SeltaVo.View.Contract
 					{
 						DisplayName = submitButton.DescribeLayoutAction.Label,
 						OverrideCommand = this.DataContext.SubmitCmdVM.Command,
-						DSButtonStyle = DSButtonStyle.FlyoutItem,
+						DSButtonStyle = DSButtonStyle.Flyout,
 						DSButtonType = DSButtonType.AccentButton
 					};
 
@@ -502,7 +502,7 @@ namespace SeltaVo.View.Contract
 							"Delete"),
 						ActionItemClick = this.DeleteBtn_Click,
 						IsRedColor = true,
-						DSButtonStyle = DSButtonStyle.FlyoutItem,
+						DSButtonStyle = DSButtonStyle.Flyout,
 						DSButtonType = DSButtonType.AccentButton
 					};
 
@@ -553,7 +553,7 @@ namespace SeltaVo.View.Contract
 					{
 						DisplayName = submitButton.DescribeLayoutAction.Label,
 						OverrideCommand = this.DataContext.SubmitCmdVM.Command,
-						DSButtonStyle = DSButtonStyle.FlyoutItem,
+						DSButtonStyle = DSButtonStyle.Flyout,
 						DSButtonType = DSButtonType.AccentButton
 					};
 

@@ -417,7 +417,7 @@ namespace SeltaVo.View.Controls
             if(_referenceTableName == "survey__v" 
                 && BackButtonPressed != null)
             {
-                DSButton backButton = new DSButton { DSButtonType = DSButtonType.Icon, DSIconType = DSIconType.Back, DSButtonStyle = DSButtonStyle.Ghost, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
+                DSButton backButton = new DSButton { DSButtonType = DSButtonType.Icon, DSIconType = DSIconType.Back, DSButtonStyle = DSButtonStyle.Borderless, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
                 backButton.Click += backButton_Click;
                 titleStack.Children.Add(backButton);
             }

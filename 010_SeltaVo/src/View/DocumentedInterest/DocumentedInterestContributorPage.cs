@@ -105,7 +105,7 @@ class VDocumentedInterestPage : TortenexPage
             // or more never show it.
             if (DataContext != null && DataContext.Model != null && DataContext.Model.id.Length < 20)
             {
-                var goOnlineCommand = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault(key: "GO_ONLINE", cat: MessageCatalogConstants.MSG_CAT_TABLET, defaultResult: "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.Menu, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
+                var goOnlineCommand = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault(key: "GO_ONLINE", cat: MessageCatalogConstants.MSG_CAT_TABLET, defaultResult: "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
                 listMenuItems.Add(goOnlineCommand);
             }
             var editCommand = DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "edit__v");
@@ -116,7 +116,7 @@ class VDocumentedInterestPage : TortenexPage
                 string label = vm.EditActionLabel();
                 if (!string.IsNullOrEmpty(label))
                 {
-                    ActionItem editItem = new ActionItem(null) { Key = "Edit", DisplayName = label, CommandPath = editCommand.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.Menu, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
+                    ActionItem editItem = new ActionItem(null) { Key = "Edit", DisplayName = label, CommandPath = editCommand.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
                     listMenuItems.Add(editItem);
                 }
             }

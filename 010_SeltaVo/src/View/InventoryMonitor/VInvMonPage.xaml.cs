@@ -157,7 +157,7 @@ namespace SeltaVo.View.InventoryMonitor
                     //Go Online command
                     if (!NOT_ALLOWED.Contains(DataContext.SObjectName))
                     {
-                        ActionItem goOnline = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                        ActionItem goOnline = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                         listActionItem.Add(goOnline);
                     }
                 }
@@ -166,7 +166,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton clone = this.DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "clone__v");
                 if (clone != null && clone.CommandBinding != null && DisplayButton(clone.DescribeLayoutAction))
                 {
-                    ActionItem gotoClone = new ActionItem(null) { Key = "Clone", DisplayName = string.IsNullOrEmpty(clone.DescribeLayoutAction.Label) ? MessageManager.getMessageCatalogWithDefault("copy__v", MessageCatalogConstants.MSG_CAT_VAULTCRM_COMMON, "Copy") : clone.DescribeLayoutAction.Label, CommandPath = clone.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    ActionItem gotoClone = new ActionItem(null) { Key = "Clone", DisplayName = string.IsNullOrEmpty(clone.DescribeLayoutAction.Label) ? MessageManager.getMessageCatalogWithDefault("copy__v", MessageCatalogConstants.MSG_CAT_VAULTCRM_COMMON, "Copy") : clone.DescribeLayoutAction.Label, CommandPath = clone.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(gotoClone);
                 }
 
@@ -174,7 +174,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton edit = this.DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "edit__v");
                 if (edit != null && edit.CommandBinding != null && DisplayButton(edit.DescribeLayoutAction))
                 {
-                    ActionItem gotoEdit = new ActionItem(null) { Key = "Edit", DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_EDIT, MessageCatalogConstants.MSG_CAT_COMMON, "EDIT"), CommandPath = edit.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    ActionItem gotoEdit = new ActionItem(null) { Key = "Edit", DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_EDIT, MessageCatalogConstants.MSG_CAT_COMMON, "EDIT"), CommandPath = edit.CommandBinding.Path?.Path, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(gotoEdit);
                 }
 
@@ -182,7 +182,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton submit = this.DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "submit__v");
                 if (submit != null && DisplayButton(submit.DescribeLayoutAction))
                 {
-                    ActionItem itmSubmit = new ActionItem(null) { DisplayName = submit.DescribeLayoutAction.Label, OverrideCommand = this.DataContext.SubmitCmdVM.Command, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    ActionItem itmSubmit = new ActionItem(null) { DisplayName = submit.DescribeLayoutAction.Label, OverrideCommand = this.DataContext.SubmitCmdVM.Command, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(itmSubmit);
                 }
 
@@ -190,7 +190,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton delete = this.DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "delete__v");
                 if (delete != null && DisplayButton(delete.DescribeLayoutAction))
                 {
-                    ActionItem gotoDelete = new ActionItem(null) { DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DELETE, MessageCatalogConstants.MSG_CAT_COMMON, "Delete"), ActionItemClick = this.DeleteBtn_Click, IsRedColor = true, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    ActionItem gotoDelete = new ActionItem(null) { DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DELETE, MessageCatalogConstants.MSG_CAT_COMMON, "Delete"), ActionItemClick = this.DeleteBtn_Click, IsRedColor = true, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(gotoDelete);
 
                 }
@@ -234,7 +234,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton btnSave = buttons.FirstOrDefault(x => DisplayButton(x.DescribeLayoutAction) && x.DescribeLayoutAction.Name == "save__v");
                 if (btnSave != null)
                 {
-                    ActionItem itmSave = new ActionItem(null) { DisplayName = btnSave.DescribeLayoutAction.Label, ActionItemClick = this.SaveBtnClick, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    ActionItem itmSave = new ActionItem(null) { DisplayName = btnSave.DescribeLayoutAction.Label, ActionItemClick = this.SaveBtnClick, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(itmSave);
                 }
 
@@ -242,7 +242,7 @@ namespace SeltaVo.View.InventoryMonitor
                 TortenexButton btnSubmit = buttons.FirstOrDefault(x => DisplayButton(x.DescribeLayoutAction) && x.DescribeLayoutAction.Name == "submit__v");
                 if (btnSubmit != null)
                 {
-                    var itmSaveSubmit = new ActionItem(null) { DisplayName = btnSubmit.DescribeLayoutAction.Label, OverrideCommand = this.DataContext.SubmitCmdVM.Command, DSButtonStyle = DSButtonStyle.ActionMenu, DSButtonType = DSButtonType.MenuItem };
+                    var itmSaveSubmit = new ActionItem(null) { DisplayName = btnSubmit.DescribeLayoutAction.Label, OverrideCommand = this.DataContext.SubmitCmdVM.Command, DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.MenuItem };
                     listActionItem.Add(itmSaveSubmit);
                 }
 

@@ -199,7 +199,7 @@ internal class VMedicalEventPage : TortenexPage, INotifyBuildTortenexPageFinishe
                 DisplayName = MessageManager.getMessageCatalogWithDefault(GO_ONLINE, MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"),
                 CommandPath = "GoOnlineCommand",
                 CommandParameter = "PlacementTargetButton",
-                DSButtonStyle = DSButtonStyle.OverflowButton,
+                DSButtonStyle = DSButtonStyle.Flyout,
                 DSButtonType = DSButtonType.PrimaryButtonS
             };
             actionItems.Add(action);
@@ -221,7 +221,7 @@ internal class VMedicalEventPage : TortenexPage, INotifyBuildTortenexPageFinishe
             {
                 Key = btnControl.DescribeLayoutAction.Name,
                 DisplayName = btnControl.DescribeLayoutAction.Label,
-                DSButtonStyle = DSButtonStyle.OverflowButton,
+                DSButtonStyle = DSButtonStyle.Flyout,
                 DSButtonType = DSButtonType.PrimaryButtonS
             };
             // The insight action binds to a command by name with the placement target; all other
@@ -289,7 +289,7 @@ internal class VMedicalEventPage : TortenexPage, INotifyBuildTortenexPageFinishe
                     ActionItem action = new ActionItem
                     {
                         CommandPath = "Command" + btnControl.DescribeLayoutAction.Name,
-                        DSButtonStyle = DSButtonStyle.AccentButton,
+                        DSButtonStyle = DSButtonStyle.Accent,
                         DSButtonType = DSButtonType.PrimaryButtonS,
                         DSIconType = DSIconType.PlusM
                     };

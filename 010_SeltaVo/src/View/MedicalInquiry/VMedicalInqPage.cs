@@ -124,7 +124,7 @@ namespace SeltaVo.View.MedicalInquiry
                             DisplayName = recordCallBtn.DescribeLayoutAction.Label,
                             CommandPath = "Commandrecord_call__v",
                             CommandParameterBinding = new Binding() { RelativeSource = new RelativeSource() { Mode = RelativeSourceMode.Self } },
-                            DSButtonStyle = DSButtonStyle.Secondary,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.IconWithLabel,
                             DSIconType = DSIconType.CallMove,
                             ActionTag = Microsoft.UI.Xaml.Controls.Primitives.FlyoutPlacementMode.BottomEdgeAlignedLeft,
@@ -139,7 +139,7 @@ namespace SeltaVo.View.MedicalInquiry
                         {
                             DisplayName = sendEmailBtn.DescribeLayoutAction.Label,
                             CommandPath = "Commandsend_email__v",
-                            DSButtonStyle = DSButtonStyle.Secondary,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.IconWithLabel,
                             DSIconType = DSIconType.MailSending,
                         };

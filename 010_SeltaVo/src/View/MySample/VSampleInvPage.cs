@@ -164,14 +164,14 @@ namespace SeltaVo.View.MySample
                 var saveBtn = DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "save__v");
                 if (saveBtn != null)
                 {
-                    ActionItem saveButtonEditMode = new ActionItem(null) { DisplayName = saveBtn.DescribeLayoutAction.Label, ActionItemClick = SaveBtnClick, DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Primary, DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Regular };
+                    ActionItem saveButtonEditMode = new ActionItem(null) { DisplayName = saveBtn.DescribeLayoutAction.Label, ActionItemClick = SaveBtnClick, DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent, DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Regular };
                     actionItems.Add(saveButtonEditMode);
                 }
 
                 var submitBtn = DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "submit__v");
                 if (submitBtn != null)
                 {
-                    ActionItem submitButtonEditMode = new ActionItem(null) { DisplayName = submitBtn.DescribeLayoutAction.Label, ActionItemClick = SubmitBtnClick, DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Primary, DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Regular };
+                    ActionItem submitButtonEditMode = new ActionItem(null) { DisplayName = submitBtn.DescribeLayoutAction.Label, ActionItemClick = SubmitBtnClick, DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent, DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Regular };
                     actionItems.Add(submitButtonEditMode);
                 }
 

@@ -155,7 +155,7 @@ namespace SeltaVo.View.OrderManagement
                             DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"),
                             CommandPath = "GoOnlineCommand",
                             CommandParameter = "PlacementTargetButton",
-                            DSButtonStyle = DSButtonStyle.Secondary,
+                            DSButtonStyle = DSButtonStyle.Default,
                             DSButtonType = DSButtonType.Normal
                         };
                         items.Add(goOnline);
@@ -172,7 +172,7 @@ namespace SeltaVo.View.OrderManagement
                         Key = "Clone",
                         DisplayName = string.IsNullOrEmpty(cloneBtn.DescribeLayoutAction.Label) ? MessageManager.getMessageCatalogWithDefault("copy__v", MessageCatalogConstants.MSG_CAT_VAULTCRM_COMMON, "Copy") : cloneBtn.DescribeLayoutAction.Label,
                         CommandPath = cloneBtn.CommandBinding.Path?.Path,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -185,7 +185,7 @@ namespace SeltaVo.View.OrderManagement
                     {
                         DisplayName = splitBtn.DescribeLayoutAction.Label,
                         CommandPath = "CommandSplit",
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -199,7 +199,7 @@ namespace SeltaVo.View.OrderManagement
                         Key = "Edit",
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_EDIT, MessageCatalogConstants.MSG_CAT_COMMON, "EDIT"),
                         CommandPath = editButton.CommandBinding.Path?.Path,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(editActionItem);
@@ -212,7 +212,7 @@ namespace SeltaVo.View.OrderManagement
                     {
                         DisplayName = submitBtn.DescribeLayoutAction.Label,
                         OverrideCommand = DataContext.SubmitCmdVM.Command,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -225,7 +225,7 @@ namespace SeltaVo.View.OrderManagement
                     {
                         DisplayName = voidBtn.DescribeLayoutAction.Label,
                         CommandPath = "Commandvoid__v",
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -239,7 +239,7 @@ namespace SeltaVo.View.OrderManagement
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DELETE, MessageCatalogConstants.MSG_CAT_COMMON, "Delete"),
                         ActionItemClick = DeleteBtn_Click,
                         IsRedColor = true,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -281,7 +281,7 @@ namespace SeltaVo.View.OrderManagement
                         DisplayName = saveBtn.DescribeLayoutAction.Label,
                         OverrideCommand = DataContext.SaveCmdVM.Command,
                         CommandParameter = true,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -294,7 +294,7 @@ namespace SeltaVo.View.OrderManagement
                     {
                         DisplayName = submitBtn.DescribeLayoutAction.Label,
                         OverrideCommand = DataContext.SubmitCmdVM.Command,
-                        DSButtonStyle = DSButtonStyle.Secondary,
+                        DSButtonStyle = DSButtonStyle.Default,
                         DSButtonType = DSButtonType.Normal
                     };
                     items.Add(copyButton);
@@ -745,7 +745,7 @@ namespace SeltaVo.View.OrderManagement
                 VisibilityPath = "Warnings.Count",
                 VisibilityConverter = new CountToVisibility(),
                 ExtraNumberBindingPath = "Warnings.Count",
-                DSButtonStyle = DSButtonStyle.Ghost,
+                DSButtonStyle = DSButtonStyle.Borderless,
                 DSButtonType = DSButtonType.Icon,
                 IsCautionColor = true,
                 FontIconGlyph = FontIconGlyphLookup.LookupGlyph(FontIconType.AlertTriangle),

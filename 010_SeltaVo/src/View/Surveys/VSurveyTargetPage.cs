@@ -99,7 +99,7 @@ namespace SeltaVo.View.Surveys
                             MessageCatalogConstants.MSG_CAT_COMMON,
                             "Save"),
                         CommandPath = "SaveCommand",
-                        DSButtonStyle = DSButtonStyle.Primary,
+                        DSButtonStyle = DSButtonStyle.Accent,
                         DSButtonType = DSButtonType.Default
                     });
             }
@@ -115,7 +115,7 @@ namespace SeltaVo.View.Surveys
                             MessageCatalogConstants.MSG_CAT_COMMON,
                             "Submit"),
                         CommandPath = "SubmitCommand",
-                        DSButtonStyle = DSButtonStyle.Primary,
+                        DSButtonStyle = DSButtonStyle.Accent,
                         DSButtonType = DSButtonType.Default
                     });
             }
@@ -131,7 +131,7 @@ namespace SeltaVo.View.Surveys
                             MessageCatalogConstants.MSG_CAT_SURVEYS,
                             "Update Responses"),
                         CommandPath = "UpdateCommand",
-                        DSButtonStyle = DSButtonStyle.Primary,
+                        DSButtonStyle = DSButtonStyle.Accent,
                         DSButtonType = DSButtonType.Default
                     });
             }

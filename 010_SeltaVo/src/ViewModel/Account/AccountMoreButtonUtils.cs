@@ -49,7 +49,7 @@ namespace SeltaVo.ViewModel.Account
                 var callAction = new Call.CallChannelActionItem {
                     Key = "record_call__v",
                     DisplayName = btnRecordCall.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSRecordCallIcon,
                     CommandPath = "ACT_RecordACallFromMoreBtn",
@@ -69,7 +69,7 @@ namespace SeltaVo.ViewModel.Account
                     Key = "launch_media__v",
                     DisplayName = btnLaunchMedia.DescribeLayoutAction.Label,
                     CommandPath = "ACT_LaunchMedia",
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSPresentationIcon
             };
@@ -106,7 +106,7 @@ namespace SeltaVo.ViewModel.Account
                         CommandPath = "ACT_Sample_Opt_In",
                         CommandParameter = "PlacementTargetButton",
                         ShowExtraImgBindingPath = "HasValidSampleOptIn",
-                        DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                        DSButtonStyle = DSButtonStyle.Flyout,
                         DSButtonType = DSButtonType.DSPrimaryButton,
                         DSIconType = DSIconType.DSShareIcon
                     };
@@ -126,7 +126,7 @@ namespace SeltaVo.ViewModel.Account
                     DisplayName = btnSignAoc.DescribeLayoutAction.Label,
                     CommandPath = "Commandsign_aoc__v", 
                     ExtraNumberBindingPath = "AOCCount",
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSCustomIcon
                 };
@@ -142,7 +142,7 @@ namespace SeltaVo.ViewModel.Account
                 ActionItem actionItem = new ActionItem() { 
                     Key = "email_opt_in_action__v",
                     DisplayName = btnOptIn.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSComposeEmailIcon,
                     CommandPath = "Command_email_optin"
@@ -157,7 +157,7 @@ namespace SeltaVo.ViewModel.Account
                 ActionItem actionItem = new ActionItem() {
                     Key = "consent_capture_action__v",
                     DisplayName = btnConsentCapture.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSEditEmailIcon,
                     CommandPath = "Commandconsent_capture__v"
@@ -175,7 +175,7 @@ namespace SeltaVo.ViewModel.Account
                 ActionItem actionItem = new ActionItem() { 
                     Key = "send_approved_email__v", 
                     DisplayName = btnSendApprovedEmail.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSViewEmailIcon,
                     CommandPath = btnSendApprovedEmail?.CommandBinding.Path?.Path,
@@ -194,7 +194,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "new_medical_inquiry__v",
                     DisplayName = btnMedicalInquiry.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSMedInqIcon,
                     CommandPath = "ACT_NewMedicalInquiry",
@@ -214,7 +214,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "order__v",
                     DisplayName = btnNewOrder.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSOrderingIcon,
                     CommandPath = "ACT_Order",
@@ -233,7 +233,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "inventory_monitoring__v",
                     DisplayName = btnNewIM.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSInvMonitIcon,
                     CommandPath = "ACT_InvMonitor",
@@ -250,7 +250,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "new_contract__v",
                     DisplayName = btnNewContract.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSContractIcon,
                     CommandPath = "ACT_NewContract"
@@ -266,7 +266,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "create_commercial_insight__v",
                     DisplayName = btnCreateCommercialInsight.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSReportIcon,
                     CommandPath = "CreateCommercialInsightCommand",
@@ -283,7 +283,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "new_key_medical_insight__v",
                     DisplayName = btnCreateMedicalInsight.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSReportIcon,
                     CommandPath = "ACT_MedicalInsight",
@@ -300,7 +300,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "new_account__v",
                     DisplayName = btnCreateNewAccount.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSPrimaryButton,
                     DSIconType = DSIconType.DSNewAccountIcon,
                     CommandPath = "ACT_New_Account",
@@ -328,7 +328,7 @@ namespace SeltaVo.ViewModel.Account
                 {
                     Key = "account_summary__v",
                     DisplayName = btnDownload.DescribeLayoutAction.Label,
-                    DSButtonStyle = DSButtonStyle.MoreButtonOption,
+                    DSButtonStyle = DSButtonStyle.Flyout,
                     DSButtonType = DSButtonType.DSTextButton,
                     CommandPath = btnDownload?.CommandBinding.Path?.Path
                 };

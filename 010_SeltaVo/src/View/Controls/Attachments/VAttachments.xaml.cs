@@ -150,7 +150,7 @@ namespace SeltaVo.View.Controls.Attachments
                         CommandPath = "EditCommand",
                         ActionTag = moreButtonDatacontext,
                         CommandParameter = "PlacementTargetButton",
-                        DSButtonStyle = DSButtonStyle.Ghost,
+                        DSButtonStyle = DSButtonStyle.Borderless,
                         DSButtonType = DSButtonType.Default});
                 }
                 if (moreButtonDatacontext.IsDeleteable())
@@ -161,7 +161,7 @@ namespace SeltaVo.View.Controls.Attachments
                         ActionTag = moreButtonDatacontext,
                         CommandParameter = "PlacementTargetButton",
                         IsRedColor = true,
-                        DSButtonStyle = DSButtonStyle.Ghost,
+                        DSButtonStyle = DSButtonStyle.Borderless,
                         DSButtonType = DSButtonType.Default});
                 }
             }
@@ -174,7 +174,7 @@ namespace SeltaVo.View.Controls.Attachments
                         CommandPath = "EditCommand",
                         ActionTag = moreButtonDatacontext,
                         CommandParameter = "PlacementTargetButton",
-                        DSButtonStyle = DSButtonStyle.Ghost,
+                        DSButtonStyle = DSButtonStyle.Borderless,
                         DSButtonType = DSButtonType.Default});
                 }
                 if (moreButtonDatacontext.CanRecordBeDeleted(parentRecord))
@@ -185,7 +185,7 @@ namespace SeltaVo.View.Controls.Attachments
                         ActionTag = moreButtonDatacontext,
                         CommandParameter = "PlacementTargetButton",
                         IsRedColor = true,
-                        DSButtonStyle = DSButtonStyle.Ghost,
+                        DSButtonStyle = DSButtonStyle.Borderless,
                         DSButtonType = DSButtonType.Default});
                 }
             }
@@ -230,7 +230,7 @@ namespace SeltaVo.View.Controls.Attachments
                 addActionItems.Add(new ActionItem(null){
                     DisplayName = MessageManager.getMessageCatalogWithDefault("CAPTURE_PHOTO", MessageCatalogConstants.MSG_CAT_IPAD, "Capture Photo"),
                     CommandPath = "Commandattachfromcamera__v",
-                    DSButtonStyle = DSButtonStyle.Ghost,
+                    DSButtonStyle = DSButtonStyle.Borderless,
                     DSButtonType = DSButtonType.Default});
             }
             if (this.TortenexRelatedList != null && this.TortenexRelatedList.ShowPhotoLibraryButton())
@@ -238,7 +238,7 @@ namespace SeltaVo.View.Controls.Attachments
                 addActionItems.Add(new ActionItem(null){
                     DisplayName = MessageManager.getMessageCatalogWithDefault("PHOTO_LIBRARY", MessageCatalogConstants.MSG_CAT_IPAD, "Photo Library"),
                     CommandPath = "Commandattachfromphotolibrary__v",
-                    DSButtonStyle = DSButtonStyle.Ghost,
+                    DSButtonStyle = DSButtonStyle.Borderless,
                     DSButtonType = DSButtonType.Default});
             }
             

@@ -151,7 +151,7 @@ namespace SeltaVo.View.Controls.Call
                 {
                     DSButton deleteButton = new DSButton()
                     {
-                        DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.SECONDARY,
+                        DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Default,
                         DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
                         DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.Delete,
                         Tag = container,

@@ -220,7 +220,7 @@ namespace SeltaVo.View.Metadata.Call
                 buttonsPanel.HorizontalAlignment = global::Microsoft.UI.Xaml.HorizontalAlignment.Left;
                 var removeButton = new DSButton()
                 {
-                    DSButtonStyle = DSButtonStyle.HyperLink,
+                    DSButtonStyle = DSButtonStyle.Link,
                     DSButtonType = DSButtonType.Primary,
                     DSIconType = DSIconType.TrashBin,
                     Tag = panel,
@@ -239,7 +239,7 @@ namespace SeltaVo.View.Metadata.Call
 
                 var copyButton = new DSButton()
                 {
-                    DSButtonStyle = DSButtonStyle.HyperLink,
+                    DSButtonStyle = DSButtonStyle.Link,
                     DSButtonType = DSButtonType.Primary,
                     DSIconType = DSIconType.CopyContent,
                     Tag = panel,

@@ -420,6 +420,13 @@ public sealed partial class DSButton : Button
             DSButtonStyle.Borderless => Application.Current.Resources[nameof(BorderlessDSButtonStyle)] as Style,
             DSButtonStyle.Flyout => Application.Current.Resources[nameof(FlyoutDSButtonStyle)] as Style,
             DSButtonStyle.PageField => Application.Current.Resources[nameof(PageFieldDSButtonStyle)] as Style,
+            DSButtonStyle.Tertiary => Application.Current.Resources[nameof(TertiaryDSButtonStyle)] as Style,
+            DSButtonStyle.TertiaryHighEmphasis => Application.Current.Resources[nameof(TertiaryHighEmphasisDSButtonStyle)] as Style,
+            DSButtonStyle.TertiaryDestructive => Application.Current.Resources[nameof(TertiaryDestructiveDSButtonStyle)] as Style,
+            DSButtonStyle.Tonal => Application.Current.Resources[nameof(TonalDSButtonStyle)] as Style,
+            DSButtonStyle.Destructive => Application.Current.Resources[nameof(DestructiveDSButtonStyle)] as Style,
+            DSButtonStyle.Caution => Application.Current.Resources[nameof(CautionDSButtonStyle)] as Style,
+            DSButtonStyle.Attention => Application.Current.Resources[nameof(AttentionDSButtonStyle)] as Style,
             _ => Application.Current.Resources[nameof(DefaultDSButtonStyle)] as Style
         };
     }
