@@ -16,5 +16,26 @@ public enum DCRFieldType
     Required,
     ModifyHistory,
     DCRRequest,
-    Pending
+    Pending,
+    // Field types the 010 callers read: consent-capture fields (VMConsentSource), the editability
+    // rules of VMField.CheckRequired/GetDCRFieldType, the plan/address/read-only cases of
+    // TortenexPageField, the user-assignment types of DescribeNAWDetailPage and the network/both
+    // types of VMBaseDCR.
+    Editable,
+    Sensitive,
+    History,
+    Immutable,
+    Always_Editable,
+    Never_Editable,
+    Globally_Editable,
+    Editable_When_DCR_Key_Field_Changed,
+    Editable_When_Any_Other_Field_Changed,
+    Plan,
+    NewPlanCreatedByCurrentUser,
+    ReadOnlyOrCal,
+    Address,
+    NewUserAssigned,
+    OldUserAssigned,
+    Network,
+    Both
 }

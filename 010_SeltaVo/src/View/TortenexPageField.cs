@@ -1449,7 +1449,7 @@ public class TortenexPageField : TortenexBasePageField
 
         string fieldName = VMField.DescribeControl.GetFieldName();
         DCRFieldType dcrType = VMField.GetDCRFieldType();
-        if (dcrType == DCRFieldType.NoDCR)
+        if (dcrType == DCRFieldType.None)
         {
             return null;
         }
