@@ -121,6 +121,21 @@ namespace Tortenex.CrmDesktop.ValroNor
         Options,
         Errors,
         AccountProfiling,
-        MyDashboard
+        MyDashboard,
+        // VmTortenexSunriseBottomBar reads these tabs under the names below: its config keys map
+        // "MySchedule", "VInsights", "CallObjectives", "MyPlan", "MedicalInquiryFulfillments",
+        // "MySamples" and "CoachingReports" to them, its Settings tab opens OptionsPage (the page
+        // NavigationService reports as Options), EM is its short name for Events Management, and its
+        // X-Page tabs are the top-level ones.
+        MyCalls = MySchedule,
+        Vinsights = VInsights,
+        CallObjectiveReports = CallObjectives,
+        Mccp = MyPlan,
+        MifulFillment = MedicalInquiryFulfillment,
+        MySample = MySamples,
+        CoachingReport = CoachingReports,
+        Settings = Options,
+        EMEvents = EventsManagement,
+        TopLevelXPage = XPage
     }
 }
