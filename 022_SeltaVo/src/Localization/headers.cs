@@ -357,7 +357,101 @@ namespace SeltaVo.Metadata
         ViewFromMyData = 8,
         ViewFromDataSearch = 9,
         // A record shown in a modal page (the media library hides its tabs for it).
-        ViewModal = 10
+        ViewModal = 10,
+        // NavigationService: the state of a related list (its page is built from a fresh view model).
+        Unknown = 11,
+        // NavigationHistory: a call, call key message or matrix call step (only a detail step
+        // with a record is stacked on it), and a CLM slide detail (its title names the slide).
+        Call2 = 12,
+        CallKeyMessage = 13,
+        MatrixCall2 = 14,
+        CLMSlideDetail = 15,
+        // OverlayNavigationService: a new child record, rebuilt when the overlay goes back to it.
+        NewForChild = 16,
+        // VMCallReport.10: a planned call, and the discussions and follow-ups made for it.
+        Planned = 17,
+
+        // Names other view models and pages read for the five states above (aliases).
+        // Record shown for viewing: NavigationService, VMCalendarItem, call/order/contract pages
+        // and sections, the NAW, EM, sample, medical inquiry and insight view models.
+        Read = VIEW,
+        READ = VIEW,
+        Detail = VIEW,
+        Normal = VIEW,
+        NORMAL = VIEW,
+        Display = VIEW,
+        e_Display = VIEW,
+        eView = VIEW,
+        eDetailView = VIEW,
+        eViewMode = VIEW,
+        ViewMode = VIEW,
+        ViewOnly = VIEW,
+        Viewing = VIEW,
+        MODE_VIEW = VIEW,
+        MVIEW = VIEW,
+        eSTATE_DETAIL = VIEW,
+        OS_DETAIL = VIEW,
+        vsPresent = VIEW,
+        ReadOnly = VIEW,
+        Readonly = VIEW,
+        READONLY = VIEW,
+        READ_ONLY = VIEW,
+        OBJECT_STATE_READONLY = VIEW,
+        eObjectState_READONLY = VIEW,
+        Existing = VIEW,
+        EXISTING = VIEW,
+        UNCHANGED = VIEW,
+        Unchanged = VIEW,
+        Persisted = VIEW,
+        Persist = VIEW,
+        LoadedFromDB = VIEW,
+        Review = VIEW,
+        READ_WITH_FULL_FIELDS = VIEW,
+        // ChildAccountTSFSection: the read-only state of a record in a modal page.
+        eObjectState_READONLY_MODAL = ViewModal,
+        // Record being edited: VMErrors, VMCallReport, VMKeyStakeholder, VMDocumentedInterest,
+        // VMEMManageSheet, NAWDetailControl, sample, contract and order view models.
+        Edit_Mode = EDIT,
+        EditMode = EDIT,
+        eEdit = EDIT,
+        editState = EDIT,
+        Editing = EDIT,
+        EDITING = EDIT,
+        Editable = EDIT,
+        EDITABLE = EDIT,
+        Edited = EDIT,
+        EditDraft = EDIT,
+        EDIT_DRAFT = EDIT,
+        MODIFY = EDIT,
+        MODIFIED = EDIT,
+        OBJECTSTATE_EDIT = EDIT,
+        Updated = EDIT,
+        UPDATED = EDIT,
+        // New record: VMAccounts, call, order, sample, survey, NAS and child account code.
+        ADD = NEW,
+        ADDING = NEW,
+        Adding = NEW,
+        Added = NEW,
+        AddNew = NEW,
+        AddMode = NEW,
+        INSERT = NEW,
+        eNew = NEW,
+        newState = NEW,
+        vsNew = NEW,
+        eSTATE_NEW = NEW,
+        eObjectState_NEW = NEW,
+        eObjectState_New = NEW,
+        CreateNew = NEW,
+        Create_New = NEW,
+        Created = NEW,
+        Creating = NEW,
+        ToBeCreated = NEW,
+        // Copied record: NavigationService, VMOrder, VMSampleInventory, TortenexPageBuilder.
+        Copy = CLONE,
+        Duplicate = CLONE,
+        Duplicating = CLONE,
+        eCloned = CLONE,
+        CreateNewFromCopy = CLONE
     }
 }
 
