@@ -370,6 +370,8 @@ namespace SeltaVo.Metadata
         NewForChild = 16,
         // VMCallReport.10: a planned call, and the discussions and follow-ups made for it.
         Planned = 17,
+        // VMOrder.5: a new order made when an order's record type is switched (master edit).
+        MasterEdit = 18,
 
         // Names other view models and pages read for the five states above (aliases).
         // Record shown for viewing: NavigationService, VMCalendarItem, call/order/contract pages
@@ -407,6 +409,20 @@ namespace SeltaVo.Metadata
         LoadedFromDB = VIEW,
         Review = VIEW,
         READ_WITH_FULL_FIELDS = VIEW,
+        Default = VIEW,
+        MasterDetail = VIEW,
+        NeedsLoad = VIEW,
+        OBJECT_IMMUTABLE = VIEW,
+        Passive = VIEW,
+        PageFlow = VIEW,
+        Static = VIEW,
+        Locked = VIEW,
+        TortenexObjectView = VIEW,
+        TortenexObjectViewHistory = VIEW,
+        ViewPageCheckOutBeforeEdit = VIEW,
+        // VMAccountPlanList: EX views an account plan in its popup, EC edits it.
+        EX = VIEW,
+        EC = EDIT,
         // ChildAccountTSFSection: the read-only state of a record in a modal page.
         eObjectState_READONLY_MODAL = ViewModal,
         // Record being edited: VMErrors, VMCallReport, VMKeyStakeholder, VMDocumentedInterest,
@@ -427,6 +443,7 @@ namespace SeltaVo.Metadata
         OBJECTSTATE_EDIT = EDIT,
         Updated = EDIT,
         UPDATED = EDIT,
+        Update = EDIT,
         // New record: VMAccounts, call, order, sample, survey, NAS and child account code.
         ADD = NEW,
         ADDING = NEW,
@@ -446,6 +463,10 @@ namespace SeltaVo.Metadata
         Created = NEW,
         Creating = NEW,
         ToBeCreated = NEW,
+        // MCallPlanning builds a new call only to read its record defaults; MCCPTargetsRelatedList
+        // asks for the create layout.
+        recordDefaults = NEW,
+        AllCreate = NEW,
         // Copied record: NavigationService, VMOrder, VMSampleInventory, TortenexPageBuilder.
         Copy = CLONE,
         Duplicate = CLONE,
