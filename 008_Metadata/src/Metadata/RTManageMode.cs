@@ -10,5 +10,10 @@ public enum RTManageMode
     None,
     NetworkManaged,
     CRMManaged,
-    Neither
+    Neither,
+    // VMChildAccount.getDCRModeByRT: a child or parent record type is missing (Unknown), the
+    // change goes through a DCR (DCR), or the child account is kept locally (LocalBased).
+    Unknown,
+    DCR,
+    LocalBased
 }
