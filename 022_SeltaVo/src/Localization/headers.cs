@@ -422,6 +422,7 @@ namespace SeltaVo.Metadata
         ViewPageCheckOutBeforeEdit = VIEW,
         // VMAccountPlanList: EX views an account plan in its popup, EC edits it.
         EX = VIEW,
+        ostNormal = VIEW,
         EC = EDIT,
         // ChildAccountTSFSection: the read-only state of a record in a modal page.
         eObjectState_READONLY_MODAL = ViewModal,
@@ -467,6 +468,8 @@ namespace SeltaVo.Metadata
         // asks for the create layout.
         recordDefaults = NEW,
         AllCreate = NEW,
+        // VMMedicalInqFFResponse: a brand-new reply in setup (new replies are made in NEW).
+        ostSetup = NEW,
         // Copied record: NavigationService, VMOrder, VMSampleInventory, TortenexPageBuilder.
         Copy = CLONE,
         Duplicate = CLONE,
