@@ -65,5 +65,33 @@ public enum ControlSectionType
     terr_changes_section__v,
     home_page_suggestions_section__v,
     mc_activity_section__v,
-    home_page_surveys_section__v
+    home_page_surveys_section__v,
+    // Group call sections read by View/Call/CallControlSection (010)
+    ZvodAttendeesCommunityTopicsSection,
+    ZvodEncounteredBrandProductsSection,
+    ZvodEngageDetailSection,
+    ZvodGroupCallFocusationDetailSection,
+    ZvodEngageRecipientSection,
+    ZvodEngageRecipientAllSection,
+    ZvodEngageRecipientGroupSection,
+    ZvodCALLSUMMARYsection,
+    ZvodSignatures,
+    ZvodQuickSignSection,
+    ZvodCallDetailLabelSection,
+    ZvodAggregateReportRefSection,
+    // Photo grid section, read by View/Metadata/DescribePageConfigBase (010)
+    PhotoGrid,
+    // Photo attachment section, read by View/Metadata/DescribeControlConfig (010)
+    PhotosAttachment,
+    // Call photo capture section, read by View/Metadata/Call/DescribeCallControlConfig (010)
+    PhotoCapture,
+    // A section that is not on the layout, read by View/Metadata/DescribeSectionConfig (010)
+    normal,
+    // Order button groups, read by View/Metadata/OrderManagement/DescribeOrderPageConfig (010)
+    Function_Button_Group,
+    Action_Button_Group,
+    // Home page customer logo, read by ViewModel/HomePage/HPDataConfig (010)
+    HomePageCustomerLogoSection,
+    // Call detailed products section, read by ViewModel/Account/Overview/VMActivityDetails (010)
+    Products
 }

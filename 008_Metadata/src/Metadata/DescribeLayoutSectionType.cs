@@ -12,5 +12,14 @@ public enum DescribeLayoutSectionType
     Detail,
     Control,
     RelatedObject,
-    Attachment
+    Attachment,
+    // Read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (010)
+    addressGroup,
+    // Read by View/Metadata/DescribeControlConfig (010)
+    PhotosAttachment,
+    // Respellings: DETAIL and CONTROL read by View/Metadata/Account/DescribeAccountControlConfig,
+    // control read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (010)
+    DETAIL = Detail,
+    CONTROL = Control,
+    control = Control
 }

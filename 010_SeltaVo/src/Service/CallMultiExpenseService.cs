@@ -25,7 +25,7 @@ public class CallMultiExpenseService : ICallMultiExpenseService
         var describeLayout = metadataProvider.GetDescribeLayout("call2__v", callObjectTypeId);
 
         if (describeLayout == null ||
-            describeLayout.ControlSections.All(i => i.ControlSectionType != ControlSectionType.CallExpenses))
+            describeLayout.ControlSections.All(i => i.ControlSectionType != ControlSectionType.expenses_section__v))
             return CallMultiExpenseMode.SingleLineMode;
 
         var amountField = metadataProvider.GetFieldDefn("expense__v", "amount__v", true);

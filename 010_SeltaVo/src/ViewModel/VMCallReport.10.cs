@@ -561,7 +561,7 @@ namespace SeltaVo.ViewModel
 			}
 		}
 
-		public bool IsCallFollowupOnPageLayout => MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, global::Metadata.ControlSectionType.CallFollowup);
+		public bool IsCallFollowupOnPageLayout => MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, global::Metadata.ControlSectionType.followup_section__v);
 
 		public string PreSelectedCallObjectiveId { get; set; }
 

@@ -536,7 +536,7 @@ namespace SeltaVo.ViewModel
         {
             // The medical discussions field is stamped only when that section is on the page
             // layout.
-            if (this.MetadataProvider.IsControlSectionOnPageLayout("call2__v", this.Call.object_type__v, global::Metadata.ControlSectionType.MedialDiscussions))
+            if (this.MetadataProvider.IsControlSectionOnPageLayout("call2__v", this.Call.object_type__v, global::Metadata.ControlSectionType.medical_discussion_section__v))
             {
                 List<string> medicalDiscussionDetals = new List<string>();
                 foreach (var medicalDiscussion in MedicalDiscussions)

@@ -135,7 +135,7 @@ namespace SeltaVo.ViewModel
             {
                 if (_callDocumentedInterestsEnabled == null)
                 {
-                    _callDocumentedInterestsEnabled = MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.CallDocumentedInterest)
+                    _callDocumentedInterestsEnabled = MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.documented_interest_section__v)
                         && MetadataProvider.GetDescribeObjectResult("scientific_interest__v") != null
                         && MetadataProvider.GetDescribeObjectResult("documented_interest__v") != null
                         && MetadataProvider.Verify(FieldPermission.Read, new string[] { "name__v", "object_type__v", "product__v", "detail_group__v", "active__v", "di_expiration_duration__v" }, "scientific_interest__v")
@@ -312,7 +312,7 @@ namespace SeltaVo.ViewModel
 
         public void InitCallActionItems()
         {
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.CallActionItem)
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.action_items_section__v)
                 && CallActionItemsEnabled)
             {
                 // Created only on first use; later calls just refresh the available items. An

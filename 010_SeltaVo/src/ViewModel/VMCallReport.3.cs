@@ -505,7 +505,7 @@ namespace SeltaVo.ViewModel
                         RefreshDocumentedInterestList();
                         InitCallActionItems();
                         if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId,
-                            global::Metadata.ControlSectionType.CommercialInsights))
+                            global::Metadata.ControlSectionType.commercial_insights_section__v))
                         {
                             UpdateCommercialInsightsDate();
                         }

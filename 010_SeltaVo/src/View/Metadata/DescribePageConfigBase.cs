@@ -154,28 +154,28 @@ public class DescribePageConfigBase
 
         return controlSectionType switch
         {
-            ControlSectionType.Addresses => new DescribeLayoutRelatedObjectSection()
+            ControlSectionType.addresses_section__v => new DescribeLayoutRelatedObjectSection()
             {
                 Name = "addresses__c",
                 RelatedObject = "address__v",
                 Relationship = "address__vr",
                 Type = "related_object"
             },
-            ControlSectionType.MemberAccounts => new DescribeLayoutRelatedObjectSection()
+            ControlSectionType.member_of_section__v => new DescribeLayoutRelatedObjectSection()
             {   
                 Name = "member_of__c",
                 RelatedObject = "child_account__v",
                 Relationship = "child_account__vr",
                 Type = "related_object"
             },
-            ControlSectionType.GroupMembers => new DescribeLayoutRelatedObjectSection()
+            ControlSectionType.members_section__v => new DescribeLayoutRelatedObjectSection()
             {
                 Name = "members__c",
                 RelatedObject = "child_account__v",
                 Relationship = "parent_account__vr",
                 Type = "related_object"
             },
-            ControlSectionType.KeyStakeholders => new DescribeLayoutRelatedObjectSection()
+            ControlSectionType.key_stakeholders_section__v => new DescribeLayoutRelatedObjectSection()
             {
                 Name = "key_stakeholder__c",
                 RelatedObject = "key_stakeholder__v",

@@ -199,19 +199,19 @@ namespace SeltaVo.ViewModel.Call
         {
             switch (controlSectionType)
             {
-                case ControlSectionType.EDetail:
+                case ControlSectionType.call_attendees_section__v:
                     var attendeesTitle = _metadataProvider.GetObjectControlLabel("call_attendees_section__v", "call2__v", "Attendees");
                     Sections.Add(new VMAgenticCallAttendeesSection(attendeesTitle, CallReport, this));
                     break;
-                case ControlSectionType.ClmDetails when IsNonUACallOrUAChildCall:
+                case ControlSectionType.clmdetails_section__v when IsNonUACallOrUAChildCall:
                     var clmTitle = _metadataProvider.GetObjectControlLabel("clmdetails_section__v", "call2__v", "Media");
                     Sections.Add(new VMAgenticCallClmDetailsSection(clmTitle, CallReport, this));
                     break;
-                case ControlSectionType.CallDetails when IsNonUACallOrUAChildCall:
+                case ControlSectionType.call_details_section__v when IsNonUACallOrUAChildCall:
                     var callDetailsTitle = _metadataProvider.GetObjectControlLabel("call_details_section__v", "call2__v", "Call Details");
                     Sections.Add(new VMAgenticCallCallDetailsSection(callDetailsTitle, CallReport, this));
                     break;
-                case ControlSectionType.MultiExpense when IsNonUACallOrUAParentCall:
+                case ControlSectionType.expenses_section__v when IsNonUACallOrUAParentCall:
                     // Expense rows are created up front when there are none, so the section has
                     // something to show.
                     if (CallReport.MultiExpenses.Count == 0)
@@ -222,15 +222,15 @@ namespace SeltaVo.ViewModel.Call
                     var expensesTitle = _metadataProvider.GetObjectControlLabel("expenses_section__v", "call2__v", "Expenses");
                     Sections.Add(new VMAgenticCallExpensesSection(expensesTitle, CallReport, this));
                     break;
-                case ControlSectionType.Samples when IsNonUACallOrUAChildCall:
+                case ControlSectionType.samples_section__v when IsNonUACallOrUAChildCall:
                     var samplesTitle = _metadataProvider.GetObjectControlLabel("samples_section__v", "call2__v", "Samples");
                     Sections.Add(new VMAgenticCallSamplesSection(samplesTitle, CallReport, this));
                     break;
-                case ControlSectionType.Messages when IsNonUACallOrUAChildCall:
+                case ControlSectionType.key_messages_section__v when IsNonUACallOrUAChildCall:
                     var keyMessagesTitle = _metadataProvider.GetObjectControlLabel("key_messages_section__v", "call2__v", "Key Messages");
                     Sections.Add(new VMAgenticCallKeyMessagesSection(keyMessagesTitle, CallReport, this));
                     break;
-                case ControlSectionType.CommercialInsights:
+                case ControlSectionType.commercial_insights_section__v:
                     var title = _metadataProvider.GetObjectControlLabel("commercial_insights_section__v", "call2__v", "Commercial Insights");
                     Sections.Add(new VMAgenticCallCommercialInsightsSection(title, CallReport, this));
                     break;

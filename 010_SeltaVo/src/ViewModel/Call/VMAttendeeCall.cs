@@ -526,7 +526,7 @@ namespace SeltaVo.ViewModel.Call
                 }
 
                 if (global::Metadata.Extensions.MetadataProvider.IsControlSectionOnPageLayout("call2__v", this.Call.object_type__v,
-                    global::Metadata.ControlSectionType.MedicalDiscussionsControl))
+                    global::Metadata.ControlSectionType.medical_discussion_section__v))
                 {
                     this.Call.medical_discussions__v = parentCall.medical_discussions__v;
                 }

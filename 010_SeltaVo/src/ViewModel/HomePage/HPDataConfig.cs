@@ -180,7 +180,7 @@ namespace SeltaVo.ViewModel.HomePage
             LoadControlSectionsFromLayout();
 
             // Alerts
-            IsEnabledAlertSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.AlertSection) &&
+            IsEnabledAlertSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.alerts_section__v) &&
                 (
                     IsObjectDefinedWithAttributes(AlertConstants.ObjectName, true, false, false) || // Alert
                         (IsObjectDefinedWithAttributes(DataChangeRequestConstants.ObjectName, true, false, false) && // Data change request
@@ -188,7 +188,7 @@ namespace SeltaVo.ViewModel.HomePage
                 );
             
             // Cycle Plan
-            bIsValid = _controlSections.ContainsKey(global::Metadata.ControlSectionType.CyclePlanSection) && IsObjectDefinedWithAttributes(CyclePlanConstants.ObjectName, true, false, false);
+            bIsValid = _controlSections.ContainsKey(global::Metadata.ControlSectionType.home_page_cycle_plan_section__v) && IsObjectDefinedWithAttributes(CyclePlanConstants.ObjectName, true, false, false);
             if (bIsValid)
             {
                 // The cycle plan data is checked only after the layout and permission checks pass,
@@ -198,10 +198,10 @@ namespace SeltaVo.ViewModel.HomePage
             IsEnabledCyclePlanSection = bIsValid;
 
             //Tasks
-            IsEnabledTaskSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.TaskSection) && IsObjectDefinedWithAttributes("Task", true, true, false);
+            IsEnabledTaskSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.tasks_section__v) && IsObjectDefinedWithAttributes("Task", true, true, false);
 
             // Account Delta Changes
-            IsEnabledAccountDeltaSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.HomePageSummarySection) && _metadataDbService.DoesTableExist("AccountDelta_vod");
+            IsEnabledAccountDeltaSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.terr_changes_section__v) && _metadataDbService.DoesTableExist("AccountDelta_vod");
 
             // Sync Stats
             IsEnabledSyncStatsSection = true;
@@ -210,13 +210,13 @@ namespace SeltaVo.ViewModel.HomePage
             IsEnabledSurveysSection = false;
 
             // Call Objectives
-            IsEnabledCallObjectivesSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.HomePageCallObjectivesSection) && IsObjectDefinedWithAttributes(CallObjectiveConstants.ObjectName, true, false, false);
+            IsEnabledCallObjectivesSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.home_page_call_objectives_section__v) && IsObjectDefinedWithAttributes(CallObjectiveConstants.ObjectName, true, false, false);
 
             // Suggestions
-            IsEnabledSuggestionsSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.HomePageSuggestionsSection) && IsObjectDefinedWithAttributes(SuggestionConstants.ObjectName, true, false, false);
+            IsEnabledSuggestionsSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.home_page_suggestions_section__v) && IsObjectDefinedWithAttributes(SuggestionConstants.ObjectName, true, false, false);
 
             // Multi-channel Activity
-            IsEnabledMultiChannelSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.HomePageMultiChannelSection) && IsValidMultichannelNumDays();
+            IsEnabledMultiChannelSection = _controlSections.ContainsKey(global::Metadata.ControlSectionType.mc_activity_section__v) && IsValidMultichannelNumDays();
 
             // Main control set to true
             IsActive = true;
@@ -237,14 +237,14 @@ namespace SeltaVo.ViewModel.HomePage
             foreach(var item in _controlSections.OrderBy(key=>key.Value))
             {
                 if (item.Key.Equals(global::Metadata.ControlSectionType.HomePageCustomerLogoSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.AlertSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.HomePageCallObjectivesSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.TaskSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.CyclePlanSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.HomePageSummarySection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.HomePageSuggestionsSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.HomePageMultiChannelSection) ||
-                    item.Key.Equals(global::Metadata.ControlSectionType.HomePageSyncStatsSection))
+                    item.Key.Equals(global::Metadata.ControlSectionType.alerts_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.home_page_call_objectives_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.tasks_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.home_page_cycle_plan_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.terr_changes_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.home_page_suggestions_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.mc_activity_section__v) ||
+                    item.Key.Equals(global::Metadata.ControlSectionType.sync_stats_section__v))
                     result.Add(item.Key);
             }
             _sectionsOrder = result;

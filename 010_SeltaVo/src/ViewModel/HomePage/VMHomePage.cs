@@ -228,7 +228,7 @@ namespace SeltaVo.ViewModel.HomePage
 				while (enumerator.MoveNext())
 				{
 					ControlSectionType controlSectionType = enumerator.Current;
-					bool flag2 = controlSectionType.Equals(ControlSectionType.Alert) && DataConfig.IsEnabledAlertSection;
+					bool flag2 = controlSectionType.Equals(ControlSectionType.alerts_section__v) && DataConfig.IsEnabledAlertSection;
 					bool flag3 = flag2;
 					if (flag3)
 					{
@@ -236,56 +236,56 @@ namespace SeltaVo.ViewModel.HomePage
 						DataAlert = (SectionAlert.RelatedVM as HPDataAlert);
 						list.Add(DataAlert);
 					}
-					bool flag4 = controlSectionType.Equals(ControlSectionType.Task) && DataConfig.IsEnabledTaskSection;
+					bool flag4 = controlSectionType.Equals(ControlSectionType.tasks_section__v) && DataConfig.IsEnabledTaskSection;
 					bool flag5 = flag4;
 					if (flag5)
 					{
 						HPSectionTask hPSectionTask = new HPSectionTask();
 						list.Add(hPSectionTask.RelatedVM);
 					}
-					bool flag6 = controlSectionType.Equals(ControlSectionType.CyclePlan) && DataConfig.IsEnabledCyclePlanSection;
+					bool flag6 = controlSectionType.Equals(ControlSectionType.home_page_cycle_plan_section__v) && DataConfig.IsEnabledCyclePlanSection;
 					bool flag7 = flag6;
 					if (flag7)
 					{
 						HPSectionCyclePlan hPSectionCyclePlan = new HPSectionCyclePlan();
 						list.Add(hPSectionCyclePlan.RelatedVM);
 					}
-					bool flag8 = controlSectionType.Equals(ControlSectionType.AccountDelta) && DataConfig.IsEnabledAccountDeltaSection;
+					bool flag8 = controlSectionType.Equals(ControlSectionType.terr_changes_section__v) && DataConfig.IsEnabledAccountDeltaSection;
 					bool flag9 = flag8;
 					if (flag9)
 					{
 						HPSectionAccountDelta hPSectionAccountDelta = new HPSectionAccountDelta();
 						list.Add(hPSectionAccountDelta.RelatedVM);
 					}
-					bool flag10 = controlSectionType.Equals(ControlSectionType.SyncStat) && DataConfig.IsEnabledSyncStatsSection;
+					bool flag10 = controlSectionType.Equals(ControlSectionType.sync_stats_section__v) && DataConfig.IsEnabledSyncStatsSection;
 					bool flag11 = flag10;
 					if (flag11)
 					{
 						HPSectionSyncStat hPSectionSyncStat = new HPSectionSyncStat();
 						list.Add(hPSectionSyncStat.RelatedVM);
 					}
-					bool flag12 = controlSectionType.Equals(ControlSectionType.Survey) && DataConfig.IsEnabledSurveysSection;
+					bool flag12 = controlSectionType.Equals(ControlSectionType.home_page_surveys_section__v) && DataConfig.IsEnabledSurveysSection;
 					bool flag13 = flag12;
 					if (flag13)
 					{
 						HPSectionSurveys hPSectionSurveys = new HPSectionSurveys();
 						list.Add(hPSectionSurveys.RelatedVM);
 					}
-					bool flag14 = controlSectionType.Equals(ControlSectionType.CallObjective) && DataConfig.IsEnabledCallObjectivesSection;
+					bool flag14 = controlSectionType.Equals(ControlSectionType.home_page_call_objectives_section__v) && DataConfig.IsEnabledCallObjectivesSection;
 					bool flag15 = flag14;
 					if (flag15)
 					{
 						HPSectionCallObjectives hPSectionCallObjectives = new HPSectionCallObjectives();
 						list.Add(hPSectionCallObjectives.RelatedVM);
 					}
-					bool flag16 = controlSectionType.Equals(ControlSectionType.Suggestion) && DataConfig.IsEnabledSuggestionsSection;
+					bool flag16 = controlSectionType.Equals(ControlSectionType.home_page_suggestions_section__v) && DataConfig.IsEnabledSuggestionsSection;
 					bool flag17 = flag16;
 					if (flag17)
 					{
 						HPSectionSuggestions hPSectionSuggestions = new HPSectionSuggestions();
 						list.Add(hPSectionSuggestions.RelatedVM);
 					}
-					bool flag18 = controlSectionType.Equals(ControlSectionType.MultiChannelActivity) && DataConfig.IsEnabledMultiChannelSection;
+					bool flag18 = controlSectionType.Equals(ControlSectionType.mc_activity_section__v) && DataConfig.IsEnabledMultiChannelSection;
 					bool flag19 = flag18;
 					if (flag19)
 					{
@@ -297,7 +297,7 @@ namespace SeltaVo.ViewModel.HomePage
 			// When SyncStat is missing from the configured order, the sync stat widget is still
 			// appended at the end, so it is present whenever SyncStat is not listed. If SyncStat
 			// is listed but disabled, no sync stat widget is added.
-			bool flag20 = HPDataConfig._sectionsOrder.FirstOrDefault((ControlSectionType z) => z.Equals(ControlSectionType.SyncStat)) == default(ControlSectionType);
+			bool flag20 = HPDataConfig._sectionsOrder.FirstOrDefault((ControlSectionType z) => z.Equals(ControlSectionType.sync_stats_section__v)) == default(ControlSectionType);
 			bool flag21 = flag20;
 			if (flag21)
 			{

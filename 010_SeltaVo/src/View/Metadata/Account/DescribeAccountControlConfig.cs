@@ -30,10 +30,10 @@ public class DescribeAccountControlConfig: DescribeControlConfig
             {
                 switch (descrSection.ControlSectionType)
                 {
-                    case global::Metadata.ControlSectionType.ACCOUNT_SEGMENTATION_TERRITORIES:
+                    case global::Metadata.ControlSectionType.territory_field_section__v:
                         result = new AccountTerritoryFieldsControlSection(tortenexPage, this);
                         break;
-                    case global::Metadata.ControlSectionType.ACCOUNT_DYNAMIC_ATTRIBUTE:
+                    case global::Metadata.ControlSectionType.dynamic_attributes_section__v:
                         result = new AccountDynamicAttributesControlSection(tortenexPage, this);
                         break;
                 }

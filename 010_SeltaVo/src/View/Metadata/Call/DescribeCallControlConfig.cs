@@ -32,52 +32,52 @@ namespace SeltaVo.View.Metadata.Call
                     // Control types with no case here keep the section built by the base class.
                     switch (controlSection.ControlSectionType)
                     {
-                        case ControlSectionType.ActionItems:
+                        case ControlSectionType.action_items_section__v:
                             tortenexSection = new CallActionItemsControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.Attendees:
+                        case ControlSectionType.call_attendees_section__v:
                             tortenexSection = new CallAttendeeControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.Details:
+                        case ControlSectionType.call_details_section__v:
                             tortenexSection = new CallDetailsControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.CommercialInsights:
+                        case ControlSectionType.commercial_insights_section__v:
                             tortenexSection = new CallCommercialInsightsControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.KeyMessages:
+                        case ControlSectionType.key_messages_section__v:
                             tortenexSection = new CallKeyMessageControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.Samples:
+                        case ControlSectionType.samples_section__v:
                             tortenexSection = new CallSamplesControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.ProductDiscussion:
+                        case ControlSectionType.product_discussion_section__v:
                             tortenexSection = new CallDiscussionControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.Discussion:
+                        case ControlSectionType.medical_discussion_section__v:
                             tortenexSection = new CallMedicalDiscussionControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.ExpenseDetails:
+                        case ControlSectionType.expenses_section__v:
                             tortenexSection = new CallMultiExpenseControlSection(tortenexPage, this);
                             break;
                         case ControlSectionType.PhotoCapture:
                             tortenexSection = new PhotoCaptureControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.SurveyTargets:
+                        case ControlSectionType.survey_target_section__v:
                             tortenexSection = new CallSurveyTargetControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.CallObjectives:
+                        case ControlSectionType.call_objective_section__v:
                             tortenexSection = new CallObjectiveControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.ClmDetails:
+                        case ControlSectionType.clmdetails_section__v:
                             tortenexSection = new CallClmDetailsControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.MedicalInquiry:
+                        case ControlSectionType.medical_inquiry_section__v:
                             tortenexSection = new CallMedicalInquiryControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.Followup:
+                        case ControlSectionType.followup_section__v:
                             tortenexSection = new CallFollowupControlSection(tortenexPage, this);
                             break;
-                        case ControlSectionType.MedicalEventsControl:
+                        case ControlSectionType.documented_interest_section__v:
                             tortenexSection = new CallDocumentedInterestControlSection(tortenexPage, this);
                             break;
                            

@@ -141,7 +141,7 @@ namespace SeltaVo.View.Metadata.OrderManagement
             switch (section.ControlSectionType)
             {
                 // VMobile doesn't support for free good splitting, so Please don't show this section
-                case global::Metadata.ControlSectionType.Free_Good_Splitting:                    
+                case global::Metadata.ControlSectionType.free_good_splitting_section__v:                    
                     // The section is not shown but its presence is still recorded, so code that
                     // reads HasFreeGoodSplitting knows the layout asked for it.
                     HasFreeGoodSplitting = true;                    

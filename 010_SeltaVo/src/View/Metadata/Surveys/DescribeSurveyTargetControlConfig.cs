@@ -29,7 +29,7 @@ namespace SeltaVo.View.Metadata.Surveys
             // swapped; all others keep the base section.
             if (DescrSection.DescribeLayoutSectionType is DescribeLayoutSectionType.control or DescribeLayoutSectionType.addressGroup)
             {
-                if (DescrSection is DescribeLayoutControlSection { ControlSectionType: ControlSectionType.coachingQuestion })
+                if (DescrSection is DescribeLayoutControlSection { ControlSectionType: ControlSectionType.survey_target_questions_section__v })
                 {
                     tortenexSection = new SurveyTargetQuestionsControlSection(tortenexPage, this);
                 }

@@ -50,7 +50,7 @@ namespace SeltaVo.View.Metadata.Surveys
 
             if (enableEmployeeCommentIsPresent && employeeCommentFieldMetadata != null && isEmployeeCommentField != null)
             {
-                var sectionQuestions = VControls.FirstOrDefault((x) => x.DescrSection is DescribeLayoutControlSection { ControlSectionType: ControlSectionType.coachingQuestion });
+                var sectionQuestions = VControls.FirstOrDefault((x) => x.DescrSection is DescribeLayoutControlSection { ControlSectionType: ControlSectionType.survey_target_questions_section__v });
 
                 // With no question section, the index falls past every section, so the review
                 // section goes last. For example, 3 controls and 4 sections give index 7 and place

@@ -1042,7 +1042,7 @@ public class VMActivityDetails : TortenexObservableObject
             _CLMSubTasks.Add(new VMSubActivityDetails { SubActivityType = SubActivityType.CLMWithImage, ActivityText = "Test CLM with Image ad asd asda sdasdasda sdasasddasdasdasdasdasdasddasdasdasdasdasdasd", Image = new BitmapImage(new Uri("ms-appx:///CRMDesktopResources/Assets/icon_timeline_document.png")) });
         }
         else if (_metadataProvider.GetDescribeObjectResult("call2_key_message__v") != null
-                 && _metadataProvider.IsControlSectionOnPageLayout("call2__v", call.object_type__v, ControlSectionType.Slides))
+                 && _metadataProvider.IsControlSectionOnPageLayout("call2__v", call.object_type__v, ControlSectionType.key_messages_section__v))
         {
             string noSlideText = MessageManager.getMessageCatalogWithDefault(
                     MessageCatalogConstants.MSG_CLM_SLIDE_INFO_NOT_AVAILABLE,

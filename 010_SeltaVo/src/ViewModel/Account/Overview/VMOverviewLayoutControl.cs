@@ -81,21 +81,21 @@ namespace SeltaVo.ViewModel.Account.Overview
             _titleLabel = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_ACCOUNT_SHOW_ON_TIMELINE, MessageCatalogConstants.MSG_CAT_ACCOUNT, "Show On Timeline");
             _saveLabel = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SAVE, MessageCatalogConstants.MSG_CAT_COMMON, "Save");
 
-            HasCalls = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_CALLS);
-            HasEmails = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_EMAILS);
-            HasMI = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_MI);
-            HasME = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_ME);
-            HasOrders = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_ORDERS);
-            HasIM = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_INVENTORY);
+            HasCalls = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_calls_section__v);
+            HasEmails = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_email_section__v);
+            HasMI = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_mi_section__v);
+            HasME = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_me_section__v);
+            HasOrders = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_orders_section__v);
+            HasIM = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_im_section__v);
             // Event rows are never offered for a record, whatever the layout says.
             HasEvents = false;
             HasMC = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_MULTICHANNEL_ACTIVITIES);
-            HasTrial = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_CLINICAL);
-            HasPub = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_PUBLICATIONS);
+            HasTrial = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_ct_section__v);
+            HasPub = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_publication_section__v);
             // Cases need both the layout section and read permission on case__v.
-            HasCases = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_CASES) 
+            HasCases = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_cases_section__v) 
                 && _metadataProvider.HasReadPermission("case__v");
-            HasOutboundTargetActivities = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_OUTBOUND_TARGET_ACTIVITIES)
+            HasOutboundTargetActivities = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_outbound_attempts_section__v)
                 && _metadataProvider.HasReadPermission("outbound_target_activity__v");
 
             // A type with no describe result is switched off as well as left out, so its Has flag
