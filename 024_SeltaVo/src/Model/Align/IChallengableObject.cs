@@ -14,7 +14,14 @@ namespace SeltaVo.Model.Align
     {
         ADD,
         DROP,
-        NONE
+        NONE,
+        // Other names read by 010 (ViewModel/Align/VMTerritoryFilterPopup, VMChallengeControl). NONE is a
+        // geography with no ADD/DROP process; Override goes with Add to the "remove" wording, as NONE goes
+        // with ADD to request_to_remove__aln in ChallengableObject.GetChallengeType
+        Add = ADD,
+        Drop = DROP,
+        NoChange = NONE,
+        Override = NONE
     }
 
     public interface IChallengableObject
