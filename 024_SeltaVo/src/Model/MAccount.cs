@@ -26,6 +26,28 @@ namespace SeltaVo.Model
     {
         // The object (table) name, as the constructor sets SObjName.
         public const string objectName = "account__v";
+        public const string kObjectName = "account__v";
+        public const string OBJECTNAME = "account__v";
+        public const string SObjectTypeName = "account__v";
+        public const string sObjectName = "account__v";
+        public const string country_code__v = "country_code__v";
+
+        // Field names of mapped account properties, read by name in select lists.
+        public static class MAPPED_FIELDS
+        {
+            public const string formatted_name__v = nameof(MAccount.formatted_name__v);
+            public const string do_not_call__v = nameof(MAccount.do_not_call__v);
+            public const string account_identifier__v = nameof(MAccount.account_identifier__v);
+            public const string ispersonaccount__v = nameof(MAccount.ispersonaccount__v);
+        }
+
+        /// <summary>
+        /// The field name of the property the expression reads, e.g. () => account.salutation__v.
+        /// </summary>
+        public string ReflectiveGetFieldName<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            return ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name;
+        }
 
         private static MAccount _accountNone = null;
         private static MAccount _accountAll = null;

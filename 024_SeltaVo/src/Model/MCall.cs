@@ -15,6 +15,25 @@ namespace SeltaVo.Model
     public class MCall : SObject
     {
         public const long DEFAULT_CALL_DURATION = 30;
+        public const string ObjectName = "call2__v";
+        public const string GetObjectName = "call2__v";
+        public const string fieldIsNewVod = "IsNew_vod";
+        public const string account__v_Constant = "account__v";
+        public const string account_plan__v_Constant = "account_plan__v";
+        public const string address__v_Constant = "address__v";
+        public const string attendee_list__v_Constant = "attendee_list__v";
+        public const string call_channel__v_Constant = "call_channel__v";
+        public const string call_date__v_Constant = "call_date__v";
+        public const string call_datetime__v_Constant = "call_datetime__v";
+        public const string child_account__v_Constant = "child_account__v";
+        public const string object_type__v_Constant = "object_type__v";
+        public const string sample_card__v_Constant = "sample_card__v";
+        public const string sample_card_reason__v_Constant = "sample_card_reason__v";
+        public const string sample_send_card__v_Constant = "sample_send_card__v";
+        public const string suggestion_reason__v_Constant = "suggestion_reason__v";
+        public const string suggestion_title__v_Constant = "suggestion_title__v";
+        public const string supervising_physician__v_Constant = "supervising_physician__v";
+        public const string territory__v_Constant = "territory__v";
 
         public MCall() :
             base()

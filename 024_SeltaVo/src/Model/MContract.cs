@@ -22,6 +22,10 @@ namespace SeltaVo.Model
         /// </summary>
         public static IList<string> LockedStatus = new List<string> { "signed__v", "activated__v" };
 
+        public const string contract__v = "contract__v";
+        public const string contract_lines__vr = "contract_lines__vr";
+        public const string contract_partners__vr = "contract_partners__vr";
+
         public MContract()
         {
             // Sets the object name; MContractLine sets "contract_line__v" the same way.

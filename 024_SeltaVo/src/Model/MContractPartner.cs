@@ -36,6 +36,9 @@ namespace SeltaVo.Model
 
         public MContractPartner() : base() { SObjName = "contract_partner__v"; }
 
+        public const string contract_partner__v = "contract_partner__v";
+        public const string contract__vr = "contract__vr";
+
         public string user_signature__v { 
             get => _userSignature; 
             set { _userSignature = value; RaisePropertyChanged("user_signature__v"); }

@@ -19,6 +19,13 @@ namespace SeltaVo.Model
             this.SObjName = "event_attendee__v";
         }
 
+        public const string OBJECTNAME = "event_attendee__v";
+        public const string SObjectTypeName = "event_attendee__v";
+        public const string MEDICAL_EVENT__V = "medical_event__v";
+        public const string WalkInStatusField = "walk_in_status__v";
+        public const string EntityReferenceIdField = "entity_reference_id__v";
+        public const string ChildAccountField = "child_account__v";
+
         
         #region ZVOD Fields
 

@@ -14,6 +14,20 @@ namespace SeltaVo.Model
     /// </summary>
     public class MMedicalEvent : SObject
     {
+        public const string OBJECTNAME = "medical_event__v";
+        public const string NAME = "name__v";
+        public const string DESCRIPTION = "description__v";
+        public const string STARTDATE = "start_date__v";
+        public const string ENDDATE = "end_date__v";
+        public const string STARTTIME = "start_time__v";
+        public const string ENDTIME = "end_time__v";
+        public const string LOCATION = "location__v";
+        public const string EVENTTYPE = "event_type__v";
+        public const string ACCOUNT = "account__v";
+        public const string ADDRESS = "address__v";
+        public const string OWNERID = "ownerid__v";
+        public const string OBJECTTYPE = "object_type__v";
+
         public MMedicalEvent()
         {
             SObjName = "medical_event__v";

@@ -18,6 +18,24 @@ namespace SeltaVo.Model
 			SObjName = "medical_inquiry_fulfillment__v";
 		}
 
+		// Column names of the fulfillment record, read by name in select lists.
+		public static class Fields
+		{
+			public const string id = "id";
+			public const string name__v = "name__v";
+			public const string account__v = "account__v";
+			public const string object_type__v = "object_type__v";
+			public const string address_line_1__v = "address_line_1__v";
+			public const string address_line_2__v = "address_line_2__v";
+			public const string city__v = "city__v";
+			public const string state_province__v = "state_province__v";
+			public const string zip__v = "zip__v";
+			public const string country__v = "country__v";
+			public const string email__v = "email__v";
+			public const string fax_number__v = "fax_number__v";
+			public const string phone_number__v = "phone_number__v";
+		}
+
 		#region Fields
 
 		private string _account;

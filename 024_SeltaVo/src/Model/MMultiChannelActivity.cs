@@ -24,6 +24,20 @@ namespace SeltaVo.Model
             this.SObjName = "multichannel_activity__v";
         }
 
+        public const string OBJECTNAME = "multichannel_activity__v";
+        public const string NAME = "name__v";
+        public const string OWNERID = "ownerid__v";
+        public const string OBJECTTYPE = "object_type__v";
+        public const string START_DATETIME = "start_datetime__v";
+        public const string TOTAL_DURATION = "total_duration__v";
+        public const string MOBILEID = "mobile_id__v";
+        public const string MEDIA_PREVIEW = "media_preview__v";
+        public const string SAVED_FOR_LATER = "saved_for_later__v";
+        public const string CLMLOCATIONLONGITUDE__V = "clm_location_longitude__v";
+        public const string CLMLOCATIONLATITUDE__V = "clm_location_latitude__v";
+        public const string CLMLOCATIONSERVICESSTATUS__V = "clm_location_services_status__v";
+        public const string CLIENTNAME__V = "client_name__v";
+
         string _account__v;
         public string account__v {
             get

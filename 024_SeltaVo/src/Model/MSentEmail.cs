@@ -16,6 +16,11 @@ namespace SeltaVo.Model
 			// points the record at a different table.
 			this.SObjName = "sent_email__v";
 		}
+		public const string SOBJECT_NAME = "sent_email__v";
+		public const string FIELD_NAME_INCLUDES_CLM = "includes_clm__v";
+		public const string FIELD_NAME_AI_ASSISTED_EMAIL = "ai_assisted_email__v";
+		public const string FIELD_NAME_EMAIL_GROUP_ID__V = "email_group_id__v";
+		public const string FIELD_NAME_ACTIVITY_TRACKING_MODE__V = "activity_tracking_mode__v";
 		public override string GetNewName()
 		{
 			// The "newE" prefix and the 8 are passed straight to DatabaseNewNameHelpers.getNewName

@@ -38,6 +38,11 @@ namespace SeltaVo.Model
         public const string FIELD_IS_NEW = "IsNew_vod";
         public const string FIELD_IS_CHANGED = "IsChanged_vod";
         public const string FIELD_UPLOAD_TIME_STAMP = "UploadTimeStamp";
+        // Names some callers read for the same columns.
+        public const string ID = "id";
+        public const string MobileIdField = "mobile_id__v";
+        public const string kMobileId = "mobile_id__v";
+        public const string MODIFIED_DATE_FLD = "modified_date__v";
         public const string FIELD_ATTACHMENT_ID = "attachment_id__sys";
         public const string OBJECT_NAME_ATTACHMENT = "attachment__sys";
         public const string OBJECT_CALL2 = "call2__v";

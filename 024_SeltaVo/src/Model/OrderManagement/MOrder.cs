@@ -100,6 +100,17 @@ namespace SeltaVo.Model.OrderManagement
         public const string ZVOD_APD = "zvod_apd_";
         public const string ZVOD_APW = "zvod_apw_";
         public const string ZVOD_APP = "zvod_app_";
+
+        public const string kObjectName = "order__v";
+        public const string kFieldLastInventoryMonitoring = "last_inventory_monitoring__v";
+        public const string kBillingAddField = "billing_address__v";
+        public const string kShipToAddressField = "ship_to_address__v";
+        public const string kAccRefName = "account__vr";
+        public const string kBillingAddRefName = "billing_address__vr";
+        public const string kShipAddRefName = "ship_to_address__vr";
+        public const string kOrderCampaignRefName = "order_campaign__vr";
+        public const string kContractRefName = "contract__vr";
+        public const string kLinesRefName = "order_lines__vr";
         #endregion
         /// <summary>
         /// Null means not read yet. Clear resets it, and GetMaxDeliveryDates fills it.

@@ -9,6 +9,20 @@ namespace SeltaVo.Model.OrderManagement
 	/// </summary>
 	public class MPricingRule : SObject
 	{
+		public const string ObjApiName = "pricing_rule__v";
+		public const string PricingRuleApiName = "pricing_rule__v";
+		public const string ListPriceRuleObjTypeApiName = "list_price_rule__v";
+		public const string LimitRuleObjTypeApiName = "limit_rule__v";
+		public const string OrderCampaignApiName = "order_campaign__v";
+		public const string FieldObjectType = "object_type__v";
+		public const string FieldProduct = "product__v";
+		public const string FieldStartDate = "start_date__v";
+		public const string FieldEndDate = "end_date__v";
+		public const string FieldPriceBook = "price_book__v";
+		public const string FieldAccountGroup = "account_group__v";
+		public const string FieldLocalCurrency = "local_currency__sys";
+		public const string FieldContract = "contract__v";
+
 		public MPricingRule () : base()
 		{
 			// Object name that ties this record to the pricing rule object.
