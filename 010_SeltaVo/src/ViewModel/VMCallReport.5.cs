@@ -75,7 +75,7 @@ namespace SeltaVo.ViewModel
         {
             base.populatePicklist(field, ref coll, toAddCurrentValue);
 
-            if (Model.MCall.IsCallPullInFields(field.Name))
+            if (SeltaVo.Model.MCall.IsCallPullInFields(field.Name))
             {
                 // Both sourceField and objectName must be set before any trimming happens. A
                 // pulled-in field with an unknown prefix, or with no mapping, keeps the full base

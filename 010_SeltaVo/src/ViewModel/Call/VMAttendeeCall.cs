@@ -1031,7 +1031,7 @@ namespace SeltaVo.ViewModel.Call
                 var callDiscussion = (discussion as Model.MCallDiscussion);
                 StampCallDiscussion(callDiscussion);
                 //create new ID
-                callDiscussion.id = callDiscussion.mobile_id__v = Model.SObject.GetNewMobileID();
+                callDiscussion.id = callDiscussion.mobile_id__v = SeltaVo.Model.SObject.GetNewMobileID();
                 //set new name for new id
                 callDiscussion.name__v = callDiscussion.GetNewName();
 
@@ -1143,14 +1143,14 @@ namespace SeltaVo.ViewModel.Call
                     continue;
                 }
 
-                var discussion = Model.SObjectBuilder.CreateNewInstance(
+                var discussion = SeltaVo.Model.SObjectBuilder.CreateNewInstance(
                     "medical_discussion__v", discussionitem.RecordTypeId);
                 discussionitem.Model.DeepCopy(ref discussion);
 
                 var medicalDiscussion = (discussion as Model.MMedicalDiscussion);
                 StampMedicalDiscussion(medicalDiscussion);
                 //create new ID
-                medicalDiscussion.id = medicalDiscussion.mobile_id__v = Model.SObject.GetNewMobileID();
+                medicalDiscussion.id = medicalDiscussion.mobile_id__v = SeltaVo.Model.SObject.GetNewMobileID();
                 //set new name for new id
                 medicalDiscussion.name__v = medicalDiscussion.GetNewName();
                 
@@ -1597,7 +1597,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 this.Call.ship_to_location__v = parentCall.ShipToLocation.id;
                 this.Call.ship_location_id__v = parentCall.ShipToLocation.id;
-                this.Call.ship_location__v = (parentCall.ShipToLocation == Model.MAccount.AccountNone) ?
+                this.Call.ship_location__v = (parentCall.ShipToLocation == SeltaVo.Model.MAccount.AccountNone) ?
                     String.Empty : parentCall.ShipToLocation.name__v;
             }
             else
@@ -1619,13 +1619,13 @@ namespace SeltaVo.ViewModel.Call
             Model.MAddress shiptoAddress = parentCall.ShipToAddress;
 
             // First, if ShipTo has a valid account & address, use the matching attending's address
-            if (parentCall.ShipToLocation != null && parentCall.ShipToLocation != Model.MAccount.AccountNone &&
+            if (parentCall.ShipToLocation != null && parentCall.ShipToLocation != SeltaVo.Model.MAccount.AccountNone &&
                 parentCall.ShipToAddress.id != String.Empty && Attendee.SampleReceiver)
             {
                 // use license/state/dea from receiver attendee
                 bool brcOnlyMatch = parentCall.NeedsAddressMatchOnBRCSample(parentCall.ShipToAddress);
                 var attendeeMatchedAddress = Attendee.GetReceiverSampleAddr(parentCall.ShipToAddress, brcOnlyMatch);
-                if ((null != attendeeMatchedAddress) && (attendeeMatchedAddress != Model.MAddress.AddressNone))
+                if ((null != attendeeMatchedAddress) && (attendeeMatchedAddress != SeltaVo.Model.MAddress.AddressNone))
                 {
                     shiptoAddress = attendeeMatchedAddress;
                 }
@@ -1637,8 +1637,8 @@ namespace SeltaVo.ViewModel.Call
                 this.Call.ship_address_line_1__v = parentCall.ShipToAddress.name__v;
                 this.Call.ship_address_line_2__v = parentCall.ShipToAddress.street_address_2_cda__v;
                 this.Call.ship_city__v = parentCall.ShipToAddress.city_cda__v;
-                this.Call.ship_country__v = Model.MAddress.GetCountryLabel(parentCall.ShipToAddress);
-                this.Call.ship_state__v = Model.MAddress.GetStateLabel(parentCall.ShipToAddress.state_province__v);
+                this.Call.ship_country__v = SeltaVo.Model.MAddress.GetCountryLabel(parentCall.ShipToAddress);
+                this.Call.ship_state__v = SeltaVo.Model.MAddress.GetStateLabel(parentCall.ShipToAddress.state_province__v);
                 this.Call.ship_to_address_text__v = parentCall.ShipToAddress.ToString();
                 this.Call.ship_zip_4__v = parentCall.ShipToAddress.zip_4__v;
                 this.Call.ship_zip__v = parentCall.ShipToAddress.postal_code_cda__v;
@@ -1760,7 +1760,7 @@ namespace SeltaVo.ViewModel.Call
 
             Model.MAddress dddLocationAddress = GetTDDDBusinessAccountAddress();
             // Set Call State Distributor Fields
-            if (dddLocationAddress != null && dddLocationAddress != Model.MAddress.AddressNone)
+            if (dddLocationAddress != null && dddLocationAddress != SeltaVo.Model.MAddress.AddressNone)
             {
                 bool stateDistributorFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "state_distributor__v");
                 // A field the user cannot write is stamped empty, or null for dates.
@@ -1776,7 +1776,7 @@ namespace SeltaVo.ViewModel.Call
             }
 
             Model.MAddress shipToAddress = this.GetTDDDShipToAddress();
-            if (shipToAddress != null && shipToAddress != Model.MAddress.AddressNone)
+            if (shipToAddress != null && shipToAddress != SeltaVo.Model.MAddress.AddressNone)
             {
                 bool shipStateDistributorFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "ship_state_distributor__v");
                 this.Call.ship_state_distributor__v = shipStateDistributorFieldIsWritable ?shipToAddress.state_distributor__v : String.Empty;
@@ -1864,7 +1864,7 @@ namespace SeltaVo.ViewModel.Call
                             // for group unique, since all attendees use the same call record - skip fields that are in callpullin mode base from other group parent call
                             // e.g., "next call topic" is pullin from parent object (hcp/b account), all call will read from same call record, 
                             // thus , don't stamp values on to staging call, let use the values from parent call
-                            && !Model.MCall.IsCallPullInFields(item.Key))  
+                            && !SeltaVo.Model.MCall.IsCallPullInFields(item.Key))  
                         {
                             this.Call.CustomFields[item.Key] = item.Value;
                         }
