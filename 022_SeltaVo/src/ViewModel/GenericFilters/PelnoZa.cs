@@ -456,6 +456,29 @@ namespace SeltaVo
         public static System.Text.RegularExpressions.Regex CjkRegex { get; } = new System.Text.RegularExpressions.Regex("[\\u1100-\\u11ff\\u3040-\\ud7ff\\uf900-\\ufa2d]", System.Text.RegularExpressions.RegexOptions.Compiled);
 
         public const bool IsTortenexInternalBuild = false;
+
+        public const string SF_ACCOUNT_OBJ = "account__v";
+        public const string SF_CHILDACCOUNT_OBJ = "child_account__v";
+        public const string SF_TSF_OBJ = "tsf__v";
+        public const string SF_TSF_ALIAS = "tsf__vr";
+        public const string MOBILE_ID_FLD = "mobile_id__v";
+        public const string SF_FORMATTEDNAME_FLD = "formatted_name__v";
+        public const string SF_PRIMARYPARENT_FLD = "primary_parent__v";
+        public const string SF_PARENTACCOUNT_FLD = "parent_account__v";
+        public const string SF_CHILDACCOUNT_FLD = "child_account__v";
+        public const string SF_PRIMARY_FLD = "primary__v";
+        public const string SF_CHILDIDENTIFIER_FLD = "child_account_identifier__v";
+        public const string SF_CHILDAFFILIATIONCOUNT_FLD = "child_affiliation_count__v";
+        public const string SF_CHILDNAME_FLD = "child_name__v";
+        public const string SF_CHILDRECORDTYPE_FLD = "child_record_type__v";
+        public const string SF_CHILD_FURIGANA_FLD = "child_furigana__v";
+        public const string SF_PARENTIDENTIFIER_FLD = "parent_account_identifier__v";
+        public const string SF_PARENTAFFILIATIONCOUNT_FLD = "parent_affiliation_count__v";
+        public const string SF_PARENTNAME_FLD = "parent_name__v";
+        public const string SF_PARENTRECORDTYPE_FLD = "parent_record_type__v";
+        public const string SF_PARENTCHILDNAME_FLD = "parent_child_name__v";
+        public const string SF_PREFERREDACCOUNT_FLD = "preferred_account__v";
+        public const string SF_TSF_TERRITORYNAME_FLD = "territory_name__v";
     }
 }
 namespace SeltaVo.Utils

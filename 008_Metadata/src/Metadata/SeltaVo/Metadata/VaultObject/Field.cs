@@ -513,5 +513,64 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
 
         [JsonProperty("referenceTo")]
         public string ReferenceTo { get; set; } = string.Empty;
+
+        //
+        // Summary:
+        //      Field and object API names used in local queries
+        //
+
+        public const string ID = "id";
+        public const string ACCOUNT__V = "account__v";
+        public const string ACCOUNT_TYPES__V = "account_types__v";
+        public const string API_NAME__V = "api_name__v";
+        public const string ATTRIBUTE_NAME__V = "attribute_name__v";
+        public const string COLOR__V = "color__v";
+        public const string COMMENT__V = "comment__v";
+        public const string COUNTRY__V = "country__v";
+        public const string CREATED_DATE__V = "created_date__v";
+        public const string DESCRIPTION__V = "description__v";
+        public const string DETAIL_GROUP__V = "detail_group__v";
+        public const string DUE_DATE__V = "due_date__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_CHECKBOX__V = "dynamic_attribute_value_checkbox__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_DATE__V = "dynamic_attribute_value_date__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_DATE_TIME__V = "dynamic_attribute_value_date_time__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_NUMBER__V = "dynamic_attribute_value_number__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_TEXT__V = "dynamic_attribute_value_text__v";
+        public const string DYNAMIC_ATTRIBUTE_VALUE_TEXT_AREA__V = "dynamic_attribute_value_text_area__v";
+        public const string FIELD__V = "field__v";
+        public const string FIELD_API_NAME__V = "field_api_name__v";
+        public const string FIELD_TYPE__V = "field_type__v";
+        public const string FORMATTED_NAME__V = "formatted_name__v";
+        public const string FURIGANA__V = "furigana__v";
+        public const string INSTRUCTIONS__V = "instructions__v";
+        public const string LIFECYCLE__V = "lifecycle__v";
+        public const string MOBILE_ID__V = "mobile_id__v";
+        public const string MODIFIED_DATE__V = "modified_date__v";
+        public const string NAME__V = "name__v";
+        public const string OBJECT__V = "object__v";
+        public const string OBJECT_API_NAME__V = "object_api_name__v";
+        public const string OBJECT_TYPE__V = "object_type__v";
+        public const string PRIMARY_CDA__V = "primary_cda__v";
+        public const string PRODUCT__V = "product__v";
+        public const string PROFILING_SHEET_STATUS__V = "profiling_sheet_status__v";
+        public const string PROFILING_TEMPLATE__V = "profiling_template__v";
+        public const string SEQUENCE__V = "sequence__v";
+        public const string STATE__V = "state__v";
+        public const string STATUS__V = "status__v";
+        public const string TERRITORY__V = "territory__v";
+        public const string TYPE__V = "type__v";
+        public const string USER_TYPE__V = "user_type__v";
+        public const string DYNAMIC_ATTRIBUTE_OBJECT = "dynamic_attribute__v";
+
+        /// <summary>
+        /// Field names of expense__v
+        /// </summary>
+        public static class eExpense
+        {
+            public const string amount__v = "amount__v";
+            public const string call2__v = "call2__v";
+            public const string mobile_id__v = "mobile_id__v";
+            public const string transaction_date__v = "transaction_date__v";
+        }
     }
 }
