@@ -67,5 +67,14 @@ namespace Tortenex.CrmDesktop.Common.Extensions
         {
             return new LinkedList<T>(source);
         }
+
+        /// <summary>
+        /// Passes the value to the function and returns its result, so an expression can go on
+        /// from a value; with ?. the function is skipped for null.
+        /// </summary>
+        public static TResult Let<T, TResult>(this T value, Func<T, TResult> func)
+        {
+            return func(value);
+        }
     }
 }
