@@ -15,6 +15,13 @@ namespace Tortenex.CrmDesktop.Common.Features
         Positive = Success,
         Negative = Failure,
         // The user declined (CallModeVM.EndCall when the end-call prompt is cancelled).
-        Cancelled
+        Cancelled,
+        // Spellings the SeltaVo views and view models read.
+        OK = Success,           // VMAccounts, VMChildAccount, NAWDetailControl, VCallObjectiveBlocks (modal confirmed)
+        POSITIVE = Positive,    // VMDCRNotes
+        Fail = Failure,         // VMCallReport (EndCall result)
+        Cancel = Cancelled,     // NAWDetailControl (modal cancelled)
+        eCancelled = Cancelled, // OverlayController.CloseOverlay
+        Abort = Cancelled       // VMCallReport.DeleteAsync (user declined ending the call)
     }
 }

@@ -9,5 +9,15 @@ namespace SeltaVo.Utils
         SuggestionDetail = 1,
         AccountOverviewSuggestionSection = 2,
         AccountOverviewInsightSection = 3,
+        // Where a suggestion detail was opened from (VMSuggestionBlock sets them on LauchSuggestionInfo
+        // and sends them in SuggestionPageTypeMessage).
+        DetailToDetail = 4,
+        HomeToDetail = 5,
+        InsightToDetail = 6,
+        ListToDetail = 7,
+        // Spellings VMSuggestionSection reads.
+        Homepage = HomePage,
+        AccountOverviewSuggestionPanel = AccountOverviewSuggestionSection,
+        AccountOverviewInsightPanel = AccountOverviewInsightSection,
     }
 }

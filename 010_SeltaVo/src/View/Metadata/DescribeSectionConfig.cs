@@ -115,7 +115,7 @@ namespace SeltaVo.View.Metadata
         /// </summary>
         protected DescribeBaseConfig CreateDescribeFieldControl(DescribeLayoutItem item)
         {
-            if (item.Type == LayoutComponentType.field && !ConstantsAPI.HiddenFields.Contains(item.Field))
+            if (item.Type == LayoutComponentType.Field && !ConstantsAPI.HiddenFields.Contains(item.Field))
             {
                 var objField = _metadataProvider.GetObjectField(item.Field, ParentPage.ObjectName);
                 if (objField != null)
@@ -123,7 +123,7 @@ namespace SeltaVo.View.Metadata
                     return CreateDescribeFieldConfig(objField, item, this);
                 }
             }
-            else if(item.Type == LayoutComponentType.field && ConstantsAPI.HiddenFields.Contains(item.Field))
+            else if(item.Type == LayoutComponentType.Field && ConstantsAPI.HiddenFields.Contains(item.Field))
             {
                 return new DescribeSpacerFieldConfig
                 {
@@ -142,7 +142,7 @@ namespace SeltaVo.View.Metadata
                 };
                 return CreateDescribeFieldConfig(field, item, this);
             }
-            else if (item.Type == LayoutComponentType.spacer)
+            else if (item.Type == LayoutComponentType.Spacer)
             {
                 return new DescribeSpacerFieldConfig();
             }

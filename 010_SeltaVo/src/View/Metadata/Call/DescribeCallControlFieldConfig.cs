@@ -36,19 +36,19 @@ namespace SeltaVo.View.Metadata.Call
         {
             switch (callControlFieldType)
             {
-                case CallControlFieldType.sample_status__v:
+                case CallControlFieldType.account_sample_status__v:
                     ReadOnly = true;
                     DescribeField.BindProperty = "CallAddress.sample_status__v";
                     break;
-                case CallControlFieldType.cds_status__v:
+                case CallControlFieldType.address_cds_status__v:
                     ReadOnly = true;
                     DescribeField.BindProperty = "CallAddress.cds_status__v";
                     break;
-                case CallControlFieldType.dea_status__v:
+                case CallControlFieldType.address_dea_status__v:
                     ReadOnly = true;
                     DescribeField.BindProperty = "CallAddress.dea_status__v";
                     break;
-                case CallControlFieldType.Sd_Status:
+                case CallControlFieldType.address_state_distr_status__v:
                     ReadOnly = true;
                     DescribeField.BindProperty = "StateDistributorStatus";
                     break;
@@ -64,25 +64,25 @@ namespace SeltaVo.View.Metadata.Call
             TortenexPageField field;
             switch (_callControlFieldType)
             {
-                case CallControlFieldType.ConflictStatus:
+                case CallControlFieldType.call_conflict_status__v:
                     field = new CallConflictStatusPageField(this);
                     break;
-                case CallControlFieldType.Location:
+                case CallControlFieldType.business_account__v:
                     field = new CallLocationPageField(this);
                     break;
-                case CallControlFieldType.Sd_Address:
+                case CallControlFieldType.state_distributor_address__v:
                     field = new CallStateDistributorAddressPageField(this);
                     break;
-                case CallControlFieldType.Sd_Status:
+                case CallControlFieldType.address_state_distr_status__v:
                     field = new CallStateDistributorStatusPageField(this);
                     break;
-                case CallControlFieldType.sample_status__v:
+                case CallControlFieldType.account_sample_status__v:
                     field = new CallSampleStatusPageField(this);
                     break;
-                case CallControlFieldType.dea_status__v:
+                case CallControlFieldType.address_dea_status__v:
                     field = new CallDEAStatusPageField(this);
                     break;
-                case CallControlFieldType.cds_status__v:
+                case CallControlFieldType.address_cds_status__v:
                     field = new CallCdsStatusPageField(this);
                     break;
                 default:
@@ -102,16 +102,16 @@ namespace SeltaVo.View.Metadata.Call
             IValueConverter converter;
             switch (_callControlFieldType)
             {
-                case CallControlFieldType.sample_status__v:
+                case CallControlFieldType.account_sample_status__v:
                     converter = new SampleStatusToStatusStateConverter();
                     break;
-                case CallControlFieldType.dea_status__v:
+                case CallControlFieldType.address_dea_status__v:
                     converter = new SampleStatusToStatusStateConverter();
                     break;
-                case CallControlFieldType.cds_status__v:
+                case CallControlFieldType.address_cds_status__v:
                     converter = new SampleStatusToStatusStateConverter();
                     break;
-                case CallControlFieldType.Sd_Status:
+                case CallControlFieldType.address_state_distr_status__v:
                     converter = new BooleanToStatusStateConverter();
                     break;
                 default:

@@ -47,4 +47,18 @@ public enum LayoutComponentType
     
     [EnumMember(Value="control")]
     Control,
+
+    // Layout items the SeltaVo describe classes read (DescribeSectionConfig, DescribeComponent,
+    // DescribeAccountSection, VMConsentType); StringEnumConverter matches these member names.
+    appControl,
+
+    BestTimesComponent,
+
+    BestTimesLightningComponent,
+
+    FormularyInformation,
+
+    FormularyInformationLGTN,
+
+    DataTable,
 }
