@@ -40,5 +40,17 @@ public enum FontIconType
     // Icons InfoLine asks for; FontIconGlyphLookup has no glyph for them, so LookupGlyph gives null.
     Caution,
     ErrorWarning,
-    Information
+    Information,
+    // Icons the SeltaVo views ask for (EMEventRelatedList, OrderLineRelatedList, VOrderPage,
+    // TortenexRelatedList, VMCallOtherAttendees); no glyph for them shows in the code, so LookupGlyph gives null.
+    MoreOverflow,
+    expand_arrows,
+    collapse_arrows,
+    caret_up,
+    caret_down,
+    remove,
+    AlertTriangle,
+    New,
+    SYMBOLE_UP,
+    SYMBOLE_DOWN
 }

@@ -12,6 +12,11 @@ public enum SectionSignalType
     /// </summary>
     Unknown,
 
+    /// <summary>
+    /// DescribeMedicalInqPage reads the failed-lookup value as NONE.
+    /// </summary>
+    NONE = Unknown,
+
     // ********************
     // Address
     // ********************
