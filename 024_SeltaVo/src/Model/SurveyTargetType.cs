@@ -10,6 +10,17 @@ namespace SeltaVo.Model
         [DescriptionEnumValue("Suggestion")]
         Suggestion,
         [DescriptionEnumValue("Call")]
-        Call
+        Call,
+        // Kinds of survey target the SeltaVo survey code sets and tests on MSurveyTarget
+        // (SurveyUtils, OverlayController, VMCallSurveyTargets, VMSurveyTarget, VSurveyTargetPage,
+        // SurveyTargetExecutionPage, SurveyButtonVisibilityConverter).
+        SIMPLE,
+        ADHOC_SUGGESTION,
+        Survey,
+        RecurringSurvey,
+        Coaching,
+        AnonymousResponse,
+        Json,
+        eUnknown
     };
 }
