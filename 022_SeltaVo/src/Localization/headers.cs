@@ -542,8 +542,8 @@ namespace SeltaVo.Settings
 {
     /// <summary>
     /// Values are bit flags meant to be combined. BasicMode is 0, the empty set, so test the other
-    /// modes with HasFlag or a bitwise AND, not equality. The bits are 1, 2 and 16, so a new mode
-    /// needs an unused power of two.
+    /// modes with HasFlag or a bitwise AND, not equality. The bits are 1, 2, 4, 8, 16, 32, 64 and 128,
+    /// so a new mode needs an unused power of two.
     /// </summary>
     [System.Flags]
     public enum TouchEntryMode
@@ -551,7 +551,13 @@ namespace SeltaVo.Settings
         BasicMode = 0,
         MassAddLines = 1,
         SaveValidLines = 16,
-        ContractValidLines = 2
+        ContractValidLines = 2,
+        AutoAdd = 4,                // VMOrder.AutoAddOrderLines: add lines to an empty order
+        ReadOnly = 8,               // VMOrder.CustomValidations: read-only touch entry
+        HelicopterView = 32,        // VMOrder.2 OpenHelicopterViewByDefault: open in helicopter view
+        SearchHelicopterView = 64,  // VMOrder.2: helicopter view opened from search
+        TapAutomaticQuantity = 128, // VMOrder.5: tap adds lines with an automatic quantity
+        None = BasicMode            // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
     }
 
     public interface ISettingsHandler
