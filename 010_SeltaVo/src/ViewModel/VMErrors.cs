@@ -47,6 +47,7 @@ using SQLite;
 using Windows.ApplicationModel;
 using SeltaVo.Metadata.ViewModel;
 using SeltaVo.Metadata.MetaData;
+using Metadata.SeltaVo.Metadata.VaultObject;
 
 using AdaptableMelneDor.UI;
 using SeltaVo.View.SignatureControl;

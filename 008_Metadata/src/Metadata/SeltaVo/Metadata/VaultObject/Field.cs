@@ -520,6 +520,9 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         //
 
         public const string ID = "id";
+        public const string NAME = "name__v";                 // VMErrors: name column of an object in error
+        public const string OBJECT_TYPE = "object_type__v";   // VMErrors: record type of the call to open
+        public const string AGREEMENT = "agreement__v";       // VMErrors: contract agreement flag (MContract.agreement__v)
         public const string ACCOUNT__V = "account__v";
         public const string ACCOUNT_TYPES__V = "account_types__v";
         public const string API_NAME__V = "api_name__v";
