@@ -523,6 +523,10 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         public const string NAME = "name__v";                 // VMErrors: name column of an object in error
         public const string OBJECT_TYPE = "object_type__v";   // VMErrors: record type of the call to open
         public const string AGREEMENT = "agreement__v";       // VMErrors: contract agreement flag (MContract.agreement__v)
+        public const string SIGNATURE = "signature__v";       // VMErrors: MOrder/MEventAttendee.signature__v
+        public const string OWNERID = "ownerid__v";           // VMErrors: MMedicalInquiryFulfillment.IsEditable reads ownerid__v
+        public const string MEDICAL_INSIGHT_STATUS = "medical_insight_status__v";                       // VMErrors: MMedicalInsight property read next
+        public const string MEDICAL_INQUIRY_FULFILLMENT_STATUS = "medical_inquiry_fulfillment_status__v"; // VMErrors: read by MMedicalInquiryFulfillment.IsEditable
         public const string ACCOUNT__V = "account__v";
         public const string ACCOUNT_TYPES__V = "account_types__v";
         public const string API_NAME__V = "api_name__v";
