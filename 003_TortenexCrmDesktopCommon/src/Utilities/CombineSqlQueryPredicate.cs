@@ -31,7 +31,7 @@ public static class CombineSqlQueryPredicate
     /// <param name="predicate">要添加的谓词。</param>
     /// <returns>合并谓词后的 SQL 查询。</returns>
 
-    public static string CombineWhereQueryWithPredicate(string whereQuery, string predicate)
+    public static string CombineWhereQueryWithPredicate(this string whereQuery, string predicate)
     {
         if (string.IsNullOrWhiteSpace(predicate))
         {

@@ -271,7 +271,7 @@ namespace SeltaVo.Utils
                         string tmStr = valToSet as string;
                         if (tmStr != null)
                         {
-                            DateTime?  Tm = tmStr.ConvertDBStringToLocalTime();
+                            DateTime?  Tm = global::Tortenex.CrmDesktop.Common.Localization.LocalizationHelper.ConvertDBStringToLocalTime(tmStr);
                             if (Tm.HasValue)
                             {
                                 sobj.SetValue(fieldName, Tm.Value);

@@ -493,7 +493,7 @@ namespace SeltaVo.ViewModel
                 DataSvc.SelectFields.Add("primary_parent__v");
                 DataSvc.SelectFields.UnionWith(ConstantsAPI.AccountFields);
                 // The salutation field is an account__v defined field and shouldn't be included for non-person accounts
-                if (!string.IsNullOrEmpty(this.RecordTypeId) && !this.RecordTypeId.isPersonType())
+                if (!string.IsNullOrEmpty(this.RecordTypeId) && !AccountUtils.isPersonType(this.RecordTypeId))
                 {
                     DataSvc.SelectFields.Remove("salutation__v");
                 }
@@ -1550,7 +1550,7 @@ namespace SeltaVo.ViewModel
 
         internal override global::Metadata.RTManageMode GetRTManagedMode()
         {
-            return RecordTypeId.GetAccountDCRModeByRecordType(CountryCode);
+            return TortenexSettingsHelper.GetAccountDCRModeByRecordType(RecordTypeId, CountryCode);
         }
 
         internal override bool IsPerson()

@@ -249,7 +249,7 @@ namespace SeltaVo.Repository.OrderManagement
             {
                 if (!string.IsNullOrEmpty(account.account_group__v))
                 {
-                    whereClause.Append($" and ({MPricingRule.FieldAccountGroup} = '' or {MPricingRule.FieldAccountGroup} = '{account.account_group__v.Escape()}')");
+                    whereClause.Append($" and ({MPricingRule.FieldAccountGroup} = '' or {MPricingRule.FieldAccountGroup} = '{StringUtils.Escape(account.account_group__v)}')");
                 }
                 else
                 {

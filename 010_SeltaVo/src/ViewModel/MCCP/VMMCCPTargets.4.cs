@@ -341,11 +341,11 @@ namespace SeltaVo.ViewModel.MCCP
                                     long? longValue = null;
                                     if (field.Field.IsCurrency)
                                     {
-                                        longValue = this.ValueText.ValueToInt64(CultureInfo.InvariantCulture);
+                                        longValue = ValueFormatter.ValueToInt64(this.ValueText, CultureInfo.InvariantCulture);
                                     }
                                     else
                                     {
-                                        longValue = (comparisonValue != null ? (string)comparisonValue : this.ValueText).ValueToInt64ForCurrencyField(CultureInfo.InvariantCulture);
+                                        longValue = ValueFormatter.ValueToInt64ForCurrencyField(comparisonValue != null ? (string)comparisonValue : this.ValueText, CultureInfo.InvariantCulture);
                                     }
                                     if (longValue != null)
                                     {
@@ -375,11 +375,11 @@ namespace SeltaVo.ViewModel.MCCP
                                         decimal? decimalValue = null;
                                         if (field.Field.IsCurrency)
                                         {
-                                            decimalValue = this.ValueText.ValueToDecimal(CultureInfo.InvariantCulture, 0);
+                                            decimalValue = ValueFormatter.ValueToDecimal(this.ValueText, CultureInfo.InvariantCulture, 0);
                                         }
                                         else
                                         {
-                                            decimalValue = this.ValueText.ValueToDecimalForCurrencyField(CultureInfo.InvariantCulture, 0);
+                                            decimalValue = ValueFormatter.ValueToDecimalForCurrencyField(this.ValueText, CultureInfo.InvariantCulture, 0);
                                         }
                                         if (decimalValue != null)
                                         {
@@ -416,11 +416,11 @@ namespace SeltaVo.ViewModel.MCCP
                                     decimal? decimalValue = null;
                                     if (field.Field.IsCurrency)
                                     {
-                                        decimalValue = (comparisonValue != null ? (string)comparisonValue : this.ValueText).ValueToDecimal(CultureInfo.InvariantCulture, field.Field.Scale);
+                                        decimalValue = ValueFormatter.ValueToDecimal(comparisonValue != null ? (string)comparisonValue : this.ValueText, CultureInfo.InvariantCulture, field.Field.Scale);
                                     }
                                     else
                                     {
-                                        decimalValue = (comparisonValue != null ? (string)comparisonValue : this.ValueText).ValueToDecimalForCurrencyField(CultureInfo.InvariantCulture, field.Field.Scale);
+                                        decimalValue = ValueFormatter.ValueToDecimalForCurrencyField(comparisonValue != null ? (string)comparisonValue : this.ValueText, CultureInfo.InvariantCulture, field.Field.Scale);
                                     }
                                     if (decimalValue != null)
                                     {

@@ -14,6 +14,7 @@ using SeltaVo.Settings;
 using SeltaVo.Localization;
 using SeltaVo.View.MedicalInquiry;
 using static SeltaVo.Repository.DataServiceUtils;
+using Tortenex.CrmDesktop.Common.Features;
 
 namespace SeltaVo.ViewModel.MedicalInqFF
 {

@@ -223,7 +223,7 @@ namespace SeltaVo.ViewModel.NotesAndAttachments
 
             foreach (var att in Attachments)
             {
-                if (att.name__v.ToUpper().Substring(0, 1).GreaterThanOrEqual(start))
+                if (StringUtils.GreaterThanOrEqual(att.name__v.ToUpper().Substring(0, 1), start))
                 {
                     match = att;
                     break;

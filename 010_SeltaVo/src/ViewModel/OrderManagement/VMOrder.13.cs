@@ -205,7 +205,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             if (!CanSaveReceiptEmail()) return string.Empty;
 
             string templateid;
-            string filter = string.Format("object__v  = '{0}' AND record_type_name__v = '{1}'", "order__v", OrderType.Api_Name__v?.Escape());
+            string filter = string.Format("object__v  = '{0}' AND record_type_name__v = '{1}'", "order__v", StringUtils.Escape(OrderType.Api_Name__v));
 
             List<MMultiChannelRouting> routes = DataServiceUtils.GetObjectsByQuery("multichannel_route__v", filter, null).Cast<MMultiChannelRouting>().ToList();
             // Template choice order: route in the account's language, then the user's language,
@@ -360,7 +360,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 {
                     // An empty order record type on an assortment means it applies to every order
                     // type, so it always matches alongside the exact type.
-                    whereBuilder.Append("(order_record_type__v = '' or order_record_type__v = '").Append(OrderType.Api_Name__v?.Escape()).Append("')");
+                    whereBuilder.Append("(order_record_type__v = '' or order_record_type__v = '").Append(StringUtils.Escape(OrderType.Api_Name__v)).Append("')");
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 if (Account.Account.ObjectType != null)
                 {
                     // Same rule as order type: an empty account record type matches every account.
-                    whereBuilder.Append("(account_record_type__v = '' or account_record_type__v = '").Append(Account.Account.ObjectType.Api_Name__v?.Escape()).Append("')");
+                    whereBuilder.Append("(account_record_type__v = '' or account_record_type__v = '").Append(StringUtils.Escape(Account.Account.ObjectType.Api_Name__v)).Append("')");
                 }
                 else
                 {
@@ -392,7 +392,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 {
                     // An empty account group on the assortment matches any account; an account
                     // with no group only sees those unrestricted assortments.
-                    whereBuilder.Append("(account_group__v = '' or account_group__v = '").Append(Account.Account.account_group__v.Escape()).Append("')");
+                    whereBuilder.Append("(account_group__v = '' or account_group__v = '").Append(StringUtils.Escape(Account.Account.account_group__v)).Append("')");
                 }
                 else
                 {

@@ -174,6 +174,6 @@ namespace SeltaVo.ViewModel.EM.PLE
         /// <summary>
         /// True only for names that exactly match an entry in TypeToName.
         /// </summary>
-        public static bool IsPLEObject(string                   objectName)             => FromObjectName( objectName ) is not null;
+        public static bool IsPLEObject(this string                  objectName)             => FromObjectName( objectName ) is not null;
     }
 }
