@@ -24,8 +24,8 @@ public class KeyMessageTracker : IKeyMessageTracker
     private readonly ICallKeyMessageTracker _callKeyMessageTracker;
     private readonly IMinSlideViewingDuration _minSlideViewingDuration;
 
-    private readonly HashSet<string> _viewedKeyMessages = new();
-    private readonly HashSet<string> _viewedSubPresentations = new();
+    // This player's own viewed key messages and sub-presentations: the same bookkeeping as a call's history.
+    private readonly CallKeyMessageTracker _viewed = new();
     private readonly object _lock = new();
 
     // The slide being viewed: when its viewing started, the time viewed before the last pause, and since when it
@@ -90,44 +90,11 @@ public class KeyMessageTracker : IKeyMessageTracker
         }
     }
 
-    public bool IsKeyMsgViewed(string keyMsgId)
-    {
-        if (keyMsgId == null)
-        {
-            return false;
-        }
+    public bool IsKeyMsgViewed(string keyMsgId) => _viewed.IsKeyMsgViewed(keyMsgId);
 
-        lock (_lock)
-        {
-            return _viewedKeyMessages.Contains(keyMsgId);
-        }
-    }
+    public bool IsSubPresViewed(string presId) => _viewed.IsSubPresViewed(presId);
 
-    public bool IsSubPresViewed(string presId)
-    {
-        if (presId == null)
-        {
-            return false;
-        }
-
-        lock (_lock)
-        {
-            return _viewedSubPresentations.Contains(presId);
-        }
-    }
-
-    public void MarkSubPresAsViewed(string presId)
-    {
-        if (presId == null)
-        {
-            return;
-        }
-
-        lock (_lock)
-        {
-            _viewedSubPresentations.Add(presId);
-        }
-    }
+    public void MarkSubPresAsViewed(string presId) => _viewed.MarkSubPresAsViewed(presId);
 
     /// <summary>
     /// Ends the viewing of the slide shown so far and starts timing the given one; its reaction starts unset.
@@ -307,7 +274,11 @@ public class KeyMessageTracker : IKeyMessageTracker
         bool added;
         lock (_lock)
         {
-            added = _viewedKeyMessages.Add(keyMessageId);
+            added = !_viewed.IsKeyMsgViewed(keyMessageId);
+            if (added)
+            {
+                _viewed.MarkKeyMsgAsViewed(keyMessageId);
+            }
         }
 
         if (added)
