@@ -39,6 +39,14 @@ namespace SeltaVo.View.Controls
             buildContents(msg, okBtn, cancelBtn, action, cancelAction, new List<string>());
         }
 
+        /// <summary>
+        /// The same dialog without a cancel action: Cancel only closes it.
+        /// </summary>
+        public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action)
+            : this(msg, okBtn, cancelBtn, action, null)
+        {
+        }
+
         //          This is for passing a value to the action routine      
         public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, object okBtnTag)
         {

@@ -26,6 +26,8 @@ using SeltaVo.ViewModel.MySchedule;
 
 namespace SeltaVo.View.Controls.Scheduler;
 
+using AccountDetail = SeltaVo.ViewModel.MyAccounts.AccountDetail;
+
 /// <summary>
 /// Call scheduler modal dialog used in call planning.
 /// </summary>
@@ -187,12 +189,12 @@ public sealed partial class CallScheduler
 			}
 		}
 
-		Title.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_SCHEDULE_CALLS);
-		callsPerDayLabel.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_CALLS_PER_DAY);
-		startDateLabel.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_START_DATE);
+		Title.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_SCHEDULE_CALLS, MessageCatalogConstants.MSG_CAT_TABLET);
+		callsPerDayLabel.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_CALLS_PER_DAY, MessageCatalogConstants.MSG_CAT_TABLET);
+		startDateLabel.Text = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_START_DATE, MessageCatalogConstants.MSG_CAT_TABLET);
 		_callsPerDayValue = _preferences.CallsPerDay;
 		_parentPopup = parentPopup;
-		DialogButtons.PositiveButtonText = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_SCHEDULE);
+		DialogButtons.PositiveButtonText = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_SCHEDULE, MessageCatalogConstants.MSG_CAT_TABLET);
 		DialogButtons.PositiveCmd = new RelayCommand(OnScheduleButtonClick);
 		DialogButtons.NegativeCmd = new RelayCommand(OnCancelButtonClick);
 

@@ -24,6 +24,7 @@ using SeltaVo.Settings;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
 using SeltaVo.View.Utility;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.MySchedule;
 using Swift = global::System;
@@ -278,7 +279,7 @@ namespace SeltaVo.View.Controls.Scheduler
             // day of one of the twelve cycle weeks and DateEnd is six days later.
             date = CheckValidCycleStartDate(date);
 
-            DateStart = date.LocaleGetFirstDayOfWeekDate();
+            DateStart = LocalizationUtils.LocaleGetFirstDayOfWeekDate(date);
             DateEnd = DateStart.AddDays(6);
             SchedulerInfo.CycleViewDate = DateStart;
         }
@@ -287,7 +288,7 @@ namespace SeltaVo.View.Controls.Scheduler
         {
             // Snaps to the week start before the range checks, so any day inside a cycle week maps
             // to that week.
-            date = date.LocaleGetFirstDayOfWeekDate();
+            date = LocalizationUtils.LocaleGetFirstDayOfWeekDate(date);
 
             // The cycle covers 84 days (12 weeks) from BaseCycleDate. Day 83 is the last day of
             // week 12, so a later date lands there and SetDateRange snaps it back to that week's
@@ -432,7 +433,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
         private int GetCallCountForDate(DateTime date)
         {
-            DayViewData itemData = data.FindByDate(date);
+            DayViewData itemData = DayViewData.FindByDate(data, date);
             int count = 0;
 
             if (itemData != null)
@@ -525,7 +526,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
                 foreach (VMCalendarItem item in _vmScheduler.DataCycle)
                 {
-                    itemData = data.FindByDate(item.CurrentDate.Date);
+                    itemData = DayViewData.FindByDate(data, item.CurrentDate.Date);
 
                     if (itemData != null)
                     {
@@ -540,7 +541,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
                 foreach (WeekViewUIControls uiControl in listUIControls)
                 {
-                    DayViewData viewData = data.FindByDate(dayOfWeek);
+                    DayViewData viewData = DayViewData.FindByDate(data, dayOfWeek);
 
                     uiControl.uiWeekDay.Data = viewData == null ? new DayViewData(dayOfWeek) : viewData;
                     uiControl.uiWeekDay.Date = dayOfWeek;
@@ -582,7 +583,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
             // Takes over the day title of the destination day, so a moved entry shows that day's
             // header. Outside the cycle range the old title is kept.
-            DayViewData itemData = data.FindByDate(movedDate);
+            DayViewData itemData = DayViewData.FindByDate(data, movedDate);
 
             if (itemData != null)
             {
@@ -998,7 +999,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 if (item != null)
                 {
                     // The popup opens only when the item passes its async validation.
-                    var isValid = await item.ValidateCalendarItemAsync();
+                    var isValid = await SchedulerInfo.ValidateCalendarItemAsync(item);
 
                     if (!isValid)
                     {
@@ -1224,7 +1225,7 @@ namespace SeltaVo.View.Controls.Scheduler
         public void AddNewCycleData(String acctId, DateTime date, int duration = 30, String childAccountId = null, bool triggerAutoSend = true)
         {
             // A date outside the 84-day cycle range creates nothing and returns without error.
-            DayViewData dayCycle = data.FindByDate(date);
+            DayViewData dayCycle = DayViewData.FindByDate(data, date);
 
             if (dayCycle == null)
             {
@@ -1233,7 +1234,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
             MCallCycleEntry callCycle =
                 CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>()
-                    .CreateInstance(null, "call_cycle_entry__v")
+                    .CreateInstance(null, "call_cycle_entry__v", null, SeltaVo.Metadata.eObjectState.New)
                     .Model as MCallCycleEntry;
 
             callCycle.IsNew_vod = true;

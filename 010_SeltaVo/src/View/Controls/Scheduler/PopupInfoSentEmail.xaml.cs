@@ -31,7 +31,7 @@ namespace SeltaVo.View.Controls.Scheduler
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             CloseFlyoutPopup(true);
-            data.OpenCalendarItem();
+            data.OpenCalendarItem(false);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 {
                     case "appBarView":
                         CloseFlyoutPopup(true);
-                        data.OpenCalendarItem();
+                        data.OpenCalendarItem(false);
                         break;
                 }
             }

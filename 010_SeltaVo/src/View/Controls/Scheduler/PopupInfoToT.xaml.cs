@@ -37,7 +37,7 @@ namespace SeltaVo.View.Controls.Scheduler
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             CloseFlyoutPopup(true);
-            data.OpenCalendarItem();
+            data.OpenCalendarItem(false);
         }
 
         private void CloseFlyoutPopup(Boolean attemptCloseParentPopup)
@@ -59,7 +59,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 {
                     case "appBarView":
                         CloseFlyoutPopup(true);
-                        data.OpenCalendarItem();
+                        data.OpenCalendarItem(false);
                         break;
                     case "appBarEdit":
                         CloseFlyoutPopup(true);

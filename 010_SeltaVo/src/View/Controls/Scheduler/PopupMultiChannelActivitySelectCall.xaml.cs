@@ -619,7 +619,7 @@ namespace SeltaVo.View.Controls.Scheduler
                             {
                                 _vmClm.AddCallKeyMsgAndClickstreamToCallFromCalItem(attendee, _vmCallReport, _item, true);
                                 attendee.AttendeeCall.Call.clm__v = true;
-                                attendee.InitUniqueData(isNewItem: true);
+                                attendee.InitUniqueData(true);
                             }
                         }
                         // Update record details of notNew call
@@ -630,7 +630,7 @@ namespace SeltaVo.View.Controls.Scheduler
                             // _vmCallReport.
                             _vmClm.AddCallKeyMsgAndClickstreamToCallFromCalItem(attendee, attendee.CallReport, _item, true);
                             attendee.AttendeeCall.Call.clm__v = true;
-                            attendee.InitUniqueData(isNewItem: true);
+                            attendee.InitUniqueData(true);
                         }
                         
                         // The popups are closed before navigation so the call screen is not opened
@@ -655,7 +655,7 @@ namespace SeltaVo.View.Controls.Scheduler
         {
             _addAttendeePopup = new Popup();
             _addAttendeePopup.XamlRoot = App.XamlRoot;
-            VAttendeeSearch attendeeSearch = new VAttendeeSearch(_vmCallReport, isAcctCreation: false, isSearchOnAttendeeSelector: true, fromPlannedCall: false);
+            VAttendeeSearch attendeeSearch = new VAttendeeSearch(_vmCallReport, IsGroupUniqueSelectMode: false, IsAddAccountMode: true, DoNotShowBackBtn: false);
 
             attendeeSearch.VmClm = _vmClm;
 
@@ -734,10 +734,10 @@ namespace SeltaVo.View.Controls.Scheduler
                             childAccountId = _vmCallReport.CallLocation.Entity.id;
                         }
 
-                        new CLMRecordTypeSelector(_vmCallReport.Account, left: null, popup: _popup, grid: null, isPlanned: true,
-                            confirmationConfirmAction: recordTypeSelectorConfirmationDialogConfirmAction,
-                            confirmationConfirmCallLocationAction: recordTypeSelectorConfirmationDialogConfirmAction,
-                            hasCallLocationSelectorItemChoice: hasCallLocationSelectorItemChoice, selectedCallLocationAcctId: childAccountId);
+                        new CLMRecordTypeSelector(_vmCallReport.Account, vmClm: null, parentPopup: _popup, parentListView: null, isCancelAllowed: true,
+                            confirmAction: recordTypeSelectorConfirmationDialogConfirmAction,
+                            callLocationConfirmAction: recordTypeSelectorConfirmationDialogConfirmAction,
+                            showCallLocationSelectorIfEnabled: hasCallLocationSelectorItemChoice, parentAccountId: childAccountId);
                     }
                     else if (_call.CallStatusIsPlanned && hasCallLocationSelectorItemChoice)
                     {

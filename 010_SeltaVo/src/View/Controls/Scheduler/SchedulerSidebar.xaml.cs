@@ -1,6 +1,7 @@
 using SeltaVo.Helper;
 using SeltaVo.View.Converter;
 using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.MySchedule.SchedulerSidebar;
 using CommunityToolkit.WinUI.Collections;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -231,7 +231,7 @@ internal class VMultiChannelActivitySelectAccount
             {
                 if (line.Model is MMultiChannelActivityLine mcal)
                 {
-                    if (mcal.clm_presentation__v.IsSomething(trim: true) || mcal.presentation_binder__v.IsSomething(trim: true))
+                    if (mcal.clm_presentation__v.IsSomething(true) || mcal.presentation_binder__v.IsSomething(true))
                     {
                         acts.Add(mcal);
                     }

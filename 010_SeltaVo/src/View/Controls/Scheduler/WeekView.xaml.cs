@@ -1377,7 +1377,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 int offset = linkButton.Name[linkButton.Name.Length - 1] - '0';
                 if (offset >= 0)
                 {
-                    VisualTreeHelperExtensions.GetFirstAncestorOfType<MyScheduleView>(sender as FrameworkElement).ShowDayViewWithTargetDate(DateStart.AddDays(offset));
+                    VisualTreeExtensions.GetFirstAncestorOfType<MyScheduleView>(sender as FrameworkElement).ShowDayViewWithTargetDate(DateStart.AddDays(offset));
                 }
             }
         }
@@ -2039,8 +2039,8 @@ namespace SeltaVo.View.Controls.Scheduler
             DateTime curDate = item.CurrentDate;
             DateTime dtTime = ((DateTime)dtVal).AddDays(offsetCol);
             var dtNew = dtTime.AddMinutes(offsetMinutes);
-            var old = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, curDate);
-            var newx = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, dtNew);
+            var old = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, curDate, eObjectState.None);
+            var newx = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, dtNew, eObjectState.None);
             // Objectives valid on the old date but not the new one; when there are any, the user
             // confirms before they are removed.
             var disAssoc = CallObjectiveUtils.CallObjectivesNotCompletedExcept(old, newx);
@@ -2050,13 +2050,13 @@ namespace SeltaVo.View.Controls.Scheduler
                 string message = "Selected Call Objectives will be removed from this Call Report.  Would you like to continue?";
 
                 new TortenexWarningYesNo(
-                    catalogue: MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_ALERT_TO_REMOVE_CALLOBJECTIVE, MessageCatalogConstants.MSG_CAT_CALLREPORT, message),
-                    yesHandler: (obj, arg) =>
+                    msg: MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_ALERT_TO_REMOVE_CALLOBJECTIVE, MessageCatalogConstants.MSG_CAT_CALLREPORT, message),
+                    action: (obj, arg) =>
                         {
                             this.MoveCallReportItem(item, offsetCol, offsetRow, offsetMinutes, disAssoc);
                             RefreshDisplay();
                         },
-                    noHandler: (obj, arg) =>
+                    noAction: (obj, arg) =>
                         {
                             RefreshDisplay();
                         }

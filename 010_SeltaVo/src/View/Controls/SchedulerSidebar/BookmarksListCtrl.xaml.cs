@@ -211,7 +211,7 @@ public sealed partial class BookmarksListCtrl : UserControl
     if (btn.DataContext is not VMSchedulerSidebarBookmark bm)
       return;
 
-    var flyout = new MenuFlyout();
+    var flyout = new Microsoft.UI.Xaml.Controls.MenuFlyout();
     flyout.XamlRoot = this.XamlRoot;
 
     // Update is offered only for the selected bookmark.

@@ -115,7 +115,7 @@ namespace SeltaVo.View.Controls.SchedulerSidebar
             filterValueCtrl.Visibility = Visibility.Visible;
 
             // Operators
-            cmbOperator.ItemsSource = filteredType?.Operators.Select(op => SidebarFilterConstants.ConvertOperatorString(op, returnOperatorLabel: true)).ToList() ?? [];
+            cmbOperator.ItemsSource = filteredType?.Operators.Select(op => SidebarFilterConstants.ConvertOperatorString(op, true)).ToList() ?? [];
             // FindIndex gives -1 when the stored operator is not offered for this type, which
             // leaves the operator box empty.
             SelectedOperatorIndex = filteredType.Operators.FindIndex(x => x == filterItem.Oper);
