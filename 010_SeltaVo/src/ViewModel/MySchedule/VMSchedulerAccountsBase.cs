@@ -1472,14 +1472,14 @@ namespace SeltaVo.ViewModel.MySchedule
           return value;
         };
 
-        result = sortCriteria.SortDirection == SidebarSortOrder.Ascending
+        result = sortCriteria.SortDirection == SidebarSortOrder.ASC
           ? FilteredDataList.OrderBy(numericKeySelector)
           : FilteredDataList.OrderByDescending(numericKeySelector);
       }
       else
       {
         // For string sorting (default behavior)
-        result = sortCriteria.SortDirection == SidebarSortOrder.Ascending
+        result = sortCriteria.SortDirection == SidebarSortOrder.ASC
           ? FilteredDataList.OrderBy(keySelector)
           : FilteredDataList.OrderByDescending(keySelector);
       }
