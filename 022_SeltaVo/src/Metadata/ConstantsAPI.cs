@@ -270,6 +270,10 @@ namespace SeltaVo.Metadata
 
         //RemoteMeetingSchedule
         public const string OBJ_REMOTE_MEETING = "remote_meeting__v";
+        /// <summary>
+        /// The call's Teams meeting reference (call2__v.ms_teams_remote_meeting__v), opened without a lookup like OBJ_REMOTE_MEETING.
+        /// </summary>
+        public const string OBJ_MS_TEAMS_REMOTE_MEETING = "ms_teams_remote_meeting__v";
 
         //mcmetadata
         public const string OBJ_METADATA_DEFINITION = "metadata_definition__v";
@@ -3558,5 +3562,9 @@ namespace SeltaVo.Metadata
         /// Type of the transaction group that carries the deletes of a send.
         /// </summary>
         public const string DELETE_TRANS = "DELETE";
+        /// <summary>
+        /// The account reference field (e.g. event_attendee__v.account__v).
+        /// </summary>
+        public const string FIELD_ACCOUNT = "account__v";
     }
 }

@@ -9,6 +9,14 @@ namespace SeltaVo.Model
     /// </summary>
     public class MApprovedDocument : SObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string approved_document = "approved_document__v";
+        }
+
 
         private DateTime? _lastActivityDate;
 

@@ -12,6 +12,14 @@ namespace SeltaVo.Model
     [DataContract]
     public class MCLMPresentation : SObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string clm_presentation = "clm_presentation__v";
+        }
+
         private string _title;
         public string _product__v;
         private string _detail_group__v;

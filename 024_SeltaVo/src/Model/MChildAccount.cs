@@ -18,6 +18,15 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MChildAccount : SObject
     {
+	    /// <summary>
+	    /// API names (object and fields) as the lookups and filters write them.
+	    /// </summary>
+	    public static class Names
+	    {
+	        public const string child_account = "child_account__v";
+	        public const string parent_account = "parent_account__v";
+	    }
+
         public MChildAccount()
         {
             // SObjName ties this model to the child_account__v object; the data services and

@@ -11,6 +11,16 @@ namespace SeltaVo.Model
     public class MContract : SObject, IComparable<MContract>
     {
         /// <summary>
+        /// API names of the contract fields the lookups filter on.
+        /// </summary>
+        public static class Names
+        {
+            public const string object_type = "object_type__v";
+            public const string template = "template__v";
+            public const string agreement = "agreement__v";
+        }
+
+        /// <summary>
         /// Shared placeholder entry with an empty id, so any change to it is seen by every user of
         /// this static instance.
         /// </summary>

@@ -134,7 +134,7 @@ namespace SeltaVo.View.Controls
                                           hasParentPopup,
                                           confirmationDialogConfirmAction,
                                           callLocationConfirmationDialogConfirmAction,
-                                          closeTortenexModal: true);
+                                          showCallLocationSelectorIfEnabled: true);
             }
             else
             {

@@ -48,7 +48,7 @@ public sealed partial class ExtField : UserControl, IExtField
         
         switch (pageField.VMField.DescribeControl.DefnField.Type)
         {
-            case FieldType.Integer: // Number or Currency
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number: // Number or Currency
                 if (pageField.VMField.DescribeControl.DefnField.IsCurrency)
                     fieldType = ExtFieldType.Currency;
                 else if (pageField.VMField.DescribeControl.DefnField.IsIntegralType)
@@ -56,20 +56,20 @@ public sealed partial class ExtField : UserControl, IExtField
                 else
                     fieldType = ExtFieldType.Decimal;
                 break;
-            case FieldType.Date:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Date:
                 fieldType = ExtFieldType.Date;
                 break;
-            case FieldType.DateTime:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.DateTime:
                 fieldType = ExtFieldType.DateTime;
                 break;
-            case FieldType.Picklist:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Picklist:
                 fieldType = ExtFieldType.Picklist;
                 break;
-            case FieldType.Boolean:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Boolean:
                 fieldType = ExtFieldType.CheckBox;
                 break;
-            case FieldType.Text:
-            case FieldType.TextArea:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.String:
+            case global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.LongText:
                 fieldType = ExtFieldType.TextArea;
                 break;
             default:

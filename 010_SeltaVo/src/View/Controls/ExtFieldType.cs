@@ -16,6 +16,7 @@ namespace SeltaVo.View.Controls
         SplitPickList,
         MultiPicklist,
         TextArea,
-        CheckBox
+        CheckBox,
+        RecordType
     }
 }

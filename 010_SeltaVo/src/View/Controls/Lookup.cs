@@ -666,7 +666,7 @@ namespace SeltaVo.View.Controls
         // It has to have 4 columns, we'll assign tehm conditionally since some tenants don't have AccountIdentifier
         private void BuildColumnsForAccounts(Grid columns)
         {
-            Metadata.SeltaVo.Metadata.VaultObject.Field accountIdField = _metadataProvider.GetObjectField("account_identifier__v", "account__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field accountIdField = _metadataProvider.GetObjectField("account_identifier__v", "account__v", true);
             ColumnDefinition column1Def = new ColumnDefinition();
             ColumnDefinition column2Def = new ColumnDefinition();
             ColumnDefinition column3Def = new ColumnDefinition();
@@ -754,7 +754,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column2Def);
 
             // Override serverside field label
-            Metadata.SeltaVo.Metadata.VaultObject.Field nameLabelOverride = _metadataProvider.GetFieldDefn("call_objective__v", "Name_vod__c", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field nameLabelOverride = _metadataProvider.GetFieldDefn("call_objective__v", "Name_vod__c", true);
             // The label is empty when there is no field definition, which leaves an unlabeled
             // header that can still be sorted.
             string nameLabel = nameLabelOverride == null ? "" : nameLabelOverride.Label;
@@ -779,7 +779,7 @@ namespace SeltaVo.View.Controls
             // This clears the arrows on the Name header before the start-date column takes over.
             // The default sort becomes start date, descending.
             ResetCurrentSortHeader();
-            Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "start_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "start_date__v", true);
             string startDateLabel = startDateLabelOverride == null ? "" : startDateLabelOverride.Label;
             TortenexSunriseHeader startColumnHeader = buildNewSortHeader(startDateLabel);
             _columnHeaders.Insert(1, startColumnHeader);
@@ -789,7 +789,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(startColumnHeader, 1);
             columns.Children.Add(startColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "end_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "end_date__v", true);
             string endDateLabel = endDateLabelOverride == null ? "" : endDateLabelOverride.Label;
             TortenexSunriseHeader endColumnHeader = buildNewSortHeader(endDateLabel);
             _columnHeaders.Insert(2, endColumnHeader);
@@ -813,7 +813,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column4Def);
             columns.ColumnDefinitions.Add(column5Def);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "start_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "start_date__v", true);
             string startDateLabel = startDateLabelOverride == null ? "" : startDateLabelOverride.Label;
             TortenexSunriseHeader startColumnHeader = buildNewSortHeader(startDateLabel);
             _columnHeaders.Insert(1, startColumnHeader);
@@ -821,7 +821,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(startColumnHeader, 1);
             columns.Children.Add(startColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "end_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "end_date__v", true);
             string endDateLabel = endDateLabelOverride == null ? "" : endDateLabelOverride.Label;
             TortenexSunriseHeader endColumnHeader = buildNewSortHeader(endDateLabel);
             _columnHeaders.Insert(2, endColumnHeader);
@@ -829,7 +829,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(endColumnHeader, 2);
             columns.Children.Add(endColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field productLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "product__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field productLabelOverride = _metadataProvider.GetFieldDefn("survey__v", "product__v", true);
             string productLabel = productLabelOverride == null ? "" : productLabelOverride.Label;
             TortenexSunriseHeader productColumnHeader = buildNewSortHeader(productLabel);
             _columnHeaders.Insert(3, productColumnHeader);
@@ -862,7 +862,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column3Def);
 
             string label = "";
-            Metadata.SeltaVo.Metadata.VaultObject.Field descriptionLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "description__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field descriptionLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "description__v", true);
             label = descriptionLabelOverride == null ? "" : descriptionLabelOverride.Label;
             TortenexSunriseHeader descriptionColumnHeader = buildNewSortHeader(label);
             _columnHeaders.Insert(1, descriptionColumnHeader);
@@ -872,7 +872,7 @@ namespace SeltaVo.View.Controls
 
             // The type header uses the label of the object_type__v object, not a field of
             // contract__v.
-            Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult typeSchema = _metadataProvider.GetDescribeObjectResult("object_type__v");
+            global::Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult typeSchema = _metadataProvider.GetDescribeObjectResult("object_type__v");
             label = typeSchema == null ? "" : typeSchema.Label;
             TortenexSunriseHeader contractTypeColumnHeader = buildNewSortHeader(label);
             _columnHeaders.Insert(2, contractTypeColumnHeader);
@@ -910,7 +910,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column4Def);
 
             string label = "";
-            Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "start_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field startDateLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "start_date__v", true);
             label = startDateLabelOverride == null ? "" : startDateLabelOverride.Label;
             TortenexSunriseHeader startColumnHeader = buildNewSortHeader(label);
             _columnHeaders.Insert(1, startColumnHeader);
@@ -918,7 +918,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(startColumnHeader, 1);
             columns.Children.Add(startColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "end_date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field endDateLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "end_date__v", true);
             label = endDateLabelOverride == null ? "" : endDateLabelOverride.Label;
             TortenexSunriseHeader endColumnHeader = buildNewSortHeader(label);
             _columnHeaders.Insert(2, endColumnHeader);
@@ -926,7 +926,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(endColumnHeader, 2);
             columns.Children.Add(endColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field statusLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "contract_status__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field statusLabelOverride = _metadataProvider.GetFieldDefn("contract__v", "contract_status__v", true);
             label = statusLabelOverride == null ? "" : statusLabelOverride.Label;
             TortenexSunriseHeader statusColumnHeader = buildNewSortHeader(label);
             _columnHeaders.Insert(3, statusColumnHeader);
@@ -947,7 +947,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column3Def);
             columns.ColumnDefinitions.Add(column4Def);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride = _metadataProvider.GetFieldDefn("publication__v", "title__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride = _metadataProvider.GetFieldDefn("publication__v", "title__v", true);
             string titleLabel = titleLabelOverride == null ? "" : titleLabelOverride.Label;
             TortenexSunriseHeader titleColumnHeader = buildNewSortHeader(titleLabel);
             _columnHeaders.Insert(1, titleColumnHeader);
@@ -958,7 +958,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(titleColumnHeader, 1);
             columns.Children.Add(titleColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride2 = _metadataProvider.GetFieldDefn("publication__v", "account__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride2 = _metadataProvider.GetFieldDefn("publication__v", "account__v", true);
             string titleLabel2 = titleLabelOverride2 == null ? "" : titleLabelOverride2.Label;
             TortenexSunriseHeader titleColumnHeader2 = buildNewSortHeader(titleLabel2);
             _columnHeaders.Insert(2, titleColumnHeader2);
@@ -967,7 +967,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(titleColumnHeader2, 2);
             columns.Children.Add(titleColumnHeader2);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field accountLabelOverride = _metadataProvider.GetFieldDefn("publication__v", "date__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field accountLabelOverride = _metadataProvider.GetFieldDefn("publication__v", "date__v", true);
             string accountLabel = accountLabelOverride == null ? "" : accountLabelOverride.Label;
             TortenexSunriseHeader accountColumnHeader = buildNewSortHeader(accountLabel);
             _columnHeaders.Insert(3, accountColumnHeader);
@@ -989,7 +989,7 @@ namespace SeltaVo.View.Controls
             columns.ColumnDefinitions.Add(column3Def);
             columns.ColumnDefinitions.Add(column4Def);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride = _metadataProvider.GetFieldDefn("clinical_trial__v", "description__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride = _metadataProvider.GetFieldDefn("clinical_trial__v", "description__v", true);
             string titleLabel = titleLabelOverride == null ? "" : titleLabelOverride.Label;
             TortenexSunriseHeader titleColumnHeader = buildNewSortHeader(titleLabel);
             _columnHeaders.Insert(1, titleColumnHeader);
@@ -1000,7 +1000,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(titleColumnHeader, 1);
             columns.Children.Add(titleColumnHeader);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride2 = _metadataProvider.GetFieldDefn("clinical_trial__v", "account__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field titleLabelOverride2 = _metadataProvider.GetFieldDefn("clinical_trial__v", "account__v", true);
             string titleLabel2 = titleLabelOverride2 == null ? "" : titleLabelOverride2.Label;
             TortenexSunriseHeader titleColumnHeader2 = buildNewSortHeader(titleLabel2);
             _columnHeaders.Insert(2, titleColumnHeader2);
@@ -1009,7 +1009,7 @@ namespace SeltaVo.View.Controls
             Grid.SetColumn(titleColumnHeader2, 2);
             columns.Children.Add(titleColumnHeader2);
 
-            Metadata.SeltaVo.Metadata.VaultObject.Field accountLabelOverride = _metadataProvider.GetFieldDefn("clinical_trial__v", "phase__v", true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field accountLabelOverride = _metadataProvider.GetFieldDefn("clinical_trial__v", "phase__v", true);
             string accountLabel = accountLabelOverride == null ? "" : accountLabelOverride.Label;
             TortenexSunriseHeader accountColumnHeader = buildNewSortHeader(accountLabel);
             _columnHeaders.Insert(3, accountColumnHeader);

@@ -227,13 +227,13 @@ public sealed partial class LookupControlAcct
 
                 // This is evaluated before the branch because the record-type selector also
                 // receives it.
-                var callLocEnabled = CLMCallLocationSelector.IsCallLocationSelectorEnabled(data.Account);
+                var callLocEnabled = CLMCallLocationSelector.IsCallLocationSelectorEnabled(data.Account, null);
                 // The record-type selector takes precedence. The call-location selector opens only
                 // when the record-type selector does not apply.
                 if (IsRecordTypeSelectorEnabled && CLMRecordTypeSelector.IsRecordTypeSelectorEnabled(data.Account.object_type__v))
                 {
                     var recordTypeSelector = new CLMRecordTypeSelector(data.Account, VMCLM, ParentPopup, sender as ListView, true,
-                        callLocationSelectorEnabled: callLocEnabled);
+                        showCallLocationSelectorIfEnabled: callLocEnabled);
                 }
                 else if (IsCallLocationSelectorEnabled && callLocEnabled)
                 {
@@ -245,7 +245,7 @@ public sealed partial class LookupControlAcct
                         {"ParentListView", sender as ListView}
                     };
                     // The selector is only constructed here; the instance is not kept.
-                    var callLocationSelectorTitle = new CLMCallLocationSelector(data.Account, args);
+                    var callLocationSelectorTitle = new CLMCallLocationSelector(data.Account, args, null);
                 }
 
                 // The selection is stored and reported even after a selector has been opened.
@@ -299,7 +299,7 @@ public sealed partial class LookupControlAcct
         }
         else
         {
-            var ids = MAccount.SearchAccount(searchString, isCjk);
+            var ids = MAccount.SearchAccount(searchString, isCjk, false, 0, false);
             if (ids == null || ids.Count() == 0)
             {
                 itemListView.ItemsSource = GetFilteredData(true);

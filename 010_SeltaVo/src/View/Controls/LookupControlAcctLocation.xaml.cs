@@ -213,7 +213,7 @@ namespace SeltaVo.View.Controls
             mainData.DataLookup.Clear();
             mainData.FilteredResult.Clear();
             _metadataProvider.IsControlOnLayout("call2__v",
-                                                layout: null,
+                                                objectTypeId: null,
                                                 "account_sample_status__v");
 
             var accountWithAddress = DataFetcher.GetAccountsSummaries();

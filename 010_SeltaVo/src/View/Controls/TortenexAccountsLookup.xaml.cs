@@ -21,7 +21,7 @@ using WinRT;
 
 namespace SeltaVo.View.Controls
 {
-    [System.Runtime.InteropServices.GeneratedBindableCustomProperty()]
+    [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class TortenexAccountsLookup
       : global::Microsoft.UI.Xaml.Controls.UserControl,
       global::Microsoft.UI.Xaml.Markup.IComponentConnector

@@ -279,7 +279,7 @@ namespace SeltaVo.View.Controls
                 return string.Empty;
             }
 
-            string contents = _addCKEditorControl.GetRichEditCtrlHtml(RichText);
+            string contents = _addCKEditorControl.GetRichEditCtrlHtml(RichText, 0, 0);
             // The header is put before the editor HTML on every load, so the styles in
             // AdditionalStyleElements apply after each navigation.
             return _addCKEditorControl.GetHeaderHtml() + contents;

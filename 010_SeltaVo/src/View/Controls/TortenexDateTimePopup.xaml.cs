@@ -238,7 +238,7 @@ namespace SeltaVo.View.Controls
         public TortenexDateTimePopup(DateTime origDateTime, bool showTimePortion, EventHandler<EventArgsExtField> eventValueChangedHandler, EventHandler cancelValueChangedHandler) :
             this(origDateTime, showTimePortion ? DateTimeEntryMode.DateAndTime : DateTimeEntryMode.DateOnly, true, eventValueChangedHandler, cancelValueChangedHandler) { }
 
-        public TortenexDateTimePopup(DateTime origDateTime, DateTimeEntryMode entryMode, bool allowClear, EventHandler<EventArgsExtField> eventValueChangedHandler, EventHandler cancelValueChangedHandler, bool dontAllowDatesFromPast = false, bool showNowButton = false, string controlTitle = null)
+        public TortenexDateTimePopup(DateTime origDateTime, DateTimeEntryMode entryMode, bool allowClear, EventHandler<EventArgsExtField> eventValueChangedHandler = null, EventHandler cancelValueChangedHandler = null, bool dontAllowDatesFromPast = false, bool showNowButton = false, string controlTitle = null)
         {
             EventValueChanged = eventValueChangedHandler;
             CancelValueChanged = cancelValueChangedHandler;

@@ -119,7 +119,7 @@ namespace SeltaVo.View.Controls
             if (dataContext.SObjectName == ConstantsAPI.OBJ_EVENT_ATTENDEE && VMField.DescribeControl.DefnField.Name == ConstantsAPI.FIELD_ACCOUNT)
             {
                 IsPersonOnly = true;
-                if (TortenexSettings.GetIntegerWithDefault("business_account_attendee_mode__v", string.Empty) == 1)
+                if (TortenexSettings.GetIntegerWithDefault("business_account_attendee_mode__v", string.Empty, string.Empty, 0) == 1)
                 {
                     IsPersonOnly = false;
                 }

@@ -240,7 +240,7 @@ namespace SeltaVo.View.Controls
 
         private ObservableCollection<TortenexPicklistEntry> GetSelectedItems()
         {
-            string currentVal = _baseDataContext.GetValue(VMField.DescribeControl.DefnField.Name);
+            var currentVal = _baseDataContext.GetValue(VMField.DescribeControl.DefnField.Name);
             var selectedValList = ValueFormatter.MultiPicklistSelectedStringToCollection(currentVal, VMField.DescribeControl.DefnField);
             return selectedValList;
         }

@@ -63,7 +63,7 @@ namespace SeltaVo.View.Controls
         /// <summary>
         /// A null msg2 is allowed here and just adds no extra lines.
         /// </summary>
-        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, List<string> msg2, bool okBtnAccent = true, DialogSize? dialogSize = null)
+        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
         {
             buildContents(msg, okBtn, cancelBtn, action, cancelAction, msg2, title, okBtnAccent, dialogSize);
         }

@@ -285,7 +285,7 @@ namespace SeltaVo.View.Controls
                 BitmapPixelFormat.Bgra8,
                 BitmapAlphaMode.Ignore,
                 new BitmapTransform(),
-                ExifOrientationMode.RespectExif,
+                ExifOrientationMode.RespectExifOrientation,
                 ColorManagementMode.DoNotColorManage);
 
             var pixels = pixelData.DetachPixelData();
@@ -431,7 +431,7 @@ namespace SeltaVo.View.Controls
                     BitmapPixelFormat.Bgra8,
                     BitmapAlphaMode.Ignore,
                     transform,
-                    ExifOrientationMode.RespectExif,
+                    ExifOrientationMode.RespectExifOrientation,
                     ColorManagementMode.DoNotColorManage);
 
                 var pixels = pixelData.DetachPixelData();

@@ -27,6 +27,19 @@ namespace SeltaVo.Model.EM
     public class MEMAttendee : MEMObject, IEMAttendeeObjectResponding
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_attendee = "em_attendee__v";
+            public const string attendee_name = "attendee_name__v";
+            public const string em_attendee_status = "em_attendee_status__v";
+            public const string meal_opt_in = "meal_opt_in__v";
+            public const string account_identifier = "account_identifier__v";
+            public const string child_account = "child_account__v";
+        }
+
+        /// <summary>
         /// Member names match stored picklist values, so ToString() on a member gives the value as
         /// stored; renaming one breaks the match.
         /// </summary>

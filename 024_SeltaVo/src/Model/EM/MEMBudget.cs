@@ -7,6 +7,18 @@ namespace SeltaVo.Model.EM
     /// </summary>
     public class MEMBudget : MEMObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_budget = "em_budget__v";
+            public const string budget_identifier = "budget_identifier__v";
+            public const string estimated_remaining = "estimated_remaining__v";
+            public const string product = "product__v";
+            public const string territory = "territory__v";
+        }
+
         #region Budget
 
         private string? _budget_identifier__v;

@@ -21,6 +21,15 @@ namespace SeltaVo.Model.EM
     public class MEMCatalog : MEMObject, IEMCatalogResponding
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_catalog = "em_catalog__v";
+            public const string em_catalog_name = "em_catalog_name__v";
+        }
+
+        /// <summary>
         /// Member names match stored object type values, so renaming one breaks the match.
         /// </summary>
         public enum ObjectType { event_topic__v, general_topic__v, speaker_service__v }

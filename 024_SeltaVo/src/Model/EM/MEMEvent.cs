@@ -56,6 +56,18 @@ namespace SeltaVo.Model.EM
     public class MEMEvent : MEMObject, IEMEventObjectResponding
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string registration_form = "registration_form__v";
+            public const string venue = "venue__v";
+            public const string vendor = "vendor__v";
+            public const string topic = "topic__v";
+            public const string event_topic = "event_topic__v";
+        }
+
+        /// <summary>
         /// Member names match stored status values, so ToString() on a member gives the stored
         /// value.
         /// </summary>

@@ -7,6 +7,15 @@ namespace SeltaVo.Model.EM
     /// </summary>
     public class MEMEventBudget : MEMObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string budget = "budget__v";
+            public const string budget_name = "budget_name__v";
+        }
+
         #region Event Budget
 
         private string _event__v;

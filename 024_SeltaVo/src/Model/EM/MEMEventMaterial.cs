@@ -7,6 +7,16 @@ namespace SeltaVo.Model.EM
     public class MEMEventMaterial : MEMEventRelatedObject
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string material = "material__v";
+            public const string email_template = "email_template__v";
+            public const string clm_presentation = "clm_presentation__v";
+        }
+
+        /// <summary>
         /// Member names match the stored yes__v and no__v values of has_attachment__v, which is
         /// itself kept as a string.
         /// </summary>

@@ -6,6 +6,14 @@ namespace SeltaVo.Model.EM
     /// </summary>
     public class MEMEventSession : MEMEventRelatedObject {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_event_session = "em_event_session__v";
+        }
+
+        /// <summary>
         /// Nothing here checks that end_time__v falls after start_time__v.
         /// </summary>
         private System.DateTime? _start_time__v;

@@ -8,6 +8,18 @@ namespace SeltaVo.Model.EM
     public class MEMEventSessionAttendee : MEMObject
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string attendee = "attendee__v";
+            public const string speaker = "speaker__v";
+            public const string team_member = "team_member__v";
+            public const string event_session = "event_session__v";
+            public const string ctrl_event = "ctrl_event__v";
+        }
+
+        /// <summary>
         /// Relationship name for reaching the controlling event through ctrl_event__v.
         /// </summary>
         public enum Relationship {

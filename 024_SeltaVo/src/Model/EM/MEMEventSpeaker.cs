@@ -8,6 +8,19 @@ namespace SeltaVo.Model.EM
     public class MEMEventSpeaker : MEMObject, IEMEventSpeakerObjectResponding
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_event_speaker = "em_event_speaker__v";
+            public const string speaker = "speaker__v";
+            public const string speaker_name = "speaker_name__v";
+            public const string speaker_identifier = "speaker_identifier__v";
+            public const string meal_opt_in = "meal_opt_in__v";
+            public const string em_event_speaker_status = "em_event_speaker_status__v";
+        }
+
+        /// <summary>
         /// The speaker name is used as the display name.
         /// </summary>
         protected override string PreferredDisplayName {

@@ -7,6 +7,17 @@ namespace SeltaVo.Model.EM
     public class MEMEventTeamMember : MEMEventRelatedObject
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_event_team_member = "em_event_team_member__v";
+            public const string role = "role__v";
+            public const string phone_number = "phone_number__v";
+            public const string email = "email__v";
+        }
+
+        /// <summary>
         /// user__v and group__v refer to existing records, while write_in__v uses the name, email
         /// and phone fields entered by hand.
         /// </summary>

@@ -7,6 +7,14 @@ namespace SeltaVo.Model.EM
     public class MEMExpenseEstimate : MEMObject
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string expense_type_name = "expense_type_name__v";
+        }
+
+        /// <summary>
         /// Displays the expense type name, which starts out null.
         /// </summary>
         protected override string PreferredDisplayName => expense_type_name__v;

@@ -7,6 +7,15 @@ namespace SeltaVo.Model.EM
     public class MEMSpeaker : MEMObject, IEMSpeakerObjectResponding
     {
         /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_speaker = "em_speaker__v";
+            public const string em_speaker_status = "em_speaker_status__v";
+        }
+
+        /// <summary>
         /// Member names match the stored em_speaker_status__v values; the property is a plain
         /// string.
         /// </summary>

@@ -6,6 +6,18 @@ namespace SeltaVo.Model.EM
     /// </summary>
     public class MEMVendor : MEMObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_vendor = "em_vendor__v";
+            public const string em_vendor_status = "em_vendor_status__v";
+            public const string email = "email__v";
+            public const string phone_number = "phone_number__v";
+            public const string key_contact = "key_contact__v";
+        }
+
         public MEMVendor()
         {
         }

@@ -7,6 +7,16 @@ namespace SeltaVo.Model.EM
     /// </summary>
     public class MEMVenue : MEMObject
     {
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string em_venue = "em_venue__v";
+            public const string em_venue_status = "em_venue_status__v";
+            public const string formatted_address = "formatted_address__v";
+        }
+
         public MEMVenue()
         {
         }

@@ -332,7 +332,7 @@ public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, g
 	}
 
 	private void CloseFlyout() {
-		_vm.SettingsChange(bSetTimelineScrollPos: false, bResetTimeline: true)
+		_vm.SettingsChange(false, true)
 ;
 	}
 
@@ -379,7 +379,7 @@ public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, g
 	}
 
 	private void SaveFilter() {
-		_vm.SettingsChange(bSetTimelineScrollPos: false, bResetTimeline: true)
+		_vm.SettingsChange(false, true)
 ;
 		_vm.Filter.UpdateCount();
 	}

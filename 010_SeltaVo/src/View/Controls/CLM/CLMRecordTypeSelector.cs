@@ -64,10 +64,10 @@ namespace SeltaVo.View.Controls.CLM
             Popup parentPopup,
             ListView parentListView,
             bool isCancelAllowed,
-            ConfirmationConfirmAction confirmAction,
-            CLMCallLocationSelector.ConfirmationConfirmAction callLocationConfirmAction,
-            bool showCallLocationSelectorIfEnabled,
-            string parentAccountId)
+            ConfirmationConfirmAction confirmAction = null,
+            CLMCallLocationSelector.ConfirmationConfirmAction callLocationConfirmAction = null,
+            bool showCallLocationSelectorIfEnabled = false,
+            string parentAccountId = null)
         {
             _acct = account;
             _vmCLM = vmClm;

@@ -34,7 +34,7 @@ namespace SeltaVo.View.Controls.Call
         {
             // Unsaved edits are saved before navigating away; if the implicit save fails, the
             // selection is left and no navigation happens.
-            if (_callReport.VMState != Metadata.eObjectState.READ)
+            if (_callReport.VMState != SeltaVo.Metadata.eObjectState.READ)
             {
                 _callReport.CommandName = ViewModel.KnownCommand.Save;
                 if (!_callReport.ImplicitSave())

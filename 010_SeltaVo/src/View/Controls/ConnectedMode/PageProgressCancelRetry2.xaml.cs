@@ -227,7 +227,7 @@ namespace SeltaVo.View.Controls.ConnectedMode
             if (string.IsNullOrEmpty(ConnectedModeTextBlock.Text) || ConnectedModeTextBlock.Text == _reconnectInternetMsg) return;
 
             var vm = ServiceLocator.Current.GetInstance<VMViewRecordErrors>();
-            vm.UpdateRecordErrors(new bw<string>(ConnectedModeTextBlock.Text));
+            vm.UpdateRecordErrors([ConnectedModeTextBlock.Text]);
             ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMediaLibraryRootVMCommon>().ShowModal(vm);
         }
 

@@ -326,7 +326,7 @@ namespace SeltaVo.View.Controls.Email
                 return;
             }
             var vm = new SeltaVo.ViewModel.Email.VMOptInSignature(this._account, false, null, true, this._closeAction);
-            OptInSignature view = new OptInSignature(vm);
+            OptInSignature view = new OptInSignature(vm, null);
             IServiceLocator serviceLocator;
             serviceLocator = CommonServiceLocator.ServiceLocator.Current;
             INavigationService navigationService = serviceLocator.GetInstance<INavigationService>();

@@ -43,7 +43,7 @@ namespace SeltaVo.View.Controls.Email
             // The callback keeps HasSignatureData in step with the strokes so that ValidateInputs
             // can reject a save with an empty signature.
             this.OptInSignatureBox.ReportStrokesChanged = OnSignatureStrokesChanged;
-            this.OptInSignatureBox.SetOptions(allowBglockDetection: false, allowEmbedfont: true);
+            this.OptInSignatureBox.SetOptions(false, true);
         }
 
         private void OnUnLoaded(object sender, RoutedEventArgs e)

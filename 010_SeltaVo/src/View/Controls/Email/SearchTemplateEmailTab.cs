@@ -11,7 +11,6 @@ using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Controls.Email;
 using SeltaVo.View.Converter;
-using Console = SeltaVo.Utils.Console;
 using SeltaVo.View.Email;
 using SeltaVo.ViewModel.Email;
 
@@ -29,7 +28,7 @@ namespace SeltaVo.View.Controls.Email
         public string Header => MessageManager.getMessageCatalogWithDefault(
             MessageCatalogConstants.MSG_APPROVEDEMAIL_EMAIL_TEMPLATES_V,
             MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL_V,
-            defaultMessage: "Email Templates");
+            def: "Email Templates");
 
         private Grid? _displayTab;
 

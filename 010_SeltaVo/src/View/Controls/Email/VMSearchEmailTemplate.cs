@@ -44,7 +44,7 @@ namespace SeltaVo.View.Controls.Email
         public string OnlyShowFavoritesLabel => MessageManager.getMessageCatalogWithDefault(
             MessageCatalogConstants.MSG_APPROVEDEMAIL_ONLY_SHOW_FAVORITES,
             MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL,
-            defaultMessage: "Only Show Favorites");
+            def: "Only Show Favorites");
 
         public event EventHandler<int>? EntryCountChanged;
         private int _entryCount;
@@ -55,7 +55,7 @@ namespace SeltaVo.View.Controls.Email
         public string NoAvailableTemplatesLabel => MessageManager.getMessageCatalogWithDefault(
             MessageCatalogConstants.MSG_APPROVEDEMAIL_NO_TEMPLATES_AVAILABLE,
             MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL,
-            defaultMessage: "No email templates available");
+            def: "No email templates available");
 
         private ObservableCollection<EmailTemplateSummary> _filteredResult = new();
         private string _filterByText = string.Empty;
@@ -142,9 +142,9 @@ namespace SeltaVo.View.Controls.Email
             }
         }
 
-        public string TotalTemplateCount => string.Format(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_EMAIL_TEMPLATES, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, defaultMessage: "Email Templates ({0})"), EntryCount);
+        public string TotalTemplateCount => string.Format(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_EMAIL_TEMPLATES, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, def: "Email Templates ({0})"), EntryCount);
 
-        public string SearchLabel => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SEARCH, MessageCatalogConstants.MSG_CAT_COMMON, defaultMessage: "Search");
+        public string SearchLabel => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SEARCH, MessageCatalogConstants.MSG_CAT_COMMON, def: "Search");
 
         public bool IsLanguageFieldOnPageLayout
         {
@@ -159,8 +159,8 @@ namespace SeltaVo.View.Controls.Email
             }
         }
 
-        public string ResetLabel => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_RESET, MessageCatalogConstants.MSG_CAT_COMMON, defaultMessage: "Reset");
-        public string FilterOptionTitle => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_FILTERS_LABEL, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, defaultMessage: "Filters");
+        public string ResetLabel => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_RESET, MessageCatalogConstants.MSG_CAT_COMMON, def: "Reset");
+        public string FilterOptionTitle => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_FILTERS_LABEL, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, def: "Filters");
         /// <summary>
         /// Blank text, the undefined-language text and "All_vod" all clear the language filter. The
         /// product and content-type filters are replaced, and the text filter is kept.

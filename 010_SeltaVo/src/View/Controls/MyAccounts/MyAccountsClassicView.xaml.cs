@@ -87,7 +87,7 @@ namespace SeltaVo.View.Controls.MyAccounts
                 {
                     if (sender is CheckBox item)
                     {
-                        if (item.Tag is AccountDetail accountDetail)
+                        if (item.Tag is SeltaVo.ViewModel.MyAccounts.AccountDetail accountDetail)
                         {
                             // IsSelected is bound two-way, so it already holds the new value here;
                             // the Contains check stops an item being added twice.
@@ -110,7 +110,7 @@ namespace SeltaVo.View.Controls.MyAccounts
                 {
                     if (sender is CheckBox item)
                     {
-                        if (item.Tag is AccountDetail accountDetail)
+                        if (item.Tag is SeltaVo.ViewModel.MyAccounts.AccountDetail accountDetail)
                         {
                             // Mirrors the checked handler: only removes an item the selection
                             // actually holds, then refreshes the popup commands.

@@ -548,7 +548,7 @@ namespace SeltaVo.View.Controls.NAW
             if ("en_US".Equals(userInfo.userLocale))
             {
                 VMNAWAccountsSoundex vmAccountsSoundex = detailVM.VMSoundex;
-                vmAccountsSoundex.SearchAccounts("");
+                vmAccountsSoundex.SearchAccounts("", false);
 
                 if (vmAccountsSoundex.Accounts.Count > 0)
                 {
@@ -672,7 +672,7 @@ namespace SeltaVo.View.Controls.NAW
         {
             if (detailVM == null || detailVM.VMAcctDetail == null) return;
             // save the new account
-            detailVM.VMAcctDetail.AddParametersForNonDCRsFieldsBeforeSave(addRequiredBeforeSave: false);
+            detailVM.VMAcctDetail.AddParametersForNonDCRsFieldsBeforeSave(false);
             detailVM.DoSave();
 
             if (TortenexSettingsHelper.CanCreateUnverifiedAccount && detailVM != null && detailVM.VMAcctDetail != null && detailVM.VMAcctDetail.DCRTobeSaved != null)

@@ -8,8 +8,6 @@ using Microsoft.UI.Xaml.Media;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.NAW;
-using PropertyChangingEventArgs = Tortenex.CrmDesktop.Common.Services.PropertyChangingEventArgs;
-using PropertyChangedEventArgs = Tortenex.CrmDesktop.Common.Services.PropertyChangedEventArgs;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -18,7 +16,7 @@ using Microsoft.UI.Text;
 using global::SeltaVo.View.Controls.NAW;
 namespace SeltaVo.View.Controls.NAW;
 
-public sealed partial class NAWSoundexControl : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class NAWSoundexControl : UserControl
 {
     public Border border;
     public Popup parentPopup;

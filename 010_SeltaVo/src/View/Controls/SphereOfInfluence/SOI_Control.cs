@@ -68,7 +68,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
         public double CanvasCenterX => CanvasWidth / 2;
         public double CanvasCenterY => CanvasHeight / 2;
 
-        public ObservableCollection<ViewModel.SOI_Affiliation> ListData => vm.listDisplay;
+        public ObservableCollection<ViewModel.SphereOfInfluence.SOI_Affiliation> ListData => vm.listDisplay;
 
         private readonly Lazy<IMetadataProvider> _metadataProvider =
                    new Lazy<IMetadataProvider>(() => CommonServiceLocator.ServiceLocator.Current.GetInstance<IMetadataProvider>());
@@ -782,9 +782,9 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                 // Out-of-territory children can never create orders, and their edit view opens
                 // with the final flag set to true. In-territory children need an account with a
                 // default order type before ordering is allowed.
-                if (!(sender_c.DataContext as ViewModel.SOI_Affiliation).IsOutofTerritory)
+                if (!(sender_c.DataContext as ViewModel.SphereOfInfluence.SOI_Affiliation).IsOutofTerritory)
                 {
-                    Model.MAccount account = (sender_c.DataContext as ViewModel.SOI_Affiliation).AccountPersonLocation.Account;
+                    Model.MAccount account = (sender_c.DataContext as ViewModel.SphereOfInfluence.SOI_Affiliation).AccountPersonLocation.Account;
                     if (account != null && account.DefaultOrderType != null)
                     {
                         vm.CanCreateOrder = true;
@@ -812,7 +812,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                             DependencyObject soi = deps.Where(x => x is SOI).FirstOrDefault();
                             if (soi != null)
                             {
-                                (soi as SOI).RunSOI_Edit(sender_c.DataContext as ViewModel.SOI_Affiliation, sender_c.SOIEditPlacementTarget, false);
+                                (soi as SOI).RunSOI_Edit(sender_c.DataContext as ViewModel.SphereOfInfluence.SOI_Affiliation, sender_c.SOIEditPlacementTarget, false);
                             }
                         }
                     }
@@ -828,7 +828,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                             DependencyObject soi = deps.Where(x => x is SOI).FirstOrDefault();
                             if (soi != null)
                             {
-                                (soi as SOI).RunSOI_Edit(sender_c.DataContext as ViewModel.SOI_Affiliation, sender_c.SOIEditPlacementTarget, true);
+                                (soi as SOI).RunSOI_Edit(sender_c.DataContext as ViewModel.SphereOfInfluence.SOI_Affiliation, sender_c.SOIEditPlacementTarget, true);
                             }
                         }
                     }
@@ -852,11 +852,11 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             vm.SetSelectedContent(null);
         }
 
-        public ViewModel.SOI_Affiliation GetSelectedDataContext()
+        public ViewModel.SphereOfInfluence.SOI_Affiliation GetSelectedDataContext()
         {
             SOI_ItemChild selected_c = GetSelectedChild();
             if (selected_c != null)
-                return (selected_c).DataContext as ViewModel.SOI_Affiliation;
+                return (selected_c).DataContext as ViewModel.SphereOfInfluence.SOI_Affiliation;
 
             return null;
         }

@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using SeltaVo.View.Controls.SphereOfInfluence;
 using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.SphereOfInfluence;
 using System.Collections.Generic;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
@@ -38,7 +39,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
         public bool IsSaved = false;
 
         Flyout flyCaller;
-        ViewModel.SOI_Affiliation dataChild;
+        ViewModel.SphereOfInfluence.SOI_Affiliation dataChild;
         ViewModel.SphereOfInfluence.IAffiliation dataParent;
         private TortenexMultiPicklistControl _mpTherapeuticArea;
 
@@ -57,7 +58,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
         /// Only the inputs are stored here. Every control is filled in UserControl_Loaded, which
         /// needs the named XAML elements created by InitializeComponent.
         /// </summary>
-        public SOI_Edit(Flyout flyCaller, ViewModel.SphereOfInfluence.IAffiliation dataParent, ViewModel.SOI_Affiliation dataChild, ViewModel.VMSOI viewModel, SOI soi, bool isOutOfTerritory = false)
+        public SOI_Edit(Flyout flyCaller, ViewModel.SphereOfInfluence.IAffiliation dataParent, ViewModel.SphereOfInfluence.SOI_Affiliation dataChild, ViewModel.VMSOI viewModel, SOI soi, bool isOutOfTerritory = false)
         {
             _viewModel = viewModel;
             _isOutOfTerritory = isOutOfTerritory;
@@ -192,11 +193,11 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                 var objectType = string.IsNullOrEmpty(dataChild.Affiliation.object_type__v)
                     ? _metadataProvider.GetDefaultObjectTypeId("affiliation__v")
                     : dataChild.Affiliation.object_type__v;
-                SeltaVo.ViewModel.SOI_Utils.GetCustomFieldsInfo(objectType);
+                SeltaVo.ViewModel.SphereOfInfluence.SOI_Utils.GetCustomFieldsInfo(objectType);
             }
             
             // Custom Fields
-            foreach (SOI_Affiliation_CustomAttribute item in SeltaVo.ViewModel.SOI_Utils.DataAffiliationCustomAttributes)
+            foreach (SOI_Affiliation_CustomAttribute item in SeltaVo.ViewModel.SphereOfInfluence.SOI_Utils.DataAffiliationCustomAttributes)
             {
                 Grid gridCustomField = new Grid();
                 gridCustomField.Margin = new Thickness(16, 0, 16, 12);
@@ -850,7 +851,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             // Create
             if (dataChild.Affiliation.IsNew_vod)
             {
-                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>()
+                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>()
                     .CreateInstance(null, "affiliation__v", null,
                         SeltaVo.Metadata.eObjectState.New, null);
 
@@ -872,7 +873,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             }
             else // Update
             {
-                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>()
+                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>()
                     .CreateInstance(dataChild.Affiliation.id, "affiliation__v", null,
                         SeltaVo.Metadata.eObjectState.Edit, null);
 
@@ -889,7 +890,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             MAffiliation.therapeutic_area__v = dataChild.Affiliation.therapeutic_area__v;
             // Each custom field value is written to both the in-memory child and the saved model,
             // so the sphere view reflects the edit without reloading.
-            foreach (SOI_Affiliation_CustomAttribute item in SeltaVo.ViewModel.SOI_Utils.DataAffiliationCustomAttributes)
+            foreach (SOI_Affiliation_CustomAttribute item in SeltaVo.ViewModel.SphereOfInfluence.SOI_Utils.DataAffiliationCustomAttributes)
             {
                 var temp = GetCustomFieldValue(item);
                 dataChild.Affiliation.SetValue(item.fieldName, temp);

@@ -18,6 +18,7 @@ using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View.Controls.SphereOfInfluence
 {
@@ -297,7 +298,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
         /// </summary>
         private void SaveFilterInfo()
         {
-            _viewModel.LoadDisplayData();
+            _viewModel.LoadDisplayData(0);
             _viewModel.RaisePropertyChanged("IsFilterDefined");
             _parentControl.RefreshPage();
         }

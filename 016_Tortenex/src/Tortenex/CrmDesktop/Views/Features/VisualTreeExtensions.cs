@@ -40,6 +40,15 @@ public static class VisualTreeExtensions
     }
 
     /// <summary>
+    /// The visual ancestors of the element that are a T, nearest first (the element itself not counted), as the list
+    /// and sphere-of-influence controls find the flyout, popup or control that holds them.
+    /// </summary>
+    public static IEnumerable<T> GetAncestorsOfType<T>(this DependencyObject element) where T : DependencyObject
+    {
+        return element.GetAncestors().OfType<T>();
+    }
+
+    /// <summary>
     /// The visual descendants of the element that are a T, level by level (the children first, then their children),
     /// the element itself not counted.
     /// </summary>

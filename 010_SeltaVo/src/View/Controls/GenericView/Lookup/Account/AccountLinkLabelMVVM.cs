@@ -111,7 +111,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.Account
                 lookupItems.Add(new PropertyLookupItem()
                 {
                     LookupItemType = LookupItemType.Field,
-                    PropertyName = nameof(AccountLookupLineItem.LookupLocation),
+                    PropertyName = nameof(MAccount.LookupLocation),
                     ControlWidth = 300,
                     FieldLabelOverride = Settings.MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_COMMON_LOCATION, MessageCatalogConstants.MSG_CAT_COMMON)
                 });
@@ -132,7 +132,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.Account
             lookupItems.Add(new PropertyLookupItem()
             {
                 LookupItemType = LookupItemType.Field,
-                PropertyName = nameof(AccountLookupLineItem.LookupAddress),
+                PropertyName = nameof(MAccount.LookupAddress),
                 ControlWidth = 300,
                 FieldLabelOverride = Settings.MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_ADDRESS, MessageCatalogConstants.MSG_CAT_TABLET)
             });

@@ -43,7 +43,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.Contract
             if (vm.Model.SObjName == "contract__v" || vm.Model.SObjName == "contract_line__v" || vm.Model.SObjName == "contract_partner__v")
             {
                 SObject objectType;
-                vm.Model.References.TryGetValue(Model.Contract.Names.object_type, out objectType);
+                vm.Model.References.TryGetValue(Model.MContract.Names.object_type, out objectType);
 
                 if (objectType != null)
                 {
@@ -87,21 +87,21 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.Contract
 
             if (vm.Model.SObjName == "contract__v" || vm.Model.SObjName == "contract_line__v" || vm.Model.SObjName == "contract_partner__v")
             {
-                var templateField = _metadataProvider.GetObjectField(Model.Contract.Names.template, "contract__v", true);
-                var agreementField = _metadataProvider.GetObjectField(Model.Contract.Names.agreement, "contract__v", true);
+                var templateField = _metadataProvider.GetObjectField(Model.MContract.Names.template, "contract__v", true);
+                var agreementField = _metadataProvider.GetObjectField(Model.MContract.Names.agreement, "contract__v", true);
 
                 // A missing flag field is skipped so the query never names a field the org lacks.
                 if (templateField != null && agreementField != null)
                 {
-                    return $"{Model.Contract.Names.template} = 'false' AND {Model.Contract.Names.agreement} = 'false'";
+                    return $"{Model.MContract.Names.template} = 'false' AND {Model.MContract.Names.agreement} = 'false'";
                 }
                 else if (templateField != null)
                 {
-                    return $"{Model.Contract.Names.template} = 'false'";
+                    return $"{Model.MContract.Names.template} = 'false'";
                 }
                 else if (agreementField != null)
                 {
-                    return $"{Model.Contract.Names.agreement} = 'false'";
+                    return $"{Model.MContract.Names.agreement} = 'false'";
                 }
             }
             // Other parents, or orgs with neither flag field, fall back to the inherited clause.

@@ -21,7 +21,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.EM
         {
             var metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
-            string ObjectTypeID = metadataProvider.GetObjectTypeIdByApi("events_management__v", Model.EM.MEMApprovedDocument.Names.approved_document, ObjectTypeFilter.None);
+            string ObjectTypeID = metadataProvider.GetObjectTypeIdByApi("events_management__v", Model.MApprovedDocument.Names.approved_document, ObjectTypeFilter.None);
 
             if (ObjectTypeID != null)
             {
@@ -154,8 +154,8 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.EM
                             relObjectName = "child_account__v";
                             relObjectNameFields = new List<string>()
                             {
-                                Model.EM.MEMLinkedChildAccount.Names.child_account,
-                                Model.EM.MEMLinkedChildAccount.Names.parent_account
+                                Model.MChildAccount.Names.child_account,
+                                Model.MChildAccount.Names.parent_account
                             };
                             break;
                     }
@@ -215,7 +215,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.EM
                     {
                         case Model.EM.MEMEventMaterial.Names.email_template:
                             filter = GetApprovedDocumentFilterClause();
-                            relObjectName = Model.EM.MEMApprovedDocument.Names.approved_document;
+                            relObjectName = Model.MApprovedDocument.Names.approved_document;
                             relObjectNameFields = new List<string>()
                             {
                                 "approved_document_status__v",
@@ -238,7 +238,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.EM
                                 "content_channel__v <> '' AND (" +
                                 "clm_presentation_status__v = '" + CLMPresentationSchema.fldStatusString(CLMPresentationSchema.Status.approved) + "' OR " +
                                 "clm_presentation_status__v = '" + CLMPresentationSchema.fldStatusString(CLMPresentationSchema.Status.staged) + "')";
-                            relObjectName = Model.EM.MEMCLMPresentation.Names.clm_presentation;
+                            relObjectName = Model.MCLMPresentation.Names.clm_presentation;
                             relObjectNameFields = new List<string>()
                             {
                                 "content_channel__v",
