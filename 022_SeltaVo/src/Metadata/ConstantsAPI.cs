@@ -128,6 +128,7 @@ namespace SeltaVo.Metadata
         public const string OBJ_ATTACHMENT = "attachment__sys";
         public const string OBJ_CALL2_EXPENSE = "call2_expense__v";
         public const string OBJ_CALL_MULTI_EXPENSE = "expense__v";
+        public const string OBJ_EXPENSE = OBJ_CALL_MULTI_EXPENSE;
         public const string OBJ_TASK = "Task";
         public const string OBJ_CALL_FOLLOWUP_TASK = "call_followup_task__v";
         public const string OBJ_CALL_FOLLOWUP_TEMPLATE = "call_followup_template__v";
@@ -1768,6 +1769,10 @@ namespace SeltaVo.Metadata
 
         //EXPENSE TYPE
         public const string FLD_EXPENSE_TYPE = "expense_type__v";
+        /// <summary>
+        /// Date of a call expense (expense__v.transaction_date__v).
+        /// </summary>
+        public const string FLD_TRANSACTION_DATE = "transaction_date__v";
 
         //EXPENSE
         public const string FLD_EXPENSE_TRANSACTION_DATE = "transaction_date__v";

@@ -7,6 +7,12 @@ namespace SeltaVo.Model.EM
     public class MEMEventMaterial : MEMEventRelatedObject
     {
         /// <summary>
+        /// The field that ties an event material to its event (event__v), as the print-material
+        /// queries filter on.
+        /// </summary>
+        public const string EventField = "event__v";
+
+        /// <summary>
         /// API names (object and fields) as the lookups and filters write them.
         /// </summary>
         public static class Names
