@@ -128,6 +128,7 @@ namespace SeltaVo.Metadata
         public const string OBJ_ATTACHMENT = "attachment__sys";
         public const string OBJ_CALL2_EXPENSE = "call2_expense__v";
         public const string OBJ_CALL_MULTI_EXPENSE = "expense__v";
+        public const string OBJ_EXPENSE = OBJ_CALL_MULTI_EXPENSE;
         public const string OBJ_TASK = "Task";
         public const string OBJ_CALL_FOLLOWUP_TASK = "call_followup_task__v";
         public const string OBJ_CALL_FOLLOWUP_TEMPLATE = "call_followup_template__v";
@@ -270,6 +271,10 @@ namespace SeltaVo.Metadata
 
         //RemoteMeetingSchedule
         public const string OBJ_REMOTE_MEETING = "remote_meeting__v";
+        /// <summary>
+        /// The call's Teams meeting reference (call2__v.ms_teams_remote_meeting__v), opened without a lookup like OBJ_REMOTE_MEETING.
+        /// </summary>
+        public const string OBJ_MS_TEAMS_REMOTE_MEETING = "ms_teams_remote_meeting__v";
 
         //mcmetadata
         public const string OBJ_METADATA_DEFINITION = "metadata_definition__v";
@@ -1764,6 +1769,10 @@ namespace SeltaVo.Metadata
 
         //EXPENSE TYPE
         public const string FLD_EXPENSE_TYPE = "expense_type__v";
+        /// <summary>
+        /// Date of a call expense (expense__v.transaction_date__v).
+        /// </summary>
+        public const string FLD_TRANSACTION_DATE = "transaction_date__v";
 
         //EXPENSE
         public const string FLD_EXPENSE_TRANSACTION_DATE = "transaction_date__v";
@@ -3558,5 +3567,9 @@ namespace SeltaVo.Metadata
         /// Type of the transaction group that carries the deletes of a send.
         /// </summary>
         public const string DELETE_TRANS = "DELETE";
+        /// <summary>
+        /// The account reference field (e.g. event_attendee__v.account__v).
+        /// </summary>
+        public const string FIELD_ACCOUNT = "account__v";
     }
 }
