@@ -86,4 +86,15 @@ public enum VObjectTypeName
     Address, // Address
     DataChangeRequest, // DCR
     ChildAccount, // Child Account
+
+    // The names the account, address and child account fields and pages and the NAW view model
+    // ask CanCreateDCRRecords about (the record types of the DCR above).
+    ACCOUNT_MANAGEMENT = Account,
+    Accounts = Account,
+    NETWORK_ACCOUNT = Account,
+    ADDRESS_MANAGEMENT = Address,
+    ADD_ADDRESS = Address,
+    ADDRESS = Address,
+    CHILD_ACCOUNT_MANAGEMENT = ChildAccount,
+    CHILD_ACCOUNT = ChildAccount,
 }

@@ -93,5 +93,17 @@ public enum ControlSectionType
     // Home page customer logo, read by ViewModel/HomePage/HPDataConfig (010)
     HomePageCustomerLogoSection,
     // Call detailed products section, read by ViewModel/Account/Overview/VMActivityDetails (010)
-    Products
+    Products,
+    // Call report sections read by View/Metadata/Call/DescribeCallPageConfig (010)
+    NEW_ADDRESS,
+    ADDRESS_SAMPLE,
+    RTE,
+    SIGNATURE,
+    FEEDBACKREQUEST,
+    CONCURRENT,
+    ATTENDEE_ADDITIONAL,
+    ATTACHMENTS_NEW,
+    TRANSCRIPTS,
+    // Account ratings section, read by View/Metadata/DescribeAccountPage (010)
+    ratings__v
 }

@@ -83,6 +83,9 @@ public enum ControlType
     MultiSelect = Multipicklist,
     PickListMultiComponent = Multipicklist,
     MailControl = Email,
+    // The email field as TortenexPageField builds it (a text box; in view mode the approved email
+    // link) under this name.
+    ExternalLink = Email,
     CompoundConfig = Compound,
     Hidden = DisplayNone,
     EmptySpaceComponent = EmptySpace,

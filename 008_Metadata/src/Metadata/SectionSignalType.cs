@@ -90,5 +90,14 @@ public enum SectionSignalType
     NoAlternativeSamples = 14000,
     NoSampleLicense = 15000,
 
-    DisableNewQuestions = 16000
+    DisableNewQuestions = 16000,
+
+    // Signals the SeltaVo views test on sections (010); SectionSignalTranslator has no short
+    // code for them yet.
+    EmailControlSection = 17000,                        // ContractPartnerSignaturePage
+    SIG_LAYOUT_SECTION_WITH_RELATIONSHIP_ERRORS = 17001, // DescribeContract
+    Billing_Shipping_Fields = 17002,                    // DescribeOrderPageConfig
+    AllowEditShipToAddress = 17003,                     // DescribeOrderSectionConfig
+    CustomAddress = 17004,                              // OrderBillingAddress
+    SHOW_CUSTOM_ADDR = CustomAddress                    // OrderShipAddress
 }

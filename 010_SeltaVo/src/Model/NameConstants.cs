@@ -24,5 +24,35 @@ namespace SeltaVo.Model
         public const string object_type__v = "object_type__v";
         public const string sent_email__v = "sent_email__v";
         public const string suggestion__v = "suggestion__v";
+
+        // Lookup target objects DescribeFieldConfig picks a link label for (by nameof), and objects
+        // DescribePageBuilder does not cache.
+        public const string account_plan__v = "account_plan__v";
+        public const string account_tactic__v = "account_tactic__v";
+        public const string action_item__v = "action_item__v";
+        public const string approved_document__v = "approved_document__v";
+        public const string child_account__v = "child_account__v";
+        public const string clinical_trial__v = "clinical_trial__v";
+        public const string clm_presentation__v = "clm_presentation__v";
+        public const string contract__v = "contract__v";
+        public const string em_attendee__v = "em_attendee__v";
+        public const string em_budget__v = "em_budget__v";
+        public const string em_catalog__v = "em_catalog__v";
+        public const string em_event_budget__v = "em_event_budget__v";
+        public const string em_event_speaker__v = "em_event_speaker__v";
+        public const string em_event_team_member__v = "em_event_team_member__v";
+        public const string em_expense_estimate__v = "em_expense_estimate__v";
+        public const string em_speaker__v = "em_speaker__v";
+        public const string em_vendor__v = "em_vendor__v";
+        public const string em_venue__v = "em_venue__v";
+        public const string event_attendee__v = "event_attendee__v";
+        public const string group__sys = "group__sys";
+        public const string medical_event__v = "medical_event__v";
+        public const string plan_tactic__v = "plan_tactic__v";
+        public const string product__v = "product__v";
+        public const string publication__v = "publication__v";
+        public const string survey__v = "survey__v";
+        public const string user__sys = "user__sys";
+        public const string vcountry__v = "vcountry__v";
     }
 }

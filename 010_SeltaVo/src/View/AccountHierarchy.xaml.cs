@@ -17,6 +17,7 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using Windows.UI.Popups;
 using WinRT;
+using SeltaVo.ViewModel.SphereOfInfluence;
 
 namespace SeltaVo.View
 {
@@ -139,20 +140,20 @@ namespace SeltaVo.View
             {
                 switch (await _viewModel.FetchGlobalAccountDataAsync(actionParam.vm, actionParam.outsideTerritoryId))
                 {
-                    case GlobalAccounts.DataFetchStatus.Success:
+                    case Model.GlobalAccounts.DataFetchStatus.Success:
                         break;
-                    case GlobalAccounts.DataFetchStatus.Error:
+                    case Model.GlobalAccounts.DataFetchStatus.Error:
                         await TortenexMessageOK.ShowMessage(_viewModel.DataFetchError, this);
                         return;
-                    case GlobalAccounts.DataFetchStatus.Truncated:
+                    case Model.GlobalAccounts.DataFetchStatus.Truncated:
 
                         if (!_isNavigatingBack)
                         {
                             await TortenexMessageOK.ShowMessage(string.Format(_viewModel.DataTruncatedWarning, _viewModel.GLOBAL_ACCOUNTS_MAX_HIERARCHY_COUNT), this);
                         }
                         break;
-                    case GlobalAccounts.DataFetchStatus.MissingId:
-                    case GlobalAccounts.DataFetchStatus.Cancelled:
+                    case Model.GlobalAccounts.DataFetchStatus.MissingId:
+                    case Model.GlobalAccounts.DataFetchStatus.Cancelled:
                         return;
                 }
             }
@@ -247,7 +248,7 @@ namespace SeltaVo.View
 
         TortenexSunrisebar? GetSunrisebar()
         {
-            CachedSunrisebarType sunriseType = _viewModel.MainAccount is VMChildAccount ? CachedSunrisebarType.CHILD_ACCOUNT : CachedSunrisebarType.ACCOUNT;
+            CachedSunrisebarType sunriseType = _viewModel.MainAccount is VMChildAccount ? CachedSunrisebarType.ChildAccountDetail : CachedSunrisebarType.AccountDetail;
             return SunrisebarUtils.GetSunrisebar(sunriseType, _viewModel.RecordTypeID, _viewModel.MainAccount.Model.id, _viewModel.KOL_vod);
         }
 
@@ -263,7 +264,7 @@ namespace SeltaVo.View
 
         TortenexTitlebar GetTitlebar()
         {
-            CachedTitlebarType titleBarType = _viewModel.MainAccount is VMChildAccount ? CachedTitlebarType.CHILD_ACCOUNT : CachedTitlebarType.ACCOUNT;
+            CachedTitlebarType titleBarType = _viewModel.MainAccount is VMChildAccount ? CachedTitlebarType.ChildAccountDetail : CachedTitlebarType.AccountDetail;
             return TitlebarUtils.GetTitlebar(titleBarType, _viewModel.MainAccount.Model.id);
         }
 
@@ -337,7 +338,7 @@ namespace SeltaVo.View
                     args.Add("account__v", record.Id);
 
                     string objectTypeId = _metadataProvider.GetDefaultCallObjectTypeId(record.Account.object_type__v);
-                    var callVm = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "call2__v",
+                    var callVm = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null, "call2__v",
                         objectTypeId, eObjectState.Created, args);
                     _ = _navigationService.Navigate("call2__v", callVm);
                 }

@@ -392,12 +392,12 @@ public partial class HorizontalSectionPage : Page
 
     private void ShowNavigationHistory(object sender, RightTappedRoutedEventArgs e)
     {
-        Utility.NavigationHistoryUtils.ShowNavigationHistory(sender, e);
+        NavigationHistoryUtils.ShowNavigationHistory(sender, e);
     }
 
     private void backButton_Holding(object sender, Microsoft.UI.Xaml.Input.HoldingRoutedEventArgs e)
     {
-        Utility.NavigationHistoryUtils.ShowNavigationHistory(sender, e);
+        NavigationHistoryUtils.ShowNavigationHistory(sender, e);
     }
 
     private void GoBack(object sender, TappedRoutedEventArgs e)

@@ -363,7 +363,7 @@ namespace SeltaVo.View
             {
                 DSButtonType = DSButtonType.Outline,
                 DSIconType = DSIconType.chevron_left,
-                DSButtonStyle = DSButtonStyle.Small
+                DSButtonStyle = DSButtonStyle.Default
             };
             // The back button's accessible name is set to the previous page's name.
             var goBackSource = CommonServiceLocator.ServiceLocator.Current.GetInstance<INavigationService>() as NavigationService;
@@ -526,7 +526,7 @@ namespace SeltaVo.View
             _sectionsListView.Unloaded += _sectionsListView_Unloaded;
 
             _sectionsListView.Header = _viewModel.GetDetailPageListViewHeader();
-            _sectionsListView.Footer = SeltaVo.View.Utility.PageInfoUtils.CreatePageInfoCtrl(_viewModel);
+            _sectionsListView.Footer = SeltaVo.View.PageInfoUtils.CreatePageInfoCtrl(_viewModel);
             // 280 is the master panel width set in XAML, and 64 is taken off as margin. Example:
             // on a 1400-wide window the page width is 1056 with the panel and 1336 without it.
             if (this.IsMasterPanelVisible)

@@ -1409,7 +1409,7 @@ public class TortenexPageField : TortenexBasePageField
 
         // A network mapping is attached only when exactly one mapping matches. Zero matches, or
         // more than one, leave NetworkFieldMapping unset.
-        if (this.VMField.DCRFieldTypeDefn != null && this.VMField.DescribeControl.DefnField.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.MasterDetail && vm != null)
+        if (this.VMField.DCRFieldTypeDefn != null && this.VMField.DescribeControl.DefnField.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Object && vm != null)
         {
             List<MNetworkFieldMapping> networkFieldMappings = RepoNetwork.GetCRMFieldMappings(VMField.DescribeControl.DefnField.Name, vm.SObjectName, vm.IsPerson(), MUser.LoginUser.country_code__v);
             if (networkFieldMappings.Count == 1)

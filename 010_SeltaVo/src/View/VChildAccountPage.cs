@@ -165,7 +165,7 @@ internal class VChildAccountPage : TortenexPage
                         RelativeSource = new RelativeSource { Mode = RelativeSourceMode.Self }
                     },
                     ShowDrillInIcon = CallChannelUtils.IsRequiredCallChannelPickerEnabled && !CallChannelUtils.IsCallChannelFormulaEnabled,
-                    DSButtonStyle = DSButtonStyle.Padded,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Secondary,
                     DSIconType = DSIconType.ChannelCall,
                 };
@@ -181,7 +181,7 @@ internal class VChildAccountPage : TortenexPage
                     Key = "launch_media__v",
                     DisplayName = btnLaunchMedia.DescribeLayoutAction.Label,
                     CommandPath = "Commandlaunch_media__v",
-                    DSButtonStyle = DSButtonStyle.Padded,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Secondary,
                     DSIconType = DSIconType.ChannelEmail,
                 };
@@ -198,7 +198,7 @@ internal class VChildAccountPage : TortenexPage
                     Key = "Save",
                     DisplayName = saveBtn.DescribeLayoutAction.Label,
                     ActionItemClick = SaveBtnClick,
-                    DSButtonStyle = DSButtonStyle.Padded,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Primary,
                 };
                 items.Add(item);
@@ -212,7 +212,7 @@ internal class VChildAccountPage : TortenexPage
                     Key = "save_primary__v",
                     DisplayName = savePrimaryBtn.DescribeLayoutAction.Label,
                     CommandPath = "Commandsave_primary__v",
-                    DSButtonStyle = DSButtonStyle.Padded,
+                    DSButtonStyle = DSButtonStyle.Default,
                     DSButtonType = DSButtonType.Primary,
                 };
                 items.Add(item);

@@ -378,7 +378,7 @@ namespace SeltaVo.View
             titleBar.LeftPanel.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Auto });
             titleBar.LeftPanel.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
 
-            var backButton = new DSButton() { DSButtonType = DSButtonType.Secondary, DSIconType = DSIconType.Chevron_Left, DSButtonStyle = DSButtonStyle.Neutral };
+            var backButton = new DSButton() { DSButtonType = DSButtonType.Secondary, DSIconType = DSIconType.Chevron_Left, DSButtonStyle = DSButtonStyle.Default };
             NavigationService navigationservice = CommonServiceLocator.ServiceLocator.Current.GetInstance<INavigationService>() as NavigationService;
             AutomationProperties.SetName(backButton, navigationservice.GetPreviousPageName());
             Binding cmdBinding = new Binding() { Path = new PropertyPath("GobackCommand"), Mode = BindingMode.OneWay };

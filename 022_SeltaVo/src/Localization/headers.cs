@@ -475,7 +475,30 @@ namespace SeltaVo.Metadata
         Duplicate = CLONE,
         Duplicating = CLONE,
         eCloned = CLONE,
-        CreateNewFromCopy = CLONE
+        CreateNewFromCopy = CLONE,
+
+        // States of their own read by the view (nothing sets the distinct ones yet):
+        // AccountTerritoryFieldsControlSection: a record still loading (read-only like viewing).
+        Loading = 19,
+        // CallDateOrDateTimePageField: a call in call mode (date prompts apply as for a new call).
+        CALLMODE = 20,
+        // EnhancedCallObjectiveFilters / CallTerritoryPageField: the VIMAC and MASTER call states.
+        VIMAC = 21,
+        MASTER = 22,
+        // MISignaturePage: a new inquiry not saved yet.
+        NEW_UNSAVED = 23,
+        // OrderRecordTypePageField / OrderSection: an order of a multi-call objective that was
+        // submitted or suspended.
+        MultiCallObjSUBMITTED = 24,
+        MultiCallObjSUSPENDED = 25,
+        // SurveyTargetExecutionPage: a survey target view model made with no state.
+        eObjStateNone = 26,
+        // NAWDetailPage, MyProfilePage, VChildAccountPage, VMNAWAccountsSoundex: a loaded, active
+        // record shown for viewing.
+        Loaded = VIEW,
+        Active = VIEW,
+        // MISignaturePage: a new inquiry saved by its signature page, then edited again.
+        MODIFIED_SAVED = EDIT
     }
 }
 

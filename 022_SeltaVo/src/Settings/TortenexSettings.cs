@@ -105,7 +105,7 @@ namespace SeltaVo.Settings
         /// "MY_MSG;;Tablet" has two tokens, so it is looked up; "a;;b;;c" has three, so the raw
         /// text comes back.
         /// </summary>
-        public static string GetTextWithDefault(string setting, string def, string sObjectName = "tortenex_settings__v")
+        public static string GetTextWithDefault(string setting, string def = null, string sObjectName = "tortenex_settings__v")
         {
             var msg = GetSetting(setting, sObjectName);
             if (!string.IsNullOrEmpty(msg))
@@ -240,6 +240,12 @@ namespace SeltaVo.Settings
             string sObjectName = "tortenex_settings__v", SQLite.SQLiteConnection conn = null)
         {
             return GetBooleanWithDefault(setting, string.Empty, string.Empty, def, sObjectName, conn);
+        }
+
+        /// <summary>Like GetIntegerWithDefault(setting): an unset setting reads as false.</summary>
+        public static bool GetBooleanWithDefault(string setting)
+        {
+            return GetBooleanWithDefault(setting, false);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.View.AccountDetail
 {

@@ -56,9 +56,9 @@ namespace SeltaVo.View.AccountDetail
                                 var recordCallButton = new ActionItem()
                                 {
                                     DSIconType = DSIconType.PhoneCallFilled,
-                                    DSButtonStyle = DSButtonStyle.Icon,
+                                    DSButtonStyle = DSButtonStyle.Borderless,
                                     DSButtonType = DSButtonType.DefaultStroke,
-                                    CommandPath = nameof(VMActionFlyout.ACT_RecordACall),
+                                    CommandPath = nameof(VMAccountDetail.ACT_RecordACall),
                                     CommandParameterBinding = new() { RelativeSource = new RelativeSource() { Mode = RelativeSourceMode.Self } },
                                     Key = "record_call__v"
                                 };
@@ -70,9 +70,9 @@ namespace SeltaVo.View.AccountDetail
                                 var launchMetadataButton = new ActionItem()
                                 {
                                     DSIconType = DSIconType.VirtualMeetingFilled,
-                                    DSButtonStyle = DSButtonStyle.Icon,
+                                    DSButtonStyle = DSButtonStyle.Borderless,
                                     DSButtonType = DSButtonType.DefaultStroke,
-                                    CommandPath = nameof(VMActionFlyout.ACT_LaunchMedia),
+                                    CommandPath = nameof(VMAccountDetail.ACT_LaunchMedia),
                                     Key = "launch_media__v"
                                 };
                                 actionItems.Add(launchMetadataButton);
@@ -97,7 +97,7 @@ namespace SeltaVo.View.AccountDetail
                                     ((vmAccDetail.AOCCount > 0 && vmAccDetail.ActionFlyoutVM.ActionItems.FirstOrDefault(x => x.Key == "sign_aoc__v") != null) ||
                                     (!vmAccDetail.HasValidSampleOptIn && vmAccDetail.ActionFlyoutVM.ActionItems.FirstOrDefault(x => x.Key == "sample_opt_in__v") != null));
             var btnMore = buildTitleMoreButton();
-            btnMore.DSButtonStyle = DSButtonStyle.Icon;
+            btnMore.DSButtonStyle = DSButtonStyle.Borderless;
             btnMore.ShowLaserPointer = showLaserPointer;
             btnMore.Key = "Nav_More";
             actionItems.Add(btnMore);

@@ -9,6 +9,7 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.AccountProfiling;
 using SeltaVo.Model.AccountProfiling;
 using Tortenex.CrmDesktop.Common.Features;

@@ -12,6 +12,7 @@ using SeltaVo.ViewModel;
 using SeltaVo.Settings;
 using Tortenex.CrmDesktop.Services;
 using Microsoft.UI.Xaml;
+using SeltaVo.View.Controls;
 
 
 namespace SeltaVo.View.Address

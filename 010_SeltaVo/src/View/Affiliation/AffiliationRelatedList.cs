@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Microsoft.UI.Xaml;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
+using SeltaVo.View.Controls;
 
 
 

@@ -10,6 +10,7 @@ using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
+using SeltaVo.Metadata;
 
 namespace SeltaVo.View.Call
 {

@@ -3,6 +3,7 @@ using SeltaVo.Service;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Call;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Call
 {

@@ -7,6 +7,7 @@ using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.Call;
 using SeltaVo.ViewModel.Call;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Call
 {

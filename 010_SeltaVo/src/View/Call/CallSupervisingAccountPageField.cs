@@ -9,6 +9,7 @@ using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using BooleanToVisibilityConverter = SeltaVo.View.Converter.BooleanToVisibilityConverter;
+using SeltaVo.Metadata;
 
 namespace SeltaVo.View.Call;
 

@@ -30,6 +30,7 @@ using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Call;
 using Tortenex.CrmDesktop.ValroNor;
 using Tortenex.CrmDesktop.Views.Controls;
+using Metadata.SeltaVo.Metadata.VaultObject;
 #pragma warning disable CS0067
 #pragma warning disable CS1998
 namespace SeltaVo.View.Call

@@ -18,6 +18,7 @@ using CommonServiceLocator;
 using SeltaVo.Service;
 using SeltaVo.Sync.AutoSyncMerge;
 using static SeltaVo.ViewModel.LookupDataFetcher;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.View.Contract
 {

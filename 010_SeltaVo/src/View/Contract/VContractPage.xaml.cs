@@ -22,6 +22,8 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Navigation;
 using SeltaVo.ViewModel;
+using SeltaVo.Metadata;
+using SeltaVo.ViewModel.NotesAndAttachments;
 
 namespace SeltaVo.View.Contract
 {
@@ -625,7 +627,7 @@ namespace SeltaVo.View.Contract
 			initOptionsDict.Add("SObjName", "contract__v");
 			initOptionsDict.Add("ContractId", contractViewmodel.Contract.id);
 			initOptionsDict.Add("LoadExistingContract", true);
-			VMContract vmContract = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(contractViewmodel.Contract.id, "contract__v", contractViewmodel.Contract.object_type__v, eObjectState.VIEW, initOptionsDict) as VMContract;
+			VMContract vmContract = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(contractViewmodel.Contract.id, "contract__v", contractViewmodel.Contract.object_type__v, eObjectState.VIEW, initOptionsDict) as VMContract;
 			vmContract.InitializeOverride = true;
 			vmContract.PostInitInstance();
 			vmContract.UseNavigateBack = true;

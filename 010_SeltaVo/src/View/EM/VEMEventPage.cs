@@ -460,7 +460,7 @@ namespace SeltaVo.View.EM
 			return new ActionItem()
 			{
 				IsToggleButton = true,
-				DSToggleButtonType = DSToggleButtonType.Primary,
+				DSToggleButtonType = DSToggleButtonType.IconBefore,
 				DSToggleButtonStyle = DSToggleButtonStyle.Default,
 				FontIconGlyph = "\uE70B",
 				FontIconSize = 16,

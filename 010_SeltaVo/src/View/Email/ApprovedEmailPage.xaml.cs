@@ -638,7 +638,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
                 }
 
                 //Chcek if the email is saved
-                if (param.VMState == Metadata.eObjectState.Edit)
+                if (param.VMState == SeltaVo.Metadata.eObjectState.Edit)
                 {
                     //Check if page is to open a saved email
                     _savedEmail = param.Model as MSentEmail;

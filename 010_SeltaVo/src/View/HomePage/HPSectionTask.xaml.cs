@@ -1,5 +1,6 @@
 using CommonServiceLocator;
 using System;
+using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using static SeltaVo.View.Controls.GenListView;

@@ -65,7 +65,7 @@ namespace SeltaVo.View.HomePage
                         // When a custom report override exists, it replaces the native suggestions
                         // page and is passed in as "Report"; otherwise the native page gets only
                         // the widget-launch flag.
-                        OrderManagement.OrderReport customSuggestionsReportOverride = SuggestionUtils.GetCustomSuggestionsReportOverride();
+                        ViewModel.OrderManagement.OrderReport customSuggestionsReportOverride = SuggestionUtils.GetCustomSuggestionsReportOverride();
                         // The key's presence marks the launch as coming from the home page widget;
                         // its value is empty.
                         Dictionary<string, object> overriddenParameters = new Dictionary<string, object>() { { "LaunchedFromHomePageWidget", string.Empty } };

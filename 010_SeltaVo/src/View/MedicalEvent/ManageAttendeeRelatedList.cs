@@ -18,6 +18,7 @@ using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Service;
 using CommonServiceLocator;
 using CommunityToolkit.Mvvm.Input;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.View.MedicalEvent
 {

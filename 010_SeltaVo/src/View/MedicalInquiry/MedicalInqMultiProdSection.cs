@@ -155,7 +155,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
             {
                 var copyButton = new DSButton()
                 {
-                    DSButtonStyle = DSButtonStyle.Min,
+                    DSButtonStyle = DSButtonStyle.Borderless,
                     DSButtonType = DSButtonType.Regular,
                     DSIconType = DSIconType.DuplicateMedium,
                     Tag = border
@@ -167,7 +167,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
 
             var removeButton = new DSButton()
             {
-                DSButtonStyle = DSButtonStyle.Min,
+                DSButtonStyle = DSButtonStyle.Borderless,
                 DSButtonType = DSButtonType.Regular,
                 DSIconType = DSIconType.TrashMedium,
                 Tag = border
@@ -211,7 +211,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
                 {
                     DSButtonType = DSButtonType.Primary,
                     DSIconType = DSIconType.CallReport,
-                    DSButtonStyle = DSButtonStyle.Min,
+                    DSButtonStyle = DSButtonStyle.Borderless,
                     Text = recordCallLabel,
                     Margin = new Thickness(0, 16, 0, 16),
                     Command = (ICommand)vmMI.Commandrecord_call__v,
@@ -234,7 +234,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
                 {
                     DSButtonType = DSButtonType.Primary,
                     DSIconType = DSIconType.EmailMedium,
-                    DSButtonStyle = DSButtonStyle.Min,
+                    DSButtonStyle = DSButtonStyle.Borderless,
                     Text = sendEmailLabel,
                     Margin = new Thickness(0, 16, 0, 16)
                 };

@@ -307,7 +307,7 @@ namespace SeltaVo.View.MedicalInquiry
             MCall call = vmCallReport.Call;
             if (vmCallReport.RemoteMeetingVM != null)
             {
-                IEnumerable<ICallEntity> attendees = vmCallReport.RemoteMeetingVM.GetAttendeesForRemoteMeeting(true);
+                IEnumerable<ICallEntity> attendees = vmCallReport.RemoteMeetingVM.GetAttendeesForRemoteMeeting(true, true);
                 foreach (var attendee in attendees)
                 {
                     // In a remote meeting, the attendee call for this record's account is used
@@ -2328,7 +2328,7 @@ namespace SeltaVo.View.MedicalInquiry
             {
                 // Receipts are off when the setting is 0. Otherwise they need the approved
                 // document and route objects plus editable receipt fields.
-                int iEnable = TortenexSettings.GetIntegerWithDefault("enable_approved_email_receipts__v", nodeName: "approved_email_settings__v");
+                int iEnable = TortenexSettings.GetIntegerWithDefault("enable_approved_email_receipts__v", null, null, 0, "approved_email_settings__v");
 
                 if (iEnable == 0)
                 {
@@ -2339,10 +2339,10 @@ namespace SeltaVo.View.MedicalInquiry
                 {
                     if (MetadataProvider.GetDescribeObjectResult("multichannel_route__v", null) is DescribeObjectResult repoMRouteDescribe)
                     {
-                        VaultObject.Field fieldMI = MetadataProvider.GetObjectField("request_receipt__v", "medical_inquiry__v", checkEditable: true);
+                        VaultObject.Field fieldMI = MetadataProvider.GetObjectField("request_receipt__v", "medical_inquiry__v", fieldNameCaseSensitive: true);
                         if (fieldMI != null && fieldMI.Editable)
                         {
-                            VaultObject.Field objectField = MetadataProvider.GetObjectField("receipt_email__v", "medical_inquiry__v", checkEditable: true);
+                            VaultObject.Field objectField = MetadataProvider.GetObjectField("receipt_email__v", "medical_inquiry__v", fieldNameCaseSensitive: true);
                             if (objectField != null && objectField.Editable)
                             {
                                 return true;

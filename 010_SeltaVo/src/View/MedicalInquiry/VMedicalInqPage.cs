@@ -154,7 +154,7 @@ namespace SeltaVo.View.MedicalInquiry
                 var signBtn = DescribePage.TortenexButtons.FirstOrDefault<TortenexButton>(x => x.DescribeLayoutAction.Name == "sign__v");
                 if (signBtn != null && DisplayButton(signBtn.DescribeLayoutAction))
                 {
-                    var item = buildTitleSign(signBtn.DescribeLayoutAction.Label);
+                    var item = buildTitleSign(signBtn.DescribeLayoutAction.Label, false);
                     items.Add(item);
                 }
 

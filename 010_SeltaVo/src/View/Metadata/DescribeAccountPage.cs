@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using AutoMapper;
 using CommonServiceLocator;
+using Metadata;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.ViewModel;
@@ -420,19 +421,19 @@ namespace SeltaVo.View.Metadata
         {
             switch (section.ControlSectionType)
             {
-                case ControlSectionType.dynamic_attributes__v:
+                case ControlSectionType.dynamic_attributes_section__v:
                     HasDynamicAttributes = true;
                     return new Account.DescribeAccountControlConfig(this, section);
                 case ControlSectionType.ratings__v:
                     HasRatings = true;
                     break;
-                case ControlSectionType.sphere_of_influence__v:
+                case ControlSectionType.sphere_of_influence_section__v:
                     // Sphere of influence needs the affiliation object and its role__v field. The
                     // title comes from the layout section.
                     HasSOI = _metadataProvider.GetDescribeObjectResult("affiliation__v") != null && _metadataProvider.GetObjectField("role__v", "affiliation__v", true) != null;
                     SOITitle = section.Title; //metadata title
                     break;
-                case ControlSectionType.tsf__v:
+                case ControlSectionType.territory_field_section__v:
                     HasTSF = true;
                     return new Account.DescribeAccountControlConfig(this, section);
                 default:

@@ -44,7 +44,7 @@ public class DescribeComponentConfig : DescribeBaseConfig
             if (this.DescrCtrl.LayoutItem.Field.Equals("OfficeBestTimes_vod") &&
                 this._metadataProvider.GetObjectField("best_times__v", "address__v") != null)
             {
-                return new Address.OfficeBestTimesPageField(this);
+                return new View.Address.OfficeBestTimesPageField(this);
             }
             else
             {
@@ -57,7 +57,7 @@ public class DescribeComponentConfig : DescribeBaseConfig
             if (this.DescrCtrl.LayoutItem.Field.Equals("OfficeBestTimesLgtnVod") &&
                 this._metadataProvider.GetObjectField("best_times__v", "address__v") != null)
             {
-                return new Address.OfficeBestTimesPageField(this);
+                return new View.Address.OfficeBestTimesPageField(this);
             }
             else
             {

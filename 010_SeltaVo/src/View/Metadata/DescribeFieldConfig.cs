@@ -10,6 +10,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.ConnectedMode;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
+using static SeltaVo.Model.NameConstants;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Converter;

@@ -1,7 +1,9 @@
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultLayout;
+using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
+using static SeltaVo.Model.NameConstants;
 using SeltaVo.View.Metadata.AccountPartner;
 using SeltaVo.View.Metadata.AOC;
 using SeltaVo.View.Metadata.AccountPlan;
@@ -28,6 +30,7 @@ using SeltaVo.View.Metadata.TSF;
 using SeltaVo.View.Metadata.UserDetail;
 using SeltaVo.View.Metadata.TortenexTask;
 using SeltaVo.ViewModel.Interfaces;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
 
 namespace SeltaVo.View.Metadata
 {
@@ -65,7 +68,7 @@ namespace SeltaVo.View.Metadata
                  nameof(Task)
             };
 
-        internal static DescribePageConfigBase CreatePageConfig(string objectName, string objectType, eObjectState state)
+        internal static DescribePageConfigBase CreatePageConfig(string objectName, string objectType, eObjectState state = eObjectState.VIEW)
         {
             return CreatePageConfig(
                 objectName: objectName,

@@ -357,9 +357,9 @@ public class DescribePageConfigBase
         DescribeObjectResult describeObjectResult = _metadataProvider.GetDescribeObjectResult(relatedSection.RelatedObject, null);
         if (describeObjectResult == null)
             return null;
-        // Columns are the related object's list column fields except binary ones, ordered by
+        // Columns are the related object's list column fields except attachment (binary) ones, ordered by
         // Order, with ties broken by name.
-        relatedSection.Columns = describeObjectResult.Fields.Where(x => x.ListColumn && x.Type != FieldType.Binary).OrderBy(x => x.Order).ThenBy(x => x.Name)
+        relatedSection.Columns = describeObjectResult.Fields.Where(x => x.ListColumn && x.Type != FieldType.Attachment).OrderBy(x => x.Order).ThenBy(x => x.Name)
             .Select(x => x.Name).ToArray();
         relatedSection.Title = section.Title;
         relatedSection.InitialIndex = section.InitialIndex;

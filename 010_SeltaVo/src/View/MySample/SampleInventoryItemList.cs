@@ -6,6 +6,7 @@ using SeltaVo.Repository;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using Tortenex.CrmDesktop.Universal;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.View.MySample
 {

@@ -6,6 +6,7 @@ using Microsoft.UI.Xaml.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using SeltaVo.Service.InitializationHelpers;
@@ -53,7 +54,7 @@ namespace SeltaVo.View.SettingsPane
             HorizontalSectionPageInitializer pageInitializer = new HorizontalSectionPageInitializer();
             // Runs on every unload, including when Loaded took the no-profile path and
             // _horizontalSectionPageResult was never assigned.
-            _ = await pageInitializer.NavigateFromPage(_horizontalSectionPageResult);
+            await pageInitializer.NavigateFromPage(_horizontalSectionPageResult);
         }
 
         private async Task InitializeAsync()

@@ -30,8 +30,8 @@ namespace SeltaVo.View.Suggestions
         /// construction time.
         /// </summary>
         private readonly CachedSunrisebarType _sunrisebarType = SuggestionUtils.GetCustomSuggestionsReportOverride() != null
-                                                                   ? CachedSunrisebarType.CustomXPageSuggestionsReport
-                                                                   : CachedSunrisebarType.DefaultSuggestions;
+                                                                   ? CachedSunrisebarType.SuggestionsDetail
+                                                                   : CachedSunrisebarType.SuggestionsDetail;
         
         public VMCustomXPageSuggestionsPage ViewModel { get; private set; }
         

@@ -29,7 +29,7 @@ namespace SeltaVo.View.Utility
         /// its key matches. objId is not part of the key, so a cached strip keeps the content built
         /// from the objId of whichever call first populated it.
         /// </summary>
-        public static TortenexSunrisebar GetSunrisebar(CachedSunrisebarType type, string recordTypeId, string objId = null, bool? kol = null)
+        public static TortenexSunrisebar GetSunrisebar(CachedSunrisebarType type, string recordTypeId = null, string objId = null, bool? kol = null)
         {
             // The current type is recorded before any early return, so it is updated even for None
             // and for cache hits.

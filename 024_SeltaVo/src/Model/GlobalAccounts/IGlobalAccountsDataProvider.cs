@@ -3,7 +3,12 @@ using System.Threading.Tasks;
 
 namespace SeltaVo.Model.GlobalAccounts
 {
-    public enum DataFetchStatus {Success, Failure, NoInternetConnection, Cancelled, Truncated }
+    public enum DataFetchStatus {Success, Failure, NoInternetConnection, Cancelled, Truncated,
+        // Names the views and view models read: a fetch with no account id or with no records,
+        // a truncated (capped) result and a failed fetch.
+        MissingId, Empty_Results,
+        SuccessTruncated = Truncated, Incomplete = Truncated,
+        Error = Failure, FailureServiceError = Failure }
 
     public interface IGlobalAccountsDataProvider<T> where T : SObject, new()
     {

@@ -1,3 +1,4 @@
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.View.EM.General;
 using SeltaVo.ViewModel.EM.WalkIn;

@@ -19,12 +19,12 @@ namespace SeltaVo.View.Metadata.Call
         /// </summary>
         private static readonly Dictionary<string, KnownControlReference> _knownControlReferences = new Dictionary<string, KnownControlReference>
         {
-            {"submit__v", KnownControlReference.ButtonSubmit},
-            {"more_actions__v", KnownControlReference.ButtonMoreActions},
-            {"save__v", KnownControlReference.ButtonSave},
-            {"savenew__v", KnownControlReference.ButtonSavenNew},
-            {"delete__v", KnownControlReference.ButtonDelete},
-            {"sample_opt_in__v", KnownControlReference.SampleOptInButton},
+            {"submit__v", KnownControlReference.Submit},
+            {"more_actions__v", KnownControlReference.MoreActions},
+            {"save__v", KnownControlReference.Save},
+            {"savenew__v", KnownControlReference.SaveAndNew},
+            {"delete__v", KnownControlReference.Delete},
+            {"sample_opt_in__v", KnownControlReference.SampleOptIn},
         };
 
         public DescribeCallButtonsSectionConfig() {}

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommonServiceLocator;
+using Metadata;
 using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Features;
@@ -90,14 +91,14 @@ namespace SeltaVo.View.Metadata.Call {
         protected override DescribeControlConfig CreateControlConfig(
             DescribeLayoutControlSection section) {
             switch (section.ControlSectionType) {
-                case ControlSectionType.DETAILING: {
+                case ControlSectionType.Products: {
                     Detailing_SignForDetails = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.DETAILING_SIGN_FOR_DETAILS);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.SignForDetails);
                     Detailing_RequireDetails = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.DETAILING_REQUIRE_DETAILS);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.RequireDetails);
                     Detailing_HighlightTargetProducts = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.DETAILING_HIGHLIGHT_TARGET_PRODUCTS);
+                        SectionSignalType.HighlightTargetProducts);
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
 
@@ -105,77 +106,77 @@ namespace SeltaVo.View.Metadata.Call {
                 // records the two address signals.
                 case ControlSectionType.NEW_ADDRESS: {
                     Address_NoNewAddressPerson = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.ADDRESS_NO_NEW_ADDR_PERSON);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoNewAddressPerson);
                     Address_NoNewAddressBusiness = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.ADDRESS_NO_NEW_ADDR_BUSINESS);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoNewAddressBusiness);
                     return base.CreateControlConfig(section);
                 }
-                case ControlSectionType.SAMPLE: {
-                    // This reads the CALLREPORT2_ATTENDEE_NO_SAMPLE_OPTIN signal, the same one
+                case ControlSectionType.samples_section__v: {
+                    // This reads the NoSampleOrSuppressRecipient signal, the same one
                     // Attendees_NoSampleOrSuppressRecipient reads from the attendee list section.
                     Samples_NoSampleOrSuppressRecipient = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT2_ATTENDEE_NO_SAMPLE_OPTIN);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoSampleOrSuppressRecipient);
                     Samples_NoPromoItems = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_SAMPLE_NO_PROMO_ITEMS);
+                        SectionSignalType.NoPromoItems);
                     Samples_NoOtherProduction = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT2_SAMPLE_NO_OTHER);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoOtherProduction);
                     Samples_NoBRC = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT2_SAMPLE_NO_BRC);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoBRC);
                     Samples_EnableSignature = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT2_SAMPLE_SIGNATURE);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.EnableSignature);
                     Samples_NoSampleLicense = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT2_SAMPLE_NO_LICENSE);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.NoSampleLicense);
                     Samples_NoSamplingLicenseNoSignature = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.SAMPLE_NO_LIC_NO_SIGNATURE);
+                        SectionSignalType.NoSamplingLicenseNoSignature);
                     Samples_GroupPicklists = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT_SAMPLE_GROUP_PICKLISTS);
+                        SectionSignalType.GroupPicklists);
                     Samples_NonPDMASampling = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_SAMPLE_NON_PDMA_SAMPLING);
+                        SectionSignalType.NonPDMASampling);
                     Samples_NoAlternativeSamples = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_SAMPLE_NO_ALTERNATIVE_SAMPLE);
+                        SectionSignalType.NoAlternativeSamples);
                     Samples_NoHighValuePromotional = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.SAMPLE_NO_HIGH_VALUE_PROMOTIONAL);
+                        SectionSignalType.NoHighValuePromotional);
                     Samples_SelectBusinessLocation = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.SAMPLE_SELECT_BUSINESS_LOCATION);
+                        SectionSignalType.SelectBusinessLocation);
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
 
                 // Returning null drops the key message control when "call2_key_message__v" has no
                 // describe result, and HasZvodKeyMessages then stays false.
-                case ControlSectionType.KEY_MESSAGE: {
+                case ControlSectionType.key_messages_section__v: {
                     if (_metadataProvider.GetDescribeObjectResult("call2_key_message__v") == null)
                         return null;
 
                     HasZvodKeyMessages = true;
                     Key_Messages_Categories = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT_KEY_MESSAGE_CATEGORIES);
+                        SectionSignalType.Categories);
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
 
-                case ControlSectionType.ATTENDEE_LIST: {
+                case ControlSectionType.call_attendees_section__v: {
                     Attendees_AttendeesOptional = section.SectionSignals.Any(signal =>
-                        signal.Value && signal.SectionSignalType == SectionSignalType.CALLREPORT_ATTENDEE_OPTIONAL);
+                        signal.Value && signal.SectionSignalType == SectionSignalType.AttendeesOptional);
                     Attendees_PersonAccountAttendees = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_ATTENDEE_PERSON_ACCOUNT);
+                        SectionSignalType.PersonAccountAttendees);
                     Attendees_SearchUsers = section.SectionSignals.Any(signal =>
                         signal.Value &&
                         signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_ATTENDEE_SEARCH_USERS);
+                        SectionSignalType.SearchUsers);
                     Attendees_AttendeeTargetFilter = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_ATTENDEE_TARGET_FILTER);
+                        SectionSignalType.AttendeeTargetFilter);
                     Attendees_NoSampleOrSuppressRecipient = section.SectionSignals.Any(signal =>
                         signal.Value &&
-                        signal.SectionSignalType == SectionSignalType.CALLREPORT2_ATTENDEE_NO_SAMPLE_OPTIN);
+                        signal.SectionSignalType == SectionSignalType.NoSampleOrSuppressRecipient);
                     // Set from the section's field names, not a signal; InitViewModel forwards it
                     // only outside mass detail mode.
                     HasUniqueGroupDetails = section.FieldNames.Contains(
@@ -183,10 +184,10 @@ namespace SeltaVo.View.Metadata.Call {
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
 
-                case ControlSectionType.EDETAILING_DETAIL: {
+                case ControlSectionType.clmdetails_section__v: {
                     ClmDetails_DisableEdetailDelete = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType ==
-                        SectionSignalType.CALLREPORT2_EDETAILING_DISABLE_ALLOW_DELETE);
+                        SectionSignalType.DisableEDetailDelete);
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
                 // This section type always yields no control config; HasZvodAddressSample is never
@@ -196,17 +197,17 @@ namespace SeltaVo.View.Metadata.Call {
                 }
                 // Presence of the section alone enables medical inquiry on the view model; no
                 // signal is read.
-                case ControlSectionType.MEDINQUIRY: {
+                case ControlSectionType.medical_inquiry_section__v: {
                     HasZvodMedicalInquiry = true;
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
                 }
                 case ControlSectionType.RTE:
-                case ControlSectionType.ATTACHMENTS:
+                case ControlSectionType.call_attachments_section__v:
                 case ControlSectionType.SIGNATURE:
                 case ControlSectionType.FEEDBACKREQUEST:
                 case ControlSectionType.CONCURRENT:
                 case ControlSectionType.ATTENDEE_ADDITIONAL:
-                case ControlSectionType.ATTACHMENTS_VIEW:
+                case ControlSectionType.attachments_section__v:
                 case ControlSectionType.ATTACHMENTS_NEW:
                 case ControlSectionType.TRANSCRIPTS: {
                     return new DescribeCallControlConfig(this, section) { SpanAllColumns = true };
@@ -294,7 +295,7 @@ namespace SeltaVo.View.Metadata.Call {
             // With no Layout this is false; otherwise either the attachment view control or the
             // transcripts control counts as an attachment section.
             return Layout != null && (_metadataProvider.IsControlSectionOnPageLayout(ObjectName, ObjectType,
-                                          ControlSectionType.ATTACHMENTS_VIEW) ||
+                                          ControlSectionType.attachments_section__v) ||
                                       _metadataProvider.IsControlSectionOnPageLayout(ObjectName, ObjectType,
                                           ControlSectionType.TRANSCRIPTS));
         }
@@ -302,14 +303,14 @@ namespace SeltaVo.View.Metadata.Call {
         protected override void InitDescribeLayoutActions() {
             base.InitDescribeLayoutActions();
 
-            // Buttons with an UNKNOWN control reference are skipped. The more actions entry is not
+            // Buttons with the None control reference are skipped. The more actions entry is not
             // added as a button; it only enables the extra actions below.
             var hasCustomActions = false;
             var callButtonsCfg = VSections.OfType<DescribeCallButtonsSectionConfig>().FirstOrDefault();
             if (callButtonsCfg != null && callButtonsCfg.DescrSection is DescribeLayoutDetailSection callButtonsSection)
                 foreach (var buttonItem in callButtonsSection.Items.Where(x => x.KnownControlReference !=
-                                                                               KnownControlReference.UNKNOWN)) {
-                    if (buttonItem.KnownControlReference == KnownControlReference.TORTENEX_MORE_ACTIONS) {
+                                                                               KnownControlReference.None)) {
+                    if (buttonItem.KnownControlReference == KnownControlReference.MoreActions) {
                         hasCustomActions = true;
                     }
                     else
@@ -532,7 +533,7 @@ namespace SeltaVo.View.Metadata.Call {
             var cfgSection = false;
             if (callCtrlCfg != null && callCtrlCfg.DescrSection is DescribeLayoutDetailSection callButtonsSection) {
                 cfgSection = callButtonsSection.Items.Any(x =>
-                    x.KnownControlReference == KnownControlReference.TORTENEX_SAMPLE_OPT_IN);
+                    x.KnownControlReference == KnownControlReference.SampleOptIn);
             }
 
             callReportVm.HasZvodSampleOptIn = HasZvodSampleOptIn || cfgSection;
@@ -570,10 +571,10 @@ namespace SeltaVo.View.Metadata.Call {
         }
 
         /// <summary>
-        /// True when any control carries the remote meeting ID requirement signal.
+        /// True when any control carries the remote engage ("rem") signal.
         /// </summary>
         public virtual bool HasRemSectionSignal()
             => VControls.Any(x =>
-                x.SectionSignals.Contains(SectionSignalType.REMOTE_MEETING_INFORMATION_REQUIRE_MEETING_ID));
+                x.SectionSignals.Contains(SectionSignalType.EnableEngage));
     }
 }

@@ -171,28 +171,28 @@ namespace SeltaVo.View.Metadata.MedicalInquiry
                     bool value = kv.Value is bool ? (bool)kv.Value : (kv.Value as string)?.ToLower() == "true";
                     switch (signalType)
                     {
-                        case SectionSignalType.Control_configuration_allow_new_mail:
+                        case SectionSignalType.AddNewAddress:
                             medInquiryVM.Allow_new_mail = value;
                             break;
-                        case SectionSignalType.Control_configuration_allow_new_phone:
+                        case SectionSignalType.AddNewPhone:
                             medInquiryVM.Allow_new_phone = value;
                             break;
-                        case SectionSignalType.Control_configuration_allow_new_email:
+                        case SectionSignalType.AddNewEmail:
                             medInquiryVM.Allow_new_Email = value;
                             break;
-                        case SectionSignalType.Control_configuration_allow_new_fax:
+                        case SectionSignalType.AddNewFax:
                             medInquiryVM.Allow_new_fax = value;
                             break;
-                        case SectionSignalType.Control_configuration_mail_enabled:
+                        case SectionSignalType.MailOptional:
                             medInquiryVM.Enable_Mail = value;
                             break;
-                        case SectionSignalType.Control_configuration_email_enabled:
+                        case SectionSignalType.EmailOptional:
                             medInquiryVM.Enable_Eamil = value;
                             break;
-                        case SectionSignalType.Control_configuration_fax_enabled:
+                        case SectionSignalType.FaxOptional:
                             medInquiryVM.Enable_Fax = value;
                             break;
-                        case SectionSignalType.Control_configuration_phone_enabled:
+                        case SectionSignalType.PhoneOptional:
                             medInquiryVM.Enable_Phone = value;
                             break;
                     }

@@ -16,6 +16,7 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Services.Interfaces;
+using SeltaVo.Metadata;
 
 namespace SeltaVo.View.Metadata.NAW
 {
