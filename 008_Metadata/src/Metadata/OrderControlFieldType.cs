@@ -26,5 +26,7 @@ public enum OrderControlFieldType
     order_delivery_discount__v,
     order_delivery_list_amount__v,
     order_delivery_net_amount__v,
-    payer__v
+    payer__v,
+    // The delivery control of the order page (View/Metadata/OrderManagement/DescribeOrderControlFieldConfig, 010)
+    zvod_Delivery__c
 }

@@ -45,6 +45,8 @@ public class ApprovedEmailUtils
     public static readonly string EmailClmRecipientsParam = "ApprovedEmailClmRecipients";
     public static readonly string EmailClmPresentationsParam = "ApprovedEmailClmPresentations";
     public static readonly string EmailClmCallParam = "ApprovedEmailClmCall";
+    // Present (true) when the email is created to share a record (an account's email field link).
+    public static readonly string EmailCreateForSharingParam = "ApprovedEmailCreateForSharing";
 
     private static Dictionary<ApprovedEmailEntryPoint, string> _entryPointVod = new()
     {
@@ -430,7 +432,8 @@ public class ApprovedEmailUtils
         List<string> selectedFragmentIds,
         List<string> preSelectedProducts,
         List<Tuple<string, List<string>>> multiTemplate,
-        MSentEmailRowViewModel mSentEmailRowViewModel = null)
+        MSentEmailRowViewModel mSentEmailRowViewModel = null,
+        bool createMailForSharing = false)
     {
         // With no recipients nothing navigates, and the call returns silently.
         if (accounts == null || !accounts.Any())
@@ -477,6 +480,11 @@ public class ApprovedEmailUtils
             @params.Add(SavedEmailSummaryParam,mSentEmailRowViewModel);
         }
 
+        if (createMailForSharing)
+        {
+            @params.Add(EmailCreateForSharingParam, true);
+        }
+
         var navigationService = ServiceLocator.Current.GetInstance<INavigationService>();
 
         var itemViewModel =
@@ -491,9 +499,9 @@ public class ApprovedEmailUtils
     /// </summary>
     public static void ToApprovedEmailPage(IEnumerable<AccountEmailInfo> accounts,
         ApprovedEmailEntryModule entryPointModule,
-        TortenexNavigationState returnState = null, bool checkOptIn = true, string selectedTemplateId = null, List<string> selectedFragmentIds = null, List<string> preSelectedProducts = null, List<Tuple<string, List<string>>> multiTemplate = null)
+        TortenexNavigationState returnState = null, bool checkOptIn = true, string selectedTemplateId = null, List<string> selectedFragmentIds = null, List<string> preSelectedProducts = null, List<Tuple<string, List<string>>> multiTemplate = null, bool createMailForSharing = false)
     {
-        NavigateToApprovedEmailPage(accounts, entryPointModule, null, eObjectState.Create, returnState, selectedTemplateId, selectedFragmentIds, preSelectedProducts, multiTemplate);
+        NavigateToApprovedEmailPage(accounts, entryPointModule, null, eObjectState.Create, returnState, selectedTemplateId, selectedFragmentIds, preSelectedProducts, multiTemplate, createMailForSharing: createMailForSharing);
     }
 
     public static void ToEditEmailPage(IEnumerable<AccountEmailInfo> accounts,

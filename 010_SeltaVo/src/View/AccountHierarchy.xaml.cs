@@ -340,7 +340,7 @@ namespace SeltaVo.View
                     string objectTypeId = _metadataProvider.GetDefaultCallObjectTypeId(record.Account.object_type__v);
                     var callVm = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null, "call2__v",
                         objectTypeId, eObjectState.Created, args);
-                    _ = _navigationService.Navigate("call2__v", callVm);
+                    _navigationService.Navigate("call2__v", callVm);
                 }
                 else
                 {
@@ -354,11 +354,11 @@ namespace SeltaVo.View
         {
             if (_centeredAccountVM is VMChildAccount childAccount)
             {
-                _ = _navigationService.Navigate("child_account__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(childAccount.Model.id, "child_account__v", childAccount.Model.object_type__v));
+                _navigationService.Navigate("child_account__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(childAccount.Model.id, "child_account__v", childAccount.Model.object_type__v));
             }
             else
             {
-                _ = _navigationService.Navigate("account__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(_centeredAccountVM.Model.id, "account__v", _centeredAccountVM.Model.object_type__v));
+                _navigationService.Navigate("account__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(_centeredAccountVM.Model.id, "account__v", _centeredAccountVM.Model.object_type__v));
             }
         }
 

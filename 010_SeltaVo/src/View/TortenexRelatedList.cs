@@ -815,7 +815,7 @@ namespace SeltaVo.View
                 if (!string.IsNullOrEmpty(vqlResult.Item2))
                 {
                     ActivityLog.updateActionLog("CriteriaVQL", "RelatedList-" + objectName,
-                        "Failed to get predicate from VQL script: " + vqlResult.Item2, "", "", "", "", "", ActivityLog.LOGID_ALREADY_COMMITTED);
+                        "Failed to get predicate from VQL script: " + vqlResult.Item2, "", "", "", "", "", ActivityLog.logid.LOGID_ALREADY_COMMITTED);
                     // When the criteria cannot be turned into a predicate, the failure is logged.
                     // Filtering then falls back to the template exclusion alone, or to no
                     // filtering at all if there is no exclusion either.
@@ -1481,7 +1481,7 @@ namespace SeltaVo.View
             ServiceLocator.Current.GetInstance<IAutoSyncMergeManager>().SetMergeStatus(ServiceLocator.Current.GetInstance<IAutoSyncNavigationHelpers>().CheckCurrentNavMergeStatus());
         }
 
-        protected virtual bool IsViewableFromRL(SObject sObject)
+        protected virtual bool IsViewableFromRL(SObject sObject = null)
         {
             return true;
         }
@@ -2419,7 +2419,7 @@ namespace SeltaVo.View
             BindItemsSource();
             UpdateRowCountText();
             UpdateLeftPanelRowCount?.Invoke(RowsCount);
-            var rlControlChildren = _rlControl.GetChildren();
+            var rlControlChildren = _rlControl.Children;
             // Adds the empty-list message only if it is not already present. It is not removed
             // here when rows come back. Only the list is made visible again.
             if (FilteredSource.Count == 0 && !rlControlChildren.Contains(_noRecordsCtrl))

@@ -109,8 +109,8 @@ namespace SeltaVo.View
         {
             // No need to add edit button if no permission to create in related list edit
             // Only Child Related List Create (SAL/PBL) will show in DaaV
-            if (_metadataProvider.CanUpdate(DescribeControl.ObjectName, addEngageSecurity: true)
-                || _metadataProvider.CanCreate(DescribeControl.ObjectName, addEngageSecurity: true))
+            if (_metadataProvider.CanUpdate(DescribeControl.ObjectName, checkDcr: true)
+                || _metadataProvider.CanCreate(DescribeControl.ObjectName, checkDcr: true))
             {
                 if (DescribeControl is DescribeRelatedListConfigByChildPage describeRelatedListConfig)
                 {

@@ -89,7 +89,7 @@ namespace SeltaVo.View
         {
             // Graph sign-in is checked only for a user already authenticated with the main
             // service.
-            bool authenticated = await ServiceLocator.Current.GetInstance<MelneDor.Common.Applications.Interfaces.Core.Auth.IAuthService>().EnsureAuthenticated();
+            bool authenticated = await ServiceLocator.Current.GetInstance<MelneDor.Common.Applications.Interfaces.Core.Auth.IAuthService>().EnsureAuthenticated(false);
 
             if (!authenticated)
             {

@@ -18,7 +18,7 @@ namespace SeltaVo.ViewModel
 
         /// <summary>The view model of the object's mapped type (or the generic one); a record shown for
         /// viewing unless a state is given (the pages that open a record pass none).</summary>
-        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state = eObjectState.VIEW,
+        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId = null, eObjectState state = eObjectState.VIEW,
             Dictionary<string, object>? initParams = null);
 
         /// <summary>Like CreateInstance, with populateViewModel run on the new view model for a bulk save.</summary>

@@ -99,6 +99,8 @@ namespace SeltaVo.Service
             UpdateObjectErrorAZ, UploadComplete, UploadComplete_withErrors, UploadDataDeltaMigration, VDS_COMMIT_CHANGES_FAIL, VDS_SYNCFAILED, VDS_SYNC_ERROR, VaultDirectSync_end,
             Warning_nitroerror, appError, autosend, autosendupload, exceptionlog, weblogid176V213p5, weblogid178V213p5, weblogid179V213p5,
             weblogid180V213p5,
+            // TortenexRelatedList: a criteria VQL that gives no predicate.
+            LOGID_ALREADY_COMMITTED,
             noId = -1,
             // Other names callers give "no id".
             MinusOne = noId, NoId = noId

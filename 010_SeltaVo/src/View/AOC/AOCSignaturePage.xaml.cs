@@ -115,7 +115,7 @@ namespace SeltaVo.View.AOC
         {
             if (_vm.ProductImages.Count > 1)
             {
-                if (TortenexSettings.GetBooleanWithDefault("enable_signature_graphic_picklist__v", "Enable_Signature_Graphic_Picklist", MessageCatalogConstants.MSG_CAT_TABLET))
+                if (TortenexSettings.GetBooleanWithDefault("enable_signature_graphic_picklist__v", "Enable_Signature_Graphic_Picklist", MessageCatalogConstants.MSG_CAT_TABLET, false))
                 {
                     _graphicPickList = new Flyout
                     {

@@ -85,7 +85,7 @@ namespace SeltaVo.View.Align
 
             // The sort column is recomputed every time the header is built, so a rebuilt header
             // always shows the default: the first field that is not "process", ascending.
-            _currentSortColumn = GetSortColumn();
+            CurrentSortColumn = GetSortColumn();
             // Header columns must line up one-to-one with the row template columns in
             // BuildDataTemplate. Both use a 40 action column, a 140 challenge column, then a 220
             // column per field, and both skip "process". Change the widths, the order or the skip
@@ -108,7 +108,7 @@ namespace SeltaVo.View.Align
                     Text = f.label
                 });
                 tb2.TextWrapping = TextWrapping.WrapWholeWords;
-                if (_currentSortColumn.SortFieldName == f.name)
+                if (CurrentSortColumn.SortFieldName == f.name)
                 {
                     // SetVM must be called before SetupHeader. Otherwise the view model never
                     // learns the current sort button, and the command binding below has a null
@@ -120,9 +120,9 @@ namespace SeltaVo.View.Align
                     // The arrow is shown only when the sort column has no label or its label
                     // matches this field. A field whose name matches but whose label differs gets
                     // no arrow, though it is still recorded as the current sort button.
-                    if (string.IsNullOrEmpty(_currentSortColumn.ColumnHeaderlabel) || _currentSortColumn.ColumnHeaderlabel == f.label)
+                    if (string.IsNullOrEmpty(CurrentSortColumn.ColumnHeaderlabel) || CurrentSortColumn.ColumnHeaderlabel == f.label)
                     {
-                        if (_currentSortColumn.Ascending)
+                        if (CurrentSortColumn.Ascending)
                         {
                             ((Run)tb2.Inlines[0]).Text = "▲ ";
                         }

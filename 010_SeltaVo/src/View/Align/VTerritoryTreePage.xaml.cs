@@ -217,7 +217,7 @@ namespace SeltaVo.View.Align
             {
                 return;
             }
-            if (!(((sender as Grid).GetChildren().FirstOrDefault() as StackPanel) is StackPanel stackPanel))
+            if (!(((sender as Grid).Children.FirstOrDefault() as StackPanel) is StackPanel stackPanel))
             {
                 return;
             }

@@ -716,7 +716,7 @@ public sealed partial class SignaturePage : Page, IModalPage
 
                 if (_vmCallReport.StateDistribAddress != _vm.NewCall.StateDistribAddress)
                 {
-                    _vmCallReport.UpdateStateDistribAddress(_vm.NewCall.StateDistribAddress);
+                    _vmCallReport.UpdateStateDistribAddress(_vm.NewCall.StateDistribAddress, false);
                 }
 
                 // For a child call, a new signer who is not already attending the parent becomes

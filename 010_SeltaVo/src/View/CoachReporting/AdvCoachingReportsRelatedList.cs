@@ -73,7 +73,7 @@ namespace SeltaVo.View.CoachReporting
                 var defnField=describeResult.Fields.FirstOrDefault(x => x.Name == field);
                 if (defnField is not null)
                 {
-                    var config = new SeltaVo.View.Metadata.DescribeFieldConfig(defnField, DescribeControl, AllowLabelFocus: true);
+                    var config = new SeltaVo.View.Metadata.DescribeFieldConfig(defnField, DescribeControl, viewMode: true);
                     DescribeControl.PageFields.Add(config);
                 }
             }

@@ -81,7 +81,7 @@ namespace SeltaVo.View.CoachReporting
         /// </summary>
         private void LoadCoachReportData()
         {
-            Int64 userId = _metadataProvider.GetUserInfo().userId;
+            var userId = _metadataProvider.GetUserInfo().userId;
             _viewModel.PrepareReportDataForDisplay(userId);
             _viewModel.CurrentSelectedItem = null;
 

@@ -155,7 +155,7 @@ namespace SeltaVo.View.Contract
             return null;
         }
 
-        protected override VMBase SetDataContext(IMassDataEntry massData)
+        protected override VMBase SetDataContext(View.IMassDataEntry massData)
         {
             // _vmLine and _vmInventory are set here; label building returns the plain label until
             // this has run.

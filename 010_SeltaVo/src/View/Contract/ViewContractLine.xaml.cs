@@ -19,8 +19,9 @@ using SeltaVo.ViewModel.Contracts;
 
 namespace SeltaVo.View.Contract
 {
-	// Interface for mass checkbox selection of View document
-	interface IMassDataEntry
+	// Interface for mass checkbox selection of View document; a contract line view is also a
+	// mass data entry list for the data entry page (SeltaVo.View.IMassDataEntry).
+	interface IMassDataEntry : View.IMassDataEntry
 	{
 		void ShowProductInfo(MProduct orderProd);
 		VMBase GetSelectedItem();

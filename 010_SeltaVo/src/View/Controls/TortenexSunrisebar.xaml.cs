@@ -74,7 +74,7 @@ namespace SeltaVo.View.Controls {
         /// of the grid and then added back, so calling this again only moves it to the new row and
         /// parent view model.
         /// </summary>
-        public void AddSunrisebar(TortenexObservableObject parentVM, Grid grid, int row) {
+        public void AddSunrisebar(TortenexObservableObject parentVM, Grid grid, int row = 0) {
             if (parentVM == null || grid == null || row < 0) {
                 return;
             }

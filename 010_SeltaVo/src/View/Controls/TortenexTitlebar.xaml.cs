@@ -73,7 +73,7 @@ namespace SeltaVo.View.Controls
         ///
         /// Parameter grid is where the TortenexTitlebar will be added to a row
         /// </summary>
-        public void AddTitlebar(TortenexObservableObject parentVM, Grid grid, int row)
+        public void AddTitlebar(TortenexObservableObject parentVM, Grid grid, int row = 0)
         {
             // A null argument or a negative row does nothing, and the titlebar is not removed from
             // any grid.

@@ -49,7 +49,7 @@ namespace SeltaVo.View.Converter
             // only the date field is formatted.
             return dateTime.HasValue
                         ? HasStartTimeValue(medicalEvent)
-                               ? LocalizationUtils.DatetimeToString(dateTime.Value, cultureInfo, includeTime: false)
+                               ? LocalizationUtils.DateToString(dateTime.Value, cultureInfo)
                                : LocalizationUtils.DateToString(medicalEvent.start_date__v.Value, LocalizationUtils.Culture)
                         : string.Empty;
         }
@@ -59,7 +59,7 @@ namespace SeltaVo.View.Converter
             DateTime? dateTime = GetEndDateTime(medicalEvent);
             return dateTime.HasValue
                         ? HasEndTimeValue(medicalEvent)
-                               ? LocalizationUtils.DatetimeToString(dateTime.Value, cultureInfo, includeTime: false)
+                               ? LocalizationUtils.DateToString(dateTime.Value, cultureInfo)
                                : LocalizationUtils.DateToString(medicalEvent.end_date__v.Value, LocalizationUtils.Culture)
                         : string.Empty;
         }

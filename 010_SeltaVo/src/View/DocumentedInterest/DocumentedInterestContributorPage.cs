@@ -39,11 +39,11 @@ class DocumentedInterestSection : TortenexSection
             {
                 rc.VMField.ReadOnly = true;
             }
-            else if (ParentPage.DataContext.VMState == VObject.StateNew && "expiration_date__v".Equals(descrField.DescribeField.DefnField.Name))
+            else if (ParentPage.DataContext.VMState == eObjectState.New && "expiration_date__v".Equals(descrField.DescribeField.DefnField.Name))
             {
                 rc.VMField.ReadOnly = true;
             }
-            else if (ParentPage.DataContext.VMState == VObject.StateCopy && !parentVM.AllowFullEdit() && !"expiration_date__v".Equals(descrField.DescribeField.DefnField.Name))
+            else if (ParentPage.DataContext.VMState == eObjectState.Copy && !parentVM.AllowFullEdit() && !"expiration_date__v".Equals(descrField.DescribeField.DefnField.Name))
             {
                 rc.VMField.ReadOnly = true;
             }
@@ -105,7 +105,7 @@ class VDocumentedInterestPage : TortenexPage
             // or more never show it.
             if (DataContext != null && DataContext.Model != null && DataContext.Model.id.Length < 20)
             {
-                var goOnlineCommand = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault(key: "GO_ONLINE", cat: MessageCatalogConstants.MSG_CAT_TABLET, defaultResult: "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
+                var goOnlineCommand = new ActionItem(null) { Key = "GO_ONLINE", DisplayName = MessageManager.getMessageCatalogWithDefault("GO_ONLINE", MessageCatalogConstants.MSG_CAT_TABLET, "Go Online"), CommandPath = "GoOnlineCommand", CommandParameter = "PlacementTargetButton", DSButtonStyle = DSButtonStyle.Flyout, DSButtonType = DSButtonType.DSButtonForegroundPrimary };
                 listMenuItems.Add(goOnlineCommand);
             }
             var editCommand = DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "edit__v");

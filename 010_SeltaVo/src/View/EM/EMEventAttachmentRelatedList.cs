@@ -26,12 +26,12 @@ namespace SeltaVo.View.EM
             // match the server after a change.
             _emAttachmentVM.AttachmentComplete = (_) =>
                 {
-                    ParentPage.RefreshRelatedLists("Attachments", forceRefresh: true);
+                    ParentPage.RefreshRelatedLists("Attachments", replaceMobileId: true);
                 };
 
             _emAttachmentVM.AttachmentDeleted = (_) =>
             {
-                ParentPage.RefreshRelatedLists("Attachments", forceRefresh: true);
+                ParentPage.RefreshRelatedLists("Attachments", replaceMobileId: true);
             };
         }
 

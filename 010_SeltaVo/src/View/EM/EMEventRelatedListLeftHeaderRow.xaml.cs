@@ -372,7 +372,7 @@ namespace SeltaVo.View.EM
 
         private void DeleteHandler(VMBase relatedObjectVM)
         {
-            relatedObjectVM.Delete();
+            relatedObjectVM.Delete(false);
             // Found before the walk so its relationship name can tell the host page which lists to
             // refresh. The refresh goes to the nearest IRelatedSectionsHost only.
             var sectionModel = FindAncestorSectionModel();

@@ -79,7 +79,7 @@ public sealed partial class EMSpeakerModalDetailDialog : ContentDialog
 
         // CV content is set up once per dialog and retried only after an Error, so switching tabs
         // back and forth does not reload a CV that already loaded.
-        if (isCV && ViewModel.CVMode is VMEMSpeakerModalDetail.CVDisplayMode.None or VMEMSpeakerModalDetail.CVDisplayMode.Error)
+        if (isCV && ViewModel.CVMode is VMEMSpeakerModalDetail.CVDisplayMode.NotLoaded or VMEMSpeakerModalDetail.CVDisplayMode.Error)
         {
             SetupCVContent();
         }

@@ -104,6 +104,12 @@ public class DescribeFieldConfig : DescribeBaseConfig
     }
 
     /// <summary>
+    /// A field built in code outside any layout section (the order line split fields): no layout
+    /// item and no section, so the callers set Parent, ReadOnly and the bind property themselves.
+    /// </summary>
+    public DescribeFieldConfig(Field field) : this(field, null, null) { }
+
+    /// <summary>
     /// The referenced label and bind property replace the defaults only when both are non-empty; if
     /// either one is missing, the field keeps the binding built from the field definition.
     /// </summary>

@@ -112,72 +112,72 @@ public sealed partial class SearchAccountsView : SearchAccountsViewBase
         // changes.
         AutomationProperties.SetName(this.ViewAccount, this.ViewModel.ViewAccountLabel);
 
-        this.ViewAccount.OneWayBindDispose(disposable, ViewModel, vm => vm.ViewAccountLabel, v => v.ViewAccount.Content);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.ViewAccountLabel, v => v.ViewAccount.Content);
 
         AutomationProperties.SetName(this.AddAccount, this.ViewModel.AddAccountLabel);
 
-        this.AddAccount.OneWayBindDispose(disposable, ViewModel, vm => vm.AddAccountLabel, v => v.AddAccount.Content);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.AddAccountLabel, v => v.AddAccount.Content);
 
         AutomationProperties.SetName(this.NewAccount, this.ViewModel.NewAccountLabel);
 
-        this.NewAccount.OneWayBindDispose(disposable, ViewModel, vm => vm.NewAccountLabel, v => v.NewAccount.Content);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.NewAccountLabel, v => v.NewAccount.Content);
         #endregion Automation Properties   
 
         #region Command Bindings
 
-        Cancel.BindCommandDispose(disposable, ViewModel, vm => vm.CancelCmd, v => v.Cancel);
+        this.BindCommandDispose(disposable, ViewModel, vm => vm.CancelCmd, v => v.Cancel);
 
-        AddAccount.BindCommandDispose(disposable, ViewModel, vm => vm.AddAccountCmd, v => v.AddAccount);
+        this.BindCommandDispose(disposable, ViewModel, vm => vm.AddAccountCmd, v => v.AddAccount);
         #endregion Command Bindings
 
         #region Simple Bindings
 
-        this.Cancel.OneWayBindDispose(disposable, ViewModel, vm => vm.CancelLabel, v => v.Cancel.Content);
-        this.NewAccount.OneWayBindDispose(disposable, ViewModel, vm => vm.NewAccountLabel, v => v.NewAccount.Content);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.CancelLabel, v => v.Cancel.Content);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.NewAccountLabel, v => v.NewAccount.Content);
 
-        this.SearchButton.OneWayBindDispose(disposable, ViewModel, vm => vm.SearchLabel, v => v.SearchButton.Text);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.SearchLabel, v => v.SearchButton.Text);
 
-        this.SearchTerm.BindDispose(disposable, ViewModel, vm => vm.SearchTerm, v => v.SearchTerm.Text);
-        this.SearchTerm.OneWayBindDispose(disposable, ViewModel, vm => vm.SearchTermHint, v => v.SearchTerm.PlaceholderText);
+        this.BindDispose(disposable, ViewModel, vm => vm.SearchTerm, v => v.SearchTerm.Text);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.SearchTermHint, v => v.SearchTerm.PlaceholderText);
        
-        this.SearchTerm.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.SearchTerm.IsEnabled);
-        this.LocationQuery.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.LocationQuery.IsEnabled);
-        this.AccountTypeComboBox.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.AccountTypeComboBox.IsEnabled);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.SearchTerm.IsEnabled);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.LocationQuery.IsEnabled);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.IsEnabled, v => v.AccountTypeComboBox.IsEnabled);
         
         // Location Query: Bind two direction to support SetCurrentLocationProxy from Geocoordinate
-        this.LocationQuery.BindDispose(disposable, ViewModel, vm => vm.LocationQuery, v => v.LocationQuery.Text);
-        this.LocationQuery.OneWayBindDispose(disposable, ViewModel, vm => vm.LocationQueryHint, v => v.LocationQuery.PlaceholderText);
+        this.BindDispose(disposable, ViewModel, vm => vm.LocationQuery, v => v.LocationQuery.Text);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.LocationQueryHint, v => v.LocationQuery.PlaceholderText);
 
-        this.Results.OneWayBindDispose(disposable, ViewModel, vm => vm.IsShowingResults, v => v.Results.Visibility);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.IsShowingResults, v => v.Results.Visibility);
 
-        this.NetworkAccounts.OneWayBindDispose(disposable, ViewModel, vm => vm.NetworkAccounts, v => v.NetworkAccounts.ItemsSource);
-        this.NetworkAccounts.BindDispose(disposable, ViewModel, vm => vm.SelectedNetworkAccount, v => v.NetworkAccounts.SelectedItem);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.NetworkAccounts, v => v.NetworkAccounts.ItemsSource);
+        this.BindDispose(disposable, ViewModel, vm => vm.SelectedNetworkAccount, v => v.NetworkAccounts.SelectedItem);
 
-        this.LocalAccounts.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccounts, v => v.LocalAccounts.ItemsSource);
-        this.LocalAccounts.BindDispose(disposable, ViewModel, vm => vm.SelectedLocalAccount, v => v.LocalAccounts.SelectedItem);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccounts, v => v.LocalAccounts.ItemsSource);
+        this.BindDispose(disposable, ViewModel, vm => vm.SelectedLocalAccount, v => v.LocalAccounts.SelectedItem);
 
-        this.Error.OneWayBindDispose(disposable, ViewModel, vm => vm.IsShowingUserMessage, v => v.Error.IsOpen);
-        this.Error.OneWayBindDispose(disposable, ViewModel, vm => vm.Error, v => v.Error.Message);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.IsShowingUserMessage, v => v.Error.IsOpen);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.Error, v => v.Error.Message);
         // The error bar is collapsed whenever Error holds no value, whatever IsShowingUserMessage
         // says.
-        this.Error.OneWayBindDispose(disposable, ViewModel, vm => vm.Error, v => v.Error.Visibility, x => x.IsSomething(true) ? Visibility.Visible : Visibility.Collapsed);
-        this.Error.OneWayBindDispose(disposable, ViewModel, vm => vm.UserMessageSeverity, v => v.Error.Severity, x => x.ToInfoBarSeverity());
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.Error, v => v.Error.Visibility, x => x.IsSomething(true) ? Visibility.Visible : Visibility.Collapsed);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.UserMessageSeverity, v => v.Error.Severity, x => x.ToInfoBarSeverity());
 
-        this.LocalAccountMessage.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccountMessage, v => v.LocalAccountMessage.Message);
-        this.LocalAccountMessage.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccountMessage, v => v.LocalAccountMessage.IsOpen, x => x.IsSomething(true));
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccountMessage, v => v.LocalAccountMessage.Message);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.LocalAccountMessage, v => v.LocalAccountMessage.IsOpen, x => x.IsSomething(true));
 
-        this.NetworkAccountMessage.OneWayBindDispose(disposable,  ViewModel, vm => vm.NetworkAccountMessage, v => v.NetworkAccountMessage.Message);
-        this.NetworkAccountMessage.OneWayBindDispose(disposable,  ViewModel, vm => vm.NetworkAccountMessage, v => v.NetworkAccountMessage.IsOpen, x => x.IsSomething(true));
+        this.OneWayBindDispose(disposable,  ViewModel, vm => vm.NetworkAccountMessage, v => v.NetworkAccountMessage.Message);
+        this.OneWayBindDispose(disposable,  ViewModel, vm => vm.NetworkAccountMessage, v => v.NetworkAccountMessage.IsOpen, x => x.IsSomething(true));
 
         // View Account shows only for a local selection, and Add Account only for a network
         // selection.
-        this.ViewAccount.OneWayBindDispose(disposable, ViewModel, vm => vm.SelectedLocalAccount, v => v.ViewAccount.Visibility, x => x is null ? Visibility.Collapsed : Visibility.Visible);
-        this.AddAccount.OneWayBindDispose(disposable,  ViewModel, vm => vm.SelectedNetworkAccount, v => v.AddAccount.Visibility,x => x is null ? Visibility.Collapsed : Visibility.Visible);
+        this.OneWayBindDispose(disposable, ViewModel, vm => vm.SelectedLocalAccount, v => v.ViewAccount.Visibility, x => x is null ? Visibility.Collapsed : Visibility.Visible);
+        this.OneWayBindDispose(disposable,  ViewModel, vm => vm.SelectedNetworkAccount, v => v.AddAccount.Visibility,x => x is null ? Visibility.Collapsed : Visibility.Visible);
 
-        this.SelectedAccountDetail.OneWayBindDispose(disposable,  ViewModel, vm => vm.IsShowingAccountDetail, v => v.SelectedAccountDetail.Visibility);
+        this.OneWayBindDispose(disposable,  ViewModel, vm => vm.IsShowingAccountDetail, v => v.SelectedAccountDetail.Visibility);
         // Both this binding and the one above set the same Visibility, so whichever property
         // changed last decides it.
-        this.SelectedAccountDetail.OneWayBindDispose(disposable,  ViewModel, vm => vm.SelectedAccountDetail, v => v.SelectedAccountDetail.Visibility, x => x is null ? Visibility.Collapsed : Visibility.Visible);
+        this.OneWayBindDispose(disposable,  ViewModel, vm => vm.SelectedAccountDetail, v => v.SelectedAccountDetail.Visibility, x => x is null ? Visibility.Collapsed : Visibility.Visible);
 
 
         //NOTE: Debounce the subscription to selected account - in case NAS picks then you want to show the local record. Both fire this.

@@ -66,7 +66,7 @@ public class ProductInfoDetail : IProductInfoTab {
                 continue;
             }
 
-            var urlButtons = detailSection.FindVisualChildren<HyperlinkButton>().ToList();
+            var urlButtons = ViewUtils.FindVisualChildren<HyperlinkButton>(detailSection).ToList();
             
             foreach (var vmField in section.VMFields) {
                 // Fields are keyed by definition name, so a field that appears in more than one

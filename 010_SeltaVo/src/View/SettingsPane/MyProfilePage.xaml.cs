@@ -60,7 +60,7 @@ namespace SeltaVo.View.SettingsPane
         private async Task InitializeAsync()
         {
                 _pageVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(VM.UserDetailModel.id, "user_detail__v",
-                    VM.UserDetailModel.object_type__v, eObjectState.Loaded, vmInitParameters: null);
+                    VM.UserDetailModel.object_type__v, eObjectState.Loaded, initParams: null);
 
                 DataContext = _pageVM;
 

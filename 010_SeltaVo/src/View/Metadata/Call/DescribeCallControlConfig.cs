@@ -21,10 +21,10 @@ namespace SeltaVo.View.Metadata.Call
         internal override TortenexSection CreateTortenexSection(TortenexPage tortenexPage)
         {
             TortenexSection tortenexSection = base.CreateTortenexSection(tortenexPage);
-            // Only attendee and key message layout section types are checked for a specific
-            // control type; every other layout type keeps the base section.
-            if (DescrSection.DescribeLayoutSectionType == DescribeLayoutSectionType.ControlSectionAttendee ||
-                DescrSection.DescribeLayoutSectionType == DescribeLayoutSectionType.ControlSectionKeyMessages)
+            // Only control layout sections (the attendee and key message sections among them) are
+            // checked for a specific control type; every other layout type keeps the base section.
+            if (DescrSection.DescribeLayoutSectionType == DescribeLayoutSectionType.Control ||
+                DescrSection.DescribeLayoutSectionType == DescribeLayoutSectionType.Control)
             {
                 var controlSection = DescrSection as DescribeLayoutControlSection;
                 if (controlSection != null)

@@ -175,7 +175,7 @@ namespace SeltaVo.View.Metadata.EM
                 Items = [.. fieldsToShow.Select(f => new DescribeLayoutItem
                 {
                     Field = f,
-                    Type = LayoutComponentType.Item,
+                    Type = LayoutComponentType.Field,
                     ReadOnly = true
                 })]
             };

@@ -28,7 +28,7 @@ namespace SeltaVo.View.Metadata.EM
 		{
 			// This control is shown as static text of the parent page's layout name instead of the
 			// usual control.
-			if (_emControlFieldType == EMControlFieldType.PreviousVersionEventLayoutRelationship__v)
+			if (_emControlFieldType == EMControlFieldType.event_layout__v)
 			{
 				return new StaticTextPageField(this, Parent.ParentPage.Layout.Name); // Just use the layout name.
 			}

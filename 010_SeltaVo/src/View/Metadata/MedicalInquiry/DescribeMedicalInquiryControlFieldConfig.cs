@@ -16,14 +16,14 @@ namespace SeltaVo.View.Metadata.MedicalInquiry
         public DescribeMedicalInquiryControlFieldConfig() { }
         public DescribeMedicalInquiryControlFieldConfig(Field field, DescribeLayoutItem item, DescribeSectionConfig section) : base(field, item, section)
         {
-            // Field names that are not members of the enum fall back to other__v, so they get the
+            // Field names that are not members of the enum fall back to None, so they get the
             // base page field.
-            _medicalInquiryControlFieldType = Enum.TryParse(field.Name, out MedicalInquiryControlFieldType type) ? type : MedicalInquiryControlFieldType.other__v;
+            _medicalInquiryControlFieldType = Enum.TryParse(field.Name, out MedicalInquiryControlFieldType type) ? type : MedicalInquiryControlFieldType.None;
         }
         public override TortenexPageField CreateTortenexPageField()
         {
             TortenexPageField field;
-            if (_medicalInquiryControlFieldType == MedicalInquiryControlFieldType.medical_inquiry_disclaimer__v)
+            if (_medicalInquiryControlFieldType == MedicalInquiryControlFieldType.disclaimer_field_control__v)
             {
                 field = new MIDisclaimerPageField(this);
             }

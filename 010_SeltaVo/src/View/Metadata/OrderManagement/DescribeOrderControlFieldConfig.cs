@@ -21,7 +21,7 @@ namespace SeltaVo.View.Metadata.OrderManagement
 
         public DescribeOrderControlFieldConfig(Field field, DescribeLayoutItem item, DescribeSectionConfig section) : base(field, item, section)
         {
-            _orderControlFieldType = Enum.TryParse(field.Name, out OrderControlFieldType controlFieldType) ? controlFieldType : OrderControlFieldType.Undefined;
+            _orderControlFieldType = Enum.TryParse(field.Name, out OrderControlFieldType controlFieldType) ? controlFieldType : OrderControlFieldType.Unknown;
         }
 
             /// <summary>

@@ -23,15 +23,15 @@ namespace SeltaVo.View.Metadata.Surveys
         public DescribeSurveyTargetControlFieldConfig(VaultObject.Field field, DescribeLayoutItem item, DescribeSectionConfig section)
             : base(field, item, section)
         {
-            // A name that does not parse to the enum gives none, which uses the base field.
-            _surveyTargetControlFieldType = Enum.TryParse(field.Name, out SurveyTargetControlFieldType controlFieldType) ? controlFieldType : SurveyTargetControlFieldType.none;
+            // A name that does not parse to the enum gives None, which uses the base field.
+            _surveyTargetControlFieldType = Enum.TryParse(field.Name, out SurveyTargetControlFieldType controlFieldType) ? controlFieldType : SurveyTargetControlFieldType.None;
         }
 
         public override TortenexPageField CreateTortenexPageField()
         {
             TortenexPageField result;
 
-            if (_surveyTargetControlFieldType == SurveyTargetControlFieldType.address)
+            if (_surveyTargetControlFieldType == SurveyTargetControlFieldType.address__v)
             {
                 result = new SurveyTargetAddressPageField(this);
             }
