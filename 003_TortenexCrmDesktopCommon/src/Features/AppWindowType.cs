@@ -23,5 +23,7 @@ public enum AppWindowType
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
     Login = SignIn,
     // The e-mail service brings the main window (Root) to the front under this name.
-    Primary = Root
+    Primary = Root,
+    // Starting call mode offline brings the main window (Root) to the front under this name.
+    Main = Root
 }

@@ -514,7 +514,7 @@ namespace SeltaVo.ViewModel
             }
             else if (attendingCount == 0)
             {
-                if (!Attendees_AttendeeOptional || CommandName == Tortenex.CrmDesktop.SynoTor.Calls.KnownCommand.Sign)
+                if (!Attendees_AttendeeOptional || CommandName == KnownCommand.Sign)
                 {
                     if (HasZvodAttendees && !IsPersonCall())
                     {

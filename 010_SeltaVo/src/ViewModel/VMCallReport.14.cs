@@ -39,10 +39,10 @@ namespace SeltaVo.ViewModel
             string negSampleValidationMsg = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_NEG_SAMPLE_ERROR_MSG,
                 MessageCatalogConstants.MSG_CAT_CALLREPORT, MessageCatalogConstants.DEFAULT_CALLREPORT_NEG_SAMPLE_ERROR_MSG);
             // Flattens every receiver's samples into (owner, receiver, sample) tuples and groups
-            // them by SampleLot. The totals below are then taken per lot across all receivers.
+            // them by SelectedLot. The totals below are then taken per lot across all receivers.
             var distributedProductGroups = AvailableReceivers
                                             .SelectMany(ac => ac.Samples.Select(s => (VMParentCallSamples: this, Entity: ac, CallSample: s)))
-                                            .GroupBy(x => x.CallSample.SampleLot)
+                                            .GroupBy(x => x.CallSample.SelectedLot)
                                             .ToList();
 
 

@@ -14,6 +14,7 @@ using SQLite;
 
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Services.Collections;
+using Tortenex.CrmDesktop.Universal;
 using Tortenex.CrmDesktop.Universal.Commands;
 using Tortenex.CrmDesktop.ValroNor;
 using Tortenex.CrmDesktop.VelreVoModel.Biz;
@@ -30,6 +31,7 @@ using Tortenex.CrmDesktop.ViewModels;
 using Tortenex.CrmDesktop.ViewModels.Services;
 using MelneDor.Common.ViewModel;
 
+using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Resources;
@@ -333,7 +335,7 @@ namespace SeltaVo.ViewModel
 			// The children are first copied into _childCalls, then indexed by account, user or
 			// person id, checked in that order. A call that has an account is never indexed under
 			// its user or person, and for duplicate ids the last call wins.
-			List<MCall> list = RepoCallReports.LoadChildCall(_call.id, _call.mobile_id__v, DataSvc, RelatedChildrenToSave());
+			var list = RepoCallReports.LoadChildCall(_call.id, _call.mobile_id__v, DataSvc, RelatedChildrenToSave());
 
 			foreach (MCall call in list)
 			{

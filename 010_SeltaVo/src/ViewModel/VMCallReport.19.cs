@@ -228,15 +228,15 @@ public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemot
             // first, because a switch is a schedule call too.
             if (isSwitchFromEngage)
             {
-                MSAuthEntryPoint = MSAuthEntryPoint.SwitchToTeams;
+                MSAuthEntryPoint = MSAuthEntryPoint.SwitchTo;
             }
             else if (isMeetNow)
             {
-                MSAuthEntryPoint = MSAuthEntryPoint.MeetNowTeams;
+                MSAuthEntryPoint = MSAuthEntryPoint.MeetNow;
             }
             else
             {
-                MSAuthEntryPoint = MSAuthEntryPoint.ScheduleTeamsMeeting;
+                MSAuthEntryPoint = MSAuthEntryPoint.Schedule;
             }
             // Per the summary, this returns true when a sign-in was attempted, not when a meeting
             // exists.
@@ -412,7 +412,7 @@ public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemot
                 else
                 {
                     // We haven't authed to MSGraph yet - this prompts the desktop browser to auth
-                    MSAuthEntryPoint = MSAuthEntryPoint.SwitchToTeams;
+                    MSAuthEntryPoint = MSAuthEntryPoint.SwitchTo;
                     // This sign-in path does not use the retry guard that
                     // ScheduleMSTeamsActionAsync uses.
                     await LaunchMSIntegrationServiceAuthAsync();
@@ -516,7 +516,7 @@ public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemot
     private async Task<bool> LaunchMSIntegrationServiceAuthAsync()
     {
         IMSIntegrationAuthService msAuthService = ServiceLocator.Current.GetInstance<IMSIntegrationAuthService>();
-        await msAuthService.LaunchMSIntegrationServiceAuthAsync(CommFunc.MicrosoftAuthServerURL, MSIntegrationProduct.MSGraph, false);
+        await msAuthService.LaunchMSIntegrationServiceAuthAsync(CommFunc.MicrosoftAuthServerURL, MSIntegrationProduct.TEAMS, false);
         // The service's flag is copied locally so the next schedule attempt can tell that a
         // sign-in already happened.
         _hasUserAttemptedMSGraphAuth = msAuthService.HasUserAttemptedMSGraphAuth;
@@ -808,13 +808,13 @@ public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemot
     public void SendAEInvite()
     {
         // Engage 'send invites'
-        _ = new EngageMeetingSendEmail(this).ToApprovedEmailPage();
+        new EngageMeetingSendEmail(this).ToApprovedEmailPage();
     }
 
     public void SendTeamsAEInvite()
     {
         // MS Teams 'send invites'
-        _ = new MsTeamsMeetingSendEmail(this).ToApprovedEmailPage();
+        new MsTeamsMeetingSendEmail(this).ToApprovedEmailPage();
     }
 
     #endregion

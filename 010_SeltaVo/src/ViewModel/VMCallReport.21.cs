@@ -357,7 +357,7 @@ namespace SeltaVo.ViewModel
 
             // With no account plan set, or only whitespace, every plan linked to the gathered
             // accounts is searched; otherwise only that one plan.
-            HashSet<string> accountPlanIdsAssociatedWithAction = accountPlanId.IsNothing(trim: true)
+            HashSet<string> accountPlanIdsAssociatedWithAction = accountPlanId.IsNothing(true)
                 ? RepoAccountPlans
                     .GetAccountPlansAssociatedWithAccounts(accountIdsAssociatedWithAction)
                     .Select(x => x.id)
@@ -369,12 +369,12 @@ namespace SeltaVo.ViewModel
 
             return RepoActionItems.GetCallAssociatedActionItems(
                     callDate : Call.call_date__v,
-                    accountPlanIds : accountPlanIdsAssociatedWithAction,
-                    accountIds : accountIdsAssociatedWithAction,
+                    associatedAccountPlanIds : accountPlanIdsAssociatedWithAction,
+                    associatedAccountIds : accountIdsAssociatedWithAction,
                     callId : _call.id,
                     callMobileId : _call?.mobile_id__v,
                     userId : User?.id ?? MUser.LoginUser?.id ?? string.Empty,
-                    isEditMode : IsEditMode())
+                    showUncompletedActionItems : IsEditMode())
                 .ToList();
         }
 

@@ -20,6 +20,7 @@ using Tortenex.CrmDesktop.SynoTor.Presentation.Services.Signature.Authentication
 using Tortenex.CrmDesktop.Views.UniversalDialog;
 using MelneDor.Common;
 using SeltaVo.Metadata;
+using Metadata;
 using SeltaVo.Model;
 using SeltaVo.Model.Core.InnerRecord;
 using SeltaVo.Model.Core.OuterRecord;
@@ -115,7 +116,7 @@ namespace SeltaVo.ViewModel
                 DataSvc.AddChild("call_clickstreams__vr", dataService);
             }
 
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.Samples))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.samples_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "call2_sample__v";
@@ -132,7 +133,7 @@ namespace SeltaVo.ViewModel
 
             // Key messages and advisory messages share the one child query, so either section on
             // the layout is enough to load them.
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.KeyMessages) || MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.AdvisoryMessages))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.key_messages_section__v) || MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.clmdetails_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "call2_key_message__v";
@@ -152,7 +153,7 @@ namespace SeltaVo.ViewModel
                 DataSvc.AddChild("call_documented_interests__vr", dataService);
             }
 
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.Detailing))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.call_details_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "call2_detail__v";
@@ -165,7 +166,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Query Call Discussions if we show CD section
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.CD))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.product_discussion_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "call2_discussion__v";
@@ -185,7 +186,7 @@ namespace SeltaVo.ViewModel
 
    
             // Query Commercial Insights if we track commercial insights
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.CommercialInsights))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.commercial_insights_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "commercial_insight__v";
@@ -195,7 +196,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Query MDs if we track MDs
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.MD))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.medical_discussion_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "medical_discussion__v";
@@ -208,7 +209,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Query CallObjective if we show Call Objective section
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.CallObjective))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.call_objective_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "call_objective__v";
@@ -221,8 +222,8 @@ namespace SeltaVo.ViewModel
             // expenses here.
             switch (MultiExpenseMode)
             {
-                case CallMultiExpenseMode.SingleExpense:
-                case CallMultiExpenseMode.ExpenseAttendees:
+                case CallMultiExpenseMode.SingleLineMode:
+                case CallMultiExpenseMode.MultiLineMode:
                     // Query Expense for Call
                     var expenseService = DataServiceFactory.GetInstance();
                     expenseService.ObjectName = "expense__v";
@@ -239,7 +240,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Task Control
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.Task))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.followup_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "Task";
@@ -261,7 +262,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Follow-up tasks are tied to the same Task section as the Task query above.
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.Task))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.followup_section__v))
             {
                 // Query for call follow up tasks
                 var oTasksService = DataServiceFactory.GetInstance();
@@ -284,7 +285,7 @@ namespace SeltaVo.ViewModel
             medEvents.SelectFields = new HashSet<string> { "id", "name__v" };
 
             // Query MIFF for Call
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.MedicalInquiryFulfillment))
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.medical_inquiry_section__v))
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "medical_inquiry_fulfillment_response__v";
@@ -308,7 +309,7 @@ namespace SeltaVo.ViewModel
             }
 
             // Query Related Actions if we track relationships with actions
-            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.RelatedActions) && CallActionItemsEnabled)
+            if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", RecordTypeId, ControlSectionType.action_items_section__v) && CallActionItemsEnabled)
             {
                 var dataService = DataServiceFactory.GetInstance();
                 dataService.ObjectName = "action_item__v";
@@ -453,7 +454,7 @@ namespace SeltaVo.ViewModel
 
             if (Parameters.TryGetValue("DEFAULT_CALL_DISCUSSION_ACCOUNT_TACTIC", out var discussionTactic) && 
                  discussionTactic is string callDiscussionDefaultAccountTactic && 
-                 MetadataProvider.IsControlSectionOnPageLayout(SObjectName, RecordTypeId, ControlSectionType.CD))
+                 MetadataProvider.IsControlSectionOnPageLayout(SObjectName, RecordTypeId, ControlSectionType.product_discussion_section__v))
             {
                 _callDiscussionDefaultAccountTactic = callDiscussionDefaultAccountTactic;
             }

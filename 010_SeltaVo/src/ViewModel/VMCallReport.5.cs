@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
 using ReactiveUI;
+using SeltaVo.Localization;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using Microsoft.UI;
@@ -150,7 +151,8 @@ namespace SeltaVo.ViewModel
             if (!string.IsNullOrWhiteSpace(Call.signature_request_uuid__v))
             {
                 OpenSingleButtonModal(VmCallAsyncSignatureRequestBanner.SignatureRequestActiveTitleLabel,
-                                        VmCallAsyncSignatureRequestBanner.SignatureRequestActiveTextLabel);
+                                        VmCallAsyncSignatureRequestBanner.SignatureRequestActiveTextLabel,
+                                        CommonMessageManager.OKMessage);
                 return;
             }
 

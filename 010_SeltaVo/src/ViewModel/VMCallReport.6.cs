@@ -29,7 +29,7 @@ namespace SeltaVo.ViewModel
             DetailDiscussionSetting =
                 TortenexSettings.GetIntegerWithDefault(
                     "product_detail_discussion_default__v",
-                    default_value: 1);
+                    def: 1);
 
             IsMyFavoriteEnabled = MetadataProvider.DoesFieldExist(
                 "my_setup_products__v", 
@@ -46,15 +46,15 @@ namespace SeltaVo.ViewModel
                          MessageCatalogConstants.MSG_CAT_CALLREPORT,
                          true);
 
-            EnableSamplesOnSave = TortenexSettings.GetBooleanWithDefault("enable_samples_on_save__v", default_value: false);
+            EnableSamplesOnSave = TortenexSettings.GetBooleanWithDefault("enable_samples_on_save__v", def: false);
 
-            EnableSamplesOnSignSave = TortenexSettings.GetBooleanWithDefault("enable_samples_on_sign_save__v", default_value: false);
+            EnableSamplesOnSignSave = TortenexSettings.GetBooleanWithDefault("enable_samples_on_sign_save__v", def: false);
 
             _maxSamplesAllowed = TortenexSettings.GetIntegerWithDefault(
                                 "maximum_samples__v",
                                 "MAXIMUM_SAMPLES",
                                 MessageCatalogConstants.MSG_CAT_CALLREPORT,
-                                default_value: 20);
+                                def: 20);
 
             EnableSampleCardLicenseCheck = TortenexSettings.GetBooleanWithDefault("enable_sample_card_license_check__v",
                          MessageCatalogConstants.ENABLE_SAMPLE_CARD_LICENSE_CHECK,
@@ -74,22 +74,22 @@ namespace SeltaVo.ViewModel
 
             // Call location from My Schedule needs the setting, a person call and a business
             // account, so the Account must already be set before this runs.
-            if (TortenexSettings.GetBooleanWithDefault("enable_myschedule_call_location__v", default_value: false) 
+            if (TortenexSettings.GetBooleanWithDefault("enable_myschedule_call_location__v", def: false) 
                 && IsPersonCall() && HasZvodBusinessAccount)
             {
                 this.EnableMyScheduleCallLocation = true;
             }
             
-            this.DisableCallLocationNone = TortenexSettings.GetBooleanWithDefault("disable_call_location_none__v", default_value: false);
+            this.DisableCallLocationNone = TortenexSettings.GetBooleanWithDefault("disable_call_location_none__v", def: false);
 
             this.MsgLotLabel = MessageManager.getMessageCatalogWithDefault("LOT", "SampleReceipt", "lot");
             this.MsgDistributedBy = MessageManager.getMessageCatalogWithDefault("DISTRIBUTED_BY", "TABLET", "Distributed by");
             this.ShowDistributedBy = TortenexSettings.GetBooleanWithDefault("enable_sample_distributed_by_sig__v", "ENABLE_SAMPLE_DISTRIBUTED_BY_SIG", MessageCatalogConstants.MSG_CAT_TABLET, false);
 
             this.SampleLotQtyWarningThreshold = TortenexSettings.GetIntegerWithDefault(
-                "sample_lot_qty_warning_threshold__v", default_value: 0);
+                "sample_lot_qty_warning_threshold__v", def: 0);
             this.SampleLotExpWarningThreshold = TortenexSettings.GetIntegerWithDefault(
-                "sample_lot_exp_warning_threshold__v", default_value: 0);
+                "sample_lot_exp_warning_threshold__v", def: 0);
 
             this.MsgRequireSig = MessageManager.getMessageCatalogWithDefault(
                 MessageCatalogConstants.MSG_CALLREPORT_ATTENDEE_SIGNATURE_REQUIRED,
@@ -226,7 +226,7 @@ namespace SeltaVo.ViewModel
                 // MAccount, AccountEmailInfo is built from null.
                 MAccount account = DataServiceUtils.GetObjectFromId("account__v",
                                                                     Account.id) as MAccount;
-                this._AccountEmailInfo = new AccountEmailInfo(account, draftOnly: true);
+                this._AccountEmailInfo = new AccountEmailInfo(account, loadFullAccount: true);
             }
             else
             {
@@ -251,7 +251,7 @@ namespace SeltaVo.ViewModel
             if (this._AccountEmailInfo == null || this._AccountEmailInfo.Account.id != accountId)
             {
                 var accountObject = DataServiceUtils.GetObjectFromId("account__v", accountId) as MAccount;
-                this._AccountEmailInfo = new AccountEmailInfo(accountObject, draftOnly: true);
+                this._AccountEmailInfo = new AccountEmailInfo(accountObject, loadFullAccount: true);
             }
         }
 

@@ -60,9 +60,11 @@ namespace SeltaVo.ViewModel
             {
                 // copy all ship to locations from call location
                 if (CallLocation != null) 
+                {
                     foreach (MAccount x in CallLocation.ShipToLocations)
                         if (locations.FirstOrDefault(y => y.id == x.id) == null)
                             locations.Add(x);
+                }
                 // add parent location ship to locations for child call
                 else if (IsChildCallMode && ParentVM != null)
                     foreach (MAccount x in ParentVM.Entity.ShipToLocations)
@@ -164,7 +166,7 @@ namespace SeltaVo.ViewModel
                 .ToList();
             // An address is enabled only when the credential settings report no invalid
             // address/product pairs for this receiver's credentials.
-            List<KeyValuePair<string, List<string>>> invalidBRCAddressPairs = RepoSampleCredentialSettings.GetInvalidSampleAddressPairs(
+            var invalidBRCAddressPairs = RepoSampleCredentialSettings.GetInvalidSampleAddressPairs(
                 new List<MAddress> { addr }, brcProducts, credentials);
             return invalidBRCAddressPairs.Count == 0;
         }

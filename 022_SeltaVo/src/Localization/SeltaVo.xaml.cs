@@ -46,6 +46,7 @@ namespace SeltaVo.Localization
         public static string FilterIsBeforeMessage { get { return MessageManager.getMessageCatalogWithDefault("filter_is_before__v", "vaultcrm_common__v", "is before"); } }
         public static string FilterIsInTheRangeMessage { get { return MessageManager.getMessageCatalogWithDefault("filter_is_in_the_range__v", "vaultcrm_common__v", "is in the range"); } }
         public static string InstructionsMessage { get { return MessageManager.getMessageCatalogWithDefault("instructions__v", "vaultcrm_common__v", "Instructions"); } }
+        public static string Not_Assigned { get { return MessageManager.getMessageCatalogWithDefault("not_assigned__v", "vaultcrm_common__v", "Not Assigned"); } }
         public static string FormatMaxCharReachedMessage(string field_name, string max_value) { return MessageManager.ReplaceVaultTokensInMessage(MessageManager.getMessageCatalogWithDefault("max_char_reached__v", "vaultcrm_common__v", "${field_name} cannot exceed ${max_value} characters"), new Dictionary<string, string> { { "field_name", field_name }, { "max_value", max_value } }); }
         /// <summary>
         /// The parameter order here is min, max, field name. This is not the order the tokens

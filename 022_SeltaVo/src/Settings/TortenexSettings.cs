@@ -105,7 +105,7 @@ namespace SeltaVo.Settings
         /// "MY_MSG;;Tablet" has two tokens, so it is looked up; "a;;b;;c" has three, so the raw
         /// text comes back.
         /// </summary>
-        public static string GetTextWithDefault(string setting, string def, string sObjectName = "tortenex_settings__v")
+        public static string GetTextWithDefault(string setting, string def = null, string sObjectName = "tortenex_settings__v")
         {
             var msg = GetSetting(setting, sObjectName);
             if (!string.IsNullOrEmpty(msg))
@@ -288,6 +288,11 @@ namespace SeltaVo.Settings
         public static int GetIntegerWithDefault(string setting)
         {
             return GetIntegerWithDefault(setting, null, null, 0);
+        }
+
+        public static int GetIntegerWithDefault(string setting, int def, string sObjectName = "tortenex_settings__v")
+        {
+            return GetIntegerWithDefault(setting, string.Empty, string.Empty, def, sObjectName);
         }
 
         /// <summary>

@@ -31,6 +31,8 @@ namespace SeltaVo.Model
         public const string SObjectTypeName = "account__v";
         public const string sObjectName = "account__v";
         public const string country_code__v = "country_code__v";
+        // Start of the account__v value of a sample record given to a sample room.
+        public const string ACCOUNT_PREFIX_SAMPLEROOM = "SAMPLEROOM";
 
         // Field names of mapped account properties, read by name in select lists.
         public static class MAPPED_FIELDS
@@ -1568,7 +1570,7 @@ namespace SeltaVo.Model
         /// collecting ids, not the query. Each hit adds both its id and its mobile id, so the limit
         /// counts ids and two ids can come from one account.
         /// </summary>
-        public static HashSet<string> SearchAccount(string searchString, bool isCJK, bool personOnly, int limit, bool extraFields, string extraWhere = null)
+        public static HashSet<string> SearchAccount(string searchString, bool isCJK, bool personOnly = false, int limit = 0, bool extraFields = false, string extraWhere = null)
         {
             var Ids = new HashSet<string>();
 

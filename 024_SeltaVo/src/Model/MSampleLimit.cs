@@ -7,8 +7,11 @@
 	/// Sampling limit; only account, user and account types raise change notices, the other
 	/// properties are plain.
 	/// </summary>
-	public class MSampleLimit:SObject 
+	public class MSampleLimit:SObject, ISampleLimit 
       {
+		public const string ObjectName = ISampleLimit.ObjectName;
+		public const string FieldLimitAmount = ISampleLimit.FieldLimitAmount;
+
 		public MSampleLimit():base(){
 			  SObjName = "sample_limit__v";
 		}

@@ -25,6 +25,21 @@ namespace SeltaVo.ViewModel
             });
         }
 
+        /// <summary>
+        /// Sets the field like SetProperty and, only when the value changed, runs changed after
+        /// the change notice.
+        /// </summary>
+        protected bool SetProperty<T>(ref T storage, T newValue, Action changed, [CallerMemberName] string propertyName = null)
+        {
+            if (!SetProperty(ref storage, newValue, propertyName))
+            {
+                return false;
+            }
+
+            changed?.Invoke();
+            return true;
+        }
+
         public virtual void Cleanup()
         {
             // Any exception during cleanup is swallowed so that teardown continues.

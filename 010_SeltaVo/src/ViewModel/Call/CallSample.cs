@@ -105,7 +105,7 @@ namespace SeltaVo.ViewModel.Call
             // Fixed for the object's life; the property has no setter.
             IsPreventNegSampleEnabled = isPreventNegSampleEnabled;
 
-            _IsNegSampleWarningEnabled = SettingsManager.Instance.GetBooleanWithDefault("enable_neg_sample_indicator__v");
+            _IsNegSampleWarningEnabled = SettingsManager.Instance.GetBooleanWithDefault("enable_neg_sample_indicator__v", false);
 
             _NegSampleWarningMessage = MessageManager.getMessageCatalogWithDefault(
                 MessageCatalogConstants.MSG_SM_NEG_SAMPLE_MSG,

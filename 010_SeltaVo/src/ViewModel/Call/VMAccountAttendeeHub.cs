@@ -397,7 +397,7 @@ namespace SeltaVo.ViewModel.Call
 
         private void ShowWarningPopup(string msg)
         {
-            var tortenexWarningOKCancel = new TortenexWarningOKCancel(msg);
+            var tortenexWarningOKCancel = new TortenexWarningOKCancel(msg, null);
             tortenexWarningOKCancel.Show();
         }
         /// <summary>
@@ -509,11 +509,11 @@ namespace SeltaVo.ViewModel.Call
                 {
                     // Up to 200 account ids are fetched here, because each account can expand into
                     // several child account rows before the 50-row cap.
-                    accountIdList = await ftsService.SearchAccountAsync(searchString, isHCPandHCOsearch: false, limit: 200);
+                    accountIdList = await ftsService.SearchAccountAsync(searchString, personOnly: false, limit: 200);
                 }
                 else
                 {
-                    accountIdList = MAccount.SearchAccount(searchString, isCJK, isHcpHcoSearch: false, 200, searchChildAccount: true);
+                    accountIdList = MAccount.SearchAccount(searchString, isCJK, personOnly: false, 200, extraFields: true);
                 }
                 string businessId = null;
                 if (CallReport.IsGroupCall())
@@ -563,11 +563,11 @@ namespace SeltaVo.ViewModel.Call
             {
                 if (TortenexSettings.IsAdvancedSearchEnabled && ftsService.IsInitializationCompleted)
                 {
-                    accountIdList = await ftsService.SearchAccountAsync(searchString, isHCPandHCOsearch: true, limit: 50, fqlFilteredString: sb.ToString());
+                    accountIdList = await ftsService.SearchAccountAsync(searchString, personOnly: true, limit: 50, extraWhere: sb.ToString());
                 }
                 else
                 {
-                    accountIdList = MAccount.SearchAccount(searchString, isCJK, isHcpHcoSearch: true, 50, searchChildAccount: false, sb.ToString());
+                    accountIdList = MAccount.SearchAccount(searchString, isCJK, personOnly: true, 50, extraFields: false, sb.ToString());
                 }
                 accountAttendees = GetAccountLookups(accountIdList.ToList());
                 foreach (var attendee in accountAttendees)

@@ -53,7 +53,7 @@ namespace SeltaVo.ViewModel.Call
                 if (_selectAccount != value)
                 {
                     _selectAccount = value;
-                    RaisePropertyChangedTS("SelectedAccount");
+                    this.RaisePropertyChangedTS("SelectedAccount");
                 }
             }
         }
@@ -80,7 +80,7 @@ namespace SeltaVo.ViewModel.Call
                         }
                     }
 
-                    RaisePropertyChangedTS("Error");
+                    this.RaisePropertyChangedTS("Error");
                 }
             }
         }

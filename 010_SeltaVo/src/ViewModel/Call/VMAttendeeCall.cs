@@ -525,7 +525,7 @@ namespace SeltaVo.ViewModel.Call
                     this.Call.call_channel__v = parentCall.call_channel__v;
                 }
 
-                if (global::Metadata.Extensions.MetadataProvider.IsControlSectionOnPageLayout("call2__v", this.Call.object_type__v,
+                if (MetadataProvider.IsControlSectionOnPageLayout("call2__v", this.Call.object_type__v,
                     global::Metadata.ControlSectionType.medical_discussion_section__v))
                 {
                     this.Call.medical_discussions__v = parentCall.medical_discussions__v;
@@ -574,7 +574,7 @@ namespace SeltaVo.ViewModel.Call
                 {
                     if (callItem.Key.StartsWith("zvod_ads_"))
                     {
-                        global::Metadata.SeltaVo.Metadata.VaultObject.Field field = global::Metadata.Extensions.MetadataProvider.GetFieldDefn("call2__v",callItem.Key, true);
+                        global::Metadata.SeltaVo.Metadata.VaultObject.Field field = MetadataProvider.GetFieldDefn("call2__v",callItem.Key, true);
                         if (field != null)
                         {
                             this.Call.CustomFields[callItem.Key] = field.GetImplicitDefaultValue();
@@ -1233,7 +1233,7 @@ namespace SeltaVo.ViewModel.Call
             var list = this.Model.GetChild("medical_inquiry_fulfillment_response__vr");
 			list.Clear();
 
-			string userId = global::Metadata.Extensions.MetadataProvider.GetUserInfo()?.userId;
+			string userId = MetadataProvider.GetUserInfo()?.userId;
             foreach (var mifitem in Attendee.CallReport.VMMIFFs)
             {
                 foreach (var vmResponse in mifitem.VMMedicalInqFFResponses)
@@ -1315,7 +1315,7 @@ namespace SeltaVo.ViewModel.Call
         private void submitUniqueMIFRs()
         {
             var list = this.Call.GetChild("medical_inquiry_fulfillment_response__vr");
-            string userId = global::Metadata.Extensions.MetadataProvider.GetUserInfo()?.userId;
+            string userId = MetadataProvider.GetUserInfo()?.userId;
 
             // MIFR are already stamped as attendee
             MIFsToSave.Clear();
@@ -1363,8 +1363,8 @@ namespace SeltaVo.ViewModel.Call
             }
 
             // Only pull-in fields that exist on this call's object type are copied.
-            var objectTypeFields = global::Metadata.Extensions.MetadataProvider.GetObjectTypeFields("call2__v", Call.object_type__v).Select(field => field.Name).ToHashSet();
-            var pullinFields = global::Metadata.Extensions.MetadataProvider.GetCallFieldsPullinFromParentAddress().Where(field => objectTypeFields.Contains(field.Key));
+            var objectTypeFields = MetadataProvider.GetObjectTypeFields("call2__v", Call.object_type__v).Select(field => field.Name).ToHashSet();
+            var pullinFields = MetadataProvider.GetCallFieldsPullinFromParentAddress().Where(field => objectTypeFields.Contains(field.Key));
 
             foreach (var field in pullinFields)
             {
@@ -1762,11 +1762,11 @@ namespace SeltaVo.ViewModel.Call
             // Set Call State Distributor Fields
             if (dddLocationAddress != null && dddLocationAddress != SeltaVo.Model.MAddress.AddressNone)
             {
-                bool stateDistributorFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "state_distributor__v");
+                bool stateDistributorFieldIsWritable = MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "state_distributor__v");
                 // A field the user cannot write is stamped empty, or null for dates.
                 this.Call.state_distributor__v = stateDistributorFieldIsWritable ? dddLocationAddress.state_distributor__v : String.Empty;
 
-                bool stateDistributorExpirationFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "state_distributor_expiration_date__v");
+                bool stateDistributorExpirationFieldIsWritable = MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "state_distributor_expiration_date__v");
                 this.Call.state_distributor_expiration_date__v = stateDistributorExpirationFieldIsWritable ? dddLocationAddress.state_distributor_expiration_date__v : null;
             }
             else
@@ -1778,10 +1778,10 @@ namespace SeltaVo.ViewModel.Call
             Model.MAddress shipToAddress = this.GetTDDDShipToAddress();
             if (shipToAddress != null && shipToAddress != SeltaVo.Model.MAddress.AddressNone)
             {
-                bool shipStateDistributorFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "ship_state_distributor__v");
+                bool shipStateDistributorFieldIsWritable = MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "ship_state_distributor__v");
                 this.Call.ship_state_distributor__v = shipStateDistributorFieldIsWritable ?shipToAddress.state_distributor__v : String.Empty;
 
-                bool shipStateDistributorExpirationFieldIsWritable = global::Metadata.Extensions.MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "ship_state_distributor_exp_date__v");
+                bool shipStateDistributorExpirationFieldIsWritable = MetadataProvider.IsFieldUpdateOrCreatable("call2__v", "ship_state_distributor_exp_date__v");
                 this.Call.ship_state_distributor_exp_date__v = shipStateDistributorExpirationFieldIsWritable ? shipToAddress.state_distributor_expiration_date__v : null;
             }
             else
@@ -1852,7 +1852,7 @@ namespace SeltaVo.ViewModel.Call
 
                 foreach (var item in Attendee.CallReport.Call.CustomFields)
                 {
-                    var field = global::Metadata.Extensions.MetadataProvider.GetFieldDefn("call2__v", item.Key, true);
+                    var field = MetadataProvider.GetFieldDefn("call2__v", item.Key, true);
                     // Unique fields are never copied. Non-unique fields are skipped when they are
                     // bound on the attendee section, in unique mode, or when they are pull-in
                     // fields.
@@ -2033,7 +2033,7 @@ namespace SeltaVo.ViewModel.Call
                 {
                     if (Attendee.CallReport.ShowDistributedBy)
                     {
-                        string userCompanyname = global::Metadata.Extensions.MetadataProvider.GetUserCompanyName();
+                        string userCompanyname = MetadataProvider.GetUserCompanyName();
                         if (!string.IsNullOrEmpty(userCompanyname))
                         {
                             callSample.distributor__v = userCompanyname;
@@ -2186,7 +2186,7 @@ namespace SeltaVo.ViewModel.Call
             Repository.IDataService service = Repository.DataServiceFactory.GetInstance();
             service.ObjectName = "medical_inquiry_fulfillment__v";
             service.SelectFields = new HashSet<string>() { "id", "medical_inquiry_fulfillment_status__v", "ownerid__v" };
-            foreach (var item in global::Metadata.Extensions.MetadataProvider.GetObjectFields("medical_inquiry_fulfillment__v"))
+            foreach (var item in MetadataProvider.GetObjectFields("medical_inquiry_fulfillment__v"))
             {
                 service.SelectFields.Add(item.Name);
             }
@@ -2203,7 +2203,7 @@ namespace SeltaVo.ViewModel.Call
                 {
                     //the CO may be purchased in a paricular attendee's last CO.
                     //let the last atendee purchase to save it
-                    var co = item.GetCorrectMCallObjectiveToSave(deduplicateRecurring: true);
+                    var co = item.GetCorrectMCallObjectiveToSave(returnNullIfProxy: true);
                     if (co != null)
                     {
                         unSelectedCOs.Add(co);
@@ -2251,7 +2251,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 if (item.Selected)
                 {
-                    var co = item.GetCorrectMCallObjectiveToSave(deduplicateRecurring: false);
+                    var co = item.GetCorrectMCallObjectiveToSave(returnNullIfProxy: false);
                     if (co != null)
                     {
                         // On a submitted call every selected objective is completed.

@@ -1,6 +1,7 @@
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml;
 using SQLite;
+using Tortenex.CrmDesktop.Common.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -154,7 +154,7 @@ namespace SeltaVo.ViewModel.Call
       List<CallProduct> list2 = new List<CallProduct>();
       foreach (CallProduct callProduct in list)
       {
-        ((TortenexObservableObject) callProduct).IsSelected = false;
+        callProduct.IsSelected = false;
         callProduct.PriorityInCall = 0;
         if (callProduct.Product.product_type__v == "detail_topic__v")
           list1.Add(callProduct);
@@ -176,14 +176,14 @@ namespace SeltaVo.ViewModel.Call
         foreach (CallProduct detailProduct2 in detailProduct1.Products)
         {
           CallProduct detailProduct = detailProduct2;
-          ((TortenexObservableObject) detailProduct).IsSelected = false;
+          detailProduct.IsSelected = false;
           detailProduct.PriorityInCall = 0;
           // A product counts as selected when any CallDetail has the same ProductKey; only the
           // first match supplies the priority.
           CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (y => y.Product.ProductKey == detailProduct.Product.ProductKey));
           if (callDetail != null)
           {
-            ((TortenexObservableObject) detailProduct).IsSelected = true;
+            detailProduct.IsSelected = true;
             detailProduct.PriorityInCall = callDetail.Detail.detail_priority__v;
             // Detail topics are never made read-only here; other products become read-only when an
             // edetail__v detail exists for them.
@@ -367,7 +367,7 @@ namespace SeltaVo.ViewModel.Call
       this.AddProductInCallDetailing(item);
       if (this._discussionField == null || !addDiscussion)
         return;
-      this._discussionField.ProductsAdded((IEnumerable<CallProduct>) new List<CallProduct>()
+      this._discussionField.ProductsAdded(new List<CallProduct>()
       {
         item
       });
@@ -386,7 +386,7 @@ namespace SeltaVo.ViewModel.Call
         this.SelectDetailProductsAccordingToCallDetails();
       if (this._discussionField == null)
         return;
-      this._discussionField.ProductsRemoved((IEnumerable<CallProduct>) new List<CallProduct>()
+      this._discussionField.ProductsRemoved(new List<CallProduct>()
       {
         item
       });
@@ -396,7 +396,7 @@ namespace SeltaVo.ViewModel.Call
     {
       if (callProduct == null)
         return;
-      ((TortenexObservableObject) callProduct).IsSelected = true;
+      callProduct.IsSelected = true;
       CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (y => y.Product.ProductKey == callProduct.Product.ProductKey));
       if (callDetail != null)
         callProduct.PriorityInCall = callDetail.Detail.detail_priority__v;
@@ -413,7 +413,7 @@ namespace SeltaVo.ViewModel.Call
     {
       if (callProduct == null)
         return;
-      ((TortenexObservableObject) callProduct).IsSelected = false;
+      callProduct.IsSelected = false;
       callProduct.PriorityInCall = 0;
       this.RaiseChangeSelectedProductsCount();
     }
@@ -428,7 +428,7 @@ namespace SeltaVo.ViewModel.Call
         {
           IMediaLibraryRootVMCommon service = ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>();
           VMSearchCallDetailProducts instance = ServiceLocator.Current.GetInstance<VMSearchCallDetailProducts>();
-          instance.ChildViewModel = (object) this;
+          instance.ChildViewModel = this;
           ((IModalHost) service).ShowModal((IModalVM) instance);
         })));
       }

@@ -30,7 +30,7 @@ namespace SeltaVo.ViewModel.Call
 
         protected virtual void PopulateProductControlledFields()
         {
-            IList<Field> fields = MetadataProvider.GetObjectFields("call2_discussion__v");
+            var fields = MetadataProvider.GetObjectFields("call2_discussion__v");
             foreach (Field f in fields)
             {
                 // Only fields whose controlling field is product_map__v are kept; those picklists
@@ -264,7 +264,7 @@ namespace SeltaVo.ViewModel.Call
             // detail_group__v is added by name; the metadata fields are then merged in, and
             // UnionWith drops duplicates.
             DataSvc.SelectFields.Add("detail_group__v");
-            IList<Field> fields = MetadataProvider.GetObjectFields("call2_discussion__v");
+            var fields = MetadataProvider.GetObjectFields("call2_discussion__v");
             foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field f in fields)
             {
                 DataSvc.SelectFields.UnionWith(ToSelectFieldName(f));
@@ -424,7 +424,7 @@ namespace SeltaVo.ViewModel.Call
                 bool statusFieldExists = accountTacticStatusField != null;
                 // The account id is passed only in child-call mode; the third argument says
                 // whether account tactics have a status field.
-                List<MAccountTactic> accountTactics = RepoProductStrategys.GetAccountTactics(accountPlan, CallReport.IsChildCallMode ? CallReport.Account.id : null, statusFieldExists);
+                var accountTactics = RepoProductStrategys.GetAccountTactics(accountPlan, CallReport.IsChildCallMode ? CallReport.Account.id : null, statusFieldExists);
                 foreach (MAccountTactic tactic in accountTactics)
                 {
                     AccountTacticComboBoxItem comboItem = new AccountTacticComboBoxItem();

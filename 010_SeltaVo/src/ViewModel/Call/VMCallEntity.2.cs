@@ -574,6 +574,24 @@ namespace SeltaVo.ViewModel.Call
             }
         }
 
+        /// <summary>
+        /// An attendee that is not an account itself (a user or contact); its attendee call stands
+        /// for it where an account is needed, for example as a sample receiver.
+        /// </summary>
+        public bool NeedsAccount => _entity != null && !IsAccount;
+
+        /// <summary>
+        /// The attendee has already signed on its own, ahead of the call's main signature.
+        /// </summary>
+        public bool ProntoSigned => IsSigned();
+
+        /// <summary>
+        /// Every sample record of this entity: samples, alternative samples, BRC samples,
+        /// promotional items, high value promotional items and other samples.
+        /// </summary>
+        public IEnumerable<CallSample> Samples => _callSamples.Concat(_callAltSamples).Concat(_callBRCSamples)
+            .Concat(_callPromotions).Concat(_callHVPromotions).Concat(_callOtherSamples);
+
         public bool IsPersonAccount
         {
             get
@@ -1039,7 +1057,7 @@ namespace SeltaVo.ViewModel.Call
                 //Run validation rules
                 //Check for validation errors, for example missing required fields, prevent signature request if there are errors
                 //Offline validations are all that can reliably be run since this is prior to call being saved and synced.
-                if (!ChildVmCallReport.RunOfflineValidationRules(showErrors: false))
+                if (!ChildVmCallReport.RunOfflineValidationRules(usePageLayout: false))
                 {
                     VmCallAsyncSignatureRequestBanner.GetRecordErrorsToParent(ChildVmCallReport, CallReport);
                     // This clears the flag early. The finally block would also do so, because
@@ -1075,7 +1093,7 @@ namespace SeltaVo.ViewModel.Call
             }
         }
 
-        public RelayCommand ViewEntity { get => new(() => { var viewModel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(_entity.id, _entity.SObjName, _entity.object_type__v, eObjectState.View, null); ServiceLocator.Current.GetInstance<Service.INavigationService>().Navigate(_entity.SObjName, viewModel); }); }
+        public RelayCommand ViewEntity { get => new(() => { var viewModel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(_entity.id, _entity.SObjName, _entity.object_type__v, eObjectState.View, null); ServiceLocator.Current.GetInstance<Service.INavigationService>().Navigate(_entity.SObjName, viewModel); }); }
 
         public RelayCommand OpenEntity
         {
@@ -1284,7 +1302,7 @@ namespace SeltaVo.ViewModel.Call
         {
             _callKeyMessages.Clear();
             _callCLMKeyMessages.Clear();
-            List<CallKeyMessage> keyMessages = VMCallUtils.GetCallKeyMessages(AttendeeCall?.Call);
+            var keyMessages = VMCallUtils.GetCallKeyMessages(AttendeeCall?.Call);
             foreach (var keyMessage in keyMessages)
             {
                 if (!keyMessage.CallKey.IsDeleted)
@@ -1715,7 +1733,7 @@ namespace SeltaVo.ViewModel.Call
 
             var sendEmailType = vmCallReport.Call.RemoteMeetingType == RemoteMeetingType.RemoteMeeting ?
                                     ApprovedEmailUtils.GetSendEmailRecordType(ApprovedEmailEntryPoint.RemoteMeeting) :
-                                    ApprovedEmailUtils.GetSendEmailRecordType(ApprovedEmailEntryPoint.MultiChannel);
+                                    ApprovedEmailUtils.GetSendEmailRecordType(ApprovedEmailEntryPoint.MSTeams);
             // When no sent-email record type is configured for this entry point, there is nothing
             // to query and the label is left unchanged.
             if (string.IsNullOrEmpty(sendEmailType))
@@ -2497,7 +2515,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 if (!discussion.IsDeleted)
                 {
-                    VMCallDiscussion vmDiscussion = (ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "call2_discussion__v", discussion.object_type__v, CallReport.VMState) as VMCallDiscussion);
+                    VMCallDiscussion vmDiscussion = (ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null, "call2_discussion__v", discussion.object_type__v, CallReport.VMState) as VMCallDiscussion);
                     vmDiscussion.Model = discussion.Clone(null);
 
                     IDictionary<string, VMField> attendeeFields = VMBaseUtil.GetVMFieldsForEdit("call2_discussion__v", discussion.object_type__v, "information_vod__c");
@@ -2637,7 +2655,7 @@ namespace SeltaVo.ViewModel.Call
             product.SelectFields = new HashSet<string> { "product_type__v" };
             productMetrics.AddParent("products__vr", product);
             productMetrics.Execute(true);
-            List<SObject> metrics = productMetrics.GetSObjects();
+            var metrics = productMetrics.GetSObjects();
             foreach (var metric in metrics)
             {
                 SObject p = metric.GetParent("products__vr");
@@ -2718,7 +2736,7 @@ namespace SeltaVo.ViewModel.Call
             return x.parent_child_name__v.CompareTo(y.parent_child_name__v);
         }
 
-        public void InitAttendeeCall(MCall call)
+        public void InitAttendeeCall(MCall call = null)
         {
             if (call == null)
             {

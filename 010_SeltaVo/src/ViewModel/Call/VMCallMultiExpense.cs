@@ -87,7 +87,7 @@ namespace SeltaVo.ViewModel.Call
                     }
                     else
                     {
-                        Field trasactionField = MetadataProvider.GetObjectField(ConstantsAPI.FLD_TRANSACTION_DATE, ConstantsAPI.OBJ_EXPENSE);
+                        Field trasactionField = MetadataProvider.GetObjectField(ConstantsAPI.FLD_EXPENSE_TRANSACTION_DATE, ConstantsAPI.OBJ_CALL_MULTI_EXPENSE);
                         if (trasactionField == null)
                         {
                             _strTransactionDate = string.Empty;

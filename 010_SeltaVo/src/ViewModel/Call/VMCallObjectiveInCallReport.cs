@@ -280,13 +280,13 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                if (Objective?.title__v?.IsSomething(trim: true) == true)
+                if (Objective?.title__v?.IsSomething(true) == true)
                 {
                     return Objective.title__v;
                 }
                 // The name falls back from title to name to the launch button text, which is empty
                 // for the standard types.
-                if (Objective?.name__v?.IsSomething(trim: true) != true) return OpenButtonText;
+                if (Objective?.name__v?.IsSomething(true) != true) return OpenButtonText;
                 return Objective.name__v;
             }
         }
@@ -567,10 +567,10 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                Field field = MetadataProvider.GetObjectField("completed_flag__v", "call_objective__v", true);
-                if (field is not null && Objective.completed_flag__v)
+                Field @field = MetadataProvider.GetObjectField("completed_flag__v", "call_objective__v", true);
+                if (@field is not null && Objective.completed_flag__v)
                 {
-                    return field.Label;
+                    return @field.Label;
                 }
                 return string.Empty;
             }
@@ -580,10 +580,10 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                Field field = MetadataProvider.GetObjectField("recurring__v", "call_objective__v", true);
-                if (field is not null && Objective.recurring__v)
+                Field @field = MetadataProvider.GetObjectField("recurring__v", "call_objective__v", true);
+                if (@field is not null && Objective.recurring__v)
                 {
-                    return field.Label;
+                    return @field.Label;
                 }
                 return string.Empty;
             }

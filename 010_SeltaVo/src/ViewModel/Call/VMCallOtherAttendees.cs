@@ -55,9 +55,9 @@ namespace SeltaVo.ViewModel.Call
             get {
                 // The column label comes from field metadata, and an empty string is shown when
                 // the field is not defined.
-                Field field = this._metadataProvider.GetFieldDefn("account__v", "first_name_cda__v");
-                if (field != null){
-                    return field.Label;
+                Field @field = this._metadataProvider.GetFieldDefn("account__v", "first_name_cda__v");
+                if (@field != null){
+                    return @field.Label;
                 }
                 return string.Empty;
             }
@@ -69,10 +69,10 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                Field field = this._metadataProvider.GetFieldDefn("account__v", "last_name_cda__v");
-                if (field != null)
+                Field @field = this._metadataProvider.GetFieldDefn("account__v", "last_name_cda__v");
+                if (@field != null)
                 {
-                    return field.Label;
+                    return @field.Label;
                 }
                 return string.Empty;
             }
@@ -95,10 +95,10 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                Field field = this._metadataProvider.GetFieldDefn("call2__v", "incurred_expense__v");
-                if (field != null)
+                Field @field = this._metadataProvider.GetFieldDefn("call2__v", "incurred_expense__v");
+                if (@field != null)
                 {
-                    return field.Label;
+                    return @field.Label;
                 }
                 return string.Empty;
             }

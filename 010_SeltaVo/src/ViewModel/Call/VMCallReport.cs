@@ -45,7 +45,27 @@ public enum eCallSignatureType
     /// <summary>
     /// Capture IWB signature within full screen signature page.
     /// </summary>
-    CallAcknowlegement
+    CallAcknowlegement,
+
+    /// <summary>
+    /// A signature captured the legacy way, stored with the call's samples.
+    /// </summary>
+    Legacy,
+
+    /// <summary>
+    /// The customer signs, on the device or remotely.
+    /// </summary>
+    Customer,
+
+    /// <summary>
+    /// A canvasing call, signed by a selected attendee.
+    /// </summary>
+    Canvasing,
+
+    /// <summary>
+    /// The device user signs, after selecting the signee among the attendees.
+    /// </summary>
+    DeviceUser
 }
 
 /// <summary>

@@ -295,7 +295,7 @@ namespace SeltaVo.ViewModel.Call
         /// is given, otherwise with the call. Errors added here therefore land directly in the
         /// owner's list.
         /// </summary>
-        public VMCallReportSamples(VMCallReport callData, VMCallEntity entity)
+        public VMCallReportSamples(VMCallReport callData, VMCallEntity entity = null)
         {
             this._callData = callData;
             if (entity != null)
@@ -323,7 +323,7 @@ namespace SeltaVo.ViewModel.Call
             this._enableSampleCardLicenseCheck = SeltaVo.Settings.TortenexSettings.GetBooleanWithDefault("enable_sample_card_license_check__v", SeltaVo.Settings.MessageCatalogConstants.ENABLE_SAMPLE_CARD_LICENSE_CHECK, SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_CALLREPORT, false, "tortenex_settings__v");
             // Any value other than 1, including the default, leaves negative-inventory prevention
             // off.
-            this._isPreventNegSampleEnabled = 1 == SettingsManager.Instance.GetIntegerWithDefault("prevent_neg_sample__v");
+            this._isPreventNegSampleEnabled = 1 == SettingsManager.Instance.GetIntegerWithDefault("prevent_neg_sample__v", null, null, 0);
             // The lock must be computed after the collections are assigned, because it reads their
             // counts.
             UpdateIsSampleQuantityLocked();

@@ -166,7 +166,7 @@ namespace SeltaVo.ViewModel.Call
                 IDataChangeRequestService dataChangeRequestService = ServiceLocator.Current.GetInstance<IDataChangeRequestService>();
                 if (CurrentAddress != null && dataChangeRequestService.HasDCRMetadata())
                 {
-                    const VObjectTypeName ObjectName = VObjectTypeName.Address;
+                    const VObjectName ObjectName = VObjectName.Address;
                     var dcrLines = dataChangeRequestService.GetDCRLinesByDCRId(
                         dataChangeRequestService
                         .GetPendingDCRIds(ObjectName, CurrentAddress.id).ToArray()
@@ -260,7 +260,7 @@ namespace SeltaVo.ViewModel.Call
                     return false;
                 }
 
-                DescribePageConfigBase? descrPageConfigBase = DescribePageBuilder.CreatePageConfig("data_change_request__v", accounttype.id);
+                DescribePageConfigBase? descrPageConfigBase = DescribePageBuilder.CreatePageConfig("data_change_request__v", accounttype.id, false);
                 if (descrPageConfigBase != null)
                 {
                     DescribeFieldConfig? notesDescField = descrPageConfigBase.GetDescrFieldControl("notes__v");

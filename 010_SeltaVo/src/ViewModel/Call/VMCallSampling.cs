@@ -235,7 +235,7 @@ namespace SeltaVo.ViewModel.Call
         /// not copied, so setting ShowSampleOptInConsentStatus also changes the receiver's
         /// instance.
         /// </summary>
-        public void RefreshSampleOptInDisplay(VMCallEntity sampleReceiver)
+        public void RefreshSampleOptInDisplay(VMCallEntity sampleReceiver = null)
         {
             if (!CallReport.IsSampleOptInConsentActive)
                 return;

@@ -996,7 +996,7 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                return TortenexSettings.GetBooleanWithDefault(ConstantsTable_TortenexSettings.Setting_enable_location_services, defaultValue: false);
+                return TortenexSettings.GetBooleanWithDefault(ConstantsTable_TortenexSettings.Setting_enable_location_services, def: false);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace SeltaVo.ViewModel.Call
             var prodMapping = RepoProducts.GetProducts(allProds);
 
             // Handle UC9 - Call date changed
-            if (TortenexSettings.GetIntegerWithDefault(ConstantsTable_TortenexSettings.Setting_disable_call_datetime_overwrite__v, defaultValue: -1) < 0 && !submitting)
+            if (TortenexSettings.GetIntegerWithDefault(ConstantsTable_TortenexSettings.Setting_disable_call_datetime_overwrite__v, def: -1) < 0 && !submitting)
             {
                 callDate = DateTime.Now.Date;
             }
@@ -1890,18 +1890,18 @@ namespace SeltaVo.ViewModel.Call
                 // product, the user-specific group is left out.
                 if (string.IsNullOrEmpty(accountId))
                 {
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, userCredential, FullMatch: false));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, userCredential, isTemplate: false));
                 }
                 else if (!bGroupSample)
                 {
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, userCredential, FullMatch: false));
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, null, FullMatch: false));
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, null, FullMatch: true));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, userCredential, isTemplate: false));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, null, isTemplate: false));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, null, isTemplate: true));
                 }
                 else
                 {
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, null, FullMatch: false));
-                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, null, FullMatch: true));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(accountId, productId, null, isTemplate: false));
+                    searchSLGId.Add(RepoSampleLimit.getSampleLimitGroupIdforAccount(null, productId, null, isTemplate: true));
 
                 }
                 foreach (var item in samplelimitsItem)

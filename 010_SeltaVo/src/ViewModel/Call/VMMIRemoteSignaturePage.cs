@@ -382,10 +382,10 @@ namespace SeltaVo.ViewModel.Call
         {
             try
             {
-                VMMI.SignRemote(signatureValue: _vmRemoteSignature!.SignatureValue,
-                              meetingNotes: Disclaimer,
-                              signatureDate: (DateTime)_vmRemoteSignature!.SignatureCaptureTimeValue!,
-                              signee: SigneeName
+                VMMI.SignRemote(signValue: _vmRemoteSignature!.SignatureValue,
+                              disclaimer: Disclaimer,
+                              signTime: (DateTime)_vmRemoteSignature!.SignatureCaptureTimeValue!,
+                              signeeName: SigneeName
                               );
             }
             catch (Exception)
@@ -485,7 +485,7 @@ namespace SeltaVo.ViewModel.Call
         {
             GetRemoteSignatureAttendeesResult attendeeZoomUsers = await _vmRemoteSignature!.GetRemoteSignatureAttendees();
             VMRemoteSignature.ValidateAttendeesResult retVal = _vmRemoteSignature!.ValidateSignatureRequestAttendees(attendeeZoomUsers);
-            if (retVal == VMRemoteSignature.ValidateAttendeesResult.OneAttendee)
+            if (retVal == VMRemoteSignature.ValidateAttendeesResult.Valid)
             {
                 // A request is sent only for an inquiry that exists and has no signature yet.
                 // Otherwise nothing is sent and the status stays at Connecting.
@@ -585,13 +585,13 @@ namespace SeltaVo.ViewModel.Call
             }
 
             var requestResult = await _vmRemoteSignature!.RequestMISignature(
-                    zoomUserId: attendeeZoomUserId,
+                    attendeeZoomUserId: attendeeZoomUserId,
                     signeeName: SigneeName,
-                    account: CallReport.Account,
+                    acct: CallReport.Account,
                     call: this.Call,
-                    meetingNotes: Disclaimer,
-                    logoImage: decodedLogoImage,
-                    relatedMIs: relatedMis);
+                    disclaimer: Disclaimer,
+                    imgPath: decodedLogoImage,
+                    inquiries: relatedMis);
             if (!requestResult)
             {
                 onFailSignatureCapture();
@@ -786,7 +786,7 @@ namespace SeltaVo.ViewModel.Call
                     {
                         ThreadingUtil.RunOnUILow(() =>
                         {
-                            _redPillPopup = new ErrorRedPillPopup(_connectionLostLabel);
+                            _redPillPopup = new ErrorRedPillPopup(_connectionLostLabel, null);
                             _redPillPopup.Open();
 
                             // The loss time is set inside the UI callback, so until that callback

@@ -817,14 +817,14 @@ public class VMRemoteMeeting : ObservableObject
         {
             if (CallReport.CanScheduleMSTeamsMeeting)
             {
-                _ = CallReport.ScheduleMSTeamsActionAsync(isMeetNowActive: false);
+                _ = CallReport.ScheduleMSTeamsActionAsync(false);
             }
         }
         else if (CallReport.ShouldMeetNowMSTeamsOnInitialize)
         {
             if (CallReport.CanScheduleMSTeamsMeeting)
             {
-                _ = CallReport.ScheduleMSTeamsActionAsync(isMeetNowActive: true);
+                _ = CallReport.ScheduleMSTeamsActionAsync(true);
             }
         }
         else if (CallReport.ShouldSwitchToEngageOnInitialize)
@@ -939,7 +939,7 @@ public class VMRemoteMeeting : ObservableObject
         return false;
     }
 
-    public async Task<(bool, bool, string)> UpdateRemoteMeetingWithServerAsync()
+    public async Task<(bool RemoteMeetingScheduled, bool, string)> UpdateRemoteMeetingWithServerAsync()
     {
         // Each check passes true, which lets a group unique child reschedule here even though the
         // plain CanRescheduleMeeting() check would block it.
@@ -1262,7 +1262,7 @@ public class VMRemoteMeeting : ObservableObject
         {
             VMCallReport callReport = CommonServiceLocator.ServiceLocator.Current
                 .GetInstance<IViewModelBuilder>()
-                .CreateInstance(Call.id, "call2__v", Call.object_type__v) as VMCallReport;
+                .CreateInstance(Call.id, "call2__v", Call.object_type__v, eObjectState.View) as VMCallReport;
             if (callReport != null)
             {
                 // Calling Navigate will replace the remote meeting call in the MainViewModel.Workspace.Documents,

@@ -71,7 +71,7 @@ namespace SeltaVo.ViewModel.Call
             // Required can come from the layout or from the object field. The field check below
             // ORs into this value and never clears it.
             IsMeetingNameRequired = _metadataProvider.IsFieldRequiredOnLayout("remote_meeting__v", remoteMeeting.object_type__v, "meeting_name__v");
-            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingNameField = _metadataProvider.GetObjectField("meeting_name__v", "remote_meeting__v", includeStandard: true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingNameField = _metadataProvider.GetObjectField("meeting_name__v", "remote_meeting__v", true);
             if (meetingNameField != null)
             {
                 bool fieldNotReadOnly = !_metadataProvider.IsFieldReadOnlyOnLayout("remote_meeting__v", remoteMeeting.object_type__v, "meeting_name__v");
@@ -87,7 +87,7 @@ namespace SeltaVo.ViewModel.Call
             _meetingNameInput = RemoteMeeting.meeting_name__v;
             _originalMeetingName = RemoteMeeting.meeting_name__v;
 
-            global::Metadata.SeltaVo.Metadata.VaultObject.Field descriptionField = _metadataProvider.GetObjectField("description__v", "remote_meeting__v", includeStandard: true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field descriptionField = _metadataProvider.GetObjectField("description__v", "remote_meeting__v", true);
             if (descriptionField != null)
             {
                 // Unlike the meeting name, the description ignores the layout read-only flag and

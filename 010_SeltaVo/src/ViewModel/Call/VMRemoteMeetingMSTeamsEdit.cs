@@ -87,13 +87,13 @@ namespace SeltaVo.ViewModel.Call
             CancelLabel = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_CANCEL, MessageCatalogConstants.MSG_CAT_COMMON, "Cancel");
             SaveLabel = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SAVE, MessageCatalogConstants.MSG_CAT_COMMON, "Save");
 
-            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingPasscodeField = _metadataProvider.GetObjectField("meeting_password__v", "remote_meeting__v", includeStandard: true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingPasscodeField = _metadataProvider.GetObjectField("meeting_password__v", "remote_meeting__v", true);
             if (meetingPasscodeField != null)
             {
                 CanShowPassword = meetingPasscodeField.Editable || meetingPasscodeField.Creatable;
             }
 
-            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingNameField = _metadataProvider.GetObjectField("meeting_name__v", "remote_meeting__v", includeStandard: true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field meetingNameField = _metadataProvider.GetObjectField("meeting_name__v", "remote_meeting__v", true);
             if (meetingNameField != null)
             {
                 CanShowMeetingName = true;
@@ -166,7 +166,7 @@ namespace SeltaVo.ViewModel.Call
                     else
                     {
                         _remoteMeetingUtils.LogAction("Update", $"Update meeting name failed: {errorMessage}" , Call.id);
-                        await TortenexMessageOK.ShowMessage(MessageManager.getMessageCatalogWithDefault("CANNOT_UPDATE_MEETING_NAME", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Meeting Name cannot be updated at this time"), viewModel: this);
+                        await TortenexMessageOK.ShowMessage(MessageManager.getMessageCatalogWithDefault("CANNOT_UPDATE_MEETING_NAME", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Meeting Name cannot be updated at this time"), sender: this);
                         // The input is reverted after the message, but the dialog still closes
                         // below with false.
                         MeetingNameInput = RemoteMeeting.meeting_name__v;

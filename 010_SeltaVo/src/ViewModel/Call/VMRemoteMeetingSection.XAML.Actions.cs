@@ -94,9 +94,9 @@ namespace SeltaVo.ViewModel.Call
         /// </summary>
         private void CallReport_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(VMCallReport.CanStartMeeting) ||
-                e.PropertyName == nameof(VMCallReport.CanShareMeeting) ||
-                e.PropertyName == nameof(VMCallReport.CanJoinMeeting))
+            if (e.PropertyName == nameof(VMRemoteMeeting.CanStartMeeting) ||
+                e.PropertyName == nameof(VMRemoteMeeting.CanShareMeeting) ||
+                e.PropertyName == nameof(VMRemoteMeeting.CanJoinMeeting))
             {
                 UpdateOptions();
             }
@@ -178,7 +178,7 @@ namespace SeltaVo.ViewModel.Call
             attendeeCalls.Add(CallReport.Call);
 
             var matchedRemoteMeetingEmails = VMEngageMeetingSchedule.getRemoteMeetingSentEmailsForCall(
-                attendeeCalls, RemoteMeeting, notOutbox: true);
+                attendeeCalls, RemoteMeeting, onlyValidStatus: true);
 
             // Only emails not in the outbox count as sent. For example, 2 attendee calls plus the
             // host call is 3; with 1 matched email, missingInvites is 2, giving "2 of 3 attendees

@@ -51,7 +51,7 @@ namespace SeltaVo.ViewModel.Call
                     // retried or rescheduled by a non-owner. Any other status hides it.
                     ShowRetry = value == RemoteMeetingStatus.Error &&
                                 (VMRemoteMeeting.CanRetrySchedulingMeeting ||
-                                 VMRemoteMeeting.CanRescheduleMeeting(imOwner: false));
+                                 VMRemoteMeeting.CanRescheduleMeeting(false));
 
                     // Recomputed because the Start, Share and Invite flags depend on ErrorMode.
                     UpdateOptions();

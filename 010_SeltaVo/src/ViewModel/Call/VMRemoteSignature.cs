@@ -1685,7 +1685,7 @@ namespace SeltaVo.ViewModel.Call
             callReport.CommandName = KnownCommand.Sign;
 
 
-            bool isValid = callReport.ValidateBRC(show: true);
+            bool isValid = callReport.ValidateBRC(clearRecordErrors: true);
 
             callReport.CommandName = tempCommandName;
 

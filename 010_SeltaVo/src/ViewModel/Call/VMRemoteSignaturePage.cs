@@ -669,7 +669,7 @@ namespace SeltaVo.ViewModel.Call
             GetRemoteSignatureAttendeesResult attendeeZoomUsers = await _vmRemoteSignature.GetRemoteSignatureAttendees();
             // Validation runs twice on failure. The second call only picks which error or
             // selection dialog to show.
-            if (_vmRemoteSignature.ValidateSignatureRequestAttendees(attendeeZoomUsers) == VMRemoteSignature.ValidateAttendeesResult.Ok)
+            if (_vmRemoteSignature.ValidateSignatureRequestAttendees(attendeeZoomUsers) == VMRemoteSignature.ValidateAttendeesResult.Valid)
             {
                 // If the call is not signable, the status stays Connecting, because no branch here
                 // resets it.
@@ -1234,7 +1234,7 @@ namespace SeltaVo.ViewModel.Call
                     {
                         ThreadingUtil.RunOnUILow(() =>
                         {
-                            _redPillPopup = new SeltaVo.View.Controls.ErrorRedPillPopup(_connectionLostLabel);
+                            _redPillPopup = new SeltaVo.View.Controls.ErrorRedPillPopup(_connectionLostLabel, null);
                             _redPillPopup.Open();
                             // The timestamp is set inside the UI callback. Until that runs,
                             // _internetLostTime is null and the timeout cannot trigger.

@@ -160,7 +160,7 @@ namespace SeltaVo.ViewModel.Call
                 var licenseLabel = _metadataProvider.GetObjectFieldLabel("license__v", "address__v", string.Empty);
                 if (string.IsNullOrEmpty(licenseLabel)) return string.Empty;
                 var fields = new HashSet<string> { "id", "name__v", "primary_cda__v", "license__v"};
-                var addresses = RepoAddress.GetAccountAddresses(Account.id, fields);
+                var addresses = RepoAddress.GetAccountAddresses(Account.id, fields, true);
                 var address = addresses.Where(x => x.primary_cda__v).FirstOrDefault();
                 // no primary address, use the SFDC Id over GUID
                 if (address == null) address = addresses.OrderByDescending(x => x.id).Where(x => x.id.Length < 20).FirstOrDefault();

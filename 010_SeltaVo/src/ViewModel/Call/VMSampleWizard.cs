@@ -252,8 +252,8 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                var field = _metadataProvider.GetFieldDefn("call2__v", "ship_to_location__v");
-                return field?.Label ?? "Ship To Location";
+                var @field = _metadataProvider.GetFieldDefn("call2__v", "ship_to_location__v");
+                return @field?.Label ?? "Ship To Location";
             }
         }
         public ObservableCollection<MAccount> DisplayShipToLocations
@@ -295,8 +295,8 @@ namespace SeltaVo.ViewModel.Call
         {
             get
             {
-                var field = _metadataProvider.GetFieldDefn("call2__v", "ship_to_address__v");
-                return field?.Label ?? "Ship To Address";
+                var @field = _metadataProvider.GetFieldDefn("call2__v", "ship_to_address__v");
+                return @field?.Label ?? "Ship To Address";
             }
         }
         public ObservableCollection<MAddress> DisplayShipToAddresses

@@ -113,7 +113,7 @@ public class VMSearchCallDetailProducts : ModalVM
         // without checking.
         if (execResult == ExecResult.OK && !ValidateAreSelectedProductsAllowed(out var message))
         {
-            var validationMsg = new TortenexWarningOKCancel(message);
+            var validationMsg = new TortenexWarningOKCancel(message, null);
             await validationMsg.Show();
             return false;
         }
@@ -281,19 +281,19 @@ public class VMSearchCallDetailProducts : ModalVM
         var removedProductKeys = CallData.CallDetails.Select(product => product.Product.ProductKey).Except(productsToAdd.Select(x => x.Product.ProductKey)).ToHashSet();
         foreach (var product in CallData.DetailProducts.Where(product => removedProductKeys.Contains(product.Product.ProductKey)))
         {
-            ChildViewModel.RemoveDetailProduct(product, showWarning: false);
+            ChildViewModel.RemoveDetailProduct(product, updateDetailProducts: false);
         }
 
         CallData.AddNewDetailProducts(productsToAdd);
 
-        // These keys are taken after AddNewDetailProducts, so withDetails is true only for
+        // These keys are taken after AddNewDetailProducts, so addDiscussion is true only for
         // products that still have no call detail at that point.
         var detailProductKeys = CallData.CallDetails.Select(product => product.Product.ProductKey).ToHashSet();
 
         //Add the products in the same order that were selected
         foreach (var detailProduct in productsToAdd.OrderBy(GetPriorityInSelectedProductsInAddOthers))
         {
-            ChildViewModel.AddDetailProduct(detailProduct, withDetails: !detailProductKeys.Contains(detailProduct.Product.ProductKey));
+            ChildViewModel.AddDetailProduct(detailProduct, addDiscussion: !detailProductKeys.Contains(detailProduct.Product.ProductKey));
         }
 
         ChildViewModel.SelectDetailProductsAccordingToCallDetails();

@@ -1063,7 +1063,7 @@ namespace SeltaVo.ViewModel.Call
 
                 // The TDDD location distributor check applies to the regular samples against the
                 // matched call location address.
-                return call.CallDataSamples.RequireValidateTDDDSamples(false) && call.CallDataSamples.ToValidateTDDDSamples(MatchedCallLocationAddress, call.CallSamples) != ValidateTDDDDistributor.None;
+                return call.CallDataSamples.RequireValidateTDDDSamples(false) && call.CallDataSamples.ToValidateTDDDSamples(MatchedCallLocationAddress, call.CallSamples) != TDDDValidationEnum.NoValidation;
             }
         }
         public bool ShowBusinessLocation
@@ -1080,7 +1080,7 @@ namespace SeltaVo.ViewModel.Call
                 VMCallReport call = NewCall == null ? VMCallReport : NewCall;
                 // The BRC check uses the call's ship-to address and BRC samples, unlike the
                 // location check.
-                return call.CallDataSamples.RequireValidateTDDDBRCs() && call.CallDataSamples.ToValidateTDDDSamples(call.ShipToAddress, call.CallBRCSamples) != ValidateTDDDDistributor.None;
+                return call.CallDataSamples.RequireValidateTDDDBRCs() && call.CallDataSamples.ToValidateTDDDSamples(call.ShipToAddress, call.CallBRCSamples) != TDDDValidationEnum.NoValidation;
             }
         }
         #endregion
@@ -1494,7 +1494,7 @@ namespace SeltaVo.ViewModel.Call
         /// </summary>
         protected bool getShowBusinessLocation(VMCallReport call)
         {
-            return call.EnableMyScheduleCallLocation || (call.CallDataSamples.RequireValidateTDDDSamples(false) && call.CallDataSamples.ToValidateTDDDSamples(MatchedCallLocationAddress, call.CallSamples) != ValidateTDDDDistributor.None);
+            return call.EnableMyScheduleCallLocation || (call.CallDataSamples.RequireValidateTDDDSamples(false) && call.CallDataSamples.ToValidateTDDDSamples(MatchedCallLocationAddress, call.CallSamples) != TDDDValidationEnum.NoValidation);
         }
     }
 }

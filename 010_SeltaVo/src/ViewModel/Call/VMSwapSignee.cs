@@ -141,7 +141,7 @@ namespace SeltaVo.ViewModel.Call
         private bool IsTDDD2Limited()
         {
             return IsTDDD2Enabled() && _vm.CallDataSamples.RequireValidateTDDDSamples(false)
-                && _vm.CallDataSamples.ToValidateTDDDSamples(_vm.GetMatchedCallLocationAddress(), _vm.CallSamples) != TDDD2ValidationResult.NONE;
+                && _vm.CallDataSamples.ToValidateTDDDSamples(_vm.GetMatchedCallLocationAddress(), _vm.CallSamples) != TDDDValidationEnum.NoValidation;
         }
 
         /// <summary>

@@ -28,8 +28,8 @@ public class VmCallAsyncSignatureRequestBanner : TortenexObservableObject
     private static string _tryAgainErrorLabel => MessageManager.getMessageCatalogWithDefault("TRY_AGAIN_ERROR", MessageCatalogConstants.MSG_CAT_COMMON, "Looks like something went wrong. Please try again in a moment.");
     private static string _signatureUnavailableLabel => MessageManager.getMessageCatalogWithDefault("SIGNATURE_UNAVAILABLE_TITLE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING,"Signature Unavailable");
     private static string _noSignatureReceivedLabel => MessageManager.getMessageCatalogWithDefault("SIGNATURE_UNAVAILABLE_TEXT", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING,"No signature received yet.");
-    private static string _signatureExpiredTitleLabel => MessageManager.getMessageCatalogWithDefault("SIGNATURE_REQUEST_EXPIRED_TITLE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING);
-    private static string _signatureExpiredTextLabel  => MessageManager.getMessageCatalogWithDefault("SIGNATURE_REQUEST_EXPIRED_TEXT", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING);
+    private static string _signatureExpiredTitleLabel => MessageManager.getMessageCatalog("SIGNATURE_REQUEST_EXPIRED_TITLE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING);
+    private static string _signatureExpiredTextLabel  => MessageManager.getMessageCatalog("SIGNATURE_REQUEST_EXPIRED_TEXT", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING);
     private static string _signatureRequestActiveLabel => MessageManager.getMessageCatalogWithDefault("SIGNATURE_ACTIVE_ALERT_TITLE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Signature Request Active");
     private static string _confirmSignatureRequestCancelLabel => MessageManager.getMessageCatalogWithDefault("CONFIRM_CANCEL_SIGNATURE_REQUEST", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Cancel current signature request?");
     private static string _cancelRequestLabel => MessageManager.getMessageCatalogWithDefault("CANCEL_REQUEST_TITLE_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Cancel Request");
@@ -713,7 +713,7 @@ public class VmCallAsyncSignatureRequestBanner : TortenexObservableObject
 
             // Only the plain Sign type goes on to a signature page. Other types are handled
             // elsewhere.
-            if (requestingCallReport.SignatureType != SignType.Sign)
+            if (requestingCallReport.SignatureType != eCallSignatureType.SampleSignature)
                 return;
 
             var localMeetingOn = SignatureUtils.IsRemoteSignatureEnabled(requestingCallReport.Account, SignatureUtils.IsRemoteMeetingActive(requestingCallReport), requestingCallReport.Call);

@@ -61,6 +61,62 @@ namespace DataModelsShared.RemoteSignature
             /// The request reached the attendee and the host is waiting for the signature.
             /// </summary>
             Waiting = 11,
+            /// <summary>
+            /// The attendee's signature has arrived at the host and waits for review.
+            /// </summary>
+            SignatureReceived = 12,
+            /// <summary>
+            /// The signature has been signed and accepted.
+            /// </summary>
+            Signed = 13,
+            /// <summary>
+            /// The signature request was canceled.
+            /// </summary>
+            RequestCanceled = 14,
+            /// <summary>
+            /// The signature request expired before it was signed.
+            /// </summary>
+            RequestExpired = 15,
+            /// <summary>
+            /// The signature service reported an error.
+            /// </summary>
+            Error = 16,
+            /// <summary>
+            /// The signature page is ready for the attendee to sign.
+            /// </summary>
+            ReadyForUser = 17,
+            /// <summary>
+            /// An asynchronous remote signature request was sent and is still open.
+            /// </summary>
+            AsyncRemoteSignaturePending = 18,
+            /// <summary>
+            /// An asynchronous remote signature has been received and waits for review.
+            /// </summary>
+            AsyncRemoteSignatureReceived = 19,
+            /// <summary>
+            /// A signature is required but none has been requested yet.
+            /// </summary>
+            NoSignatureRequested = 20,
+            /// <summary>
+            /// The asynchronous signature request was canceled, or no request applies.
+            /// </summary>
+            AsyncSignatureCanceled = 21,
+            /// <summary>
+            /// The call's signature request has been captured but not yet finalized.
+            /// </summary>
+            SignatureCaptured = 22,
+            /// <summary>
+            /// The call's signature request has been sent and waits for the signature.
+            /// </summary>
+            SignatureSent = 23,
+            /// <summary>
+            /// The call's signature date is set.
+            /// </summary>
+            SignatureFinalized = 24,
+            /// <summary>
+            /// The call has no signature request and no signature.
+            /// </summary>
+            NoSignature = 25,
         }
 
         /// <summary>

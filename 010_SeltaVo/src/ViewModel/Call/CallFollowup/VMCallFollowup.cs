@@ -254,7 +254,7 @@ namespace SeltaVo.ViewModel.Call.CallFollowup
                 return;
             }
 
-            var availableAccounts = CallReport.Attendees.Where(a => a is not null && a.Attending && (a.EntityType == eCallEntityType.Person_Account || a.EntityType == eCallEntityType.Account)).ToList();
+            var availableAccounts = CallReport.Attendees.Where(a => a is not null && a.Attending && (a.EntityType == eCallEntityType.Person_Account || a.EntityType == eCallEntityType.Group_Account)).ToList();
             if (CallReport.CallLocation is not null)
             {
                 availableAccounts.Add(CallReport.CallLocation);
@@ -364,7 +364,7 @@ namespace SeltaVo.ViewModel.Call.CallFollowup
 
         public void RefreshDataContext()
         {
-            _dataContext = CreateAccountSummaryFromAccounts();
+            _dataContext = CreateAccountSummaryFromAccounts(false, false);
         }
     }
 }

@@ -1,0 +1,13 @@
+namespace SeltaVo.ViewModel
+{
+    /// <summary>
+    /// The account object, the account lookup field of a record and the account's primary parent
+    /// field.
+    /// </summary>
+    public static class AccountTypeNames
+    {
+        public const string ACCOUNT_OBJECT = "account__v";
+        public const string ACCOUNT_FIELD = "account__v";
+        public const string PRIMARY_PARENT_FIELD = "primary_parent__v";
+    }
+}
