@@ -57,7 +57,7 @@ namespace SeltaVo.ViewModel
                 // A signable product whose lot has any collected signature is not checked at all.
                 if(prod.IsSignable)
                 {
-                    if(productGrouping.Any(call => call.CallSample.IsSignatureCollected))
+                    if(productGrouping.Any(call => call.Entity.IsSigned()))
                     {
                         continue;
                     }
@@ -81,7 +81,7 @@ namespace SeltaVo.ViewModel
                         productGrouping
                         .Where(s => s.VMParentCallSamples == childCall)
                         .Select(s => s.CallSample)
-                        .Sum(sample => sample.Quantity);
+                        .Sum(sample => sample.Sample.quantity__v);
                     allocatedViaChildQuantity += childAllocatedViaChildQuantity;
                 }
                 foreach (var childCall in childCalls.Where((cc) => cc != this))
@@ -90,7 +90,7 @@ namespace SeltaVo.ViewModel
                         productGrouping
                         .Where(s => s.VMParentCallSamples == childCall)
                         .Select(s => s.CallSample)
-                        .Sum(sample => sample.Quantity);
+                        .Sum(sample => sample.Sample.quantity__v);
                     if (childAllocatedViaChildQuantity >= 1)
                     {
                         long quantityViaParent = lotQty;
@@ -112,7 +112,7 @@ namespace SeltaVo.ViewModel
                         long rem = Math.Max(quantityViaParent, min);
                         if(tempChildAllocated > lotQty)
                         {
-                            AvailableReceivers.Where(entity => entity == childCall.ParentVM.Call.Entity).FirstOrDefault()?.Errors.Add(string.Format(negSampleValidationMsg, childAllocatedViaChildQuantity, lotDisplayName, rem));
+                            AvailableReceivers.Where(entity => entity == childCall.ParentVM.Entity).FirstOrDefault()?.Errors.Add(string.Format(negSampleValidationMsg, childAllocatedViaChildQuantity, lotDisplayName, rem));
                             // A HashSet is used so that each failing entity yields only one
                             // summary error, however many of its lots fail.
                             tagEntity.Add(childCall.Entity);
