@@ -1,0 +1,28 @@
+using CommonServiceLocator;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
+
+namespace SeltaVo.ViewModel.Call
+{
+    /// <summary>
+    /// The CLM key messages of a call report (CallReport.CallCLMKeyMessages) as the CLM key message
+    /// controls show them. Deleting is allowed only outside view mode and when the user may delete
+    /// call key messages.
+    /// </summary>
+    public class VMCallCLMKeyMessage : TortenexObservableObject
+    {
+        private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
+
+        public VMCallCLMKeyMessage(VMCallReport callReport)
+        {
+            CallReport = callReport;
+            if (callReport.VMState != Metadata.eObjectState.VIEW && _metadataProvider.CanDelete("call2_key_message__v"))
+            {
+                CanDelete = true;
+            }
+        }
+
+        public VMCallReport CallReport { get; set; }
+
+        public bool CanDelete { get; set; }
+    }
+}
