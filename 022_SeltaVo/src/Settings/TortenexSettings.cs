@@ -296,6 +296,11 @@ namespace SeltaVo.Settings
             return GetIntegerWithDefault(setting, null, null, 0);
         }
 
+        public static int GetIntegerWithDefault(string setting, int def, string sObjectName = "tortenex_settings__v")
+        {
+            return GetIntegerWithDefault(setting, string.Empty, string.Empty, def, sObjectName);
+        }
+
         /// <summary>
         /// Reads through the default settings table without a connection argument. Non-numeric
         /// values and values outside the Int32 range fall back to def.
