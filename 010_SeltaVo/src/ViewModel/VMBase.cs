@@ -81,6 +81,10 @@ namespace SeltaVo.ViewModel
     {
         private readonly Service.INavigationService _navigationService;
 
+        // Init parameter keys: SObject.InitInstance sets the model property of the same name.
+        public const string FROM_ERROR_EDIT_MODE = nameof(SObject.IsFromErrorEdit);
+        public const string FROM_UNLOCK_EDIT_MODE = nameof(SObject.IsFromUnlockAndEdit);
+
         public VMBase()
         {
             _navigationService = CommonServiceLocator.ServiceLocator.Current.GetInstance<Service.INavigationService>();

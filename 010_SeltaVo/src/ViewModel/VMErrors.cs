@@ -628,7 +628,7 @@ namespace SeltaVo.ViewModel
                 var transactionContext = ErrorTransactionUtils.BuildErrorTransactionContext(conn, ifo.ErrorId);
                 transactionContext.UploadTimeStamp = string.Empty;
                 transactionContext.ClearUploadTimeStampForTransactionObjects(conn);
-                MobileTransactionUtils.deleteErrorTransactionAndList(conn, ifo.ErrorId);
+                MobileTransactionUtils.deleteErrorTransactionAndList(conn, ifo.ErrorId, null);
                 RealTimeSyncUtils.TriggerAutoSend();
             }
             catch (Exception ex)

@@ -9,7 +9,7 @@ using SeltaVo.Database;
 using SeltaVo.DataFetcherUtils.Factory;
 using SeltaVo.Exceptions;
 using SeltaVo.LookupCriteriaFilter;
-using SeltaVo.Metadata.VaultObject;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Model;
 using SeltaVo.Service;
 using SeltaVo.Repository;
@@ -482,7 +482,7 @@ namespace SeltaVo.ViewModel
             return String.Join(" OR ", controllingFieldOr);
         }
 
-        public void InitContractTemplateSelector(ContractTemplateType type = ContractTemplateType.Any)
+        public void InitContractTemplateSelector(ContractTemplateType type = ContractTemplateType.All)
         {
             // VM may be null here, so the model passed to the criteria filter may be null too.
             var criteriaFilter = new LookupCriteriaFilter.LookupCriteriaFilter(this.VM?.Model, this._fldName, TortenexObjectName.ContractV);
@@ -496,12 +496,12 @@ namespace SeltaVo.ViewModel
             // further to product-bound or account-specific templates.
             dataService.WhereClause = $"{TortenexObjectField.ContractStatusField} = 'activated__v' and {TortenexObjectField.TemplateField} = 'true'";
             
-            if (type == ContractTemplateType.NonProductBound)
+            if (type == ContractTemplateType.ProductBound)
             {
                 dataService.WhereClause += $" and {TortenexObjectField.ProductBound} = 'true'";
             }
 
-            if (type == ContractTemplateType.AccountSpecific)
+            if (type == ContractTemplateType.AccountSpecificTemplate)
             {
                 dataService.WhereClause += $" and {TortenexObjectField.AccountSpecificTemplate} = 'true'";
             }
@@ -537,13 +537,13 @@ namespace SeltaVo.ViewModel
             if (String.IsNullOrEmpty(_accountMobileId))
             {
                 partnerDataService.WhereClause =
-                    $"{ObjectReferenceFields.ContractField} in {contractIds.ToCommaSeperated(enclose: false)}" +
+                    $"{ObjectReferenceFields.ContractField} in {contractIds.ToCommaSeperated(false)}" +
                     $" and {ObjectReferenceFields.AccountField} ='" + EscapeSql(_accountId) + "'";
             }
             else
             {
                 partnerDataService.WhereClause =
-                    $"{ObjectReferenceFields.ContractField} in {contractIds.ToCommaSeperated(enclose: false)}" +
+                    $"{ObjectReferenceFields.ContractField} in {contractIds.ToCommaSeperated(false)}" +
                     $" and ({ObjectReferenceFields.AccountField} ='{EscapeSql(_accountId)}' OR {ObjectReferenceFields.AccountField} = '{EscapeSql(_accountMobileId)}')";
             }
             partnerDataService.Execute(true);
@@ -588,10 +588,10 @@ namespace SeltaVo.ViewModel
                         this._dataContext.Add(new GenericObjectSummary(
                                                     contract.id,
                                                     contract.name__v,
-                                                    new ColumnData(contract.description__v, FieldType.StringType),
-                                                    new ColumnData(rt.Label, FieldType.StringType),
-                                                    new ColumnData(contract.product_bound__v.ToString(), FieldType.StringType),
-                                                    new ColumnData(rt.id, FieldType.StringType),
+                                                    new ColumnData(contract.description__v, FieldType.String),
+                                                    new ColumnData(rt.Label, FieldType.String),
+                                                    new ColumnData(contract.product_bound__v.ToString(), FieldType.String),
+                                                    new ColumnData(rt.id, FieldType.String),
                                                     default(ColumnData),
                                                     default(ColumnData),
                                                     default(ColumnData),
@@ -669,7 +669,7 @@ namespace SeltaVo.ViewModel
                             string name = reader.VGetString(1);
                             var startDate = new ColumnData(reader.VGetString(2), FieldType.Date);
                             var endDate = new ColumnData(reader.VGetString(3), FieldType.Date);
-                            ColumnData status = new ColumnData(reader.VGetString(4), FieldType.StringType);
+                            ColumnData status = new ColumnData(reader.VGetString(4), FieldType.String);
                             // The status picklist value name is replaced by its active label. A
                             // value with no active match keeps its raw name.
                             var statuses = _metadataProvider.GetFieldDefn("contract__v", "contract_status__v");
@@ -720,9 +720,9 @@ namespace SeltaVo.ViewModel
                 {
                     var gos = new GenericObjectSummary(accounData.MAcct.id,
                             accounData.AcctFormattedName,
-                            new ColumnData(accounData.PreferredLocation, FieldType.StringType),
-                            new ColumnData(accounData.MAcct.account_identifier__v ?? string.Empty, FieldType.StringType),
-                            new ColumnData(accounData.PreferredAddress, FieldType.StringType),
+                            new ColumnData(accounData.PreferredLocation, FieldType.String),
+                            new ColumnData(accounData.MAcct.account_identifier__v ?? string.Empty, FieldType.String),
+                            new ColumnData(accounData.PreferredAddress, FieldType.String),
                             null,
                             null,
                             null,
@@ -780,9 +780,9 @@ namespace SeltaVo.ViewModel
                     {
                         var gos = new GenericObjectSummary(accounData.MAcct.id,
                                                            accounData.AcctFormattedName,
-                                                           new ColumnData(accounData.PreferredLocation, FieldType.StringType),
-                                                           new ColumnData(accounData.MAcct.account_identifier__v ?? string.Empty, FieldType.StringType),
-                                                           new ColumnData(accounData.PreferredAddress, FieldType.StringType),
+                                                           new ColumnData(accounData.PreferredLocation, FieldType.String),
+                                                           new ColumnData(accounData.MAcct.account_identifier__v ?? string.Empty, FieldType.String),
+                                                           new ColumnData(accounData.PreferredAddress, FieldType.String),
                                                            null,
                                                            null,
                                                            null,
@@ -879,7 +879,7 @@ namespace SeltaVo.ViewModel
                     summaries.Add(new GenericObjectSummary(
                                                          item.id,
                                                          item.name__v,
-                                                           new ColumnData(item.title__v, FieldType.StringType),
+                                                           new ColumnData(item.title__v, FieldType.String),
                                                            default(ColumnData),
                                                            default(ColumnData),
                                                            default(ColumnData),
@@ -960,8 +960,8 @@ namespace SeltaVo.ViewModel
                     summaries.Add(new GenericObjectSummary(
                                                         p.id,
                                                         p.name__v,
-                                                        new ColumnData(p.title__v, FieldType.StringType),
-                                                        new ColumnData(accountName, FieldType.StringType),
+                                                        new ColumnData(p.title__v, FieldType.String),
+                                                        new ColumnData(accountName, FieldType.String),
                                                         new ColumnData(LocalizationUtils.DateToString(p.date__v, LocalizationUtils.Culture), p.date__v, FieldType.Date),
                                                         default(ColumnData),
                                                         default(ColumnData),
@@ -1039,9 +1039,9 @@ namespace SeltaVo.ViewModel
                     summaries.Add(new GenericObjectSummary(
                                                         p.id,
                                                         p.name__v,
-                                                        new ColumnData(p.description__v, FieldType.StringType),
-                                                        new ColumnData(accountName, FieldType.StringType),
-                                                        new ColumnData(p.phase__v, FieldType.StringType),
+                                                        new ColumnData(p.description__v, FieldType.String),
+                                                        new ColumnData(accountName, FieldType.String),
+                                                        new ColumnData(p.phase__v, FieldType.String),
                                                         default(ColumnData),
                                                         default(ColumnData),
                                                         default(ColumnData),
@@ -1264,7 +1264,7 @@ namespace SeltaVo.ViewModel
 
                 // Each match carries two ids, and an account is taken if its id equals either one.
                 // The Contains check stops an account from being added twice.
-                var foundIdPairs = AsyncHelpers.RunSync(() => _fts.FindMatchingAccountsAsync(searchText, true));
+                var foundIdPairs = SeltaVo.Utils.AsyncHelpers.RunSync(() => _fts.FindMatchingAccountsAsync(searchText, true));
                 var accountsMatched = new List<GenericObjectSummary>();
                 foreach (var idPair in foundIdPairs)
                 {

@@ -59,7 +59,7 @@ public class EMEventMaterialService : IEMEventMaterialService
             eventMaterial.CalculateFormulaFields();
             foreach (var validationRule in validationRules)
             {
-                if (validationRule.RunValidationRule(eventMaterial).IsSomething())
+                if (ValidationHelpers.RunValidationRule(validationRule, eventMaterial).IsSomething())
                 {
                     // Don't create event materials if validation fails for just a single event material
                     return false;

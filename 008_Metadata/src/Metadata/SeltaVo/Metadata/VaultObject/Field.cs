@@ -570,6 +570,14 @@ namespace Metadata.SeltaVo.Metadata.VaultObject
         public const string DYNAMIC_ATTRIBUTE_OBJECT = "dynamic_attribute__v";
 
         /// <summary>
+        /// Values of medical_insight_status__v (VMErrors asks for the submitted one).
+        /// </summary>
+        public static class MEDICAL_INSIGHT_STATUS_VALUES
+        {
+            public static string Submitted() => "submitted__v";
+        }
+
+        /// <summary>
         /// Field names of expense__v
         /// </summary>
         public static class eExpense
