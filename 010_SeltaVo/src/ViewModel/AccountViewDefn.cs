@@ -171,7 +171,7 @@ namespace SeltaVo.ViewModel
             }
         }
 
-        public IDataService GetAccountDataService(bool criteriaOnly)
+        public IDataService GetAccountDataService(bool criteriaOnly = false)
         {
             if (IsChildAccountView)
             {

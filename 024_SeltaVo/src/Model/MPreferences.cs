@@ -29,6 +29,15 @@ namespace SeltaVo.Model
             SObjName = "preferences__v";
         }
 
+        /// <summary>
+        /// The object and field names that queries of the preferences name (new event creation).
+        /// </summary>
+        public static class Schema
+        {
+            public const string ObjectName = "preferences__v";
+            public const string fldEventCountryConfig = "event_country_config__v";
+        }
+
         public int calls_per_day__v
         {
             get => _calls_per_day__v;

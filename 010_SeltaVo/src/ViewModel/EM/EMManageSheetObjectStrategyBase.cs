@@ -105,7 +105,7 @@ public class EMManageSheetObjectStrategyBase : IEMManageSheetObjectStrategy
             LayoutKey layoutKey = new(
                 clone.SObjName,
                 clone.object_type__v,
-                clone.GetEmEventId());
+                EMUtils.GetEmEventId(clone));
             EMResolvedLayout knownLayout = resolvedLayouts.GetValueOrDefault(layoutKey);
             var viewModel = (VMEMObject)_viewModelBuilder.CreateInstanceForBulkSave(
                 clone.id,

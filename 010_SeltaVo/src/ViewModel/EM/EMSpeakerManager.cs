@@ -42,7 +42,7 @@ public class EMSpeakerManager
     [MemberNotNull(nameof(Filters))]
     private void LoadFilters(MEMEvent @event, IEMDatabaseServiceProviding db, IMetadataProvider metadata)
     {
-        var rules = EMUtils.FetchEventRules(@event, MEMEventRule.ObjectType.speakerQualification, db);
+        var rules = EMUtils.FetchEventRules(@event, MEMEventRule.ObjectType.speaker_qualification__v, db);
         var catalogs = db.GetAllObjects<MEMCatalog>("em_catalog__v");
         var objectTypes = metadata
             .GetObjectTypes("em_catalog__v", ObjectTypeFilter.IncludeMultipleTypesParentObject);
@@ -72,7 +72,7 @@ public class EMSpeakerManager
     {
         // The fallback list is used only when the event has no speaker-fields rule. Entries are
         // lowercased and split on ";;", and duplicates are removed.
-        return (EMUtils.FetchEventRules(@event, MEMEventRule.ObjectType.speakerFields, db)
+        return (EMUtils.FetchEventRules(@event, MEMEventRule.ObjectType.speaker_fields__v, db)
                    .FirstOrDefault()?.speaker_fields__v ?? ";;CV;;Services;;RecentEvents;;Training;;address__v;;em_speaker_status__v;;cap_remaining__v;;year_to_date_utilization__v;;")
                .ToLower()
                .Split(";;", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
@@ -183,7 +183,7 @@ public class EMSpeakerManager
 
                 return speaker;
             })
-            .Order(Columns[0])
+            .Order<SpeakerItem>(Columns[0])
             .ToArray();
     }
 

@@ -78,11 +78,11 @@ namespace SeltaVo.ViewModel.EM
             var selectedAssignedTo = _assignedToFilters.SelectedValues();
 
             // Uses IsComplete rather than MatchesMeal, so a record whose field cannot be read as
-            // bool is tested with the default result of GetValue<bool>.
+            // bool is tested as false.
             return sobject => (selectedStatus.Count == 0 || selectedStatus.Contains(IsComplete(sobject)))
                               && EMRecordFilterHelpers.MatchesFilter(sobject, AssignedToField, selectedAssignedTo);
         }
 
-        private static bool IsComplete(SObject record) => record.GetValue<bool>(CompleteField);
+        private static bool IsComplete(SObject record) => record.GetValue(CompleteField) is true;
     }
 }

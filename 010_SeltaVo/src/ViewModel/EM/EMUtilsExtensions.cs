@@ -11,7 +11,7 @@ public static class EMUtilsExtensions
     /// If the start and end time fields fail the permission check, the input order is kept and no
     /// sort is done.
     /// </summary>
-    public static List<IEventsTimelineObject> sortEventsTimelineObjects(IEnumerable<IEventsTimelineObject> objects, EMTimelineSortType sortType, IMetadataProvider metadata)
+    public static List<IEventsTimelineObject> sortEventsTimelineObjects(this IEnumerable<IEventsTimelineObject> objects, EMTimelineSortType sortType, IMetadataProvider metadata)
     {
         if (!metadata.Verify(FieldPermission.None, ["start_time__v", "end_time__v"], "em_event__v"))
         {
@@ -47,7 +47,7 @@ public static class EMUtilsExtensions
         return string.Compare(date1, date2);
     }
 
-    public static (Dictionary<string, Dictionary<string, string>> Value, List<(string Value, string Label)> Label) loadEMTranslations(IMetadataProvider metadata)
+    public static (Dictionary<string, Dictionary<string, string>> emTranslationsMap, List<(string Value, string Label)> statuses) loadEMTranslations(IMetadataProvider metadata)
     {
         string objectName = "em_event__v";
         var emTranslationsMap = loadEMTranslationsMap(metadata, objectName);

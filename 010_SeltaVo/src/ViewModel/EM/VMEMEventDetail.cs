@@ -290,7 +290,7 @@ namespace SeltaVo.ViewModel.EM
         {
             var ev = (MEMEvent)Model;
             // Only the first matching event rule is used; with no rule the defaults below apply.
-            var eventRule = EMUtils.FetchEventRules(ev, MEMEventRule.ObjectType.Event, _db).FirstOrDefault();
+            var eventRule = EMUtils.FetchEventRules(ev, MEMEventRule.ObjectType.attendee_fields__v, _db).FirstOrDefault();
             if (eventRule != null)
             {
                 ev.account_attendee_fields__v = eventRule.account_attendee_fields__v;
@@ -498,7 +498,7 @@ namespace SeltaVo.ViewModel.EM
 
         public async Task<EventActionSyncResult> AwaitSyncCompletion(CancellationToken cancellationToken)
         {
-            if (await SyncListener.StartListening(cancellationToken) == EventSyncListenerResult.Cancelled)
+            if (await SyncListener.StartListening(cancellationToken) == ObjectSyncListenerResult.Cancelled)
             {
                 return EventActionSyncResult.Cancelled;
             }
@@ -514,7 +514,7 @@ namespace SeltaVo.ViewModel.EM
                 Model.id = newId;
             }
 
-            return hasRelevantErrors ? EventActionSyncResult.SyncErrors : EventActionSyncResult.Success;
+            return hasRelevantErrors ? EventActionSyncResult.HasErrors : EventActionSyncResult.Success;
         }
 
         public override void Cleanup()

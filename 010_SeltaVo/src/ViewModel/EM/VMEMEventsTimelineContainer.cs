@@ -13,6 +13,7 @@ using Tortenex.CrmDesktop.Universal;
 using Tortenex.CrmDesktop.ViewModels.Features;
 using MelneDor.Common.Applications.Infrastructure.Helpers;
 using SeltaVo.Localization;
+using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Model.EM;
 using SeltaVo.Repository.EM;
@@ -22,6 +23,7 @@ using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.EM.NewEvent;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Utils;
+using NaturalSort.Extension;
 using static SeltaVo.ViewModel.EM.VMEMEventsTimelineContainer.EMEventStatusIconType;
 
 namespace SeltaVo.ViewModel.EM
@@ -427,7 +429,7 @@ namespace SeltaVo.ViewModel.EM
             LoadObjectTypes(data);
             LoadStatusIconMap(data);
 
-            var emEvents = database.GetObjects<IEMEventObjectResponding>("em_event__v", fields: Constants.EMEventFields);
+            var emEvents = database.GetObjects<IEMEventObjectResponding>("em_event__v", predicate: null, fields: Constants.EMEventFields);
 
             var emEventIds = emEvents.Select(e => e.id).ToArray();
             var userIsAttendingMap = LoadUserIsAttendingMap(emEventIds);
@@ -1131,7 +1133,7 @@ namespace SeltaVo.ViewModel.EM
         public void EventTimelineObjectSelected(IEventsTimelineObject eventsTimelineObject)
         {
             var emEvent = eventsTimelineObject.emEvent;
-            navigationService.Navigate("em_event__v", CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(emEvent.id, "em_event__v", emEvent.object_type__v));
+            navigationService.Navigate("em_event__v", CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(emEvent.id, "em_event__v", emEvent.object_type__v, eObjectState.Details));
         }
 
         internal static string FormattedDateStringFromDateTimeString(string dateTimeString)

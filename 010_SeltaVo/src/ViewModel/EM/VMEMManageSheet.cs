@@ -987,7 +987,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 				FieldType.Object => FormatObjectReference(field),
 				FieldType.Number when field.IsPercent => value => Tortenex.CrmDesktop.Common.Localization.ValueFormatter.ValueToDisplayString(value, field, LocalizationUtils.Culture, false) ?? string.Empty,
 				_ when field.IsTimeOnly => value => LocalizationUtils.TimeToString(value, LocalizationUtils.Culture),
-				_ => value => ValueFormatterAPI.ValueToFormatString(value, field)
+				_ => value => ValueFormatterAPI.ValueToFormatString(value, field, LocalizationUtils.Culture)
 			};
 		}
 

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SeltaVo.Localization;
+using SeltaVo.Model;
 using SeltaVo.Model.EM;
 using SeltaVo.Repository.EM;
 using SeltaVo.Service;

@@ -306,6 +306,21 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
         await new TortenexMessageOK(VaultCrmCommonMessageManager.ErrorMessage, message).Show(this);
     }
 
+    /// <summary>
+    /// Gives a chip to every item that is selected when the page opens (the records the event
+    /// already has). These are the saved state, so the change count stays as it is.
+    /// </summary>
+    protected void AddChipsForItems(IEnumerable<Item> items)
+    {
+        using (Chips.DeferRefresh())
+        {
+            foreach (var item in items.Where(i => i.IsSelected))
+            {
+                Chips.Add(item);
+            }
+        }
+    }
+
     private void CommitChangingItems(IEnumerable<Item> items, Action<Item> commit)
     {
         // Chip sorting and refresh are deferred until every item has been committed, so a bulk
@@ -519,7 +534,7 @@ public abstract partial class VMEMRecordSelector : ObservableObject, INavigation
                         return _formattedStringsByRawValue[value] = text;
                     }
 
-                    var text2 = SeltaVo.Localization.ValueFormatterAPI.ValueToFormatString(value, _field);
+                    var text2 = SeltaVo.Localization.ValueFormatterAPI.ValueToFormatString(value, _field, LocalizationUtils.Culture);
                     return _formattedStringsByRawValue[value] = text2;
             }
         }

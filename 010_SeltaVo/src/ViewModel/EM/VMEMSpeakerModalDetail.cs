@@ -154,7 +154,7 @@ public partial class VMEMSpeakerModalDetail : VMEMObjectModalDetail
 
     private void ParseFieldsAndSections()
     {
-        MEMEventRule rule = EMUtils.FetchEventRules(_event, MEMEventRule.ObjectType.Speaker, null).FirstOrDefault();
+        MEMEventRule rule = EMUtils.FetchEventRules(_event, MEMEventRule.ObjectType.speaker_fields__v, null).FirstOrDefault();
         // Without an event rule for speakers, the built-in field list applies, so the CV,
         // services, recent events and training sections all show by default.
         string speakerFields = rule == null ? DefaultSpeakerFields : rule.speaker_fields__v;

@@ -100,7 +100,7 @@ namespace SeltaVo.ViewModel.Email
 
         public override bool IsValid()
         {
-            return _vm != null && _vm.Validate(showAlert: false);
+            return _vm != null && _vm.Validate();
         }
 
         #endregion

@@ -80,7 +80,7 @@ namespace SeltaVo.ViewModel.Email
         {
             // Validation runs without an alert, so an invalid call quietly stops navigation
             // instead of showing a message.
-            return _vm != null && _vm.Validate(showAlert: false);
+            return _vm != null && _vm.Validate();
         }
 
         public override void ToApprovedEmailPage()

@@ -89,7 +89,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 			{
 				var accountErrors = new MELREZAMailValidationErrorInfo { AccountName = emailAccount.Account.formatted_name__v };
 				foreach (EmailPageAlert alert in emailAccount.DisplayAlerts.Union(_errorMessages)
-					.Where(alert => alert.AccountId == null || alert.AccountId == emailAccount.Account.id))
+					.Where(alert => alert.AlertAcctId == null || alert.AlertAcctId == emailAccount.Account.id))
 				{
 					accountErrors.ValidationErrors.Add(alert.AlertMessage);
 				}
@@ -275,7 +275,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 			}
 			// The reported status can differ from the stored one: it depends on whether the
 			// scheduled date is still available, not on the review flag.
-			return _ScheduledTime.HasValue && IsScheduledDateAvailable() ? EmailRecordStatus.Scheduled : EmailRecordStatus.Saved;
+			return _ScheduledTime.HasValue && IsScheduledDateAvailable() ? EmailRecordStatus.Scheduled : EmailRecordStatus.Sent;
 		}
 
 		// If any account fails, nothing is saved, discards included; the result reports zero
@@ -291,7 +291,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 				ScheduledDate = ScheduledTime
 			};
 			failedResult.Status = GetStatus();
-			failedResult.Operation = rescheduled ? EmailSaveOperation.Reschedule : EmailSaveOperation.Save;
+			failedResult.Operation = rescheduled ? EmailSaveOperation.Reschedule : EmailSaveOperation.Create;
 			NotificationCoordinator.HandleSaveResult(failedResult);
 			return failedResult;
 		}
@@ -329,7 +329,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 			ScheduledDate = ScheduledTime
 		};
 		result.Status = GetStatus();
-		result.Operation = rescheduled ? EmailSaveOperation.Reschedule : EmailSaveOperation.Save;
+		result.Operation = rescheduled ? EmailSaveOperation.Reschedule : EmailSaveOperation.Create;
 		NotificationCoordinator.HandleSaveResult(result);
 		// The short pause comes after the notification is handled and before listeners hear the
 		// save is complete.

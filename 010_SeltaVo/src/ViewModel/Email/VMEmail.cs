@@ -425,8 +425,7 @@ public class VMEmail : ViewModelBase
         {
             var fieldDefn = _metadataProvider.GetFieldDefn(
                 ApprovedDocumentsConstants.APPROVED_DOCUMENT_API_NAME,
-                ApprovedDocumentsConstants.AI_ENABLED_TEMPLATE_FIELD,
-                ignoreIfMissing: true);
+                ApprovedDocumentsConstants.AI_ENABLED_TEMPLATE_FIELD);
 
             _hasAiEnabledTemplateField = fieldDefn != null;
         }

@@ -44,7 +44,7 @@ namespace SeltaVo.ViewModel.Email
             SaveSentEmailResult result;
             if (IsEditSaved)
             {
-                result = await UpdateSendEmailAsync(isDraft);
+                result = await SaveSentEmailAsync(isDraft);
             }
             else
             {
@@ -307,8 +307,8 @@ namespace SeltaVo.ViewModel.Email
                     // The result status uses IsScheduledDateAvailable, not the per-record time
                     // check, so it can differ from the status written on the records.
                     saveResult.Status = (!isDraft)
-                        ? (_ScheduledTime != null && IsScheduledDateAvailable()) ? EmailRecordStatus.scheduled : EmailRecordStatus.saved
-                        : EmailRecordStatus.draft;
+                        ? (_ScheduledTime != null && IsScheduledDateAvailable()) ? EmailRecordStatus.Scheduled : EmailRecordStatus.Sent
+                        : EmailRecordStatus.Draft;
 
                     result = saveResult;
                     NotificationCoordinator.HandleSaveResult(result);

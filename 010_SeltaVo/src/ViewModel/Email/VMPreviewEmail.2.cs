@@ -226,7 +226,7 @@ namespace SeltaVo.ViewModel.Email
                 // Sending needs two things: no page-level alert at Error level, and at least one
                 // account without an Error alert. An account whose alert list is null or empty
                 // counts as error-free, so a single clean account is enough to enable Send.
-                if (_errorMessages.All(x => x.Level != EmailPageAlert.AlertLevel.Error) & EmailList.Any(x => x.DisplayAlerts == null || x.DisplayAlerts.Count == 0 || x.DisplayAlerts.All(y => y.Level != EmailPageAlert.AlertLevel.Error)))
+                if (_errorMessages.All(x => x.Level != EmailAlertLevel.Error) & EmailList.Any(x => x.DisplayAlerts == null || x.DisplayAlerts.Count == 0 || x.DisplayAlerts.All(y => y.Level != EmailAlertLevel.Error)))
                     validEmailAccounts = true;
 
                 return validEmailAccounts;

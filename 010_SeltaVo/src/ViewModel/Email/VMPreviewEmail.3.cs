@@ -399,7 +399,7 @@ namespace SeltaVo.ViewModel.Email
 					{
 						try
 						{
-							var result = await ProcessSendEmailAsync(true);
+							var result = await PreviewClickedAction(true);
 							// Errors from the save are passed into the awaiting task, because an
 							// exception thrown inside this async handler would not reach the
 							// caller.
@@ -420,7 +420,7 @@ namespace SeltaVo.ViewModel.Email
 			}
 
 			// Otherwise, save directly as draft
-			return ProcessSendEmailAsync(true);
+			return PreviewClickedAction(true);
 		}
 
 		private void ShowScheduledDraftWarning(
@@ -443,7 +443,7 @@ namespace SeltaVo.ViewModel.Email
 
 		public Task<SaveSentEmailResult> SendEmailAsync()
 		{
-			return ProcessSendEmailAsync(false);
+			return PreviewClickedAction(false);
 		}
 		/// <summary>
 		/// Updates the given email's includes_clm__v field to match the computed DoesEmailIncludeClmPresentation value.

@@ -323,7 +323,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 return;
             }
 
-            var productField = MetadataProvider.GetObjectField("product__v", "assortment_line__v", exceptionOk: true);
+            var productField = MetadataProvider.GetObjectField("product__v", "assortment_line__v");
             if (productField == null)
             {
                 CheckActiveAssortments();
@@ -353,7 +353,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 whereBuilder.Append("start_date__v <= '").Append(orderDateStr).Append("' and ").Append("(end_date__v = '' or end_date__v >= '").Append(orderDateStr).Append("')");
             }
 
-            if (MetadataProvider.GetFieldDefn("assortment__v", "order_record_type__v", exceptionOk: true) != null)
+            if (MetadataProvider.GetFieldDefn("assortment__v", "order_record_type__v") != null)
             {
                 if (whereBuilder.Length > 0) whereBuilder.Append(" AND ");
                 if (OrderType != null)
@@ -370,7 +370,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
 
-            if (MetadataProvider.GetFieldDefn("assortment__v", "account_record_type__v", exceptionOk: true) != null)
+            if (MetadataProvider.GetFieldDefn("assortment__v", "account_record_type__v") != null)
             {
                 if (whereBuilder.Length > 0) whereBuilder.Append(" AND ");
                 if (Account.Account.ObjectType != null)
@@ -384,7 +384,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
 
-            if (MetadataProvider.GetFieldDefn("assortment__v", "account_group__v", exceptionOk: true) != null)
+            if (MetadataProvider.GetFieldDefn("assortment__v", "account_group__v") != null)
             {
                 if (whereBuilder.Length > 0) whereBuilder.Append(" AND ");
 
@@ -625,7 +625,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             Order.ship_state__v = this.ShipAddress.state_province__v;
             Order.ship_postal_code__v = this.ShipAddress.postal_code_cda__v;
             Order.ship_postal_code_4__v = this.ShipAddress.zip_4__v;
-            Order.ship_country__v = ValueFormatter.ValueToPicklistLabel(this.ShipAddress.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v", exceptionOk: true));
+            Order.ship_country__v = ValueFormatter.ValueToPicklistLabel(this.ShipAddress.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v"));
 
             Order.ship_to_address_text__v = this.ShipAddress.getFullAddressWithCountry();
 
@@ -648,7 +648,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             deliveryOrder.ship_state__v = address.state_province__v;
             deliveryOrder.ship_postal_code__v = address.postal_code_cda__v;
             deliveryOrder.ship_postal_code_4__v = address.zip_4__v;
-            deliveryOrder.ship_country__v = ValueFormatter.ValueToPicklistLabel(address.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v", exceptionOk: true));
+            deliveryOrder.ship_country__v = ValueFormatter.ValueToPicklistLabel(address.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v"));
             deliveryOrder.ship_to_address_text__v = address.getFullAddressWithCountry();
 
 
@@ -688,7 +688,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             Order.billing_state__v = this.BillingAddress.state_province__v;
             Order.billing_postal_code__v = this.BillingAddress.postal_code_cda__v;
             Order.billing_postal_code_4__v = this.BillingAddress.zip_4__v;
-            Order.billing_country__v = ValueFormatter.ValueToPicklistLabel(this.BillingAddress.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v", exceptionOk: true));
+            Order.billing_country__v = ValueFormatter.ValueToPicklistLabel(this.BillingAddress.country__v, MetadataProvider.GetFieldDefn("address__v", "country__v"));
 
             foreach (var fieldMapping in MOrder.GetZvodOrderBillAddressFields())
             {

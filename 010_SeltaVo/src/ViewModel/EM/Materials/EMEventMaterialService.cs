@@ -185,7 +185,7 @@ public class EMEventMaterialService : IEMEventMaterialService
 
     public Dictionary<ReferenceId, string> GetEventRuleReferenceIds(MEMEvent emEvent)
     {
-        var eventRules = emEvent.FetchEventRules(MEMEventRule.ObjectType.OtherObject, _database);
+        var eventRules = EMUtils.FetchEventRules(emEvent, MEMEventRule.ObjectType.material__v, _database);
         var refIdsToRuleName = new Dictionary<ReferenceId, string>();
         foreach (var eventRule in eventRules)
         {

@@ -14,6 +14,7 @@ using SeltaVo.ViewModel.Base;
 using SeltaVo.Repository.EM;
 using static SeltaVo.Model.EM.MEMEvent;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Extensions;
 
 namespace SeltaVo.ViewModel.EM.Materials;
 
@@ -189,7 +190,7 @@ public partial class VMEMPrintMaterials : ObservableObject
 
     private Dictionary<string, MAttachment> FetchAttachmentsFromEMCatalogIDs(List<string> catalogIds)
     {
-        var supportedMimeTypes = SUPPORTED_FILE_TYPES.Choose(x => x.GetContentTypeFromFileExtension());
+        var supportedMimeTypes = SUPPORTED_FILE_TYPES.Choose(x => AttachmentAndContentDocumentUtil.GetContentTypeFromFileExtension(x));
 
         var attachmentPredicate = new EMCompoundPredicate(
                  EMCompoundPredicateType.And,

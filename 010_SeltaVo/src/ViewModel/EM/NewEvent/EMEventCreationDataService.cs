@@ -28,13 +28,13 @@ public class EMEventCreationDataService : IEMEventCreationDataService
  /// </summary>
  public List<MEMEventConfiguration> FetchEventConfigurations(string objectTypeId, string eventStartDate, string eventEndDate)
  {
-  var canFetchConfigs = _metadata.Verify(FieldPermission.READ, new[] { EMEventConfigurationSchema.fldEventType, EMEventConfigurationSchema.fldStartDate, EMEventConfigurationSchema.fldEndDate }, EMEventConfigurationSchema.objAPIName);
+  var canFetchConfigs = _metadata.Verify(FieldPermission.READ, new[] { EMEventConfigurationSchema.fldEventType, EMEventConfigurationSchema.fldStartDate, EMEventConfigurationSchema.fldEndDate }, EMEventConfigurationSchema.name);
   if (!canFetchConfigs)
   {
    return new List<MEMEventConfiguration>();
   }
 
-  var objectTypeApiName = _metadata.GetObjectTypeApiNameById(objectTypeId, EMEventSchema.objAPIName);
+  var objectTypeApiName = _metadata.GetObjectTypeApiNameById(objectTypeId, EMEventSchema.name);
   if (objectTypeApiName == null)
   {
    return new List<MEMEventConfiguration>();
@@ -42,7 +42,7 @@ public class EMEventCreationDataService : IEMEventCreationDataService
 
   var configPred = new EMPredicate(EMEventConfigurationSchema.fldEventType, PredComp.Equals, objectTypeApiName);
 
-  return _database.GetObjects<MEMEventConfiguration>(EMEventConfigurationSchema.objAPIName, configPred).Where(config =>
+  return _database.GetObjects<MEMEventConfiguration>(EMEventConfigurationSchema.name, configPred).Where(config =>
   {
    // Dates are compared as strings, so this only orders correctly if both sides use the same
    // sortable format. A config is dropped when it starts after the event starts; a missing date on
@@ -69,7 +69,7 @@ public class EMEventCreationDataService : IEMEventCreationDataService
   {
    EMEventConfigurationCountrySchema.fldEventConfiguration,
    EMEventConfigurationCountrySchema.fldCountry
-  }, EMEventConfigurationCountrySchema.objAPIName);
+  }, EMEventConfigurationCountrySchema.name);
 
   // An empty id list returns empty rather than building an In predicate with no values.
   if (eventConfigIds.Count == 0 || !shouldFetchEccs)
@@ -79,7 +79,7 @@ public class EMEventCreationDataService : IEMEventCreationDataService
 
   var accPred = new EMPredicate(EMEventConfigurationCountrySchema.fldEventConfiguration, PredComp.In, eventConfigIds.ToArray());
 
-  return _database.GetObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.objAPIName, accPred)
+  return _database.GetObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.name, accPred)
    .Where(ecc => ecc.CountryId == countryId).ToList();
  }
 
@@ -91,9 +91,9 @@ public class EMEventCreationDataService : IEMEventCreationDataService
  {
   var canFetchCountries = _metadata.Verify(FieldPermission.READ,
    new[] { EMEventConfigurationCountrySchema.fldEventConfiguration },
-   EMEventConfigurationCountrySchema.objAPIName);
+   EMEventConfigurationCountrySchema.name);
 
-  var canFetchAllCountries = _metadata.GetDescribeObjectResult(VCountrySchema.Name) != null;
+  var canFetchAllCountries = _metadata.GetDescribeObjectResult(CountryVodSchema.name) != null;
 
   if (eventConfigIds.Count == 0 || !canFetchCountries || !canFetchAllCountries)
   {
@@ -102,9 +102,9 @@ public class EMEventCreationDataService : IEMEventCreationDataService
 
   var accPred = new EMPredicate(EMEventConfigurationCountrySchema.fldEventConfiguration, PredComp.In, eventConfigIds.ToArray());
 
-  var eventConfigurationCountryRecords = _database.GetObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.objAPIName, accPred);
+  var eventConfigurationCountryRecords = _database.GetObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.name, accPred);
   var countryIds = eventConfigurationCountryRecords.Choose(ecc => ecc.CountryId).ToArray();
-  var allCountries = _database.GetObjects<IVCountry>(VCountrySchema.Name, countryIds);
+  var allCountries = _database.GetObjects<IVCountry>(CountryVodSchema.name, countryIds);
 
   // ToDictionary throws if the country query returns the same id twice.
   var countriesMap = allCountries.ToDictionary(country => country.id);
@@ -221,10 +221,10 @@ public class EMEventCreationDataService : IEMEventCreationDataService
   var endDate = DateOnly.FromDateTime(ev.end_time__v.GetValueOrDefault());
 
   // Assumes the event's object type resolves; a null here is only suppressed, not handled.
-  var objectTypeName = _metadata.GetObjectTypeApiNameById(ev.object_type__v, EMEventSchema.objAPIName)!;
+  var objectTypeName = _metadata.GetObjectTypeApiNameById(ev.object_type__v, EMEventSchema.name)!;
 
-  var allConfigurations = _database.GetAllObjects<MEMEventConfiguration>(EMEventConfigurationSchema.objAPIName);
-  var allConfigCountries = _database.GetAllObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.objAPIName);
+  var allConfigurations = _database.GetAllObjects<MEMEventConfiguration>(EMEventConfigurationSchema.name);
+  var allConfigCountries = _database.GetAllObjects<MEMEventConfigurationCountry>(EMEventConfigurationCountrySchema.name);
 
   // A config is valid for the event when it is linked to the event's country, matches its type,
   // and its date window contains the whole event.

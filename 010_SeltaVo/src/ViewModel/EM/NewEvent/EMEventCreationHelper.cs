@@ -45,7 +45,7 @@ public class EMEventCreationHelper
   _navigationService = navService;
 
   ObjectTypesVM = new VMEMEventObjectTypes(EMParametersSelected);
-  ObjectTypesVM.InitRecordTypes(EMEventSchema.objAPIName, ObjectTypeFilter.CREATE_OBJECT);
+  ObjectTypesVM.InitRecordTypes(EMEventSchema.name, ObjectTypeFilter.CREATE_OBJECT);
  }
  
  /// <summary>
@@ -111,11 +111,11 @@ public class EMEventCreationHelper
   // The name starts empty so the user fills it in on the form.
   return new Dictionary<string, object>
   {
-   { MSObjectSchema.fldSObjName, EMEventSchema.objAPIName },
+   { MSObjectSchema.fldSObjName, EMEventSchema.name },
    { EMEventSchema.fldName, string.Empty },
-   { EMEventSchema.fldObjectType, emParameters.objectTypeId },
+   { EMEventSchema.fldRecordTypeID, emParameters.objectTypeId },
    { EMEventSchema.fldCountry, emParameters.countryId },
-   { EMEventSchema.fldEMEventConfiguration, emParameters.eventConfigurationId },
+   { EMEventSchema.fldEventConfiguration, emParameters.eventConfigurationId },
    { EMEventSchema.fldStatus, GetDefaultEventStatus(emParameters.objectTypeId) } //default status
   };
  }
@@ -127,13 +127,13 @@ public class EMEventCreationHelper
  public string GetDefaultEventStatus(string objectTypeId)
  {
   return _metadata
-   .GetPicklistEntries(EMEventSchema.objAPIName, EMEventSchema.fldStatus, objectTypeId)
+   .GetPicklistEntries(EMEventSchema.name, EMEventSchema.fldStatus, objectTypeId)
    .FirstOrDefault(x => x.DefaultValue)
    ?.Name ?? EMEventSchema.fldStatusString(EMEventSchema.Status.requested);
  }
 
  public void ReloadCreateableObjectTypes()
  {
-  ObjectTypesVM.InitRecordTypes(EMEventSchema.objAPIName, ObjectTypeFilter.CREATE_OBJECT);
+  ObjectTypesVM.InitRecordTypes(EMEventSchema.name, ObjectTypeFilter.CREATE_OBJECT);
  }
 }

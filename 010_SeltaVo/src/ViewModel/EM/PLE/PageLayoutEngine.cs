@@ -379,9 +379,9 @@ namespace SeltaVo.ViewModel.EM.PLE {
 
             // Only expense events/estimates are currently supported
             return pleObjectType switch {
-                PLEObjectType.EmExpenseEstimate => IsAvailable("expense_estimate_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.NotAvailable,
-                PLEObjectType.ExpenseHeader => IsAvailable("expense_header_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.NotAvailable,
-                PLEObjectType.ExpenseLine => IsAvailable("expense_line_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.NotAvailable,
+                PLEObjectType.EmExpenseEstimate => IsAvailable("expense_estimate_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.Missing,
+                PLEObjectType.ExpenseHeader => IsAvailable("expense_header_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.Missing,
+                PLEObjectType.ExpenseLine => IsAvailable("expense_line_layout__v") ? PLECriteria.FLSStatus.Available : PLECriteria.FLSStatus.Missing,
                 _ => PLECriteria.FLSStatus.NotNeeded,
             };
         }

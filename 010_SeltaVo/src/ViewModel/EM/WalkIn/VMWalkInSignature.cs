@@ -186,16 +186,16 @@ namespace SeltaVo.ViewModel.EM.WalkIn
         {
             get
             {
-                var field = _metadataProvider.GetFieldDefn("address__v", "license__v", true);
-                return field?.Label ?? string.Empty;
+                var @field = _metadataProvider.GetFieldDefn("address__v", "license__v", true);
+                return @field?.Label ?? string.Empty;
             }
         }
         public string MealOptInLabel
 		{
             get
             {
-                var field = _metadataProvider.GetFieldDefn("event_attendee__v", "meal_opt_in__v", true);
-                return field?.Label ?? string.Empty;
+                var @field = _metadataProvider.GetFieldDefn("event_attendee__v", "meal_opt_in__v", true);
+                return @field?.Label ?? string.Empty;
             }
         }
         public string InvalidDataError { get { return MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_COMMON_ERROR_INVALID, MessageCatalogConstants.MSG_CAT_COMMON, "Error: Invalid data"); } }
