@@ -8,5 +8,9 @@ public enum GlobalAccountImportSource
     Global_Account_Search_vod,
     Stakeholder_Navigator_vod,
     accountHierarchy,
-    network
+    network,
+    // Adding to territories from the account profile (stakeholder navigator) and from the
+    // out-of-territory account details page.
+    AccountProfile,
+    AccountDetails
 }

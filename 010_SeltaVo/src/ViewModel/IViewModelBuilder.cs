@@ -16,8 +16,11 @@ namespace SeltaVo.ViewModel
         T? CreateInstance<T>(eObjectState state, string? id = null, string? objectTypeId = null,
             Dictionary<string, object>? initParams = null) where T : VMBase;
 
-        /// <summary>The view model of the object's mapped type (or the generic one).</summary>
-        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state,
+        /// <summary>
+        /// The view model of the object's mapped type (or the generic one); without a state it
+        /// shows the record (VIEW).
+        /// </summary>
+        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state = eObjectState.VIEW,
             Dictionary<string, object>? initParams = null);
 
         /// <summary>Like CreateInstance, with populateViewModel run on the new view model for a bulk save.</summary>

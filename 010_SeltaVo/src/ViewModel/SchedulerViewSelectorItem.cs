@@ -36,7 +36,7 @@ namespace SeltaVo.ViewModel
     /// <summary>
     /// A null count shows only the view name; a count shows "Name (n)", e.g. "Hot Targets (12)".
     /// </summary>
-    public SchedulerViewSelectorItem(VMSchedulerAccountsBase vmSchedulerAccts, string name, MyAccountsView acct, int? totalCount)
+    public SchedulerViewSelectorItem(VMSchedulerAccountsBase vmSchedulerAccts, string name, MyAccountsView acct, int? totalCount = null)
     {
       this._vmSchedulerAccts = vmSchedulerAccts;
       this.ViewName = name ?? string.Empty;

@@ -21,6 +21,9 @@ namespace SeltaVo.Model
 		public const string FIELD_NAME_AI_ASSISTED_EMAIL = "ai_assisted_email__v";
 		public const string FIELD_NAME_EMAIL_GROUP_ID__V = "email_group_id__v";
 		public const string FIELD_NAME_ACTIVITY_TRACKING_MODE__V = "activity_tracking_mode__v";
+		// activity_tracking_mode__v values
+		public const string ACTIVITY_TRACKING_ANONYMOUS = "anonymous__v";
+		public const string ACTIVITY_TRACKING_REGULAR = "regular__v";
 		public override string GetNewName()
 		{
 			// The "newE" prefix and the 8 are passed straight to DatabaseNewNameHelpers.getNewName

@@ -356,7 +356,7 @@ public class VMOptInSignature : VMBase
         // One timestamp is shared by the capture, created, modified and signature times, so all of
         // them are equal on a new record.
         DateTime now = DateTime.Now;
-        MMultiChannelConsent modelObject = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(objectType: "multichannel_consent__v", state: eObjectState.New).Model as MMultiChannelConsent;
+        MMultiChannelConsent modelObject = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, "multichannel_consent__v", null, eObjectState.New).Model as MMultiChannelConsent;
         modelObject.account__v = this._acct.id;
         modelObject.capture_datetime__v = new DateTime?(now);
         modelObject.opt_type__v = "opt_in__v";

@@ -142,7 +142,7 @@ namespace SeltaVo.ViewModel.Email
             string emailId = null;
             // In the template context there is no saved group to look up, so emailId stays null
             // and no saved email is reloaded below.
-            if (emailAccount != null && ComposerContext != ComposerContextType.Template)
+            if (emailAccount != null && ComposerContext != EmailComposerContext.CreateNew)
             {
                 var db = ServiceLocator.Current.GetInstance<IDataBaseService>();
                 var sql = $@"SELECT * FROM sent_email__v

@@ -448,7 +448,7 @@ namespace SeltaVo.ViewModel.Email
 
                     // An unusable format string is shown inline in red in the preview instead of
                     // being silently dropped.
-                    var format = AEDateFormatHelper.GenerateValidFormatString(fmtString, clipDate: true);
+                    var format = AEDateFormatHelper.GenerateValidFormatString(fmtString, true, true);
                     if (format == null)
                     {
                         var errorMsg = MessageManager.getMessageCatalogWithDefault(

@@ -233,7 +233,7 @@ namespace SeltaVo.ViewModel.Email
             // so that record type can be resolved.
             if (bccField?.Creatable == true && _entryPointModule != null)
             {
-                string recordTypeName = _entryPointModule.EntryPoint.GetSendEmailRecordType();
+                string recordTypeName = ApprovedEmailUtils.GetSendEmailRecordType(_entryPointModule.EntryPoint);
                 if (_metadataProvider.IsFieldOnViewLayout("sent_email__v", recordTypeName, "bcc__v"))
                 {
                     _IsUserBccEnabled = true;
@@ -669,7 +669,7 @@ namespace SeltaVo.ViewModel.Email
         }
 
         private JObject _ExistingConfig = null;
-        private SubjectStyle _SubjectStyle = null;
+        private SubjectStyle _SubjectStyle = SubjectStyle.Default;
         private ObservableCollection<VMSubjectInfo> _subjectList = new ObservableCollection<VMSubjectInfo>();
         private bool _IsPreviewMode;
         private bool _hasEmailFragTag;
@@ -730,7 +730,7 @@ namespace SeltaVo.ViewModel.Email
         /// position. The data, valid, required and picklist lists are expected to line up for the
         /// same key.
         /// </summary>
-        private Dictionary<string, List<(CustomInputType, string)>> _customInputData = new Dictionary<string, List<(CustomInputType, string)>>();
+        private Dictionary<string, List<(CustomInputType InputType, string Value)>> _customInputData = new Dictionary<string, List<(CustomInputType InputType, string Value)>>();
         private Dictionary<string, List<bool>> _customInputValid = new Dictionary<string, List<bool>>();
         private Dictionary<string, List<bool>> _customInputRequired = new Dictionary<string, List<bool>>();
         private Dictionary<string, List<List<string>>> _customPicklistSources = new Dictionary<string, List<List<string>>>();

@@ -17,7 +17,7 @@ namespace SeltaVo.ViewModel.MySchedule
         {
             if (!isChildAccount && IsBusinessProfessionalActive) {
                 if (AccountNameContent.IndexOf('(')>0) {
-                    AccountNameContent = AccountUtils.getProperFormattedName(data.MAcct.first_name_cda__v, data.MAcct.last_name_cda__v);
+                    AccountNameContent = AccountUtils.getProperFormattedName(data.MAcct.first_name_cda__v, data.MAcct.last_name_cda__v, false, null);
                 }
                 ShowPreferredLocation = false;
             }

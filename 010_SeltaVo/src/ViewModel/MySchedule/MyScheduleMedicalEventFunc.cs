@@ -271,7 +271,7 @@ namespace SeltaVo.ViewModel.MySchedule
             if (mdEvt != null)
             {
                 List<string> retrieveFields = new List<string>() { "street_address_2_cda__v", "state_province__v", "city_cda__v", "name__v" };
-                MAddress addressData = GetAddressData(mdEvt, MMedicalEvent.ADDRESS, MAddress.OBJECTNAME, retrieveFields) as MAddress;
+                MAddress addressData = GetAddressData(mdEvt, MMedicalEvent.ADDRESS, MAddress.objectName, retrieveFields) as MAddress;
 
                 if (addressData != null)
                 {
@@ -500,7 +500,7 @@ namespace SeltaVo.ViewModel.MySchedule
             if (!string.IsNullOrEmpty(addressId))
             {
                 List<string> fields = retrieveFields == null ? new List<string>() : retrieveFields;
-                return DataServiceUtils.GetObjectFromId(MAddress.OBJECTNAME, addressId, fields) as MAddress;
+                return DataServiceUtils.GetObjectFromId(MAddress.objectName, addressId, fields) as MAddress;
             }
             return null;
         }

@@ -1456,7 +1456,7 @@ namespace SeltaVo.ViewModel.MySchedule
             get
             {
                 // Here we need to get sun rise brush for the line item.
-                return ColorUtils.GetCalendarItemSunriseBrush(this);
+                return ColorUtils.GetCalendarItemSunriseBrush(this, false);
             }
         }
 

@@ -683,11 +683,11 @@ namespace SeltaVo.ViewModel.MySchedule
                     {
                         // For a child account, the call is scheduled on the child account, with
                         // the parent account passed along.
-                        MCallPlanning.scheduleCalls(lsi.ChildAccount.child_account__v, selectedDate, 99999, CallScheduleCallerType.None, 30, lsi.ChildAccount.parent_account__v, suppressTortenexSCMMessage: true, forceCreate: true);
+                        MCallPlanning.scheduleCalls(lsi.ChildAccount.child_account__v, selectedDate, 99999, CallScheduleCallerType.None, 30, lsi.ChildAccount.parent_account__v);
                     }
                     else
                     {
-                        MCallPlanning.scheduleCalls(lsi.AccountId, selectedDate, 99999, CallScheduleCallerType.None, 30, null, suppressTortenexSCMMessage: true, forceCreate: true);
+                        MCallPlanning.scheduleCalls(lsi.AccountId, selectedDate, 99999, CallScheduleCallerType.None, 30, null);
                     }
                     // Success here means only that scheduleCalls was reached. Its result is not
                     // checked.

@@ -34,7 +34,7 @@ namespace SeltaVo.ViewModel.MySchedule
             }
             else
             {
-                foundAccountIds = MAccount.SearchAccount(searchString, cjk, PersonOnly);
+                foundAccountIds = MAccount.SearchAccount(searchString, cjk, PersonOnly, 0, false);
             }
             if (foundAccountIds.Count == 0)
             {

@@ -921,7 +921,7 @@ namespace SeltaVo.ViewModel.MySchedule
       vmAccounts.SkipSavePreferences = true;
 
       ObservableCollection<ChildAccountDetail> childAccts =
-        new ObservableCollection<ChildAccountDetail>(vmAccounts.GetChildAccountsData(loadDependencies:true, resolveAccounts:null, cancelToken));
+        new ObservableCollection<ChildAccountDetail>(vmAccounts.GetChildAccountsData(true, null, cancelToken));
       vmAccounts.SkipSavePreferences = false;
       
       return childAccts;

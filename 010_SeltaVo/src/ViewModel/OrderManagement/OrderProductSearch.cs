@@ -727,7 +727,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 			_groups.Insert(allIdx++, GroupProduct.GroupProductUnassigned);
 
 			//Add View based Product Groups
-			foreach (SeltaVo.Model.ProductViewGroup item in Order.ProductViewGroups)
+			foreach (ProductViewGroup item in Order.ProductViewGroups)
 			{
 				_groups.Add(item);
 			}
@@ -1207,7 +1207,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 			_groups.Insert(allIdx++, GroupProduct.GroupProductAll);
 			_groups.Insert(allIdx++, GroupProduct.GroupProductUnassigned);
 
-			foreach (SeltaVo.Model.GroupProduct item in Order.GroupProducts)
+			foreach (GroupProduct item in Order.GroupProducts)
 			{
 				if (!item.Product.bundle_pack__v && Filtered.FirstOrDefault(x => x.GroupIds.Contains(item.Product.id)) != null)
 				{

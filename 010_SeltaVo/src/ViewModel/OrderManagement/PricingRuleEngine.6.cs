@@ -337,7 +337,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
             foreach (var line in VMOrder.SafeOrderLines)
             {
-                if (_eventInProcess.Affected.Contains(line) || line.OrderLine.RuleNetAmountLevel != EnumNetAmountLevel.WholeDocument) // The order level rule are applied
+                if (_eventInProcess.Affected.Contains(line) || line.OrderLine.RuleNetAmountLevel != EnumNetAmountLevel.Order) // The order level rule are applied
                     CalculateRuleTotalDiscountUpToOrderLevel(line, true);
                 // Zero and negative rule net amounts are left out of the total.
                 if (line.OrderLine.net_amount_rule__v > 0 && line.UseAmountForTotal())
@@ -645,7 +645,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 // Cross-product rules without a comparison product are suggested on every line
                 // that counts toward discounts. Otherwise the rule must match the line's product,
                 // its brand, or one of its discount groups.
-                foreach (var rule in VMOrder.CrossProductRebates.Where(x => x.PricingRuleType2 == priceType))
+                foreach (var rule in VMOrder.CrossProductRebates.Where(x => x.RuleType == priceType))
                 {
                     if (!string.IsNullOrEmpty(rule.suggestion_text__v))
                     {
@@ -668,7 +668,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
             foreach (var priceType in priceTypesToConsider)
             {
-                foreach (var rule in VMOrder.ChainRulesForSuggestion.Where(x => x.PricingRuleType2 == priceType))
+                foreach (var rule in VMOrder.ChainRulesForSuggestion.Where(x => x.RuleType == priceType))
                 {
                     if (!string.IsNullOrEmpty(rule.suggestion_text__v))
                     {
@@ -703,7 +703,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
             // Delivery discount chain rules are kept in their own list, not in Suggestions.
             line.IMChainRulesDescriptions.Clear();
-            foreach (var rule in VMOrder.ApplicableChainRules.Where(x => x.PricingRuleType2 == PricingRuleType.delivery_discount_rule__v).ToList())
+            foreach (var rule in VMOrder.ApplicableChainRules.Where(x => x.RuleType == PricingRuleType.delivery_discount_rule__v).ToList())
             {
                 if (!string.IsNullOrEmpty(rule.suggestion_text__v))
                 {
@@ -814,7 +814,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             line.OrderLine.total_discount_rule__v = total;
             if (calNetAmt)
             {
-                line.OrderLine.RuleNetAmountLevel = EnumNetAmountLevel.WholeDocument;
+                line.OrderLine.RuleNetAmountLevel = EnumNetAmountLevel.Order;
                 line.OrderLine.CalculateNetAmountRule(_roundOnTotalPrice, _currencyRoundingScale);
             }
         }

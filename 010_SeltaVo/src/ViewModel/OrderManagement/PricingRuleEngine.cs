@@ -30,7 +30,7 @@ namespace SeltaVo.ViewModel.OrderManagement
         readonly HashSet<VMOrderLine> _moreAffected =  new HashSet<VMOrderLine>();
         private readonly HashSet<OrderRule> _previouslyRemovedChainRules  = new HashSet<OrderRule>();
         private string _deletedId = "";
-        private readonly Dictionary<OrderRule,int> _runCPRFreeGoods = new Dictionary<OrderRule, int>();
+        private Dictionary<OrderRule,int> _runCPRFreeGoods = new Dictionary<OrderRule, int>();
         // Track the cross products that have been added to the order for free goods but have been
         // removed due to a different order rule not applying. This way we can put the correct amount
         // in when the combo rule applies

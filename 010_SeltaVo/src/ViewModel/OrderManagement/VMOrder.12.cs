@@ -70,7 +70,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     // Update the parent
 
                     SeltaVo.Model.OrderManagement.MOrder newSplitParentOrder =
-                        (SeltaVo.Model.OrderManagement.MOrder)(Utils.ShallowCloneHelper.GetShallowCopyByReflection(
+                        (SeltaVo.Model.OrderManagement.MOrder)(Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrder>(
                             _order));
 
                     // Start the clone with an empty line list. Each delivery date clears and
@@ -267,7 +267,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                 if (!_deliveryskipMe.Contains(vOrder.OrderLine.id))
                                 {
                                     SeltaVo.Model.OrderManagement.MOrderLine newOrder =
-                                        (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection(
+                                        (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                             vOrder.OrderLine);
                                     newOrder.References["order__vr"] =
                                         newSplitParentOrder;
@@ -305,7 +305,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
                                                     (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper
-                                                        .GetShallowCopyByReflection(kit.OrderLine);
+                                                        .GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =
                                                     newSplitParentOrder;
@@ -365,7 +365,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             foreach (var kit in vOrder.GetKitItemLines())
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
-                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection(
+                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                                         kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =
@@ -442,7 +442,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             foreach (var kit in vOrder.GetKitItemLines())
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
-                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection(
+                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                                         kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =

@@ -1326,7 +1326,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                 // The flag is raised only for the duration of OnSmartEdit, so code
                                 // called from it can tell that an assortment change caused it.
                                 AssortmentChangeInProgress = true;
-                                OnSmartEdit(isAssortmentChange: true);
+                                OnSmartEdit(true);
                                 smartEditDone = true;
                                 AssortmentChangeInProgress = false;
                                 if (DisplaySmartEdit)

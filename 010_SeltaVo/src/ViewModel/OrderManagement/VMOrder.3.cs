@@ -218,7 +218,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
             // In edit mode, submission goes through Save, and the flag tells the save path that
             // Submit started it.
             _saveCalledFromSubmit = true;
-            Save(isShowMsg: true, propagateEdits: true);
+            Save();
         }
     }
 

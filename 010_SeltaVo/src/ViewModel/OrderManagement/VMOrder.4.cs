@@ -6,6 +6,7 @@ using Microsoft.UI.Xaml.Controls;
 using Prism.Navigation.Regions;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Services;
+using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Common;
 using SeltaVo.Metadata;
 using SeltaVo.Model;

@@ -393,10 +393,10 @@ namespace SeltaVo.ViewModel.OrderManagement
                         // The contract line type is resolved from the contract's type; an unknown
                         // type name resolves through an empty string and leaves it null, skipping
                         // the line update.
-                        MObjectType contractLineObjectType = null;
+                        global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType contractLineObjectType = null;
                         if (OrderContract.id != string.Empty)
                         {
-                            contractLineObjectType = MetadataProvider.GetObjectTypeByApiName(MetadataProvider.GetObjectTypeApiNameById(OrderContract.object_type__v, "contract__v", ObjectTypeFilter.Standard) ?? string.Empty, "contract_line__v", ObjectTypeFilter.Standard) as MObjectType;
+                            contractLineObjectType = MetadataProvider.GetObjectTypeByApiName(MetadataProvider.GetObjectTypeApiNameById(OrderContract.object_type__v, "contract__v", ObjectTypeFilter.Standard) ?? string.Empty, "contract_line__v", ObjectTypeFilter.Standard);
                         }
 
                         if (contractLineObjectType != null &&

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Net.Http;
 using SeltaVo.Metadata;
+using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.Model;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Repository;
@@ -453,7 +454,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             if (billingAddress == null && this.MetadataProvider.GetFieldDefn(MOrder.kObjectName, MOrder.kBillingAddField, true) != null)
             {
                 billingAddress = DataServiceFactory.GetInstance();
-                billingAddress.ObjectName = MAddress.kObjectName;
+                billingAddress.ObjectName = MAddress.objectName;
                 billingAddress.SelectFields = new HashSet<string>();
                 this.DataSvc.AddParent(MOrder.kBillingAddRefName, billingAddress);
             }
@@ -474,7 +475,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             if (shippingAddress == null && this.MetadataProvider.GetFieldDefn(MOrder.kObjectName, MOrder.kShipToAddressField, true) != null)
             {
                 shippingAddress = DataServiceFactory.GetInstance();
-                shippingAddress.ObjectName = MAddress.kObjectName;
+                shippingAddress.ObjectName = MAddress.objectName;
                 shippingAddress.SelectFields = new HashSet<string>();
                 this.DataSvc.AddParent(MOrder.kShipAddRefName, shippingAddress);
             }

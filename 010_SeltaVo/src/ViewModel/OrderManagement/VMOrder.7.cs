@@ -430,7 +430,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 								{
 									p.IsDeleted = true;
 									p.Parent_Id = this._order.id;
-									completed = this.DataSvc.Save(p, conn: conn);
+									completed = this.DataSvc.Save(p, null, conn);
 									if (!completed)
 										break;
 								}

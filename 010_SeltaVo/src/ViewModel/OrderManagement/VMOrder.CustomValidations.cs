@@ -6,6 +6,7 @@ using SeltaVo.Model;
 using SeltaVo.Model.OrderManagement;
 using SeltaVo.Model.OrderManagement.Deliveries;
 using SeltaVo.Settings;
+using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.OrderLine;
 
 namespace SeltaVo.ViewModel.OrderManagement
@@ -110,7 +111,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 						}
 					}
 					
-					if(DescrPageControl.HasDeliveryAddressControl)
+					if((DescrPageControl as DescribeOrderPageConfig).HasDeliveryAddressControl)
 					{
 						if(MOrder.UsingAccountPartnerForSplit())
 						{

@@ -101,6 +101,16 @@ namespace SeltaVo.Model.OrderManagement
         public const string ZVOD_PI = "zvod_pi_";
         public const string ZVOD_IML = "zvod_iml_";
 
+        // object and field names (the order loads them for pricing rules and the order editor)
+        public const string kObjectName = "order_line__v";
+        public const string kOrderField = "order__v";
+        public const string kObjectTypeField = "object_type__v";
+        public const string kRuleField = "rule__v";
+        public const string kAddedFromPk = "added_from_pack__v";
+        public const string kProfitField = "profit__v";
+        public const string kSrpField = "suggested_retail_price__v";
+        public const string kSrpRuleField = "suggested_retail_price_rule__v";
+
         private decimal? _combinedNetAmount;
         private decimal? _combinedDiscount;
 

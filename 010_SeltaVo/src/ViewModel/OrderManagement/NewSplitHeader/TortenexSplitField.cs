@@ -221,7 +221,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
             if (_order.Parameters.ContainsKey("ParentCallReport"))
             {
                 _order.NavigationService.ClearHistory();
-                var navigationState = new TortenexNavigationState(_order, typeof(MasterDetailSectionPage), createNavigationStack: true);
+                var navigationState = new TortenexNavigationState(_order, typeof(MasterDetailSectionPage));
                 parameters["NavigationState"] = navigationState;
                 parameters["ParentCallReport"] = _order.Parameters["ParentCallReport"];
             }
@@ -275,7 +275,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                     _lookupVM.Cleanup();
                 }
             }
-            _lookupVM = new VMLookup(sobjName, _order.Order, null);
+            _lookupVM = new VMLookup(sobjName, _order.Order, null, string.Empty);
             _lookupVM.Initialize(LookupItems, ItemCollection, initialFilter);
             _lookupVM.Title = _label;
             return _lookupVM;

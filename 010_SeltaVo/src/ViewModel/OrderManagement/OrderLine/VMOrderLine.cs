@@ -19,6 +19,7 @@ using SeltaVo.Settings;
 using SeltaVo.View;
 using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
+using SeltaVo.View.Controls;
 using SeltaVo.Validation;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.OrderManagement;
@@ -2171,7 +2172,7 @@ namespace SeltaVo.ViewModel.OrderManagement.OrderLine
                 {
                     // Cross-product limit messages are not about one product, so the product name
                     // is left out.
-                    if (error.Item1.cross_product_rule__v && error.Item1.RuleType == RuleType.LimitRule)
+                    if (error.Item1.cross_product_rule__v && error.Item1.RuleType == PricingRuleType.limit_rule__v)
                     {
                         line = string.Format("{0}: {1}", error.Item2.Value.ToString("d", LocalizationUtils.Culture), msgTxt);
                     }
@@ -2182,7 +2183,7 @@ namespace SeltaVo.ViewModel.OrderManagement.OrderLine
                 }
                 else
                 {
-                    if (error.Item1.cross_product_rule__v && error.Item1.RuleType == RuleType.LimitRule)
+                    if (error.Item1.cross_product_rule__v && error.Item1.RuleType == PricingRuleType.limit_rule__v)
                     {
                         line = msgTxt;
                     }

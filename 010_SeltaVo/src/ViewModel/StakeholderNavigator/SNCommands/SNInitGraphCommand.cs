@@ -50,7 +50,7 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
             FieldType.Time,
             FieldType.Date,
             FieldType.DateTime,
-            FieldType.Percent,
+            FieldType.Number,
             FieldType.Boolean,
             FieldType.String
         };
@@ -83,7 +83,7 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
             FieldType.String,
             FieldType.String,
             FieldType.DateTime,
-            FieldType.Percent,
+            FieldType.Number,
         };
 
         public SNInitGraphCommand(Dictionary<string,object> commandRequest, MAccount account, VMAccountPlan accountPlan, IMetadataProvider metadataProvider)
