@@ -59,7 +59,7 @@ public class EMEventMaterialService : IEMEventMaterialService
             eventMaterial.CalculateFormulaFields();
             foreach (var validationRule in validationRules)
             {
-                if (validationRule.RunValidationRule(eventMaterial).IsSomething())
+                if (ValidationHelpers.RunValidationRule(validationRule, eventMaterial).IsSomething())
                 {
                     // Don't create event materials if validation fails for just a single event material
                     return false;
@@ -185,7 +185,7 @@ public class EMEventMaterialService : IEMEventMaterialService
 
     public Dictionary<ReferenceId, string> GetEventRuleReferenceIds(MEMEvent emEvent)
     {
-        var eventRules = emEvent.FetchEventRules(MEMEventRule.ObjectType.OtherObject, _database);
+        var eventRules = EMUtils.FetchEventRules(emEvent, MEMEventRule.ObjectType.material__v, _database);
         var refIdsToRuleName = new Dictionary<ReferenceId, string>();
         foreach (var eventRule in eventRules)
         {
