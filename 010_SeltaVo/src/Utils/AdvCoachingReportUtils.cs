@@ -14,6 +14,8 @@ namespace SeltaVo.Utils
     /// </summary>
     class AdvCoachingReportUtils
     {
+        // The action name of the coaching report's Copy button on the layout.
+        public const string COPY_BUTTONFIELD = "copy__v";
 
         /// <summary>
         /// Resolved from the service locator on every access, so each use gets whatever instance is

@@ -8,6 +8,8 @@ namespace SeltaVo.Utils
     public enum MCCPActivityType
     {
         MyActivity,
-        TeamActivity
+        TeamActivity,
+        // The status columns name the user's own activity (attainment__v) Interactions.
+        Interactions = MyActivity
     }
 }

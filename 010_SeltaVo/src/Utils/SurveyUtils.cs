@@ -22,6 +22,15 @@ namespace SeltaVo.Utils
 	{
 		const string _productServiceId = "product-survey-validation";
 
+		// Values of the survey target's report_status__v and survey_target_status__v and of the
+		// survey's survey_status__v picklists.
+		public const string IN_PROGRESS_REPORT_STATUS = "in_progress__v";
+		public const string UNDER_EMPLOYEE_REVIEW_STATUS = "under_employee_review__v";
+		public const string COMPLETED_REPORT_STATUS = "completed__v";
+		public const string RECALLED_REPORT_STATUS = "recalled__v";
+		public const string SAVED_SURVEY_TARGET_STATUS = "saved__v";
+		public const string PUBLISHED_SURVEY_STATUS = "published__v";
+
 		private static IMetadataDbService MetadataDbService => ServiceLocator.Current.GetInstance<IMetadataDbService>();
 
 		private static IMetadataProvider MetadataProvider => ServiceLocator.Current.GetInstance<IMetadataProvider>();

@@ -557,7 +557,11 @@ namespace SeltaVo.Settings
         HelicopterView = 32,        // VMOrder.2 OpenHelicopterViewByDefault: open in helicopter view
         SearchHelicopterView = 64,  // VMOrder.2: helicopter view opened from search
         TapAutomaticQuantity = 128, // VMOrder.5: tap adds lines with an automatic quantity
-        None = BasicMode            // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        None = BasicMode,           // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        // VMInvMon: inventory lines restricted to the contract's lines (setting 4), or a line
+        // added for every product (settings 1 and 3).
+        Restricted = ContractValidLines,
+        NonRestricted = MassAddLines
     }
 
     public interface ISettingsHandler

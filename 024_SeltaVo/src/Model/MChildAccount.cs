@@ -18,6 +18,8 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MChildAccount : SObject
     {
+        public const string SObjectTypeName = "child_account__v";
+
         public MChildAccount()
         {
             // SObjName ties this model to the child_account__v object; the data services and

@@ -13,6 +13,30 @@ namespace SeltaVo.Model
 			SObjName = "medical_inquiry_fulfillment_response__v";
 		}
 
+		// Field and relationship names of the response, read by name in select lists and
+		// references; RecordTypeDeveloperName holds the developer names of its record types.
+		public static class Fields
+		{
+			public const string medical_inquiry_fulfillment__vr = "medical_inquiry_fulfillment__vr";
+			// The owner is loaded as the "Owner" parent (the outbound relationship of ownerid__v).
+			public const string ownerid__vr = "Owner";
+			public const string completed_datetime__v = "completed_datetime__v";
+			public const string email__v = "email__v";
+			public const string fax_number__v = "fax_number__v";
+			public const string phone_number__v = "phone_number__v";
+			public const string assign_to_user__v = "assign_to_user__v";
+			public const string assign_to_user__vr = "assign_to_user__vr";
+			public const string mifr_assign_to_user_field_control__v = "mifr_assign_to_user_field_control__v";
+
+			public static class RecordTypeDeveloperName
+			{
+				public const string mail__v = "mail__v";
+				public const string fax__v = "fax__v";
+				public const string phone__v = "phone__v";
+				public const string email__v = "email__v";
+			}
+		}
+
 		private string _assign_to_user__v;
 
 		public string assign_to_user__v

@@ -10,6 +10,8 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MMedicalInquiry : SObject
 	{
+		public const string sObjectName = "medical_inquiry__v";
+
 		public MMedicalInquiry()
 		{
 			SObjName = "medical_inquiry__v";

@@ -9,6 +9,8 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MMedicalInsight : SObject
 	{
+		public const string sObjectName = "medical_insight__v";
+
 		public MMedicalInsight()
 		{
 			SObjName = "medical_insight__v";

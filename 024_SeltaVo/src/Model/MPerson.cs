@@ -6,6 +6,8 @@ namespace SeltaVo.Model
     /// </summary>
     public class MPerson : SObject
     {
+        public const string SObjectTypeName = "person__sys";
+
         public string first_name__sys { get; set; } = string.Empty;
         public string last_name__sys { get; set; } = string.Empty;
         public string primary_country__v { get; set; } = string.Empty;

@@ -7,6 +7,8 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MSignaturePage : SObject
 	{
+		public const string sObjectName = "signature_page__v";
+
 		public MSignaturePage()
 		{
 			this.SObjName = "signature_page__v";

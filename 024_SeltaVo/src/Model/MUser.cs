@@ -20,6 +20,15 @@ namespace SeltaVo.Model
     // S-567933 Convert to persist using common save logic
     public class MUser : SObject
     {
+        public const string SObjectTypeName = "user__sys";
+
+        // Field names of the user, read by name in select lists.
+        public static class Fields
+        {
+            public const string id = "id";
+            public const string name__v = "name__v";
+        }
+
         /// <summary>
         /// Every instance carries the "user__sys" object name, which the shared save logic in
         /// SObject uses to pick the table.

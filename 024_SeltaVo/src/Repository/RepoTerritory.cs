@@ -30,12 +30,12 @@ public class RepoTerritory
         return toAgent().getRootTerritoryWithChildren(TerritoryName);
     }
 
-    public static List<ITerritoryObject> GetAccountUserTerrs(string accountId, bool bIncludeChildTerr)
+    public static List<ITerritoryObject> GetAccountUserTerrs(string accountId, bool bIncludeChildTerr = false)
     {
         return toAgent().GetAccountUserTerrs(accountId, bIncludeChildTerr);
     }
 
-    public static List<ITerritoryObject> GetAccountTerritoriesForUser(string accountId, bool bIncludeChildTerr)
+    public static List<ITerritoryObject> GetAccountTerritoriesForUser(string accountId, bool bIncludeChildTerr = false)
     {
         return toAgent().GetAccountTerritoriesForUser(accountId, bIncludeChildTerr);
     }

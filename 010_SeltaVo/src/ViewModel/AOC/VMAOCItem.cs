@@ -5,6 +5,7 @@ using SeltaVo.Settings;
 using SeltaVo.Model.AOC;
 using SeltaVo.Model;
 using SeltaVo.Repository;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.ViewModel.AOC
 {

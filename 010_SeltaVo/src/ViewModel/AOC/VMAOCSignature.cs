@@ -749,7 +749,7 @@ namespace SeltaVo.ViewModel.AOC
 
             // This must be set before initDisclaimer runs, because that method reads Languages,
             // which is filled lazily from this object.
-            _languageDisclaimer = new LanguagesDisclaimers(VMAOC.Account.id, SignaturePageTypes.content_acknowledgement__v, scrambleDisclaimer: false);
+            _languageDisclaimer = new LanguagesDisclaimers(VMAOC.Account.id, SignaturePageTypes.content_acknowledgement__v, false);
 
             // Order matters here. initSampleProductList fills ProductSampleList, and initLogoImage
             // builds its parent product ids from that list, so swapping them would leave the logo
@@ -1083,8 +1083,8 @@ namespace SeltaVo.ViewModel.AOC
         {
             get
             {
-                global::Metadata.SeltaVo.Metadata.VaultObject.Field field = _metadataProvider.GetObjectField("received_by__v", "content_acknowledgement__v", true);
-                return field != null && field.Editable && !ShowReceivedByFirstLastNames;
+                global::Metadata.SeltaVo.Metadata.VaultObject.Field @field = _metadataProvider.GetObjectField("received_by__v", "content_acknowledgement__v", true);
+                return @field != null && @field.Editable && !ShowReceivedByFirstLastNames;
             }
         }
 
@@ -1092,8 +1092,8 @@ namespace SeltaVo.ViewModel.AOC
         {
             get
             {
-                global::Metadata.SeltaVo.Metadata.VaultObject.Field field = _metadataProvider.GetObjectField("received_by_firstname__v", "content_acknowledgement__v", true);
-                return field != null && field.Editable;
+                global::Metadata.SeltaVo.Metadata.VaultObject.Field @field = _metadataProvider.GetObjectField("received_by_firstname__v", "content_acknowledgement__v", true);
+                return @field != null && @field.Editable;
             }
         }
 
@@ -1101,8 +1101,8 @@ namespace SeltaVo.ViewModel.AOC
         {
             get
             {
-                global::Metadata.SeltaVo.Metadata.VaultObject.Field field = _metadataProvider.GetObjectField("received_by_lastname__v", "content_acknowledgement__v", true);
-                return field != null && field.Editable;
+                global::Metadata.SeltaVo.Metadata.VaultObject.Field @field = _metadataProvider.GetObjectField("received_by_lastname__v", "content_acknowledgement__v", true);
+                return @field != null && @field.Editable;
             }
         }
 
@@ -1121,8 +1121,8 @@ namespace SeltaVo.ViewModel.AOC
         {
             get
             {
-                global::Metadata.SeltaVo.Metadata.VaultObject.Field field = _metadataProvider.GetObjectField("received_by_middle__v", "content_acknowledgement__v", true);
-                return field != null && field.Editable && ShowReceivedByFirstLastNames;
+                global::Metadata.SeltaVo.Metadata.VaultObject.Field @field = _metadataProvider.GetObjectField("received_by_middle__v", "content_acknowledgement__v", true);
+                return @field != null && @field.Editable && ShowReceivedByFirstLastNames;
             }
         }
         #endregion

@@ -34,7 +34,7 @@ namespace SeltaVo.ViewModel.Account
         {
             // Layout lookup is per record type, so two accounts of different types can get
             // different menus.
-            var pageConfig = View.Metadata.DescribePageBuilder.CreatePageConfig("account__v", recordTypeId);
+            var pageConfig = View.Metadata.DescribePageBuilder.CreatePageConfig("account__v", recordTypeId, true);
             if (pageConfig == null)
                 return null;
 

@@ -33,7 +33,7 @@ namespace SeltaVo.ViewModel.Account
             // targets the same account.
             AccountId = AccountSunrisebar.AccountId = accountID;
             OpenMyInsightTabCommand = AccountSunrisebar.Commandcustom_reports__v;
-            XPageEntryPoint = JavaScriptHandler.EntryPoints.Account_Reports;
+            XPageEntryPoint = Utils.JavaScriptHandler.EntryPoints.Account_Reports;
             // Without a report the page shows the misconfiguration message instead of
             // initialising.
             if (report != null)

@@ -440,7 +440,7 @@ namespace SeltaVo.ViewModel.AccountPlan
                 var param = new Dictionary<string, object>();
                 param.Add("DisplayObjectName", selected.name__v);
 
-                INavPopupCreateObject modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlanId, "account_plan__v", selected.object_type__v, eObjectState.EX, param);
+                var modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlanId, "account_plan__v", selected.object_type__v, eObjectState.EX, param);
                 _navigationService.Navigate("account_plan__v", modalVM);
             }
         }
@@ -459,7 +459,7 @@ namespace SeltaVo.ViewModel.AccountPlan
             var param = new Dictionary<string, object>();
             param.Add("DisplayObjectName", accountPlan.name__v);
             param.Add("DefaultTab", "Detail");
-            INavPopupCreateObject modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlan.id, "account_plan__v", accountPlan.object_type__v, eObjectState.EX, param);
+            var modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlan.id, "account_plan__v", accountPlan.object_type__v, eObjectState.EX, param);
             _navigationService.Navigate("account_plan__v", modalVM);
         }
         private void OnEditAccountPlanCommand(object item)
@@ -473,7 +473,7 @@ namespace SeltaVo.ViewModel.AccountPlan
             var param = new Dictionary<string, object>();
             param.Add("DisplayObjectName", accountPlan.name__v);
             // EC is the state used for editing, in place of EX for viewing.
-            INavPopupCreateObject modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlan.id, "account_plan__v", accountPlan.object_type__v, eObjectState.EC, param);
+            var modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountPlan.id, "account_plan__v", accountPlan.object_type__v, eObjectState.EC, param);
             _navigationService.Navigate("account_plan__v", modalVM);
         }
         private void OnOpenAccountCommand(object item)
@@ -488,7 +488,7 @@ namespace SeltaVo.ViewModel.AccountPlan
             {
                 // No object type is given for the account, so the builder gets null type and null
                 // parameters.
-                INavPopupCreateObject modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountId, "account__v", null, eObjectState.EX, null);
+                var modalVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountId, "account__v", null, eObjectState.EX, null);
                 _navigationService.Navigate("account__v", modalVM);
             }
         }

@@ -35,7 +35,7 @@ namespace SeltaVo.ViewModel.AccountPlan
             // null plan passes a null object type.
             var defaultObjectReports = RepoHTMLReports.GetReportsForType(HTMLReportTypes.account_plan_default__v, AccountPlan?.object_type__v);
             var objectReports = RepoHTMLReports.GetReportsForType(HTMLReportTypes.account_plan__v, AccountPlan?.object_type__v);
-            var allReports = defaultObjectReports.SortByXPageOrder().Concat(objectReports.SortByXPageOrder()).ToList();
+            var allReports = HTMLReportsUtils.SortByXPageOrder(defaultObjectReports).Concat(HTMLReportsUtils.SortByXPageOrder(objectReports)).ToList();
 
             // An unknown or empty reportId falls back to the first report in that combined order.
             var selectedReport = !string.IsNullOrEmpty(reportId) ? allReports.FirstOrDefault(x => x.id == reportId) : null;

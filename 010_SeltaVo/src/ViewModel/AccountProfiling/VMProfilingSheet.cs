@@ -121,7 +121,7 @@ public class VMProfilingSheet: VMBase
             // When it comes back empty, it always means "clear the filters"
             if (newSearchText?.Length is null or < MinimumSearchLength) 
             {
-                if (_appliedSearchText.IsSomething(trim: true))
+                if (_appliedSearchText.IsSomething(true))
                 {
                     _appliedSearchText = string.Empty;
                     RefreshProfilingRows();

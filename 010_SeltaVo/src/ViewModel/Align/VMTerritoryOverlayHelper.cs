@@ -9,7 +9,7 @@ namespace SeltaVo.ViewModel.Align
     public class OperatorPickListItem
     {
         public string OperatorDisplay { get; set; }
-        public SeltaVo.FilterExpressionType OperatorType { get; set; }
+        public FilterExpressionType OperatorType { get; set; }
 
         public override string ToString()
         {
@@ -28,7 +28,7 @@ namespace SeltaVo.ViewModel.Align
         public bool IsActionItem { get; set; } 
 
         public string FieldName { get; set; }
-        public SeltaVo.FilterExpressionType ComparisonOperator { get; set; }
+        public FilterExpressionType ComparisonOperator { get; set; }
         public object ComparisonValue { get; set; }
         public Type ComparisonValueType { get; set; }
     }

@@ -1219,8 +1219,8 @@ namespace SeltaVo.ViewModel.CLM
             {
                 // A product is restricted if the call restricts it (checked in-call for non-group
                 // calls), or if a group parent call restricts it outside the call.
-                if (callReport.IsProductRestricted(prodName, inCall: !callReport.IsGroupUnique) ||
-                    (callReport.ParentVM != null && callReport.ParentVM.IsGroupUnique && callReport.ParentVM.IsProductRestricted(prodName, inCall: false)))
+                if (callReport.IsProductRestricted(prodName, checkAttendees: !callReport.IsGroupUnique) ||
+                    (callReport.ParentVM != null && callReport.ParentVM.IsGroupUnique && callReport.ParentVM.IsProductRestricted(prodName, checkAttendees: false)))
                 {
                     restrictedProdNames.Add(prodName);
                 }

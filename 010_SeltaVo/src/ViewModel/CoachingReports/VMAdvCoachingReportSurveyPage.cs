@@ -267,7 +267,7 @@ namespace SeltaVo.ViewModel.CoachingReports
             DescribePageConfigBase pageConfig = DescribePageBuilder.CreatePageConfig(ObjectDef.Name.survey_target, Model.object_type__v, VMState);
             DetailPage = pageConfig.CreateTortenexPage(this);
             DetailPage.SetDataContext(this);
-            DetailPage.InitControls();
+            DetailPage.InitControls(false);
             DetailPage.PageWidth = ViewUtils.GetVerticalPageWidth();
 
             InitBoundCustomProperties(DetailPage.DescribePage.BoundCustomProperties);

@@ -319,7 +319,7 @@ namespace SeltaVo.ViewModel.CoachingReports
 			{
 				Lookup c = new Lookup(MessageManager.getMessageCatalogWithDefault("SELECT_COACHING_REPORT", MessageCatalogConstants.MSG_CAT_SURVEYS, "Select Coaching Report"), "survey__v")
 				{
-					VMLinkLabel = new VMLinkLabel("survey__v", this)
+					VMLinkLabel = new VMLinkLabel("survey__v", this, null)
 				};
 				c.SearchCompleted += new System.EventHandler<SelectionChangedEventArgs>(CoachingReportLookup_SearchCompleted);
 				c.open();

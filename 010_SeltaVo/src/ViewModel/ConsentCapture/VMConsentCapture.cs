@@ -468,11 +468,11 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 {
                     // The label is cached after the first read. A missing field gives an empty
                     // label, which is cached too.
-                    var field = _metadataProvider.GetFieldDefn("multichannel_consent__v", "signature_id__v");
+                    var @field = _metadataProvider.GetFieldDefn("multichannel_consent__v", "signature_id__v");
 
-                    if (field != null)
+                    if (@field != null)
                     {
-                        _paperConsentIdLabel = field.Label;
+                        _paperConsentIdLabel = @field.Label;
                     }
                     else 
                     {
@@ -499,10 +499,10 @@ namespace SeltaVo.ViewModel.ConsentCapture
         {
             get
             {
-                var field = _metadataProvider.GetFieldDefn("multichannel_consent__v", "signature_id__v");
-                if (field != null)
+                var @field = _metadataProvider.GetFieldDefn("multichannel_consent__v", "signature_id__v");
+                if (@field != null)
                 {
-                    return field.MaxLength;
+                    return @field.MaxLength;
                 }
                 // Zero is returned when the field definition is missing.
                 return 0;
@@ -2542,8 +2542,8 @@ namespace SeltaVo.ViewModel.ConsentCapture
                     return false;
                 }
 
-                var field = _metadataProvider.GetObjectField(ReceiptEmailFieldName, "multichannel_consent__v");
-                if (field == null || !field.Editable)
+                var @field = _metadataProvider.GetObjectField(ReceiptEmailFieldName, "multichannel_consent__v");
+                if (@field == null || !@field.Editable)
                 {
                     return false;
                 }
@@ -2694,11 +2694,11 @@ namespace SeltaVo.ViewModel.ConsentCapture
             {
                 if (_receiptEmailLabel == null)
                 {
-                    var field = _metadataProvider.GetFieldDefn("multichannel_consent__v", ReceiptEmailFieldName);
+                    var @field = _metadataProvider.GetFieldDefn("multichannel_consent__v", ReceiptEmailFieldName);
 
-                    if (field != null)
+                    if (@field != null)
                     {
-                        _receiptEmailLabel = field.Label;
+                        _receiptEmailLabel = @field.Label;
                     }
                     else
                     {

@@ -1114,11 +1114,11 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 {
                     case DCRFieldType.Editable:
                         {
-                            return DCRButtonStyle.ActionableApply;
+                            return DCRButtonStyle.DCRButtonStyle;
                         }
                     case DCRFieldType.Sensitive:
                         {
-                            return DCRButtonStyle.ActionableRequest;
+                            return DCRButtonStyle.DCRRequiredButtonStyle;
                         }
                     default:
                         {
@@ -1143,16 +1143,16 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 {
                     case DCRFieldType.Editable:
                         {
-                            return DCRButtonStyle.ActionableDefault;
+                            return DCRButtonStyle.DCRPendingButtonStyle;
                         }
                     case DCRFieldType.Sensitive:
                         {
-                            return DCRButtonStyle.ActionablePending;
+                            return DCRButtonStyle.DCRPendingRequiredButtonStyle;
                         }
                     case DCRFieldType.History:
                     case DCRFieldType.Immutable:
                         {
-                            return DCRButtonStyle.ActionableDefault;
+                            return DCRButtonStyle.DCRPendingButtonStyle;
                         }
                 }
                 return DCRButtonStyle.None;

@@ -205,8 +205,8 @@ namespace SeltaVo.ViewModel.Contracts
                     // before the normal return-state and back navigation.
                     if (launchedByCallObjective)
                     {
-                        CallObjectiveUtils.ContractPartnerSaveCancelOperation(callObjective, this.ContractPartnerModel, cancel: true);
-                        CallObjectiveUtils.NavigateBackToCallReport(this);
+                        CallObjectiveUtils.ContractPartnerSaveCancelOperation(callObjective, this.ContractPartnerModel, cancelMode: true);
+                        CallObjectiveUtils.NavigateBackToCallReport(this, false);
                     }
                     //Normal flow (if no call objective identified)
                     else if (this.ReturnState != null)
@@ -266,7 +266,7 @@ namespace SeltaVo.ViewModel.Contracts
             bool launchedByCallObjective = CallObjectiveUtils.IsLaunchedByCallObjective(this, out callObjective);
             if (launchedByCallObjective)
             {
-                CallObjectiveUtils.ContractPartnerSaveCancelOperation(callObjective, this.ContractPartnerModel);
+                CallObjectiveUtils.ContractPartnerSaveCancelOperation(callObjective, this.ContractPartnerModel, false);
             }
 
             // The disclaimer is copied only when the partner has an acceptance id and a parent

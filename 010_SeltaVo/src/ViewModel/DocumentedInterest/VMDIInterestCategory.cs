@@ -49,8 +49,8 @@ namespace SeltaVo.ViewModel.DocumentedInterest
                 if (string.IsNullOrEmpty(_placeHolderText))
                 {
                     var format = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SELECT_FIELD, MessageCatalogConstants.MSG_CAT_COMMON, "Select {0}");
-                    var field = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetFieldDefn("documented_interest__v", "interest_category__v", true);
-                    _placeHolderText = string.Format(format, field?.Label ?? "Scientific Interest");
+                    var @field = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetFieldDefn("documented_interest__v", "interest_category__v", true);
+                    _placeHolderText = string.Format(format, @field?.Label ?? "Scientific Interest");
                 }
 
                 return _placeHolderText;

@@ -56,8 +56,8 @@ namespace SeltaVo.ViewModel.DocumentedInterest
                 if (string.IsNullOrEmpty(_title))
                 {
                     var format = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_SELECT_FIELD, MessageCatalogConstants.MSG_CAT_COMMON, "Select {0}");
-                    var field = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetFieldDefn("documented_interest__v", "scientific_interest__v", true);
-                    _title = string.Format(format, field?.Label ?? "Scientific Interest");
+                    var @field = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetFieldDefn("documented_interest__v", "scientific_interest__v", true);
+                    _title = string.Format(format, @field?.Label ?? "Scientific Interest");
                 }
 
                 return _title;

@@ -62,7 +62,7 @@ namespace SeltaVo.ViewModel.EngageMeeting
                 if (sentEmailObj != null && recordType != null)
                 {
                     ApprovedEmailEntryModule module = new ApprovedEmailEntryModule(entryPoint);
-                    List<MEmailTemplate> templates = ApprovedEmailUtils.GetAllEmailTemplates(module);
+                    List<View.Controls.Email.EmailTemplateSummary> templates = ApprovedEmailUtils.GetAllEmailTemplates(module);
                     if (templates.Count > 0)
                     {
                         return true;

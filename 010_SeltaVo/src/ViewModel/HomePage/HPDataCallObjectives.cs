@@ -129,8 +129,8 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                var field = _metadataProvider.GetObjectField("Name_vod__c", CallObjectiveConstants.ObjectName);
-                return (field == null) ? string.Empty : field.Label;
+                var @field = _metadataProvider.GetObjectField("Name_vod__c", CallObjectiveConstants.ObjectName);
+                return (@field == null) ? string.Empty : @field.Label;
             }
         }
 
@@ -147,8 +147,8 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                var field = _metadataProvider.GetObjectField("location__v", "medical_event__v");
-                return (field == null) ? string.Empty : field.Label;
+                var @field = _metadataProvider.GetObjectField("location__v", "medical_event__v");
+                return (@field == null) ? string.Empty : @field.Label;
             }
         }
 
@@ -156,8 +156,8 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                var field = _metadataProvider.GetObjectField(AccountConstants.AccountIdentifierColumnName, AccountConstants.ObjectName);
-                return (field == null) ? string.Empty : field.Label;
+                var @field = _metadataProvider.GetObjectField(AccountConstants.AccountIdentifierColumnName, AccountConstants.ObjectName);
+                return (@field == null) ? string.Empty : @field.Label;
             }
         }
 
@@ -174,8 +174,8 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                var field = _metadataProvider.GetObjectField(CallObjectiveConstants.FromDateFieldName, CallObjectiveConstants.ObjectName);
-                return (field == null) ? string.Empty : field.Label;
+                var @field = _metadataProvider.GetObjectField(CallObjectiveConstants.FromDateFieldName, CallObjectiveConstants.ObjectName);
+                return (@field == null) ? string.Empty : @field.Label;
             }
         }
 
@@ -183,8 +183,8 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                var field = _metadataProvider.GetObjectField(CallObjectiveConstants.ToDateFieldName, CallObjectiveConstants.ObjectName);
-                return (field == null) ? string.Empty : field.Label;
+                var @field = _metadataProvider.GetObjectField(CallObjectiveConstants.ToDateFieldName, CallObjectiveConstants.ObjectName);
+                return (@field == null) ? string.Empty : @field.Label;
             }
         }
 
@@ -283,7 +283,7 @@ namespace SeltaVo.ViewModel.HomePage
                     // Add parameter
                     HomePageWidget.AddNavigationParameter(navigationService);
 
-                    navigationService.Navigate(AccountConstants.ObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selectedAcct.id, AccountConstants.ObjectName, selectedAcct.object_type__v));
+                    navigationService.Navigate(AccountConstants.ObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selectedAcct.id, AccountConstants.ObjectName, selectedAcct.object_type__v, eObjectState.View));
                 }
             });
 
@@ -298,7 +298,7 @@ namespace SeltaVo.ViewModel.HomePage
                     HomePageWidget.AddNavigationParameter(navigationService);
 
                     navigationService.Navigate(CallObjectiveConstants.ObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selected.CallObjective.id,
-                        CallObjectiveConstants.ObjectName, selected.CallObjective.object_type__v));
+                        CallObjectiveConstants.ObjectName, selected.CallObjective.object_type__v, eObjectState.View));
                 }
             });
             #endregion

@@ -1,6 +1,6 @@
 namespace SeltaVo.ViewModel.HomePage
 {
-    using Common.Interfaces.Services;
+    using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using System;
 using System.Collections.Generic;
 using System.Text;

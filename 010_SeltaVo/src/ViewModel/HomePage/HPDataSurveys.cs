@@ -46,7 +46,7 @@ namespace SeltaVo.ViewModel.HomePage
         /// Parent account display comes from a setting. The other column flags depend on metadata
         /// and are set in the constructor.
         /// </summary>
-        private bool _enableParentAccount = TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v");
+        private bool _enableParentAccount = TortenexSettings.GetBooleanWithDefault("enable_account_parent_display__v", false);
         private bool _enableAccountIdentifier;
         private bool _enableUser;
         private bool _enableUserID;

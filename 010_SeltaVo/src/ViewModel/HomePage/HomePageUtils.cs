@@ -295,7 +295,7 @@ namespace SeltaVo.ViewModel.HomePage
             // The widget adds its parameters before Navigate is called, so they are in place when
             // the target page is built.
             widget.AddNavigationParameter(navServ);
-            navServ.Navigate(sObj.SObjName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(sObj.id, sObj.SObjName, sObj.object_type__v));
+            navServ.Navigate(sObj.SObjName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(sObj.id, sObj.SObjName, sObj.object_type__v, SeltaVo.Metadata.eObjectState.View));
         }
 
         /// <summary>

@@ -352,7 +352,7 @@ namespace SeltaVo.ViewModel.InventoryMonitor
                 if (Parent.RelatedlistSortCmdParam.SObjectName != "inventory_monitoring_line__v"
                     || (Parent.RelatedlistSortCmdParam.SObjectName == "inventory_monitoring_line__v" && !String.IsNullOrEmpty(Parent.RelatedlistSortCmdParam.SortFieldName)))
                 {
-                    return new View.RelatedListComparer(
+                    return new View.Controls.RelatedListComparer(
                         SeltaVo.Model.SObjectBuilder.GetModelType(Parent.RelatedlistSortCmdParam.SObjectName),
                         Parent.RelatedlistSortCmdParam.SortFieldName,
                         Parent.RelatedlistSortCmdParam.Ascending,

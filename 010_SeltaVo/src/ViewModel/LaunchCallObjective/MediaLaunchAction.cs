@@ -124,7 +124,7 @@ namespace SeltaVo.ViewModel.LaunchCallObjective
                 }
                 // Selection and the launching objective are recorded only when media start
                 // succeeds.
-                if (await VMco.CallReport.InitiateStartMedia())
+                if (await VMco.CallReport.InitiateStartMedia(false))
                 {
                     VMco.Selected = true;
                     // The call report keeps a reference to the objective that started the
@@ -145,11 +145,11 @@ namespace SeltaVo.ViewModel.LaunchCallObjective
 
                         if (enableAutoLaunch) 
                         {
-                            mediaServices.OpenPresentationInPresentMode(presentationId: clmPresentationId, slideId: clmSlideId);
+                            mediaServices.OpenPresentationInPresentMode(presId: clmPresentationId, keyMessageId: clmSlideId);
                         }
                         else
                         {
-                            mediaServices.OpenPresentationInNormalMode(presentationId: clmPresentationId, slideId: clmSlideId);
+                            mediaServices.OpenPresentationInNormalMode(presId: clmPresentationId, keyMessageId: clmSlideId);
                         }
 #pragma warning restore 4014
                     }

@@ -458,7 +458,7 @@ namespace SeltaVo.ViewModel.MCCP
                                            select x)
             {
                 VMMCCyclePlan item = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>()
-                    .CreateInstance(item1.id, "mc_cycle_plan__v", item1.object_type__v) as VMMCCyclePlan;
+                    .CreateInstance(item1.id, "mc_cycle_plan__v", item1.object_type__v, eObjectState.View) as VMMCCyclePlan;
                 item.DisableLink = true;
                 MCCPListData.Add(item);
             }

@@ -172,9 +172,7 @@ namespace SeltaVo.ViewModel.MCCP
                                 {
                                     targetChannel = ChannelPickList[SelectedChannelPickListIndex].ChannelId;
                                 }
-                                // Not awaited, so the product data may arrive after the filtering
-                                // and related-list switch below have already run.
-                                _ = GetMCCPProductsForAllTargets(targetChannel, productId, productGroupId, _productMetricsPullinFields);
+                                GetMCCPProductsForAllTargets(targetChannel, productId, productGroupId, _productMetricsPullinFields);
                             }
                         }
                     }

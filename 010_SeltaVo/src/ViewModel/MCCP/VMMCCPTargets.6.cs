@@ -47,7 +47,7 @@ namespace SeltaVo.ViewModel.MCCP
                 List<string> channelObjectNames = mmccyclePlanProducts.Select(x => x.channel_object__v).OrderBy(y => y).Distinct().ToList();
 
                 //==Get All targets
-                HashSet<string> targetIds = mmccyclePlanProducts.Select(x => x.target__v).ToHashSet();
+                HashSet<string> targetIds = mmccyclePlanProducts.Select(x => x.cycle_plan_target__v).ToHashSet();
 
                 // _channel_Priorites and _productGroupCount are reset only when there is data to
                 // rebuild them from. An empty result leaves the previous values in place.
@@ -99,19 +99,19 @@ namespace SeltaVo.ViewModel.MCCP
                                     // every row for the product and group regardless of priority.
                                     List<MMCCyclePlanProduct> mmccyclePlanProductAry =
                                         isDetail
-                                            ? mmccyclePlanProducts.Where(mmccPlanProduct => mmccPlanProduct.target__v == targetId
+                                            ? mmccyclePlanProducts.Where(mmccPlanProduct => mmccPlanProduct.cycle_plan_target__v == targetId
                                                                                          && mmccPlanProduct.channel_object__v == channel_object__v
                                                                                          && mmccPlanProduct.product__v == product__v
                                                                                          && mmccPlanProduct.detail_group__v == detail_group__v
                                                                                          && mmccPlanProduct.detail_priority__v == detaiL_priority__v)
-                                                                  .OrderBy(x => x.formatted_product_name__v)
+                                                                  .OrderBy(x => x.product_name__v)
                                                                   .ThenBy(x => x.detail_priority__v)
                                                                   .ToList()
-                                            : mmccyclePlanProducts.Where(mmccPlanProduct => mmccPlanProduct.target__v == targetId
+                                            : mmccyclePlanProducts.Where(mmccPlanProduct => mmccPlanProduct.cycle_plan_target__v == targetId
                                                                                          && mmccPlanProduct.channel_object__v == channel_object__v
                                                                                          && mmccPlanProduct.product__v == product__v
                                                                                          && mmccPlanProduct.detail_group__v == detail_group__v)
-                                                                  .OrderBy(x => x.formatted_product_name__v)
+                                                                  .OrderBy(x => x.product_name__v)
                                                                   .ToList();
 
                                     // An empty MMCCyclePlanProduct is added when nothing matched,

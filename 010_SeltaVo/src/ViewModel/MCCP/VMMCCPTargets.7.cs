@@ -48,7 +48,7 @@ namespace SeltaVo.ViewModel.MCCP
         /// when false. Items match on FilterType and FilterText, not by reference. A null item or
         /// an empty collection gives false.
         /// </summary>
-        private bool FiltersContainsFilterItem(MCCPTargetFilterItem item, bool isSelectedFilter)
+        private bool FiltersContainsFilterItem(MCCPTargetFilterItem item, bool isSelectedFilter = false)
         {
             bool containsItem = false;
             if(!isSelectedFilter && Filters != null && Filters.Count > 0 && item != null)
@@ -499,7 +499,7 @@ namespace SeltaVo.ViewModel.MCCP
             {
                 return;
             }
-            var accountList = new AccountList(null, CreateListName, CreateListIcon, _metadataProvider.GetUserInfo()?.userId);
+            var accountList = new AccountList(null, CreateListName, CreateListIcon, _metadataProvider.GetUserInfo()?.userId, 0);
             accountList.create();
             List<string> accountIds = new List<string>();
             foreach(var item in _selectedTargets)

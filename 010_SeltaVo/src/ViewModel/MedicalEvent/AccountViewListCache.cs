@@ -116,7 +116,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
         {
             var accounts = new ObservableCollection<VMManageAttendees.AccountViewItem>();
             var myAccounts = new VMAccounts(view);
-            var accountData = myAccounts.GetAccounts();
+            var accountData = myAccounts.GetAccounts(true);
             if (accountData.Count == 0)
                 return accounts;
             var accountIdsForView =
@@ -146,7 +146,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
                     // Preference saving is turned off only around the child account fetch and
                     // turned back on afterwards.
                     var viewToUse = new VMAccounts(view){SkipSavePreferences = true};
-                    var parentChildAccountMap = viewToUse.GetChildAccountsData();
+                    var parentChildAccountMap = viewToUse.GetChildAccountsData(true);
                     viewToUse.SkipSavePreferences = false;
                     if (parentChildAccountMap.Count > 0)
                     {
@@ -176,7 +176,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
                 var view = GetAssocatedView(viewKey);
                 if (view != null)
                 {
-                    if (ConnectedMode.EMSwitches.IsEventChildAccountEnabled() && view.IsChildAccountView)
+                    if (SeltaVo.ConnectedMode.EMSwitches.IsEventChildAccountEnabled() && view.IsChildAccountView)
                     {
                         // The built list is stored before local list items are merged, because
                         // UpdateItem_Account_List_vod writes into the cached collections.

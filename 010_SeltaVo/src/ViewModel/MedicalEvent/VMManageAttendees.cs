@@ -1404,7 +1404,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
             }
 
             // A null mapping gives an empty object type.
-            var objectType = EM.EvtAttendeeRecordtypeHelper.ApplyObjectTypeMappingToEventAttendee(_mMedEvent)?.id ?? string.Empty;
+            var objectType = EM.Event.EvtAttendeeRecordtypeHelper.ApplyObjectTypeMappingToEventAttendee(_mMedEvent)?.id ?? string.Empty;
 
             // build a new one
             var addedItem = (ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, MEventAttendee.SObjectTypeName, objectType, eObjectState.Insert))?.Model;

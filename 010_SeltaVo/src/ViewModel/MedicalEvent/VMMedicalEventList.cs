@@ -25,6 +25,7 @@ using Tortenex.CrmDesktop.ViewModels.Controls;
 using Action = System.Action;
 
 using Microsoft.UI.Xaml.Controls.Primitives;
+using SeltaVo.ConnectedMode;
 
 /// <summary>
 /// ViewModel for the list of medical events.
@@ -759,10 +760,10 @@ public class VMMedicalEventList : TortenexObservableObject
 
         string id = mEvent.id;
 
-        var viewModelBuilder = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
+        var viewModelBuilder = ServiceLocator.Current.GetInstance<IViewModelBuilder>();
         // Navigation uses the event's current id, which may already be the server id written back
         // in UpdateForEventsAttendedList.
-        var context = viewModelBuilder.CreateInstance(id, "medical_event__v", mEvent.object_type__v);
+        var context = viewModelBuilder.CreateInstance(id, "medical_event__v", mEvent.object_type__v, SeltaVo.Metadata.eObjectState.View);
         _navigationService.Navigate("medical_event__v", context);
     }
 

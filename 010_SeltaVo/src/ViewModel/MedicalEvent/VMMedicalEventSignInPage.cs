@@ -467,7 +467,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
             }
 
             var attendeeRecord = item.MEventAttendee;
-            var viewModelBuilder = ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>();
+            var viewModelBuilder = ServiceLocator.Current.GetInstance<IViewModelBuilder>();
             var newAttendeeViewModel = viewModelBuilder.CreateInstance(attendeeRecord.id, attendeeRecord.SObjName, attendeeRecord.object_type__v, eObjectState.Edit) as VMEventAttendee;
 
             MEventAttendee newAttendeeRecord = newAttendeeViewModel?.Model as MEventAttendee;
@@ -510,8 +510,8 @@ namespace SeltaVo.ViewModel.MedicalEvent
                 {
                     //we want to pull the latest record
                     var attendeeRecord = item.MEventAttendee;
-                    var viewModelBuilder = ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>();
-                    var newAttendeeViewModel = viewModelBuilder.CreateInstance(attendeeRecord.id, attendeeRecord.SObjName, attendeeRecord.object_type__v) as VMEventAttendee;
+                    var viewModelBuilder = ServiceLocator.Current.GetInstance<IViewModelBuilder>();
+                    var newAttendeeViewModel = viewModelBuilder.CreateInstance(attendeeRecord.id, attendeeRecord.SObjName, attendeeRecord.object_type__v, eObjectState.View) as VMEventAttendee;
 
                     MEventAttendee newAttendeeRecord = newAttendeeViewModel?.Model as MEventAttendee;
                     if (newAttendeeRecord == null)

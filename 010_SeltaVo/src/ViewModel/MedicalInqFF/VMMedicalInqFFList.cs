@@ -22,6 +22,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using MelneDor.Common;
 using Metadata.SeltaVo.Metadata.VaultObject;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.ViewModel.MedicalInqFF
 {
@@ -311,7 +312,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                         // parameter.
                         MMedicalInquiryFulfillment mf = selected as MMedicalInquiryFulfillment;
 
-                        VMBase vm = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(mf.account__v, "account__v");
+                        VMBase vm = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(mf.account__v, "account__v", null, eObjectState.View);
                         vm.PostInitInstance();
                         _navigationService.Navigate("account__v", vm);
                     });

@@ -42,9 +42,9 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             {
                 if (Parent != null)
                     return Parent.MedicalInqFF;
-                else if (Model.References.ContainsKey(MIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr))
+                else if (Model.References.ContainsKey(MMIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr))
                 {
-                    return Model.References[MIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr] as MMedicalInquiryFulfillment;
+                    return Model.References[MMIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr] as MMedicalInquiryFulfillment;
                 }
 
                 return null;
@@ -124,16 +124,16 @@ namespace SeltaVo.ViewModel.MedicalInqFF
         {
             get
             {
-                if (Response != null && Response.GetParent(MIFulfillmentResponse.Fields.ownerid__vr) is { } owner)
+                if (Response != null && Response.GetParent(MMIFulfillmentResponse.Fields.ownerid__vr) is { } owner)
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append(owner.name__v);
                     if (Response.completed_datetime__v.HasValue)
                     {
-                        global::Metadata.SeltaVo.Metadata.VaultObject.Field field = SeltaVo.Metadata.MetadataProvider.GetObjectField(MIFulfillmentResponse.Fields.completed_datetime__v,
+                        global::Metadata.SeltaVo.Metadata.VaultObject.Field @field = MetadataProvider.GetObjectField(MMIFulfillmentResponse.Fields.completed_datetime__v,
                             "medical_inquiry_fulfillment_response__v", true);
 
-                        sb.Append(" (").Append(SeltaVo.Localization.ValueFormatterAPI.ValueToString(Response.completed_datetime__v, field, LocalizationUtils.Culture)).Append(")");
+                        sb.Append(" (").Append(SeltaVo.Localization.ValueFormatterAPI.ValueToString(Response.completed_datetime__v, @field, LocalizationUtils.Culture)).Append(")");
                     }
                     return sb.ToString();
                 }
@@ -205,7 +205,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                 DataSvc.SelectFields = new HashSet<string>();
             }
 
-            foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field field in SeltaVo.Metadata.MetadataProvider.GetObjectFields("medical_inquiry_fulfillment_response__v"))
+            foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field field in MetadataProvider.GetObjectFields("medical_inquiry_fulfillment_response__v"))
             {
                 DataSvc.SelectFields.Add(field.Name);
             }
@@ -228,11 +228,11 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             };
 
             // reference
-            IDataService parentDataService = DataSvc.GetParent(MIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr);
+            IDataService parentDataService = DataSvc.GetParent(MMIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr);
             if (parentDataService == null)
             {
                 parentDataService = DataServiceFactory.GetInstance();
-                DataSvc.AddParent(MIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr, parentDataService);
+                DataSvc.AddParent(MMIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr, parentDataService);
             }
 
             parentDataService.ObjectName = "medical_inquiry_fulfillment__v";
@@ -288,7 +288,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                     // resolves and a save links the reply to this fulfillment. A
                     // non-VMMedicalInqFF value under "MIFParent" would throw on the next line.
                     Parent = initParams["MIFParent"] as VMMedicalInqFF;
-                    Model.References[MIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr] = Parent.MedicalInqFF;
+                    Model.References[MMIFulfillmentResponse.Fields.medical_inquiry_fulfillment__vr] = Parent.MedicalInqFF;
                     Response.medical_inquiry_fulfillment__v = Parent.MedicalInqFF.id;
                 }
                 if (initParams.ContainsKey("FromHomePage"))
@@ -551,7 +551,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
 
             List<string> reqFields = new List<string>
             {
-                MIFulfillmentResponse.Fields.email__v
+                MMIFulfillmentResponse.Fields.email__v
             };
 
             if (!MetadataProvider.HasFieldsFLS("medical_inquiry_fulfillment_response__v", reqFields))
@@ -609,7 +609,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
 
             List<string> reqFields = new List<string>
             {
-                MIFulfillmentResponse.Fields.fax_number__v
+                MMIFulfillmentResponse.Fields.fax_number__v
             };
 
             if (!MetadataProvider.HasFieldsFLS("medical_inquiry_fulfillment_response__v", reqFields))
@@ -663,7 +663,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
 
             List<string> reqFields = new List<string>
             {
-                MIFulfillmentResponse.Fields.phone_number__v
+                MMIFulfillmentResponse.Fields.phone_number__v
             };
 
             if (!MetadataProvider.HasFieldsFLS("medical_inquiry_fulfillment_response__v", reqFields))
@@ -718,8 +718,8 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             if (Response.reassign__v)
             {
                 if ((string.IsNullOrEmpty(Response.assign_to_user__v)) &&
-                    SeltaVo.Metadata.MetadataProvider.GetFieldDefn("medical_inquiry_fulfillment_response__v",
-                    MIFulfillmentResponse.Fields.assign_to_user__v, true) != null)
+                    MetadataProvider.GetFieldDefn("medical_inquiry_fulfillment_response__v",
+                    MMIFulfillmentResponse.Fields.assign_to_user__v, true) != null)
                 {
                     RecordErrors.Add(SeltaVo.Settings.MessageManager.
                         getMessageCatalog(MessageCatalogConstants.MSG_MI_ASSIGN_TO_ERROR,
@@ -728,12 +728,12 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                 }
 
                 if (MetadataProvider.IsFieldOnLayout("medical_inquiry_fulfillment_response__v", Model.object_type__v,
-                        nameof(MIFulfillmentResponse.assign_to_user__v), false) ||
-                    MetadataProvider.IsControlOnLayout("medical_inquiry_fulfillment_response__v", Model.object_type__v, MIFulfillmentResponse.Fields.mifr_assign_to_user_field_control__v))
+                        nameof(MMIFulfillmentResponse.assign_to_user__v), false) ||
+                    MetadataProvider.IsControlOnLayout("medical_inquiry_fulfillment_response__v", Model.object_type__v, MMIFulfillmentResponse.Fields.mifr_assign_to_user_field_control__v))
                 {
                     if (Response?.assign_to_user__v?.IsSomething() == true)
                     {
-                        bool hasUserAssignTo = Model.References.TryGetValue(MIFulfillmentResponse.Fields.assign_to_user__vr, out SObject userAssignTo);
+                        bool hasUserAssignTo = Model.References.TryGetValue(MMIFulfillmentResponse.Fields.assign_to_user__vr, out SObject userAssignTo);
                         
                         // The cached reference may lack status. In that case the user is reloaded
                         // with only id and status.
@@ -747,7 +747,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                         if (userAssignTo is MUser { status__v: "inactive__v" })
                         {
                             string inactiveUserMessage = CoreMessageManager.InactiveUserMessage;
-                            SetFieldError(nameof(MIFulfillmentResponse.assign_to_user__v), inactiveUserMessage);
+                            SetFieldError(nameof(MMIFulfillmentResponse.assign_to_user__v), inactiveUserMessage);
                             AddRecordError(inactiveUserMessage);
                         }
                     }

@@ -21,10 +21,10 @@ namespace SeltaVo.ViewModel.MedicalInqFFResponse
 
             switch (MIFResponseData.Response.RecordTypeDeveloperName)
             {
-                case MIFulfillmentResponse.Fields.RecordTypeDeveloperName.mail__v: return DeliveryMethod.mail__v;
-                case MIFulfillmentResponse.Fields.RecordTypeDeveloperName.fax__v: return DeliveryMethod.fax__v;
-                case MIFulfillmentResponse.Fields.RecordTypeDeveloperName.phone__v: return DeliveryMethod.phone__v;
-                case MIFulfillmentResponse.Fields.RecordTypeDeveloperName.email__v: return DeliveryMethod.email__v;
+                case MMIFulfillmentResponse.Fields.RecordTypeDeveloperName.mail__v: return DeliveryMethod.mail__v;
+                case MMIFulfillmentResponse.Fields.RecordTypeDeveloperName.fax__v: return DeliveryMethod.fax__v;
+                case MMIFulfillmentResponse.Fields.RecordTypeDeveloperName.phone__v: return DeliveryMethod.phone__v;
+                case MMIFulfillmentResponse.Fields.RecordTypeDeveloperName.email__v: return DeliveryMethod.email__v;
                 default: return DeliveryMethod.none__v;
             }
         }

@@ -217,22 +217,22 @@ namespace SeltaVo.ViewModel.MedicalInquiry
             // The first row is the main inquiry and its siblings follow in order; removed siblings
             // are left out.
             InquiryDetail _inquiryDetail = new InquiryDetail();
-            _inquiryDetail.DeliveryMethod = _metadataProvider.GetPicklistLabel(VMMI.MedicalInquiry.delivery_method__v, MMedicalInquiry.sObjectName, MMedicalInquiry.delivery_method__v);
+            _inquiryDetail.DeliveryMethod = _metadataProvider.GetPicklistLabel(VMMI.MedicalInquiry.delivery_method__v, MMedicalInquiry.sObjectName, nameof(MMedicalInquiry.delivery_method__v));
             _inquiryDetail.DeliveryDetail = VMMI.MedicalInquiry.GetDeliveryDetail(VMMI.AddressSectionFields, VMMI.CountryPicklistEntries);
             _inquiryDetail.InquiryText = VMMI.MedicalInquiry.inquiry_text__v;
-            _inquiryDetail.Product = _metadataProvider.GetPicklistLabel(VMMI.MedicalInquiry.product__v, MMedicalInquiry.sObjectName, MMedicalInquiry.product__v);
+            _inquiryDetail.Product = _metadataProvider.GetPicklistLabel(VMMI.MedicalInquiry.product__v, MMedicalInquiry.sObjectName, nameof(MMedicalInquiry.product__v));
             InquiryList.Add(_inquiryDetail);
             foreach (var item in VMMI.SilbingMIs)
             {
                 if (!item.IsRemoved)
                 {
                     InquiryDetail _inquiryDetailSiblings = new InquiryDetail();
-                    _inquiryDetailSiblings.DeliveryMethod = _metadataProvider.GetPicklistLabel(item.MedicalInquiry.delivery_method__v, MMedicalInquiry.sObjectName, MMedicalInquiry.delivery_method__v);
+                    _inquiryDetailSiblings.DeliveryMethod = _metadataProvider.GetPicklistLabel(item.MedicalInquiry.delivery_method__v, MMedicalInquiry.sObjectName, nameof(MMedicalInquiry.delivery_method__v));
                     // Siblings are formatted with the main inquiry's address fields and country
                     // list, not their own.
                     _inquiryDetailSiblings.DeliveryDetail = item.MedicalInquiry.GetDeliveryDetail(VMMI.AddressSectionFields, VMMI.CountryPicklistEntries);
                     _inquiryDetailSiblings.InquiryText = item.MedicalInquiry.inquiry_text__v;
-                    _inquiryDetailSiblings.Product = _metadataProvider.GetPicklistLabel(item.MedicalInquiry.product__v, MMedicalInquiry.sObjectName, MMedicalInquiry.product__v);
+                    _inquiryDetailSiblings.Product = _metadataProvider.GetPicklistLabel(item.MedicalInquiry.product__v, MMedicalInquiry.sObjectName, nameof(MMedicalInquiry.product__v));
                     InquiryList.Add(_inquiryDetailSiblings);
                 }
             }

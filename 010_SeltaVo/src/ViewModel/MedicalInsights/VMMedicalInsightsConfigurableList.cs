@@ -235,9 +235,9 @@ namespace SeltaVo.ViewModel.MedicalInsights
             string defMedInsObTypeId = _metadataProvider.GetDefaultObjectTypeId(MMedicalInsight.sObjectName);
             // Columns come from the layout of the default object type, and only those page fields
             // are queried.
-            DescribePageConfig config = DescribePageBuilder.CreatePageConfig(MMedicalInsight.sObjectName, defMedInsObTypeId);
+            DescribePageConfigBase config = DescribePageBuilder.CreatePageConfig(MMedicalInsight.sObjectName, defMedInsObTypeId, eObjectState.Edit);
             DescribeMedicalInsightsRelatedListControl control = new DescribeMedicalInsightsRelatedListControl(config);
-            control.InitializeRelatedlistFromMetadata();
+            control.InitializeRelatedlistFromMetadata(null);
             List<MMedicalInsight> medicalInsights = RepoMedicalInsights.GetMedicalInsights(control.PageFields);
 
             if (medicalInsights != null && medicalInsights.Count > 0)
@@ -346,7 +346,7 @@ namespace SeltaVo.ViewModel.MedicalInsights
             }
 
             _navigationService.Navigate(MAccount.sObjectName,
-                ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountId, MAccount.sObjectName));
+                ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(accountId, MAccount.sObjectName, null, eObjectState.View));
         }
 
         /// <summary>

@@ -496,7 +496,7 @@ namespace SeltaVo.ViewModel.MyAccounts
             {
                 accountEmailInfo.SelectedEmail = DisplayEmail;                
             }
-            ApprovedEmailUtils.ToApprovedEmailPage([accountEmailInfo], new ApprovedEmailEntryModule(ApprovedEmailEntryPoint.AccountDetail), isFromPreferredEmail: true);
+            ApprovedEmailUtils.ToApprovedEmailPage([accountEmailInfo], new ApprovedEmailEntryModule(ApprovedEmailEntryPoint.AccountDetail));
         }
 
         public override int GetHashCode()

@@ -148,7 +148,7 @@ namespace SeltaVo.ViewModel.MySample
                         // between cannot swap the record opened.
                         var selectedItem = SelectedSampleInv;
                         if(selectedItem != null)
-                            _navigationService.Navigate("sample_inventory__v", ServiceLocator.Current.GetInstance<ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(selectedItem.id, "sample_inventory__v", selectedItem.object_type__v));
+                            _navigationService.Navigate("sample_inventory__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selectedItem.id, "sample_inventory__v", selectedItem.object_type__v, eObjectState.View));
 
                     });
                 }
@@ -171,7 +171,7 @@ namespace SeltaVo.ViewModel.MySample
                         var selectedItem = SelectedSampleInv;
                         // Same as viewing but opens the record in edit state.
                         if (selectedItem != null)
-                            _navigationService.Navigate("sample_inventory__v", ServiceLocator.Current.GetInstance<ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(selectedItem.id, "sample_inventory__v", selectedItem.object_type__v, eObjectState.eEdit));
+                            _navigationService.Navigate("sample_inventory__v", ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selectedItem.id, "sample_inventory__v", selectedItem.object_type__v, eObjectState.eEdit));
 
                     });
                 }

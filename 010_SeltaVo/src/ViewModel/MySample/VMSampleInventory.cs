@@ -18,6 +18,7 @@ using SeltaVo.Sync.AutoSyncMerge;
 using System.Collections.ObjectModel;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Metadata;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.ViewModel.MySample
 {

@@ -131,7 +131,7 @@ namespace SeltaVo.ViewModel.NAW
           var names = territories.Select(x => x.Name);
           var preferred = DataServiceFactory.GetInstance();
           preferred.ObjectName = ConstantsMetadata.TSF_OBJECT_NAME;
-          preferred.SelectFields = [ConstantsMetadata.TSF_PREFERRED_ACCOUNT];
+          preferred.SelectFields = new HashSet<string> { ConstantsMetadata.TSF_PREFERRED_ACCOUNT };
           preferred.WhereClause = $"{ConstantsMetadata.TSF_TERR_NAME} in {names.ToCommaSeperated()}";
           account.AddChild(ConstantsMetadata.TSF_CHILD_OBJECT_NAME, preferred);
         }
@@ -139,7 +139,7 @@ namespace SeltaVo.ViewModel.NAW
         // primary parent lookup         
         var primaryParent = DataServiceFactory.GetInstance();
         primaryParent.ObjectName = ConstantsMetadata.ACCOUNT_OBJECT_NAME;
-        primaryParent.SelectFields = [ConstantsMetadata.ACCOUNT_NAME];
+        primaryParent.SelectFields = new HashSet<string> { ConstantsMetadata.ACCOUNT_NAME };
         account.AddParent(ConstantsMetadata.ACCOUNT_PRIMARY_PARENT_NAME, primaryParent);
 
         account.Execute(true);

@@ -26,6 +26,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Providers;
 using Tortenex.CrmDesktop.Common.Models.Visuals;
 using Tortenex.CrmDesktop.Universal;
 using Tortenex.CrmDesktop.VelreVo.Utils;
+using RTManageMode = Metadata.RTManageMode;
 
 namespace SeltaVo.ViewModel.NAW
 {

@@ -331,7 +331,7 @@ namespace SeltaVo.ViewModel.Network
         {
             // Busy reflects the search and import commands, together with the base class commands.
             if (isBusy)
-                base.StartBusy();
+                base.StartBusy(null);
             else
                 base.StopBusy();
         }
@@ -401,7 +401,7 @@ namespace SeltaVo.ViewModel.Network
             var searchResult = await _globalAccountSearchService.GlobalAccountSearchAsync(_authProvider.SessionId, _networkSessionGuid, SearchTerm, LocationQuery, isPersonAccount, _searchLimitGAS);
             if ( searchResult?.AccountDetails?.Length > 0)
             {
-              networkResults = searchResult.ToNASAccountDtoList();
+              networkResults = GAStoNASAccountDataUtils.ToNASAccountDtoList(searchResult);
             }
           }
 
@@ -525,8 +525,8 @@ namespace SeltaVo.ViewModel.Network
                                               null);           // slsetup__v
 
             var accountFields = new HashSet<string>() { "name__v", "ispersonaccount__v", "object_type__v", "formatted_name__v", "primary_parent__v", "account_identifier__v" };
-            accountFields.UnionWith(MNetworkAccount.LocalGroupDetails.AccountFieldsCleanup());
-            accountFields.UnionWith(MNetworkAccount.LocalPersonDetails.AccountFieldsCleanup());
+            accountFields.UnionWith(GAStoNASAccountDataUtils.AccountFieldsCleanup(MNetworkAccount.LocalGroupDetails));
+            accountFields.UnionWith(GAStoNASAccountDataUtils.AccountFieldsCleanup(MNetworkAccount.LocalPersonDetails));
             // The external id field is loaded so that imported records can be matched to network
             // results later.
             if (_externalIdFieldName.IsSomething())
@@ -736,8 +736,8 @@ namespace SeltaVo.ViewModel.Network
 
             try
             {
-                StartBusy();
-                var globalAccountImportResponseDto = await _globalAccountImportService.ImportAccountAsync(accountImportRequestDto);
+                StartBusy(null);
+                var globalAccountImportResponseDto = await _globalAccountImportService.ImportAccountAsync(accountImportRequestDto, GlobalAccountImportSource.Global_Account_Search_vod);
                 // Data is saved only when the status equals "success" (case rules follow IsSameAs)
                 // and data is present.
                 if (globalAccountImportResponseDto is { ResponseStatus: var a } && a.IsSameAs(_success) && globalAccountImportResponseDto.Data is not null)
@@ -915,7 +915,7 @@ namespace SeltaVo.ViewModel.Network
 
             VMAddress vmAddress =
                 ServiceLocator.Current
-                    .GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>()
+                    .GetInstance<IViewModelBuilder>()
                     .CreateInstance(null, "address__v", null,
                       eObjectState.eSTATE_NEW, initPropertyValues)
                           as VMAddress;

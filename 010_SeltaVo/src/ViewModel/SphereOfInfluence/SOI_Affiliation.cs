@@ -249,7 +249,7 @@ namespace SeltaVo.ViewModel.SphereOfInfluence
                     }
                     else
                     {
-                        icon = MAccount.GetOutOfTerritoryAccountIconSource();
+                        icon = MAccount.GetOutOfTerritoryAccountIconSource(null);
                     }
                 }
                 else
@@ -259,7 +259,7 @@ namespace SeltaVo.ViewModel.SphereOfInfluence
                     {
                         // Person rows return a null icon from AccountPersonLocation, so they get
                         // the generic account icon.
-                        icon = MAccount.GetAccountIconSource();
+                        icon = MAccount.GetAccountIconSource(null);
                     }
                 }
                 return icon;

@@ -95,8 +95,8 @@ namespace SeltaVo.ViewModel.Suggestions
             if (Account != null)
             {
                 var navigationService = ServiceLocator.Current.GetInstance<INavigationService>();
-                var viewModelBuilder = ServiceLocator.Current.GetInstance<ViewModel.Interfaces.IViewModelBuilder>();
-                var viewModel = viewModelBuilder.CreateInstance(Account.id, "account__v");
+                var viewModelBuilder = ServiceLocator.Current.GetInstance<IViewModelBuilder>();
+                var viewModel = viewModelBuilder.CreateInstance(Account.id, "account__v", null, SeltaVo.Metadata.eObjectState.View);
                 navigationService.Navigate("account__v", viewModel);
             }
         }

@@ -20,7 +20,7 @@ namespace SeltaVo.ViewModel.Suggestions
     {
         public VMCustomXPageSuggestionsPage()
         {
-            XPageEntryPoint = JavaScriptHandler.EntryPoints.Suggestions;
+            XPageEntryPoint = Utils.JavaScriptHandler.EntryPoints.Suggestions;
         }
         public override string Title => CommonMessageManager.SuggestionsMessage;
 

@@ -32,6 +32,7 @@ using static SeltaVo.ViewModel.Email.SuggestionsSendEmail;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.MySchedule;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using FieldDefn = Metadata.SeltaVo.Metadata.VaultObject.Field;
 
 namespace SeltaVo.ViewModel.Suggestions
 {

@@ -26,7 +26,7 @@ namespace SeltaVo.ViewModel.Suggestions
 
         public VMSuggestionItem() { }
 
-        public VMSuggestionItem(VMSuggestionBlock suggestionBlock, ObservableCollection<VMSuggestionBlock> groupedSuggestionItems)
+        public VMSuggestionItem(VMSuggestionBlock suggestionBlock, ObservableCollection<VMSuggestionBlock> groupedSuggestionItems = null)
         {
             SuggestionBlock = suggestionBlock;
             // The property is always null inside a constructor, so this clear never runs here.

@@ -307,7 +307,7 @@ namespace SeltaVo.ViewModel.UserDetail
         public static bool IsUserDetailRecordAvailable()
         {
             bool isRecordAvailable = false;
-            using (var conn = Database.DbFunc.NewDbConn)
+            using (var conn = SeltaVo.Database.DbFunc.NewDbConn)
             {
                 var comm = conn.CreateCommand();
                 comm.CommandText = "Select count(*) from user_detail__v";

@@ -17,6 +17,21 @@ public static class StringExtensions
         this string input) => input ?? string.Empty;
 
     /// <summary>
+    /// runs the action on the string and returns the string, so a setter that stores a value can
+    /// chain what follows the change
+    /// </summary>
+    /// <param name="input">The string passed on.</param>
+    /// <param name="action">The action run with it.</param>
+    /// <returns>The input string</returns>
+    public static string Do(
+        this string input,
+        Action<string> action)
+    {
+        action(input);
+        return input;
+    }
+
+    /// <summary>
     /// Determines whether [contains] [the specified comp].
     /// </summary>
     /// <param name="source">The source.</param>

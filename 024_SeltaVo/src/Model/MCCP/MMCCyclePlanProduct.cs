@@ -507,6 +507,10 @@ namespace SeltaVo.Model.MCCP
             set { _channel_object__v = value; RaisePropertyChanged(nameof(channel_object__v)); }
         }
 
+        // The channel's place in the plan's channel order, which the target grid sorts its column sets
+        // by; RepoMCCP.GetMCCPProducts does not select it, so it is null there.
+        public string channel_sequence__v { get; set; }
+
         public string cycle_plan_target__v
         {
             get { return _cycle_plan_target__v; }

@@ -522,7 +522,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
         /// </summary>
         public new void Initialize()
         {
-            Account = DataServiceUtils.GetObjectFromId(accountID: AccountId, fromClauseObjName: "account__v") as MAccount;
+            Account = DataServiceUtils.GetObjectFromId("account__v", AccountId) as MAccount;
             if (!_Initialized)
             {
                 // With an HTML profile report the page shows the report, so none of the
@@ -886,7 +886,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
             {
                 // Opening the parent builds a fresh account view model and navigates to it as a
                 // new page.
-                var vm = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(acctId, "account__v");
+                var vm = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(acctId, "account__v", null, SeltaVo.Metadata.eObjectState.View);
                 ServiceLocator.Current.GetInstance<INavigationService>().Navigate("account__v", vm);
             }
         });

@@ -1453,7 +1453,7 @@ namespace SeltaVo.ViewModel.Account.Overview
             {
                 type = typeObj as string;
             }
-            var viewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "order__v", type, SeltaVo.Metadata.eObjectState.New, dict);
+            var viewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, "order__v", type, SeltaVo.Metadata.eObjectState.New, dict);
             navService.Navigate("order__v", viewModel);
         }
 
@@ -1467,7 +1467,7 @@ namespace SeltaVo.ViewModel.Account.Overview
             {
                 type = typeObj as string;
             }
-            navService.Navigate("inventory_monitoring__v", CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "inventory_monitoring__v", type, SeltaVo.Metadata.eObjectState.New, dict));
+            navService.Navigate("inventory_monitoring__v", CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, "inventory_monitoring__v", type, SeltaVo.Metadata.eObjectState.New, dict));
         }
 
         private void NavigateToContract()
@@ -1501,7 +1501,7 @@ namespace SeltaVo.ViewModel.Account.Overview
                     var type = item.Column5.DisplayString;
                     dict.Add("ContractId", item.Id);
 
-                    var viewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(item.Id, "contract__v", type, SeltaVo.Metadata.eObjectState.New, dict);
+                    var viewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(item.Id, "contract__v", type, SeltaVo.Metadata.eObjectState.New, dict);
                     CommonServiceLocator.ServiceLocator.Current.GetInstance<Service.INavigationService>().Navigate("contract__v", viewModel);
                 }
             }

@@ -50,6 +50,7 @@ using SQLite;
 using MelneDor.Common.Applications.Models;
 using SeltaVo.ViewModel.Case;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.ViewModel.Account.Overview;
 
@@ -1103,7 +1104,7 @@ public class VMActivityDetails : TortenexObservableObject
                             }
                             else
                             {
-                                logicalKeyMessage = VMCLM.GetKeyMessage(call_Key_Message.slide_document__v);
+                                logicalKeyMessage = VMCLM.GetKeyMessage(call_Key_Message.slide_document__v, false);
                             }
 
                             // A key message without a CLM id or media file is skipped and is not

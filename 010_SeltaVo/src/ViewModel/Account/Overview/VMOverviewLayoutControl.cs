@@ -89,7 +89,7 @@ namespace SeltaVo.ViewModel.Account.Overview
             HasIM = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_im_section__v);
             // Event rows are never offered for a record, whatever the layout says.
             HasEvents = false;
-            HasMC = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.VVTACT_OVERVIEW_MULTICHANNEL_ACTIVITIES);
+            HasMC = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_engage_section__v);
             HasTrial = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_ct_section__v);
             HasPub = _metadataProvider.IsControlSectionOnPageLayout("account_overview_layout__v", recordID, ControlSectionType.timeline_publication_section__v);
             // Cases need both the layout section and read permission on case__v.

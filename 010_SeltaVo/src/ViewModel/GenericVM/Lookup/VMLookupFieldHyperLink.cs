@@ -71,7 +71,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
     protected virtual void OpenObject(TortenexOpenObjectCmdParam p) {
       // The record view model is built from the parameter's id, name and record type, then passed
       // to navigation under the object name.
-      ServiceLocator.Current.GetInstance<INavigationService>().Navigate(p.SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(p.Id, p.SObjectName, p.RecordTypeId));
+      ServiceLocator.Current.GetInstance<INavigationService>().Navigate(p.SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(p.Id, p.SObjectName, p.RecordTypeId, eObjectState.View));
     }
     public string SortFieldName {
         get {

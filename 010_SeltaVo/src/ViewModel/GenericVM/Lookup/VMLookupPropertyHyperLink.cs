@@ -57,7 +57,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
     protected virtual void OpenObject(TortenexOpenObjectCmdParam p) {
       // Navigation is keyed by object name with a view model built for the given id and record
       // type.
-      ServiceLocator.Current.GetInstance<INavigationService>().Navigate(p.SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(p.Id, p.SObjectName, p.RecordTypeId));
+      ServiceLocator.Current.GetInstance<INavigationService>().Navigate(p.SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(p.Id, p.SObjectName, p.RecordTypeId, eObjectState.View));
     }
     public string SortFieldName {
       get {
