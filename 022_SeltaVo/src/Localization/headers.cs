@@ -561,7 +561,9 @@ namespace SeltaVo.Settings
         // VMInvMon: inventory lines restricted to the contract's lines (setting 4), or a line
         // added for every product (settings 1 and 3).
         Restricted = ContractValidLines,
-        NonRestricted = MassAddLines
+        NonRestricted = MassAddLines,
+        // VMOrder.12 DiscardBeforeSave: lines entered by barcode scan.
+        Barcode = 256
     }
 
     public interface ISettingsHandler

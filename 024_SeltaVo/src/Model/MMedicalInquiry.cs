@@ -11,6 +11,8 @@ namespace SeltaVo.Model
 	public class MMedicalInquiry : SObject
 	{
 		public const string sObjectName = "medical_inquiry__v";
+		public const string OBJECTNAME = "medical_inquiry__v";
+		public const string OBJECTTYPE = "object_type__v";
 
 		public MMedicalInquiry()
 		{

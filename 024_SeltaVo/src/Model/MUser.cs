@@ -21,6 +21,7 @@ namespace SeltaVo.Model
     public class MUser : SObject
     {
         public const string SObjectTypeName = "user__sys";
+        public const string NAME = "name__v";
 
         // Field names of the user, read by name in select lists.
         public static class Fields
