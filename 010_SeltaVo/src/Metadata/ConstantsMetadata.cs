@@ -13,7 +13,7 @@ namespace SeltaVo.Metadata
 
         public const string ADDRESS_OBJECT_NAME = "address__v";
         public const string ADDRESS_CHILD_OBJECT_NAME = "address__vr";
-        public const string ADDRESS_PRIMARY = "primary__v";
+        public const string ADDRESS_PRIMARY = "primary_cda__v";
         public const string ADDRESS_INACTIVE = "inactive__v";
 
         public const string TSF_OBJECT_NAME = "tsf__v";
