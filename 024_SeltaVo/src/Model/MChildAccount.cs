@@ -26,6 +26,7 @@ namespace SeltaVo.Model
 	        public const string child_account = "child_account__v";
 	        public const string parent_account = "parent_account__v";
 	    }
+        public const string SObjectTypeName = "child_account__v";
 
         public MChildAccount()
         {

@@ -10,6 +10,10 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MMedicalInquiry : SObject
 	{
+		public const string sObjectName = "medical_inquiry__v";
+		public const string OBJECTNAME = "medical_inquiry__v";
+		public const string OBJECTTYPE = "object_type__v";
+
 		public MMedicalInquiry()
 		{
 			SObjName = "medical_inquiry__v";
