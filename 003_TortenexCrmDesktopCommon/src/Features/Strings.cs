@@ -75,5 +75,11 @@ namespace Tortenex.CrmDesktop.Common.Features
         public const string pending__v = "pending__v";
         public const string submitted__v = "submitted__v";
         public const string tortenex_settings__v = "tortenex_settings__v";
+        /// <summary>
+        /// The two influence picklist values of an affiliation; a mirrored affiliation gets the
+        /// other one (VMAffiliation).
+        /// </summary>
+        public const string AffiliationHasInfluenceFieldKey = "has_influence__v";
+        public const string AffiliationIsInfluencedByFieldKey = "is_influenced__v";
     }
 }

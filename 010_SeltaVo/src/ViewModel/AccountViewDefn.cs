@@ -171,7 +171,7 @@ namespace SeltaVo.ViewModel
             }
         }
 
-        public IDataService GetAccountDataService(bool criteriaOnly)
+        public IDataService GetAccountDataService(bool criteriaOnly = false)
         {
             if (IsChildAccountView)
             {
@@ -1226,13 +1226,13 @@ namespace SeltaVo.ViewModel
                                 MyAccountsView listViewAssignment = null;
                                 try
                                 {
-                                    using (var statementResult = statementCommand.ExecuteReader(false))
+                                    using (var listViewResult = statementCommand.ExecuteReader(false))
                                     {
-                                        var listViewId = statementResult.GetOrdinal("id");
-                                        var listViewName = statementResult.GetOrdinal("name__v");
-                                        if (statementResult.Read())
+                                        var listViewId = listViewResult.GetOrdinal("id");
+                                        var listViewName = listViewResult.GetOrdinal("name__v");
+                                        if (listViewResult.Read())
                                         {
-                                            listViewAssignment = new MyAccountsView(statementResult.VGetString(listViewId), statementResult.VGetString(listViewName), false);
+                                            listViewAssignment = new MyAccountsView(listViewResult.VGetString(listViewId), listViewResult.VGetString(listViewName), false);
                                         }
                                     }
                                 }
@@ -1468,7 +1468,7 @@ namespace SeltaVo.ViewModel
             }
             foreach (var soql in soqlStringList)
             {
-                _listSOQL.Add(new SoqlParts(soql));
+                _listSOQL.Add(new SoqlParts(soql, null));
             }
         }
 

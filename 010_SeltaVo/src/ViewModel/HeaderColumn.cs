@@ -223,7 +223,7 @@ namespace SeltaVo.ViewModel
 						valString = LocalizationUtils.DateToString(dt3, LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern) + " " + LocalizationUtils.DateToString(dt3, LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern);
 					break;
 				case var _ when FieldInfo.FormulaField:     //formula field
-					valString = VMSourceToViewTarget.ConvertForView(valString, FieldInfo, LocalizationUtils.Culture, null) as string;  // use extended converter for view
+					valString = VMSourceToViewTarget.ConvertForView(valString, FieldInfo, LocalizationUtils.Culture, null, null) as string;  // use extended converter for view
 					break;
 				default:
 					break;

@@ -25,7 +25,6 @@ namespace SeltaVo.ViewModel
     using SeltaVo.Navigation;
     using SeltaVo.Platform;
     using global::Tortenex.CrmDesktop.Universal;
-    using global::Tortenex.CrmDesktop.Universal.Abstractions.Models;
     using SeltaVo.View.Metadata;
     using SeltaVo.Metadata;
     using DynamicData.Binding;

@@ -447,7 +447,6 @@ namespace SeltaVo.ViewModel.Common { }
 namespace SeltaVo.ViewModel.ConsentLayout { }
 namespace SeltaVo.ViewModel.Contents { }
 namespace SeltaVo.ViewModel.Core { }
-namespace SeltaVo.ViewModel.Database.Base { }
 namespace SeltaVo.ViewModel.Detail { }
 namespace SeltaVo.ViewModel.DetailPages { }
 namespace SeltaVo.ViewModel.DetailPages.AccountDetails { }

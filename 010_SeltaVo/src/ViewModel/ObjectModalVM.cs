@@ -66,12 +66,12 @@ namespace SeltaVo.ViewModel
         /// </summary>
         private bool CanSave()
         {
-            return ObjectVM.SaveCmdVM?.Command?.CanExecute(null) ?? false;
+            return (ObjectVM.SaveCmdVM?.Command as ICommand)?.CanExecute(null) ?? false;
         }
 
         private void Save()
         {
-            ObjectVM.SaveCmdVM?.Command?.Execute(null);
+            (ObjectVM.SaveCmdVM?.Command as ICommand)?.Execute(null);
         }
 
         #endregion

@@ -287,7 +287,7 @@ namespace SeltaVo.ViewModel
     private static string GetDisplayValue(string objectApiName, string fieldApiName, SObject model)
     {
       var field = _metadataProvider.GetObjectField(fieldApiName, objectApiName);
-      return VMSourceToViewTarget.ConvertForView(model.GetValue(fieldApiName), field, LocalizationUtils.Culture)?.ToString() ?? "--";
+      return VMSourceToViewTarget.ConvertForView(model.GetValue(fieldApiName), field, LocalizationUtils.Culture, null, objectApiName)?.ToString() ?? "--";
     }
   }
 }

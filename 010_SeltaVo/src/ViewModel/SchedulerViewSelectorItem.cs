@@ -138,7 +138,7 @@ namespace SeltaVo.ViewModel
     /// </summary>
     public async Task RefreshDataCountAsync(CancellationToken cancellationToken)
     {
-      List<SeltaVo.ViewModel.MySchedule.SchedulerItemBase> data = null;
+      List<SchedulerItemBase> data = null;
       if (this.AccountView != null && !this.AccountView.IsTitle && !this.AccountView.IsHierarchy)
       {
         if (!this.TotalDataCount.HasValue && !cancellationToken.IsCancellationRequested)

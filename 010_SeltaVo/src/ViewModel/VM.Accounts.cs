@@ -387,7 +387,7 @@ namespace SeltaVo.ViewModel
 					}
 					else if (HeaderColumn.UseAlternateNameSort)
 					{
-						groups = accounts.Select(d => string.IsNullOrEmpty(d.Account.AlternateSortName()) ? "" : d.Account.AlternateSortName().Substring(0, 1).ToUpper())
+						groups = accounts.Select(d => string.IsNullOrEmpty(d.Account.AlternateSortName(false)) ? "" : d.Account.AlternateSortName(false).Substring(0, 1).ToUpper())
 							.Distinct().Where(d => !string.IsNullOrEmpty(d))
 							.OrderBy(d => d).ToList();
 					}

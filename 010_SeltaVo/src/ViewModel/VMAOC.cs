@@ -38,7 +38,7 @@ namespace SeltaVo.ViewModel
         public RelayCommand Commandsign__v => _commandsign__v ?? (_commandsign__v = new RelayCommand(
             () =>
             {
-                var vmSignature = new VMAOCSignature(new List<VMAOC> { this });
+                var vmSignature = new VMAOCSignature(new List<VMAOC> { this }, 1);
                 // Signing skips the navigation date check.
                 vmSignature.SkipNavigationDateCheck = true;
                 NavigationService.Navigate(typeof(AOCSignaturePage), vmSignature);

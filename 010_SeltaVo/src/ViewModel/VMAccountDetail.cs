@@ -717,7 +717,7 @@ namespace SeltaVo.ViewModel
             // Check if Account is opted out of PDRP and return
             if (IsAccountPDRPOptedOut(accountId))
             {
-                await TortenexMessageOK.ShowMessage(MessageManager.getMessageCatalogWithDefault("OptOut", MessageCatalogConstants.MSG_CAT_ANALYTICS, "Sales Data for this Account cannot be viewed due to the PDRP Opt Out program."));
+                await TortenexMessageOK.ShowMessage(MessageManager.getMessageCatalogWithDefault("OptOut", MessageCatalogConstants.MSG_CAT_ANALYTICS, "Sales Data for this Account cannot be viewed due to the PDRP Opt Out program."), null);
 
                 return;
             }

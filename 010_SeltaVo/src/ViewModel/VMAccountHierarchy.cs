@@ -18,6 +18,7 @@ namespace SeltaVo.ViewModel
     using Sync.AutoSyncMerge;
     using Sync;
     using Utils;
+    using SphereOfInfluence;
     using Tortenex.CrmDesktop.Common.Interfaces.Core;
     using Tortenex.CrmDesktop.Common.Interfaces.Providers;
     using Tortenex.CrmDesktop.Common.Features;
@@ -542,7 +543,7 @@ namespace SeltaVo.ViewModel
                     // The first relation row for this parent is used. That row may belong to any
                     // child of that parent, not only to the centre.
                     MChildAccount childRecord = _childAccountRecordsFromDB.FirstOrDefault(x => x.parent_account__v == sobj.id);
-                    _allParents.Add(new HierarchyTile(this, _centeredAccountVM, sobj, !string.IsNullOrEmpty(primaryParentAccount) && sobj.id.Equals(primaryParentAccount), childRecord, isAllParentAccounts: true));
+                    _allParents.Add(new HierarchyTile(this, _centeredAccountVM, sobj, !string.IsNullOrEmpty(primaryParentAccount) && sobj.id.Equals(primaryParentAccount), childRecord, isParent: true));
                 }
             }
         }
@@ -615,7 +616,7 @@ namespace SeltaVo.ViewModel
                             // read in that case.
                             isPrimaryParent = childAccountGABRecords[key].primary__v == YES_FORMULA_VALUE;
                         }
-                        _allParents.Add(new HierarchyTile(this, _centeredAccountVM, accountDataServiceRecords[key], isPrimaryParent, childAccountGABRecords[key], isAllParentAccounts: true));
+                        _allParents.Add(new HierarchyTile(this, _centeredAccountVM, accountDataServiceRecords[key], isPrimaryParent, childAccountGABRecords[key], isParent: true));
                     }
                 }
                 else if (IsOutOfTerritoryToggleChecked)
@@ -1032,13 +1033,13 @@ namespace SeltaVo.ViewModel
                                     // compares against the primary parent read in
                                     // GetParentAccounts.
                                     bool isPrimaryParent = IsCenterAccountOutsideTerritory ? mchildAcctAppGHost.primary__v == YES_FORMULA_VALUE : mchildAcctAppGHost.parent_account__v == _primaryParentAccountID;
-                                    _allParents.Add(new HierarchyTile(this, mchildAcctAppGHost, isAllParentAccount: true, isPrimaryParent));
+                                    _allParents.Add(new HierarchyTile(this, mchildAcctAppGHost, IsParent: true, isPrimaryParent));
                                 }                        
                             }
                             // Children
                             else if (tableColumnName.Equals("child_account__v"))
                             {
-                                _allChildren.Add(new HierarchyTile(this, mchildAcctAppGHost, isAllParentAccount: false, false));
+                                _allChildren.Add(new HierarchyTile(this, mchildAcctAppGHost, IsParent: false, false));
                             }
                         }
                     }

@@ -14,6 +14,7 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Windows.Foundation;
 using Windows.UI.ViewManagement;
 using ReactiveUI;
+using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
@@ -52,7 +53,7 @@ namespace SeltaVo.ViewModel
                     // An empty selection shows a message instead of the confirmation dialog.
                     if (ItemListViewSelectedItems.Count == 0)
                     {
-                        await Controls.TortenexMessageOK.ShowMessage(
+                        await SeltaVo.View.Controls.TortenexMessageOK.ShowMessage(
                         MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_NO_ACCOUNTS_SELECTED,
                         MessageCatalogConstants.MSG_CAT_TABLET, "No accounts are selected."), btn);
                         return;
@@ -63,7 +64,7 @@ namespace SeltaVo.ViewModel
                     {
                         acctIds.Add(account.Account.id);
                     }
-                    Controls.TortenexWarning wwc = new Controls.TortenexWarning(
+                    View.Controls.TortenexWarning wwc = new View.Controls.TortenexWarning(
                         MessageManager.getMessageCatalogWithDefault("CONFIRM_DELETE", "Common", "Are you sure?"),
                         MessageManager.getMessageCatalogWithDefault("REMOVE_FROM_LIST", "TABLET", "Remove from List"),
                         MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_CANCEL, MessageCatalogConstants.MSG_CAT_COMMON, "Cancel"),
@@ -139,7 +140,7 @@ namespace SeltaVo.ViewModel
                 var allInvalidAccounts = new List<string>();
                 allInvalidAccounts.AddRange(dontCallList.ToArray());
                 allInvalidAccounts.AddRange(noCallTypeList.ToArray());
-                var warning = new Controls.TortenexWarningOKCancel(
+                var warning = new View.Controls.TortenexWarningOKCancel(
                     MessageManager.getMessageCatalogWithDefault("CALL_ACCOUNT_RESTRICTION_ERROR", MessageCatalogConstants.MSG_CAT_CALLREPORT, "The Account(s) {0} can not have calls saved or submitted due to configured restrictions by the account types.")
                         .Replace("{0}", String.Join(", ", allInvalidAccounts.Distinct())),
                     delegate { showCallScheduler(btn, validatedAcctIds); },
@@ -150,7 +151,7 @@ namespace SeltaVo.ViewModel
             else if (dontCallList.Count > 1)
             {
                 String restrictedDontCallAccounts = String.Join(", ", dontCallList.ToArray());
-                var warning = new Controls.TortenexWarningOKCancel(
+                var warning = new View.Controls.TortenexWarningOKCancel(
                     MessageManager.getMessageCatalogWithDefault("CALL_ACCOUNT_RESTRICTION_ERROR", MessageCatalogConstants.MSG_CAT_CALLREPORT, "The Account(s) {0} can not have calls saved or submitted due to configured restrictions by the account types.").Replace("{0}", restrictedDontCallAccounts),
                     delegate { showCallScheduler(btn, validatedAcctIds); },
                     null
@@ -159,7 +160,7 @@ namespace SeltaVo.ViewModel
             }
             else if (dontCallList.Count == 1 && ItemListViewSelectedItems.Count > 1)
             {
-                var warning = new Controls.TortenexWarningOKCancel(
+                var warning = new View.Controls.TortenexWarningOKCancel(
                     MessageManager.getMessageCatalogWithDefault("CALL_ACCOUNT_RESTRICTION_ERROR", MessageCatalogConstants.MSG_CAT_CALLREPORT, "The Account(s) {0} can not have calls saved or submitted due to configured restrictions by the account types.").Replace("{0}", dontCallList.First().ToString()),
                     delegate { showCallScheduler(btn, validatedAcctIds); },
                     null
@@ -168,7 +169,7 @@ namespace SeltaVo.ViewModel
             }
             else if (dontCallList.Count == 1)
             {
-                var warningOKOnly = new Controls.TortenexMessageOK(
+                var warningOKOnly = new View.Controls.TortenexMessageOK(
                    MessageManager.getMessageCatalogWithDefault("CALL_ACCOUNT_RESTRICTION_ERROR", MessageCatalogConstants.MSG_CAT_CALLREPORT, "The Account(s) {0} can not have calls saved or submitted due to configured restrictions by the account types.").Replace("{0}", dontCallList.First().ToString())
                );
                 warningOKOnly.Show(btn);
@@ -176,7 +177,7 @@ namespace SeltaVo.ViewModel
             else if (noCallTypeList.Count > 0)
             {
                 String restrictedNoCallTypes = String.Join(", ", noCallTypeList.ToArray());
-                var warning = new Controls.TortenexWarningOKCancel(
+                var warning = new View.Controls.TortenexWarningOKCancel(
                     MessageManager.getMessageCatalogWithDefault("CALL_ACCOUNT_RESTRICTION_ERROR", MessageCatalogConstants.MSG_CAT_CALLREPORT, "The Account(s) {0} can not have calls saved or submitted due to configured restrictions by the account types.").Replace("{0}", restrictedNoCallTypes),
                     delegate { showCallScheduler(btn, validatedAcctIds); },
                     null
@@ -206,7 +207,7 @@ namespace SeltaVo.ViewModel
                 return retVal;
             }
 
-            foreach (AccountDetail item in base.ItemListViewSelectedItems)
+            foreach (AccountDetail item in ItemListViewSelectedItems)
             {
                 MAccount mAcct = item.Account;
                 if (MetadataProvider.GetDefaultCallObjectTypeId(mAcct.object_type__v) == null)

@@ -232,7 +232,7 @@ namespace SeltaVo.ViewModel
             if (CopyLicenseFields)
             {
                 var found = false;
-                var accountAddresses = RepoAddress.GetAccountAddresses(addr.account__v, MAddress.CallAddrFields);
+                var accountAddresses = RepoAddress.GetAccountAddresses(addr.account__v, MAddress.CallAddrFields, true);
                 if (accountAddresses != null && accountAddresses.Count > 0)
                 {
                     foreach (var account_address in accountAddresses)
@@ -289,7 +289,7 @@ namespace SeltaVo.ViewModel
             }
             // DCRs are only built when validation found no record errors, so an invalid address
             // never produces a change request.
-            if (RecordErrors.Count == 0 && CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Services.Interfaces.IDataChangeRequestService>().CanCreateDCRRecords(Tortenex.CrmDesktop.Common.Features.VObjectTypeName.ADDRESS))
+            if (RecordErrors.Count == 0 && CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Services.Interfaces.IDataChangeRequestService>().CanCreateDCRRecords(Tortenex.CrmDesktop.Common.Features.VObjectTypeName.Address))
             {
                 CreateDCRObjects();
             }
@@ -436,7 +436,7 @@ namespace SeltaVo.ViewModel
             if (!Model.IsNew_vod && dcrService.HasDCRMetadata())
             {
                 _pendingDCRLinesByField = dcrService.GetDCRLinesByApiName(
-                    dcrService.GetPendingDCRIds(Tortenex.CrmDesktop.Common.Features.VObjectName.ADDRESS, Model.id).ToArray());
+                    dcrService.GetPendingDCRIds(Tortenex.CrmDesktop.Common.Features.VObjectName.Address, Model.id).ToArray());
             }
         }
 

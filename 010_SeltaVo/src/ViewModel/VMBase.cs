@@ -1668,25 +1668,25 @@ namespace SeltaVo.ViewModel
                         AddAttachmentCmdVM = new VMCommand<Button, Unit>(
                         ReactiveCommand.Create<Button>(button => AddAttachmentAction(button),
                         this.WhenAnyValue(vm => vm.IsAddAttachmentEnabled)),
-                        action.Name, GetAddAttachmentButtonLabel(), known, authorized: true, visible: true);
+                        action.Name, GetAddAttachmentButtonLabel(), known, isAllowing: true, isShowing: true);
                         break;
                     case KnownCommand.Delete:
                         DeleteCmdVM = new VMCommand(
                         ReactiveCommand.Create(ConfirmDelete,
                         this.WhenAnyValue(vm => vm.IsDeleteEnabled)),
-                        action.Name, GetDeleteButtonLabel(), known, authorized: true, visible: true);
+                        action.Name, GetDeleteButtonLabel(), known, isAllowing: true, isShowing: true);
                         break;
                     case KnownCommand.Save:
                         SaveCmdVM = new VMCommand(
                         UsesAsyncSave
                             ? ReactiveCommand.CreateFromTask(() => SaveActionAsync(KnownCommand.Save), this.WhenAnyValue(vm => vm.IsSaveEnabled))
                             : ReactiveCommand.Create(SaveAction, this.WhenAnyValue(vm => vm.IsSaveEnabled)),
-                        action.Name, GetSaveButtonLabel(), known, authorized: IsEditable(), visible: true);
+                        action.Name, GetSaveButtonLabel(), known, isAllowing: IsEditable(), isShowing: true);
                         break;
                     case KnownCommand.Submit:
                         SubmitCmdVM = new VMCommand(
                         ReactiveCommand.Create(SubmitAction, this.WhenAnyValue(vm => vm.IsSubmitEnabled)),
-                        action.Name, GetSubmitButtonLabel(), known, authorized: MetadataProvider.CanUpdate(DescrPageControl.ObjectName), visible: true);
+                        action.Name, GetSubmitButtonLabel(), known, isAllowing: MetadataProvider.CanUpdate(DescrPageControl.ObjectName), isShowing: true);
                         break;
                     default:
                         break;

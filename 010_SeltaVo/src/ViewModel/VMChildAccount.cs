@@ -12,6 +12,8 @@ using SeltaVo.Utils;
 using SeltaVo.View;
 using SeltaVo.View.Controls.Call;
 using SeltaVo.Settings;
+using SeltaVo.Sync;
+using SeltaVo.View.Metadata;
 using static SeltaVo.Sync.MobileTransactionUploadResponse.MobileTransactionData.MobileTransaction;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Interfaces;
@@ -19,6 +21,7 @@ using Microsoft.UI.Xaml;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
+using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Models.Database;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using CommunityToolkit.Mvvm.Input;
@@ -264,7 +267,7 @@ namespace SeltaVo.ViewModel
             else if(await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(DCRSubmitNotes) == ExecResult.OK)
             {
               UpdateChildAccountRecord();
-              Save(submit: true);
+              Save(allowAutoSend: true);
             }
           }
         });
@@ -320,8 +323,8 @@ namespace SeltaVo.ViewModel
     {
       string terrName = null;
 
-      var usrTerrsWCA = RepoTerritory.GetAccountTerritoriesForUser(((MChildAccount)Model).child_account__v);
-      var usrTerrsWPA = RepoTerritory.GetAccountTerritoriesForUser(((MChildAccount)Model).parent_account__v);
+      var usrTerrsWCA = RepoTerritory.GetAccountTerritoriesForUser(((MChildAccount)Model).child_account__v, false);
+      var usrTerrsWPA = RepoTerritory.GetAccountTerritoriesForUser(((MChildAccount)Model).parent_account__v, false);
 
       // Only a territory that both the child and the parent are aligned to is used. If several are
       // common, the first one in the child's list wins.
@@ -664,7 +667,7 @@ namespace SeltaVo.ViewModel
       }
       if (Model.IsNew_vod)
       {
-        AddParametersForNonDCRsFieldsBeforeSave(ensureUserIdFieldOnly: false);
+        AddParametersForNonDCRsFieldsBeforeSave(false);
       }
 
       return base.DoSave(allowAutoSend);
@@ -779,7 +782,7 @@ namespace SeltaVo.ViewModel
     internal override void InitDCR(SeltaVo.Model.Network.MDataChangeRequest dcr)
     {
       var objectType = MetadataProvider.GetObjectTypeByApiName(
-        TortenexObject.ChildAccount, nameof(Objects.data_change_request__v));
+        TortenexObject.ChildAccount, nameof(data_change_request__v));
       if (objectType != null)
       {
         dcr.object_type__v = objectType.id;

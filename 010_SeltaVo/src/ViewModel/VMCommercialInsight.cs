@@ -384,7 +384,7 @@ namespace SeltaVo.ViewModel
 					var defnField = describeControl.DefnField;
 					if (defnField != null && !defnField.Multivalue)
 					{
-						picklistEntries.Add(new Tortenex.CrmDesktop.Common.Models.Visuals.TortenexPicklistEntry(CommonMessageManager.NoneMessage, string.Empty, isDefault: false));
+						picklistEntries.Add(new Tortenex.CrmDesktop.Common.Models.Visuals.TortenexPicklistEntry(CommonMessageManager.NoneMessage, string.Empty, false));
 					}
 				}
 			}

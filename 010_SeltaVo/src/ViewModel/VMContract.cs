@@ -909,7 +909,7 @@ namespace SeltaVo.ViewModel
                 saveContract();
                 if (ContractPartner != null && ReturnState == null)
                 {
-                    ReturnState = new TortenexNavigationState("contract_partner__v", ContractPartner.id, this.ContractPartner.object_type__v);
+                    ReturnState = new TortenexNavigationState("contract_partner__v", ContractPartner.id, this.ContractPartner.object_type__v, eObjectState.View);
                 }
             }
             // The partner is saved even when the contract is not an agreement. The contract itself
@@ -1307,7 +1307,7 @@ namespace SeltaVo.ViewModel
 
             if (VMState == eObjectState.Edit && _objectTypes.Count > 0)
             {
-                MObjectType objectType = MetadataProvider.GetObjectTypeById(this.Model.object_type__v, "contract__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.ActiveOnly | Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.LayoutPresent) as MObjectType;
+                MObjectType objectType = MetadataProvider.GetObjectTypeById(this.Model.object_type__v, "contract__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.ActiveOnly | Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.LayoutPresent);
                 if (objectType.id.IsNothing())
                 {
                     objectType = MObjectType.None;

@@ -128,7 +128,7 @@ namespace SeltaVo.ViewModel
                 return;
 
             var metaData = ServiceLocator.Current.GetInstance<IMetadataProvider>();
-            List<Model.Entities.TortenexPicklistEntry> picklistEntryList = metaData.GetTortenexPicklistEntries(field, parentObjectName, objectType, controllingValue, DescribeControl.DisableControllingField);
+            var picklistEntryList = metaData.GetTortenexPicklistEntries(field, parentObjectName, objectType, controllingValue, DescribeControl.DisableControllingField);
 
             // With no selectable entries the field cannot be filled, so it is never required; a
             // single-value picklist also becomes read-only, while a multi-value one keeps its

@@ -328,7 +328,7 @@ namespace SeltaVo.ViewModel
             DataSvc.SelectFields.Add("IsLocked");
             // The field is only selected when event-management behavior is on and the field exists
             // in metadata, so the query never asks for a column that is not there.
-            if (ConnectedMode.EMSwitches.IsEventManagementBehavior() &&
+            if (SeltaVo.ConnectedMode.EMSwitches.IsEventManagementBehavior() &&
                 MetadataProvider.GetObjectField("em_event__v", "medical_event__v", true) != null)
             {
                 DataSvc.SelectFields.Add("em_event__v");

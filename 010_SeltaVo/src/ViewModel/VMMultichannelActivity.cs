@@ -80,7 +80,7 @@ namespace SeltaVo.ViewModel
                     dataSvc.WhereClause = Model2.FieldName.MultichannelActivity + "='" + modelId + "'";
                 }
 
-                dataSvc.Execute(cached: true);
+                dataSvc.Execute(true);
 
                 foreach (var activityLine in dataSvc.GetSObjects())
                 {

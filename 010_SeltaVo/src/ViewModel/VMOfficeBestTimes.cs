@@ -206,7 +206,7 @@ public class VMOfficeBestTimes : VMBase
             // A child account is checked against the child account field metadata, and an address
             // against the address field; a missing field counts as not editable.
             string childName = _childAccountData != null ? "child_account__v" : "address__v";
-            VaultObject.Field bestTimesField = MetadataProvider.GetObjectField("best_times__v", childName, true);
+            global::Metadata.SeltaVo.Metadata.VaultObject.Field bestTimesField = MetadataProvider.GetObjectField("best_times__v", childName, true);
             if (bestTimesField != null && bestTimesField.Editable)
             {
                 return true;

@@ -260,7 +260,7 @@ namespace SeltaVo.ViewModel
 			SvgImageSourceCache.Init();
 
 			// init SunrisebarGroupDict
-			NavigationService.InitSunrisebarGroupDict();
+			SeltaVo.Service.NavigationService.InitSunrisebarGroupDict();
 
 			// Sync TodoList, CallReport, etc.
 			RealTimeSyncUtils.TriggerAutoSend();

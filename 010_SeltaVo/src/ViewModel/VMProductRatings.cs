@@ -527,7 +527,7 @@ public class VMProductRatings: TortenexObservableObject
                         // in memory only.
                         if (hasDefault || metrix.ModifiedFields.Count > 0)
                         {
-                            MCallProduct? prod = RepoCallReports.GetCallProduct(metrix.products__v);
+                            MProduct? prod = RepoCallReports.GetCallProduct(metrix.products__v);
                             // The new row uses its own id as both id and mobile_id__v, and
                             // IsNew_vod is stored as the text 'true'.
                             valuesStr.Append(" values ('").Append(EscapeSql(SF01_ID_combined)).Append("','true','").Append(EscapeSql(name)).Append("','").Append(EscapeSql(SF01_ID_combined)).Append("','").Append(EscapeSql(metrix.account__v)).Append("','").Append(EscapeSql(metrix.products__v)).Append("'");

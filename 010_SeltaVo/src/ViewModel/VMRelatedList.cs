@@ -86,9 +86,10 @@ namespace SeltaVo.ViewModel {
         }
 
         internal static Type GetViewModelType(string sobj) {
+            Type vmTypeObj;
             if (String.IsNullOrEmpty(sobj)) {
                 return null;
-            } else if (!_vmTypes.TryGetValue(sobj, out Type vmTypeObj)) {
+            } else if (!_vmTypes.TryGetValue(sobj, out vmTypeObj)) {
                 vmTypeObj = typeof(VMRelatedList);
             }
             return vmTypeObj;
@@ -261,7 +262,7 @@ namespace SeltaVo.ViewModel {
             // BaseDataContext must be set, which CreateInstance does and Cleanup undoes; calling
             // this after Cleanup throws.
             SObject sobj = this.BaseDataContext.Model;
-            DescribePageConfigBase pageconfig = DescribePageBuilder.CreatePageConfig(sobj.SObjName, sobj.object_type__v);
+            DescribePageConfigBase pageconfig = DescribePageBuilder.CreatePageConfig(sobj.SObjName, sobj.object_type__v, this.BaseDataContext.VMState);
 
             DescribeRelatedListConfig rlObjDescribe = null;
             // With no related name, the first related list for this object is used, which may be

@@ -14,6 +14,7 @@ using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Auth;
 using SeltaVo.Database;
 using SeltaVo.Localization;
+using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Model.GlobalAccounts;
 using SeltaVo.Repository;
@@ -1342,7 +1343,7 @@ namespace SeltaVo.ViewModel
             #endregion
 
             this.ListAccountRecordType.Clear();
-            ObjectType[] objectTypes = MetadataProvider.GetObjectTypes("account__v", ObjectTypeFilter.All);
+            ObjectType[] objectTypes = MetadataProvider.GetObjectTypes("account__v", ObjectTypeFilter.All).ToArray();
             foreach (ObjectType objecttype in objectTypes)
             {
                 if (objecttype.Active)

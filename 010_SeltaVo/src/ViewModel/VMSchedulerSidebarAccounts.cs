@@ -78,7 +78,7 @@ public class VMSchedulerSidebarAccounts : VMSchedulerAccountsBase
         // info exists, and it yields at most the single cached entry.
         if (SchedulerInfo.MCCPTargetSidebarInfo != null && AccountViews != null)
         {
-            MyAccountsView Accounts = new MyAccountsView(SchedulerInfo.MCCPTargetSidebarInfo.CyclePlanDisplayContent, SchedulerInfo.MCCPTargetSidebarInfo.CyclePlanDisplayContent, isChildAccount: false);
+            MyAccountsView Accounts = new MyAccountsView(SchedulerInfo.MCCPTargetSidebarInfo.CyclePlanDisplayContent, SchedulerInfo.MCCPTargetSidebarInfo.CyclePlanDisplayContent, false);
             Accounts.Background = Application.Current.Resources["ColorE"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
             Accounts.Foreground = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.White);
 
@@ -93,7 +93,7 @@ public class VMSchedulerSidebarAccounts : VMSchedulerAccountsBase
             {
                 var kvp = SchedulerInfo.MCCPTargetSidebarItemAccounts.FirstOrDefault();
 
-                MyAccountsView Accounts = new MyAccountsView(kvp.Key, kvp.Key, isChildAccount: false);
+                MyAccountsView Accounts = new MyAccountsView(kvp.Key, kvp.Key, false);
                 Accounts.Background = Application.Current.Resources["ColorE"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
                 Accounts.Foreground = new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.White);
 
@@ -384,7 +384,7 @@ public class VMSchedulerSidebarAccounts : VMSchedulerAccountsBase
         var planChannels = RepoMCCP.GetMCCPChannelsByTarget(target.id);
         // A plan channel with no parent cycle channel yields null, which never equals
         // CALL_CHANNEL, so it is excluded.
-        var callChannels = planChannels.Where(c => c.GetParent<MMCCycleChannel>(MMCCyclePlanChannel.CYCLE_CHANNEL_TO_PLAN_CHANNEL_RELATION)?.channel_object__v == MMCCycleChannel.CALL_CHANNEL).ToList();
+        var callChannels = planChannels.Where(c => (c.GetParent(MMCCyclePlanChannel.CYCLE_CHANNEL_TO_PLAN_CHANNEL_RELATION) as MMCCycleChannel)?.channel_object__v == MMCCycleChannel.CALL_CHANNEL).ToList();
         return callChannels;
     }
 

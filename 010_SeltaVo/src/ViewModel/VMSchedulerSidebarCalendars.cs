@@ -142,7 +142,7 @@ namespace SeltaVo.ViewModel
             var authService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAuthService>();
             // The Graph check only runs when the CRM session is authenticated. Otherwise it
             // returns without touching the Outlook state.
-            var authenticated = await authService.EnsureAuthenticated(isPositiveFlow: false);
+            var authenticated = await authService.EnsureAuthenticated(false);
             if (!authenticated)
                 return;
 
@@ -194,7 +194,7 @@ namespace SeltaVo.ViewModel
         private async Task OutlookSignIn()
         {
             var sessionProvider = CommonServiceLocator.ServiceLocator.Current.GetInstance<SessionContextProvider>();
-            await CommonServiceLocator.ServiceLocator.Current.GetInstance<IMSIntegrationAuthService>().LaunchMSIntegrationServiceAuthAsync(sessionProvider.AuthContext.MSAuthServerUrl, MSIntegrationProduct.Outlook);
+            await CommonServiceLocator.ServiceLocator.Current.GetInstance<IMSIntegrationAuthService>().LaunchMSIntegrationServiceAuthAsync(sessionProvider.AuthContext.MSAuthServerUrl, MSIntegrationProduct.OUTLOOK);
         }
 
         [RelayCommand]

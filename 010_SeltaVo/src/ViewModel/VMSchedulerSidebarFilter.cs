@@ -54,7 +54,7 @@ namespace SeltaVo.ViewModel
                             // JSON entries whose field no longer resolves in metadata are skipped
                             // here. This alone does not set needsUpdate, so such entries stay
                             // stored until another filter is removed below.
-                            if (MetadataProvider.GetObjectField(item.FieldName, item.ObjectName, isMcCycle: true) != null)
+                            if (MetadataProvider.GetObjectField(item.FieldName, item.ObjectName, true) != null)
                             {
                                 SideBarFilters.Add(item.SidebarFilterItem);
                             }

@@ -9,6 +9,7 @@ using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.View;
+using SeltaVo.View.Controls;
 
 namespace SeltaVo.ViewModel
 {

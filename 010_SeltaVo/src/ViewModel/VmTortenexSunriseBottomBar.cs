@@ -263,7 +263,7 @@ namespace SeltaVo.ViewModel
             // segment is kept here, but it will match neither the tab map nor the X-Page pattern.
             // A null setting yields an empty list, which means "use defaults".
             var configuredTabString = settingVal?.Split(";;")
-                .Where(segment => segment.IsSomething(allowWhitespaceOnly: true))
+                .Where(segment => segment.IsSomething(false))
                 .ToList() ?? new List<string>();
             
             InitConfiguredTabs(configuredTabString);
@@ -765,7 +765,7 @@ namespace SeltaVo.ViewModel
                     ResourceLookup.GetNavBarIconSource("Home", false), typeof(VHomePage)) {IsSelected = true}},
                     {NavigationTab.MyAccounts, new VmTortenexSunriseBottomBarItem(MyAccountsMessageManager.MyAccountsMessage,
                     ResourceLookup.GetNavBarIconSource("MyAccounts", true),
-                    ResourceLookup.GetNavBarIconSource("MyAccounts", false), typeof(MyAccounts))},
+                    ResourceLookup.GetNavBarIconSource("MyAccounts", false), typeof(View.MyAccounts))},
                     {NavigationTab.MyCalls, new VmTortenexSunriseBottomBarItem(CallPlanMessageManager.MyCallsMessage,
                     ResourceLookup.GetNavBarIconSource("MySchedule", true),
                     ResourceLookup.GetNavBarIconSource("MySchedule", false), typeof(MyScheduleView))},

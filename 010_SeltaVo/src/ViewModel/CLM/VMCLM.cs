@@ -15,7 +15,6 @@ using SeltaVo.Service;
 using SeltaVo.Service.CLM;
 using SeltaVo.Settings;
 using SeltaVo.ViewModel.Call;
-using SeltaVo.ViewModel.Database.Base;
 using SeltaVo.ViewModel.Interfaces;
 using MelneDor.Common.Applications.Models;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;

@@ -6,6 +6,9 @@ namespace SeltaVo.Model.MCCP
     /// </summary>
     public class MMCCycleChannel : SObject
     {
+        /// <summary>The channel_object__v of the call channel (VMSchedulerSidebarAccounts).</summary>
+        public const string CALL_CHANNEL = "call2__v";
+
         public MMCCycleChannel()
             : base()
         {

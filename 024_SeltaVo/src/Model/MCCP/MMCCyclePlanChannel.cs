@@ -8,6 +8,9 @@ namespace SeltaVo.Model.MCCP
     /// </summary>
     public class MMCCyclePlanChannel : SObject
     {
+        /// <summary>The relation under which RepoMCCP loads a plan channel's cycle channel.</summary>
+        public const string CYCLE_CHANNEL_TO_PLAN_CHANNEL_RELATION = "cycle_channel__vr";
+
         public MMCCyclePlanChannel()
             : base()
         {

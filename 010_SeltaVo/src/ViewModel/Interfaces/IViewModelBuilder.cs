@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
-using SeltaVo.ViewModel.Interfaces;
 
-namespace SeltaVo.ViewModel
+namespace SeltaVo.ViewModel.Interfaces
 {
     /// <summary>
     /// Creates and initialises the view model of a record from its object name (or view model type),
@@ -16,9 +15,11 @@ namespace SeltaVo.ViewModel
         T? CreateInstance<T>(eObjectState state, string? id = null, string? objectTypeId = null,
             Dictionary<string, object>? initParams = null) where T : VMBase;
 
-        /// <summary>The view model of the object's mapped type (or the generic one).</summary>
-        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state,
-            Dictionary<string, object>? initParams = null);
+        /// <summary>The view model of the object's mapped type (or the generic one); without a state it
+        /// shows the record (VIEW), as the account, hierarchy and related-list callers ask. objectType is
+        /// the record's object type id, metadataPathParameters the view model's init parameters.</summary>
+        VMBase? CreateInstance(string? id, string objectName, string? objectType = null, eObjectState state = eObjectState.VIEW,
+            Dictionary<string, object>? metadataPathParameters = null);
 
         /// <summary>Like CreateInstance, with populateViewModel run on the new view model for a bulk save.</summary>
         VMBase? CreateInstanceForBulkSave(string? id, string objectName, string? objectTypeId, eObjectState state,
