@@ -75,7 +75,7 @@ namespace SeltaVo.ViewModel
                 },
                 ActionTag = accountDetail,
                 ShowDrillInIcon = CallChannelUtils.IsRequiredCallChannelPickerEnabled && !CallChannelUtils.IsCallChannelFormulaEnabled,
-                DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                 DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                 DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.call_outline
             };
@@ -88,7 +88,7 @@ namespace SeltaVo.ViewModel
                     DisplayName = CommonMessageManager.GetStartMediaMessage(),
                     CommandPath = nameof(CLMButtonClassicCommand),
                     CommandParameterBinding = new Microsoft.UI.Xaml.Data.Binding { Source = obj },
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.launch_media_outline
                 };
@@ -102,7 +102,7 @@ namespace SeltaVo.ViewModel
                 {
                     DisplayName = ApprovedEmailUtils.SendEmailLabel,
                     CommandPath = nameof(SendEmailButtonCommand),
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.mail_outline
 
@@ -127,7 +127,7 @@ namespace SeltaVo.ViewModel
                                                                   medInqDef.Label),
                     CommandPath = nameof(MedInqButtonCommand),
                     CommandParameter = "PlacementTargetButton",
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.medical_inquiry_outline
                 };
@@ -147,7 +147,7 @@ namespace SeltaVo.ViewModel
                                                                   medInsDef.Label),
                     CommandPath = nameof(MedInsightButtonCommand),
                     CommandParameter = "PlacementTargetButton",
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.medical_insight_outline
                 };
@@ -166,7 +166,7 @@ namespace SeltaVo.ViewModel
                                                                   MessageCatalogConstants.MSG_CAT_COMMON,
                                                                   orderDef.Label),
                     CommandPath = nameof(NewOrderButtonCommand),
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.new_order_outline
                 };
@@ -184,7 +184,7 @@ namespace SeltaVo.ViewModel
                                                                   MessageCatalogConstants.MSG_CAT_COMMON,
                                                                   invMonDesc.Label),
                     CommandPath = nameof(NewInvMonButtonCommand),
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Inline,
                     DSIconType = Tortenex.CrmDesktop.Common.Features.DSIconType.new_inventory_monitoring_outline
                 };
@@ -212,7 +212,7 @@ namespace SeltaVo.ViewModel
                                                                              "View Related Accounts"),
                     CommandPath = nameof(ViewRelatedAccountsCommand),
                     CommandParameterBinding = new Microsoft.UI.Xaml.Data.Binding { Source = accountDetail },
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.PrimaryInline,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Accent,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Standard,
                 };
                 itemList.Add(relAcctsBtn);
