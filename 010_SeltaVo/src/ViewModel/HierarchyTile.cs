@@ -337,15 +337,15 @@ namespace SeltaVo.ViewModel
                 // Center child account
                 centeredTile = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(id: ChildAccountModel.id,
                                                                     objectName: "child_account__v",
-                                                                    objectType: ChildAccountModel.object_type__v,
-                                                                    metadataPathParameters: new Dictionary<string, object>() { { "Model", ChildAccountModel } });
+                                                                    objectTypeId: ChildAccountModel.object_type__v,
+                                                                    initParams: new Dictionary<string, object>() { { "Model", ChildAccountModel } });
             }
             else
             { 
                 // Center regular account
                 centeredTile = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(id: Model.id,
                     objectName: "account__v",
-                    objectType: Model.object_type__v);
+                    objectTypeId: Model.object_type__v);
             }
             // A view model built without a loaded record is not centred, and in that case nothing
             // happens.
@@ -395,7 +395,7 @@ namespace SeltaVo.ViewModel
                     var objectTypeName = _metadataProvider.GetDefaultCallObjectTypeId(Model.object_type__v);
                     var callVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(id: null,
                     objectName: "call2__v",
-                    objectType: objectTypeName,
+                    objectTypeId: objectTypeName,
                     state: eObjectState.ToBeCreated,
                     metadataPathParameters);
                     // Navigate

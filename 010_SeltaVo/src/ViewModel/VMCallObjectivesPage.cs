@@ -200,9 +200,9 @@ public class VMCallObjectivesPage : VMBase
             var viewModel = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(
                 id: coItem.CallObjectiveModel.id,
                 objectName: CallObjTypes.CALL_OBJ_RTS,
-                objectType: coItem.CallObjectiveModel.object_type__v,
+                recordTypeId: coItem.CallObjectiveModel.object_type__v,
                 state: eObjectState.Default,
-                metadataPathParameters: null);
+                newRecordValues: null);
             ServiceLocator.Current.GetInstance<INavigationService>().Navigate(CallObjTypes.CALL_OBJ_RTS,
                 viewModel);
         }
@@ -233,9 +233,9 @@ public class VMCallObjectivesPage : VMBase
                         ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(
                             id: call.id,
                             objectName: call.SObjName,
-                            objectType: call.object_type__v,
+                            recordTypeId: call.object_type__v,
                             state: eObjectState.Default,
-                            metadataPathParameters: null));
+                            newRecordValues: null));
                 }
             }
             else
@@ -272,9 +272,9 @@ public class VMCallObjectivesPage : VMBase
                 var viewModel = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(
                         id: null,
                         objectName: CallTypes.CALL_RTS,
-                        objectType: recordTypeId,
+                        recordTypeId: recordTypeId,
                         state: eObjectState.New,
-                        metadataPathParameters: initialValues) as VMCallReport;
+                        newRecordValues: initialValues) as VMCallReport;
 
                 viewModel.PreSelectedCallObjectiveId = item.CallObjectiveModel.id;
                 // This may be null. In that case the call report gets no preselected date.

@@ -59,8 +59,6 @@ namespace SeltaVo.Localization
         /// The split into car and cdr forces callers to pass at least one argument.
         /// </summary>
         public static string FormatNumSelectedMessage(string car, params string[] cdr) { return MessageManager.getMessageCatalogWithDefault("num_selected__v", "vaultcrm_common__v", $"{{0}} Selected", new[] { car }.Concat(cdr).ToArray()); }
-        /// <summary>Stands for a date not yet set, e.g. a call objective without a due date.</summary>
-        public static string Not_Assigned { get { return MessageManager.getMessageCatalogWithDefault("not_assigned__v", "vaultcrm_common__v", "Not Assigned"); } }
         public static string OpenMessage { get { return MessageManager.getMessageCatalogWithDefault("open__v", "vaultcrm_common__v", "Open"); } }
         /// <summary>
         /// This uses the same positional pattern as FormatNumSelectedMessage: car fills {0}. Any

@@ -39,12 +39,6 @@ namespace SeltaVo.View.Controls
             buildContents(msg, okBtn, cancelBtn, action, cancelAction, new List<string>());
         }
 
-        // The form most confirmations use: Cancel only closes the dialog.
-        public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action)
-            : this(msg, okBtn, cancelBtn, action, null)
-        {
-        }
-
         //          This is for passing a value to the action routine      
         public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, object okBtnTag)
         {

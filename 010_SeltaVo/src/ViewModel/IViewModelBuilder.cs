@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
+using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel.Interfaces
 {
@@ -15,11 +16,9 @@ namespace SeltaVo.ViewModel.Interfaces
         T? CreateInstance<T>(eObjectState state, string? id = null, string? objectTypeId = null,
             Dictionary<string, object>? initParams = null) where T : VMBase;
 
-        /// <summary>The view model of the object's mapped type (or the generic one); without a state it
-        /// shows the record (VIEW), as the account, hierarchy and related-list callers ask. objectType is
-        /// the record's object type id, metadataPathParameters the view model's init parameters.</summary>
-        VMBase? CreateInstance(string? id, string objectName, string? objectType = null, eObjectState state = eObjectState.VIEW,
-            Dictionary<string, object>? metadataPathParameters = null);
+        /// <summary>The view model of the object's mapped type (or the generic one).</summary>
+        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId = null, eObjectState state = eObjectState.View,
+            Dictionary<string, object>? initParams = null);
 
         /// <summary>Like CreateInstance, with populateViewModel run on the new view model for a bulk save.</summary>
         VMBase? CreateInstanceForBulkSave(string? id, string objectName, string? objectTypeId, eObjectState state,
