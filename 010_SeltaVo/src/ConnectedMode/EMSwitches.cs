@@ -83,9 +83,9 @@ namespace SeltaVo.ConnectedMode
             /// <summary>
             /// Each message falls back to the given English text when the catalog has no entry.
             /// </summary>
-            public static string UnableToLoadPageMsg() => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.UNABLE_TO_LOAD_PAGE, MessageCatalogConstants.MSG_CAT_COMMON, "Unable to load page");
+            public static string UnableToLoadPageMsg() => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_UNABLE_TO_LOAD_PAGE, MessageCatalogConstants.MSG_CAT_COMMON, "Unable to load page");
             public static string ReconnectToInternetMessage() => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.RECONNECT, MessageCatalogConstants.MSG_CAT_COMMON, "Please reconnect to the internet");
-            public static string InternetConnectionRequiredMsg() => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.CONNECTION_REQUIRED, MessageCatalogConstants.MSG_CAT_COMMON, "This action requires an internet connection");
+            public static string InternetConnectionRequiredMsg() => MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_EM_CONNECTION_REQUIRED, MessageCatalogConstants.MSG_CAT_COMMON, "This action requires an internet connection");
 
             public static void ShowFullPageMessage(string message)
             {
@@ -102,7 +102,7 @@ namespace SeltaVo.ConnectedMode
                 if (string.IsNullOrEmpty(message))
                     return true;
 
-                var yesTxt = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.YES, MessageCatalogConstants.MSG_CAT_COMMON, "Yes");
+                var yesTxt = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_YES, MessageCatalogConstants.MSG_CAT_COMMON, "Yes");
                 var noTxt = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_COMMON_NO, MessageCatalogConstants.MSG_CAT_COMMON, "No");
                 var dialog = new View.Controls.ConnectedMode.AskQuestionReturnAnswer(message, yesTxt, noTxt);
                 var answer = await dialog.ShowAndWaitForResponse();

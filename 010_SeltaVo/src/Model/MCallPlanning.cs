@@ -17,6 +17,7 @@ using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
+using static SeltaVo.Database.DbFunc;
 using SeltaVo.View.Controls;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;
@@ -1291,7 +1292,7 @@ namespace SeltaVo.Model {
 
             foreach (var field in callFields) {
                 if (field.ActivePicklistValues != null) {
-                    var picklistEntries = MetadataProvider.GetTortenexPicklistEntries(field, objName, objectTypeId, string.Empty, getAll: false);
+                    var picklistEntries = MetadataProvider.GetTortenexPicklistEntries(field, objName, objectTypeId, string.Empty, ignoreControllingField: false);
                     foreach (var option in picklistEntries) {
                         if (option.DefaultValue) {
                             if (retVal.ContainsKey((field.Name)))

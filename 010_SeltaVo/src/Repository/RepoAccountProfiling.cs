@@ -727,7 +727,7 @@ public class RepoAccountProfiling
                 if (_dcrFieldTypes == null)
                 {
                     var dataService = DataServiceFactory.GetInstance();
-                    dataService.ObjectName = DCRFieldType.SObjectName;
+                    dataService.ObjectName = DCR_FIELD_TYPE.OBJECT_NAME.NAME;
                     dataService.SelectFields = new HashSet<string>(DcrFieldTypeFields);
                     dataService.ResultType = typeof(MDCRFieldType);
                     dataService.Execute();
@@ -740,7 +740,7 @@ public class RepoAccountProfiling
                 // field.
                 var isDcrField = _dcrFieldTypes.Any(dcrFieldType =>
                     dcrFieldType.country__v == MUser.LoginUser.country_code__v &&
-                    dcrFieldType.status__v == DCRFieldType.STATUS__V_Active &&
+                    dcrFieldType.status__v == MDCRFieldType.STATUS__V_Active &&
                     (dcrFieldType.field_type__v?.StartsWith("dcr_") ?? false) &&
                     dcrFieldType.object_api_name__v == attribute.Object &&
                     dcrFieldType.field_api_name__v == attribute.field__v);

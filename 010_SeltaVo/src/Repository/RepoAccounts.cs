@@ -14,6 +14,7 @@ using SeltaVo.Settings;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Account;
 using static SeltaVo.ViewModel.LookupDataFetcher;
+using AccountDetail = SeltaVo.ViewModel.Account.AccountDetail;
 
 namespace SeltaVo.Repository
 {
@@ -229,7 +230,7 @@ namespace SeltaVo.Repository
             // In the simple hierarchy a child keeps a single parent link. All existing links are
             // deleted and one new primary link is created. Nothing happens unless the object is
             // deletable.
-            if (TortenexSettings.GetBooleanWithDefault("enable_simple_hierarchy__v"))
+            if (TortenexSettings.GetBooleanWithDefault("enable_simple_hierarchy__v", false))
             {
                 if (childAccountDescribe?.Deletable == true)
                 {

@@ -7,6 +7,7 @@ using System.Text;
 using SeltaVo.Model;
 using SeltaVo.Metadata;
 using Metadata.SeltaVo.Metadata;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Sync.AutoSyncMerge;
 using CommonServiceLocator;
@@ -1211,7 +1212,7 @@ namespace SeltaVo.Repository
             switch (item.RecordTypeDeveloperName)
             {
                 case "text__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_TEXT;
+                    field.Type = VaultObject.FieldType.String;
                     VaultObject.Field tmpField = MetadataProvider.GetFieldDefn("dynamic_attribute__v", "dynamic_attribute_value_text__v");
                     if (tmpField != null)
                     {
@@ -1225,7 +1226,7 @@ namespace SeltaVo.Repository
                     }
                     break;
                 case "text_area__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_TEXT_LONG;
+                    field.Type = VaultObject.FieldType.LongText;
                     VaultObject.Field tmpField2 = MetadataProvider.GetFieldDefn("dynamic_attribute__v", "dynamic_attribute_value_text_area__v");
                     if (tmpField2 != null)
                     {
@@ -1237,17 +1238,17 @@ namespace SeltaVo.Repository
                     }
                     break;
                 case "checkbox__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_BOOL;
+                    field.Type = VaultObject.FieldType.Boolean;
                     field.CheckBox = true;
                     break;
                 case "date__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_DATE;
+                    field.Type = VaultObject.FieldType.Date;
                     break;
                 case "datetime__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_DATETIME;
+                    field.Type = VaultObject.FieldType.DateTime;
                     break;
                 case "number__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_NUMBER;
+                    field.Type = VaultObject.FieldType.Number;
                     VaultObject.Field tmpField3 = MetadataProvider.GetFieldDefn("dynamic_attribute__v", "dynamic_attribute_value_number__v");
                     if (tmpField3 != null)
                     {
@@ -1265,7 +1266,7 @@ namespace SeltaVo.Repository
                     }
                     break;
                 case "picklist__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_PICKLIST;
+                    field.Type = VaultObject.FieldType.Picklist;
                     if (!String.IsNullOrEmpty(item.available_values__v))
                     {
                         // Picklist options are split on ";;", and each one is used as both the
@@ -1289,7 +1290,7 @@ namespace SeltaVo.Repository
                     }
                     break;
                 case "multi_select_picklist__v":
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_PICKLIST;
+                    field.Type = VaultObject.FieldType.Picklist;
                     field.Multivalue = true;
                     if (!String.IsNullOrEmpty(item.available_values__v))
                     {
@@ -1312,7 +1313,7 @@ namespace SeltaVo.Repository
                     }
                     break;
                 default:
-                    field.Type = VaultObject.FieldType.FIELD_TYPE_TEXT;
+                    field.Type = VaultObject.FieldType.String;
                     field.MaxLength = 255;
                     break;
             }

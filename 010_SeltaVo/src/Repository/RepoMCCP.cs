@@ -1764,7 +1764,7 @@ namespace SeltaVo.Repository
     private static IList<string> GetMCCPProductPagelayoutFieldNamesVerticalOrder()
     {
       var fieldNames = new List<string>();
-      var verticalSections = DescribePageBuilder.CreatePageConfig(TortenexObject.mc_cycle_plan_product__v);
+      var verticalSections = DescribePageBuilder.CreatePageConfig(TortenexObject.mc_cycle_plan_product__v, null, true);
 
       if (verticalSections != null)
       {

@@ -29,7 +29,7 @@ namespace SeltaVo.Repository
         /// Returns an empty list when validation is disabled by setting or objectName is empty;
         /// otherwise returns a copy, filtered by AssignedField when fieldName is given.
         /// </summary>
-        public static List<ValidationRule> GetValidationRules(string objectName, string fieldName)
+        public static List<ValidationRule> GetValidationRules(string objectName, string fieldName = null)
         {
             // The disable setting is read once and kept until Clear resets it to null.
             if (_validationDisabled == null)

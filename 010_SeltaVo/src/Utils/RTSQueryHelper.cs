@@ -22,7 +22,7 @@ namespace SeltaVo.Utils
         /// alone. Otherwise it matches both obj.id and obj.mobile_id__v, for example "( Call__v =
         /// 'a1' or Call__v = 'M-7' )".
         /// </summary>
-        public static string GetWhereClauseForRTSId(string id, string queryIdFieldName, string sObjectType, string mobileIdFieldName)
+        public static string GetWhereClauseForRTSId(string id, string queryIdFieldName, string sObjectType, string mobileIdFieldName = "mobile_id__v")
         {
             if (!MetadataProvider.DoesFieldExist(sObjectType, mobileIdFieldName))
             {

@@ -127,7 +127,7 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2296_SOI_Affiliation_Affiliation(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Affiliation;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Affiliation;
         }
         /// <summary>
         /// Reference-type setters pass a null Value through as a null assignment. A non-null value
@@ -135,7 +135,7 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private void set_2296_SOI_Affiliation_Affiliation(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Affiliation = (global::SeltaVo.Model.MAffiliation)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Affiliation = (global::SeltaVo.Model.MAffiliation)Value;
         }
 
         /// <summary>
@@ -144,20 +144,20 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2297_SOI_Affiliation_ParentVM(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ParentVM;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ParentVM;
         }
         private void set_2297_SOI_Affiliation_ParentVM(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ParentVM = (global::SeltaVo.ViewModel.VMSOI)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ParentVM = (global::SeltaVo.ViewModel.VMSOI)Value;
         }
 
         private object get_2298_SOI_Affiliation_AccountPersonLocation(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).AccountPersonLocation;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).AccountPersonLocation;
         }
         private void set_2298_SOI_Affiliation_AccountPersonLocation(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).AccountPersonLocation = (global::SeltaVo.ViewModel.SOI_AccountPersonLocation)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).AccountPersonLocation = (global::SeltaVo.ViewModel.SphereOfInfluence.SOI_AccountPersonLocation)Value;
         }
 
         /// <summary>
@@ -166,27 +166,27 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2299_SOI_Affiliation_IsAccount(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsAccount;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsAccount;
         }
 
         private object get_2300_SOI_Affiliation_IsPerson(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsPerson;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsPerson;
         }
 
         private object get_2301_SOI_Affiliation_HasLocation(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).HasLocation;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).HasLocation;
         }
 
         private object get_2302_SOI_Affiliation_HasIdentifier(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).HasIdentifier;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).HasIdentifier;
         }
 
         private object get_2303_SOI_Affiliation_HasRelatedAccounts(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).HasRelatedAccounts;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).HasRelatedAccounts;
         }
         /// <summary>
         /// Unboxing with (bool)Value throws NullReferenceException when Value is null, and
@@ -195,25 +195,25 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private void set_2303_SOI_Affiliation_HasRelatedAccounts(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).HasRelatedAccounts = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).HasRelatedAccounts = (bool)Value;
         }
 
         private object get_2304_SOI_Affiliation_IsOutofTerritory(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsOutofTerritory;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsOutofTerritory;
         }
         private void set_2304_SOI_Affiliation_IsOutofTerritory(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsOutofTerritory = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsOutofTerritory = (bool)Value;
         }
 
         private object get_2305_SOI_Affiliation_IsNew(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsNew;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsNew;
         }
         private void set_2305_SOI_Affiliation_IsNew(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).IsNew = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).IsNew = (bool)Value;
         }
 
         /// <summary>
@@ -222,67 +222,67 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2306_SOI_Affiliation_RoleLabel(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).RoleLabel;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).RoleLabel;
         }
 
         private object get_2307_SOI_Affiliation_InfluenceLabel(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).InfluenceLabel;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).InfluenceLabel;
         }
 
         private object get_2308_SOI_Affiliation_Role(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Role;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Role;
         }
 
         private object get_2309_SOI_Affiliation_Influence(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Influence;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Influence;
         }
 
         private object get_2310_SOI_Affiliation_RelationshipStrength(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).RelationshipStrength;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).RelationshipStrength;
         }
 
         private object get_2311_SOI_Affiliation_TherapeuticArea(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).TherapeuticArea;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).TherapeuticArea;
         }
 
         private object get_2312_SOI_Affiliation_Comment(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Comment;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Comment;
         }
 
         private object get_2313_SOI_Affiliation_Name(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Name;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Name;
         }
 
         private object get_2314_SOI_Affiliation_NameAndLocation(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).NameAndLocation;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).NameAndLocation;
         }
 
         private object get_2315_SOI_Affiliation_Icon(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Icon;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Icon;
         }
 
         private object get_2316_SOI_Affiliation_Identifier(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).Identifier;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).Identifier;
         }
 
         private object get_2317_SOI_Affiliation_ItemBorderBrush(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ItemBorderBrush;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ItemBorderBrush;
         }
 
         private object get_2318_SOI_Affiliation_CountBadge(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).CountBadge;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).CountBadge;
         }
         /// <summary>
         /// (int)Value unboxes exactly an Int32. A boxed long or double throws InvalidCastException
@@ -290,7 +290,7 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private void set_2318_SOI_Affiliation_CountBadge(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).CountBadge = (int)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).CountBadge = (int)Value;
         }
 
         /// <summary>
@@ -299,22 +299,22 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2319_SOI_Affiliation_ShowCountBadge(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowCountBadge;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowCountBadge;
         }
 
         private object get_2320_SOI_Affiliation_ShowMainArrow(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowMainArrow;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowMainArrow;
         }
 
         private object get_2321_SOI_Affiliation_ShowChildArrow(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowChildArrow;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowChildArrow;
         }
 
         private object get_2322_SOI_Affiliation_FilterPassed(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).FilterPassed;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).FilterPassed;
         }
 
         /// <summary>
@@ -323,38 +323,38 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2323_SOI_Affiliation_ShowTextRight(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextRight;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextRight;
         }
         private void set_2323_SOI_Affiliation_ShowTextRight(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextRight = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextRight = (bool)Value;
         }
 
         private object get_2324_SOI_Affiliation_ShowTextLeft(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextLeft;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextLeft;
         }
         private void set_2324_SOI_Affiliation_ShowTextLeft(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextLeft = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextLeft = (bool)Value;
         }
 
         private object get_2325_SOI_Affiliation_ShowTextTop(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextTop;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextTop;
         }
         private void set_2325_SOI_Affiliation_ShowTextTop(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextTop = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextTop = (bool)Value;
         }
 
         private object get_2326_SOI_Affiliation_ShowTextBottom(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextBottom;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextBottom;
         }
         private void set_2326_SOI_Affiliation_ShowTextBottom(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowTextBottom = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowTextBottom = (bool)Value;
         }
 
         /// <summary>
@@ -363,11 +363,11 @@ namespace SeltaVo.VelreVo_XamlTypeInfo
         /// </summary>
         private object get_2327_SOI_Affiliation_ShowSelected(object instance)
         {
-            return ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowSelected;
+            return ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowSelected;
         }
         private void set_2327_SOI_Affiliation_ShowSelected(object instance, object Value)
         {
-            ((global::SeltaVo.ViewModel.SOI_Affiliation)instance).ShowSelected = (bool)Value;
+            ((global::SeltaVo.ViewModel.SphereOfInfluence.SOI_Affiliation)instance).ShowSelected = (bool)Value;
         }
 
         private object get_2328_SOI_Control_UserControlForMainAccount(object instance)

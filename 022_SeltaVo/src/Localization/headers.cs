@@ -510,7 +510,7 @@ namespace SeltaVo.Service
     {
         System.Threading.Tasks.Task<bool> CleanUpActivityLog(bool cleanupTextFileOnly = false);
         System.Threading.Tasks.Task<string> GetActivityLogsFromTxtFile();
-        void WriteToActivityLog(string process, string description, string syncId);
+        void WriteToActivityLog(string process, string description, string syncId = "");
         void WriteToActivityLog(string process, string objectName, string description, string syncId);
         void WriteToActivityLog(string process, string objectName, string description, string syncId, string retryCount);
         void WriteToActivityLog(string process, string objectId, string description, string syncId, ActivityLog.logid logId);

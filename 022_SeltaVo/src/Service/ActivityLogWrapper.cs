@@ -32,7 +32,7 @@ namespace SeltaVo.Service
             return ActivityLog.GetActivityLogsFromTxtFile();
         }
 
-        public void WriteToActivityLog(string process, string description, string syncId)
+        public void WriteToActivityLog(string process, string description, string syncId = "")
         {
             // Shorter overloads pad the missing fields with empty strings and use noId, so every
             // entry has the same field count.

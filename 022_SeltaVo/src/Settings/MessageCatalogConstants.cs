@@ -195,6 +195,8 @@ namespace SeltaVo.Settings
 
         public const String MSG_EM_NO_EVENT_CONFIG = "NO_EVENT_CONFIG";
         public const String MSG_EM_CONNECTION_REQUIRED = "CONNECTION_REQUIRED";
+        public const String RECONNECT = "RECONNECT";
+        public const String EM_ENABLE_TESTING_WINDOWS = "EM_ENABLE_TESTING_WINDOWS";
         public const String MSG_EM_END_TIME_BEFORE_START_TIME = "END_TIME_BEFORE_START_TIME";
 
         public const String MSG_SURVEYS_DAYS_TILL_END_DATE = "DAYS_TILL_END_DATE";

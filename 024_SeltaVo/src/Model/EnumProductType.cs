@@ -33,6 +33,10 @@ namespace SeltaVo.Model
         HVPromotional,
         [DescriptionEnumValue("Inventory_Monitoring")]
         Inventory_Monitoring,
+        [DescriptionEnumValue("Kit")]
+        Kit,
+        [DescriptionEnumValue("Ddm")]
+        Ddm,
 
         // Other names that callers read for the members above.
         ProductGroup = Product_Group, // RepoOrderProducts (bundle groups)
@@ -45,5 +49,13 @@ namespace SeltaVo.Model
         PromotionalMaterialHighValue = HVPromotional, // RepoVMCallReport: these go to HVPromoProducts
         TRANSACTABLE = Sample, // VMAgenticCallSamplesSection: the samples given with BRC on a group call
         TRANSACTABLE_ALT = Alt_Sample, // VMAgenticCallSamplesSection
+        Product = Detail, // RepoVMCallReport: the single discussed detail product
+        Brand = Detail, // ContractProduct, RepoContractProducts, VMCallReport: detail products are the brands
+        eProductTypeBrand = Detail, // OrderProduct.IsBrand
+        detail = Detail, // RulesForOrder
+        eProductTypeAccount = Detail, // RepoDynamicAttribute: the products of My Setup that configurations name
+        VirtualProduct = Sample, // RepoVMCallReport: these go to SampleProducts
+        PhysicalProduct = Alt_Sample, // RepoVMCallReport: these go to AltSampleProducts
+        collateral = Promotional, // RulesForOrder
     }
 }

@@ -18,6 +18,9 @@ namespace SeltaVo.Model
 		private int? _priority__v;
 		private string _wholesaler__v;
 
+		public const string ApiName = "account_partner__v";
+		public const string FieldName = "name__v";
+
 		public MAccountPartner() : base()
 		{
 			base.SObjName = "account_partner__v";

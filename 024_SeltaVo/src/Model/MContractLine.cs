@@ -8,6 +8,9 @@ namespace SeltaVo.Model
     /// </summary>
     public class MContractLine : SObject
     {
+        // The object's API name, which nameof(...) of this member also gives.
+        public const string contract_line__v = "contract_line__v";
+
         private string _contract;
 
         /// <summary>

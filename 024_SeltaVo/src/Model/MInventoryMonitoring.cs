@@ -15,6 +15,9 @@ namespace SeltaVo.Model
     /// </summary>
     public class MInventoryMonitoring: SObject
     {
+        // The object's API name, which nameof(...) of this member also gives.
+        public const string inventory_monitoring__v = "inventory_monitoring__v";
+
         public MInventoryMonitoring() : base()
         {
             this.SObjName = "inventory_monitoring__v";

@@ -9,6 +9,8 @@ namespace SeltaVo.Model
     /// </summary>
     public class MObjectType : SObject
     {
+        public const string SObjectName = "object_type__v";
+
         public string Status__v { get; set; }
 
         public bool Active 

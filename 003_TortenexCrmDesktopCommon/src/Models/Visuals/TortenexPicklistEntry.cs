@@ -10,7 +10,7 @@ public class TortenexPicklistEntry
 {
     public TortenexPicklistEntry() { }
 
-    public TortenexPicklistEntry(string label, string value, bool defaultValue)
+    public TortenexPicklistEntry(string label, string value, bool defaultValue = false)
     {
         this.Label = label;
         this.Value = value;

@@ -125,7 +125,7 @@ namespace SeltaVo.Repository.EM
         public EMCompoundPredicateType Type { get; }
         public EMPredicate[] Subpredicates { get; }
 
-        public EMCompoundPredicate(EMCompoundPredicateType type, EMPredicate[] subpredicates) :
+        public EMCompoundPredicate(EMCompoundPredicateType type, params EMPredicate[] subpredicates) :
             base("", PredComp.Equals, null)
         {
             Type = type;

@@ -277,7 +277,7 @@ namespace SeltaVo.Repository.OrderManagement
             }
             ds.WhereClause = whereClause.ToString();
             ds.Execute(true);
-            List<SObject> foundRules = ds.GetSObjects();
+            List<SObject> foundRules = ds.GetSObjects().ToList();
             // Each row is cast to OrderRule because ResultType was set above. Invalid rules are
             // skipped after InitRule.
             foreach (OrderRule pr in foundRules)

@@ -18,6 +18,8 @@ namespace SeltaVo.Model.Network
 	[DebuggerDisplay("MDCRFieldType: {field_type__v}, Field: {field_api_name__v}, Obj: {object_api_name__v}, Record Type: {record_type__v}, Country: {country__v}")]
 	public class MDCRFieldType : SObject
 	{
+		public const string STATUS__V_Active = "active__v";
+
 		public MDCRFieldType()
 		{
 			this.SObjName = DCR_FIELD_TYPE.OBJECT_NAME.NAME;
