@@ -10,6 +10,7 @@ namespace Tortenex.CrmDesktop.Common.Features
         View,
         Start,
         LaunchLoader,
-        PreClickContentItem
+        PreClickContentItem,
+        PresentNextMessage
     }
 }

@@ -11,6 +11,8 @@ namespace Tortenex.CrmDesktop.Common.Features
         // Deep links that open CLM media (AppArgumentService reads their ClmUrl and contexts).
         ClmMedia,
         Cobrowse,
-        BuildInCLM
+        BuildInCLM,
+        // The presentation being shown live (MyInsights asks it for its next key message).
+        Live
     }
 }

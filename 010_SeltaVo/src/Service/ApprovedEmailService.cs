@@ -26,7 +26,7 @@ namespace SeltaVo.Service
             if (account != null)
             {
                 // The account becomes the only recipient and is merged in full.
-                var accountInfo = new AccountEmailInfo(new MAccount { id = account.Id }, runFullMerge: true);
+                var accountInfo = new AccountEmailInfo(new MAccount { id = account.Id }, loadFullAccount: true);
                 oParams.Add(ApprovedEmailUtils.EmailRecipientsParam, new List<AccountEmailInfo> { accountInfo });
             }
 

@@ -156,7 +156,7 @@ namespace SeltaVo.Service
                 if (vm != null)
                 {
                     vm.PostInitInstance();
-                    result = await vm.SendLocalCallToHostApp(isTriggeredByExtension: true);
+                    result = await vm.SendLocalCallToHostApp(triggerNavigation: true);
                     logger.Info($"StartCallModeForMeeting: SendLocalCallToHostApp(CallId='{callId}') returned {result}.");
                 }
             });

@@ -154,7 +154,7 @@ namespace SeltaVo.Sync
                         {
                             await ThreadingUtil.RunOnUIAsync(async () =>
                             {
-                                bool isSyncSuccessful = await VMSyncWindow.Instance.InvokeSync(userStarted: false, syncType: SyncCommand.Incremental, autoSync: true);
+                                bool isSyncSuccessful = await VMSyncWindow.Instance.InvokeSync(false, SyncCommand.Incremental);
                                 SetNextAutoSyncTime(isSyncSuccessful);
                             });
                         }

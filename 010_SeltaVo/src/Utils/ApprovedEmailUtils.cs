@@ -76,7 +76,7 @@ public class ApprovedEmailUtils
             null, 
             null, 
             0,
-            category: "approved_email_settings__v"
+            sObjectName: "approved_email_settings__v"
         );
 
         var result = false;
@@ -94,7 +94,7 @@ public class ApprovedEmailUtils
         // channel_metrics__v metadata.
         var sendAsUserIsEnabled = TortenexSettings.GetSetting(
             "approved_email_test_address__v", 
-            category: "approved_email_settings__v"
+            sObjectName: "approved_email_settings__v"
         );
 
         return !IsUserApprovedEmailAdmin() &&
@@ -114,7 +114,7 @@ public class ApprovedEmailUtils
     {
         var isProductMode = true; //Default is product level
         if (TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-                category: "approved_email_settings__v") == 1)
+                sObjectName: "approved_email_settings__v") == 1)
         {
             var cH = getDefaultConsentHeader(Account);
             if (cH != null && cH.approved_email_consent_level__v == "content_type__v")
@@ -144,7 +144,7 @@ public class ApprovedEmailUtils
         var Page = TortenexPageBuilder.CreateTortenexPage(vm, null);
         if (SObj is MAccount)
         {
-            var DescribeAccountPage = new DescribeAccountPage(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+            var DescribeAccountPage = new DescribeAccountPage(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (DescribeAccountPage != null)
                 foreach (var layoutSection in DescribeLayout.DetailSections)
                 {
@@ -162,7 +162,7 @@ public class ApprovedEmailUtils
         }
         else if (SObj is MAddress)
         {
-            var descAddPage = new DescribeAddressPage(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+            var descAddPage = new DescribeAddressPage(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (descAddPage != null)
                 foreach (var layoutSection in DescribeLayout.DetailSections)
                 {
@@ -183,7 +183,7 @@ public class ApprovedEmailUtils
         else
         {
             var describePageConfigBase =
-                new DescribePageConfigBase(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+                new DescribePageConfigBase(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (describePageConfigBase != null)
                 foreach (var layoutSection in DescribeLayout.Sections.OfType<global::Metadata.SeltaVo.Metadata.VaultLayout.DescribeLayoutDetailSection>())
                 {
@@ -355,7 +355,7 @@ public class ApprovedEmailUtils
 
 		var disabledEntryPoints =
             TortenexSettings.GetSetting("disabled_approved_email_entrypoints__v",
-                category: "approved_email_settings__v");
+                sObjectName: "approved_email_settings__v");
         if (string.IsNullOrEmpty(disabledEntryPoints))
             return true;
         // The setting is a ";;"-separated list. Appending the separator to both sides means
@@ -389,20 +389,20 @@ public class ApprovedEmailUtils
     public static bool IsConsentCaptureEnabledInEmailSetting()
     {
         return TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-                category: "approved_email_settings__v") ==
+                sObjectName: "approved_email_settings__v") ==
                1;
     }
 
     public static bool IsEmailOptInEnabledInEmailSetting()
     {
         return !(TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-            category: "approved_email_settings__v") == 1);
+            sObjectName: "approved_email_settings__v") == 1);
     }
 
     public static bool IsAbleToOptInOut()
     {
         var emailOption = TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-            category: "approved_email_settings__v");
+            sObjectName: "approved_email_settings__v");
 
         var result = HasMCConsentUpdateFLS() && emailOption !=1;
 
@@ -687,7 +687,7 @@ public class ApprovedEmailUtils
             templateRecordTypes.Add(x.id);
         }
 
-        SearchProductData spd = new SearchProductData(computeTotalCall: false);
+        SearchProductData spd = new SearchProductData(false, false);
         return GetEmailTemplatesFromApprovedDocumentTable(templateRecordTypes, spd).OrderBy(x=>x.TemplateName).ToList();
     }
 

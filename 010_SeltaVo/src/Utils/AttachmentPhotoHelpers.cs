@@ -241,7 +241,7 @@ namespace SeltaVo.Utils
                     var title = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_FILE_TOO_LARGE, MessageCatalogConstants.MSG_CAT_COMMON, "File Too Large");
                     var errorMessage = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_UPLOAD_FILE_SIZE_ERROR, MessageCatalogConstants.MSG_CAT_COMMON, "File data exceeded the maximum size limit of 35 MB.");
                     var ok = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_OK, MessageCatalogConstants.MSG_CAT_COMMON, "OK");
-                    await new View.Controls.TortenexWarning(title, errorMessage, ok).Show();
+                    await new View.Controls.TortenexWarning(title, errorMessage, ok, string.Empty, null, null, null).Show();
                     return false;
                 }
             }

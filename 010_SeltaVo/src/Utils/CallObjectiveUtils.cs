@@ -306,9 +306,9 @@ namespace SeltaVo.Utils
                 var meta = MetadataProvider;
                 var fields = meta.GetObjectFields("call_objective__v");
                 HashSet<string> fieldNames = new HashSet<string>();
-                foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field field in fields)
+                foreach (global::Metadata.SeltaVo.Metadata.VaultObject.Field @field in fields)
                 {
-                    fieldNames.Add(field.Name);
+                    fieldNames.Add(@field.Name);
                 }
                 return fieldNames;
             }

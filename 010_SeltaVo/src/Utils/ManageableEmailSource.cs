@@ -117,9 +117,9 @@ public class ManageableEmailSource : TortenexObservableObject
             if (AssociatedField.Editable && _metadataProvider.CanUpdate(SObj.SObjName))
             {
                 // If the field is not on the layout then it is not editable
-                Field? field = _metadataProvider.GetFieldOnLayout(AssociatedField.Name,
+                Field? @field = _metadataProvider.GetFieldOnLayout(AssociatedField.Name,
                                                                  SObj.SObjName, SObj.object_type__v);
-                if (field?.Editable ?? false)
+                if (@field?.Editable ?? false)
                 {
                     return true;
                 }

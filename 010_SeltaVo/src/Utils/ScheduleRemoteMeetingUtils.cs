@@ -416,7 +416,7 @@ namespace SeltaVo.Utils
                 Duration = (int)(call.duration__v ?? 0),
                 Timezone = GetUserTimeZone() ?? "",
                 HostVideo = true,
-                Audio = AudioOption.TelephonyAndVoip,
+                Audio = AudioOption.both,
                 HostInChina = false,
                 JoinBeforeHost = false,
             };

@@ -37,7 +37,7 @@ namespace SeltaVo.Utils
                 return false;
             }
 
-            var fieldList = new List<Metadata.SeltaVo.Metadata.VaultObject.Field>
+            var fieldList = new List<global::Metadata.SeltaVo.Metadata.VaultObject.Field>
             {
                 MetadataProvider.GetFieldDefn("call2__v", "signature_captured_remotely__v", true),
                 MetadataProvider.GetFieldDefn("call2__v", "remote_signature_attendee_name__v", true)
@@ -76,7 +76,7 @@ namespace SeltaVo.Utils
                 return false;
             }
 
-            var fieldList = new List<Metadata.SeltaVo.Metadata.VaultObject.Field>
+            var fieldList = new List<global::Metadata.SeltaVo.Metadata.VaultObject.Field>
             {
                 MetadataProvider.GetObjectField("signature_captured_share_link__v", "call2__v", true),
                 MetadataProvider.GetObjectField("signature_request_uuid__v", "call2__v", true)

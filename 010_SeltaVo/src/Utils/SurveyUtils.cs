@@ -123,7 +123,7 @@ namespace SeltaVo.Utils
 			if (string.IsNullOrEmpty(territoryName))
 			{
 				HashSet<string> userTerritoriesOnThisAcct = new();
-				var accountUserTerritories = RepoTerritory.GetAccountUserTerrs(accountId, includeRestricted: false);
+				var accountUserTerritories = RepoTerritory.GetAccountUserTerrs(accountId, false);
 				foreach (var territoryObject in accountUserTerritories)
 				{
 					userTerritoriesOnThisAcct.Add(territoryObject.Name);
@@ -415,7 +415,7 @@ namespace SeltaVo.Utils
 			// accountTypesPred is either empty or ends with " AND ", so plain concatenation yields
 			// a valid clause either way.
 			surveyDataService.WhereClause = accountTypesPred + $"channels__v LIKE '%{channel}%' AND open__v='true'";
-			surveyDataService.Execute(isSelectOnly: true);
+			surveyDataService.Execute(loadDependencies: false);
 			return surveyDataService.GetSObjects();
 		}
 
@@ -427,7 +427,7 @@ namespace SeltaVo.Utils
 			surveyDataService.SelectFields = metadataProvider.GetQueryFields("survey__v");
 			var clause = $"channels__v LIKE '%{channel}%' AND open__v='true' AND allow_anonymous_responses__v='true'";
 			surveyDataService.WhereClause = string.IsNullOrEmpty(predicate) ? clause : clause + " AND " + predicate;
-			surveyDataService.Execute(isSelectOnly: true);
+			surveyDataService.Execute(loadDependencies: false);
 			return surveyDataService.GetSObjects();
 		}
 
@@ -647,7 +647,7 @@ namespace SeltaVo.Utils
 								 $"survey_target_status__v = 'saved__v') and " +
 								 $"survey__v = '{EscapeSql(surveyId)}' AND {predAccountwhere}";
 
-			surveyTargetDataService.Execute(isSelectOnly: true);
+			surveyTargetDataService.Execute(loadDependencies: false);
 
 			// Newest modified first, so the first in-range target is the most recently changed
 			// open draft.
@@ -682,7 +682,7 @@ namespace SeltaVo.Utils
 												$"(survey_target_status__v = 'pending__v' or " +
 												$"survey_target_status__v = 'saved__v') and survey__v = '{EscapeSql(surveyId)}' and " +
 												$"user__v = '{EscapeSql(userId)}'";
-			surveyTargetDataService.Execute(isSelectOnly: true);
+			surveyTargetDataService.Execute(loadDependencies: false);
 			// The first match is returned, with no ordering, or null if there is none.
 			return surveyTargetDataService.GetSObjects().FirstOrDefault() as MSurveyTarget;
 		}

@@ -14,7 +14,7 @@ namespace SeltaVo.View
         /// Returns null when there is no model, on back navigation, when no page config is built,
         /// or when setup throws.
         /// </summary>
-        internal static TortenexPage CreateTortenexPage(VMBase viewModel, NavigationEventArgs e)
+        internal static TortenexPage CreateTortenexPage(VMBase viewModel, NavigationEventArgs e = null)
         {
             // handling the properties of the GoingBack Mode for the ViewModel
             if (viewModel == null || viewModel.Model == null)

@@ -38,8 +38,8 @@ namespace SeltaVo.ViewModel
         /// constructor and leave the rest empty.
         /// </summary>
         public GenericObjectSummary(string Id, string name, ColumnData column2, ColumnData column3,
-            ColumnData column4, ColumnData column5, ColumnData column6, ColumnData column7,
-            ColumnData column8, ColumnData column9, ColumnData column10)
+            ColumnData column4, ColumnData column5, ColumnData column6 = null, ColumnData column7 = null,
+            ColumnData column8 = null, ColumnData column9 = null, ColumnData column10 = null)
             : this(Id, name)
         {
             _column2 = column2;

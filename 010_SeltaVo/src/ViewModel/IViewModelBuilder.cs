@@ -17,7 +17,7 @@ namespace SeltaVo.ViewModel.Interfaces
             Dictionary<string, object>? initParams = null) where T : VMBase;
 
         /// <summary>The view model of the object's mapped type (or the generic one).</summary>
-        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state,
+        VMBase? CreateInstance(string? id, string objectName, string? objectTypeId = null, eObjectState state = eObjectState.View,
             Dictionary<string, object>? initParams = null);
 
         /// <summary>Like CreateInstance, with populateViewModel run on the new view model for a bulk save.</summary>

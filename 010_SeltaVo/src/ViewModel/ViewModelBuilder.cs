@@ -126,7 +126,7 @@ public class ViewModelBuilder : IViewModelBuilder
         return viewModel;
     }
 
-    public VMBase? CreateInstance(string? id, string objectName, string? objectTypeId, eObjectState state,
+    public VMBase? CreateInstance(string? id, string objectName, string? objectTypeId = null, eObjectState state = eObjectState.View,
         Dictionary<string, object>? initParams = null)
     {
         var type = GetViewModelType(objectName);

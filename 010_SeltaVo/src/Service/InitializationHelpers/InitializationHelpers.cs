@@ -10,6 +10,7 @@ using SeltaVo.View.Utility;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Account.KOLProfile;
 using SeltaVo.ViewModel.ConsentCapture;
+using SeltaVo.View.ConsentCapture;
 using SeltaVo.ViewModel.HomePage;
 using SeltaVo.ViewModel.OrderManagement;
 using Windows.Foundation;
@@ -266,6 +267,26 @@ namespace SeltaVo.Service.InitializationHelpers
 
     public partial class HomepageInitializer : IPageInitializer
     {
+        /// <summary>
+        /// Builds the home page view model as VHomePage does on a forward navigation: a new,
+        /// initialised VMHomePage that takes the navigation context's parameters.
+        /// </summary>
+        public Task<BaseInitializationResult> NavigateToPage(Type pageType, object parameter)
+        {
+            var vm = new VMHomePage();
+            vm.Initialize();
+            if (parameter is TortenexNavigationContext navContext)
+            {
+                vm.NavParam = navContext.Parameters;
+            }
+
+            return Task.FromResult<BaseInitializationResult>(new HomepageResult { VMHomePage = vm });
+        }
+
+        public Task NavigateFromPage(BaseInitializationResult result)
+        {
+            return Task.CompletedTask;
+        }
     }
 
     public class HorizontalSectionPageInitializer : IPageInitializer
@@ -551,6 +572,11 @@ namespace SeltaVo.Service.InitializationHelpers
             result.VMMedicalInsConfigurableList = new ViewModel.MedicalInsights.VMMedicalInsightsConfigurableList();
 
             return result;
+        }
+
+        public Task NavigateFromPage(BaseInitializationResult result)
+        {
+            return Task.CompletedTask;
         }
     }
 

@@ -17,5 +17,10 @@ namespace SeltaVo.Service.InitializationHelpers
             result.VMSampleInvList = new VMMySampleList();
             return result;
         }
+
+        public Task NavigateFromPage(BaseInitializationResult result)
+        {
+            return Task.CompletedTask;
+        }
     }
 }

@@ -13,6 +13,7 @@ using SeltaVo.View.MedicalInquiry;
 using SeltaVo.View.OrderManagement;
 using SeltaVo.View.Surveys;
 using SeltaVo.ViewModel;
+using Tortenex.CrmDesktop.Views.Interfaces;
 
 namespace SeltaVo.Sync.AutoSyncMerge
 {

@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using System.Collections.Specialized;
 using System.Text;
 using System.Text.Json;
+using SQLite;
 using MelneDor.Common;
 using MelneDor.Common.Applications.Interfaces.Core;
 using SeltaVo.Database;

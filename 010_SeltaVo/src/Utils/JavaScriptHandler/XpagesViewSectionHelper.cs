@@ -132,7 +132,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     if (report != null)
                     {
                         OpenMyInsightTabCommand?.Execute(new OrderReport(report));
-                        SunrisebarUtils.GetSunrisebar(CachedSunrisebarType.HomePageMyInsights).SelectHeaderByName(report?.Name);
+                        SunrisebarUtils.GetSunrisebar(CachedSunrisebarType.HomePageMyInsights, null).SelectHeaderByName(report?.Name);
                         success = true;
                     }
                 } 

@@ -39,7 +39,20 @@ namespace DataModelsShared.RemoteSignature
             /// <summary>
             /// An error has occurred and the channel is no longer useable.
             /// </summary>
-            Error = 6
+            Error = 6,
+
+            // Names RemoteSignatureController and VMRemoteSignature use: the server's status
+            // strings in capitals; a status it does not list (still pending) reads as None, and
+            // an empty or failed status as Error.
+            NONE = None,
+            CREATED = Created,
+            INITIALIZED = Initialized,
+            CONNECTED = Connected,
+            DISCONNECTED = Disconnected,
+            CLOSED = Closed,
+            INVALID = Error,
+            PENDING = None,
+            UNKNOWNERROR = Error
         }
 
         /// <summary>
