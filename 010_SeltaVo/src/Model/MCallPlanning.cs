@@ -17,7 +17,7 @@ using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
-using static SeltaVo.Database.DbFunc;
+using static SeltaVo.Database.DBUtils;
 using SeltaVo.View.Controls;
 using SeltaVo.Model;
 using SeltaVo.ViewModel;

@@ -285,9 +285,9 @@ namespace SeltaVo.Settings
             return GetBoolean(setting, string.Empty, string.Empty, sObjectName, conn);
         }
 
-        public static int GetIntegerWithDefault(string setting)
+        public static int GetIntegerWithDefault(string setting, string sObjectName = "tortenex_settings__v")
         {
-            return GetIntegerWithDefault(setting, null, null, 0);
+            return GetIntegerWithDefault(setting, null, null, 0, sObjectName);
         }
 
         /// <summary>

@@ -1,0 +1,21 @@
+using System;
+using Microsoft.UI.Xaml.Data;
+
+namespace SeltaVo.View.Converter
+{
+    /// <summary>
+    /// False for null, true for any value.
+    /// </summary>
+    public class NullToFalseBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+        {
+            return value != null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Microsoft.UI.Xaml.Data;
+using System;
+
+namespace Tortenex.CrmDesktop.Views.Converters.Catalog
+{
+    public sealed class NullOrEmptyStringToBooleanFalseConverter : IValueConverter
+    {
+        /// <summary>
+        /// A value that is null, empty or white-space gives false; any other value gives true.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, string language)
+            => NullOrEmptyStringGuard.IsNullOrEmpty(value) ? false : true;
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
+}
