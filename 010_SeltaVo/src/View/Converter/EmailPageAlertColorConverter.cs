@@ -1,0 +1,30 @@
+using System;
+using Microsoft.UI.Xaml.Data;
+using SeltaVo.View.Controls.Email;
+using Tortenex.CrmDesktop.Common.Features;
+
+namespace SeltaVo.View.Converter
+{
+    /// <summary>
+    /// Background of an email page alert by its level: critical for Error, caution for Warning, neutral
+    /// for any other level or value.
+    /// </summary>
+    public class EmailPageAlertColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+        {
+            var level = value is EmailAlertLevel alertLevel ? alertLevel : EmailAlertLevel.None;
+            return ResourceLookup.GetThemeBrush(level switch
+            {
+                EmailAlertLevel.Error => ColorThemeResourceKey.SystemFillColorCriticalBackgroundBrush,
+                EmailAlertLevel.Warning => ColorThemeResourceKey.SystemFillColorCautionBackgroundBrush,
+                _ => ColorThemeResourceKey.SystemFillColorNeutralBackgroundBrush
+            });
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
