@@ -1216,16 +1216,16 @@ namespace SeltaVo.View.Controls.Scheduler
             var origDate = item.CurrentDate;
             var newStartDateTime = startDateTime.Value.AddDays(offsetCol).AddMinutes(offsetMinutes);
 
-            var origObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, origDate, eObjectState.None);
-            var newObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, newStartDateTime, eObjectState.None);
+            var origObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, origDate, eObjectState.eObjStateNone);
+            var newObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, newStartDateTime, eObjectState.eObjStateNone);
             var disAssoc = CallObjectiveUtils.CallObjectivesNotCompletedExcept(origObjectives, newObjectives);
 
             if (item.CallData.zvod_unique_group_activities__v && item.CallAttendees != null && item.CallAttendees.Count > 0)
             {
                 foreach (var attendee in item.CallAttendees)
                 {
-                    var attendeeOrigObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(attendee, origDate, eObjectState.None);
-                    var attendeeNewObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(attendee, newStartDateTime, eObjectState.None);
+                    var attendeeOrigObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(attendee, origDate, eObjectState.eObjStateNone);
+                    var attendeeNewObjectives = CallObjectiveUtils.CallObjectivesWithinDateRange(attendee, newStartDateTime, eObjectState.eObjStateNone);
                     disAssoc.AddRange(CallObjectiveUtils.CallObjectivesNotCompletedExcept(attendeeOrigObjectives, attendeeNewObjectives));
                 }
             }
@@ -1391,7 +1391,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 bool userSaidYes = await AskSendEmailInvitation();
                 if (userSaidYes)
                 {
-                    var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(callData.id, EnumCalendarDataType.call2__v.ToString(), callData.object_type__v, eObjectState.Read) as VMCallReport;
+                    var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(callData.id, EnumCalendarDataType.call2__v.ToString(), callData.object_type__v, eObjectState.Read) as VMCallReport;
                     vm?.PostInitInstance();
                     vm?.SendAEInvite();
                 }
@@ -1801,7 +1801,7 @@ namespace SeltaVo.View.Controls.Scheduler
                         {
                             Dictionary<string, object> parameters = new Dictionary<string, object>();
                             parameters.Add("date__v", selectedDateTime.Date);
-                            var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(
+                            var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(
                                                 null, EnumCalendarDataType.time_off_territory__v.ToString(), null, eObjectState.New, parameters);
                             navigationService.Navigate(EnumCalendarDataType.time_off_territory__v.ToString(), vm);
                         }

@@ -1377,7 +1377,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 int offset = linkButton.Name[linkButton.Name.Length - 1] - '0';
                 if (offset >= 0)
                 {
-                    VisualTreeExtensions.GetFirstAncestorOfType<MyScheduleView>(sender as FrameworkElement).ShowDayViewWithTargetDate(DateStart.AddDays(offset));
+                    Tortenex.CrmDesktop.Views.Features.VisualTreeExtensions.GetFirstAncestorOfType<MyScheduleView>(sender as FrameworkElement).ShowDayViewWithTargetDate(DateStart.AddDays(offset));
                 }
             }
         }
@@ -2039,8 +2039,8 @@ namespace SeltaVo.View.Controls.Scheduler
             DateTime curDate = item.CurrentDate;
             DateTime dtTime = ((DateTime)dtVal).AddDays(offsetCol);
             var dtNew = dtTime.AddMinutes(offsetMinutes);
-            var old = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, curDate, eObjectState.None);
-            var newx = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, dtNew, eObjectState.None);
+            var old = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, curDate, eObjectState.eObjStateNone);
+            var newx = CallObjectiveUtils.CallObjectivesWithinDateRange(item.CallData, dtNew, eObjectState.eObjStateNone);
             // Objectives valid on the old date but not the new one; when there are any, the user
             // confirms before they are removed.
             var disAssoc = CallObjectiveUtils.CallObjectivesNotCompletedExcept(old, newx);

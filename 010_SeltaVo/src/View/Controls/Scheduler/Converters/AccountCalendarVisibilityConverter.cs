@@ -19,7 +19,7 @@ namespace SeltaVo.View.Controls.Scheduler.Converters
             if (value is SchedulerSidebarItem account
                 && !account.IsChildAccount
                 && !string.IsNullOrEmpty(account?.AccountId)
-                && DescribePageBuilder.CreatePageConfig("account__v", account.AccountRecordTypeId, eObjectState.None).TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "multichannel_calendar__v")!=null)
+                && DescribePageBuilder.CreatePageConfig("account__v", account.AccountRecordTypeId, eObjectState.eObjStateNone).TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "multichannel_calendar__v")!=null)
                 return Visibility.Visible;
             return Visibility.Collapsed;
         }
