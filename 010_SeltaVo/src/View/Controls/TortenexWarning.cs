@@ -34,7 +34,7 @@ namespace SeltaVo.View.Controls
         private DispatcherTimer _autoCloseTimer;
 
         //          This is the constructor that most will be using it. Likely others will be added such as passing in icons      
-        public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction)
+        public TortenexWarning(string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction = null)
         {
             buildContents(msg, okBtn, cancelBtn, action, cancelAction, new List<string>());
         }
@@ -61,9 +61,10 @@ namespace SeltaVo.View.Controls
         }
 
         /// <summary>
-        /// A null msg2 is allowed here and just adds no extra lines.
+        /// A null msg2 is allowed here and just adds no extra lines; with no cancel label the
+        /// dialog has the OK button only (the pages show a titled message with one close button).
         /// </summary>
-        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
+        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn = null, RoutedEventHandler action = null, RoutedEventHandler cancelAction = null, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
         {
             buildContents(msg, okBtn, cancelBtn, action, cancelAction, msg2, title, okBtnAccent, dialogSize);
         }
