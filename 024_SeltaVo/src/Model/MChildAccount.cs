@@ -18,15 +18,6 @@ namespace SeltaVo.Model
 	/// </summary>
 	public class MChildAccount : SObject
     {
-	    /// <summary>
-	    /// API names (object and fields) as the lookups and filters write them.
-	    /// </summary>
-	    public static class Names
-	    {
-	        public const string child_account = "child_account__v";
-	        public const string parent_account = "parent_account__v";
-	    }
-
         public MChildAccount()
         {
             // SObjName ties this model to the child_account__v object; the data services and
@@ -759,6 +750,15 @@ namespace SeltaVo.Model
             }
             
             return compared != 0 ? compared : CompareByParentChildName(x, y);
+        }
+
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string child_account = "child_account__v";
+            public const string parent_account = "parent_account__v";
         }
     }
 }
