@@ -20,8 +20,8 @@ public class ErrorRedPillPopup
 	/// Initializes the "red pill" Popup with the viewmodel of custom message and list of errors.
 	/// </summary>
 	/// <param name="customErrorMessage">The custom error message.</param>
-	/// <param name="errors">The list of errors.</param>
-	public ErrorRedPillPopup(string customErrorMessage, List<string> errors)
+	/// <param name="errors">The list of errors; none when omitted.</param>
+	public ErrorRedPillPopup(string customErrorMessage, List<string> errors = null)
 	{
 		// The view model replaces null inputs, so the popup never holds a null message or list.
 		var vm = new ErrorRedPillVm(customErrorMessage, errors);

@@ -12,9 +12,10 @@ namespace SeltaVo.View.Controls
     public class TortenexWarningOKCancel : TortenexWarning
     {
         /// <summary>
-        /// A null cancel label gives only the OK button, placed in the right column.
+        /// A null cancel label gives only the OK button, placed in the right column; without an
+        /// action OK only closes the dialog.
         /// </summary>
-        internal TortenexWarningOKCancel(String msg, RoutedEventHandler action) : base(msg, MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_OK, "Common", "Ok"),
+        internal TortenexWarningOKCancel(String msg, RoutedEventHandler action = null) : base(msg, MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_OK, "Common", "Ok"),
             null, action, null)
         {
 
