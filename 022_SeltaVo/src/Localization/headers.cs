@@ -533,7 +533,7 @@ namespace SeltaVo.Service
     {
         System.Threading.Tasks.Task<bool> CleanUpActivityLog(bool cleanupTextFileOnly = false);
         System.Threading.Tasks.Task<string> GetActivityLogsFromTxtFile();
-        void WriteToActivityLog(string process, string description, string syncId);
+        void WriteToActivityLog(string process, string description, string syncId = "");
         void WriteToActivityLog(string process, string objectName, string description, string syncId);
         void WriteToActivityLog(string process, string objectName, string description, string syncId, string retryCount);
         void WriteToActivityLog(string process, string objectId, string description, string syncId, ActivityLog.logid logId);
@@ -580,7 +580,13 @@ namespace SeltaVo.Settings
         HelicopterView = 32,        // VMOrder.2 OpenHelicopterViewByDefault: open in helicopter view
         SearchHelicopterView = 64,  // VMOrder.2: helicopter view opened from search
         TapAutomaticQuantity = 128, // VMOrder.5: tap adds lines with an automatic quantity
-        None = BasicMode            // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        None = BasicMode,           // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        // VMInvMon: inventory lines restricted to the contract's lines (setting 4), or a line
+        // added for every product (settings 1 and 3).
+        Restricted = ContractValidLines,
+        NonRestricted = MassAddLines,
+        // VMOrder.12 DiscardBeforeSave: lines entered by barcode scan.
+        Barcode = 256
     }
 
     public interface ISettingsHandler
