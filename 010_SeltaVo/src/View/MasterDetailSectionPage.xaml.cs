@@ -567,7 +567,7 @@ namespace SeltaVo.View
                 {
                     // vmFields holds only the fields from sections already added, that is, the
                     // ones above the dynamic attributes.
-                    var dynamicAttributes = DynamicAttributeSections.BuildDyanmicAttributeSections(vmFields, _tortenexPage, readOnly: true, _viewModel);
+                    var dynamicAttributes = DynamicAttributeSections.BuildDyanmicAttributeSections(vmFields, _tortenexPage, viewMode: true, _viewModel);
                     
                     if (dynamicAttributes != null && dynamicAttributes.Count > 0)
                     {
@@ -616,7 +616,7 @@ namespace SeltaVo.View
                 else
                 {
                     //Build Multipart Child Elements
-                    List<object> multiPartElements = section.BuildMultiPartElements(new Thickness(16, 16, 16, 0), _viewModel, isReadOnly: false);
+                    List<object> multiPartElements = section.BuildMultiPartElements(new Thickness(16, 16, 16, 0), _viewModel);
                     if (multiPartElements?.Count > 0)
                     {
                         // Multipart sections change their item lists after the build, so this page
@@ -642,7 +642,7 @@ namespace SeltaVo.View
                 }
             }
 
-            _viewModel.SetVMFields(vmFields, saveExisting: false);
+            _viewModel.SetVMFields(vmFields, keepErrors: false);
 
             var headerGrid = new Grid
             {
@@ -1050,7 +1050,7 @@ namespace SeltaVo.View
 
                 // After a merge, all displayed related lists drop their cached views, so the
                 // selected one is rebuilt from fresh data.
-                if (_rlDateMerge != null && _rlDateMerge.IsMergeHappended(showCheckBox: true))
+                if (_rlDateMerge != null && _rlDateMerge.IsMergeHappended(resetAfterRead: true))
                 {
                     RefreshRelateLists(SelectItem);
                 }

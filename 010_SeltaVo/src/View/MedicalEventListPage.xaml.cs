@@ -137,8 +137,8 @@ public sealed partial class MedicalEventListPage
             var vm = new MedicalEventFiltersDialog(_myData.VmMedEventFilters);
             await vm.ShowAsync();
 
-            // Filtering is applied only when the dialog closes with no button result.
-            if (vm.Result == ContentDialogResult.None)
+            // Filtering is applied only when the dialog closes through its Apply button.
+            if (vm.Result == ViewModel.MySchedule.DialogResult.Yes)
             {
                 _myData.VmMedEventFilters.ApplyFiltering();
             }

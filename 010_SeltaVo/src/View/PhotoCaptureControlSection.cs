@@ -25,7 +25,7 @@ namespace SeltaVo.View
             _vm = ParentPage.DataContext;
         }
 
-        public PhotoCaptureControlSection(TortenexPage parentPage) : base(parentPage)
+        public PhotoCaptureControlSection(TortenexPage parentPage) : base(parentPage, null)
         {
             _vm = ParentPage.DataContext;
         }
@@ -72,7 +72,7 @@ namespace SeltaVo.View
                 label,
                 this.section,
                 null,
-                dataContext: dataContext,
+                datacontext: dataContext,
                 showBorders: showBorders,
                 headerTypographyKey: headerTypographyKey);
         }

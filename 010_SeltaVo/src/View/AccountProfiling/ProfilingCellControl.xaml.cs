@@ -297,7 +297,7 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
                 vm.KeypadType = ExtCtrNumber.ExtCtrNumberType.Decimal;
 
             vm.ValueNumber = currentValue;
-            var control = new GeneralQuantityControl(vm);
+            var control = new GeneralQuantityControl(vm, null);
             control.OnDoneClicked += NumberControl_DoneClick;
             customControl = control;
         }
@@ -315,7 +315,8 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
                 currentValue,
                 Tortenex.CrmDesktop.Views.Controls.DateTimeEntryMode.Date,
                 true,
-                DatePopup_ValueSaved);
+                DatePopup_ValueSaved,
+                null);
         }
         else if (FieldType == FieldType.DateTime)
         {
@@ -329,7 +330,8 @@ public sealed partial class ProfilingCellControl : UserControl, INotifyPropertyC
                 currentValue,
                 Tortenex.CrmDesktop.Views.Controls.DateTimeEntryMode.DateTime,
                 true,
-                DatePopup_ValueSaved);
+                DatePopup_ValueSaved,
+                null);
         }
 
         // Field types other than QUANTITY, DATE and DATETIME build no content, so no flyout opens

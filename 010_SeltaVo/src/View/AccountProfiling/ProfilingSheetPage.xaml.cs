@@ -517,12 +517,10 @@ namespace SeltaVo.View.AccountProfiling
 
             var userPromptInfo = new UserPromptInfo
             (
-                message: CoreMessageManager.LeaveCommentMessage,
-                description: string.Empty,
-                negativeButtonText: CommonMessageManager.CancelMessage,
-                positiveButtonText: CommonMessageManager.SubmitMessage,
-                onNegativeButtonClicked: null,
-                data: null
+                title: CoreMessageManager.LeaveCommentMessage,
+                message: string.Empty,
+                closeButtonText: CommonMessageManager.CancelMessage,
+                primaryButtonText: CommonMessageManager.SubmitMessage
             )
             {
                 CustomContent = commentBox
@@ -573,12 +571,10 @@ namespace SeltaVo.View.AccountProfiling
             };
 
             var dialogInfo = new UserPromptInfo(
+                title: string.Empty,
                 message: string.Empty,
-                description: string.Empty,
-                negativeButtonText: CommonMessageManager.CancelMessage,
-                positiveButtonText: CommonMessageManager.SaveMessage,
-                onNegativeButtonClicked: null,
-                data: null)
+                closeButtonText: CommonMessageManager.CancelMessage,
+                primaryButtonText: CommonMessageManager.SaveMessage)
             {
                 CustomContent = infoPane
             };
@@ -624,12 +620,10 @@ namespace SeltaVo.View.AccountProfiling
         {
             var dialogInfo = new UserPromptInfo
             (
-                message: CoreMessageManager.CancelWithoutSavingMessage,
-                description: CoreMessageManager.ChangesLostMessage,
-                negativeButtonText: VaultCrmCommonMessageManager.GoBackMessage,
-                positiveButtonText: VaultCrmCommonMessageManager.ContinueMessage,
-                onNegativeButtonClicked: null,
-                data: null
+                title: CoreMessageManager.CancelWithoutSavingMessage,
+                message: CoreMessageManager.ChangesLostMessage,
+                closeButtonText: VaultCrmCommonMessageManager.GoBackMessage,
+                primaryButtonText: VaultCrmCommonMessageManager.ContinueMessage
             );
 
             var dialogResult = await Current.GetInstance<IDialogService>().ShowDialogAsync(dialogInfo, XamlRoot);

@@ -107,7 +107,7 @@ namespace SeltaVo.View.AccountProfiling
                 if (profilingSheet.comment__v != infoPane.Comment)
                 {
                     profilingSheet.comment__v = infoPane.Comment;
-                    CommonServiceLocator.ServiceLocator.Current.GetInstance<RepoAccountProfiling>().SaveProfilingSheet(profilingSheet);
+                    CommonServiceLocator.ServiceLocator.Current.GetInstance<RepoAccountProfiling>().SaveProfilingSheet(profilingSheet, 0);
                     RealTimeSyncUtils.TriggerAutoSend();
                 }
             }

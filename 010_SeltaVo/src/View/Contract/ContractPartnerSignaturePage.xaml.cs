@@ -80,7 +80,7 @@ namespace SeltaVo.View.Contract
                     // without lines show no empty section.
                     if (panel != null && panel.Children.Count == 1)
                     {
-                        Expander expand = new(res.LabelPlural, panel, headerStyle: TypographyKeys.Size13SemiBold, varified: true);
+                        Expander expand = new(res.LabelPlural, panel, headerTypographyKey: TypographyThemeResourceKey.BodyMediumBold);
                         expand.Margin = new Thickness(0, 0, 0, 10);
                         expand.ContentBorder.Margin = new Thickness(0);
 
@@ -305,7 +305,7 @@ namespace SeltaVo.View.Contract
                     continue;
                 }
 
-                FrameworkElement sectionElement = section.BuildToggleSection(new Thickness(10, 0, 0, 10), isHeaderVisible: true, resourceKey: TypographyKeys.Size13SemiBold);
+                FrameworkElement sectionElement = section.BuildToggleSection(new Thickness(10, 0, 0, 10), headerTypographyKey: TypographyThemeResourceKey.BodyMediumBold);
                 if (sectionElement != null)
                 {
                     this.ContractView.Items.Add(sectionElement);
@@ -315,7 +315,7 @@ namespace SeltaVo.View.Contract
             // The attachment section is only added when there is at least one attachment.
             if (attachmentsSection.Attachments.Count > 0)
             {
-                FrameworkElement subViewElement = attachmentsSection.BuildToggleSection(new Thickness(10, 10, 0, 10), isHeaderVisible: true, resourceKey: TypographyKeys.Size13SemiBold);
+                FrameworkElement subViewElement = attachmentsSection.BuildToggleSection(new Thickness(10, 10, 0, 10), headerTypographyKey: TypographyThemeResourceKey.BodyMediumBold);
                 if (subViewElement != null)
                 {
                     this.Attachments.Children.Add(subViewElement);

@@ -747,12 +747,12 @@ namespace SeltaVo.View.Contract
         }
 
         /// <summary>
-        /// Returns to the call report as a non-clone navigation.
+        /// Returns to the call report without saving.
         /// </summary>
         void backButton_Tapped(object sender, TappedRoutedEventArgs e)
         {
             var vmContract = this.DataContext;
-            CallObjectiveUtils.NavigateBackToCallReport(this.DataContext, isClone: false);
+            CallObjectiveUtils.NavigateBackToCallReport(this.DataContext, doSave: false);
         }
     }
 }

@@ -2,7 +2,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml;
 using SeltaVo.View.Controls.ConnectedMode;
 
-namespace SeltaVo.View.Controls
+namespace SeltaVo.View.Controls.ConnectedMode
 {
     /// <summary>
     /// A custom version of ListViewEx to enable having the source indicate what items are are visuallably selected

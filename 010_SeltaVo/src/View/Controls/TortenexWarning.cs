@@ -64,9 +64,9 @@ namespace SeltaVo.View.Controls
         /// A null msg2 is allowed here and just adds no extra lines; with no cancel label the
         /// dialog has the OK button only (the pages show a titled message with one close button).
         /// </summary>
-        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn = null, RoutedEventHandler action = null, RoutedEventHandler cancelAction = null, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
+        public TortenexWarning(string title, string msg, string okBtn, string cancelBtn = null, RoutedEventHandler action = null, RoutedEventHandler cancelAction = null, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null, bool showCommandsSeparator = false)
         {
-            buildContents(msg, okBtn, cancelBtn, action, cancelAction, msg2, title, okBtnAccent, dialogSize);
+            buildContents(msg, okBtn, cancelBtn, action, cancelAction, msg2, title, okBtnAccent, dialogSize, showCommandsSeparator);
         }
 
         public TortenexWarning(TortenexWarningContentHolder contentHolder, RoutedEventHandler action, RoutedEventHandler cancelAction, List<string> msg2 = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
@@ -96,7 +96,7 @@ namespace SeltaVo.View.Controls
         }
 
         private void buildContents(string msg, string okBtn, string cancelBtn, RoutedEventHandler action, RoutedEventHandler cancelAction, List<string> msg2,
-            string title = null, bool okBtnAccent = true, DialogSize? dialogSize = null)
+            string title = null, bool okBtnAccent = true, DialogSize? dialogSize = null, bool showCommandsSeparator = false)
         {
             _contentDialog = new ContentDialog()
             {
@@ -188,6 +188,12 @@ namespace SeltaVo.View.Controls
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Padding = Microsoft.UI.Xaml.Application.Current.Resources["ContentDialogPadding"] as Thickness? ?? new Thickness(24)
             };
+            if (showCommandsSeparator)
+            {
+                // A line between the message and the command buttons.
+                buttonGrid.BorderThickness = new Thickness(0, 1, 0, 0);
+                buttonGrid.BorderBrush = ResourceLookup.GetThemeBrush(ColorThemeResourceKey.ColorNeutral30);
+            }
             buttonGrid.ColumnDefinitions.AddAll(new[]
             {
                 new ColumnDefinition {Width = new GridLength(1, GridUnitType.Star)},

@@ -99,7 +99,7 @@ namespace SeltaVo.View.EM
             // The data context is set before InitControls so the controls are created against this
             // object.
             page.SetDataContext(ViewModel.ObjectVM);
-            page.InitControls(enableEditing: true);
+            page.InitControls(withoutRelatedLists: true);
 
             // Only the first section is shown; a page with no sections leaves the container
             // hidden.
@@ -109,8 +109,7 @@ namespace SeltaVo.View.EM
                 FrameworkElement built = section.BuildToggleSection(
                     new Microsoft.UI.Xaml.Thickness(16, 0, 16, 0),
                     ViewModel.ObjectVM,
-                    initiallyExpanded: true,
-                    sectionHeaderTypography: TypographyThemeResourceKey.BodyMedium);
+                    headerTypographyKey: TypographyThemeResourceKey.BodyMedium);
 
                 // The container becomes visible only when the section actually produced an
                 // element.

@@ -115,12 +115,7 @@ namespace SeltaVo.View.Email
                 _mediator,
                 null,
                 selectedFragments,
-                new ApprovedEmailEntryModule(
-                    ApprovedEmailEntryPoint.Email,
-                    preExpandCustomSignatureSource: null,
-                    businessActivityId: null,
-                    bSendMode: true,
-                    contactObjectName: null),
+                new ApprovedEmailEntryModule(ApprovedEmailEntryPoint.Email),
                 new ViewEmailContext(row),
                 null);
             

@@ -10,6 +10,11 @@ namespace SeltaVo.View.Email;
 /// </summary>
 public interface IEmailPageMediator
 {
+    /// <summary>
+    /// Registers a client to be told of the notifications below (the page itself and its tabs).
+    /// </summary>
+    void AddClient(IEmailMediatorClient item);
+
     void NotifyRecipientChanged(IEmailMediatorClient sender, IEnumerable<AccountEmailInfo> accounts, AccountEmailInfo selected);
 
     void NotifyAlertOccurs(IEmailMediatorClient sender, IEnumerable<EmailPageAlert> alerts);

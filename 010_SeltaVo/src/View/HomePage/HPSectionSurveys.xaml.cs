@@ -148,7 +148,7 @@ namespace SeltaVo.View.HomePage
                     surveyLookup.BackButtonPressed += surveyLookup_BackButtonPressed;
                     // The survey lookup is given the chosen account's Id so its list can be tied
                     // to that account.
-                    surveyLookup.VMLinkLabel = new VMLinkLabel("survey__v", selectedRecord.Id);
+                    surveyLookup.VMLinkLabel = new VMLinkLabel("survey__v", selectedRecord.Id, null);
                     surveyLookup.open();
                 }
             }

@@ -79,7 +79,7 @@ namespace SeltaVo.View.InventoryMonitor
                         .getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CONTRACTS_CONTRACT_CHANGE_WARNING,
                             MessageCatalogConstants.MSG_CAT_CONTRACTS,
                             MessageCatalogConstants.MSG_DEF_CONTRACT_CHANGE_WARNING),
-                        yesClick: (obj, arg) =>
+                        action: (obj, arg) =>
                         {
                             // Relies on the dialog handing the combo box back as obj, since its
                             // DataContext supplies the view model.
@@ -89,7 +89,7 @@ namespace SeltaVo.View.InventoryMonitor
                                 viewModel.SelectedAssortment = e.AddedItems[0] as IMAssortment;
                             }
                         },
-                        canClick: (obj, arg) =>
+                        noAction: (obj, arg) =>
                         {
                             if (obj is ComboBox comboBox
                                 && comboBox.DataContext is VMInvMon viewModel)

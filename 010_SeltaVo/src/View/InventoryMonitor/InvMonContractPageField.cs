@@ -86,11 +86,11 @@ namespace SeltaVo.View.InventoryMonitor
                {
                    new TortenexWarningYesNo(MessageManager
                            .getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CONTRACTS_CONTRACT_CHANGE_WARNING, MessageCatalogConstants.MSG_CAT_CONTRACTS, MessageCatalogConstants.MSG_DEF_CONTRACT_CHANGE_WARNING),
-                           yesClick: (obj, arg) =>
+                           action: (obj, arg) =>
                        {
                             inventory.OnContractChanged();
                        },
-                       canClick: (obj, arg) =>
+                       noAction: (obj, arg) =>
                        {
                            _isCancel = true;
                            // Reset contract selection to previous value

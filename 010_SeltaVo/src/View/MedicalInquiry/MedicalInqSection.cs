@@ -214,7 +214,7 @@ namespace SeltaVo.View.MedicalInquiry
 
             if (MIData.VMState != eObjectState.OBJECT_STATE_READONLY)
             {
-                if (deliveryMethod != DeliveryMethod._)
+                if (deliveryMethod != DeliveryMethod.none__v)
                 {
                     bool isNew = MIData.IsNew(deliveryMethod);
                     // The picklist is made read-only through the flag only when a new value is not

@@ -26,7 +26,7 @@ namespace SeltaVo.View.Surveys
             textControl.Style = GetReadonlyTextBoxStyle();
             textControl.Width = ControlWidth;
             // Display the account's primary address
-            MAddress address = RepoAddress.GetAccountAddresses(modelSurveyTarget.account__v).FirstOrDefault(x => x.primary_cda__v);
+            MAddress address = RepoAddress.GetAccountAddresses(modelSurveyTarget.account__v, RepoAddress.GetAddressFields(), true).FirstOrDefault(x => x.primary_cda__v);
             if (address != null)
             {
                 textControl.Text = address.ToString();

@@ -41,9 +41,9 @@ account.formatted_name__v, null, null, null, null, null, null, null, null, null)
 IsPerson = true
 };
 
-Controls.Lookup Lookup_ = new View.Controls.Lookup(SurveyLookupTitle, "survey__v", false);
+Controls.Lookup Lookup_ = new SeltaVo.View.Controls.Lookup(SurveyLookupTitle, "survey__v", false);
 Lookup_.SearchCompleted +=
-View.HomePage.HPSectionSurveys.surveyLookup_SearchCompleted;
+SeltaVo.View.HomePage.HPSectionSurveys.surveyLookup_SearchCompleted;
 // Narrows the template lookup to surveys available to the chosen account.
 Lookup_.VMLinkLabel = new VMLinkLabel("survey__v", HPDataSurveys.selectedLookupAccount.Id, null, null);
 Lookup_.open();

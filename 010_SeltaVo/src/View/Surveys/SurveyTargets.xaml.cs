@@ -136,7 +136,7 @@ namespace SeltaVo.View.Surveys
         {
             var surveyLookup = new Lookup(_vm.SurveyLookupTitle, _vm.AnonymousResponseLabel, "survey__v", false);
             surveyLookup.SearchCompleted += anonymousSurveyLookup_SearchCompleted;
-            surveyLookup.VMLinkLabel = new VMLinkLabel("survey__v", true);
+            surveyLookup.VMLinkLabel = new VMLinkLabel("survey__v", true, null);
             surveyLookup.open();
         }
 

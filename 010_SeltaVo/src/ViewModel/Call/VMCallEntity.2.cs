@@ -2718,7 +2718,7 @@ namespace SeltaVo.ViewModel.Call
             return x.parent_child_name__v.CompareTo(y.parent_child_name__v);
         }
 
-        public void InitAttendeeCall(MCall call)
+        public void InitAttendeeCall(MCall call = null)
         {
             if (call == null)
             {

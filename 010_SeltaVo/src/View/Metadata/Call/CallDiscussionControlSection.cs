@@ -148,7 +148,7 @@ namespace SeltaVo.View.Metadata.Call
         {
             // The model entry is created before the UI section; if the section cannot be built the
             // discussion still stays in CallData.
-            VMCallDiscussion vmCallDiscussion = CallData.addNewCallDiscussionSection();
+            VMCallDiscussion vmCallDiscussion = CallData.addNewCallDiscussionSection(null);
             var section = buildSection(vmCallDiscussion);
             if (section != null)
             {
@@ -315,7 +315,7 @@ namespace SeltaVo.View.Metadata.Call
                     string titleMessage = "Selected Call Objectives will be removed from this Call Report.  Would you like to continue?";
                     // The catalog message is used when present, with the English text as fallback;
                     // choosing No leaves everything unchanged.
-                    TortenexWarningYesNo removeCallDiscussionConfirmation = new TortenexWarningYesNo(message: MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_ALERT_TO_REMOVE_CALLOBJECTIVE, MessageCatalogConstants.MSG_CAT_CALLREPORT, titleMessage), deleteYesClicked: (obj, arg) => { RemoveCallDiscussion(section); }, deleteNoClicked: (obj, arg) => { return; });
+                    TortenexWarningYesNo removeCallDiscussionConfirmation = new TortenexWarningYesNo(msg: MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_ALERT_TO_REMOVE_CALLOBJECTIVE, MessageCatalogConstants.MSG_CAT_CALLREPORT, titleMessage), action: (obj, arg) => { RemoveCallDiscussion(section); }, noAction: (obj, arg) => { return; });
                     removeCallDiscussionConfirmation.Show(button);
                     return;
                 }

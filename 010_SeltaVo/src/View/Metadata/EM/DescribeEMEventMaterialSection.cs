@@ -64,15 +64,15 @@ namespace SeltaVo.View.Metadata.EM
 				}
 				else if (_eitherSourceDependentFieldNames.Contains(fieldName))
 				{
-					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterialDetail.CanEditEitherSourceDependentFields)) };
+					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterial.CanEditEitherSourceDependentFields)) };
 				}
 				else if (_emCatalogDependentFieldNames.Contains(fieldName))
 				{
-					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterialDetail.CanEditEMCatalogDependentFields)) };
+					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterial.CanEditEMCatalogDependentFields)) };
 				}
 				else if (_approvedDocDependentFieldNames.Contains(fieldName))
 				{
-					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterialDetail.CanEditApprovedDocumentDependentFields)) };
+					fieldConfig.EnableBinding = new Binding { Path = new PropertyPath(nameof(VMEMEventMaterial.CanEditApprovedDocumentDependentFields)) };
 				}
 			}
 			return fieldConfig;

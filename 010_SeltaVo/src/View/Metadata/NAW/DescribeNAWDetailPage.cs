@@ -401,10 +401,10 @@ namespace SeltaVo.View.Metadata.NAW
             {
                 foreach (DescribeBaseConfig fieldToAdd in section.PageFields)
                 {
-                    if (fieldToAdd is DescribeFieldConfig describeFieldConfig)
+                    if (fieldToAdd is DescribeFieldConfig fieldConfig)
                     {
-                        DescribeFieldConfig newFieldToAdd = describeFieldConfig.Clone() as DescribeFieldConfig;
-                        var fieldName = describeFieldConfig.DefnField.Name;
+                        DescribeFieldConfig newFieldToAdd = fieldConfig.Clone() as DescribeFieldConfig;
+                        var fieldName = fieldConfig.DefnField.Name;
 
                         // For users who cannot create accounts directly, first name is left out
                         // completely unless it is a DCR field. When it is kept, it is required
@@ -445,8 +445,8 @@ namespace SeltaVo.View.Metadata.NAW
                             }
                             else
                             {
-                                if (describeFieldConfig.ReadOnly == false &&
-                                   describeFieldConfig.Required == true)
+                                if (fieldConfig.ReadOnly == false &&
+                                   fieldConfig.Required == true)
                                 {
                                     newFieldToAdd.Required = true;
                                     newFieldToAdd.ReadOnly = false;
