@@ -7,6 +7,22 @@ namespace SeltaVo.Model.EM
     public class MEMEventMaterial : MEMEventRelatedObject
     {
         /// <summary>
+        /// The field that ties an event material to its event (event__v), as the print-material
+        /// queries filter on.
+        /// </summary>
+        public const string EventField = "event__v";
+
+        /// <summary>
+        /// API names (object and fields) as the lookups and filters write them.
+        /// </summary>
+        public static class Names
+        {
+            public const string material = "material__v";
+            public const string email_template = "email_template__v";
+            public const string clm_presentation = "clm_presentation__v";
+        }
+
+        /// <summary>
         /// Member names match the stored yes__v and no__v values of has_attachment__v, which is
         /// itself kept as a string.
         /// </summary>
