@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.AccountProfiling;
 using SeltaVo.Model.AccountProfiling;
 using Tortenex.CrmDesktop.Common.Features;
@@ -517,10 +516,10 @@ namespace SeltaVo.View.AccountProfiling
 
             var userPromptInfo = new UserPromptInfo
             (
-                title: CoreMessageManager.LeaveCommentMessage,
-                message: string.Empty,
-                closeButtonText: CommonMessageManager.CancelMessage,
-                primaryButtonText: CommonMessageManager.SubmitMessage
+                CoreMessageManager.LeaveCommentMessage,
+                string.Empty,
+                CommonMessageManager.CancelMessage,
+                CommonMessageManager.SubmitMessage
             )
             {
                 CustomContent = commentBox
@@ -571,10 +570,10 @@ namespace SeltaVo.View.AccountProfiling
             };
 
             var dialogInfo = new UserPromptInfo(
-                title: string.Empty,
-                message: string.Empty,
-                closeButtonText: CommonMessageManager.CancelMessage,
-                primaryButtonText: CommonMessageManager.SaveMessage)
+                string.Empty,
+                string.Empty,
+                CommonMessageManager.CancelMessage,
+                CommonMessageManager.SaveMessage)
             {
                 CustomContent = infoPane
             };
@@ -620,10 +619,10 @@ namespace SeltaVo.View.AccountProfiling
         {
             var dialogInfo = new UserPromptInfo
             (
-                title: CoreMessageManager.CancelWithoutSavingMessage,
-                message: CoreMessageManager.ChangesLostMessage,
-                closeButtonText: VaultCrmCommonMessageManager.GoBackMessage,
-                primaryButtonText: VaultCrmCommonMessageManager.ContinueMessage
+                CoreMessageManager.CancelWithoutSavingMessage,
+                CoreMessageManager.ChangesLostMessage,
+                VaultCrmCommonMessageManager.GoBackMessage,
+                VaultCrmCommonMessageManager.ContinueMessage
             );
 
             var dialogResult = await Current.GetInstance<IDialogService>().ShowDialogAsync(dialogInfo, XamlRoot);

@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using System;
-using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using static SeltaVo.View.Controls.GenListView;

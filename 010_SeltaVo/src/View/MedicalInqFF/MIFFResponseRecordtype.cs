@@ -2,7 +2,6 @@ using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.ViewModel;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel.Interfaces;

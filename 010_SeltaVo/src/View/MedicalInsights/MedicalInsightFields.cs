@@ -2,7 +2,6 @@ using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using System.Collections.Generic;
 using System.Linq;
-using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.View.Controls;
 using SeltaVo.View.Controls.Suggestions;

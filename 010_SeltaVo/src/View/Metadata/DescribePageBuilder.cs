@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultLayout;
-using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using static SeltaVo.Model.NameConstants;

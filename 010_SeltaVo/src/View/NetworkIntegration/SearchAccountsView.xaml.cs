@@ -466,8 +466,8 @@ public sealed partial class SearchAccountsView : SearchAccountsViewBase
             // Raised after the rows are rebuilt so bindings on ShowAddresses and
             // ShowParentAccountNames re-read them for the newly selected account. This is skipped
             // when nothing is selected.
-            this.ViewModel?.RaisePropertyChanged(nameof(this.ViewModel.ShowAddresses));
-            this.ViewModel?.RaisePropertyChanged(nameof(this.ViewModel.ShowParentAccountNames));
+            this.ViewModel?.RaisePropertyChanged(nameof(this.ViewModel.SelectedAccountDetail.ShowAddresses));
+            this.ViewModel?.RaisePropertyChanged(nameof(this.ViewModel.SelectedAccountDetail.ShowParentAccountNames));
         }
     }
 

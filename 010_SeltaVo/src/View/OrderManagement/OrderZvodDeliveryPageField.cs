@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using System.Linq;
-using SeltaVo.ViewModel;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Model;

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SeltaVo.ViewModel;
 using SeltaVo.Metadata;
 using SeltaVo.Service;
 using SeltaVo.Service.InitializationHelpers;

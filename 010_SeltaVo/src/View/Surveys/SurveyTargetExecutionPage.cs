@@ -15,7 +15,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Navigation;
-using SeltaVo.ViewModel;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Settings;

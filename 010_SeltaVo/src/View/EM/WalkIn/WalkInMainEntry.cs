@@ -1,4 +1,3 @@
-using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.View.EM.General;
 using SeltaVo.ViewModel.EM.WalkIn;

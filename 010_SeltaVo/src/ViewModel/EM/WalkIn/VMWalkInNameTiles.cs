@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.ConnectedMode;
 using SeltaVo.ViewModel.MedicalEvent;
+using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Settings;
