@@ -1471,6 +1471,12 @@ namespace SeltaVo.ViewModel
             return Contract.isLocked();
         }
 
+        /// <summary>
+        /// The contract page shows Save only while the contract can still change: not once it is
+        /// locked (lock__v set, submitted or voided; see MContract.isLocked).
+        /// </summary>
+        public bool ShowSave => Contract == null || !IsLocked();
+
         public override RelayCommand Commandattachfromphotolibrary__v
         {
             get

@@ -498,7 +498,32 @@ namespace SeltaVo.Metadata
         Loaded = VIEW,
         Active = VIEW,
         // MISignaturePage: a new inquiry saved by its signature page, then edited again.
-        MODIFIED_SAVED = EDIT
+        MODIFIED_SAVED = EDIT,
+
+        // States of their own read by the view models (nothing sets them yet): VMCallReport.2 a
+        // call being signed, VMCallReport.7 a call in error, CallObjectiveLaunchAction an objective
+        // marked for delete, VMAccountRecordType a layout read only for its actions (describe),
+        // RepoPricingRules a reset order, OverlayNavigationService a step to continue.
+        Signing = 27,
+        Error = 28,
+        DELETE = 29,
+        DESCRIBE = 30,
+        Reset = 31,
+        Continue = 32,
+        // No state: the scheduler asks for call objectives and layouts with it, call objectives
+        // are made with it (the same as eObjStateNone).
+        None = eObjStateNone,
+        NONE = eObjStateNone,
+        // A saved record opened for review (locked orders, saved calls before they are made
+        // editable), a call after its save (Refresh) and a record loaded to open (LOAD): shown
+        // for viewing.
+        Saved = VIEW,
+        Refresh = VIEW,
+        LOAD = VIEW,
+        // A call being submitted (VMCallReport.11 reads it with Edit) and a consent source view
+        // model prepared for its field to be edited and saved (VMConsentSource).
+        Submit = EDIT,
+        _PREPARE = EDIT
     }
 }
 
