@@ -100,7 +100,7 @@ namespace SeltaVo.ViewModel
             this._fldName = fieldName;
         }
 
-        public VMLinkLabel(string table, string accountId, string fieldName, VMBase vm = null) : this(fieldName)
+        public VMLinkLabel(string table, string accountId, string fieldName = null, VMBase vm = null) : this(fieldName)
         {
             this.Table = table;
             this._accountId = accountId;
@@ -135,14 +135,14 @@ namespace SeltaVo.ViewModel
             Init();
         }
 
-        public VMLinkLabel(string table, VMBase vm, string fieldName) : this(fieldName)
+        public VMLinkLabel(string table, VMBase vm, string fieldName = null) : this(fieldName)
         {
             this.Table = table;
             this.VM = vm;
             Init();
         }
 
-        public VMLinkLabel(string table, bool anonymousSurvey, string fieldName) : this(fieldName)
+        public VMLinkLabel(string table, bool anonymousSurvey, string fieldName = null) : this(fieldName)
         {
             this.Table = table;
             this._anonymousSurvey = anonymousSurvey;

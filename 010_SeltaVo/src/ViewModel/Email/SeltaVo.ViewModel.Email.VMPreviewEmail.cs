@@ -339,7 +339,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 	}
 
 	// WebView2 new-window requests are opened in the default browser instead.
-	private static async void OnNewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs args)
+	internal async void Webviewer_NewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs args)
 	{
 		// Marking the request handled stops WebView2 from opening its own window.
 		args.Handled = true;

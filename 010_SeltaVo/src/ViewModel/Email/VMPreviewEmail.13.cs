@@ -27,7 +27,7 @@ namespace SeltaVo.ViewModel.Email
         /// prefix, so the order of the checks matters: "Paste" and the other named prefixes must be
         /// tested before the fallback that reads a leading number as a custom input index.
         /// </summary>
-        private async void OnWebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
+        internal async void Webviewer_ScriptNotify(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
             var msg = e.TryGetWebMessageAsString();
             if (msg == null)

@@ -491,10 +491,10 @@ namespace SeltaVo.ViewModel.Email
 
             if (Webviewer != null && Webviewer.CoreWebView2 != null)
             {
-                Webviewer.CoreWebView2.WebMessageReceived -= OnWebMessageReceived;
+                Webviewer.CoreWebView2.WebMessageReceived -= Webviewer_ScriptNotify;
                 Webviewer.CoreWebView2.NavigationStarting -= WebView_NavigationStarting;
                 Webviewer.CoreWebView2.NavigationCompleted -= Webviewer_NavigationCompleted;
-                Webviewer.CoreWebView2.NewWindowRequested -= OnNewWindowRequested;
+                Webviewer.CoreWebView2.NewWindowRequested -= Webviewer_NewWindowRequested;
                 Webviewer.GotFocus -= Webviewer_GotFocus;
                 Webviewer.LostFocus -= Webviewer_LostFocus;
                 Webviewer = null;
