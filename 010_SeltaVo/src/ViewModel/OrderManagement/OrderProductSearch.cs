@@ -618,7 +618,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 							orderLine.AddToOrder();
 
 							// Outside remote entry the new line is marked changed right away.
-							if ((Order.TouchEntryMode & OrderEntryMode.RemoteEntry) == 0)//If Remote entry we need to set the is changed later on SendToPortal
+							if ((Order.TouchEntryMode & TouchEntryMode.RemoteEntry) == 0)//If Remote entry we need to set the is changed later on SendToPortal
 							{
 								orderLine.OrderLine.IsChanged_vod = true;
 							}
