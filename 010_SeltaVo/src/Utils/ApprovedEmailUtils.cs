@@ -45,6 +45,8 @@ public class ApprovedEmailUtils
     public static readonly string EmailClmRecipientsParam = "ApprovedEmailClmRecipients";
     public static readonly string EmailClmPresentationsParam = "ApprovedEmailClmPresentations";
     public static readonly string EmailClmCallParam = "ApprovedEmailClmCall";
+    // Present (true) when the email is created to share a record (an account's email field link).
+    public static readonly string EmailCreateForSharingParam = "ApprovedEmailCreateForSharing";
 
     private static Dictionary<ApprovedEmailEntryPoint, string> _entryPointVod = new()
     {
@@ -76,7 +78,7 @@ public class ApprovedEmailUtils
             null, 
             null, 
             0,
-            category: "approved_email_settings__v"
+            sObjectName: "approved_email_settings__v"
         );
 
         var result = false;
@@ -94,7 +96,7 @@ public class ApprovedEmailUtils
         // channel_metrics__v metadata.
         var sendAsUserIsEnabled = TortenexSettings.GetSetting(
             "approved_email_test_address__v", 
-            category: "approved_email_settings__v"
+            sObjectName: "approved_email_settings__v"
         );
 
         return !IsUserApprovedEmailAdmin() &&
@@ -114,7 +116,7 @@ public class ApprovedEmailUtils
     {
         var isProductMode = true; //Default is product level
         if (TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-                category: "approved_email_settings__v") == 1)
+                sObjectName: "approved_email_settings__v") == 1)
         {
             var cH = getDefaultConsentHeader(Account);
             if (cH != null && cH.approved_email_consent_level__v == "content_type__v")
@@ -144,7 +146,7 @@ public class ApprovedEmailUtils
         var Page = TortenexPageBuilder.CreateTortenexPage(vm, null);
         if (SObj is MAccount)
         {
-            var DescribeAccountPage = new DescribeAccountPage(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+            var DescribeAccountPage = new DescribeAccountPage(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (DescribeAccountPage != null)
                 foreach (var layoutSection in DescribeLayout.DetailSections)
                 {
@@ -162,7 +164,7 @@ public class ApprovedEmailUtils
         }
         else if (SObj is MAddress)
         {
-            var descAddPage = new DescribeAddressPage(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+            var descAddPage = new DescribeAddressPage(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (descAddPage != null)
                 foreach (var layoutSection in DescribeLayout.DetailSections)
                 {
@@ -183,7 +185,7 @@ public class ApprovedEmailUtils
         else
         {
             var describePageConfigBase =
-                new DescribePageConfigBase(SObj.SObjName, SObj.object_type__v, DescribeLayout);
+                new DescribePageConfigBase(SObj.SObjName, SObj.object_type__v, DescribeLayout, false);
             if (describePageConfigBase != null)
                 foreach (var layoutSection in DescribeLayout.Sections.OfType<global::Metadata.SeltaVo.Metadata.VaultLayout.DescribeLayoutDetailSection>())
                 {
@@ -355,7 +357,7 @@ public class ApprovedEmailUtils
 
 		var disabledEntryPoints =
             TortenexSettings.GetSetting("disabled_approved_email_entrypoints__v",
-                category: "approved_email_settings__v");
+                sObjectName: "approved_email_settings__v");
         if (string.IsNullOrEmpty(disabledEntryPoints))
             return true;
         // The setting is a ";;"-separated list. Appending the separator to both sides means
@@ -389,20 +391,20 @@ public class ApprovedEmailUtils
     public static bool IsConsentCaptureEnabledInEmailSetting()
     {
         return TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-                category: "approved_email_settings__v") ==
+                sObjectName: "approved_email_settings__v") ==
                1;
     }
 
     public static bool IsEmailOptInEnabledInEmailSetting()
     {
         return !(TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-            category: "approved_email_settings__v") == 1);
+            sObjectName: "approved_email_settings__v") == 1);
     }
 
     public static bool IsAbleToOptInOut()
     {
         var emailOption = TortenexSettings.GetIntegerWithDefault("approved_email_consent_mode__v",
-            category: "approved_email_settings__v");
+            sObjectName: "approved_email_settings__v");
 
         var result = HasMCConsentUpdateFLS() && emailOption !=1;
 
@@ -430,7 +432,8 @@ public class ApprovedEmailUtils
         List<string> selectedFragmentIds,
         List<string> preSelectedProducts,
         List<Tuple<string, List<string>>> multiTemplate,
-        MSentEmailRowViewModel mSentEmailRowViewModel = null)
+        MSentEmailRowViewModel mSentEmailRowViewModel = null,
+        bool createMailForSharing = false)
     {
         // With no recipients nothing navigates, and the call returns silently.
         if (accounts == null || !accounts.Any())
@@ -477,6 +480,11 @@ public class ApprovedEmailUtils
             @params.Add(SavedEmailSummaryParam,mSentEmailRowViewModel);
         }
 
+        if (createMailForSharing)
+        {
+            @params.Add(EmailCreateForSharingParam, true);
+        }
+
         var navigationService = ServiceLocator.Current.GetInstance<INavigationService>();
 
         var itemViewModel =
@@ -491,9 +499,9 @@ public class ApprovedEmailUtils
     /// </summary>
     public static void ToApprovedEmailPage(IEnumerable<AccountEmailInfo> accounts,
         ApprovedEmailEntryModule entryPointModule,
-        TortenexNavigationState returnState = null, bool checkOptIn = true, string selectedTemplateId = null, List<string> selectedFragmentIds = null, List<string> preSelectedProducts = null, List<Tuple<string, List<string>>> multiTemplate = null)
+        TortenexNavigationState returnState = null, bool checkOptIn = true, string selectedTemplateId = null, List<string> selectedFragmentIds = null, List<string> preSelectedProducts = null, List<Tuple<string, List<string>>> multiTemplate = null, bool createMailForSharing = false)
     {
-        NavigateToApprovedEmailPage(accounts, entryPointModule, null, eObjectState.Create, returnState, selectedTemplateId, selectedFragmentIds, preSelectedProducts, multiTemplate);
+        NavigateToApprovedEmailPage(accounts, entryPointModule, null, eObjectState.Create, returnState, selectedTemplateId, selectedFragmentIds, preSelectedProducts, multiTemplate, createMailForSharing: createMailForSharing);
     }
 
     public static void ToEditEmailPage(IEnumerable<AccountEmailInfo> accounts,
@@ -687,7 +695,7 @@ public class ApprovedEmailUtils
             templateRecordTypes.Add(x.id);
         }
 
-        SearchProductData spd = new SearchProductData(computeTotalCall: false);
+        SearchProductData spd = new SearchProductData(false, false);
         return GetEmailTemplatesFromApprovedDocumentTable(templateRecordTypes, spd).OrderBy(x=>x.TemplateName).ToList();
     }
 

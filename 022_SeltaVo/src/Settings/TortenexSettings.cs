@@ -105,7 +105,7 @@ namespace SeltaVo.Settings
         /// "MY_MSG;;Tablet" has two tokens, so it is looked up; "a;;b;;c" has three, so the raw
         /// text comes back.
         /// </summary>
-        public static string GetTextWithDefault(string setting, string def, string sObjectName = "tortenex_settings__v")
+        public static string GetTextWithDefault(string setting, string def = null, string sObjectName = "tortenex_settings__v")
         {
             var msg = GetSetting(setting, sObjectName);
             if (!string.IsNullOrEmpty(msg))
@@ -242,6 +242,12 @@ namespace SeltaVo.Settings
             return GetBooleanWithDefault(setting, string.Empty, string.Empty, def, sObjectName, conn);
         }
 
+        /// <summary>Like GetIntegerWithDefault(setting): an unset setting reads as false.</summary>
+        public static bool GetBooleanWithDefault(string setting)
+        {
+            return GetBooleanWithDefault(setting, false);
+        }
+
         /// <summary>
         /// Tri-state version of GetBooleanWithDefault: null means the setting is unset or
         /// unparseable, so a caller can tell "not configured" apart from false.
@@ -285,9 +291,14 @@ namespace SeltaVo.Settings
             return GetBoolean(setting, string.Empty, string.Empty, sObjectName, conn);
         }
 
-        public static int GetIntegerWithDefault(string setting)
+        public static int GetIntegerWithDefault(string setting, string sObjectName = "tortenex_settings__v")
         {
-            return GetIntegerWithDefault(setting, null, null, 0);
+            return GetIntegerWithDefault(setting, null, null, 0, sObjectName);
+        }
+
+        public static int GetIntegerWithDefault(string setting, int def, string sObjectName = "tortenex_settings__v")
+        {
+            return GetIntegerWithDefault(setting, string.Empty, string.Empty, def, sObjectName);
         }
 
         /// <summary>
