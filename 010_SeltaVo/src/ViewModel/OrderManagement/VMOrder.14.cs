@@ -539,7 +539,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 		private void OldSplitPageCancel()
 		{
 			SelectedLine = null;
-			NavigationService.Navigate("order__v", ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(Order.id, "order__v", RecordTypeId));
+			NavigationService.Navigate("order__v", ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(Order.id, "order__v", RecordTypeId));
 		}
 
 		private void ShowSplitDatesPopup()

@@ -173,7 +173,7 @@ namespace SeltaVo.ViewModel.EM.WalkIn
             // With no mapped record type, an empty id is passed and the builder picks the record
             // type.
             var recordyTypeId = ViewModel.EM.Event.EvtAttendeeRecordtypeHelper.ApplyObjectTypeMappingToEventAttendee(DataBatch.medicalEvent)?.id ?? string.Empty;
-            var resultVM = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null,
+            var resultVM = CommonServiceLocator.ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>().CreateInstance(null,
                 "event_attendee__v", recordyTypeId,
                 Metadata.eObjectState.New, null) as ViewModel.MedicalEvent.VMEventAttendee;
 
