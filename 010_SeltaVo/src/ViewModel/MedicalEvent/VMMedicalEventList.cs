@@ -26,6 +26,7 @@ using Action = System.Action;
 
 using Microsoft.UI.Xaml.Controls.Primitives;
 using SeltaVo.ConnectedMode;
+using SeltaVo.ViewModel.Interfaces;
 
 /// <summary>
 /// ViewModel for the list of medical events.

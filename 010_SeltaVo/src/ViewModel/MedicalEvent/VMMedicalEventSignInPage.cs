@@ -31,6 +31,7 @@ using SeltaVo.View.EM.General;
 using SeltaVo.View;
 using SeltaVo.Metadata;
 using SeltaVo.ViewModel.EM.WalkIn;
+using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel.MedicalEvent
 {

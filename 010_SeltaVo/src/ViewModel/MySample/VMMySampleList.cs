@@ -6,6 +6,7 @@ using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;
+using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel.MySample
 {

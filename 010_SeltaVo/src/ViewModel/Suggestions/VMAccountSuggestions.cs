@@ -13,6 +13,7 @@ using SeltaVo.Utils;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Settings;
+using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel.Suggestions
 {

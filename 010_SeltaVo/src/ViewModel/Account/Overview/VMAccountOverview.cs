@@ -8,6 +8,7 @@ using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Model;
 using System.Collections.Concurrent;
+using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.ViewModel.Account.Overview
 {
