@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Metadata.SeltaVo.Metadata;
+using VaultObject = Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.ValroNor;
 using SeltaVo.Db;
 using SeltaVo.Exceptions;

@@ -1,6 +1,7 @@
 namespace SeltaVo.ViewModel;
 
 using global::Metadata.SeltaVo.Metadata;
+using VaultObject = global::Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

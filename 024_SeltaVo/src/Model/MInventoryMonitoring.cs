@@ -17,6 +17,7 @@ namespace SeltaVo.Model
     {
         // The object's API name, which nameof(...) of this member also gives.
         public const string inventory_monitoring__v = "inventory_monitoring__v";
+        public const string kObjectName = inventory_monitoring__v;
 
         public MInventoryMonitoring() : base()
         {

@@ -4785,7 +4785,7 @@ namespace SeltaVo.ViewModel.MySchedule
                 if (this.CallData?.RemoteMeetingType == RemoteMeetingType.MSTeams)
                 {
                     return MessageManager.getMessageCatalogWithDefault(
-                        MessageCatalogConstants.MS_TEAMS_MEETING,
+                        MessageCatalogConstants.MSG_MS_TEAMS_MEETING,
                         MessageCatalogConstants.MSG_CAT_REMOTE_MEETING,
                         "Microsoft Teams Meeting");
                 }
@@ -4793,7 +4793,7 @@ namespace SeltaVo.ViewModel.MySchedule
                 if (this.CallData?.RemoteMeetingType == RemoteMeetingType.Engage)
                 {
                     return MessageManager.getMessageCatalogWithDefault(
-                        MessageCatalogConstants.MSG_REMOTE_MEETING_SIGNATURE_METHOD,
+                        MessageCatalogConstants.MSG_REMOTE_MEETING_REMOTE_MEETING_SIGNATURE_METHOD,
                         MessageCatalogConstants.MSG_CAT_REMOTE_MEETING,
                         "Engage Meeting");
                 }
