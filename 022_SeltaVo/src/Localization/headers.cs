@@ -475,7 +475,30 @@ namespace SeltaVo.Metadata
         Duplicate = CLONE,
         Duplicating = CLONE,
         eCloned = CLONE,
-        CreateNewFromCopy = CLONE
+        CreateNewFromCopy = CLONE,
+
+        // States of their own read by the view (nothing sets the distinct ones yet):
+        // AccountTerritoryFieldsControlSection: a record still loading (read-only like viewing).
+        Loading = 19,
+        // CallDateOrDateTimePageField: a call in call mode (date prompts apply as for a new call).
+        CALLMODE = 20,
+        // EnhancedCallObjectiveFilters / CallTerritoryPageField: the VIMAC and MASTER call states.
+        VIMAC = 21,
+        MASTER = 22,
+        // MISignaturePage: a new inquiry not saved yet.
+        NEW_UNSAVED = 23,
+        // OrderRecordTypePageField / OrderSection: an order of a multi-call objective that was
+        // submitted or suspended.
+        MultiCallObjSUBMITTED = 24,
+        MultiCallObjSUSPENDED = 25,
+        // SurveyTargetExecutionPage: a survey target view model made with no state.
+        eObjStateNone = 26,
+        // NAWDetailPage, MyProfilePage, VChildAccountPage, VMNAWAccountsSoundex: a loaded, active
+        // record shown for viewing.
+        Loaded = VIEW,
+        Active = VIEW,
+        // MISignaturePage: a new inquiry saved by its signature page, then edited again.
+        MODIFIED_SAVED = EDIT
     }
 }
 
@@ -557,7 +580,13 @@ namespace SeltaVo.Settings
         HelicopterView = 32,        // VMOrder.2 OpenHelicopterViewByDefault: open in helicopter view
         SearchHelicopterView = 64,  // VMOrder.2: helicopter view opened from search
         TapAutomaticQuantity = 128, // VMOrder.5: tap adds lines with an automatic quantity
-        None = BasicMode            // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        None = BasicMode,           // alias: VMOrder.8 tests "(mode & AutoAdd) == None"
+        // VMInvMon: inventory lines restricted to the contract's lines (setting 4), or a line
+        // added for every product (settings 1 and 3).
+        Restricted = ContractValidLines,
+        NonRestricted = MassAddLines,
+        // VMOrder.12 DiscardBeforeSave: lines entered by barcode scan.
+        Barcode = 256
     }
 
     public interface ISettingsHandler

@@ -1,26 +1,29 @@
-using Microsoft.UI.Xaml.Data;
 using System;
-using Tortenex.CrmDesktop.Common.Features;
+using System.Globalization;
+using Microsoft.UI;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Data;
+using Microsoft.UI.Xaml.Media;
 
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// Colour of an order line's Remaining quantity: the critical text colour once more has been
-    /// split off than the line holds (a negative remainder), the label colour otherwise.
+    /// The text colour of an order line's remaining quantity: red once it is below zero (more was
+    /// ordered than remains); otherwise no value, so the text keeps its style's colour.
     /// </summary>
-    public class RemainingFieldColorConverter : IValueConverter
+    public sealed class RemainingFieldColorConverter : IValueConverter
     {
+        // The red the page fields use for a value in error (TortenexPageField.BrushRed).
+        private static Brush _brushRed;
+
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            var isNegative = value switch
+            if (value != null && decimal.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal remaining) && remaining < 0)
             {
-                long number => number < 0,
-                int number => number < 0,
-                decimal number => number < 0,
-                double number => number < 0,
-                _ => false
-            };
-            return ResourceLookup.GetThemeBrush(isNegative ? ColorThemeResourceKey.AccentCriticalTextBrush : ColorThemeResourceKey.LabelText);
+                return _brushRed ??= new SolidColorBrush(Colors.Red);
+            }
+
+            return DependencyProperty.UnsetValue;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

@@ -5,13 +5,14 @@ using Microsoft.UI.Xaml.Data;
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// Visible for a text that is not empty, collapsed for null, an empty text or a value that is not a text.
+    /// Visible for a text with at least one non-blank character (the object's ToString for other
+    /// values), Collapsed for null or blank: an error line or a product detail shows only with text.
     /// </summary>
-    public class StringToVisibility : IValueConverter
+    public sealed class StringToVisibility : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            return value is string text && !string.IsNullOrEmpty(text) ? Visibility.Visible : Visibility.Collapsed;
+            return string.IsNullOrWhiteSpace(value?.ToString()) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

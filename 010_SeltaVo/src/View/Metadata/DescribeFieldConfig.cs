@@ -10,6 +10,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.ConnectedMode;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
+using static SeltaVo.Model.NameConstants;
 using SeltaVo.Settings;
 using SeltaVo.Utils;
 using SeltaVo.View.Converter;
@@ -101,6 +102,12 @@ public class DescribeFieldConfig : DescribeBaseConfig
         AddHiddenBecauseOfRule = section?.ParentPage?.LayoutRules?.Any(x => x.Status == "active__v" && x.FieldsToHide.Contains(field.Name)) == true;
 
     }
+
+    /// <summary>
+    /// A field built in code outside any layout section (the order line split fields): no layout
+    /// item and no section, so the callers set Parent, ReadOnly and the bind property themselves.
+    /// </summary>
+    public DescribeFieldConfig(Field field) : this(field, null, null) { }
 
     /// <summary>
     /// The referenced label and bind property replace the defaults only when both are non-empty; if

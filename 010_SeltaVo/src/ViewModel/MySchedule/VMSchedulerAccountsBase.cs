@@ -921,7 +921,7 @@ namespace SeltaVo.ViewModel.MySchedule
       vmAccounts.SkipSavePreferences = true;
 
       ObservableCollection<ChildAccountDetail> childAccts =
-        new ObservableCollection<ChildAccountDetail>(vmAccounts.GetChildAccountsData(loadDependencies:true, resolveAccounts:null, cancelToken));
+        new ObservableCollection<ChildAccountDetail>(vmAccounts.GetChildAccountsData(true, null, cancelToken));
       vmAccounts.SkipSavePreferences = false;
       
       return childAccts;
@@ -1472,14 +1472,14 @@ namespace SeltaVo.ViewModel.MySchedule
           return value;
         };
 
-        result = sortCriteria.SortDirection == SidebarSortOrder.Ascending
+        result = sortCriteria.SortDirection == SidebarSortOrder.ASC
           ? FilteredDataList.OrderBy(numericKeySelector)
           : FilteredDataList.OrderByDescending(numericKeySelector);
       }
       else
       {
         // For string sorting (default behavior)
-        result = sortCriteria.SortDirection == SidebarSortOrder.Ascending
+        result = sortCriteria.SortDirection == SidebarSortOrder.ASC
           ? FilteredDataList.OrderBy(keySelector)
           : FilteredDataList.OrderByDescending(keySelector);
       }
