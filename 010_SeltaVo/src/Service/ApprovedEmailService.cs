@@ -12,6 +12,7 @@ using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Services;
 using CommonServiceLocator;
 using SeltaVo.Sync.AutoSyncMerge;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.Service
 {

@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using DataModelsShared.RemoteMeeting;
 using Newtonsoft.Json;
 using Tortenex.CrmDesktop.Common;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Services.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;

@@ -26,6 +26,7 @@ using SeltaVo.View.Metadata.Account;
 using SeltaVo.View.Metadata.Address;
 using SeltaVo.ViewModel.ConsentCapture;
 using SeltaVo.ViewModel.Email;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using Windows.UI;
 

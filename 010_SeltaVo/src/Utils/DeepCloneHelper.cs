@@ -6,6 +6,7 @@ using System.Reflection;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Universal;
 using SeltaVo.Service;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 
 namespace SeltaVo.Utils

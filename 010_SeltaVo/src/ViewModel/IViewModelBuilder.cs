@@ -4,7 +4,7 @@ using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.ViewModel.Interfaces;
 
-namespace SeltaVo.ViewModel.Interfaces
+namespace SeltaVo.ViewModel
 {
     /// <summary>
     /// Creates and initialises the view model of a record from its object name (or view model type),
