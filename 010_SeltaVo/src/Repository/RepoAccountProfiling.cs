@@ -779,7 +779,7 @@ public class RepoAccountProfiling
         return result;
     }
 
-    public void SaveProfilingSheet(MProfilingSheet profilingSheet, int numChanges)
+    public void SaveProfilingSheet(MProfilingSheet profilingSheet, int numChanges = 0)
     {
         // Update num changes count and prepare for save
         profilingSheet.number_of_changes__v += numChanges;
