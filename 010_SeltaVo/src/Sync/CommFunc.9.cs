@@ -198,7 +198,7 @@ public static partial class CommFunc
     /// Moves the transaction XML files of successfully processed records from the user transaction
     /// folder to the processed folder, matching files whose names contain the record id.
     /// </summary>
-    private static async Task moveVTransFilesToProcessed(List<CallReport> reports, List<ObjectSync> otherObjects, MobileTransactions updateTransactions, MobileTransactions deleteTransactions)
+    private static async Task moveVTransToProcessed(List<CallReport> reports, List<ObjectSync> otherObjects, MobileTransactions updateTransactions, MobileTransactions deleteTransactions)
     {
         try
         {
