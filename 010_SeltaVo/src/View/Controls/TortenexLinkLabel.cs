@@ -212,7 +212,7 @@ namespace SeltaVo.View.Controls
                     _lookupBox = new DSButton
                     {
                         DSButtonType = DSButtonType.TextOnly,
-                        DSButtonStyle = DSButtonStyle.Content,
+                        DSButtonStyle = DSButtonStyle.PageField,
                         DSIconType = DSIconType.MagnifyingGlass,
                         HorizontalAlignment = HorizontalAlignment.Stretch,
                         HorizontalContentAlignment = HorizontalAlignment.Stretch,

@@ -101,14 +101,14 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             {
                 DisplayName = soi.LabelRecordCall,
                 CommandPath = "RecordCallCommand",
-                DSButtonStyle = DSButtonStyle.PrimaryDark,
+                DSButtonStyle = DSButtonStyle.Accent,
                 DSButtonType = DSButtonType.ListItemActionSmall,
                 DSIconType = DSIconType.Call
             });
              if(_isNewOrderVisible)
              {
                  actionItems.Add(new ActionItem { DisplayName = soi.LabelNewOrder, CommandPath = "NewOrderCommand", 
-                     DSButtonStyle = DSButtonStyle.PrimaryDark,
+                     DSButtonStyle = DSButtonStyle.Accent,
                      DSButtonType = DSButtonType.ListItemActionSmall,
                      DSIconType = DSIconType.Orders });
              }
@@ -125,7 +125,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                 {
                     DisplayName = soi.LabelViewAccount,
                     CommandPath = "OpenAccountCommand",
-                    DSButtonStyle = DSButtonStyle.PrimaryDark,
+                    DSButtonStyle = DSButtonStyle.Accent,
                     DSButtonType = DSButtonType.ListItemAction
                 });
             }
