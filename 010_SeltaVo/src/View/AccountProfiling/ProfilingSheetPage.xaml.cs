@@ -9,7 +9,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Tortenex.CrmDesktop.Common;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
-using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.AccountProfiling;
 using SeltaVo.Model.AccountProfiling;
 using Tortenex.CrmDesktop.Common.Features;
@@ -517,12 +516,10 @@ namespace SeltaVo.View.AccountProfiling
 
             var userPromptInfo = new UserPromptInfo
             (
-                message: CoreMessageManager.LeaveCommentMessage,
-                description: string.Empty,
-                negativeButtonText: CommonMessageManager.CancelMessage,
-                positiveButtonText: CommonMessageManager.SubmitMessage,
-                onNegativeButtonClicked: null,
-                data: null
+                CoreMessageManager.LeaveCommentMessage,
+                string.Empty,
+                CommonMessageManager.CancelMessage,
+                CommonMessageManager.SubmitMessage
             )
             {
                 CustomContent = commentBox
@@ -573,12 +570,10 @@ namespace SeltaVo.View.AccountProfiling
             };
 
             var dialogInfo = new UserPromptInfo(
-                message: string.Empty,
-                description: string.Empty,
-                negativeButtonText: CommonMessageManager.CancelMessage,
-                positiveButtonText: CommonMessageManager.SaveMessage,
-                onNegativeButtonClicked: null,
-                data: null)
+                string.Empty,
+                string.Empty,
+                CommonMessageManager.CancelMessage,
+                CommonMessageManager.SaveMessage)
             {
                 CustomContent = infoPane
             };
@@ -624,12 +619,10 @@ namespace SeltaVo.View.AccountProfiling
         {
             var dialogInfo = new UserPromptInfo
             (
-                message: CoreMessageManager.CancelWithoutSavingMessage,
-                description: CoreMessageManager.ChangesLostMessage,
-                negativeButtonText: VaultCrmCommonMessageManager.GoBackMessage,
-                positiveButtonText: VaultCrmCommonMessageManager.ContinueMessage,
-                onNegativeButtonClicked: null,
-                data: null
+                CoreMessageManager.CancelWithoutSavingMessage,
+                CoreMessageManager.ChangesLostMessage,
+                VaultCrmCommonMessageManager.GoBackMessage,
+                VaultCrmCommonMessageManager.ContinueMessage
             );
 
             var dialogResult = await Current.GetInstance<IDialogService>().ShowDialogAsync(dialogInfo, XamlRoot);
