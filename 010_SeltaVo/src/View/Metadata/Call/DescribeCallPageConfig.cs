@@ -91,7 +91,7 @@ namespace SeltaVo.View.Metadata.Call {
         protected override DescribeControlConfig CreateControlConfig(
             DescribeLayoutControlSection section) {
             switch (section.ControlSectionType) {
-                case ControlSectionType.Products: {
+                case ControlSectionType.call_details_section__v: {
                     Detailing_SignForDetails = section.SectionSignals.Any(signal =>
                         signal.Value && signal.SectionSignalType == SectionSignalType.SignForDetails);
                     Detailing_RequireDetails = section.SectionSignals.Any(signal =>
