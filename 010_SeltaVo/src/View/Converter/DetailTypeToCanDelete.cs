@@ -1,17 +1,27 @@
 using System;
 using Microsoft.UI.Xaml.Data;
+using SeltaVo.Model;
+using SeltaVo.ViewModel.Call;
 
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// Whether a call detail of the given type (type__v) can be deleted: only paper details can,
-    /// as VMCallDetailing.RemoveDetail removes only those; e-details and other types stay.
+    /// Whether a call detail can be deleted, from its type: only a paper detail can (VMCallDetailing
+    /// removes paper details only; an e-detail recorded by a presentation stays). The value is the
+    /// detail's type__v, its MCallDetail or its CallDetail.
     /// </summary>
-    public sealed class DetailTypeToCanDelete : IValueConverter
+    public class DetailTypeToCanDelete : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            return string.Equals(value as string, "paper_detail__v", StringComparison.Ordinal);
+            var detailType = value switch
+            {
+                string type => type,
+                MCallDetail detail => detail.type__v,
+                CallDetail callDetail => callDetail.Detail?.type__v,
+                _ => null
+            };
+            return detailType == "paper_detail__v";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)
