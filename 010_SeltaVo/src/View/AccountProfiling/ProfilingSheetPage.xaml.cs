@@ -33,6 +33,7 @@ using Tortenex.CrmDesktop.Common.Models.Visuals;
 using MelneDor.Common.Applications.Interfaces;
 using System.ComponentModel;
 using static CommonServiceLocator.ServiceLocator;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.AccountProfiling
 {

@@ -6,6 +6,7 @@ using static SeltaVo.View.Controls.GenListView;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.HomePage;
 using SeltaVo.ViewModel.Interfaces;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.HomePage
 {

@@ -11,6 +11,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using SeltaVo.Common;
 using SeltaVo.ViewModel.MedicalInqFF;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.MedicalInqFF
 {

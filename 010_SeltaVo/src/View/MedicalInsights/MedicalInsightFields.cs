@@ -14,6 +14,7 @@ using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Metadata.SeltaVo.Metadata.VaultLayout;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.MedicalInsights
 {

@@ -30,6 +30,7 @@ using SeltaVo.View.Metadata.UserDetail;
 using SeltaVo.View.Metadata.TortenexTask;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.Metadata
 {

@@ -14,6 +14,7 @@ using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement.NewSplitHeader;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.OrderManagement
 {

@@ -13,6 +13,7 @@ using SeltaVo.View.UserDetail;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.SettingsPane;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.SettingsPane
 {

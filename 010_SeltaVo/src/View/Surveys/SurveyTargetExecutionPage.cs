@@ -25,6 +25,7 @@ using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.Survey;
 using Windows.System;
 using Microsoft.UI.Xaml;
+using SeltaVo.ViewModel;
 namespace SeltaVo.View.Surveys;
 
 [SuppressMessage("Microsoft.Maintainability", "CA1506: Avoid excessive class coupling")]

@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
 using WindowsPopup = Microsoft.UI.Xaml.Controls.Primitives.Popup;
+using SeltaVo.ViewModel;
 
 namespace SeltaVo.View.EM.WalkIn
 {
