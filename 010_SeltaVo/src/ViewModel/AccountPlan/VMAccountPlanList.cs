@@ -370,7 +370,7 @@ namespace SeltaVo.ViewModel.AccountPlan
                     {
                         Source = accountPlan
                     },
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Bold,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Flyout,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
                 };
 
@@ -388,7 +388,7 @@ namespace SeltaVo.ViewModel.AccountPlan
                     {
                         Source = accountPlan
                     },
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Bold,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Flyout,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
                 };
 
@@ -405,7 +405,7 @@ namespace SeltaVo.ViewModel.AccountPlan
                     {
                         Source = accountPlan
                     },
-                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Bold,
+                    DSButtonStyle = Tortenex.CrmDesktop.Common.Features.DSButtonStyle.Flyout,
                     DSButtonType = Tortenex.CrmDesktop.Common.Features.DSButtonType.Icon,
                 };
 

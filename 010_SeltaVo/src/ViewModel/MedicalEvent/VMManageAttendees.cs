@@ -1237,7 +1237,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
             // Uses the picklist label when there is one and falls back to the raw stored value.
             var countryLabel = Tortenex.CrmDesktop.Common.Localization.ValueFormatter.ValueToPicklistLabel(
                 maddr.country__v, 
-                _metadataProvider.GetFieldDefn(MAddress.SObjectTypeName, "country__v", true));
+                _metadataProvider.GetFieldDefn(MAddress.objectName, "country__v", true));
             if (string.IsNullOrEmpty(countryLabel))
             {
                 countryLabel = maddr.country__v;

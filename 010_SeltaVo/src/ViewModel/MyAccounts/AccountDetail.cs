@@ -327,8 +327,8 @@ namespace SeltaVo.ViewModel.MyAccounts
             address__v = addr;
             this.tsf__v = tsf;
             
-            // A missing address, or a null preference flag, counts as preferred.
-            if (addr?._DisplayAsPreferredAddress == null || addr._DisplayAsPreferredAddress.Value)
+            // A missing address counts as preferred.
+            if (addr?._DisplayAsPreferredAddress == null || addr._DisplayAsPreferredAddress)
                 this.PreferredAddressRecord = true;
             else
                 this.PreferredAddressRecord = false;
@@ -390,7 +390,7 @@ namespace SeltaVo.ViewModel.MyAccounts
         {
             Account = acct;
             address__v = addr;
-            if (addr?._DisplayAsPreferredAddress == null || addr._DisplayAsPreferredAddress.Value)
+            if (addr?._DisplayAsPreferredAddress == null || addr._DisplayAsPreferredAddress)
                 this.PreferredAddressRecord = true;
             else
                 this.PreferredAddressRecord = false;

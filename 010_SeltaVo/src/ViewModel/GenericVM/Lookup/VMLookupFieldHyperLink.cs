@@ -41,7 +41,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
         if (_cachedValue == null) {
           // Html fields use the link-label converter; other types are keyed as
           // "SObjName.FieldName".
-          if (_fld.Type == FieldType.Html) {
+          if (_fld.Type == FieldType.RichText) {
             TortenexLinkLabelConverter conv = new TortenexLinkLabelConverter();
             TortenexLinkLabelConverterParameter pm = new TortenexLinkLabelConverterParameter() {
               Model = _sobj,
