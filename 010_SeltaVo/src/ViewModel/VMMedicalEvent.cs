@@ -455,7 +455,7 @@ namespace SeltaVo.ViewModel
                 //if it does and has a corresponding call record type, create call using the right record type
                 var defEventRecType = RepoCallReports.getMedicalEventRecordType();
                 parentDataDic.Add("medical_event__v", me.id);
-                var createdCall = ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>().CreateInstance(null, Model2.ObjectName.Call2, defEventRecType, Metadata.eObjectState.New, parentDataDic);
+                var createdCall = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, Model2.ObjectName.Call2, defEventRecType, Metadata.eObjectState.New, parentDataDic);
                 navigationService.Navigate(Model2.ObjectName.Call2, createdCall);
             }
             else
@@ -488,7 +488,7 @@ namespace SeltaVo.ViewModel
                     {
                         parentDataDic.Add("parent_address__v", me.address__v);
                     }
-                    var createdCall = ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>().CreateInstance(null, Model2.ObjectName.Call2, defCallRecType, Metadata.eObjectState.New, parentDataDic);
+                    var createdCall = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(null, Model2.ObjectName.Call2, defCallRecType, Metadata.eObjectState.New, parentDataDic);
                     navigationService.Navigate(Model2.ObjectName.Call2, createdCall);
                 }
             }
