@@ -89,6 +89,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Assert.Equal(25, TortenexSettings.GetIntegerWithDefault("page_size__v", null, null, 0));
             // network_settings__v has no row for this profile: the global row answers.
             Assert.Equal("2", TortenexSettings.GetSetting("nas_mode__v", "network_settings__v"));
+            Assert.Equal(2, TortenexSettings.GetIntegerWithDefault("nas_mode__v", "network_settings__v"));
             Assert.True(TortenexSettings.GetBooleanWithDefault("missing__v", true));
         }
 
