@@ -1,25 +1,25 @@
 using System;
-using System.Globalization;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// Width of a line's app bar: the width given as the converter parameter (invariant culture) while
-    /// a line is selected (the value is set), none while no line is.
+    /// The width of the app bar beside a line list from the selected line: no width while no line
+    /// is selected (the bar is shut), its own (auto) width once one is. Gives a GridLength for a
+    /// column width and a double (NaN is auto) for an element width.
     /// </summary>
-    public class SelectedLineToAppbarWidth : IValueConverter
+    public sealed class SelectedLineToAppbarWidth : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            if (value == null)
+            bool hasSelection = value != null;
+            if (targetType == typeof(GridLength))
             {
-                return 0d;
+                return hasSelection ? GridLength.Auto : new GridLength(0);
             }
 
-            return parameter is string text && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var width)
-                ? width
-                : double.NaN;
+            return hasSelection ? double.NaN : 0d;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)
