@@ -87,5 +87,21 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
             Assert.Equal(HostOperationType.Invalid, ((MeetingContext)session.MeetingContext).OperationType);
             Assert.Equal("r", session.MeetingContext.RemoteMeetingId);
         }
+
+        [Fact]
+        public void AClientFlagIsReadFromTheFlagFileElseKeepsItsDefault()
+        {
+            var dir = TempFolderFiles.NewFolder();
+            var log = new MelneDor.Common.Wrappers.LogWrapper();
+            using var container = Locator.Use(b => Autofac.RegistrationExtensions.RegisterInstance<MelneDor.Common.Parameters.FeatureFlagsFromFile.IFeatureFlagRepo>(b,
+                new MelneDor.Common.Parameters.FeatureFlagsFromFile.LocalFeatureFlagRepo(TempFolderFiles.In(dir), log)));
+            const string name = "RefreshPanelWhenFavoriteStatusChanged";
+            Assert.False(new BoolFlagParameter(name, ParameterType.Client, false).Value);
+            Assert.True(new BoolFlagParameter(name, ParameterType.Client, true).Value);
+
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "FeatureFlags.txt"), "refreshpanelwhenfavoritestatuschanged = true\nOther=false\n");
+            Assert.True(new BoolFlagParameter(name, ParameterType.Client, false).Value);
+            Assert.True(new BoolFlagParameter("Other", ParameterType.Client, true).Value);
+        }
     }
 }

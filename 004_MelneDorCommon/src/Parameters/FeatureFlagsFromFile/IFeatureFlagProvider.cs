@@ -9,7 +9,8 @@ namespace MelneDor.Common.Parameters.FeatureFlagsFromFile
         EnhancedSearchTesting,
         UnitTest_Feature1,
         UnitTest_Feature2,
-        UnitTest_Feature3
+        UnitTest_Feature3,
+        RefreshPanelWhenFavoriteStatusChanged
     }
 
     // Provide method to check if some feature is enabled or disabled

@@ -81,6 +81,7 @@ namespace MelneDor.HostApp.Applications.ViewModels {
         Tortenex.CrmDesktop.Common.Features.MediaType MediaType { get; }
         bool IsFavorite { get; }
         DateTime? LastOpened { get; }
+        int NotificationCount { get; set; }
         string LastOpenedFormated { get; }
         bool IsStatusColumnEnabled { get; set; }
         bool ShowApprovedStatus { get; }

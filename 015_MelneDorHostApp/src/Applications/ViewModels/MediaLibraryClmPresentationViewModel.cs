@@ -285,6 +285,25 @@ namespace MelneDor.HostApp.Applications.ViewModels
             }
         }
 
+        private int _notificationCount;
+
+        /// <summary>
+        /// How many of this presentation's key messages are still unread; the library sets it
+        /// from the message service each time the messages change.
+        /// </summary>
+        public int NotificationCount
+        {
+            get { return _notificationCount; }
+            set
+            {
+                if (_notificationCount != value)
+                {
+                    _notificationCount = value;
+                    this.RaisePropertyChangedTS(nameof(NotificationCount));
+                }
+            }
+        }
+
         public DateTime? LastOpened
         {
             get { return _usageDataUtils.GetPresLastOpenedDateTime(this.PresId, this.Presentation?.MobileId); }

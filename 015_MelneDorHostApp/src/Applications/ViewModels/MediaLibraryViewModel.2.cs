@@ -251,7 +251,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
         _eventAggregator.GetEvent<CallModeEndedEvent>().Unsubscribe(CallModeChanged);
         _eventAggregator.GetEvent<CallModeEndedEvent>().Subscribe(CallModeChanged);
 
-        Search = ReactiveCommand.CreateFromObservable((string searchTerm) => _mediaService.Search(searchTerm, AttributeFacets));
+        Search = ReactiveCommand.CreateFromObservable((string searchTerm) => Observable.Start(() => ExecuteSearch(searchTerm), RxApp.TaskpoolScheduler));
 
         RefreshSlideLastOpenedDate = ReactiveCommand.Create<string>(
             (searchTerm) => UpdateSlideLastOpenedDate(searchTerm)
@@ -337,7 +337,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                             {
                                 foreach (var item in FinalPresentations)
                                 {
-                                    item.NotificationCount = _messageService.UnreadKeyMessageCount(item.ClmPresentation.Id);
+                                    item.NotificationCount = _messageService.UnreadKeyMessageCount(item.Presentation.Id);
                                 }
                             }
                         });
