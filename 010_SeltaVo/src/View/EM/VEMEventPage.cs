@@ -367,7 +367,7 @@ namespace SeltaVo.View.EM
 			// Materials are generated only for the chosen template type. The related list is
 			// refreshed only on success, but the dialog opens either way and is told whether
 			// generation failed.
-			var success = service.GenerateAndSaveEventMaterials(eventModel, shouldDeleteOutdatedRecords: true, objectTypes: [materialObjTypeName]);
+			var success = service.GenerateAndSaveEventMaterials(eventModel, shouldDeleteOutdatedRecords: false, objectTypes: [materialObjTypeName]);
 			if (success)
 				RefreshRelatedLists("event_materials__vr");
 

@@ -301,7 +301,7 @@ public class ProductInfoContractLine : IProductInfoTab
 			// Only visible sections that built an element add rows and contribute fields.
 			if (vSection.ToRender() == Visibility.Visible)
 			{
-				FrameworkElement frameworkElement = vSection.BuildToggleSection(new Thickness(16.0, 0.0, 16.0, 10.0), null, showBorders: false, TypographyThemeResourceKey.BodyExtraBold);
+				FrameworkElement frameworkElement = vSection.BuildToggleSection(new Thickness(16.0, 0.0, 16.0, 10.0), null, headerTypographyKey: TypographyThemeResourceKey.BodyExtraBold);
 				if (!(frameworkElement == null))
 				{
 					foreach (VMField vMFields in vSection.VMFields)
