@@ -338,7 +338,7 @@ namespace SeltaVo.View
                     args.Add("account__v", record.Id);
 
                     string objectTypeId = _metadataProvider.GetDefaultCallObjectTypeId(record.Account.object_type__v);
-                    var callVm = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null, "call2__v",
+                    var callVm = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "call2__v",
                         objectTypeId, eObjectState.Created, args);
                     _navigationService.Navigate("call2__v", callVm);
                 }

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
-using SeltaVo.ViewModel.Interfaces;
 
-namespace SeltaVo.ViewModel
+namespace SeltaVo.ViewModel.Interfaces
 {
     /// <summary>
     /// Creates and initialises the view model of a record from its object name (or view model type),

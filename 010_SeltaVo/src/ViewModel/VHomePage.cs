@@ -74,7 +74,7 @@ namespace SeltaVo.ViewModel
                     if (AccountPlanId != null)
                     {
                         Dictionary<string, object> crMap = new Dictionary<string, object>();
-                        ServiceLocator.Current.GetInstance<INavigationService>().Navigate(typeof(MasterDetailSectionPage), ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(AccountPlanId.ToString(), "account_plan__v", null,  Metadata.eObjectState.NORMAL, crMap));
+                        ServiceLocator.Current.GetInstance<INavigationService>().Navigate(typeof(MasterDetailSectionPage), ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>().CreateInstance(AccountPlanId.ToString(), "account_plan__v", null,  Metadata.eObjectState.NORMAL, crMap));
                     }
                 });
             }
@@ -86,7 +86,7 @@ namespace SeltaVo.ViewModel
         /// </summary>
         public RelayCommand CommandStakeholderNavigator => _commandStakeholderNavigator = new RelayCommand(()=>
         {
-            var objectDetailsVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(AccountPlanId, "account_plan__v", AccountUtils.getRecordTypeId(AccountPlanId), Metadata.eObjectState.NORMAL, null);
+            var objectDetailsVM = ServiceLocator.Current.GetInstance<Interfaces.IViewModelBuilder>().CreateInstance(AccountPlanId, "account_plan__v", AccountUtils.getRecordTypeId(AccountPlanId), Metadata.eObjectState.NORMAL, null);
             // Asks the stakeholder navigator to reload rather than reuse cached data.
             objectDetailsVM.Parameters["ForceReloadSN"] = true;
             ServiceLocator.Current.GetInstance<INavigationService>().Navigate("VStakeholderNavigator", objectDetailsVM);

@@ -689,7 +689,7 @@ namespace SeltaVo.ViewModel
                     if (IsChildAccount && account.ChildAccount != null)
                     {
                         
-                        viewmodel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(account.ChildAccount.id, "child_account__v");
+                        viewmodel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(account.ChildAccount.id, "child_account__v");
                         _navigationService.Navigate("child_account__v", viewmodel);
                     }
                     else
@@ -748,7 +748,7 @@ namespace SeltaVo.ViewModel
                         }
                         else
                         {
-                            var viewmodel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(childAccount.child_account__v.id, "child_account__v");
+                            var viewmodel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(childAccount.child_account__v.id, "child_account__v");
                             _navigationService.Navigate("child_account__v", viewmodel);
                         }
                     }

@@ -290,7 +290,7 @@ namespace SeltaVo.ViewModel
 			{
 				if (!sObject.IsDeleted)
 				{
-					SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+					SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 					SeltaVo.ViewModel.Call.VMCallDiscussion vMCallDiscussion = service.CreateInstance(sObject.id, "call2_discussion__v", sObject.object_type__v, VMState) as SeltaVo.ViewModel.Call.VMCallDiscussion;
 					vMCallDiscussion.Model = sObject;
 					vMCallDiscussion.Init(this);
@@ -390,7 +390,7 @@ namespace SeltaVo.ViewModel
 			{
 				dictionary.Add("account_tactic__v", _callDiscussionDefaultAccountTactic);
 			}
-			SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+			SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 			SeltaVo.ViewModel.Call.VMCallDiscussion vMCallDiscussion = service.CreateInstance(null, "call2_discussion__v", text, eObjectState.Planned, dictionary) as SeltaVo.ViewModel.Call.VMCallDiscussion;
 			vMCallDiscussion.InitProduct(productKey);
 			vMCallDiscussion.Init(this);
@@ -407,7 +407,7 @@ namespace SeltaVo.ViewModel
 			{
 				if (!sObject.IsDeleted)
 				{
-					SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+					SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 					SeltaVo.ViewModel.Call.VMMedicalDiscussion vMMedicalDiscussion = service.CreateInstance(sObject.id, "medical_discussion__v", sObject.object_type__v, VMState) as SeltaVo.ViewModel.Call.VMMedicalDiscussion;
 					vMMedicalDiscussion.Model = sObject;
 					vMMedicalDiscussion.Init(this);
@@ -423,7 +423,7 @@ namespace SeltaVo.ViewModel
 			{
 				dictionary.Add("medical_event__v", Call.medical_event__v);
 			}
-			SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+			SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 			SeltaVo.ViewModel.Call.VMMedicalDiscussion vMMedicalDiscussion = service.CreateInstance(null, "medical_discussion__v", recordTypeId, eObjectState.Planned, dictionary) as SeltaVo.ViewModel.Call.VMMedicalDiscussion;
 			vMMedicalDiscussion.PostInitInstance();
 			vMMedicalDiscussion.Init(this);
@@ -459,7 +459,7 @@ namespace SeltaVo.ViewModel
 					mCallFollowupTaskTemplate.Copy(mCallFollowupTask);
 					System.Collections.Generic.Dictionary<string, object> dictionary = new System.Collections.Generic.Dictionary<string, object>();
 					dictionary.Add("Model", mCallFollowupTaskTemplate);
-					SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+					SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 					SeltaVo.ViewModel.Call.CallFollowup.VMCallFollowup vMCallFollowup = service.CreateInstance(null, "call_followup_template__v", null, VMState, dictionary) as SeltaVo.ViewModel.Call.CallFollowup.VMCallFollowup;
 					vMCallFollowup.PostInitInstance();
 					vMCallFollowup.Init(this);
@@ -487,7 +487,7 @@ namespace SeltaVo.ViewModel
 				mCallFollowupTaskTemplate2.SetFieldDefaultValues(GetUserIdAndName().Value.Item1, Account.id);
 				dictionary.Add("Model", mCallFollowupTaskTemplate2);
 			}
-			SeltaVo.ViewModel.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+			SeltaVo.ViewModel.Interfaces.IViewModelBuilder service = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 			SeltaVo.ViewModel.Call.CallFollowup.VMCallFollowup vMCallFollowup = service.CreateInstance(null, "call_followup_template__v", null, eObjectState.Planned, dictionary) as SeltaVo.ViewModel.Call.CallFollowup.VMCallFollowup;
 			vMCallFollowup.PostInitInstance();
 			vMCallFollowup.Init(this);

@@ -821,7 +821,7 @@ namespace SeltaVo.ViewModel
             {
                 // A standalone call is rebuilt from storage in edit mode, so the view shows the
                 // saved state without a signature.
-                clearedSignatureCall = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(this.Model.id,
+                clearedSignatureCall = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(this.Model.id,
                     "call2__v", this.Model.object_type__v, Metadata.eObjectState.editState, CreateEmailInfoParam()) as VMCallReport;
             }
             NavigationService.Navigate("call2__v", clearedSignatureCall);

@@ -1529,7 +1529,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
         }
         protected SeltaVo.ViewModel.VMBase createNewVm(string objName, string recordTypeId, Dictionary<string, object> param)
         {
-            return ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null /*id*/, objName, recordTypeId, Metadata.eObjectState.New /*state*/, param);
+            return ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null /*id*/, objName, recordTypeId, Metadata.eObjectState.New /*state*/, param);
         }
         protected SeltaVo.ViewModel.VMBase createViewVm(string objName, SeltaVo.Model.SObject obj)
         {
@@ -1542,7 +1542,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 };
             }
 
-            return ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(obj.id, objName, obj.object_type__v, Metadata.eObjectState.View, param);
+            return ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(obj.id, objName, obj.object_type__v, Metadata.eObjectState.View, param);
         }
         protected void navigateToRecord(string objName, SeltaVo.ViewModel.VMBase vm)
         {

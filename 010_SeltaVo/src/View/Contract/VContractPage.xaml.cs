@@ -627,7 +627,7 @@ namespace SeltaVo.View.Contract
 			initOptionsDict.Add("SObjName", "contract__v");
 			initOptionsDict.Add("ContractId", contractViewmodel.Contract.id);
 			initOptionsDict.Add("LoadExistingContract", true);
-			VMContract vmContract = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(contractViewmodel.Contract.id, "contract__v", contractViewmodel.Contract.object_type__v, eObjectState.VIEW, initOptionsDict) as VMContract;
+			VMContract vmContract = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(contractViewmodel.Contract.id, "contract__v", contractViewmodel.Contract.object_type__v, eObjectState.VIEW, initOptionsDict) as VMContract;
 			vmContract.InitializeOverride = true;
 			vmContract.PostInitInstance();
 			vmContract.UseNavigateBack = true;

@@ -34,7 +34,7 @@ namespace SeltaVo.View.MedicalEvent
             // Rows that are not attendees are ignored, so the link does nothing for them.
             if (attendee == null)
                 return;
-            VMBase vmBase = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder >().CreateInstance(
+            VMBase vmBase = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder >().CreateInstance(
                 attendee.id, "event_attendee__v", attendee.object_type__v, eObjectState.Read, null);
 
             ServiceLocator.Current.GetInstance<INavigationService>().Navigate("event_attendee__v", vmBase);

@@ -153,7 +153,7 @@ namespace SeltaVo.ViewModel.Call
                 extraParams["scientific_interest__v"] = _scientificInterest.id;
             }
 
-            var viewModelBuilder = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>();
+            var viewModelBuilder = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>();
 
             var _overlayController = ServiceLocator.Current.GetInstance<SeltaVo.View.Utility.OverlayController>();
             if (DocumentedInterest.IsEditable())

@@ -1093,7 +1093,7 @@ namespace SeltaVo.ViewModel.Call
             }
         }
 
-        public RelayCommand ViewEntity { get => new(() => { var viewModel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(_entity.id, _entity.SObjName, _entity.object_type__v, eObjectState.View, null); ServiceLocator.Current.GetInstance<Service.INavigationService>().Navigate(_entity.SObjName, viewModel); }); }
+        public RelayCommand ViewEntity { get => new(() => { var viewModel = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(_entity.id, _entity.SObjName, _entity.object_type__v, eObjectState.View, null); ServiceLocator.Current.GetInstance<Service.INavigationService>().Navigate(_entity.SObjName, viewModel); }); }
 
         public RelayCommand OpenEntity
         {
@@ -2515,7 +2515,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 if (!discussion.IsDeleted)
                 {
-                    VMCallDiscussion vmDiscussion = (ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(null, "call2_discussion__v", discussion.object_type__v, CallReport.VMState) as VMCallDiscussion);
+                    VMCallDiscussion vmDiscussion = (ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(null, "call2_discussion__v", discussion.object_type__v, CallReport.VMState) as VMCallDiscussion);
                     vmDiscussion.Model = discussion.Clone(null);
 
                     IDictionary<string, VMField> attendeeFields = VMBaseUtil.GetVMFieldsForEdit("call2_discussion__v", discussion.object_type__v, "information_vod__c");

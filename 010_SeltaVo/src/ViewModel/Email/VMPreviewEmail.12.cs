@@ -105,7 +105,7 @@ namespace SeltaVo.ViewModel.Email
                         if(!isDraft && !_validEmailAccounts.Contains(emailAccount.Account.id))
                         {
                             var draftError = new MELREZAMailValidationErrorInfo { AccountName = emailAccount.Account.formatted_name__v };
-                            foreach (var emailError in emailAccount.DisplayAlerts.Union(_errorMessages).Where(x => x.AlertType == ModalAlertType.Email))
+                            foreach (var emailError in emailAccount.DisplayAlerts.Union(_errorMessages).Where(x => x.EmailAlertType != EmailAlertType.None))
                             {
                                 draftError.ValidationErrors.Add(emailError.AlertMessage);
                             }

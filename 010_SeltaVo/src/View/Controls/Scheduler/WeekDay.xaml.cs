@@ -1391,7 +1391,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 bool userSaidYes = await AskSendEmailInvitation();
                 if (userSaidYes)
                 {
-                    var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(callData.id, EnumCalendarDataType.call2__v.ToString(), callData.object_type__v, eObjectState.Read) as VMCallReport;
+                    var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(callData.id, EnumCalendarDataType.call2__v.ToString(), callData.object_type__v, eObjectState.Read) as VMCallReport;
                     vm?.PostInitInstance();
                     vm?.SendAEInvite();
                 }
@@ -1801,7 +1801,7 @@ namespace SeltaVo.View.Controls.Scheduler
                         {
                             Dictionary<string, object> parameters = new Dictionary<string, object>();
                             parameters.Add("date__v", selectedDateTime.Date);
-                            var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>().CreateInstance(
+                            var vm = CommonServiceLocator.ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>().CreateInstance(
                                                 null, EnumCalendarDataType.time_off_territory__v.ToString(), null, eObjectState.New, parameters);
                             navigationService.Navigate(EnumCalendarDataType.time_off_territory__v.ToString(), vm);
                         }

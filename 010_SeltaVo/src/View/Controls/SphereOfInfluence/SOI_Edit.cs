@@ -851,7 +851,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             // Create
             if (dataChild.Affiliation.IsNew_vod)
             {
-                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>()
+                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>()
                     .CreateInstance(null, "affiliation__v", null,
                         SeltaVo.Metadata.eObjectState.New, null);
 
@@ -873,7 +873,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             }
             else // Update
             {
-                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.IViewModelBuilder>()
+                affDetail = ServiceLocator.Current.GetInstance<SeltaVo.ViewModel.Interfaces.IViewModelBuilder>()
                     .CreateInstance(dataChild.Affiliation.id, "affiliation__v", null,
                         SeltaVo.Metadata.eObjectState.Edit, null);
 
