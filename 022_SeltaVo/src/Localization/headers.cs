@@ -611,7 +611,9 @@ namespace SeltaVo.Settings
         Restricted = ContractValidLines,
         NonRestricted = MassAddLines,
         // VMOrder.12 DiscardBeforeSave: lines entered by barcode scan.
-        Barcode = 256
+        Barcode = 256,
+        // OrderProductSearch: remote order entry (lines are marked changed when sent to the portal).
+        RemoteEntry = 512
     }
 
     public interface ISettingsHandler
