@@ -136,5 +136,40 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
             Assert.True(presentations.IsCustomPresentationNameUnique("Gone Deck"));
             Assert.False(presentations.IsCustomPresentationNameUnique("  "));
         }
+
+        [Fact]
+        public void UnreadKeyMessagesAreTheNewSlidesOfThePresentationThatAreNotDeleted()
+        {
+            Tortenex.CrmDesktop.Common.Utilities.DispatcherHelper.Initialize(true);
+            DataBaseService db = null;
+            db = SignedInTo(NewDb(), more: b =>
+            {
+                b.Register(_ => new CustomPresentationService(db, null, null, null, new LogWrapper())).As<ICustomPresentationServiceInner>();
+                b.RegisterType<CustomPresentationServiceImpl>().As<ICustomPresentationService>();
+            });
+            db.ExecuteNonQuery(db.MainDbConn, "CREATE TABLE clm_presentation__v (id TEXT, mobile_id__v TEXT, name__v TEXT)");
+            db.ExecuteNonQuery(db.MainDbConn, "CREATE TABLE clm_presentation_slide__v (id TEXT, clm_presentation__v TEXT, key_message__v TEXT, display_order__v INTEGER, IsNew_vod TEXT, IsDeleted TEXT)");
+            db.ExecuteNonQuery(db.MainDbConn, "CREATE TABLE key_message__v (id TEXT, name__v TEXT)");
+            db.ExecuteNonQuery(db.MainDbConn, "INSERT INTO clm_presentation__v VALUES ('P1', NULL, 'Cardio'), ('P2', NULL, 'Other')");
+            // The flags are bound as sqlite-net binds a bool (1/0): the text 'true' that the sync
+            // writes reads back as false through sqlite-net's typed query.
+            foreach (var row in new[]
+            {
+                new object[] { "S1", "P1", "K1", 1, true, false },
+                new object[] { "S2", "P1", "K2", 2, false, false },
+                new object[] { "S3", "P1", "K3", 3, true, false },
+                new object[] { "S4", "P1", "K1", 4, true, true },
+                new object[] { "S5", "P2", "K1", 1, true, false },
+            })
+            {
+                db.ExecuteNonQuery(db.MainDbConn, "INSERT INTO clm_presentation_slide__v VALUES (?, ?, ?, ?, ?, ?)", row);
+            }
+            db.ExecuteNonQuery(db.MainDbConn, "INSERT INTO key_message__v VALUES ('K1', 'Intro'), ('K2', 'Dosing'), ('K3', 'Safety')");
+
+            var messages = new MessageService();
+
+            Assert.Equal(2, messages.UnreadKeyMessageCount("P1"));
+            Assert.Equal(0, messages.UnreadKeyMessageCount("P9"));
+        }
     }
 }

@@ -16,4 +16,10 @@ public interface IMessageService : INotifyPropertyChanged
     /// Returns defaultValue when the named message is not found in the category.
     /// </summary>
     string GetMessageText(string name, string category, string defaultValue = null);
+
+    /// <summary>
+    /// The number of key messages (slides) of the presentation that are still new (IsNew set);
+    /// 0 when the presentation is not found.
+    /// </summary>
+    int UnreadKeyMessageCount(string presentationId);
 }

@@ -1,6 +1,7 @@
 namespace MelneDor.Common.Applications.Services {
     #region Usings
 
+    using CommonServiceLocator;
     using Tortenex.CrmDesktop.Common.Interfaces.Services;
     using Tortenex.CrmDesktop.Common.Models;
     using Tortenex.CrmDesktop.Common.Utilities;
@@ -28,6 +29,13 @@ namespace MelneDor.Common.Applications.Services {
             }
 
             return MessageManager.getMessageCatalogWithDefault(name, category, defaultValue);
+        }
+
+        public int UnreadKeyMessageCount(string presentationId) {
+            // The presentation and its slides are read by id through the presentation service the
+            // rest of the program resolves; deleted slides do not count.
+            var pres = ServiceLocator.Current.GetInstance<ICustomPresentationService>().GetPresentation(presentationId);
+            return pres?.ExistingPresentationSlides?.Count(slide => slide.IsNew) ?? 0;
         }
 
         public void MessagesUpdated() {

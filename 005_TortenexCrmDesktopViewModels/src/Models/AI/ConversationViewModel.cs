@@ -249,6 +249,28 @@ public class ConversationViewModel : ReactiveObject
         }
     }
 
+    /// <summary>
+    /// A plain copy of the conversation: its id, title and the user prompts and media answers it
+    /// holds. The thinking and retry items are only shown on screen and are left out.
+    /// </summary>
+    public ConversationModel ToModel()
+    {
+        return new ConversationModel
+        {
+            ConversationId = ConversationId,
+            Title = Title,
+            Messages = ChatItems.Where(x => x is UserPromptItem || x is MediaAiResponseChatItem)
+                                .Select(x => new ConversationMessageModel
+                                {
+                                    Id = x.Id,
+                                    Role = x is UserPromptItem ? SeltaVo.AI.AiChatMessageRole.User : SeltaVo.AI.AiChatMessageRole.Assistant,
+                                    Text = x.Text,
+                                    DateTimeStamp = x.DateTimeStamp
+                                })
+                                .ToList()
+        };
+    }
+
     public void UpdateSlideStatus(string presId, PresentationStatus presentationStatus, bool? isDownloading = null)
     {
         // Runs on the UI thread at low priority because it changes bound slide state.

@@ -166,6 +166,8 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 
         _callReportService = ServiceLocator.Current.GetInstance<ICallReportService>();
 
+        _cacheService = ServiceLocator.Current.GetInstance<IChatHistoryCacheService>();
+
         _aiClient = aiAgentClient;
 
         _mediaAgentService = mediaAgentService;

@@ -195,6 +195,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 		private ReactiveCommand<Unit, Unit> _UpdateNow;
 		private DataViewMode _SelectedDataViewMode;
 		private readonly ICallReportService _callReportService;
+		private readonly IChatHistoryCacheService _cacheService;
 		private string _MediaNameHeaderLabel;
 		private string _LaunchMediaMessage;
 		private readonly ObservableAsPropertyHelper<bool> _CanUpdateNow;

@@ -268,6 +268,7 @@ public static class IOCProvider
             builder.RegisterType<MediaService>().As<IMediaService>();
             builder.RegisterType<ClmPlayerService>().As<IClmPlayerService, IClmPlayerServiceCommon>().SingleInstance();
             builder.RegisterType<KeyMessageDownloadStatusManager>().As<IKeyMessageDownloadStatusManager>().SingleInstance();
+            builder.RegisterType<ChatHistoryCacheService>().As<IChatHistoryCacheService>().SingleInstance();
             builder.RegisterType<SettingsService>().As<ISettingsService>().SingleInstance();
             builder.RegisterType<FeatureFlags>().As<IFeatureFlags>().SingleInstance();
             builder.RegisterType<BrowserInstallerService>().As<IBrowserInstallerService>().SingleInstance();
