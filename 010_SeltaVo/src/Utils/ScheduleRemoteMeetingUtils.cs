@@ -469,10 +469,11 @@ namespace SeltaVo.Utils
 
         public async Task<(bool, string, ScheduleMeetingResponse)> ScheduleMeetingAsync(ScheduleMeetingRequest request)
         {
-            // Scheduling aborts when the previous queued call reported failure. Update, add and
-            // delete wait but proceed regardless.
+            // Scheduling aborts when the previous queued call reported failure, and passes that
+            // failure on to the next queued call. Update, add and delete wait but proceed regardless.
             if (!await WaitForExistingApiTaskAsync())
             {
+                SetExistingApiTaskComplete(false);
                 return (false, "existing task failed", new());
             }
 
