@@ -8,6 +8,7 @@ using SeltaVo.Utils;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
+using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CrmDesktop.Services.RemoveMeeting;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
@@ -29,6 +30,10 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             Data = new ScheduleMeetingResponseData { MeetingId = "M-" + r.Description, ObjectId = r.ObjectId, Start = r.Start },
         });
         private readonly ScheduleRemoteMeetingUtils _utils;
+#pragma warning disable CS0612 // the program still joins the obsolete API class here
+        private readonly RemoteMeetingServiceAPI _api = new();
+#pragma warning restore CS0612
+        private MeetingStatus _statusOnLaunch = MeetingStatus.InMeeting;
 
         public RemoteMeetingSchedulingTests()
         {
@@ -48,12 +53,16 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             builder = new ContainerBuilder();
             builder.RegisterInstance(engage.Service).As<IEngageService>();
             builder.RegisterInstance(translation).As<IRemoteMeetingTranslationService>();
+            // The app's start flow launches the meeting; the meeting reports its status back through the API.
+            builder.RegisterInstance(Fake<IAppInitService>.Create(("ExecuteMainFlow", _ =>
+            {
+                _api.OnMeetingStatusChangedEvent(_statusOnLaunch, null, _statusOnLaunch == MeetingStatus.Failed ? "host busy" : null, null);
+                return Task.FromResult(true);
+            })).Service).As<IAppInitService>();
             var withTranslation = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => withTranslation);
-#pragma warning disable CS0612 // the program still joins the obsolete API class here
-            _utils = new ScheduleRemoteMeetingUtils(new RemoteMeetingServiceAPI(), Fake<IMetadataProvider>.Create().Service,
+            _utils = new ScheduleRemoteMeetingUtils(_api, Fake<IMetadataProvider>.Create().Service,
                 Fake<IInternetConnectionCheckService>.Create().Service);
-#pragma warning restore CS0612
         }
 
         public void Dispose() => _utils.Dispose();
@@ -99,6 +108,25 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             (ok, _, response) = await _utils.ScheduleMeetingAsync(Request("D", "C1"));
             Assert.False(ok);
             Assert.Equal("FAILED", response.Status);
+        }
+
+        [Fact]
+        public async Task A_started_meeting_stays_active_until_it_ends_and_a_failed_start_reports_its_error()
+        {
+            var request = new StartMeetingRequest { MeetingId = "M1", RemoteMeetingId = "R1" };
+            var (ok, _, _, ended) = await _utils.StartMeetingAsync(request, "R1");
+            Assert.True(ok);
+            Assert.True(_utils.IsMeetingActive);
+            Assert.False(ended.IsCompleted);
+
+            _api.OnMeetingStatusChangedEvent(MeetingStatus.None, null, null, null);
+            Assert.Equal((true, ""), await ended);
+            Assert.False(_utils.IsMeetingActive);
+
+            _statusOnLaunch = MeetingStatus.Failed;
+            (ok, _, var error, _) = await _utils.StartMeetingAsync(request, "R1");
+            Assert.Equal((false, "host busy"), (ok, error));
+            Assert.False(_utils.IsMeetingActive);
         }
     }
 }
