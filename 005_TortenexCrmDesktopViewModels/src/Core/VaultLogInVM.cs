@@ -47,7 +47,7 @@ using Tortenex.CrmDesktop.ViewModels.Interfaces.Core;
 
 namespace Tortenex.CrmDesktop.ViewModels.Core;
 
-public class VaultLogInVM : ViewModelBase, ILogInVM
+public class VaultLogInVM : ViewModelBase, ILogInVM, ILogOutProvider
 {
     #region fields
     private readonly IAppStateProvider _appStateProvider;
