@@ -4,7 +4,6 @@ using WinRT;
 namespace SeltaVo.View.Controls.AccountOverview;
 
 [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
-[global::WinRT.WinRTExposedType(typeof(global::WinRT.VelreVoVtableClasses.SeltaVo_View_EM_EMRecordChipViewWinRTTypeDetails))]
 public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector {
 	private global::SeltaVo.ViewModel.Account.Overview.VMAccountOverview _vm;
 
