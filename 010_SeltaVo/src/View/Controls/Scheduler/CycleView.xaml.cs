@@ -24,7 +24,6 @@ using SeltaVo.Settings;
 using SeltaVo.Sync;
 using SeltaVo.Sync.AutoSyncMerge;
 using SeltaVo.View.Utility;
-using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
 using SeltaVo.ViewModel.MySchedule;
 using Swift = global::System;
