@@ -1,3 +1,5 @@
+// Stands in for the library TiledBackgroundControl (not served): its TiledBrush, the brush that repeats an image
+// over the area it paints, which the scheduler views use for the planned-call tile.
 using System;
 using System.Collections.Generic;
 using System.Numerics;
