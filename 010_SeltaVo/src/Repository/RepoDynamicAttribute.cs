@@ -911,17 +911,16 @@ namespace SeltaVo.Repository
                 criteria = criteria.Trim();
                 if (criteria.StartsWith("dynamic_attribute_configuration__v.") && criteria.Contains(":::"))
                 {
-                    // 39 is the length of the "dynamic_attribute_configuration__v." prefix, so the
-                    // split sees only "id:::operator:::value". Changing the prefix text means
-                    // changing both 39s here and below.
-                    var arrs = criteria.Substring(39).Split(":::", StringSplitOptions.None);
+                    // The "dynamic_attribute_configuration__v." prefix is cut off, so the split
+                    // sees only "id:::operator:::value".
+                    var arrs = criteria.Substring("dynamic_attribute_configuration__v.".Length).Split(":::", StringSplitOptions.None);
                     if (arrs != null && arrs.Length == 3)
                     {
                         id = arrs[0];
                         // The returned criteria keeps the same three-part "id:::operator:::value"
                         // form that BuildDataServiceDAWhereClause splits on ":::" and expects to
                         // have exactly three parts.
-                        searchCriteria = criteria.Substring(39);
+                        searchCriteria = criteria.Substring("dynamic_attribute_configuration__v.".Length);
                     }
                 }
             }
