@@ -2067,8 +2067,8 @@ namespace SeltaVo.Sync
                 PurgedChildren = new Dictionary<string, Dictionary<string, HashSet<string>>>();
             }
 
-            // The entry for this object name is replaced on every call, before the id check.
-            PurgedChildren[SobjectName] = new Dictionary<string, HashSet<string>>();
+            // One entry per object name holds the purged fields of each of its children, by id.
+            PurgedChildren.TryAdd(SobjectName, new Dictionary<string, HashSet<string>>());
             if (! newChild.ContainsKey("id"))
             {
                 return;

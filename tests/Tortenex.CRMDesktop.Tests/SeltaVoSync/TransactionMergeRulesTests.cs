@@ -68,5 +68,23 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             pending.MergeNew(new ObjectSync { Data = Fields("id", "R1", "IsNew_vod", "false") });
             Assert.Equal("true", pending.Data["IsNew_vod"]);
         }
+
+        [Fact]
+        public void CallReport_PurgeData_KeepsThePurgedFieldsOfEverySample()
+        {
+            var call = new CallReport { Data = Fields("id", "CALL-SRV", "mobile_id__v", "CALL-MOB", "call_date__v", "2026-12-01", "notes__v", "same") };
+            call.SampleData.Add(Fields("id", "S1", "comment__v", "a", "quantity__v", "1"));
+            call.SampleData.Add(Fields("id", "S2", "comment__v", "b"));
+            var history = new CallReport { Data = Fields("id", "CALL-MOB", "call_date__v", "2026-11-30", "notes__v", "same") };
+            history.SampleData.Add(Fields("id", "S1", "comment__v", "a", "quantity__v", "1"));
+            history.SampleData.Add(Fields("id", "S2", "comment__v", "changed"));
+
+            call.PurgeData(history);
+
+            Assert.Equal(new[] { "notes__v" }, call.PurgedFields);
+            // quantity__v is mandatory for samples; S2 changed: nothing of it is purged.
+            Assert.Equal(new[] { "comment__v" }, call.PurgedChildren["call2_sample__v"]["S1"]);
+            Assert.Empty(call.PurgedChildren["call2_sample__v"]["S2"]);
+        }
     }
 }
