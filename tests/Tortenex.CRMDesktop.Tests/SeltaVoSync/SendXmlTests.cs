@@ -1,0 +1,78 @@
+using System.Xml.Linq;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
+using SeltaVo.Service;
+using SeltaVo.Sync;
+using SQLite;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CRMDesktop.Tests.SeltaVo;
+using Xunit;
+
+namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
+{
+    /// <summary>
+    /// The mobile communication XML that the send paths post (CommFunc.BuildMobileComm): one group per
+    /// plain record, inserts and updates told apart, and the job id the server polls.
+    /// </summary>
+    [Collection(nameof(ServiceLocatorCollection))]
+    public class SendXmlTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("crm-sendxml-").FullName;
+        private readonly SQLiteConnection _conn;
+
+        public SendXmlTests()
+        {
+            _conn = new SQLiteConnection(Path.Combine(_folder, "send.db"));
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(Fake<IMetadataDbService>.Create(("GetLastSyncTimestamp", _ => "2026-12-01T08:00:00.000Z")).Service).As<IMetadataDbService>();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+        }
+
+        public void Dispose()
+        {
+            _conn.Close();
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        private static ObjectSync Record(string id, bool isNew)
+        {
+            var o = new ObjectSync { SObjectType = "product_metric__v" };
+            o.Data["id"] = id;
+            o.Data["IsNew_vod"] = isNew ? "true" : "false";
+            o.Data["IsChanged_vod"] = "true";
+            return o;
+        }
+
+        private (XElement Root, MobileCommunication Comm) Build(MobileTransactionContext context)
+        {
+            using var stream = new MemoryStream();
+            var comm = CommFunc.BuildMobileComm(_conn, stream, context, isAutoSend: false);
+            stream.Position = 0;
+            return (XDocument.Load(stream).Root, comm);
+        }
+
+        [Fact]
+        public void Each_record_is_its_own_group_sent_as_insert_or_update_under_the_job_id()
+        {
+            var context = new MobileTransactionContext { GroupId = "g1" };
+            context.OtherObjects.AddRange(new[] { Record("PM-NEW", true), Record("PM-OLD", false) });
+
+            var (root, comm) = Build(context);
+
+            Assert.Equal("2026-12-01T08:00:00.000Z", (string)root.Attribute("LastSyncTs"));
+            Assert.True(comm.OfflineGeneratedJobId);    // no job yet: a local one until the server gives one
+            Assert.Equal(comm.JobId, (string)root.Attribute("JobId"));
+            Assert.Equal(new[] { "PM-NEW I", "PM-OLD U" }, root.Elements("MOBILE_TRANSACTIONS")
+                .Select(g => (string)g.Attribute("id") + " " + (string)g.Element("MOBILE_TRANSACTION").Attribute("action")));
+            Assert.Equal(new[] { "PM-NEW", "PM-OLD" }, comm.TransactionGroups.Select(g => g.TransactionId));
+
+            context.JobId = "job-7";
+            (root, comm) = Build(context);
+            Assert.False(comm.OfflineGeneratedJobId);
+            Assert.Equal("job-7", (string)root.Attribute("JobId"));
+        }
+    }
+}
