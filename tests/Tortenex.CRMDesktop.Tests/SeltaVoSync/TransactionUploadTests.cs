@@ -152,6 +152,35 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             Assert.Equal(1, caller.Calls["RemoveGroupFromUploadQueue"]);
         }
 
+        [Fact]
+        public async Task Send_PollsAnUnfinishedJob_UntilTheServerHasStoredIt()
+        {
+            var jobs = new Dictionary<string, string>();
+            _answer = r =>
+            {
+                if (r.Method == HttpMethod.Post)
+                {
+                    var done = Store(r).Content.ReadAsStringAsync().Result;
+                    string jobId = JsonConvert.DeserializeObject<MobileTransactionUploadResponse>(done).Data.JobId;
+                    jobs[jobId] = done;
+                    var pending = new { status = "SUCCESS", data = new { jobId, jobStatus = "INCOMPLETE" } };
+                    return new HttpResponseMessage(HttpStatusCode.Accepted) { Content = new StringContent(JsonConvert.SerializeObject(pending)) };
+                }
+                return jobs.TryGetValue(r.RequestUri.Segments.Last(), out var body)
+                    ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(body) }
+                    : new HttpResponseMessage(HttpStatusCode.NotFound) { Content = new StringContent("{}") };
+            };
+            var stored = Inquiry("MI-0004", named: true);
+            var group = new MobileTransactionContext { GroupId = "3" };
+            group.OtherObjects.Add(stored);
+            var (uploader, _) = Uploader(group);
+
+            Assert.Equal(0, await uploader.Send(CancellationToken.None, SyncType.Sync));
+            Assert.Equal(HttpMethod.Get, _requests[1].Method);
+            Assert.Equal("/api/v1/transactions/upload/" + jobs.Keys.Single(), _requests[1].RequestUri.AbsolutePath);
+            Assert.Equal("VMI-0004", stored.VaultId);
+        }
+
         [Theory]
         [InlineData(HttpStatusCode.Unauthorized)]   // the session cannot be renewed: the group stays queued
         [InlineData(HttpStatusCode.Conflict)]       // the server's own failure body is read: no retry
