@@ -7,7 +7,7 @@ namespace SeltaVo.View.Converter
     /// Negates a bool both ways (e.g. IsEnabled bound to a read-only flag); a value that is not a bool counts as
     /// false, so it converts to true.
     /// </summary>
-    public sealed class BooleanNegationConverter : IValueConverter
+    public class BooleanNegationConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {

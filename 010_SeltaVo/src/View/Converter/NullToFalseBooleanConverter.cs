@@ -1,21 +1,9 @@
-using System;
-using Microsoft.UI.Xaml.Data;
-
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// False for null, true for any value.
+    /// False for null, true for any value, as ObjectToBoolean.
     /// </summary>
-    public class NullToFalseBooleanConverter : IValueConverter
+    public class NullToFalseBooleanConverter : ObjectToBoolean
     {
-        public object Convert(object value, Type targetType, object parameter, string language)
-        {
-            return value != null;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, string language)
-        {
-            throw new NotImplementedException();
-        }
     }
 }

@@ -7,7 +7,7 @@ namespace SeltaVo.View.Converter
     /// True when the value is set (not null): the line pages open their edge slide-in panel while a
     /// line is selected.
     /// </summary>
-    public sealed class ObjectToBoolean : IValueConverter
+    public class ObjectToBoolean : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {

@@ -1,22 +1,9 @@
-using System;
-using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Data;
-
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// Collapsed for any value, visible for null.
+    /// Collapsed for any value, visible for null: InvertedNullToVisibilityConverter under the name the type map creates.
     /// </summary>
-    public class ObjectToCollapsed : IValueConverter
+    public class ObjectToCollapsed : InvertedNullToVisibilityConverter
     {
-        public object Convert(object value, Type targetType, object parameter, string language)
-        {
-            return value != null ? Visibility.Collapsed : Visibility.Visible;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, string language)
-        {
-            throw new NotImplementedException();
-        }
     }
 }

@@ -1,21 +1,9 @@
-using System;
-using Microsoft.UI.Xaml.Data;
-
 namespace SeltaVo.View.Converter
 {
     /// <summary>
-    /// True when the value (an element's Tag) is set.
+    /// True when the value (an element's Tag) is set, as ObjectToBoolean.
     /// </summary>
-    public class TagIsNotNull : IValueConverter
+    public class TagIsNotNull : ObjectToBoolean
     {
-        public object Convert(object value, Type targetType, object parameter, string language)
-        {
-            return value != null;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, string language)
-        {
-            throw new NotImplementedException();
-        }
     }
 }
