@@ -59,13 +59,7 @@ namespace SeltaVo.View.HomePage
     {
         public HPZoomIconSyncStat() => Build();
 
-        protected override void Build() => Content = new FontIcon
-        {
-            Glyph = "\uE895",
-            FontSize = 32,
-            HorizontalAlignment = HorizontalAlignment.Center,
-            VerticalAlignment = VerticalAlignment.Center
-        };
+        protected override void Build() => Content = GlyphIcon("\uE895");
     }
 
     /// <summary>

@@ -18,6 +18,14 @@ namespace SeltaVo.View.HomePage
 
         protected abstract void Build();
 
+        protected static FontIcon GlyphIcon(string glyph) => new FontIcon
+        {
+            Glyph = glyph,
+            FontSize = 32,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+
         protected static TextBlock CountText(string text) => new TextBlock
         {
             Text = text,
@@ -102,13 +110,7 @@ namespace SeltaVo.View.HomePage
     {
         public HPZoomIconCyclePlan() => Build();
 
-        protected override void Build() => Content = new FontIcon
-        {
-            Glyph = "\uE787",
-            FontSize = 32,
-            HorizontalAlignment = HorizontalAlignment.Center,
-            VerticalAlignment = VerticalAlignment.Center
-        };
+        protected override void Build() => Content = GlyphIcon("\uE787");
     }
 
     /// <summary>
