@@ -86,12 +86,30 @@ public static class VisualTreeExtensions
     }
 
     /// <summary>
-    /// The first visual descendant of the element that is a T, as <see cref="GetFirstDescendantOfType{T}"/> finds it,
-    /// or null; views use it to reach the ScrollViewer inside a ListView.
+    /// The first visual descendant of the element that is a T (the element itself not counted), searched depth first
+    /// in child order, or null when there is none; views use it to reach the ScrollViewer inside a ListView.
     /// </summary>
     public static T GetVisualChildByType<T>(this DependencyObject element) where T : DependencyObject
     {
-        return element.GetFirstDescendantOfType<T>();
+        if (element == null)
+        {
+            return null;
+        }
+        int count = VisualTreeHelper.GetChildrenCount(element);
+        for (int i = 0; i < count; i++)
+        {
+            DependencyObject child = VisualTreeHelper.GetChild(element, i);
+            if (child is T match)
+            {
+                return match;
+            }
+            T descendant = child.GetVisualChildByType<T>();
+            if (descendant != null)
+            {
+                return descendant;
+            }
+        }
+        return null;
     }
 
     /// <summary>
