@@ -117,6 +117,6 @@ public static class VisualTreeExtensions
     /// </summary>
     public static T GetFirstVisualChild<T>(this DependencyObject element) where T : DependencyObject
     {
-        return element.GetFirstDescendantOfType<T>();
+        return element.GetVisualChildByType<T>();
     }
 }
