@@ -6,9 +6,10 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
 {
     /// <summary>
     /// What the WinUI XAML compiler (Windows only) would refuse in the parts' .xaml, checked against the built assembly:
-    /// an event attribute whose handler the x:Class lacks, an x:Bind path whose first step is no member of the x:Class
-    /// (in a template: of its x:DataType). Paths that start with a cast, a function call, an attached property or a
-    /// type are not followed.
+    /// an element of no built type, an event attribute whose handler the x:Class lacks, an x:Bind path whose first step
+    /// is no member of the x:Class (in a template: of its x:DataType), an x:Name that the x:Class declares itself beside
+    /// the field the compiler writes for it (here the stand-in writes it). Paths that start with a cast, a function
+    /// call, an attached property or a type are not followed.
     /// </summary>
     public class XamlCompilerChecksTests
     {
@@ -33,7 +34,7 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
         }
 
         [Fact]
-        public void EventHandlersAndXBindPaths_NameMembersOfTheirClass()
+        public void ElementsHandlersXBindPathsAndNames_AreWhatTheXamlCompilerAccepts()
         {
             string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Tortenex.CRMDesktop.csproj"))) root = Path.GetDirectoryName(root);
@@ -50,18 +51,18 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                     files++;
                     var cls = typeof(App).Assembly.GetType(xClass.Trim());
                     if (cls == null) problems.Add($"{rel}: x:Class {xClass} is not built");
-                    else Check(doc.Root, cls, cls, rel, problems);
+                    else Check(doc.Root, cls, cls, false, rel, problems);
                 }
             Assert.True(files > 0);
             Assert.True(problems.Count == 0, string.Join("\n", problems));
         }
 
         /// <summary>One element and its children: <paramref name="scope"/> is the type x:Bind paths start at.</summary>
-        private void Check(XElement e, Type cls, Type scope, string file, List<string> problems)
+        private void Check(XElement e, Type cls, Type scope, bool inTemplate, string file, List<string> problems)
         {
             string at = $"{file}({((System.Xml.IXmlLineInfo)e).LineNumber})";
             bool isProperty = e.Name.LocalName.Contains('.');
-            if (Templates.Contains(e.Name.LocalName)) scope = null;
+            if (Templates.Contains(e.Name.LocalName)) { scope = null; inTemplate = true; }
             string dataType = (string)e.Attribute(XName.Get("DataType", XamlNs));
             if (dataType != null)
             {
@@ -70,6 +71,12 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                 scope ??= Unknown;
             }
             var type = isProperty ? null : Resolve(e.Name.NamespaceName, e.Name.LocalName);
+            if (!isProperty && type == null) problems.Add($"{at}: <{e.Name.LocalName}> of {e.Name.NamespaceName} is no built type");
+            string name = (string)e.Attribute(XName.Get("Name", XamlNs))
+                ?? (typeof(Microsoft.UI.Xaml.FrameworkElement).IsAssignableFrom(type) ? (string)e.Attribute("Name") : null);
+            if (name != null && !inTemplate && e.Parent != null && cls.GetMember(name.Trim(), Any)
+                    .Any(m => m.GetCustomAttribute<System.CodeDom.Compiler.GeneratedCodeAttribute>()?.Tool != "XamlStandIn"))
+                problems.Add($"{at}: x:Name {name}: {cls.FullName} declares a {name} of its own beside the compiler's field");
             foreach (var a in e.Attributes().Where(a => !a.IsNamespaceDeclaration && a.Name.NamespaceName != XamlNs))
             {
                 string value = a.Value.Trim();
@@ -83,7 +90,7 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                 else if (type != null && a.Name.NamespaceName.Length == 0 && !a.Name.LocalName.Contains('.') && Event(type, a.Name.LocalName) && !HasMethod(cls, value))
                     problems.Add($"{at}: {a.Name.LocalName}=\"{value}\": {cls.FullName} has no method {value}");
             }
-            foreach (var child in e.Elements()) Check(child, cls, scope, file, problems);
+            foreach (var child in e.Elements()) Check(child, cls, scope, inTemplate, file, problems);
         }
 
         /// <summary>The first step of an x:Bind path, or null where it is none to follow (cast, call, attached, type).</summary>
