@@ -6,7 +6,8 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
 {
     /// <summary>
     /// What the WinUI XAML compiler (Windows only) would refuse in the parts' .xaml, checked against the built assembly:
-    /// an element of no built type, an event attribute whose handler the x:Class lacks, an x:Bind path whose first step
+    /// an element of no built type, an event attribute whose handler the x:Class lacks (or holds with parameters that
+    /// the event's delegate does not take), an x:Bind path whose first step
     /// is no member of the x:Class (in a template: of its x:DataType), an x:Name that the x:Class declares itself beside
     /// the field the compiler writes for it (here the stand-in writes it). Paths that start with a cast, a function
     /// call, an attached property or a type are not followed.
@@ -87,8 +88,9 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                     if (scope == null) problems.Add($"{at}: {{x:Bind {first}…}} in a template without x:DataType");
                     else if (!HasMember(scope, first)) problems.Add($"{at}: {{x:Bind {first}…}}: {scope.FullName} has no member {first}");
                 }
-                else if (type != null && a.Name.NamespaceName.Length == 0 && !a.Name.LocalName.Contains('.') && Event(type, a.Name.LocalName) && !HasMethod(cls, value))
-                    problems.Add($"{at}: {a.Name.LocalName}=\"{value}\": {cls.FullName} has no method {value}");
+                else if (type != null && a.Name.NamespaceName.Length == 0 && !a.Name.LocalName.Contains('.') && Event(type, a.Name.LocalName) is Type handler
+                         && !HasMethod(cls, value, handler.GetMethod("Invoke")))
+                    problems.Add($"{at}: {a.Name.LocalName}=\"{value}\": {cls.FullName} has no method {value} that {handler.Name} takes");
             }
             foreach (var child in e.Elements()) Check(child, cls, scope, inTemplate, file, problems);
         }
@@ -120,17 +122,21 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             return t.IsInterface && t.GetInterfaces().Any(i => HasMember(i, name));
         }
 
-        private static bool HasMethod(Type t, string name)
+        /// <summary>A method that the handler delegate takes (as `element.Event += this.Method` does).</summary>
+        private static bool HasMethod(Type t, string name, MethodInfo invoke)
         {
+            var args = invoke.GetParameters();
             for (var s = t; s != null; s = s.BaseType)
-                if (s.GetMethods(Any).Any(m => m.Name == name)) return true;
+                if (s.GetMethods(Any).Any(m => m.Name == name && m.ReturnType == invoke.ReturnType && m.GetParameters().Length == args.Length
+                        && m.GetParameters().Zip(args, (p, a) => p.ParameterType.IsAssignableFrom(a.ParameterType)).All(ok => ok)))
+                    return true;
             return false;
         }
 
-        private static bool Event(Type t, string name)
+        private static Type Event(Type t, string name)
         {
-            try { return t.GetEvent(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) != null; }
-            catch (Exception) { return false; }
+            try { return t.GetEvent(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)?.EventHandlerType; }
+            catch (Exception) { return null; }
         }
 
         private Type ResolveQName(XElement e, string qname)
