@@ -6,52 +6,11 @@ using WinRT;
 
 namespace SeltaVo.View.HomePage
 {
-    public sealed class HPZoomTile : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class HPZoomTile : UserControl
     {
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Grid gridIcons;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public HPZoomTile()
         {
             this.InitializeComponent();
-        }
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/HomePage/HPZoomTile.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                this.gridIcons = target.As<global::Microsoft.UI.Xaml.Controls.Grid>();
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        /// <summary>
-        /// GetBindingConnector(int connectionId, object target)
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 

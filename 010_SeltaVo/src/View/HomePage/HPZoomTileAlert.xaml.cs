@@ -11,18 +11,10 @@ using WinRT;
 
 namespace SeltaVo.View.HomePage
 {
-    public sealed class HPZoomTileAlert : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class HPZoomTileAlert : UserControl
     {
         private CancellationTokenSource _cts;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private HPRecordCountWidget HPCntWidget;
 
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private ProgressRing PrgRing;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-        
         public HPZoomTileAlert()
         {
             this.InitializeComponent();
@@ -54,45 +46,6 @@ namespace SeltaVo.View.HomePage
             this.PrgRing.IsActive = false;
             this.PrgRing.Visibility = Visibility.Collapsed;
             this.HPCntWidget.Visibility = Visibility.Visible;
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/HomePage/HPZoomTileAlert.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                this.HPCntWidget = target.As<global::SeltaVo.View.HomePage.WidgetTypes.HPRecordCountWidget>();
-                break;
-            case 3:
-                this.PrgRing = target.As<global::Microsoft.UI.Xaml.Controls.ProgressRing>();
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        /// <summary>
-        /// GetBindingConnector(int connectionId, object target)
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 }

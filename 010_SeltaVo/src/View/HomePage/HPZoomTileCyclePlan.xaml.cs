@@ -10,76 +10,11 @@ using WinRT;
 
 namespace SeltaVo.View.HomePage
 {
-    public sealed class HPZoomTileCyclePlan : UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class HPZoomTileCyclePlan : UserControl
     {
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private AttainmentToBrushConverter AttainmentToBrushConverter;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private AttainmentToTrailBrushConverter AttainmentToTrailBrushConverter;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private AttainmentToNeedleIconPathConverter AttainmentToNeedleIconPathConverter;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Grid MyPlanContentGrid;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private TextBlock NoContentText;
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public HPZoomTileCyclePlan()
         {
             this.InitializeComponent();
-        }
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/HomePage/HPZoomTileCyclePlan.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                this.AttainmentToBrushConverter = target.As<global::SeltaVo.View.HomePage.Converters.AttainmentToBrushConverter>();
-                break;
-            case 3:
-                this.AttainmentToTrailBrushConverter = target.As<global::SeltaVo.View.HomePage.Converters.AttainmentToTrailBrushConverter>();
-                break;
-            case 4:
-                this.AttainmentToNeedleIconPathConverter = target.As<global::SeltaVo.View.HomePage.Converters.AttainmentToNeedleIconPathConverter>();
-                break;
-            case 5:
-                this.MyPlanContentGrid = target.As<global::Microsoft.UI.Xaml.Controls.Grid>();
-                break;
-            case 6:
-                this.NoContentText = target.As<global::Microsoft.UI.Xaml.Controls.TextBlock>();
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        /// <summary>
-        /// GetBindingConnector(int connectionId, object target)
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 
