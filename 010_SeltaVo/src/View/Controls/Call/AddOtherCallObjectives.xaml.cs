@@ -18,21 +18,10 @@ using WinRT;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class AddOtherCallObjectives : 
-  AddOtherCallObjectivesViewBase,
-  IComponentConnector
+public sealed partial class AddOtherCallObjectives : 
+  AddOtherCallObjectivesViewBase
 {
   private List<MCallObjective> _mcos;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private Grid AddOtherCallObjectivesGridMain;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private DialogTwoButtonControl SaveCancel;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private SearchCtrl SearchBox;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private ListView AddCallObjectivesList;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
 
   public AddOtherCallObjectives() => this.InitializeComponent();
 
@@ -53,44 +42,4 @@ public sealed class AddOtherCallObjectives :
     else
       this.ViewModel.SelectedCallObjectives.Remove(clickedItem.CallObjective);
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/AddOtherCallObjectives.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    switch (connectionId)
-    {
-      case 2:
-        this.AddOtherCallObjectivesGridMain = target.As<Grid>();
-        break;
-      case 3:
-        this.SaveCancel = target.As<DialogTwoButtonControl>();
-        break;
-      case 4:
-        this.SearchBox = target.As<SearchCtrl>();
-        break;
-      case 5:
-        this.AddCallObjectivesList = target.As<ListView>();
-        ((ListViewBase) this.AddCallObjectivesList).ItemClick += new ItemClickEventHandler(this.AddCallObjectivesList_OnItemClick);
-        break;
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }

@@ -18,13 +18,8 @@ using static SeltaVo.Utils.AppMessage;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class CallChannelCtrl : UserControl, IComponentConnector
+public sealed partial class CallChannelCtrl : UserControl
 {
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private DSButton CallChannelButton;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
-
   public CallChannelCtrl() => this.InitializeComponent();
 
   private async void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -59,39 +54,4 @@ public sealed class CallChannelCtrl : UserControl, IComponentConnector
     {
     }
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallChannelCtrl.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    switch (connectionId)
-    {
-      case 1:
-        FrameworkElement frameworkElement = target.As<UserControl>();
-        frameworkElement.Loaded += new RoutedEventHandler(this.UserControl_Loaded);
-        frameworkElement.Unloaded += new RoutedEventHandler(this.UserControl_Unloaded);
-        break;
-      case 2:
-        this.CallChannelButton = target.As<DSButton>();
-        break;
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }

@@ -15,17 +15,9 @@ using WinRT;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class CallObjectiveSectionExpander : UserControl, IComponentConnector
+public sealed partial class CallObjectiveSectionExpander : UserControl
 {
   private VMCallObjectiveInCallReport _vm;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private Border ContentBorder;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private DSButton callObjectiveRemoveBtn;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private TextBlock Header;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
 
   public CallObjectiveSectionExpander(UIElement content, VMCallObjectiveInCallReport vmco)
   {
@@ -48,41 +40,4 @@ public sealed class CallObjectiveSectionExpander : UserControl, IComponentConnec
     this._vm.Selected = false;
     this._vm.LaunchAction.SelectionChangedAction(false);
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallObjectiveSectionExpander.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    switch (connectionId)
-    {
-      case 2:
-        this.ContentBorder = target.As<Border>();
-        break;
-      case 3:
-        this.callObjectiveRemoveBtn = target.As<DSButton>();
-        ((UIElement) this.callObjectiveRemoveBtn).Tapped += new TappedEventHandler(this.CallObjectiveTitleRemoveImage_Tapped);
-        break;
-      case 4:
-        this.Header = target.As<TextBlock>();
-        break;
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }

@@ -16,13 +16,8 @@ using WinRT;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class CallRelatedOrderList : UserControl, IComponentConnector
+public sealed partial class CallRelatedOrderList : UserControl
 {
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private TortenexListBox OrderList;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
-
   public CallRelatedOrderList() => this.InitializeComponent();
 
   private void OrderList_OnTapped(object sender, TappedRoutedEventArgs e)
@@ -32,33 +27,4 @@ public sealed class CallRelatedOrderList : UserControl, IComponentConnector
       return;
     ((VMCallReport) this.DataContext).CommandOpenRelatedOrder.Execute(selectedItem);
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallRelatedOrderList.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    if (connectionId == 3)
-    {
-      this.OrderList = target.As<TortenexListBox>();
-      ((UIElement) this.OrderList).Tapped += new TappedEventHandler(this.OrderList_OnTapped);
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }

@@ -13,13 +13,8 @@ using WinRT;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class CallSampleItemControl : UserControl, IComponentConnector
+public sealed partial class CallSampleItemControl : UserControl
 {
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private ListView ItemsStepListView;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
-
   public CallSampleItemControl() => this.InitializeComponent();
 
   private void ItemsStepListView_OnItemClick(object sender, ItemClickEventArgs e)
@@ -28,33 +23,4 @@ public sealed class CallSampleItemControl : UserControl, IComponentConnector
       return;
     dataContext.OnWizardSampleItemTapped.Execute(clickedItem);
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallSample/CallSampleItemControl.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    if (connectionId == 7)
-    {
-      this.ItemsStepListView = target.As<ListView>();
-      ((ListViewBase) this.ItemsStepListView).ItemClick += new ItemClickEventHandler(this.ItemsStepListView_OnItemClick);
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }

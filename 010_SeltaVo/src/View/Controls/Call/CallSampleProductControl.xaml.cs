@@ -15,13 +15,8 @@ using WinRT;
 #nullable enable
 namespace SeltaVo.View.Controls.Call;
 
-public sealed class CallSampleProductControl : UserControl, IComponentConnector
+public sealed partial class CallSampleProductControl : UserControl
 {
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private ListView ProductStepListView;
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  private bool _contentLoaded;
-
   public CallSampleProductControl() => this.InitializeComponent();
 
   private void ProductStepListView_OnItemClick(object sender, ItemClickEventArgs e)
@@ -39,34 +34,4 @@ public sealed class CallSampleProductControl : UserControl, IComponentConnector
       return;
     itemContainer.IsEnabled = product.IsEnabled;
   }
-
-  /// <summary>InitializeComponent()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void InitializeComponent()
-  {
-    if (this._contentLoaded)
-      return;
-    this._contentLoaded = true;
-    Application.LoadComponent((object) this, new Uri("ms-appx:///VelreVo/View/Controls/Call/CallSample/CallSampleProductControl.xaml"), ComponentResourceLocation.Nested);
-  }
-
-  /// <summary>Connect()</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public void Connect(int connectionId, object target)
-  {
-    if (connectionId == 2)
-    {
-      this.ProductStepListView = target.As<ListView>();
-      ((ListViewBase) this.ProductStepListView).ItemClick += new ItemClickEventHandler(this.ProductStepListView_OnItemClick);
-      ((ListViewBase) this.ProductStepListView).ContainerContentChanging += new TypedEventHandler<ListViewBase, ContainerContentChangingEventArgs>(this.ProductStepListView_OnContainerContentChanging);
-    }
-    this._contentLoaded = true;
-  }
-
-  /// <summary>GetBindingConnector(int connectionId, object target)</summary>
-  [DebuggerNonUserCode]
-  [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-  public IComponentConnector GetBindingConnector(int connectionId, object target) => (IComponentConnector) null;
 }
