@@ -4,7 +4,7 @@ using WinRT;
 namespace SeltaVo.View.Controls.AccountOverview;
 
 [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
-public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector {
+public sealed partial class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl {
 	private global::SeltaVo.ViewModel.Account.Overview.VMAccountOverview _vm;
 
 	private global::Microsoft.UI.Xaml.Controls.Flyout? _flyout;
@@ -30,18 +30,6 @@ public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, g
 	private global::Microsoft.UI.Xaml.Controls.ScrollViewer? _mainScroll;
 
 	private double _translationAmt;
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	private global::SeltaVo.View.Controls.AccountOverview.TimelineListView? overviewListView;
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	private global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton? SettingsButton;
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	private global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton? ProductFilterButton;
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	private bool _contentLoaded;
 
 	public static readonly global::Microsoft.UI.Xaml.DependencyProperty SectionIndexProperty = global::Microsoft.UI.Xaml.DependencyProperty.Register("SectionIndex", typeof(int), typeof(global::SeltaVo.View.Controls.AccountOverview.Timeline), new global::Microsoft.UI.Xaml.PropertyMetadata(0, delegate(global::Microsoft.UI.Xaml.DependencyObject d, global::Microsoft.UI.Xaml.DependencyPropertyChangedEventArgs _) {
 		((global::SeltaVo.View.Controls.AccountOverview.Timeline)d).ScrollToSectionIndex();
@@ -133,64 +121,6 @@ public sealed class Timeline : global::Microsoft.UI.Xaml.Controls.UserControl, g
 	public Timeline() {
 		InitializeComponent();
 		overviewListView.ItemContainerTransitions = new global::Microsoft.UI.Xaml.Media.Animation.TransitionCollection();
-	}
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	public void InitializeComponent() {
-		if (!_contentLoaded) {
-			_contentLoaded = true;
-			global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/AccountOverview/Timeline.xaml");
-			global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-		}
-	}
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	public void Connect(int connectionId, object target) {
-		switch (connectionId)
-		{
-		case 1:
-			((global::Microsoft.UI.Xaml.FrameworkElement)target.As<global::Microsoft.UI.Xaml.Controls.UserControl>()).Loaded += UserControl_Loaded;
-			((global::Microsoft.UI.Xaml.FrameworkElement)target.As<global::Microsoft.UI.Xaml.Controls.UserControl>()).Unloaded += UserControl_Unloaded;
-			break;
-		case 2:
-			((global::Microsoft.UI.Xaml.UIElement)target.As<global::Microsoft.UI.Xaml.Controls.Grid>()).ManipulationDelta += Grid_ManipulationDelta;
-			((global::Microsoft.UI.Xaml.UIElement)target.As<global::Microsoft.UI.Xaml.Controls.Grid>()).ManipulationCompleted += Grid_ManipulationCompleted;
-			break;
-		case 21:
-			((global::Microsoft.UI.Xaml.UIElement)target.As<global::Microsoft.UI.Xaml.Controls.Border>()).ManipulationDelta += Border_ManipulationDelta;
-			((global::Microsoft.UI.Xaml.UIElement)target.As<global::Microsoft.UI.Xaml.Controls.Border>()).ManipulationCompleted += Border_ManipulationCompleted;
-			break;
-		case 22:
-			target.As<global::Microsoft.UI.Xaml.Controls.ScrollViewer>().DirectManipulationCompleted += ScrollViewer_DirectManipulationCompleted;
-			target.As<global::Microsoft.UI.Xaml.Controls.ScrollViewer>().ViewChanged += ScrollViewer_ViewChange;
-			((global::Microsoft.UI.Xaml.FrameworkElement)target.As<global::Microsoft.UI.Xaml.Controls.ScrollViewer>()).Loaded += ScrollViewer_Loaded;
-			target.As<global::Microsoft.UI.Xaml.Controls.ScrollViewer>().DirectManipulationStarted += ScrollViewer_DirectManipulationStarted;
-			break;
-		case 23:
-			((global::Microsoft.UI.Xaml.UIElement)target.As<global::Microsoft.UI.Xaml.Controls.ItemsPresenter>()).PointerWheelChanged += ItemsPresenter_PointerWheelChanged;
-			break;
-		case 24:
-			overviewListView = target.As<global::SeltaVo.View.Controls.AccountOverview.TimelineListView>();
-			((global::Microsoft.UI.Xaml.FrameworkElement)target.As<global::SeltaVo.View.Controls.AccountOverview.TimelineListView>()).Loaded += overviewListView_Loaded;
-			break;
-		case 25:
-			SettingsButton = target.As<global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton>();
-			((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)target.As<global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton>()).Click += SettingsButton_Tapped;
-			break;
-		case 26:
-			ProductFilterButton = target.As<global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton>();
-			((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)target.As<global::Tortenex.CrmDesktop.Views.Controls.DesignSystem.DSButton>()).Click += ProductFilterButton_Tapped;
-			break;
-		}
-		_contentLoaded = true;
-	}
-
-	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target) {
-		return null;
 	}
 
 	/// <summary>

@@ -17,15 +17,8 @@ using WinRT;
 
 namespace SeltaVo.View.Controls.AccountOverview
 {
-    public sealed class AccountOverviewExpander : UserControl, IComponentConnector
+    public sealed partial class AccountOverviewExpander : UserControl
     {
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Microsoft.UI.Xaml.Controls.Grid TopPanel;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Microsoft.UI.Xaml.Controls.TextBlock Header;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public AccountOverviewExpander()
         {
             InitializeComponent();
@@ -77,49 +70,6 @@ namespace SeltaVo.View.Controls.AccountOverview
                 }
                 return $"Expander for {monthInfo}";
             }
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/AccountOverview/AccountOverviewExpander.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                this.TopPanel = (Microsoft.UI.Xaml.Controls.Grid)((global::System.Object)target);
-                break;
-            case 3:
-                ((global::Microsoft.UI.Xaml.UIElement)target).Tapped += this.AccountOverviewSummary_Tapped;
-                break;
-            case 4:
-                this.Header = (Microsoft.UI.Xaml.Controls.TextBlock)((global::System.Object)target);
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
-            return returnValue;
         }
     }
 }

@@ -17,17 +17,8 @@ using WinRT;
 
 namespace SeltaVo.View.Controls.AccountOverview
 {
-    public sealed class AccountOverviewSummary : UserControl, System.ComponentModel.INotifyPropertyChanged, IComponentConnector
+    public sealed partial class AccountOverviewSummary : UserControl, System.ComponentModel.INotifyPropertyChanged
     {
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Microsoft.UI.Xaml.Controls.UserControl SummaryCtrl;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Microsoft.UI.Xaml.Controls.Grid OverViewMonthGrid;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private Microsoft.UI.Xaml.Controls.ItemsControl OverviewItemCtl;
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public static readonly DependencyProperty MaxSummaryWidthProperty = DependencyProperty.Register("MaxSummaryWidth", typeof(double), typeof(AccountOverviewSummary), new PropertyMetadata(500d));
 
         public AccountOverviewSummary()
@@ -102,51 +93,6 @@ namespace SeltaVo.View.Controls.AccountOverview
             {
                 return "Summary";
             }
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/AccountOverview/AccountOverviewSummary.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 1:
-                this.SummaryCtrl = (Microsoft.UI.Xaml.Controls.UserControl)((global::System.Object)target);
-                break;
-            case 3:
-                this.OverViewMonthGrid = (Microsoft.UI.Xaml.Controls.Grid)((global::System.Object)target);
-                break;
-            case 4:
-                this.OverviewItemCtl = (Microsoft.UI.Xaml.Controls.ItemsControl)((global::System.Object)target);
-                ((global::Microsoft.UI.Xaml.FrameworkElement)target).SizeChanged += this.ItemsControl_SizeChanged;
-                ((global::Microsoft.UI.Xaml.FrameworkElement)target).LayoutUpdated += this.ItemsControl_LayoutUpdated;
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
-            return returnValue;
         }
     }
 }

@@ -17,11 +17,8 @@ using WinRT;
 
 namespace SeltaVo.View.Controls.AccountOverview
 {
-    public sealed class AccountOverviewSummaryItem : UserControl, IComponentConnector
+    public sealed partial class AccountOverviewSummaryItem : UserControl
     {
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public AccountOverviewSummaryItem()
         {
             InitializeComponent();
@@ -56,35 +53,6 @@ namespace SeltaVo.View.Controls.AccountOverview
                 var vm = _expander.DataContext as ViewModel.Account.Overview.VMMonthSummaryItem;
                 return $"Summary Item: {vm.AutomationType} - {vm.Count}";
             }
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-
-            _contentLoaded = true;
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/AccountOverview/AccountOverviewSummaryItem.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            this._contentLoaded = true;
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
-            return returnValue;
         }
     }
 }
