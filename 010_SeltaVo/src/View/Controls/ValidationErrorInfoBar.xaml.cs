@@ -20,16 +20,8 @@ namespace SeltaVo.View.Controls
 {
     [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class ValidationErrorInfoBar
-      : global::Microsoft.UI.Xaml.Controls.InfoBar,
-      global::Microsoft.UI.Xaml.Markup.IComponentConnector
+      : global::Microsoft.UI.Xaml.Controls.InfoBar
     {
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.InfoBar ValidationBar;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private bool _contentLoaded;
-
         /// <summary>
         /// When set, this callback replaces the default behaviour of opening the record-errors
         /// modal.
@@ -67,46 +59,6 @@ namespace SeltaVo.View.Controls
             VMViewRecordErrors results = CommonServiceLocator.ServiceLocator.Current.GetInstance<VMViewRecordErrors>();
             results.UpdateRecordErrors(record.RecordErrors);
             CommonServiceLocator.ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(results);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/ValidationErrorInfoBar.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    // The named InfoBar inside the markup is stored apart from the control itself,
-                    // which is also an InfoBar.
-                    this.ValidationBar = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.InfoBar>(target);
-                    break;
-                case 2:
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target)).Click += this.ViewErrorButton_OnClick;
-                    break;
-                default:
-                    break;
-            }
-            _contentLoaded = true;
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 }

@@ -20,16 +20,8 @@ namespace SeltaVo.View.Controls
 {
     [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class ValidationErrorLine
-      : global::Microsoft.UI.Xaml.Controls.UserControl,
-      global::Microsoft.UI.Xaml.Markup.IComponentConnector
+      : global::Microsoft.UI.Xaml.Controls.UserControl
     {
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private InfoLine ErrorInfoLine;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private bool _contentLoaded;
-
         /// <summary>
         /// A null value reads back as an empty string, so callers never get null.
         /// </summary>
@@ -72,43 +64,6 @@ namespace SeltaVo.View.Controls
         public ValidationErrorLine()
         {
             InitializeComponent();
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/ValidationErrorLine.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 2:
-                    // The change handler relies on this field, so ErrorText must not change before
-                    // Connect has run.
-                    this.ErrorInfoLine = global::WinRT.CastExtensions.As<InfoLine>(target);
-                    break;
-                default:
-                    break;
-            }
-            _contentLoaded = true;
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 }

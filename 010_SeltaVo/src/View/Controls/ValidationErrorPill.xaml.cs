@@ -21,21 +21,8 @@ namespace SeltaVo.View.Controls
 {
     [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class ValidationErrorPill
-      : global::Microsoft.UI.Xaml.Controls.UserControl,
-      global::Microsoft.UI.Xaml.Markup.IComponentConnector
+      : global::Microsoft.UI.Xaml.Controls.UserControl
     {
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Primitives.Popup popup;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid PopupGrid;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private ErrorPill ErrorPillCtrl;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private bool _contentLoaded;
-
         public ValidationErrorPill()
         {
             InitializeComponent();
@@ -75,50 +62,6 @@ namespace SeltaVo.View.Controls
             VMViewRecordErrors results = CommonServiceLocator.ServiceLocator.Current.GetInstance<VMViewRecordErrors>();
             results.UpdateRecordErrors(vm.RecordErrors);
             CommonServiceLocator.ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(results);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/ValidationErrorPill.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void Connect(int connectionId, object target)
-        {
-            if (connectionId == 2)
-            {
-                popup = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Primitives.Popup>(target);
-            }
-            else if (connectionId == 3)
-            {
-                PopupGrid = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-            }
-            else
-                if (connectionId == 4)
-                {
-                    this.ErrorPillCtrl = global::WinRT.CastExtensions.As<ErrorPill>(target);
-                    // The tap handler is attached to the pill control, not to the popup, despite
-                    // the handler's name.
-                    this.ErrorPillCtrl.Tapped += popup_Tapped;
-                }
-
-            _contentLoaded = true;
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 }
