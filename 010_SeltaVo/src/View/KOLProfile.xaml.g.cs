@@ -6,37 +6,12 @@ namespace SeltaVo.View {
     /// <summary>
     /// KOLProfile
     /// </summary>
-    public sealed class KOLProfile : global::Microsoft.UI.Xaml.Controls.Page, global::Tortenex.CrmDesktop.ValroNor.IModalPage, global::Microsoft.UI.Xaml.Markup.IComponentConnector {
+    public sealed partial class KOLProfile : global::Microsoft.UI.Xaml.Controls.Page, global::Tortenex.CrmDesktop.ValroNor.IModalPage {
         
         private global::SeltaVo.ViewModel.Account.KOLProfile.VMKOLProfile _vm;
         
         private global::SeltaVo.Service.InitializationHelpers.KOLProfileResult _KOLProfileResult;
         
-#line default
-#line hidden
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid mainGrid;
-        
-#line default
-#line hidden
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid contentGrid;
-        
-#line default
-#line hidden
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        private global::SeltaVo.View.Controls.KOLProfile.KOLProfileSectionDetails KOLSectionDetails;
-        
-#line default
-#line hidden
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        private global::SeltaVo.View.MyInsights.XPageHostControl XPageHost;
-        
-#line default
-#line hidden
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        private bool _contentLoaded;
-
         public KOLProfile() {
             this.InitializeComponent();
         }
@@ -143,99 +118,6 @@ namespace SeltaVo.View {
             base.OnNavigatingFrom(e);
             RemoveTitlebar();
             RemoveSunrisebar();
-        }
-
-        /// <summary>
-        /// InitializeComponent()
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            global::System.Uri resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/KOLProfile.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-        /// <summary>
-        /// UnloadObject()
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        private void UnloadObject(global::Microsoft.UI.Xaml.DependencyObject unloadableObject)
-        {
-            if (unloadableObject is null) return;
-            if (global::System.Object.ReferenceEquals(unloadableObject,this.KOLSectionDetails))
-            {
-                DisconnectUnloadedObject(4);
-            }
-            global::Microsoft.UI.Xaml.Markup.XamlMarkupHelper.UnloadObject(unloadableObject);
-        }
-        /// <summary>
-        /// Connect()
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                {
-                    this.mainGrid = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-                }
-                break;
-            case 3:
-                {
-                    this.contentGrid = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-                }
-                break;
-            case 4:
-                {
-                    this.KOLSectionDetails = global::WinRT.CastExtensions.As<global::SeltaVo.View.Controls.KOLProfile.KOLProfileSectionDetails>(target);
-                }
-                break;
-            case 5:
-                {
-                    this.XPageHost = global::WinRT.CastExtensions.As<global::SeltaVo.View.MyInsights.XPageHostControl>(target);
-                }
-                break;
-            default:
-                break;
-            }
-            this._contentLoaded = true;
-        }
-
-        /// <summary>
-        /// DisconnectUnloadedObject()
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        private void DisconnectUnloadedObject(int connectionId)
-        {
-            switch(connectionId)
-            {
-            case 4:
-                {
-                    this.KOLSectionDetails = null;
-                }
-                break;
-            default:
-                throw new global::System.ArgumentException("Invalid connectionId.");
-            }
-        }
-
-        /// <summary>
-        /// GetBindingConnector(int connectionId, object target)
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler", "3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-                return default(global::Microsoft.UI.Xaml.Markup.IComponentConnector);
         }
     }
 }

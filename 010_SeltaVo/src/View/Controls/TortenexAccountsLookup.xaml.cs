@@ -23,43 +23,12 @@ namespace SeltaVo.View.Controls
 {
     [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class TortenexAccountsLookup
-      : global::Microsoft.UI.Xaml.Controls.UserControl,
-      global::Microsoft.UI.Xaml.Markup.IComponentConnector
+      : global::Microsoft.UI.Xaml.Controls.UserControl
     {
         /// <summary>
         /// Serialises searches so overlapping keystrokes do not run SearchAccounts concurrently.
         /// </summary>
         private SynchronizedAsync _synchronizedAsync;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Tortenex.CrmDesktop.Views.Controls.ModalBackgroundGrid TopNode;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid Rows;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.TextBlock Title;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.TextBlock FilterBy;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private SearchCtrl ctrlSearch;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid Accounts;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Grid HeaderGrid;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private TortenexListView AcctSearchResult;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private TortenexSunriseHeader HeaderName;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private bool _contentLoaded;
 
         /// <summary>
         /// Raised after an account has been selected, so the host can close the lookup.
@@ -184,77 +153,5 @@ namespace SeltaVo.View.Controls
         /// Puts focus in the search box once the rows have loaded, so typing can start at once.
         /// </summary>
         private void Rows_Loaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e) => ctrlSearch.Focus(FocusState.Programmatic);
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/TortenexAccountsLookup.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 3:
-                    global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target).Tapped += this.Account_Tapped;
-                    break;
-                case 6:
-                    global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target).Tapped += this.Account_Tapped;
-                    break;
-                case 8:
-                    this.TopNode = global::WinRT.CastExtensions.As<global::Tortenex.CrmDesktop.Views.Controls.ModalBackgroundGrid>(target);
-                    break;
-                case 9:
-                    this.Rows = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-                    this.Rows.Loaded += this.Rows_Loaded;
-                    break;
-                case 10:
-                    global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Button>(target).Tapped += this.BackGround_Tapped;
-                    break;
-                case 11:
-                    this.Title = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
-                    break;
-                case 12:
-                    this.FilterBy = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.TextBlock>(target);
-                    break;
-                case 13:
-                    this.ctrlSearch = global::WinRT.CastExtensions.As<SearchCtrl>(target);
-                    // Every change in the search text leads to Search_TextChanged, which may run a
-                    // search.
-                    this.ctrlSearch.HubSearchTextChanged += this.Search_TextChanged;
-                    break;
-                case 14:
-                    this.Accounts = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-                    break;
-                case 15:
-                    this.HeaderGrid = global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.Grid>(target);
-                    break;
-                case 16:
-                    this.AcctSearchResult = global::WinRT.CastExtensions.As<TortenexListView>(target);
-                    break;
-                case 17:
-                    this.HeaderName = global::WinRT.CastExtensions.As<TortenexSunriseHeader>(target);
-                    break;
-                default:
-                    break;
-            }
-            _contentLoaded = true;
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
-        }
     }
 }

@@ -20,8 +20,7 @@ namespace SeltaVo.View.Controls
 {
     [WinRT.GeneratedBindableCustomProperty()]
     public sealed partial class UserMetricsCtrl
-      : global::Microsoft.UI.Xaml.Controls.UserControl,
-      global::Microsoft.UI.Xaml.Markup.IComponentConnector
+      : global::Microsoft.UI.Xaml.Controls.UserControl
     {
         /// <summary>
         /// Set each time a dropdown opens, so the alignment below always works against the combo
@@ -29,9 +28,6 @@ namespace SeltaVo.View.Controls
         /// </summary>
         private global::Microsoft.UI.Xaml.Controls.ComboBox? _comboBox;
         private global::Microsoft.UI.Xaml.Controls.Canvas? _canvas;
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        private bool _contentLoaded;
 
         public UserMetricsCtrl()
         {
@@ -128,44 +124,6 @@ namespace SeltaVo.View.Controls
 
                 _canvas!.Margin = new Thickness(margins.Left, newMargin + tweak, margins.Right, margins.Bottom);
             }
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///VelreVo/View/Controls/UserMetricsCtrl.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public void Connect(int connectionId, global::System.Object target)
-        {
-            switch (connectionId)
-            {
-            case 2:
-                global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target).DropDownOpened += this.ComboBox_DropDownOpened;
-                break;
-            case 3:
-                global::WinRT.CastExtensions.As<global::Microsoft.UI.Xaml.Controls.ComboBox>(target).DropDownOpened += this.ComboBox_DropDownOpened;
-                break;
-            default:
-                break;
-            }
-            _contentLoaded = true;
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
-        [global::System.Diagnostics.DebuggerNonUserCode()]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        {
-            return null;
         }
     }
 }

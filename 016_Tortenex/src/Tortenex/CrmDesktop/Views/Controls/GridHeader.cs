@@ -15,38 +15,9 @@ namespace Tortenex.CrmDesktop.Views.Controls
     /// GridHeader
     /// </summary>
     [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.Tortenex_CrmDesktop_ViewsVtableClasses.Tortenex_CrmDesktop_Views_Controls_BoldedTextBlockWinRTTypeDetails))]
-    public class GridHeader: 
-        global::Tortenex.CrmDesktop.Views.Controls.GridHeaderBase, 
-        global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public partial class GridHeader: 
+        global::Tortenex.CrmDesktop.Views.Controls.GridHeaderBase
     {
-        /// <summary>
-        /// Command
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Button Command; 
-
-        /// <summary>
-        /// HeaderText
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.TextBlock HeaderText; 
-
-        /// <summary>
-        /// SortUpImage
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Image SortUpImage; 
-
-        /// <summary>
-        /// SortDownImage
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Image SortDownImage; 
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
-
         /// <summary>
         /// GridHeader
         /// </summary>
@@ -70,58 +41,6 @@ namespace Tortenex.CrmDesktop.Views.Controls
                     this.OneWayBind(ViewModel, vm => vm.SortDirection, v => v.SortUpImage.Visibility, x => (x == Common.Features.Direction.Up) ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed).DisposeWith(disposable);
                     this.OneWayBind(ViewModel, vm => vm.SortDirection, v => v.SortDownImage.Visibility, x => (x == Common.Features.Direction.Down) ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed).DisposeWith(disposable);
                 });
-        }
-
-        /// <summary>
-        /// InitializeComponent()
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///Tortenex.CrmDesktop.Views/Controls/GridHeader.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 2:
-                this.Command = target.As<global::Microsoft.UI.Xaml.Controls.Button>();
-                break;
-            case 3:
-                this.HeaderText = target.As<global::Microsoft.UI.Xaml.Controls.TextBlock>();
-                break;
-            case 4:
-                this.SortUpImage = target.As<global::Microsoft.UI.Xaml.Controls.Image>();
-                break;
-            case 5:
-                this.SortDownImage = target.As<global::Microsoft.UI.Xaml.Controls.Image>();
-                break;
-            }
-            _contentLoaded = true; 
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        { 
-            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
-            return returnValue; 
         }
     }
 }

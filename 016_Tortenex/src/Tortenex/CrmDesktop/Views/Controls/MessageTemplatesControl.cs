@@ -13,27 +13,11 @@ namespace Tortenex.CrmDesktop.Views.Controls
     /// MessageTemplatesControl
     /// </summary>
     [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.Tortenex_CrmDesktop_ViewsVtableClasses.Tortenex_CrmDesktop_Views_Controls_BoldedTextBlockWinRTTypeDetails))]
-    public class MessageTemplatesControl : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public partial class MessageTemplatesControl : global::Microsoft.UI.Xaml.Controls.UserControl
     {
         private global::Tortenex.CrmDesktop.ViewModels.Interfaces.IMessageTemplatesControlVM _mtDC;
         private IDisposable _isNoMessagesForDefaultLanguageChanged;
         private IDisposable _isClosedDisposable;
-
-        /// <summary>
-        /// LanguageSelector
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.Button LanguageSelector; 
-
-        /// <summary>
-        /// LanguageMenu
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private global::Microsoft.UI.Xaml.Controls.MenuFlyout LanguageMenu; 
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        private bool _contentLoaded;
 
         /// <summary>
         /// MessageTemplatesControl
@@ -168,60 +152,6 @@ namespace Tortenex.CrmDesktop.Views.Controls
             {
                 LanguageSelector.Flyout.Hide();
             }, null);
-        }
-
-        /// <summary>
-        /// InitializeComponent()
-        /// </summary>
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-
-            var resourceLocator = new global::System.Uri("ms-appx:///Tortenex.CrmDesktop.Views/Controls/MessageTemplatesControl.xaml");
-            global::Microsoft.UI.Xaml.Application.LoadComponent(this, resourceLocator, global::Microsoft.UI.Xaml.Controls.Primitives.ComponentResourceLocation.Nested);
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public void Connect(int connectionId, object target)
-        {
-            switch(connectionId)
-            {
-            case 1:
-                {
-                    global::Microsoft.UI.Xaml.Controls.UserControl element1 = target.As<global::Microsoft.UI.Xaml.Controls.UserControl>();
-                    ((global::Microsoft.UI.Xaml.FrameworkElement)element1).Loaded += this.UserControl_Loaded;
-                    ((global::Microsoft.UI.Xaml.FrameworkElement)element1).Unloaded += this.UserControl_Unloaded;
-                    ((global::Microsoft.UI.Xaml.FrameworkElement)element1).DataContextChanged += this.UserControl_OnDataContextChanged;
-                }
-                break;
-            case 4:
-                this.LanguageSelector = target.As<global::Microsoft.UI.Xaml.Controls.Button>();
-                break;
-            case 8:
-                this.LanguageMenu = target.As<global::Microsoft.UI.Xaml.Controls.MenuFlyout>();
-                break;
-            }
-            _contentLoaded = true; 
-        }
-
-        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2609")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060", Justification = "generated code.")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006", Justification = "generated code.")]
-        [global::System.Diagnostics.DebuggerNonUserCode]
-        public global::Microsoft.UI.Xaml.Markup.IComponentConnector GetBindingConnector(int connectionId, object target)
-        { 
-            global::Microsoft.UI.Xaml.Markup.IComponentConnector returnValue = null;
-            return returnValue; 
         }
     }
 }
