@@ -29,5 +29,5 @@ public enum MeetingProgressStatus
     /// The meeting has closed after it was ended, so an automatic next step (such as starting
     /// another meeting) can go ahead.
     /// </summary>
-    Closed4AutoAction
+    Closed4AutoAction = WaitingForHost + 1
 }
