@@ -1,8 +1,8 @@
 namespace DataModelsShared.RemoteMeeting;
 
 /// <summary>
-/// No explicit values: members serialize as their position, so inserting or reordering entries
-/// changes every later number.
+/// The SDK's states come first without explicit values: members serialize as their position, so inserting or
+/// reordering entries changes every later number. The Zoom service hands the SDK's status on by cast.
 /// </summary>
 public enum MeetingStatus
 {
@@ -22,15 +22,16 @@ public enum MeetingStatus
   MEETING_STATUS_WEBINAR_DEPROMOTE,
   MEETING_STATUS_JOIN_BREAKOUT_ROOM,
   MEETING_STATUS_LEAVE_BREAKOUT_ROOM,
-  // The app-level states that the remote-meeting API passes on (MeetingStatusExt, ScheduleRemoteMeetingUtils) and
-  // the error a caller reports when a meeting cannot be started.
+  // The error a caller reports when a meeting cannot be started, and the app-level states that the waits read
+  // (MeetingStatusExt, ScheduleRemoteMeetingUtils) that no SDK state means.
   MEETING_ERROR,
-  None,
-  InMeeting,
-  InMeetingConnectionError,
-  Failed,
   AuthFailed,
   ControlUnavailableOrFailed,
   MeetingUpdated,
-  MeetingFailed,
+  // The app-level names of the SDK's own states.
+  None = MEETING_STATUS_ENDED,
+  InMeeting = MEETING_STATUS_INMEETING,
+  InMeetingConnectionError = MEETING_STATUS_RECONNECTING,
+  Failed = MEETING_STATUS_FAILED,
+  MeetingFailed = MEETING_STATUS_FAILED,
 }
