@@ -208,6 +208,13 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             }
             
             _sendPresentationLogService?.InitSendPresentationLog(engageLinkAccountSelection);
+
+            // The dialogs' view models are made as the first share begins, and again after CleanUp has let them go.
+            SharePresentationControlVM ??= new SharePresentationVM(this, _messageService!, _logger!, _fileSystemService!,
+                isRequestStarted => _sendPresentationLogService?.OnGenerateShortLink(isRequestStarted));
+            QRCodeControlVM ??= new QRCodeVM(this, _messageService!, _logger!);
+            AccountSelectorControlVM ??= new AccountSelectorVM(this, _messageService!, _logger!,
+                () => _sendPresentationLogService?.OnRecentAccountsInitiated());
             
             //if opening from account we know the account, otherwise need to check account selection setting and open proper dialogs
             if (!string.IsNullOrWhiteSpace(engageLinkAccountSelection) 

@@ -5,6 +5,10 @@ using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Wrappers;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
+using Tortenex.CrmDesktop.Common.Utilities;
+using MelneDor.Common.Applications.Infrastructure.Helpers;
+using MelneDor.Common.Wrappers.Interfaces;
+using SeltaVo.Service;
 using Tortenex.CrmDesktop.ViewModels.Controls;
 using Tortenex.CrmDesktop.ViewModels.Interfaces;
 using Tortenex.CRMDesktop.Tests.MelneDorCommon;
@@ -15,7 +19,8 @@ namespace Tortenex.CRMDesktop.Tests.ViewModels
 {
     /// <summary>
     /// Starting a share from a parent window: it is stopped before any dialog opens when the device
-    /// is offline (with an error through the parent) or when the send type's rules are not met.
+    /// is offline (with an error through the parent) or when the send type's rules are not met; a link
+    /// goes to the share dialog, and from there to its QR code.
     /// </summary>
     [Collection(LocatorCollection.Name)]
     public class SendPresentationVMTests
@@ -46,6 +51,37 @@ namespace Tortenex.CRMDesktop.Tests.ViewModels
             Assert.Single(errors);
             Assert.False(vm.IsAccountSelectorOpen || vm.IsSharePresentationOpen || vm.IsQRCodeOpen);
             Assert.False(parent.Fake.Calls.ContainsKey("OnSendPresentationOpen"));
+        }
+
+        [Fact]
+        public async Task ALinkShareOpensTheShareDialogWhoseQRCodeHoldsTheLink()
+        {
+            DispatcherHelper.Initialize(true);
+            Locator.Use(b =>
+            {
+                b.RegisterInstance(Fake<INetworkWrapper>.Create(("IsNetworkAvailable", _ => true)).Service);
+                b.RegisterInstance(Fake<ISendPresentationLogService>.Create().Service);
+                b.RegisterInstance(Fake<ISendPresentationDataService>.Create(("UploadSentMessage", _ => Task.CompletedTask)).Service);
+                b.RegisterInstance(Fake<ICallReportService>.Create().Service);
+                b.RegisterInstance(Fake<IUserObjectService>.Create().Service);
+                b.RegisterInstance(Fake<IClipboardWrapper>.Create().Service);
+                b.RegisterInstance(Fake<IWhatsAppLinkShare>.Create().Service);
+                b.RegisterInstance(Fake<ILineWorksLinkShare>.Create().Service);
+                b.RegisterInstance(Fake<IApprovedEmailComposer>.Create().Service);
+                b.RegisterInstance(Fake<IHpcrService>.Create().Service);
+            });
+            var vm = new SendPresentationVM(Fake<IMessageService>.Create(("GetMessageText", a => (string)a[2])).Service,
+                Fake<ISettingsService>.Create().Service, new LogWrapper(), Fake<IFileSystemService>.Create().Service,
+                Fake<ISendPresentationParentContainer>.Create().Service);
+            var link = Fake<IShareProperties>.Create(("get_SendType", _ => SendPresentationType.Link), ("get_Link", _ => "https://meet.test/j/42")).Service;
+
+            await vm.Share(link);
+            Assert.True(vm.IsSharePresentationOpen);
+            await ((SharePresentationVM)vm.SharePresentationControlVM).OpenQRCode();
+
+            Assert.False(vm.IsSharePresentationOpen);
+            Assert.True(vm.IsQRCodeOpen);
+            Assert.Equal("https://meet.test/j/42", vm.QRCodeControlVM.QRCodeURL);
         }
     }
 }
