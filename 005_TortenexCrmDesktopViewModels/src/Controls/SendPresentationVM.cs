@@ -149,6 +149,14 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             if (!CheckShareState())
                 return;
 
+            // The dialogs' view models are made as the first share begins, and again after CleanUp has let them go;
+            // a share window reads them as soon as Share returns, also when the share stops at a check below.
+            SharePresentationControlVM ??= new SharePresentationVM(this, _messageService!, _logger!, _fileSystemService!,
+                isRequestStarted => _sendPresentationLogService?.OnGenerateShortLink(isRequestStarted));
+            QRCodeControlVM ??= new QRCodeVM(this, _messageService!, _logger!);
+            AccountSelectorControlVM ??= new AccountSelectorVM(this, _messageService!, _logger!,
+                () => _sendPresentationLogService?.OnRecentAccountsInitiated());
+
             // The list and caller are stored before any check, so a share refused below still
             // replaces the previous _presProps and _shareCaller.
             _presProps = presProps?.ToList();
@@ -208,13 +216,6 @@ namespace Tortenex.CrmDesktop.ViewModels.Controls
             }
             
             _sendPresentationLogService?.InitSendPresentationLog(engageLinkAccountSelection);
-
-            // The dialogs' view models are made as the first share begins, and again after CleanUp has let them go.
-            SharePresentationControlVM ??= new SharePresentationVM(this, _messageService!, _logger!, _fileSystemService!,
-                isRequestStarted => _sendPresentationLogService?.OnGenerateShortLink(isRequestStarted));
-            QRCodeControlVM ??= new QRCodeVM(this, _messageService!, _logger!);
-            AccountSelectorControlVM ??= new AccountSelectorVM(this, _messageService!, _logger!,
-                () => _sendPresentationLogService?.OnRecentAccountsInitiated());
             
             //if opening from account we know the account, otherwise need to check account selection setting and open proper dialogs
             if (!string.IsNullOrWhiteSpace(engageLinkAccountSelection) 

@@ -25,41 +25,15 @@ namespace Tortenex.CRMDesktop.Tests.ViewModels
     [Collection(LocatorCollection.Name)]
     public class SendPresentationVMTests
     {
-        [Fact]
-        public async Task ShareStopsOfflineWithErrorAndRefusesTwoLinksSilently()
-        {
-            bool online = false;
-            Locator.Use(b =>
-            {
-                b.RegisterInstance(Fake<INetworkWrapper>.Create(("IsNetworkAvailable", _ => online)).Service);
-                b.RegisterInstance(Fake<ISendPresentationLogService>.Create().Service);
-                b.RegisterInstance(Fake<ISendPresentationDataService>.Create().Service);
-                b.RegisterInstance(Fake<ICallReportService>.Create().Service);
-            });
-            var errors = new List<string>();
-            var parent = Fake<ISendPresentationParentContainer>.Create(("ShowError", a => { errors.Add((string)a[0]); return null; }));
-            var vm = new SendPresentationVM(Fake<IMessageService>.Create(("GetMessageText", a => (string)a[2])).Service,
-                Fake<ISettingsService>.Create().Service, new LogWrapper(), Fake<IFileSystemService>.Create().Service, parent.Service);
-            IShareProperties Link(string url) =>
-                Fake<IShareProperties>.Create(("get_SendType", _ => SendPresentationType.Link), ("get_Link", _ => url)).Service;
+        private bool _online = true;
 
-            await vm.Share(Link("https://example.test/a"));
-            Assert.Equal(new[] { "No Internet Connection" }, errors);
-
-            online = true;
-            await vm.Share(new[] { Link("https://example.test/a"), Link("https://example.test/b") });
-            Assert.Single(errors);
-            Assert.False(vm.IsAccountSelectorOpen || vm.IsSharePresentationOpen || vm.IsQRCodeOpen);
-            Assert.False(parent.Fake.Calls.ContainsKey("OnSendPresentationOpen"));
-        }
-
-        [Fact]
-        public async Task ALinkShareOpensTheShareDialogWhoseQRCodeHoldsTheLink()
+        // The services the share flow and its dialogs take from the service locator.
+        private SendPresentationVM ViewModel(ISendPresentationParentContainer parent)
         {
             DispatcherHelper.Initialize(true);
             Locator.Use(b =>
             {
-                b.RegisterInstance(Fake<INetworkWrapper>.Create(("IsNetworkAvailable", _ => true)).Service);
+                b.RegisterInstance(Fake<INetworkWrapper>.Create(("IsNetworkAvailable", _ => _online)).Service);
                 b.RegisterInstance(Fake<ISendPresentationLogService>.Create().Service);
                 b.RegisterInstance(Fake<ISendPresentationDataService>.Create(("UploadSentMessage", _ => Task.CompletedTask)).Service);
                 b.RegisterInstance(Fake<ICallReportService>.Create().Service);
@@ -70,12 +44,37 @@ namespace Tortenex.CRMDesktop.Tests.ViewModels
                 b.RegisterInstance(Fake<IApprovedEmailComposer>.Create().Service);
                 b.RegisterInstance(Fake<IHpcrService>.Create().Service);
             });
-            var vm = new SendPresentationVM(Fake<IMessageService>.Create(("GetMessageText", a => (string)a[2])).Service,
-                Fake<ISettingsService>.Create().Service, new LogWrapper(), Fake<IFileSystemService>.Create().Service,
-                Fake<ISendPresentationParentContainer>.Create().Service);
-            var link = Fake<IShareProperties>.Create(("get_SendType", _ => SendPresentationType.Link), ("get_Link", _ => "https://meet.test/j/42")).Service;
+            return new SendPresentationVM(Fake<IMessageService>.Create(("GetMessageText", a => (string)a[2])).Service,
+                Fake<ISettingsService>.Create().Service, new LogWrapper(), Fake<IFileSystemService>.Create().Service, parent);
+        }
 
-            await vm.Share(link);
+        private static IShareProperties Link(string url) =>
+            Fake<IShareProperties>.Create(("get_SendType", _ => SendPresentationType.Link), ("get_Link", _ => url)).Service;
+
+        [Fact]
+        public async Task ShareStopsOfflineWithErrorAndRefusesTwoLinksSilently()
+        {
+            _online = false;
+            var errors = new List<string>();
+            var parent = Fake<ISendPresentationParentContainer>.Create(("ShowError", a => { errors.Add((string)a[0]); return null; }));
+            var vm = ViewModel(parent.Service);
+
+            await vm.Share(Link("https://example.test/a"));
+            Assert.Equal(new[] { "No Internet Connection" }, errors);
+
+            _online = true;
+            await vm.Share(new[] { Link("https://example.test/a"), Link("https://example.test/b") });
+            Assert.Single(errors);
+            Assert.False(vm.IsAccountSelectorOpen || vm.IsSharePresentationOpen || vm.IsQRCodeOpen);
+            Assert.False(parent.Fake.Calls.ContainsKey("OnSendPresentationOpen"));
+        }
+
+        [Fact]
+        public async Task ALinkShareOpensTheShareDialogWhoseQRCodeHoldsTheLink()
+        {
+            var vm = ViewModel(Fake<ISendPresentationParentContainer>.Create().Service);
+
+            await vm.Share(Link("https://meet.test/j/42"));
             Assert.True(vm.IsSharePresentationOpen);
             await ((SharePresentationVM)vm.SharePresentationControlVM).OpenQRCode();
 
