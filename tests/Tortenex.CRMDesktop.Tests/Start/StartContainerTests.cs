@@ -30,7 +30,7 @@ namespace Tortenex.CRMDesktop.Tests.Start
     [Collection(nameof(ServiceLocatorCollection))]
     public class StartContainerTests
     {
-        private sealed class OneInstance : ISingleInstanceApp
+        internal sealed class OneInstance : ISingleInstanceApp
         {
             public Task<bool> SignalExternalCommandLineArgs(IList<string> args) => Task.FromResult(true);
             public Task<System.Diagnostics.Process> ShutdownAndKill() => Task.FromResult<System.Diagnostics.Process>(null);
