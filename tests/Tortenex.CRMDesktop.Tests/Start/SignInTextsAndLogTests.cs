@@ -5,7 +5,9 @@ using CommonServiceLocator;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Interfaces.Models.Auth;
 using MelneDor.Common.Parameters.DebugOptionsFromFile;
+using MelneDor.Common.Wrappers;
 using MelneDor.HostApp.Applications.ViewModels;
+using NLog;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -18,7 +20,7 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.Start
 {
-    /// <summary>What a new user sees first, from the container App() builds: the sign-in and log-out texts.</summary>
+    /// <summary>What a new user meets first, from the container App() builds: the sign-in and log-out texts, and the log.</summary>
     [Collection(nameof(ServiceLocatorCollection))]
     public class SignInTextsAndLogTests
     {
@@ -64,6 +66,31 @@ namespace Tortenex.CRMDesktop.Tests.Start
 
                 Assert.False(await signIn.LogIn.Execute());
                 Assert.Equal("Vault login failed. Please try again.", signIn.ErrorMessage);
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ALineLoggedRightAfterTheContainerIsBuiltReachesTheLogFile()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            var folder = Directory.CreateTempSubdirectory("crm-log-").FullName;
+            try
+            {
+                // NLog finds its configuration as the program's first log line makes it look (other tests set their own).
+                LogManager.Setup().LoadConfigurationFromFile();
+                var locator = Start(folder);
+
+                var line = $"started {Guid.NewGuid()}";
+                locator.GetInstance<ILogWrapper>().Info(line);
+
+                // The program's data folder (CommonFolderPathProvider's default BaseFolder), under Logs.
+                var log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VaultCRMData", "Logs", "log.txt");
+                Assert.Contains(line, File.ReadAllText(log));
             }
             finally
             {
