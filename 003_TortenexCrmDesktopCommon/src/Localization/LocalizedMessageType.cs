@@ -152,7 +152,6 @@ public enum LocalizedMessageType
     REFRESH_FAILED,
     // Keys that callers read (sync window, sync, vault sign-in, media library, remote meetings); each name is the
     // message key looked up in the server's message catalog.
-    CANCEL,
     CallLockedMsg,
     ContinueMeeting,
     DLG_UPDTNOW,
@@ -194,11 +193,13 @@ public enum LocalizedMessageType
     SignInError,
     StartRemoteMeetingFail,
     StopMeeting,
-    Sync,
     SyncIsNotComplete,
     TEST_CONNECTION_NAME,
     VAULT_ERROR,
     VAULT_SELECTION,
-    Version,
-    WinOSRequirementFailedMsg
+    WinOSRequirementFailedMsg,
+    // The server catalogue's spellings of keys above (the file's keys parse ignoring case, so they are the same key).
+    CANCEL = Cancel,
+    Sync = SYNC,
+    Version = VERSION
 }
