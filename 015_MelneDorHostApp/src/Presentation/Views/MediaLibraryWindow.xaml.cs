@@ -148,7 +148,8 @@ namespace MelneDor.HostApp.Presentation.Views
                         .ObserveOn(RxApp.MainThreadScheduler)
                         .Subscribe(async vm =>
                             {
-                                // Other modal view model types, including null, show nothing here.
+                                // The two Microsoft modals become dialogs; every other modal view model
+                                // (null clears it) is shown by the view registered for it.
                                 switch (vm)
                                 {
                                     case MSResponseModalVM:
@@ -156,6 +157,9 @@ namespace MelneDor.HostApp.Presentation.Views
                                         break;
                                     case MSSignInModalVM:
                                         await this.ShowDialog<MSSignInModal>(vm, ContentDialogButton.Primary);
+                                        break;
+                                    default:
+                                        ModalViewHost.ViewModel = vm;
                                         break;
                                 }
                             }));
