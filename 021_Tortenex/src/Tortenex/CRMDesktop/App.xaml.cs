@@ -158,6 +158,14 @@ namespace Tortenex.CRMDesktop
                 Locator.CurrentMutable.RegisterViewsForViewModels(Assembly.GetAssembly(typeof(SearchAccountsView)));
                 Locator.CurrentMutable.RegisterViewsForViewModels(Assembly.GetAssembly(typeof(SpinnerModal)));
                 Locator.CurrentMutable.RegisterViewsForViewModels(Assembly.GetAssembly(typeof(DoneSelectionModal)));
+                // The non-generic base that a view's XAML names (ViewBase<T> closed over its view model) is an IViewFor<T>
+                // too, and the last registration is the one resolved; where a base comes after its view in the assembly,
+                // the view is registered again so that the modal host shows it rather than the empty base.
+                Locator.CurrentMutable.Register(() => new SeltaVo.View.Controls.ViewRecordErrorsView(), typeof(IViewFor<SeltaVo.ViewModel.VMViewRecordErrors>));
+                Locator.CurrentMutable.Register(() => new SeltaVo.View.ObjectPageModalView(), typeof(IViewFor<SeltaVo.ViewModel.ObjectModalVM>));
+                Locator.CurrentMutable.Register(() => new SeltaVo.View.Controls.MyAccounts.CreateAccountListView(), typeof(IViewFor<SeltaVo.ViewModel.MyAccounts.CreateAccountListVM>));
+                Locator.CurrentMutable.Register(() => new SeltaVo.View.Controls.MyAccounts.EditAccountListView(), typeof(IViewFor<SeltaVo.ViewModel.MyAccounts.EditAccountListVM>));
+                Locator.CurrentMutable.Register(() => new SeltaVo.View.Controls.Call.AddOtherCallObjectives(), typeof(IViewFor<SeltaVo.ViewModel.Call.VMAddOtherCallObjectives>));
             }
             catch (Exception e)
             {
