@@ -90,7 +90,7 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             _scope.Dispose();
             _server.Dispose();
             CultureInfo.CurrentUICulture = _culture;
-            Directory.Delete(_folder, true);
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
         [Fact]

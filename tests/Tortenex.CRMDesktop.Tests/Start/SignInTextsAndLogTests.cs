@@ -70,7 +70,7 @@ namespace Tortenex.CRMDesktop.Tests.Start
             finally
             {
                 CultureInfo.CurrentUICulture = culture;
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
 
@@ -95,7 +95,7 @@ namespace Tortenex.CRMDesktop.Tests.Start
             finally
             {
                 CultureInfo.CurrentUICulture = culture;
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
     }

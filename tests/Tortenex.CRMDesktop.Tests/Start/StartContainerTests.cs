@@ -83,7 +83,7 @@ namespace Tortenex.CRMDesktop.Tests.Start
             finally
             {
                 CultureInfo.CurrentUICulture = culture;
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
     }

@@ -25,10 +25,11 @@ namespace Tortenex.CRMDesktop.Tests.Wrappers
                 log.Error("failed", captureCallStack: true);
                 log.WriteException("sync", new InvalidOperationException("boom"));
 
-                Assert.Equal("Info|started", memory.Logs[0]);
-                Assert.StartsWith("Error|failed\n ", memory.Logs[1]);
-                Assert.Contains(nameof(LogWrapperWritesThroughNLogAndCanAddTheCallStack), memory.Logs[1]);
-                Assert.StartsWith("Error|Tag: sync. Exception: boom.", memory.Logs[2]);
+                // Work left running by earlier tests may log through other LogWrappers meanwhile: find this test's lines.
+                var logs = memory.Logs.ToList();
+                Assert.Contains("Info|started", logs);
+                Assert.Contains(logs, l => l.StartsWith("Error|failed\n ") && l.Contains(nameof(LogWrapperWritesThroughNLogAndCanAddTheCallStack)));
+                Assert.Contains(logs, l => l.StartsWith("Error|Tag: sync. Exception: boom."));
             }
             finally
             {
