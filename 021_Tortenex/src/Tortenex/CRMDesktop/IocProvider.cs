@@ -351,11 +351,12 @@ public static class IOCProvider
                 // registration is not a singleton, so each resolve picks the service for the
                 // source current at that moment.
                 var contentSource = ClmIocController.ContentSource;
-                // ClmDocLib selects the document-backed service, and any other source selects
+                // The CLM document model's sources (the sign-in's BinaryFileAndClmDocument, the media library's
+                // DatabaseWithModelsOnly) select the document-backed service, and any other source selects
                 // CustomPresentationService. The cast gives both branches the type
                 // ICustomPresentationServiceInner, and that type is also the service this lambda
                 // is registered under.
-                return contentSource == ClmContentSource.ClmDocLib ? _.Resolve<CustomDocumentPresentationService>() as ICustomPresentationServiceInner : _.Resolve<CustomPresentationService>();
+                return contentSource is ClmContentSource.BinaryFileAndClmDocument or ClmContentSource.DatabaseWithModelsOnly ? _.Resolve<CustomDocumentPresentationService>() as ICustomPresentationServiceInner : _.Resolve<CustomPresentationService>();
             });
             // Each resolve gets a new wrapper, and the wrapper receives whichever inner service
             // the factory above selects at that time.
