@@ -13,7 +13,6 @@ public enum MediaType
     pptx,
     WebsitePresentation,
     // The kinds PresentationMediaTypeDisplayConverter labels besides these.
-    EPresentation,
     CPresentation,
     Document,
     // The names MediaUtils.GetMediaType gives the kinds it finds on disk.
@@ -27,5 +26,7 @@ public enum MediaType
     // The names PresentationMediaTypeDisplayConverter reads these under.
     PDF = Pdf,
     PPT = pptx,
-    AV = Video
+    AV = Video,
+    // The HTML presentation (a package zip) is the presentation kind it labels "Presentation".
+    EPresentation = Html
 }
