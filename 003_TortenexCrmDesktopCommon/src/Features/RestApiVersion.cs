@@ -9,11 +9,11 @@ public enum RestApiVersion
     v2,
     v3,
     v4,
-    // The versions BaseRestApiClient sends under api/v2/, api/v3/ and api/v4/ (v21 only with IsVersion2RestApis),
-    // and the version the Microsoft sign-in client names; any other value goes to api/v1/.
-    v21,
-    v22,
-    v23,
+    // The names BaseRestApiClient reads v2, v3 and v4 under, sending them to api/v2/, api/v3/ and api/v4/ (v2 only
+    // with IsVersion2RestApis); and the version the Microsoft sign-in client names, which goes to api/v1/.
+    v21 = v2,
+    v22 = v3,
+    v23 = v4,
     V25_3,
     // The names the remote-meeting client passes.
     Version1 = v1,
