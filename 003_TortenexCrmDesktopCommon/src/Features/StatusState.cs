@@ -18,5 +18,5 @@ public enum StatusState
     Pending,
     // Read by the call sample status control: None shows no status, Loading while validity is checked.
     None,
-    Loading
+    Loading = Pending
 }
