@@ -37,7 +37,8 @@ public enum AuthErrorCode
     Offline,
     ReauthenticationCancelled,
     ServerError,
-    UnableToConnect,
+    // No network: the log-in shows it as a URL it cannot connect to, the silent log-in falls back to offline.
+    UnableToConnect = NetworkNotAvailable,
     // AuthService reports a sign-in that worked as Success and AuthProvider takes NoError; both
     // are None (no error), the code that IsSessionRenewalOk and the log-in view model read.
     Success = None,
