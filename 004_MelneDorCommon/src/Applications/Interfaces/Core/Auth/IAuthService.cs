@@ -56,10 +56,11 @@ public enum AuthStatusType
     NoInternetConnection,
     ServerError,
     Unauthorized,
-    None,
     Offline,
     OfflineSameUser,
     OnlineSameUser,
     ValidSession,
-    DevNetworkNotAvailable
+    DevNetworkNotAvailable,
+    // No session problem known: the sync status's starting state and the one UpdateSessionStatus reports by default.
+    None = Connected
 }
