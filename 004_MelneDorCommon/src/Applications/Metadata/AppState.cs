@@ -12,18 +12,6 @@ public enum AppState
     ReadyToLogIn,
     LoggingIn,
     Authenticated,
-    // The host app's states (AppStateProvider, MSIntegrationAuthServiceStateProvider): the media library's start,
-    // the CLM player opened from it or from an agenda, the offline modes that a player opening keeps, and the
-    // Microsoft sign-in state before and after the first report.
-    Startup,
-    MediaLibraryDownloading,
-    MediaLibraryToggledOffline,
-    ProductSamplesToggledOffline,
-    ClmPlayer,
-    AgendaClmPlayer,
-    LoggedInOfflineClmPlayer,
-    LoggedInProductSamplesOffline,
-    MSUnAuthenticated,
     CallStarting,
     InCall,
     EventMeetingStarting,
@@ -37,14 +25,24 @@ public enum AppState
     MsAuthenticated,
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
+    // The host app's states (AppStateProvider, MSIntegrationAuthServiceStateProvider): the media library's start,
+    // the CLM player opened from it or from an agenda, the offline modes that a player opening keeps, and the
+    // Microsoft sign-in state before and after the first report.
+    Startup,
+    MediaLibraryDownloading,
+    MediaLibraryToggledOffline,
+    ProductSamplesToggledOffline,
+    ClmPlayer,
+    AgendaClmPlayer,
+    LoggedInOfflineClmPlayer,
+    LoggedInProductSamplesOffline,
+    MSUnAuthenticated,
     Inactive,
     // The meetings, screens and activities that the CLM players check before they start call mode or a share.
-    EngageMeeting,
     RemoteClm,
     CoBrowse,
     Parent,
     DetailedProductView,
-    MediaLibrary,
     SkypeForBusiness_Call,
     SendMessageInProgress,
     OpenSentEmailInProgress,
@@ -75,5 +73,9 @@ public enum AppState
     // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
     CallMode = UserCallMode,
     CALL_MODE = UserCallMode,
-    CALL_MODE_COMPLETE = CallOrEventMeetingEnded
+    CALL_MODE_COMPLETE = CallOrEventMeetingEnded,
+    // The names the CLM players and the host app's start read the states above under: the engage meeting that the
+    // host app starts or joins (AppInitService: RemoteMeeting), and the media library that sign-in moves to.
+    EngageMeeting = RemoteMeeting,
+    MediaLibrary = MediaLibraryDownloading
 }
