@@ -16,8 +16,9 @@ public enum AppUpdateState
     Done,
     // The media library's update banner and download-all button watch these (UpdateService itself reports
     // Required/Optional).
-    UpdateAvailable,
     IsDownloadingUpdate,
     IsInstallPending,
+    // An update is available that is not required: UpdateService's Optional.
+    UpdateAvailable = Optional,
     UPDATE_AVAILABLE = UpdateAvailable
 }
