@@ -9,7 +9,8 @@ public enum ClmPlayerWindowState
     Maximized,
     FullScreen,
     PreviewMode,
-    Windowed,
     Compact,
-    Flyout
+    Flyout,
+    // The restored window (WindowState.Restored), in which the restore button hides.
+    Windowed = Normal
 }
