@@ -35,6 +35,7 @@ public enum NumberTypes
     Percent,
     Integer,
     Plain,
-    // NumberUtils.formatValue leaves a Normal value as it is given.
-    Normal
+    // The list view's (GenListView) number that is neither percent, currency nor integral: a decimal, formatted
+    // to the field's scale.
+    Normal = Decimal
 }
