@@ -485,8 +485,8 @@ namespace SeltaVo.Metadata
         // EnhancedCallObjectiveFilters / CallTerritoryPageField: the VIMAC and MASTER call states.
         VIMAC = 21,
         MASTER = 22,
-        // MISignaturePage: a new inquiry not saved yet.
-        NEW_UNSAVED = 23,
+        // MISignaturePage: a new inquiry not saved yet, which is NEW.
+        NEW_UNSAVED = NEW,
         // OrderRecordTypePageField / OrderSection: an order of a multi-call objective that was
         // submitted or suspended.
         MultiCallObjSUBMITTED = 24,
