@@ -6,7 +6,9 @@ namespace SeltaVo.Model.GlobalAccounts
     public enum DataFetchStatus {Success, Failure, NoInternetConnection, Cancelled, Truncated,
         // Names the views and view models read: a fetch with no account id or with no records,
         // a truncated (capped) result and a failed fetch.
-        MissingId, Empty_Results,
+        MissingId,
+        // A fetch that found no records reports Success with an empty list (GlobalAccountsDataProvider).
+        Empty_Results = Success,
         SuccessTruncated = Truncated, Incomplete = Truncated,
         Error = Failure, FailureServiceError = Failure }
 
