@@ -28,8 +28,8 @@ public enum ClmContentSource
     Legacy,
     Document,
     // Where the CLM content is read from, as the sign-in (VMPageLogin: binary files, with or without the CLM document
-    // model), the media library (database, with or without models only) and the container (IocProvider: the CLM
-    // document library selects the document-backed presentation service) set and read it.
+    // model), the media library (database, with or without models only) and the container (IocProvider: the sources
+    // with the CLM document model select the document-backed presentation service) set and read it.
     BinaryFile,
     BinaryFileAndClmDocument,
     Database,
