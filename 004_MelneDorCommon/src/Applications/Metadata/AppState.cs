@@ -43,6 +43,7 @@ public enum AppState
     CoBrowse,
     Parent,
     DetailedProductView,
+    MediaLibrary,
     SkypeForBusiness_Call,
     SendMessageInProgress,
     OpenSentEmailInProgress,
@@ -74,8 +75,6 @@ public enum AppState
     CallMode = UserCallMode,
     CALL_MODE = UserCallMode,
     CALL_MODE_COMPLETE = CallOrEventMeetingEnded,
-    // The names the CLM players and the host app's start read the states above under: the engage meeting that the
-    // host app starts or joins (AppInitService: RemoteMeeting), and the media library that sign-in moves to.
-    EngageMeeting = RemoteMeeting,
-    MediaLibrary = MediaLibraryDownloading
+    // The name the CLM players read the engage meeting under that the host app starts or joins (AppInitService).
+    EngageMeeting = RemoteMeeting
 }
