@@ -10,9 +10,7 @@ public enum ClmBlurType
     MEDIA_UNAVAILABLE_INTERACTION,
     MEDIA_HAS_BEEN_UPDATED,
     CLM_NAV_BAR_HIDE_CONTENT,
+    OFFLINE,
     // The player is blurred until the call starts.
-    CALL_NOT_STARTED,
-    // The blur that offers the refresh button (VMClmPlayer.IsRefreshPresentationVisible): media that has been
-    // updated, refreshed to see the changes (as the remote player's refresh button shows for it).
-    OFFLINE = MEDIA_HAS_BEEN_UPDATED
+    CALL_NOT_STARTED
 }
