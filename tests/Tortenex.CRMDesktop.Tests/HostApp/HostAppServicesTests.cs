@@ -117,7 +117,7 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             Assert.Equal("S-7", response.Data.SigninId);
             var request = Assert.Single(handler.Requests);
             Assert.Equal(HttpMethod.Delete, request.Method);
-            Assert.Equal("https://api.test/base/api/v1/hcp-proxy/signature-requests/S-7", request.RequestUri.ToString());
+            Assert.Equal("https://api.test/base/api/v3/hcp-proxy/signature-requests/S-7", request.RequestUri.ToString());
             Assert.Equal("session-1", request.Headers.GetValues("X-Vault-Session").Single());
             Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("rep@pharma.test:pwDoesntMatter")), request.Headers.GetValues("Authorization").Single());
 
