@@ -70,9 +70,10 @@ namespace SeltaVo.Sync
         SUBMITTED = 8,
 
         /// <summary>
-        /// An upload only (no download).
+        /// An upload only (no download): the auto send, which skips call reports rejected with 501V unless submitted
+        /// (checkForResend reads it as MobileTransactionUtils and CallReport read AutoSend).
         /// </summary>
-        Upload = 9,
+        Upload = AutoSend,
 
         /// <summary>
         /// The automatic (background) upload of a single context.
@@ -85,8 +86,8 @@ namespace SeltaVo.Sync
         AutoSyncDownload = 11,
 
         /// <summary>
-        /// Real-time sync of the update queue.
+        /// Real-time sync of the update queue: RealtimeSyncUtilsWorker sends it through CommFunc.AutoSend, as AutoSend.
         /// </summary>
-        RealTime = 12
+        RealTime = AutoSend
     }
 }
