@@ -12,18 +12,6 @@ public enum AppState
     ReadyToLogIn,
     LoggingIn,
     Authenticated,
-    // The host app's states (AppStateProvider, MSIntegrationAuthServiceStateProvider): the media library's start,
-    // the CLM player opened from it or from an agenda, the offline modes that a player opening keeps, and the
-    // Microsoft sign-in state before and after the first report.
-    Startup,
-    MediaLibraryDownloading,
-    MediaLibraryToggledOffline,
-    ProductSamplesToggledOffline,
-    ClmPlayer,
-    AgendaClmPlayer,
-    LoggedInOfflineClmPlayer,
-    LoggedInProductSamplesOffline,
-    MSUnAuthenticated,
     CallStarting,
     InCall,
     EventMeetingStarting,
@@ -37,9 +25,20 @@ public enum AppState
     MsAuthenticated,
     MSAuthenticated = MsAuthenticated,
     MsAuthAttemptedOnceADay,
+    // The host app's states (AppStateProvider, MSIntegrationAuthServiceStateProvider): the media library's start,
+    // the CLM player opened from it or from an agenda, the offline modes that a player opening keeps, and the
+    // Microsoft sign-in state before and after the first report.
+    Startup,
+    MediaLibraryDownloading,
+    MediaLibraryToggledOffline,
+    ProductSamplesToggledOffline,
+    ClmPlayer,
+    AgendaClmPlayer,
+    LoggedInOfflineClmPlayer,
+    LoggedInProductSamplesOffline,
+    MSUnAuthenticated,
     Inactive,
     // The meetings, screens and activities that the CLM players check before they start call mode or a share.
-    EngageMeeting,
     RemoteClm,
     CoBrowse,
     Parent,
@@ -75,5 +74,7 @@ public enum AppState
     // The names the host app records and reads the call-mode state under (CallModeVM, AppInitService).
     CallMode = UserCallMode,
     CALL_MODE = UserCallMode,
-    CALL_MODE_COMPLETE = CallOrEventMeetingEnded
+    CALL_MODE_COMPLETE = CallOrEventMeetingEnded,
+    // The name the CLM players read the engage meeting under that the host app starts or joins (AppInitService).
+    EngageMeeting = RemoteMeeting
 }
