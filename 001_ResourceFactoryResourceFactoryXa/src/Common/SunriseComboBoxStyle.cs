@@ -7,5 +7,9 @@ namespace ResourceFactory.Common
     /// </summary>
     public partial class SunriseComboBoxStyle : ResourceDictionary
     {
+        public SunriseComboBoxStyle()
+        {
+            InitializeComponent();
+        }
     }
 }

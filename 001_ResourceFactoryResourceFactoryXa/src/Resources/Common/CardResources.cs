@@ -7,5 +7,9 @@ namespace ResourceFactory.Resources.Common
     /// </summary>
     public partial class CardResources : ResourceDictionary
     {
+        public CardResources()
+        {
+            InitializeComponent();
+        }
     }
 }
