@@ -152,6 +152,7 @@ public enum LocalizedMessageType
     REFRESH_FAILED,
     // Keys that callers read (sync window, sync, vault sign-in, media library, remote meetings); each name is the
     // message key looked up in the server's message catalog.
+    CANCEL,
     CallLockedMsg,
     ContinueMeeting,
     DLG_UPDTNOW,
@@ -193,13 +194,11 @@ public enum LocalizedMessageType
     SignInError,
     StartRemoteMeetingFail,
     StopMeeting,
+    Sync,
     SyncIsNotComplete,
     TEST_CONNECTION_NAME,
     VAULT_ERROR,
     VAULT_SELECTION,
-    WinOSRequirementFailedMsg,
-    // The server catalogue's spellings of keys above (the file's keys parse ignoring case, so they are the same key).
-    CANCEL = Cancel,
-    Sync = SYNC,
-    Version = VERSION
+    Version,
+    WinOSRequirementFailedMsg
 }
