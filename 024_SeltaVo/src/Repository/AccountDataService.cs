@@ -6,13 +6,10 @@ using Tortenex.CrmDesktop.Common.Models.Database;
 
 namespace SeltaVo.Repository
 {
-    public class AccountDataService : DataService<Model.MAccount, account__v>
+    public class AccountDataService(IMetadataProvider MetadataProvider) : DataService<Model.MAccount, account__v>
     {
-        private readonly IMetadataProvider _metadataProvider;
-        public AccountDataService(IMetadataProvider MetadataProvider)
-        {
-            _metadataProvider = MetadataProvider;
-        }
+        // Set by the field initializer, which runs before the base constructor calls AddRelationships.
+        private readonly IMetadataProvider _metadataProvider = MetadataProvider;
 
         // Fetch primary address requested from dashboard loader
         public bool PrimaryAddress { get; set; }
