@@ -349,9 +349,8 @@ namespace SeltaVo.Metadata
         Clone = CLONE,
         ViewAll = VIEW_LIST,
 
-        // States of their own: a record created, edited or viewed from My Data, data search or
-        // research (TortenexPage tells these apart from the five above).
-        Create = 5,
+        // States of their own: a record created from research, edited or viewed from My Data or
+        // data search (TortenexPage tells these apart from the five above).
         CreateFromResearch = 6,
         EditFromMyData = 7,
         ViewFromMyData = 8,
@@ -445,7 +444,9 @@ namespace SeltaVo.Metadata
         Updated = EDIT,
         UPDATED = EDIT,
         Update = EDIT,
-        // New record: VMAccounts, call, order, sample, survey, NAS and child account code.
+        // New record: VMAccounts, call, order, sample, survey, NAS and child account code; Create
+        // is what the account page, SOI, approved email, medical inquiry and KOL pages ask for.
+        Create = NEW,
         ADD = NEW,
         ADDING = NEW,
         Adding = NEW,
