@@ -465,11 +465,11 @@ namespace SeltaVo.View.Metadata
         internal override void Init()
         {
             base.Init();
-            // An edit layout may lack the territory control. The create page config for the same
-            // object type is built only to learn whether it has one.
+            // An edit layout may lack the territory control. The detail (view-mode) page config for
+            // the same object type is built only to learn whether it has one.
             if (!ViewMode)
             {
-                if (DescribePageBuilder.CreatePageConfig("account__v", ObjectType, eObjectState.Create) is DescribeAccountPage detPage && detPage.HasTSF)
+                if (DescribePageBuilder.CreatePageConfig("account__v", ObjectType, eObjectState.Detail) is DescribeAccountPage detPage && detPage.HasTSF)
                 {
                     HasTSF = true;
                 }
