@@ -1,4 +1,6 @@
 using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using CommonServiceLocator;
 using MelneDor.Common.Applications.Interfaces.Core;
 using MelneDor.Common.Applications.Interfaces;
@@ -14,12 +16,12 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVo
 {
     /// <summary>
-    /// The program as App() builds it (IOCProvider's container), signed in offline as user U1 of
-    /// vault V1, with its local database in a temp folder laid down by a full sync's own parse and
-    /// swap: ParseUtils.parseMetadata reads a sync response into the _b tables and
-    /// MetadataDbService.SwapBTables makes them live.
+    /// The program as App() builds it (IOCProvider's container, one per process), signed in
+    /// offline as user U1 of a vault of its own, with its local database in a temp folder laid down
+    /// by a full sync's own parse and swap: ParseUtils.parseMetadata reads a sync response into the
+    /// _b tables and MetadataDbService.SwapBTables makes them live.
     /// </summary>
-    public sealed class SyncedStart : IDisposable
+    public class SyncedStart : IDisposable
     {
         private sealed class OneInstance : ISingleInstanceApp
         {
@@ -32,6 +34,20 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
 
         public IServiceLocator Locator { get; }
 
+        static SyncedStart()
+        {
+            // Off Windows a WinUI object (a page config's command Binding) fails to activate, which the
+            // program catches; but C#/WinRT's module object whose constructor threw there is still
+            // finalized, and its finalizer's COM call kills the test host. A module object that was
+            // never constructed and is never finalized lets activation fail plainly instead.
+            if (OperatingSystem.IsWindows())
+                return;
+            var module = typeof(WinRT.IObjectReference).Assembly.GetType("WinRT.WinRTModule");
+            var instance = RuntimeHelpers.GetUninitializedObject(module);
+            GC.SuppressFinalize(instance);
+            module.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, instance);
+        }
+
         public SyncedStart()
         {
             CultureInfo.CurrentUICulture = new CultureInfo("en-US");
@@ -41,7 +57,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Locator.GetInstance<ICommonFolderPathProvider>().BaseFolder = _folder;
             var auth = Locator.GetInstance<IAuthProvider>();
             auth.SetOfflineAuthResult(new AuthResult("ann", "U1", new List<Vault>(), AuthErrorCode.NoError));
-            auth.SetOfflineVaultAuthResult(new VaultAuthResult(null, new Vault { Id = "V1", Name = "Vault", Url = "https://127.0.0.1" }, null));
+            auth.SetOfflineVaultAuthResult(new VaultAuthResult(null, new Vault { Id = Path.GetFileName(_folder), Name = "Vault", Url = "https://127.0.0.1" }, null));
             Locator.GetInstance<IAuthDatabaseService>().InitializeDatabaseWithAuth();
         }
 
@@ -75,10 +91,12 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Locator.GetInstance<IMetadataProvider>().Clear();
         }
 
+        /// <summary>Signs out and leaves the user folder, so the next user of the one container starts afresh.</summary>
         public void Dispose()
         {
             CultureInfo.CurrentUICulture = _culture;
-            Locator.GetInstance<IDbConnectionProvider>().NullifyConnections();
+            Locator.GetInstance<IAuthProvider>().SetAuthResult(null);
+            Locator.GetInstance<ICommonFolderPathProvider>().UserIdentifier = null;
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
     }

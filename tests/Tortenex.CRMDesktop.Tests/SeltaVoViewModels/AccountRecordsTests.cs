@@ -1,5 +1,9 @@
+using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
+using SeltaVo.View.Metadata;
+using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Services.Dto.GlobalAccountSearch;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -12,28 +16,43 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
     /// call from its page, and its edit page.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]
-    public class AccountRecordsTests : IDisposable
+    public class AccountRecordsTests : IClassFixture<AccountRecordsTests.SyncedAccounts>
     {
         private const string AccountType = "{\"id\":\"OT1\",\"name\":\"hcp__v\",\"apiName\":\"hcp__v\",\"label\":\"HCP\",\"objectName\":\"account__v\",\"active\":true,\"default\":true,\"creatable\":true}";
         private const string AccountLayout = ":BEGINLAYOUT:account__v:CRC32:7\n{\"objectTypeMapping\":{\"OT1\":\"hcp_layout\"},\"layouts\":[{\"name\":\"hcp_layout\",\"sections\":[" +
             "{\"type\":\"detail\",\"title\":\"Details\",\"name\":\"d\",\"columns\":1,\"items\":[{\"type\":\"Field\",\"field\":\"name__v\"}]}," +
             "{\"type\":\"control\",\"controlName\":\"territory_field_section__v\",\"title\":\"Territory\",\"name\":\"t\"}]}]}\n:ENDLAYOUT:\n";
 
-        private readonly SyncedStart _start = new SyncedStart();
+        private const string CallType = "{\"id\":\"CT1\",\"name\":\"call__v\",\"apiName\":\"call__v\",\"label\":\"Call\",\"objectName\":\"call2__v\",\"active\":true,\"default\":true,\"creatable\":true}";
+        private const string CallLayout = ":BEGINLAYOUT:call2__v:CRC32:8\n{\"objectTypeMapping\":{\"CT1\":\"call_layout\"},\"layouts\":[{\"name\":\"call_layout\",\"sections\":[" +
+            "{\"type\":\"detail\",\"title\":\"Call\",\"name\":\"c\",\"columns\":1,\"items\":[{\"type\":\"Field\",\"field\":\"account__v\"}]}]}]}\n:ENDLAYOUT:\n";
 
-        public AccountRecordsTests()
+        /// <summary>The accounts, their addresses and territory rows, calls and the user, synced once for the class.</summary>
+        public sealed class SyncedAccounts : SyncedStart
         {
-            _start.SyncAsync(
-                AccountLayout,
-                SyncedStart.Describe("account__v", AccountType, "id:ID", "mobile_id__v:String", "name__v:String", "formatted_name__v:String", "object_type__v:Lookup:object_type__v"),
-                SyncedStart.Describe("address__v", "", "id:ID", "name__v:String", "account__v:Lookup:account__v", "primary_cda__v:Boolean", "inactive__v:Boolean"),
-                SyncedStart.Describe("tsf__v", "", "id:ID", "account__v:Lookup:account__v", "address__v:Lookup:address__v", "preferred_account__v:Lookup:account__v", "territory__v:String", "modified_date__v:DateTime"),
-                SyncedStart.Describe("user__sys", "", "id:ID", "name__v:String", "country__v:String"),
-                SyncedStart.Data("user__sys", "id,name__v,country__v", "U1,ann,US") +
-                SyncedStart.Data("account__v", "id,name__v,formatted_name__v,object_type__v", "A1,Berg,Dr. Berg,OT1")).GetAwaiter().GetResult();
+            public SyncedAccounts()
+            {
+                SyncAsync(
+                    AccountLayout,
+                    CallLayout,
+                    Describe("account__v", AccountType, "id:ID", "mobile_id__v:String", "name__v:String", "formatted_name__v:String", "object_type__v:Lookup:object_type__v"),
+                    Describe("address__v", "", "id:ID", "name__v:String", "account__v:Lookup:account__v", "primary_cda__v:Boolean", "inactive__v:Boolean"),
+                    Describe("tsf__v", "", "id:ID", "account__v:Lookup:account__v", "address__v:Lookup:address__v", "preferred_account__v:Lookup:account__v", "territory__v:String", "modified_date__v:DateTime"),
+                    Describe("call2__v", CallType, "id:ID", "mobile_id__v:String", "name__v:String", "account__v:Lookup:account__v", "call_datetime__v:DateTime",
+                        "call_date__v:Date", "call2_status__v:Picklist", "ownerid__v:Lookup:user__sys", "territory__v:String", "object_type__v:Lookup:object_type__v"),
+                    Describe("user__sys", "", "id:ID", "name__v:String", "country__v:String"),
+                    Data("user__sys", "id,name__v,country__v", "U1,ann,US") +
+                    Data("account__v", "id,name__v,formatted_name__v,object_type__v", "A1,Berg,Dr. Berg,OT1")).GetAwaiter().GetResult();
+            }
         }
 
-        public void Dispose() => _start.Dispose();
+        private readonly SyncedStart _start;
+
+        public AccountRecordsTests(SyncedAccounts start)
+        {
+            _start = start;
+            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => start.Locator);
+        }
 
         [Fact]
         public void An_imported_account_is_saved_and_read_back()
@@ -50,6 +69,28 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             Assert.NotNull(saved);
             var read = _start.Locator.GetInstance<AccountDataService>().ExecuteQuery(a => a.id == "A2");
             Assert.Equal("Dr. Kern", Assert.Single(read).formatted_name__v);
+        }
+
+        [Fact]
+        public void A_call_recorded_from_the_account_page_gets_a_new_call_for_the_account()
+        {
+            var builder = _start.Locator.GetInstance<IViewModelBuilder>();
+
+            // As VMAccountDetail's record-a-call command asks for it.
+            var vm = builder.CreateInstance(null, "call2__v", "CT1", eObjectState.Create, new Dictionary<string, object> { ["account__v"] = "A1" });
+
+            var call = Assert.IsType<MCall>(Assert.IsType<VMCallReport>(vm).Model);
+            Assert.Equal("A1", call.account__v);
+            Assert.True(call.IsNew_vod);
+        }
+
+        [Fact]
+        public void The_account_edit_page_builds_and_tells_that_it_has_a_territory_section()
+        {
+            var page = Assert.IsType<DescribeAccountPage>(DescribePageBuilder.CreatePageConfig("account__v", "OT1", eObjectState.Edit));
+
+            Assert.False(page.ViewMode);
+            Assert.True(page.HasTSF);
         }
     }
 }
