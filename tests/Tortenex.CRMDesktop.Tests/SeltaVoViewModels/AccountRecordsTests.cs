@@ -27,7 +27,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
         private const string CallLayout = ":BEGINLAYOUT:call2__v:CRC32:8\n{\"objectTypeMapping\":{\"CT1\":\"call_layout\"},\"layouts\":[{\"name\":\"call_layout\",\"sections\":[" +
             "{\"type\":\"detail\",\"title\":\"Call\",\"name\":\"c\",\"columns\":1,\"items\":[{\"type\":\"Field\",\"field\":\"account__v\"}]}]}]}\n:ENDLAYOUT:\n";
 
-        /// <summary>The accounts, their addresses and territory rows, calls and the user, synced once for the class.</summary>
+        /// <summary>The account, address, territory, call and user descriptions, the account and call layouts, one account and the user, synced once for the class.</summary>
         public sealed class SyncedAccounts : SyncedStart
         {
             public SyncedAccounts()
