@@ -75,9 +75,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
 
         /// <summary>
         /// Parses the response pages as a full sync does (the first one starts the metadata over),
-        /// then swaps the staged tables in. A page carries at most one object description or layout:
-        /// the progress text read after each has no message (LocalizedMessageType.RecordsDownloaded),
-        /// and string.Format's throw on it ends the parse of that page.
+        /// then swaps the staged tables in.
         /// </summary>
         public async Task SyncAsync(params string[] pages)
         {
