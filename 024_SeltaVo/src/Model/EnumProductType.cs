@@ -33,8 +33,6 @@ namespace SeltaVo.Model
         HVPromotional,
         [DescriptionEnumValue("Inventory_Monitoring")]
         Inventory_Monitoring,
-        [DescriptionEnumValue("Kit")]
-        Kit,
         [DescriptionEnumValue("Ddm")]
         Ddm,
 
@@ -57,5 +55,6 @@ namespace SeltaVo.Model
         VirtualProduct = Sample, // RepoVMCallReport: these go to SampleProducts
         PhysicalProduct = Alt_Sample, // RepoVMCallReport: these go to AltSampleProducts
         collateral = Promotional, // RulesForOrder
+        Kit = Order, // RepoOrderProducts: the order products (a kit when it has kit items, else a plain product)
     }
 }

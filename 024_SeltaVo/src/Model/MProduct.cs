@@ -797,9 +797,6 @@ namespace SeltaVo.Model
                 case "inventory_monitoring__v":
                     eProductType = EnumProductType.Inventory_Monitoring;
                     break;
-                case "kit__v":
-                    eProductType = EnumProductType.Kit;
-                    break;
                 default:
                     eProductType = EnumProductType.None;
                     break;
