@@ -28,11 +28,16 @@ namespace SQLite
         /// take the write lock.
         /// </summary>
         private ReaderWriterLockSlim _lockPoint = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
-        public SQLiteConnectionWithLock() : base(":memory:") { }
+        public SQLiteConnectionWithLock() : base(":memory:")
+        {
+            // TextFlagCommand finds the statement it reads from among the connection's own.
+            Handle.enable_sqlite3_next_stmt(true);
+        }
 
         public SQLiteConnectionWithLock(SQLiteConnectionString connectionString, ReaderWriterLockSlim lockOverride = null)
             : base(connectionString.DatabasePath, connectionString.StoreDateTimeAsTicks)
         {
+            Handle.enable_sqlite3_next_stmt(true);
             if (lockOverride != null)
             {
                 // Connections given the same lock exclude each other, not just calls made on this
@@ -40,6 +45,72 @@ namespace SQLite
                 _lockPoint = lockOverride;
             }
 
+        }
+
+        /// <summary>
+        /// Every command of the connection (Query, Table, Get, Find and the commands made with
+        /// CreateCommand) reads flags as the program writes them.
+        /// </summary>
+        protected override SQLiteCommand NewCommand()
+        {
+            return new TextFlagCommand(this);
+        }
+
+        /// <summary>
+        /// The program writes its boolean columns as the text 'true'/'false' (DataService, the
+        /// sync merge, createTable's TEXT DEFAULT 'false'), while sqlite-net reads a bool member
+        /// as true only from the integer 1. Each object a typed read creates therefore takes, from
+        /// the row it was read from, the text 'true' (case ignored, as the reader's VParseBool)
+        /// of a bool member's column as true.
+        /// </summary>
+        private sealed class TextFlagCommand : SQLiteCommand
+        {
+            private readonly SQLiteConnection _connection;
+
+            public TextFlagCommand(SQLiteConnection connection) : base(connection)
+            {
+                _connection = connection;
+            }
+
+            protected override void OnInstanceCreated(object obj)
+            {
+                var map = _connection.GetMapping(obj.GetType());
+                if (!map.Columns.Any(c => c.ColumnType == typeof(bool)))
+                {
+                    return;
+                }
+
+                var stmt = CurrentStatement();
+                if (stmt == null)
+                {
+                    return;
+                }
+                for (int i = 0; i < SQLite3.ColumnCount(stmt); i++)
+                {
+                    var column = map.FindColumn(SQLite3.ColumnName16(stmt, i));
+                    if (column?.ColumnType == typeof(bool) && SQLite3.ColumnType(stmt, i) == SQLite3.ColType.Text
+                        && string.Equals(SQLite3.ColumnString(stmt, i), "true", StringComparison.OrdinalIgnoreCase))
+                    {
+                        column.SetValue(obj, true);
+                    }
+                }
+            }
+
+            /// <summary>
+            /// sqlite-net steps its own prepared statement and calls OnInstanceCreated while that
+            /// statement stands on the object's row: the running statement of this command's text.
+            /// </summary>
+            private SQLitePCL.sqlite3_stmt CurrentStatement()
+            {
+                for (var stmt = SQLitePCL.raw.sqlite3_next_stmt(_connection.Handle, null); stmt != null; stmt = SQLitePCL.raw.sqlite3_next_stmt(_connection.Handle, stmt))
+                {
+                    if (SQLitePCL.raw.sqlite3_stmt_busy(stmt) != 0 && SQLitePCL.raw.sqlite3_sql(stmt).utf8_to_string() == CommandText)
+                    {
+                        return stmt;
+                    }
+                }
+                return null;
+            }
         }
 
         public ReaderWriterLockSlim LockSlim
