@@ -6,8 +6,6 @@ namespace Tortenex.CrmDesktop.Common.Features;
 public enum AppWindowType
 {
     None,
-    // A start-up splash window; SyncManager hides it before sign-in (where none is registered, Hide does nothing).
-    Splash,
     SignIn,
     MediaLibrary,
     ScreenSharing,
@@ -17,13 +15,18 @@ public enum AppWindowType
     Dialog,
     DialogModal,
     CalledFailedDialog,
+    // A start-up splash window; SyncManager hides it before sign-in (where none is registered, Hide does nothing).
+    Splash,
+    // The application's root window, whichever kind SetRootZone last named (WindowProvider looks it up as that kind).
     Root,
-    Presentation,
-    EndSessionPrompt,
     // WindowProvider reads the sign-in window (which App registers as SignIn) under this name.
     Login = SignIn,
     // The e-mail service brings the main window (Root) to the front under this name.
     Primary = Root,
     // Starting call mode offline brings the main window (Root) to the front under this name.
-    Main = Root
+    Main = Root,
+    // A built-in CLM media action brings the CLM player window, which shows the presentation, to the front under this name.
+    Presentation = ClmPlayer,
+    // The remote CLM player hides its end-session prompt, a prompt window WindowProvider registers as Dialog, under this name.
+    EndSessionPrompt = Dialog
 }

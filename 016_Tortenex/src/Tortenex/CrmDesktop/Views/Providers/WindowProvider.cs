@@ -393,6 +393,11 @@ namespace Tortenex.CrmDesktop.Views.Providers
         /// </summary>
         private bool TryGetWindow(AppWindowType appWindowType, out WindowBase window)
         {
+            // Root (and its names Primary and Main) is the window SetRootZone set as the root.
+            if (appWindowType == AppWindowType.Root)
+            {
+                appWindowType = _rootType;
+            }
             var result = false;
             lock (_LockObj)
             {
