@@ -83,7 +83,9 @@ namespace Tortenex.CRMDesktop.Tests.Start
             finally
             {
                 CultureInfo.CurrentUICulture = culture;
-                Directory.Delete(folder, true);
+                // The media library view model loads its presentations in the background and may
+                // still be opening the folder's database while it is deleted.
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
     }
