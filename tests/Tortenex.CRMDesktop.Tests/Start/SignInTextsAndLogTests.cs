@@ -12,6 +12,7 @@ using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
+using Tortenex.CrmDesktop.Common.Localization;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.ViewModels.Core;
 using Tortenex.CrmDesktop.ViewModels.Interfaces.MediaLibrary;
@@ -49,6 +50,8 @@ namespace Tortenex.CRMDesktop.Tests.Start
                 var topBar = locator.GetInstance<IMediaLibraryTopBarViewModel>();
                 ((MediaLibraryTopBarViewModel)topBar).UpdateLogOutText();
                 Assert.Equal("Log Out Ana Ruiz", topBar.LogOutLabel);
+                // A key that differs from another only in case has its own line (the sync window's cancel button).
+                Assert.Equal("Cancel", locator.GetInstance<ILocalizationService>().GetLocalizedText(LocalizedMessageType.CANCEL));
 
                 // A sign-in that fails (the auth server setting points at a closed port here) shows the vault
                 // login error. There is no DispatcherQueue here, so only the UI dispatcher runs the work inline.

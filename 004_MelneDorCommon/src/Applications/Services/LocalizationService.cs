@@ -307,8 +307,10 @@ namespace MelneDor.Common.Applications.Services
                             var langCode = msgComponents[1];
                             var msgValue = lineComponents[2];
 
+                            // A key's own spelling first: some keys differ from another only in case (CANCEL, Cancel).
                             if (Enum.TryParse(langCode, true, out LocalizedLanguage msgLang) &&
-                                Enum.TryParse(msgType, true, out LocalizedMessageType localizedMsgType))
+                                (Enum.TryParse(msgType, false, out LocalizedMessageType localizedMsgType) ||
+                                 Enum.TryParse(msgType, true, out localizedMsgType)))
                             {
                                 Dictionary<LocalizedMessageType, string> langHCPCache = null;
                                 if (_HCPCache.ContainsKey(msgLang))
