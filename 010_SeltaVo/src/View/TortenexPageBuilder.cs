@@ -30,11 +30,9 @@ namespace SeltaVo.View
             }
             var layoutResolver = viewModel as ILayoutResolver;
             var resolvedLayout = layoutResolver?.ResolveLayout();
-            // New and copied records ask for the layout used to create a record.
-            bool isNewViewModelState = viewModel.VMState == SeltaVo.Metadata.eObjectState.New ||
-                                       viewModel.VMState == SeltaVo.Metadata.eObjectState.CreateNewFromCopy;
+            // The page configuration follows the view model's view mode (shown records), as VMBase builds its own.
             DescribePageConfigBase describePageConfigBase = DescribePageBuilder.CreatePageConfig(viewModel.SObjectName,
-                viewModel.RecordTypeId, isNewViewModelState, viewModel.CountryCode, resolvedLayout);
+                viewModel.RecordTypeId, viewModel.IsViewMode(), viewModel.CountryCode, resolvedLayout);
             if (describePageConfigBase == null)
             {
                 return null;

@@ -59,8 +59,9 @@ public enum AuthStatusType
     Offline,
     OfflineSameUser,
     OnlineSameUser,
-    ValidSession,
-    DevNetworkNotAvailable,
+    DevNetworkNotAvailable = OnlineSameUser + 2,
     // No session problem known: the sync status's starting state and the one UpdateSessionStatus reports by default.
-    None = Connected
+    None = Connected,
+    // The session App reports when the connection returns: no session problem, as Connected.
+    ValidSession = Connected
 }
