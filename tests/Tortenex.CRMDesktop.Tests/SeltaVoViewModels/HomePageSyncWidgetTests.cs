@@ -17,11 +17,13 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             await start.SyncAsync(SyncedStart.Describe("user__sys", "", "id:ID", "name__v:String"),
                 $":LastUpdTs:{DateTime.UtcNow.AddDays(-5):yyyy-MM-ddTHH:mm:ss.fffZ}\n");
             var widget = start.Locator.GetInstance<HPDataAutoSync>();
+            // AutoSyncStatusManager.Instance, through which App reports, is the container's (earlier tests' locators aside).
+            var statusManager = start.Locator.GetInstance<IAutoSyncStatusManager>();
 
             // What App.NetworkStatusChanged reports when the connection goes, then when it returns.
-            AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.DevNetworkNotAvailable);
+            statusManager.UpdateSessionStatus(AuthStatusType.DevNetworkNotAvailable);
             Assert.Equal(WidgetSyncStatus.NoInternetWarn, widget.Status);
-            AutoSyncStatusManager.Instance.UpdateSessionStatus(AuthStatusType.ValidSession);
+            statusManager.UpdateSessionStatus(AuthStatusType.ValidSession);
 
             Assert.Equal(WidgetSyncStatus.PendingChangesWarn, widget.Status);
             Assert.Equal(widget.LabelSyncNotCompleting, widget.SessionErrorDescription);
