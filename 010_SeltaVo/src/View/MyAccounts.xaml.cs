@@ -76,6 +76,7 @@ namespace SeltaVo.View {
       this._addToListCtrl = new AddToListCtrl {
         DataContext = _vm
       };
+      addToListHost.Child = this._addToListCtrl;
     }
 
     /// <summary>
