@@ -53,6 +53,8 @@ public sealed partial class TimelinePage : Page, IModalPage
         if (_AccountOverviewResult == null) return;
         _vm = _AccountOverviewResult.VMAccountOverview;
         DataContext = _vm;
+        // The timeline takes its view model from its DataContext when it loads, so it is realized only now.
+        FindName("timeline");
         AddTitlebar();
         AddSunrisebar();
     }
