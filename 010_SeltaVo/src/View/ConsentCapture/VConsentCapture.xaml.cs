@@ -27,6 +27,7 @@ namespace SeltaVo.View.ConsentCapture
             // DataContext is the raw navigation parameter, set only after initialization
             // completes, not the initializer's result.
             this.DataContext = e.Parameter;
+            FindName(nameof(consentCaptureControl));
         }
 
         /// <summary>
