@@ -64,6 +64,7 @@ namespace SeltaVo.View.Controls.Email
 
         private void AddSelected_Click(object sender, RoutedEventArgs e)
         {
+            _vm.AttachFragmentCommand.Execute(null);
             OnSearchCompleted();
         }
 
