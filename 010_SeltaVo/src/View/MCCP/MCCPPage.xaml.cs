@@ -258,6 +258,7 @@ public sealed partial class MCCPPage : Page
     {
         if (_vm != null)
         {
+            _vm.CurrentMCCyclePlan = e.ClickedItem as VMMCCyclePlan;
             _vm.IsViewFlyoutOpen = false;
         }
     }
