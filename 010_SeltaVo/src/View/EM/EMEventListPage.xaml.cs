@@ -129,6 +129,7 @@ namespace SeltaVo.View.EM
                     MenuFlyoutSubItem parentMenuItem = new MenuFlyoutSubItem
                     {
                         Style = parentStyle,
+                        Text = item.MainText,
                         DataContext = item
                     };
 
@@ -170,6 +171,7 @@ namespace SeltaVo.View.EM
             var menuItem = new MenuFlyoutItem
             {
                 Style = style,
+                Text = itemModel.MainText,
                 DataContext = itemModel,
             };
 

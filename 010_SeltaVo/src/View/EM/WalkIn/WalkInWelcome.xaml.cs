@@ -76,6 +76,7 @@ public sealed partial class WalkInWelcome : UserControl
     }
 
     async void SigInBtn_Tapped(object sender, TappedRoutedEventArgs e) {
+        ShowWalkInNameCards();
     }
 
     void RegisterBtn_Tapped(object sender, TappedRoutedEventArgs e) {
