@@ -134,7 +134,7 @@ namespace SeltaVo.View
         {
             CachedSunrisebarType cachedSunrisebarType = GetSunrisebarType();
             TortenexSunrisebar sunrisebar = SunrisebarUtils.GetSunrisebar(cachedSunrisebarType);
-            sunrisebar?.AddSunrisebar(_vm, mainGrid);
+            sunrisebar?.AddSunrisebar(_vm, mainGrid, 1);
 
             if (sunrisebar is not null)
             {

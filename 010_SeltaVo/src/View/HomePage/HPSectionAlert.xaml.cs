@@ -26,6 +26,7 @@ public sealed partial class HPSectionAlert : IHomePageWidgetWithNotification
         _hpTile = new HPZoomTileAlert();
         _hpTile.Loaded += _hpTile_Loaded;
         InitializeComponent();
+        DataContext = _hpData;
     }
 
     private async void _hpTile_Loaded(object sender, RoutedEventArgs e)

@@ -28,12 +28,13 @@ namespace SeltaVo.View.HomePage
             _hpTile = new HPZoomTileCyclePlan();
 
             InitializeComponent();
+            DataContext = _hpData;
         }
 
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
-            // DataContext is never set in this class, so the click does nothing until a parent
-            // assigns an HPDataCyclePlan as the context.
+            // The constructor sets DataContext to the section's HPDataCyclePlan; with any other
+            // context the click does nothing.
             var dc = DataContext as HPDataCyclePlan;
             if (dc == null)
             {
