@@ -1,4 +1,6 @@
+using MelneDor.HostApp.Applications.Models;
 using MelneDor.HostApp.Presentation.Views;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml;
 using Xunit;
 
@@ -6,7 +8,8 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
 {
     /// <summary>
     /// The media library's download button shows only for a true status; an unknown approval status gives no
-    /// icon (neither touches the application's resources).
+    /// icon (neither touches the application's resources); an admin-defined column's cell shows its field's
+    /// formatted value from the presentation's cache, and a URL column links to the field's value.
     /// </summary>
     public class HostAppConverterTests
     {
@@ -30,6 +33,19 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
         public void ApprovedStatusIcon_IsNoneForOtherStatuses(string status)
         {
             Assert.Null(new ApprovedStatusToImageConverter().Convert(status, typeof(object), null, string.Empty));
+        }
+
+        [Fact]
+        public void AdminDefinedColumnCell_ShowsItsFieldsFormattedValueAndLink()
+        {
+            var cache = new Dictionary<string, DynamicFieldData>
+            {
+                ["site__c"] = new DynamicFieldData(new DynamicField(new Field { Name = "site__c" }, null)) { Value = "https://example.org/a", FormattedValue = "example.org/a" }
+            };
+
+            Assert.Equal("example.org/a", new DynamicFieldDataValueConverter().Convert(cache, typeof(object), "site__c", string.Empty));
+            Assert.Equal(new Uri("https://example.org/a"), new DynamicFieldLinkToNavigateUriConverter().Convert(cache, typeof(Uri), "site__c", string.Empty));
+            Assert.Null(new DynamicFieldDataValueConverter().Convert(cache, typeof(object), "other__c", string.Empty));
         }
     }
 }

@@ -1,4 +1,6 @@
 using System.Reflection;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -11,6 +13,7 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
     /// is no member of the x:Class (in a template: of its x:DataType), an x:Name that the x:Class declares itself beside
     /// the field the compiler writes for it (here the stand-in writes it). Paths that start with a cast, a function
     /// call, an attached property or a type are not followed.
+    /// And what fails on Windows as the XAML loads: a {StaticResource}/{ThemeResource} key that is not defined in scope.
     /// </summary>
     public class XamlCompilerChecksTests
     {
@@ -56,6 +59,112 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                 }
             Assert.True(files > 0);
             Assert.True(problems.Count == 0, string.Join("\n", problems));
+        }
+
+        private static readonly Regex ResourceRef = new(@"\{\{?(?:StaticResource|ThemeResource)\s+(?:ResourceKey=)?([\w.]+)\s*\}");
+        private static readonly Regex CodeKey = new(@"x:Key=[\\""']*([\w.]+)|""Key"",\s*""([\w.]+)""");
+        private static readonly Regex CodeWrite = new(@"Current\.Resources\[\s*""([^""]+)""\s*\]\s*=[^=]");
+        private static readonly Regex AppResourcesRead = new(@"Current\.Resources\[((?:[^\[\]]|\[[^\]]*\])*)\]");
+
+        /// <summary>
+        /// Each {StaticResource K}/{ThemeResource K} of the .xaml files and of the XAML strings that code builds (XamlReader.Load),
+        /// and each key that code reads with Application.Current.Resources[K] (a literal, nameof, a const), is defined in scope:
+        /// the element's own or its ancestors' resources (in code: an x:Key of the XAML strings of the file or of its base
+        /// classes' files), the dictionaries that App.xaml merges (and keys that code puts there), or WinUI's theme resources
+        /// (generic.xaml of the package, which XamlControlsResources brings).
+        /// </summary>
+        [Fact]
+        public void ResourceKeys_AreDefinedInScope()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Tortenex.CRMDesktop.csproj"))) root = Path.GetDirectoryName(root);
+            var notBuilding = File.ReadAllLines(Path.Combine(root, "build/not-yet-building.txt")).Select(l => l.Trim()).ToHashSet();
+            string Rel(string path) => Path.GetRelativePath(root, path).Replace('\\', '/');
+            var sources = Directory.GetDirectories(root, "0*_*").SelectMany(d => Directory.GetFiles(Path.Combine(d, "src"), "*.*", SearchOption.AllDirectories));
+            var xamls = sources.Where(p => p.EndsWith(".xaml") && !notBuilding.Contains(Rel(p) + ".cs"))
+                .ToDictionary(Rel, p => XDocument.Load(p, LoadOptions.SetLineInfo));
+
+            using var assets = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "obj/project.assets.json")));
+            string winui = assets.RootElement.GetProperty("libraries").EnumerateObject()
+                .First(l => l.Name.StartsWith("Microsoft.WindowsAppSDK.WinUI/", StringComparison.OrdinalIgnoreCase)).Value.GetProperty("path").GetString();
+            string generic = assets.RootElement.GetProperty("packageFolders").EnumerateObject()
+                .Select(f => Path.Combine(f.Name, winui, "lib/native/Microsoft.UI/Themes/generic.xaml")).First(File.Exists);
+            var appWide = Keys(XDocument.Load(generic).Root).ToHashSet();
+            foreach (var merged in xamls["021_Tortenex/src/Tortenex/CRMDesktop/App.xaml"].Descendants()
+                         .Where(e => e.Name.LocalName == "ResourceDictionary.MergedDictionaries").Elements())
+            {
+                string source = (string)merged.Attribute("Source"), type = merged.Name.NamespaceName.Replace("using:", "") + "." + merged.Name.LocalName;
+                var dict = source != null ? xamls[source.Replace("ms-appx:///", "")]
+                    : xamls.Values.FirstOrDefault(d => (string)d.Root.Attribute(XName.Get("Class", XamlNs)) == type);
+                if (dict != null) appWide.UnionWith(Keys(dict.Root));
+                else Assert.Equal("XamlControlsResources", merged.Name.LocalName);
+            }
+
+            var problems = new List<string>();
+            foreach (var (rel, doc) in xamls)
+                foreach (var e in doc.Descendants())
+                {
+                    var refs = e.Attributes().SelectMany(a => ResourceRef.Matches(a.Value).Select(m => m.Groups[1].Value));
+                    if (e.Name.LocalName is "StaticResource" or "ThemeResource") refs = refs.Append((string)e.Attribute("ResourceKey"));
+                    foreach (var key in refs.Where(k => !appWide.Contains(k) && !e.AncestorsAndSelf().Any(a => LocalKeys(a).Contains(k))))
+                        problems.Add($"{rel}({((System.Xml.IXmlLineInfo)e).LineNumber}): {key} is defined nowhere in scope");
+                }
+            Type[] appTypes;
+            try { appTypes = typeof(App).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException ex) { appTypes = ex.Types.Where(t => t != null).ToArray(); /* WPF's types do not load here */ }
+            var code = sources.Where(p => p.EndsWith(".cs") && !notBuilding.Contains(Rel(p))).ToDictionary(p => p, File.ReadAllText);
+            appWide.UnionWith(code.Values.SelectMany(t => CodeWrite.Matches(t).Select(m => m.Groups[1].Value)));     // put there by code
+            var classFiles = code.SelectMany(c => Regex.Matches(c.Value, @"\bclass\s+(\w+)").Select(m => (Class: m.Groups[1].Value, File: c.Key)))
+                .ToLookup(c => c.Class, c => c.File);
+            HashSet<string> StringKeys(string file, HashSet<string> seen)      // x:Keys of the XAML strings of a file and of its base classes' files
+            {
+                var keys = CodeKey.Matches(code[file]).Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToHashSet();
+                foreach (Match m in Regex.Matches(code[file], @"\bclass\s+\w+\s*:\s*(?:\w+\.)*(\w+)"))
+                    foreach (var b in classFiles[m.Groups[1].Value].Where(seen.Add)) keys.UnionWith(StringKeys(b, seen));
+                return keys;
+            }
+            foreach (var (path, text) in code)
+            {
+                var lines = text.Split('\n');
+                var fileKeys = StringKeys(path, new HashSet<string> { path });
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    string line = lines[i].Trim();
+                    if (line.StartsWith("//") || line.StartsWith("*") || line.StartsWith("/*")) continue;
+                    foreach (Match m in ResourceRef.Matches(line))
+                        if (!appWide.Contains(m.Groups[1].Value) && !fileKeys.Contains(m.Groups[1].Value))
+                            problems.Add($"{Rel(path)}({i + 1}): XAML string: {m.Groups[1].Value} is defined nowhere in scope");
+                    foreach (Match m in AppResourcesRead.Matches(line))
+                        foreach (var key in CodeKeys(m.Groups[1].Value.Trim(), text, appTypes).Where(k => !appWide.Contains(k)))
+                            problems.Add($"{Rel(path)}({i + 1}): Application.Current.Resources[{key}] is defined nowhere");
+                }
+            }
+            Assert.True(problems.Count == 0, string.Join("\n", problems.Distinct()));
+        }
+
+        /// <summary>The keys of a dictionary element (with its theme and merged dictionaries written inline).</summary>
+        private static IEnumerable<string> Keys(XElement dict) => dict.Elements().SelectMany(c =>
+            c.Name.LocalName.StartsWith("ResourceDictionary", StringComparison.Ordinal) ? Keys(c)
+                : new[] { (string)c.Attribute(XName.Get("Key", XamlNs)) ?? (string)c.Attribute(XName.Get("Name", XamlNs)) }.Where(k => k != null));
+
+        /// <summary>The keys that an element defines for itself and its children: its own resources (or itself as a dictionary).</summary>
+        private static IEnumerable<string> LocalKeys(XElement e) =>
+            (e.Name.LocalName == "ResourceDictionary" ? Keys(e) : Enumerable.Empty<string>())
+                .Concat(e.Elements().Where(c => c.Name.LocalName == e.Name.LocalName + ".Resources").SelectMany(Keys));
+
+        /// <summary>The keys that the index of Application.Current.Resources[...] names: its literals, a nameof, a const or the literals
+        /// a variable of the file is given; none where it is computed.</summary>
+        private static IEnumerable<string> CodeKeys(string index, string fileText, Type[] types)
+        {
+            if (index.Contains('+') || index.Contains('$')) return Array.Empty<string>();
+            if (index.Contains('"')) return Regex.Matches(index, @"""([^""]*)""").Select(m => m.Groups[1].Value);
+            if (index.StartsWith("nameof(")) return new[] { index.Substring(7).TrimEnd(')').Split('.').Last() };
+            if (!Regex.IsMatch(index, @"^[\w.]+$")) return Array.Empty<string>();
+            var names = index.Split('.');
+            if (names.Length == 1)
+                return Regex.Matches(fileText, @"\b" + index + @"\s*=\s*""([^""]*)""").Select(m => m.Groups[1].Value);     // a const or a variable
+            return types.Where(t => t.Name == names[^2]).Select(t => t.GetField(names[^1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                .Where(f => f is { IsLiteral: true }).Select(f => (string)f.GetRawConstantValue()).Take(1);
         }
 
         /// <summary>One element and its children: <paramref name="scope"/> is the type x:Bind paths start at.</summary>
