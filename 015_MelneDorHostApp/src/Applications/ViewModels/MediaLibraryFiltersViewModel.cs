@@ -520,6 +520,7 @@ public class MediaLibraryFiltersViewModel : ReactiveObject, IMediaLibraryFilters
     private void UpdateCanSave()
     {
         this.RaisePropertyChanged(nameof(SaveEditCommand));
+        SaveEditCommand.NotifyCanExecuteChanged();
     }
 
     /// <summary>
