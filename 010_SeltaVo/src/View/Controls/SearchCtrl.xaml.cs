@@ -94,9 +94,10 @@ namespace SeltaVo.View.Controls
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
             // A subscriber to HubSearchTextChanged takes over: delayed input is then skipped and
-            // SearchText is not updated from typing.
+            // SearchText takes the typed text at once, before the subscriber reads it.
             if (HubSearchTextChanged != null)
             {
+                SearchText = txtSearch.Text;
                 HubSearchTextChanged(this, new EventArgs());
             }
             else if (UseDelayInput)
