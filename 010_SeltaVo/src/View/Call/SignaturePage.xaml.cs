@@ -130,6 +130,7 @@ public sealed partial class SignaturePage : Page, IModalPage
         }
 
         DataContext = _vm;
+        ChkRecreateRcpt.Content = _metadataProvider.GetObjectField("request_receipt__v", "call2__v", true)?.Label;
     }
 
     protected override async void OnNavigatedFrom(NavigationEventArgs e)
