@@ -12,8 +12,18 @@ namespace SeltaVo.View.Controls.AccountOverview
 
 
         /// <summary>
-        /// Every toggle change saves the layout at once. It runs for Checked and Unchecked as well
-        /// as Toggled, and nothing is saved unless the DataContext is a VMOverviewLayoutControl.
+        /// Hooks Toggled only once the switch is loaded, after its binding has set the first value,
+        /// so only a change by the user saves; the unhook keeps one handler over reopenings.
+        /// </summary>
+        private void OnSettingLoaded(object sender, RoutedEventArgs e)
+        {
+            ((ToggleSwitch)sender).Toggled -= OnSettingChanged;
+            ((ToggleSwitch)sender).Toggled += OnSettingChanged;
+        }
+
+        /// <summary>
+        /// Every toggle change saves the layout at once. It runs for the owner filter's Click and
+        /// the switches' Toggled, and nothing is saved unless the DataContext is a VMOverviewLayoutControl.
         /// </summary>
         private void OnSettingChanged(object sender, RoutedEventArgs e)
         {
