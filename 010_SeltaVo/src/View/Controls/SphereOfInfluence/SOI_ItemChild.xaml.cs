@@ -83,7 +83,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
         }
 
         /// <summary>
-        /// All four name hyperlinks in the XAML share this handler, whichever layout grid they sit
+        /// All the name hyperlinks in the XAML share this handler, whichever layout grid they sit
         /// in.
         /// </summary>
         private void ChildNameButton_OnClick(object sender, RoutedEventArgs e)
