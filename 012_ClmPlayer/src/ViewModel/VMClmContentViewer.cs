@@ -78,6 +78,7 @@ namespace ClmPlayer.ViewModel
 
             _multiProductPresentationHelper = multiProductPresentationHelper;
             NoSlidesContent = new VmContentItem(null, null, _fileSystemService, PresentMode) { IsEmptyNoSlides = true };
+            NoSlidesContent.NoSlidesZeroDataStateVM.IsNoSlidesState = true;
             // Unsubscribing before subscribing keeps the pause handler registered once, even if
             // this subscription runs again on the same aggregator.
             _eventAggregator.GetEvent<PauseViewingSlideEvent>().Unsubscribe(OnPauseViewingSlideEvent);

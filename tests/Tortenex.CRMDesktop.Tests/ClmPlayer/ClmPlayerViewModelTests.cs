@@ -3,6 +3,7 @@ using Autofac.Extras.CommonServiceLocator;
 using ClmPlayer.ViewModel;
 using CommonServiceLocator;
 using MelneDor.Common.Applications.Services;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -23,6 +24,8 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(_messages).As<IMessageService>();
+            // Settings read without a signed-in user find none.
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
             var locator = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => locator);
             DispatcherHelper.Initialize(true);
@@ -51,6 +54,19 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
             vm.CustomPresentationEditNoSlidesLabel = "Later";
             _messages.MessagesUpdated();
             Assert.Equal("Nothing here yet", vm.ContentNoSlidesLabel);
+        }
+
+        [Fact]
+        public void ContentViewer_ShowsTheNoSlidesState_ForASubPresentationWithoutSlides()
+        {
+            var viewer = new VMClmContentViewer(null, 0, null, null, null, null, null, null, null, null, null,
+                                                new Prism.Events.EventAggregator(), null);
+
+            // No slide is active, so the viewer shows its no-slides item, whose control shows only in the no-slides state.
+            Assert.Same(viewer.NoSlidesContent, viewer.Content);
+            Assert.True(viewer.Content.IsEmptyNoSlides);
+            Assert.True(viewer.Content.NoSlidesZeroDataStateVM.IsNoSlidesState);
+            Assert.Equal("No Slides", viewer.Content.NoSlidesZeroDataStateVM.ContentNoSlidesLabel);
         }
 
         [Fact]
