@@ -61,6 +61,33 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             Assert.True(problems.Count == 0, string.Join("\n", problems));
         }
 
+        /// <summary>
+        /// Each {Binding} path (positional or Path=) of the .xaml files starts at a property that some type declares: the app's, the
+        /// stubs', or the framework's, WinUI's and the libraries' (so Count or Text pass). A name that no type has binds nothing.
+        /// </summary>
+        [Fact]
+        public void BindingPaths_StartAtAPropertySomeTypeDeclares()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Tortenex.CRMDesktop.csproj"))) root = Path.GetDirectoryName(root);
+            var notBuilding = File.ReadAllLines(Path.Combine(root, "build/not-yet-building.txt")).Select(l => l.Trim()).ToHashSet();
+            var declared = _assemblies.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); } })
+                .SelectMany(t => { try { return t.GetProperties(Any); } catch (Exception) { return Array.Empty<PropertyInfo>(); } })
+                .Select(p => p.Name.Substring(p.Name.LastIndexOf('.') + 1)).ToHashSet();
+            var problems = new List<string>();
+            foreach (var dir in Directory.GetDirectories(root, "0*_*"))
+                foreach (var path in Directory.GetFiles(Path.Combine(dir, "src"), "*.xaml", SearchOption.AllDirectories))
+                {
+                    string rel = Path.GetRelativePath(root, path).Replace('\\', '/');
+                    if (notBuilding.Contains(rel + ".cs")) continue;
+                    foreach (var a in XDocument.Load(path, LoadOptions.SetLineInfo).Descendants().Attributes())
+                        if (a.Value.Trim() is var v && Regex.IsMatch(v, @"^\{Binding[\s}]") && FirstStep(v.Substring(8, v.Length - 9)) is string first
+                                && !declared.Contains(first))
+                            problems.Add($"{rel}({((System.Xml.IXmlLineInfo)a).LineNumber}): {a.Name.LocalName}=\"{v}\": no type declares a property {first}");
+                }
+            Assert.True(problems.Count == 0, string.Join("\n", problems));
+        }
+
         private static readonly Regex ResourceRef = new(@"\{\{?(?:StaticResource|ThemeResource)\s+(?:ResourceKey=)?([\w.]+)\s*\}");
         private static readonly Regex CodeKey = new(@"x:Key=[\\""']*([\w.]+)|""Key"",\s*""([\w.]+)""");
         private static readonly Regex CodeWrite = new(@"Current\.Resources\[\s*""([^""]+)""\s*\]\s*=[^=]");
@@ -204,21 +231,22 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             foreach (var child in e.Elements()) Check(child, cls, scope, inTemplate, file, problems);
         }
 
-        /// <summary>The first step of an x:Bind path, or null where it is none to follow (cast, call, attached, type).</summary>
+        /// <summary>The first step of an x:Bind or {Binding} path (positional or Path=), or null where it is none to follow
+        /// (none, cast, call, attached, type, indexer, the source itself).</summary>
         private static string FirstStep(string args)
         {
-            int depth = 0, end = args.Length;
-            for (int i = 0; i < args.Length; i++)
+            var parts = new List<string>();
+            int depth = 0, start = 0;
+            for (int i = 0; i <= args.Length; i++)
             {
-                char c = args[i];
+                char c = i < args.Length ? args[i] : ',';
                 if (c == '{' || c == '(') depth++;
                 else if (c == '}' || c == ')') depth--;
-                else if (c == '\'') i = args.IndexOf('\'', i + 1) is int q && q > 0 ? q : args.Length;
-                else if (c == ',' && depth == 0) { end = i; break; }
+                else if (c == '\'') i = args.IndexOf('\'', i + 1) is int q && q > 0 ? q : args.Length - 1;
+                else if (c == ',' && depth == 0) { parts.Add(args.Substring(start, i - start).Trim()); start = i + 1; }
             }
-            string path = args.Substring(0, end).Trim();
-            if (path.StartsWith("Path=", StringComparison.Ordinal)) path = path.Substring(5).Trim();
-            else if (path.Contains('=')) return null;      // only named arguments: {x:Bind Mode=OneWay} binds the scope itself
+            string path = parts[0].Contains('=') ? parts.FirstOrDefault(a => a.StartsWith("Path=", StringComparison.Ordinal))?.Substring(5).Trim() : parts[0];
+            if (path == null) return null;      // only named arguments: {x:Bind Mode=OneWay} binds the scope itself
             string first = new string(path.TakeWhile(c => c != '.' && c != '[' && c != '(').ToArray()).Trim();
             bool call = path.Length > first.Length && path[first.Length] == '(';
             return first.Length == 0 || call || first.Contains(':') ? null : first;

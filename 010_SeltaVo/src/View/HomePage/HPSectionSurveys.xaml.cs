@@ -50,7 +50,7 @@ namespace SeltaVo.View.HomePage
         private void InitList()
         {
             // DataContext is set after InitializeComponent, which is when the list's
-            // SectionDataList binding resolves against _hpData.
+            // ListData binding resolves against _hpData.
             this.DataContext = _hpData;
 
             // Header labels come from metadata; when a describe result or field is missing, that
