@@ -28,6 +28,7 @@ public sealed partial class AddOtherCallObjectives :
   protected override void Activated(CompositeDisposable disposable)
   {
     base.Activated(disposable);
+    this.DataContext = this.ViewModel;
     this.SaveCancel.PositiveCmd = this.ViewModel.PositiveCmd;
     this.SaveCancel.NegativeCmd = this.ViewModel.NegativeCmd;
   }
