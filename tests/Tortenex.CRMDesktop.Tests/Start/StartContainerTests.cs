@@ -8,6 +8,8 @@ using MelneDor.HostApp.Applications.Controllers;
 using MelneDor.HostApp.Applications.Services;
 using MelneDor.HostApp.Presentation.Views;
 using Prism.Events;
+using ReactiveUI;
+using Splat;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
@@ -79,6 +81,9 @@ namespace Tortenex.CRMDesktop.Tests.Start
                 Assert.Same(locator.GetInstance<ILogInVM>(), locator.GetInstance<ILogOutProvider>());
                 // The media library window is a WinUI Window: only its registration can be checked here.
                 Assert.True(IOCProvider.Container.IsRegistered<MediaLibraryWindow>());
+                // The sign-in view (and every ViewBase modal) binds in WhenActivated, which throws for a view no fetcher claims.
+                foreach (var view in new[] { typeof(VaultLogInView), typeof(Tortenex.CrmDesktop.Views.Controls.Modal.SpinnerModal) })
+                    Assert.Contains(Locator.Current.GetServices<IActivationForViewFetcher>(), f => f.GetAffinityForView(view) > 0);
             }
             finally
             {
