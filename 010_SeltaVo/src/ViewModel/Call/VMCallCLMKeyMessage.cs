@@ -7,7 +7,7 @@ namespace SeltaVo.ViewModel.Call
     /// CLM key message list of a call report (CallReport.CallCLMKeyMessages). Removing a message is
     /// allowed only outside view mode and when the user may delete call2_key_message__v records.
     /// </summary>
-    public class VMCallCLMKeyMessage : TortenexObservableObject
+    internal class VMCallCLMKeyMessage : TortenexObservableObject
     {
         private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
