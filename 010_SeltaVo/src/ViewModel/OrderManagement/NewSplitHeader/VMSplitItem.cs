@@ -146,7 +146,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                         Field dateField = _metadataProvider.GetFieldDefn("order__v", "delivery_date__v", true);
                         if (dateField == null) continue;
                         field.BaseField = dateField;
-                        field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyDate : SplitFieldType.DateTime;
+                        field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyDate : SplitFieldType.DatePicker;
                         field.FieldName = "Date";
                         field.Label = dateField.Label;
                         break;
@@ -174,7 +174,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                             Field addrField = _metadataProvider.GetFieldDefn("order__v", "ship_to_address__v", true);
                             if (addrField == null) continue;
                             field.BaseField = addrField;
-                            field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyText : SplitFieldType.Dropdown;
+                            field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyText : SplitFieldType.ComboBox;
                             field.FieldName = "Address";
                             field.DisplayProperty = "Text";
                             field.ItemCollection = _orderVM.ShipAddresses.Cast<SObject>().ToList();
@@ -204,7 +204,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                             Field wField = _metadataProvider.GetFieldDefn("order__v", "wholesaler__v", true);
                             if (wField == null) continue;
                             field.BaseField = wField;
-                            field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyText : SplitFieldType.Dropdown;
+                            field.SplitFieldType = _isReadOnly ? SplitFieldType.ReadOnlyText : SplitFieldType.ComboBox;
                             field.FieldName = "WholeSaler";
                             field.DisplayProperty = "name__v";
                             field.ItemCollection = _orderVM.WholeSalers.Cast<SObject>().ToList();
