@@ -1,7 +1,7 @@
 // Stands in for the package ReactiveUI.WinUI (not served): its ActivationForViewFetcher, through which ReactiveUI's
-// WhenActivated learns when a WinUI element is loaded (activated) and unloaded (deactivated), and the registration of
-// it that the package makes as ReactiveUI starts (here: as this assembly loads). Without it WhenActivated finds no
-// fetcher for a WinUI view and throws in the view's constructor.
+// WhenActivated learns when a WinUI element is loaded (activated) and unloaded (deactivated), and what the package
+// registers as ReactiveUI starts (here: as this assembly loads): that fetcher, and the UI thread's DispatcherQueue as
+// RxApp.MainThreadScheduler. Without the fetcher WhenActivated throws in every WinUI view's constructor.
 using System;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
@@ -26,8 +26,11 @@ namespace ReactiveUI
 
 #pragma warning disable CA2255 // the package registers itself as ReactiveUI starts; this assembly does so as it loads
         [ModuleInitializer]
-        internal static void Register() =>
+        internal static void Register()
+        {
             Locator.CurrentMutable.RegisterConstant(new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+            RxApp.MainThreadScheduler = new WaitForDispatcherScheduler(() => DispatcherQueueScheduler.Current);
+        }
 #pragma warning restore CA2255
     }
 }
