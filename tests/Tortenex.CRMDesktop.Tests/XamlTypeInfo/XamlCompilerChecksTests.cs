@@ -8,7 +8,8 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
 {
     /// <summary>
     /// What the WinUI XAML compiler (Windows only) would refuse in the parts' .xaml, checked against the built assembly:
-    /// an element of no built type, an event attribute whose handler the x:Class lacks (or holds with parameters that
+    /// an element of no built type, an attribute that names no member of its element's type, an event attribute whose
+    /// handler the x:Class lacks (or holds with parameters that
     /// the event's delegate does not take), an x:Bind path whose first step
     /// is no member of the x:Class (in a template: of its x:DataType), an x:Name that the x:Class declares itself beside
     /// the field the compiler writes for it (here the stand-in writes it). Paths that start with a cast, a function
@@ -227,6 +228,8 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                 else if (type != null && a.Name.NamespaceName.Length == 0 && !a.Name.LocalName.Contains('.') && Event(type, a.Name.LocalName) is Type handler
                          && !HasMethod(cls, value, handler.GetMethod("Invoke")))
                     problems.Add($"{at}: {a.Name.LocalName}=\"{value}\": {cls.FullName} has no method {value} that {handler.Name} takes");
+                else if (type != null && a.Name.NamespaceName.Length == 0 && !a.Name.LocalName.Contains('.') && !HasMember(type, a.Name.LocalName))
+                    problems.Add($"{at}: <{e.Name.LocalName} {a.Name.LocalName}=…>: {type.FullName} has no member {a.Name.LocalName}");
             }
             foreach (var child in e.Elements()) Check(child, cls, scope, inTemplate, file, problems);
         }
