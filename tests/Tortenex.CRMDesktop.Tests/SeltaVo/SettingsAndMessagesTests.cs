@@ -12,8 +12,9 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.SeltaVo
 {
+    /// <summary>The tests that set the process-wide service locator; the program's container is started first (ProgramStart).</summary>
     [CollectionDefinition(nameof(ServiceLocatorCollection), DisableParallelization = true)]
-    public class ServiceLocatorCollection
+    public class ServiceLocatorCollection : ICollectionFixture<Start.ProgramStart>
     {
     }
 
