@@ -29,7 +29,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
             // 2013-07-30. Any other culture gives its own short date.
             if (culture == null || culture == CultureInfo.InvariantCulture)
             {
-                return datetime.ToString(DBDATEFORMAT, culture);
+                return datetime.ToString(DBDATEFORMAT, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -70,7 +70,7 @@ namespace Tortenex.CrmDesktop.Common.Localization
             // DBDATETIMEFORMAT prints a literal "Z" and does not shift the time, so with UTC false
             // a local time would be labelled as UTC.
             if (culture == null || culture == CultureInfo.InvariantCulture)
-                return datetime.ToString(DBDATETIMEFORMAT, culture);
+                return datetime.ToString(DBDATETIMEFORMAT, CultureInfo.InvariantCulture);
             else
                 return (datetime.ToString("g", culture));
         }
@@ -140,9 +140,9 @@ namespace Tortenex.CrmDesktop.Common.Localization
         {
             if (dateTimeValue is DateTime dateTime)
             {
-                // No culture is passed here, so the current culture's time separator is used
-                // despite the fixed pattern.
-                return dateTime.ToString(DB_TIME_FORMAT);
+                // The invariant culture is passed here, so the fixed pattern keeps its colon
+                // separators.
+                return dateTime.ToString(DB_TIME_FORMAT, CultureInfo.InvariantCulture);
             }
             return string.Empty;
         }

@@ -1466,7 +1466,7 @@ namespace SeltaVo.Localization
             // gives its short date.
             if (culture == null || culture == CultureInfo.InvariantCulture)
             {
-                return ((DateTime)datetime).ToString(DBDATEFORMAT, culture);
+                return ((DateTime)datetime).ToString(DBDATEFORMAT, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1528,7 +1528,7 @@ namespace SeltaVo.Localization
         {
             if (dateTimeValue is DateTime)
             {
-                return ((DateTime)dateTimeValue).ToString(DB_TIME_FORMAT);
+                return ((DateTime)dateTimeValue).ToString(DB_TIME_FORMAT, CultureInfo.InvariantCulture);
             }
 
             return string.Empty;
@@ -1550,7 +1550,7 @@ namespace SeltaVo.Localization
             // general short date and time.
             if (culture == null || culture == CultureInfo.InvariantCulture)
             {
-                return ((DateTime)datetime).ToString(DBDATETIMEFORMAT, culture);
+                return ((DateTime)datetime).ToString(DBDATETIMEFORMAT, CultureInfo.InvariantCulture);
             }
             else
             {

@@ -23,6 +23,25 @@ namespace Tortenex.CRMDesktop.Tests.Common
         }
 
         [Fact]
+        public void StorageTimesKeepTheirColonsWhateverTheCurrentCulture()
+        {
+            var current = CultureInfo.CurrentCulture;
+            var dotted = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            dotted.DateTimeFormat.TimeSeparator = ".";
+            try
+            {
+                CultureInfo.CurrentCulture = dotted;
+                var time = new System.DateTime(2024, 5, 6, 14, 30, 15, 250);
+                Assert.Equal("14:30:15", LocalizationHelper.ConvertTimeToDbTimeString(time));
+                Assert.Equal("2024-05-06T14:30:15.250Z", LocalizationHelper.DatetimeToString(time, null, false));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
+        }
+
+        [Fact]
         public void PicklistValuesAndLabelsMapOnlyThroughActiveEntries()
         {
             var field = new Field
