@@ -792,12 +792,18 @@ namespace Tortenex.CrmDesktop.Common.Localization
                         else if (field.IsPhone && !string.IsNullOrEmpty (value.ToString()))
                         {
                             // The region comes from the culture name. Example: "en-US" gives "US".
-                            // A name without '-' throws and is turned into null by the catch
-                            // below.
-                            var regionCode = culture.Name.Split ('-')[1];
-                            var phoneNumber = _phoneUtil.Parse (value.ToString(), regionCode);
-                            // Numbers that fail validation show as entered.
-                            return _phoneUtil.IsValidNumber (phoneNumber) ? _phoneUtil.Format (phoneNumber, PhoneNumberFormat.NATIONAL) : value.ToString ();
+                            // A name without '-' or text that cannot be parsed shows as entered.
+                            try
+                            {
+                                var regionCode = culture.Name.Split ('-')[1];
+                                var phoneNumber = _phoneUtil.Parse (value.ToString(), regionCode);
+                                // Numbers that fail validation show as entered.
+                                return _phoneUtil.IsValidNumber (phoneNumber) ? _phoneUtil.Format (phoneNumber, PhoneNumberFormat.NATIONAL) : value.ToString ();
+                            }
+                            catch (Exception)
+                            {
+                                return value.ToString ();
+                            }
                         }
                         break;
                     case FieldType.Date:

@@ -23,6 +23,13 @@ namespace Tortenex.CRMDesktop.Tests.Common
         }
 
         [Fact]
+        public void PhoneNumberIsShownAsEnteredWhenTheCultureHasNoRegion()
+        {
+            Assert.Equal("6502530000", ValueFormatter.ValueToDisplayString("6502530000", PhoneField(), CultureInfo.InvariantCulture, false));
+            Assert.Equal("6502530000", ValueFormatter.ValueToDisplayString("6502530000", PhoneField(), new CultureInfo("en"), false));
+        }
+
+        [Fact]
         public void StorageTimesKeepTheirColonsWhateverTheCurrentCulture()
         {
             var current = CultureInfo.CurrentCulture;
