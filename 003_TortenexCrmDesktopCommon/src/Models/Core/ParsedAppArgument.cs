@@ -84,7 +84,7 @@ public class ParsedAppArgument
 
     private ReadOnlyDictionary<string, string> QueryParameters { get; } = new ReadOnlyDictionary<string, string>(new Dictionary<string, string>());
 
-    // The same parameters as the query string gives them, before the further decode above.
+    // The same parameters as the query string gives them; the query string has already decoded them once.
     private ReadOnlyDictionary<string, string> UndecodedQueryParameters { get; } = new ReadOnlyDictionary<string, string>(new Dictionary<string, string>());
 
     public string RawArgument { get; }
@@ -151,7 +151,7 @@ public class ParsedAppArgument
               foreach (var nullableKey in query.AllKeys.Where(x => x != null))
               {
                 var key = this.StandardizeKey(nullableKey);
-                var value = System.Net.WebUtility.UrlDecode(query[nullableKey]);
+                var value = query[nullableKey];
 
                 queryParameters.Add(key, value);
                 undecodedQueryParameters.Add(key, query[nullableKey]);
@@ -203,7 +203,7 @@ public class ParsedAppArgument
     {
       if(!decodeValue)
       {
-        // The value as the query string holds it, without the further URL decode.
+        // The value as the query string gives it, decoded once like the other overloads.
         var safeKey = key?.Trim()?.ToLower();
         target = null;
         if(safeKey == null || !this.UndecodedQueryParameters.TryGetValue(safeKey, out target))
