@@ -1,3 +1,4 @@
+using DataModelsShared.RemoteMeeting;
 using MelneDor.Common.Applications.Models.Core;
 using MelneDor.Common.Wrappers;
 using Tortenex.CrmDesktop.Common.CustomAppActions;
@@ -32,6 +33,19 @@ namespace Tortenex.CRMDesktop.Tests.Services
             Assert.Equal(("M1", "C1", "V1", "pw", "R1"),
                 (context.MeetingContext.MeetingId, context.MeetingContext.CallId, context.MeetingContext.RemoteMeetingId,
                  context.MeetingContext.Password, context.MeetingContext.TortenexMeetingId));
+        }
+
+        [Fact]
+        public void JoinLinkKeepsAPasswordAndUserNameWithLinkCharacters()
+        {
+            var link = ParsedAppArgumentCollection.FromJoinMeetingRequest(new JoinMeetingRequest
+            {
+                TortenexMeetingId = "R1", MeetingId = "M1", Password = "p&w=1+2#%", ObjectId = "C1", UserId = "U1", UserName = "jane+crm@example.com", RemoteMeetingId = "V1",
+            });
+
+            Assert.True(_service.TryParseSessionContext(link.GetArgAt(1), out var context));
+            Assert.Equal(("p&w=1+2#%", "jane+crm@example.com", "V1"),
+                (context.MeetingContext.Password, context.AuthContext.RestApiParams.VaultUsername, context.MeetingContext.RemoteMeetingId));
         }
 
         [Theory]

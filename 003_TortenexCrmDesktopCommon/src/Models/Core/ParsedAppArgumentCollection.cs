@@ -86,7 +86,7 @@ public class ParsedAppArgumentCollection
     sb.Append($"?m={startMeetingRequest.MeetingId}");
     sb.Append($"&c={startMeetingRequest.ObjectId}");
     sb.Append($"&uid={startMeetingRequest.UserId}");
-    sb.Append($"&u={startMeetingRequest.UserName}");
+    sb.Append($"&u={Uri.EscapeDataString(startMeetingRequest.UserName ?? string.Empty)}");
     sb.Append($"&v={startMeetingRequest.RemoteMeetingId}");
     sb.Append("&st=30");
 
@@ -99,10 +99,10 @@ public class ParsedAppArgumentCollection
     sb.Append("com.tortenex.vaultcrm://");
     sb.Append($"?r={joinMeetingRequest.TortenexMeetingId}");
     sb.Append($"&m={joinMeetingRequest.MeetingId}");
-    sb.Append($"&p={joinMeetingRequest.Password}");
+    sb.Append($"&p={Uri.EscapeDataString(joinMeetingRequest.Password ?? string.Empty)}");
     sb.Append($"&c={joinMeetingRequest.ObjectId}");
     sb.Append($"&uid={joinMeetingRequest.UserId}");
-    sb.Append($"&u={joinMeetingRequest.UserName}");
+    sb.Append($"&u={Uri.EscapeDataString(joinMeetingRequest.UserName ?? string.Empty)}");
     sb.Append($"&v={joinMeetingRequest.RemoteMeetingId}");
 
     return new ParsedAppArgumentCollection(new string[] { string.Empty, sb.ToString() });
