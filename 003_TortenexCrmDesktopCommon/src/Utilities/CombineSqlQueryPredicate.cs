@@ -46,15 +46,39 @@ public static class CombineSqlQueryPredicate
             return whereQuery;
         }
 
-        var whereIndex = whereQuery.IndexOf("WHERE", StringComparison.OrdinalIgnoreCase);
+        var whereIndex = FindTopLevelKeyword(whereQuery, "WHERE", 0);
+        var searchFrom = whereIndex == -1 ? 0 : whereIndex;
+        var tailIndex = new[] { FindTopLevelKeyword(whereQuery, "GROUP", searchFrom), FindTopLevelKeyword(whereQuery, "ORDER", searchFrom) }
+            .Where(x => x >= 0).DefaultIfEmpty(whereQuery.Length).Min();
+        var tail = tailIndex < whereQuery.Length ? " " + whereQuery.Substring(tailIndex) : string.Empty;
         if (whereIndex == -1)
         {
-            return whereQuery + " WHERE " + predicate;
+            return whereQuery.Substring(0, tailIndex).TrimEnd() + " WHERE " + predicate + tail;
         }
 
         var selectFromPart = whereQuery.Substring(0, whereIndex).Trim();
-        var originalCondition = whereQuery.Substring(whereIndex + "WHERE".Length).Trim();
+        var originalCondition = whereQuery.Substring(whereIndex + "WHERE".Length, tailIndex - whereIndex - "WHERE".Length).Trim();
         // "SELECT * FROM t WHERE a=1" plus "b=2" gives "SELECT * FROM t WHERE (a=1) AND (b=2)".
-        return $"{selectFromPart} WHERE ({originalCondition}) AND ({predicate})";
+        return $"{selectFromPart} WHERE ({originalCondition}) AND ({predicate}){tail}";
+    }
+
+    private static int FindTopLevelKeyword(string sql, string keyword, int start)
+    {
+        var depth = 0;
+        var inQuote = false;
+        for (var i = start; i < sql.Length; i++)
+        {
+            var c = sql[i];
+            if (c == '\'') inQuote = !inQuote;
+            else if (inQuote) continue;
+            else if (c == '(') depth++;
+            else if (c == ')') depth--;
+            else if (depth == 0
+                && string.Compare(sql, i, keyword, 0, keyword.Length, StringComparison.OrdinalIgnoreCase) == 0
+                && (i == 0 || (!char.IsLetterOrDigit(sql[i - 1]) && sql[i - 1] != '_'))
+                && (i + keyword.Length == sql.Length || (!char.IsLetterOrDigit(sql[i + keyword.Length]) && sql[i + keyword.Length] != '_')))
+                return i;
+        }
+        return -1;
     }
 }

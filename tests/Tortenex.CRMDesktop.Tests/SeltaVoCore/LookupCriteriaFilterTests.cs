@@ -66,5 +66,14 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             Assert.True(filter.HasError);
             Assert.Contains("cannot access field product__v.secret__v", filter.GetErrorMessages());
         }
+
+        [Fact]
+        public void The_criteria_join_the_lookup_query_before_its_order_by()
+        {
+            Assert.Equal("SELECT id FROM product__v WHERE (a = 1) AND (status__v = 'x') ORDER BY name__v",
+                "SELECT id FROM product__v WHERE a = 1 ORDER BY name__v".CombineWhereQueryWithPredicate("status__v = 'x'"));
+            Assert.Equal("SELECT id FROM product__v WHERE status__v = 'x' ORDER BY name__v",
+                "SELECT id FROM product__v ORDER BY name__v".CombineWhereQueryWithPredicate("status__v = 'x'"));
+        }
     }
 }
