@@ -247,7 +247,7 @@ namespace Tortenex.CrmDesktop.Common.Utilities
                         context.EnsureNewlines(1);
                     }
 
-                    if (node.HasChildNodes)
+                    if (node.HasChildNodes && name != "style" && name != "script")
                     {
                         foreach (var child in node.ChildNodes)
                         {
