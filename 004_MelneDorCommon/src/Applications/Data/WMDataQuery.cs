@@ -220,8 +220,8 @@ namespace MelneDor.Common.Applications.Data
 
         internal static List<string> GetVObjectNames(SQLiteConnectionWithLock conn)
         {
-            // On an error partway through, the partly filled list stays cached and is returned
-            // from then on.
+            // On an error partway through, nothing is cached and null is returned, so the next
+            // call reads the names again.
             if (_sObjectNames == null)
             {
                 try
@@ -244,7 +244,10 @@ namespace MelneDor.Common.Applications.Data
                         }
                     }
                 }
-                catch (System.Exception) { }
+                catch (System.Exception)
+                {
+                    _sObjectNames = null;
+                }
             }
             return _sObjectNames;
         }
