@@ -37,7 +37,10 @@ namespace MelneDor.Common.Applications.Infrastructure.Helpers
 					var ver = serializer.Deserialize<VersionSimple>(reader);
 					if (ver != null)
 					{
-						result = new Version(int.Parse(ver.Major), int.Parse(ver.Minor), int.Parse(ver.Build), int.Parse(ver.Revision));
+						int major = int.Parse(ver.Major), minor = int.Parse(ver.Minor), build = int.Parse(ver.Build), revision = int.Parse(ver.Revision);
+						result = build < 0 ? new Version(major, minor)
+							: revision < 0 ? new Version(major, minor, build)
+							: new Version(major, minor, build, revision);
 					}
 				}
 				catch (Exception ex)
