@@ -56,9 +56,9 @@ namespace MelneDor.Common.Applications.Infrastructure
             this._delay = delay;
             _delayedActionBegin = delayedActionBegin;
             _actionEnd = actionEnd;
-            // Only the instance that sees state set creates a timer, which means in practice only
-            // the outermost scope.
-            if (this.state)
+            // Only the instance that sees state set and the count at one creates a timer, which
+            // means only the outermost scope.
+            if (this.state && this.refCount == 1)
             {
                 OnScopeBegin();
             }
