@@ -49,7 +49,7 @@ namespace MelneDor.Common.Applications.Infrastructure.Threading
         /// <returns></returns>
         public async Task<T> Execute<T>(Func<Task<T>> funcAsync, TK syncRoot)
         {
-            var tcs = new TaskCompletionSource<bool>();
+            var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (_waitingTasks)
             {
                 List<TaskCompletionSource<bool>> queue;
@@ -87,8 +87,8 @@ namespace MelneDor.Common.Applications.Infrastructure.Threading
                     }
                     else
                     {
-                        // Hands the lock to the next waiter. Its continuation may run inline on
-                        // this thread while the dictionary lock is held.
+                        // Hands the lock to the next waiter. Its continuation runs asynchronously,
+                        // not inline on this thread while the dictionary lock is held.
                         queue[0].SetResult(true);
                     }
                 }
