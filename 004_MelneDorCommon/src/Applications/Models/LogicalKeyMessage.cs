@@ -409,10 +409,11 @@ namespace MelneDor.Common.Applications.Models
 
                 if (result == 0)
                 {
-                    // An empty own name always sorts last, even when the other name is also empty,
-                    // so equal-empty pairs are not symmetric. Name.CompareTo uses the current
-                    // culture.
-                    result = string.IsNullOrEmpty(Name) ? 1 : Name.CompareTo(other.Name);
+                    // An empty name sorts after a non-empty one, and two empty names are equal.
+                    // Name.CompareTo uses the current culture.
+                    result = string.IsNullOrEmpty(Name)
+                        ? string.IsNullOrEmpty(other.Name) ? 0 : 1
+                        : string.IsNullOrEmpty(other.Name) ? -1 : Name.CompareTo(other.Name);
                 }
             }
 
