@@ -37,6 +37,7 @@ namespace MelneDor.Common.Applications.Models
             if (backingObject == null)
                 return;
             BackingObject = backingObject;
+            _legacyUserProducts = null;
 
             // Keeps the first map. A map restored by JSON is not replaced, and reinitializing with
             // the other record type keeps the old map.
