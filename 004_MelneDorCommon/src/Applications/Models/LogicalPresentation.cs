@@ -953,6 +953,7 @@ public class LogicalPresentation : LogicalObjectBase, ISObjectInfo
                 newSlides.Add(s);
             }
             result.PresentationSlides = newSlides;
+            result.IsWebsitePresentationSupported = ClmHelperService.IsWebsitePresentationSupported(result.KeyMessages);
 
             // If only one of the presentation has display order backed field values, set the new values on clone presentation.
             if (newSlides.All(x => x.DisplayOrder == 0))
@@ -978,8 +979,8 @@ public class LogicalPresentation : LogicalObjectBase, ISObjectInfo
                 doc.unversioned_mobile_id__v = cloned.id;
             }
 
-            // The single-argument constructor starts with no slides, and its website-support flag
-            // is computed from that empty set.
+            // The single-argument constructor starts with no slides, so the website-support flag
+            // is computed again once the slides are set below.
             var logicalPresentation = new LogicalPresentation(doc);
             var newSlides = new List<LogicalPresentationSlide>();
 
@@ -993,6 +994,7 @@ public class LogicalPresentation : LogicalObjectBase, ISObjectInfo
             }
 
             logicalPresentation.PresentationSlides = newSlides;
+            logicalPresentation.IsWebsitePresentationSupported = ClmHelperService.IsWebsitePresentationSupported(logicalPresentation.KeyMessages);
             return logicalPresentation;
         }
 
