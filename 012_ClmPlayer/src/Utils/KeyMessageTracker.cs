@@ -248,7 +248,7 @@ public class KeyMessageTracker : IKeyMessageTracker
 
         MarkKeyMessageViewed(keyMessage.KeyMessageId);
 
-        if (PresentMode == ClmPresentState.Normal || !(_callReportService.IsCallModeEnabled || _callReportService.IsPreviewMode))
+        if (PresentMode == ClmPresentState.Normal || !(_callReportService.IsCallModeEnabled || _callReportService.IsCallModeEnding || _callReportService.IsPreviewMode))
         {
             return;
         }

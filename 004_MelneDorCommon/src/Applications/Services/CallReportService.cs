@@ -146,6 +146,12 @@ namespace MelneDor.Common.Applications.Services
         }
 
         /// <summary>
+        /// True while EndCallMode holds _endCallLock, i.e. until the final write of the ending call
+        /// is complete.
+        /// </summary>
+        public bool IsCallModeEnding => _endCallLock.CurrentCount == 0;
+
+        /// <summary>
         /// Restrictions apply only during call mode with a parent call. Save For Later without a
         /// call shows everything.
         /// </summary>
@@ -631,6 +637,7 @@ namespace MelneDor.Common.Applications.Services
                             IsClmSelectedCall = childCall.IsSelectedCall
                         });
                     }
+                    CleanRestrictProdCache();
                     buildAllowedProductCache();
                     if (triggerNavigation)
                     {
@@ -900,7 +907,7 @@ namespace MelneDor.Common.Applications.Services
             {
                 mcal.PrepareSObjectForSave(isUpdate);
                 IDataService svMCAL = DataServiceFactory.GetInstance("multichannel_activity_line__v");
-                svMCAL.ObjectName = "multichannel_activity__v";
+                svMCAL.ObjectName = "multichannel_activity_line__v";
                 svMCAL.SelectFields = MobileTransactionBuilder.MCAL_FIELD_LIST.ToHashSet();
                 svMCAL.Save(mcal);
             }
@@ -935,10 +942,11 @@ namespace MelneDor.Common.Applications.Services
                     
                     if (callAllowedProds.Count > 0)
                     {
+                        bool firstAllowed = !_hasAllowedProduct;
                         // Set even if a later intersection leaves _allowedProd empty. In that case
                         // every key message that carries products is rejected.
                         _hasAllowedProduct = true;
-                        if (_allowedProd.Count == 0)
+                        if (firstAllowed)
                         {
                             _allowedProd.AddRange(callAllowedProds);
                         }
@@ -959,8 +967,9 @@ namespace MelneDor.Common.Applications.Services
 
                     if (callTsfAllowedProds.Count > 0)
                     {
+                        bool firstTsfAllowed = !_hasAllowedProduct;
                         _hasAllowedProduct = true;
-                        if (_allowedProd.Count == 0)
+                        if (firstTsfAllowed)
                         {
                             _allowedProd.AddRange(callTsfAllowedProds);
                         }
@@ -1130,8 +1139,9 @@ namespace MelneDor.Common.Applications.Services
             if (callKeyMessage == null)
                 return;
 
-            // Key messages added while neither call mode nor preview mode is active are dropped.
-            if (IsCallModeEnabled || IsPreviewMode)
+            // Key messages added while neither call mode nor preview mode is active, nor the final
+            // write of an ending call is pending, are dropped.
+            if (IsCallModeEnabled || IsCallModeEnding || IsPreviewMode)
             {
                 _CallKeyMessages.Add((callKeyMessage, thumbnailPath));
             }
@@ -1295,7 +1305,7 @@ namespace MelneDor.Common.Applications.Services
                 if (IsCallModeEnabled)
                 {
                     // Cleared before the lock is taken so nothing can edit ParentCall while the
-                    // final write is pending.
+                    // final write is pending; IsCallModeEnding still lets that write be recorded.
                     IsCallModeEnabled = false;
 
                     // Take lock to ensure any final writes are complete

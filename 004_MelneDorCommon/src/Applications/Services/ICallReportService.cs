@@ -28,6 +28,8 @@ namespace MelneDor.Common.Applications.Services
 
         bool IsCallModeEnabled { get; }
 
+        bool IsCallModeEnding { get; }
+
         bool IsPreviewMode { get; }
 
         bool IsMediaPageFromAccounts { get; }
