@@ -651,7 +651,7 @@ namespace MelneDor.Common.Applications.Services.Ccm
             {
                 return null;
             }
-            if (!inner.TryGetValue(subKey, out var value))
+            if (subKey == null || !inner.TryGetValue(subKey, out var value))
             {
                 return null;
             }
