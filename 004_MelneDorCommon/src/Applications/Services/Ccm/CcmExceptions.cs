@@ -195,6 +195,7 @@ namespace MelneDor.Common.Applications.Services.Ccm
 
                 // Once JSON is cached, a later call skips the download and only signals
                 // initialization again.
+                isInitialized = !string.IsNullOrWhiteSpace(_exceptionJson);
                 if (string.IsNullOrWhiteSpace(_exceptionJson))
                 {
                     // Makes at most EndpointRetryCount (2) attempts and stops after the first one
@@ -276,9 +277,8 @@ namespace MelneDor.Common.Applications.Services.Ccm
         public void Dispose()
         {
             _initializedSubject?.Dispose();
-            // The client comes from a shared static instance, so disposing it here also affects
-            // any other code using that instance.
-            _httpClient?.Dispose();
+            // The client comes from a shared static instance, so it is left for its owner to
+            // dispose.
             _IsInitialized?.Dispose();
         }
 
