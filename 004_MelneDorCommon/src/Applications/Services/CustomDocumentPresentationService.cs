@@ -573,7 +573,8 @@ namespace MelneDor.Common.Applications.Services
 
             var saveType = isNew ? CustomBinderSaveType.New : CustomBinderSaveType.Update;
 
-            if (onlyPresentation)
+            // An update gives the row a new mobile id, so its slides are saved again under it.
+            if (onlyPresentation && isNew)
             {
                 // Passing null slides saves only the document row and leaves binder nodes
                 // untouched.
@@ -1163,8 +1164,17 @@ namespace MelneDor.Common.Applications.Services
 
         public void ClearCache()
         {
-            // Only the feature flag is reset; cached presentation roles stay in place.
+            // The feature flag and the cached presentation roles are reset.
             _isAssemblePresentationsEnabled = null;
+            try
+            {
+                _presRolesLock.EnterWriteLock();
+                _presRoles.Clear();
+            }
+            finally
+            {
+                _presRolesLock.ExitWriteLock();
+            }
         }
     }
 }
