@@ -133,7 +133,7 @@ namespace MelneDor.Common.Applications.Services
                             var presKeyMessages = new List<MKeyMessage>();
                             foreach (var slide in slides)
                             {
-                                if (keyMessages.TryGetValue(slide.key_message__v, out var km))
+                                if (slide.key_message__v != null && keyMessages.TryGetValue(slide.key_message__v, out var km))
                                 {
                                     presKeyMessages.Add(km);
                                 }
@@ -141,7 +141,7 @@ namespace MelneDor.Common.Applications.Services
 
                             // A presentation is left out if any slide's key message is missing
                             // from the loaded set, so a partly synced presentation never shows. A
-                            // slide with a null key_message__v makes TryGetValue throw.
+                            // slide with a null key_message__v counts as missing.
                             if (slides.Count == presKeyMessages.Count)
                             {
                                 allPresentations.Add(new LogicalPresentation(presentation, slides, presKeyMessages));
