@@ -162,9 +162,8 @@ namespace MelneDor.Common.Applications.Services
         /// <returns></returns>
         public IEnumerable<object> Query(SQLiteConnectionWithLock conn, string qry, TableMapping map, object[] args)
         {
-            // conn.Lock is called before the null-conditional below, so a null conn throws here
-            // instead of giving null.
-            using (conn.Lock(false))
+            // A null conn skips the lock, and the null-conditional below then gives null.
+            using (conn?.Lock(false))
             {
                 List<object> result = null;
                 try
@@ -201,7 +200,7 @@ namespace MelneDor.Common.Applications.Services
         /// <returns></returns>
         public IEnumerable<T> Query<T>(SQLiteConnectionWithLock conn, string qry, object[] args) where T : new()
         {
-            using (conn.Lock(false))
+            using (conn?.Lock(false))
             {
                 try
                 {
