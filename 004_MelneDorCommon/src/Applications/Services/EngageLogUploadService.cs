@@ -235,9 +235,9 @@ namespace MelneDor.Common.Applications.Services
                                 if (retry && _retryCount < RetryCount)
                                 {
                                     _retryCount++;
-                                    // Cancelling pending requests affects every request on the
-                                    // shared client, not only this one.
-                                    client.CancelPendingRequests();
+                                    // Releases only this attempt's response; other requests on
+                                    // the shared client are left running.
+                                    response?.Dispose();
                                     System.Threading.Thread.Sleep(5000);
                                     continue;
                                 }
