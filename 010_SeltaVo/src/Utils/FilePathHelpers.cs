@@ -34,7 +34,7 @@ namespace SeltaVo.Utils
             // Adds the prefix only when it appears nowhere in the path.
             if (path.IndexOf(LongPathPrefix) == -1)
             {
-                path = LongPathPrefix + path;
+                path = path.StartsWith(@"\\") ? LongPathPrefix + @"UNC\" + path.Substring(2) : LongPathPrefix + path;
             }
 
             // With the prefix the OS no longer resolves "..", so it is resolved here.
@@ -117,7 +117,7 @@ namespace SeltaVo.Utils
             // Only a leading prefix is removed.
             if (path.IndexOf(LongPathPrefix) == 0)
             {
-                path = path.Substring(LongPathPrefix.Length);
+                path = path.StartsWith(LongPathPrefix + @"UNC\") ? @"\\" + path.Substring(LongPathPrefix.Length + 4) : path.Substring(LongPathPrefix.Length);
             }
 
             return path;

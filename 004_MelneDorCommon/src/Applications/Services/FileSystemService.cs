@@ -168,7 +168,7 @@ namespace MelneDor.Common.Applications.Services
             path = path.Trim();
             if (path.IndexOf(LongPathPrefix) == -1)
             {
-                path = LongPathPrefix + path;
+                path = path.StartsWith(@"\\") ? LongPathPrefix + @"UNC\" + path.Substring(2) : LongPathPrefix + path;
             }
             return NormalizePath(path);
         }
@@ -647,7 +647,7 @@ namespace MelneDor.Common.Applications.Services
             path = path.Trim();
             if (path.IndexOf(LongPathPrefix) == 0)
             {
-                path = path.Substring(LongPathPrefix.Length);
+                path = path.StartsWith(LongPathPrefix + @"UNC\") ? @"\\" + path.Substring(LongPathPrefix.Length + 4) : path.Substring(LongPathPrefix.Length);
             }
             return path;
         }

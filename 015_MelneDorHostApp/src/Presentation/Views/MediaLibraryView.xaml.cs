@@ -1423,7 +1423,9 @@ public partial class MediaLibraryView : IMediaLibraryView
     public static async Task<SoftwareBitmap> LoadSoftwareBitmapAsync(string imagePath, int targetWidth, int targetHeight)
     {
         // Convert extended path to normal path if needed
-        string normalized = imagePath.StartsWith(@"\\?\")
+        string normalized = imagePath.StartsWith(@"\\?\UNC\")
+                                ? @"\\" + imagePath.Substring(8)
+                                : imagePath.StartsWith(@"\\?\")
                                 ? imagePath.Substring(4)
                                 : imagePath;
 
