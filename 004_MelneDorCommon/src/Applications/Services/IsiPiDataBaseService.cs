@@ -53,11 +53,11 @@ namespace MelneDor.Common.Applications.Services
                         $"SELECT * from message__v where name__v='{messageName}' and category__v='{MessageCatalogConstants.MSG_CAT_ENGAGELINK}' and active__v='true' and label_set__v='{labelSetLiteral}'")
                     );
                 }
-                // Rows with no label set are added after the rows for the user's label set. Unlike
-                // the first query, this one does not filter on active__v.
+                // Rows with no label set are added after the rows for the user's label set. Like
+                // the first query, this one only returns active rows.
                 messages.AddRange(
                     _dataBaseService.Query<message__v>(conn,
-                $"SELECT * from message__v where name__v='{messageName}' and category__v='{MessageCatalogConstants.MSG_CAT_ENGAGELINK}' and (label_set__v='' OR label_set__v is NULL)")
+                $"SELECT * from message__v where name__v='{messageName}' and category__v='{MessageCatalogConstants.MSG_CAT_ENGAGELINK}' and active__v='true' and (label_set__v='' OR label_set__v is NULL)")
                 );
 
             }
