@@ -168,10 +168,9 @@ namespace MelneDor.Common.Applications.Services
             _MessageService = messageService.ThrowIfNull();
             // The language is fixed at construction time. Later culture changes are not picked up.
             _Language = GetLocalizedLanguage(_CultureInfoWrapper);
-            // Not awaited. The method takes the write lock before its first await, so a
-            // GetLocalizedText call that follows waits for the lock. However, the lock is released
-            // on whatever thread resumes after the await, and ReaderWriterLockSlim requires the
-            // lock to be released by the thread that acquired it.
+            // Not awaited. The method takes the write lock and reads the resource on the calling
+            // thread, so a GetLocalizedText call that follows waits for the lock. The lock is
+            // released by the same thread that acquired it, as ReaderWriterLockSlim requires.
             BuildHCPCacheAsync();
         }
 
@@ -287,7 +286,7 @@ namespace MelneDor.Common.Applications.Services
                 _CacheLock.EnterWriteLock();
                 _HCPCache = new Dictionary<LocalizedLanguage, Dictionary<LocalizedMessageType, string>>();
 
-                string[] hcpLines = (await _ResourceService.GetResourceContentsAsync("MelneDor.Common.Assets.HCPTranslation.csv"))
+                string[] hcpLines = Task.Run(() => _ResourceService.GetResourceContentsAsync("MelneDor.Common.Assets.HCPTranslation.csv")).GetAwaiter().GetResult()
                     .Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (string hcpLine in hcpLines)
