@@ -297,7 +297,7 @@ namespace MelneDor.Common.Applications.Services
             }
 
             // can't restrict added details
-            if (_callDetails.FirstOrDefault(x => x.Product.id == product) != null)
+            if (_callDetails.FirstOrDefault(x => x.Product.name__v == product) != null)
             {
                 return false;
             }
