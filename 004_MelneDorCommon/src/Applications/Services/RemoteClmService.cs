@@ -197,14 +197,16 @@ namespace MelneDor.Common.Applications.Services
             {
                 _remoteClmSession = null;
                 _closeSessionLock.Release();
+                _isRemoteClmSessionOpenSubject.OnNext(IsRemoteClmSessionOpen);
+                _isRemoteClmSessionActiveSubject.OnNext(IsRemoteClmSessionActive);
             }
         }
 
         /// <summary>
-        /// Blocks on the async check. IsRemoteClmAvailable is read from the constructor and from
+        /// Blocks on the async check, run on the thread pool. IsRemoteClmAvailable is read from the constructor and from
         /// main-thread subscriptions, so this runs synchronously on those threads.
         /// </summary>
-        private bool CheckFLS() => CheckFLSAsync().Result;
+        private bool CheckFLS() => Task.Run(() => CheckFLSAsync()).Result;
 
         /// <summary>
         /// Three paths: an active non-save-for-later call with a parent record checks described
@@ -445,11 +447,11 @@ namespace MelneDor.Common.Applications.Services
                 if (IsConnecting)
                 {
                     _logger.Error("Connect() is in progress");
+                    return _connectPromise.Task;
                 }
 
-                // A fresh promise on every call, so a second Connect while one is in progress
-                // leaves the earlier caller's task unresolved unless it is cancelled; the error
-                // log above only records the overlap.
+                // A fresh promise for each new connect; a Connect while one is in progress
+                // returns the pending task above instead.
                 _connectPromise = new TaskCompletionSource<bool>();
 
                 _presId = presId;
@@ -1097,7 +1099,14 @@ namespace MelneDor.Common.Applications.Services
 
                         if (isPresStateUpdated)
                         {
-                            await GoToSlide(_lastSlideIdx, true);
+                            try
+                            {
+                                await GoToSlide(_lastSlideIdx, true);
+                            }
+                            catch (Exception ex)
+                            {
+                                _logger.Error(ex);
+                            }
                         }
                     }
                 }
