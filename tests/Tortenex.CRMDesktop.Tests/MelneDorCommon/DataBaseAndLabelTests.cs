@@ -5,8 +5,10 @@ using System.Linq;
 using System.Reflection;
 using Autofac;
 using MelneDor.Common.Applications.Services;
+using MelneDor.Common.Applications.Services.Utils;
 using MelneDor.Common.Applications.Utils;
 using MelneDor.Common.Wrappers;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Service;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -67,6 +69,17 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
             Assert.Equal(new[] { "first", "O'Brien" }, rows.Select(r => r["name__v"]));
             Assert.True(db.DoesTableExist(db.MainDbConn, "doc"));
             Assert.True(db.DoesTableColumnExist(db.MainDbConn, "doc", "name__v"));
+        }
+
+        [Fact]
+        public void AUserTerritoryTableIsCreatedFromItsDescribe()
+        {
+            var db = SignedInTo(NewDb());
+            var desc = new DescribeObjectResult { Fields = new[] { new Field { Name = "UserId", Type = FieldType.String } } };
+
+            Assert.True(new DataBaseUtils(new LogWrapper(), null, db, null).CreateTable("UserTerritory", desc, db.MainDbConn));
+            Assert.True(db.DoesTableColumnExist(db.MainDbConn, "UserTerritory", "IsDeleted"));
+            Assert.True(db.DoesTableColumnExist(db.MainDbConn, "UserTerritory", "UserId"));
         }
 
         [Fact]

@@ -83,10 +83,6 @@ namespace MelneDor.Common.Applications.Services.Utils
             {
                 sb.Append(", Territory TEXT ");
             }
-            if (vObjectName.Equals("UserTerritory"))
-            {
-                sb.Append(", IsDeleted TEXT DEFAULT 'false' ");
-            }
             if (new List<String> { "Benefit_Design_vod__c", "Benefit_Design_Line_vod__c" }.Contains(vObjectName))
             {
                 sb.Append(", LastViewedDate TEXT, LastReferencedDate TEXT ");
