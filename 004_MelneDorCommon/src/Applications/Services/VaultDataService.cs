@@ -93,7 +93,7 @@ public class VaultDataService : IVaultDataService, IVaultMetadataService
         {
             _logWrapper?.Info(ex.Message);
         }
-        // A failed describe yields null, and that null is still cached by DescribeAsyncCached.
+        // A failed describe yields null, which DescribeAsyncCached does not cache.
         return null;
     }
 
@@ -110,6 +110,10 @@ public class VaultDataService : IVaultDataService, IVaultMetadataService
         if (!_describeVObjectCache.ContainsKey(objectName))
         {
             var result = await DescribeAsync(objectName);
+            if (result == null)
+            {
+                return null;
+            }
             _describeVObjectCache.TryAdd(objectName, result);
         }
 
@@ -191,6 +195,10 @@ public class VaultDataService : IVaultDataService, IVaultMetadataService
         // as given.
         var qry = $"SELECT {string.Join(",", fields)} FROM {objName} WHERE {whereField}='{EscapeStringLiteral(objId)}'";
         var query = await QueryAsync(qry);
+        if (query?.Records == null || !query.Records.Any())
+        {
+            return null;
+        }
         
         var result = new QueryCacheObj { Id = objId, ObjectName = objName, Values = new Dictionary<string, object>() };
         // Values from the old entry are carried over before it is removed, so one entry per object
@@ -212,8 +220,7 @@ public class VaultDataService : IVaultDataService, IVaultMetadataService
             object value = null;
             try
             {
-                // A null query, no rows or a missing field throws here and is logged, leaving the
-                // field cached as null.
+                // A missing field throws here and is logged, leaving the field cached as null.
                 value = query.Records.FirstOrDefault().Value<JValue>(field).Value;
             }
             catch (Exception ex)
