@@ -697,10 +697,9 @@ namespace MelneDor.Common.Applications.Utils
                     }
                     else
                     {
-                        // Outside document mode only the first matching record per presentation is
+                        // Outside document mode every matching record per presentation is
                         // deleted.
-                        var toDelete = labels.FirstOrDefault(x => x.clm_presentation__v == presId);
-                        if (toDelete != null)
+                        foreach (var toDelete in labels.Where(x => x.clm_presentation__v == presId))
                         {
                             toDelete.IsDeleted = true;
                             labelsToDelete.Add(toDelete);
