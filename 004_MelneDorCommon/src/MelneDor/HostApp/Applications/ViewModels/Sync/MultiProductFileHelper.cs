@@ -128,6 +128,11 @@ namespace MelneDor.HostApp.Applications.ViewModels.Sync
 
         private void RemoveLegacyIndividualKMFolder(string kmId)
         {
+            if (string.IsNullOrWhiteSpace(kmId))
+            {
+                return;
+            }
+
             // Legacy folders are named by the raw key message id.
             string individualKMFolderPath = System.IO.Path.Combine(_fileSystemHelpers.MediaFolder, kmId);
             if (_fileSystemHelpers.FolderExists(individualKMFolderPath))
