@@ -55,6 +55,19 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
         }
 
         [Fact]
+        public void ADebugOptionRepeatedInTheFileKeepsItsLastValueAndTheOtherOptions()
+        {
+            var dir = TempFolderFiles.NewFolder();
+            File.WriteAllText(Path.Combine(dir, DebugOptionsRepo.OPTIONS_FILE_NAME),
+                "FullSyncTimePeriod=5\nAuthorizationDomain=login.debug.test\nfullsynctimeperiod=7\n");
+
+            var options = new DebugOptionsRepo(TempFolderFiles.In(dir), _log).GetOptions();
+
+            Assert.Equal("7", options[OptionName.FullSyncTimePeriod]);
+            Assert.Equal("login.debug.test", options[OptionName.AuthorizationDomain]);
+        }
+
+        [Fact]
         public void ADebugOptionIsSavedAndSetsTheSignInAddress()
         {
             var dir = TempFolderFiles.NewFolder();

@@ -30,9 +30,8 @@ namespace MelneDor.Common.Parameters.DebugOptionsFromFile
                         OptionName name;
                         if (Enum.TryParse(t.Item1, true, out name))
                         {
-                            // A repeated name throws here. The repo catches it and loses the whole
-                            // file.
-                            retVal.Add(name, t.Item2);
+                            // A repeated name keeps the value from its last line.
+                            retVal[name] = t.Item2;
                         }
                     }
 
