@@ -55,7 +55,14 @@ namespace MelneDor.Common.Parameters.DebugOptionsFromFile
         {
             try
             {
-                var currentOptions = GetOptions();
+                string filePath = Path.Combine(_fileSystemService.GetFeatureFlagsFolderPath(), OPTIONS_FILE_NAME);
+                var currentOptions = new Dictionary<OptionName, string>();
+                if (_fileSystemService.FileExists(filePath))
+                {
+                    string fileContent = _fileSystemService.ReadFileContents(filePath);
+                    if (!string.IsNullOrEmpty(fileContent))
+                        currentOptions = new DebugOptionsFileTextParser().ParseFileText(fileContent);
+                }
                 currentOptions[name] = value;
 
                 var builder = new StringBuilder();
@@ -65,8 +72,6 @@ namespace MelneDor.Common.Parameters.DebugOptionsFromFile
                 {
                     builder.AppendLine($"{kvp.Key}={kvp.Value}");
                 }
-
-                string filePath = Path.Combine(_fileSystemService.GetFeatureFlagsFolderPath(), OPTIONS_FILE_NAME);
 
                 _fileSystemService.WriteToFile(filePath, builder.ToString());
             }
