@@ -768,6 +768,10 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
             }
 
             _shortLinkInfos = multiSelectResults;
+            if (multiSelectResults.Count == 1)
+            {
+                _shortLinkInfo = multiSelectResults[0];
+            }
         }
         else
         {
@@ -947,9 +951,9 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
     /// </summary>
     private async Task<bool> HandleErrors(List<ShortLinkResult> results)
     {
-        // A null entry in results would throw here. Callers pass only non-null lists, though a
-        // request may still return a null result.
-        var errorResults = results?.Where(result => result.Status != ShortLinkStatus.Success || string.IsNullOrWhiteSpace(result.ShareableLink)).ToList();
+        // A null entry in results counts as a failed item. Callers pass only non-null lists, though
+        // a request may still return a null result.
+        var errorResults = results?.Where(result => result == null || result.Status != ShortLinkStatus.Success || string.IsNullOrWhiteSpace(result.ShareableLink)).ToList();
         if (errorResults?.Count > 0)
         {
             LogErrors(errorResults);
@@ -980,7 +984,7 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 // translation without them is shown as it is instead of throwing.
                 if (formatString.Contains("{0}") && formatString.Contains("{1}"))
                 {
-                    errorMessage = string.Format(formatString, errorResults.Count, string.Join(", ", errorResults.Select(x => x.ClmPresentation.Name)));
+                    errorMessage = string.Format(formatString, errorResults.Count, string.Join(", ", results.Select((r, i) => (r, i)).Where(p => errorResults.Contains(p.r)).Select(p => p.r?.ClmPresentation?.Name ?? _presProps[p.i].Presentation.Name)));
                 }
 
                 if (await ShowPrompt(
@@ -991,6 +995,16 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
                 {
                     errorResults.ForEach(e =>
                     {
+                        // A null result has no id, so it is removed by its position, which matches
+                        // the position of its item in _presProps.
+                        if (e == null)
+                        {
+                            var nullIndex = results.IndexOf(null);
+                            results.RemoveAt(nullIndex);
+                            _presProps.RemoveAt(nullIndex);
+                            return;
+                        }
+
                         // Removing by id, not by position, keeps the two lists in step even though
                         // errorResults is a filtered copy.
                         results.RemoveAt(results.FindIndex(r => r.ClmPresentation.Id == e.ClmPresentation.Id));
