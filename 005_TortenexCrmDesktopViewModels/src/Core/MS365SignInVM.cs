@@ -73,9 +73,16 @@ public class MS365SignInVM : ViewModelBase
 
     private async Task LaunchMSBrowserSignIn()
     {
-        // IsBusy is never reset to false here, so it stays true after sign-in finishes or fails.
+        // IsBusy is reset to false once sign-in finishes or fails.
         IsBusy = true;
-        ServiceLocator.Current.GetInstance<IMSAuthProvider>().HasUserGoneThroughInitialMS365SignIn = true;
-        await ServiceLocator.Current.GetInstance<IMSIntegrationAuthService>().LaunchMSIntegrationServiceAuthAsync(SessionContextProvider.AuthContext.MSAuthServerUrl, MSIntegrationProduct.Unknown, true);
+        try
+        {
+            ServiceLocator.Current.GetInstance<IMSAuthProvider>().HasUserGoneThroughInitialMS365SignIn = true;
+            await ServiceLocator.Current.GetInstance<IMSIntegrationAuthService>().LaunchMSIntegrationServiceAuthAsync(SessionContextProvider.AuthContext.MSAuthServerUrl, MSIntegrationProduct.Unknown, true);
+        }
+        finally
+        {
+            IsBusy = false;
+        }
     }
 }
