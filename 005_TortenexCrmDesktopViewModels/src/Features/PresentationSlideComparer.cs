@@ -69,7 +69,7 @@ public class PresentationSlideComparer : IComparer<PresentationSlide>
         compareVal = IsSortDescending ? -1 * compareVal : compareVal;
         if (compareVal == 0)
         {
-            compareVal = item1.SlideName.CompareTo(item2.SlideName);
+            compareVal = (item1?.SlideName ?? string.Empty).CompareTo(item2?.SlideName ?? string.Empty);
         }
 
         return compareVal;
