@@ -33,9 +33,9 @@ public static class DateTimeMetadataTranslator
     /// </summary>
     public static string ConvertTimeToPicklistEntry(DateTime dateTime)
     {
-        // The designator comes from the current culture. Lowercasing turns "6_00_AM__v" into
+        // The designator comes from the invariant culture. Lowercasing turns "6_00_AM__v" into
         // "6_00_am__v".
-        return dateTime.ToString(TimePicklistEntryFormat).ToLower();
+        return dateTime.ToString(TimePicklistEntryFormat, CultureInfo.InvariantCulture).ToLowerInvariant();
     }
 
     /// <summary>
