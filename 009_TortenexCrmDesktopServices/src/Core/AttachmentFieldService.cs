@@ -152,11 +152,13 @@ namespace Tortenex.CrmDesktop.Services.Core
                 // The DELETE and the missing-rows query read AttachmentFieldUploadMap and
                 // AttachmentFieldInfo, so both tables must exist before the attach.
                 EnsureDatabaseStatus();
+                var attached = false;
 
                 try
                 {
                     //note that sqlite will throw an exception if you try to execute anything while another command is run in parallel
                     conn.Execute("ATTACH DATABASE '" + dbConnProvider.DbFilePath(dbConnProvider.DbName) + "' AS HPCR");
+                    attached = true;
 
                     //Start by removing any entries that are no longer used
                     conn.Execute(
@@ -185,8 +187,9 @@ namespace Tortenex.CrmDesktop.Services.Core
 
                     // Detach runs before the parallel downloads start, so SaveAttachmentField
                     // writes to the main database only. If an earlier statement throws, the outer
-                    // catch only logs, so this detach is skipped.
+                    // catch detaches the database instead.
                     conn.Execute("DETACH DATABASE HPCR");
+                    attached = false;
 
                     var po = new ParallelOptions() { MaxDegreeOfParallelism = 5 };
 
@@ -215,6 +218,17 @@ namespace Tortenex.CrmDesktop.Services.Core
                 catch (Exception exOuter)
                 {
                     ServiceLocator.Current.GetInstance<ILogWrapper>().WriteException(exOuter);
+                    if (attached)
+                    {
+                        try
+                        {
+                            conn.Execute("DETACH DATABASE HPCR");
+                        }
+                        catch (Exception exDetach)
+                        {
+                            ServiceLocator.Current.GetInstance<ILogWrapper>().WriteException(exDetach);
+                        }
+                    }
                 }
             }
             finally
