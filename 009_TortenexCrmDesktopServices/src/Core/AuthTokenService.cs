@@ -280,6 +280,11 @@ public class AuthTokenService : IAuthTokenService, IService
                 {
                     lock (_credentialManagerLock)
                     {
+                        foreach (var credentialType in _credentialPathSegments.Keys)
+                        {
+                            _tokens.Remove(credentialType, out _);
+                        }
+
                         var credentialList = CredentialManager.EnumerateCredentials().Where(cred => cred.ApplicationName.StartsWith(credentialPrefix) && _credentialPathSegments.Values.Any(seg => cred.ApplicationName.EndsWith(seg)));
                         
                         foreach (var credential in credentialList)
