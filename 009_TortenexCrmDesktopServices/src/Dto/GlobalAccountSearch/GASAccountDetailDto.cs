@@ -74,7 +74,7 @@ public class GASAccountDetailDto
             // A failed conversion is swallowed and falls through to default(T).
             try
             {
-                return (T)Convert.ChangeType(value, typeof(T));
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch
             {
