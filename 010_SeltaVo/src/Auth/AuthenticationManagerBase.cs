@@ -117,6 +117,7 @@ namespace SeltaVo.Auth
             if(currentCred == null)
             {
                 currentCred = AuthCredentials.Default();
+                CurrentCredentials = currentCred;
             }
             currentCred.SetCredential(username, password);
         }
