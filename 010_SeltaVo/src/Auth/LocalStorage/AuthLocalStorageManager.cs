@@ -65,7 +65,7 @@ namespace SeltaVo.Auth.LocalStorage
         {
             var user = _metadataDbService.GetUserInfo(null, _dbConnectionProvider.SqliteConn);
 
-            if (_user == null || user == null)
+            if (user == null)
                 return;
 
             var oldUsername = user.userName;
