@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using CommonServiceLocator;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
@@ -29,8 +30,8 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
 
         var predicateBuilder = new StringBuilder();
         var index = 0;
-        // The index only moves inside the branches. A default token with an empty value leaves it
-        // where it is, so such a token stops the loop from ending.
+        // The index only moves inside the branches. A default token with an empty value is
+        // skipped without adding anything to the predicate.
         while (index < tokenAndValues.Count)
         {
             var vqlTokenKeyValue = tokenAndValues[index];
@@ -76,8 +77,8 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
                         predicateBuilder.Append(" ");
                         predicateBuilder.Append(vqlTokenKeyValue.Value);
                         predicateBuilder.Append(" ");   
-                        ++index;
                     }
+                    ++index;
                     break;
                 }
             }
@@ -497,7 +498,7 @@ public class CriteriaVqlTokensToPredicate(IMetadataProvider metadataProvider)
                 
             // Strings are quoted with embedded quotes doubled, so "O'Neil" gives 'O''Neil'. Other
             // types use ToString without quotes.
-            predicateBuilder.Append(expValue is string stringValue ? @$"'{stringValue.Replace("'", "''")}'" : expValue.ToString());
+            predicateBuilder.Append(expValue is string stringValue ? @$"'{stringValue.Replace("'", "''")}'" : Convert.ToString(expValue, CultureInfo.InvariantCulture));
             return string.Empty;
         }
         catch (Exception exception)
