@@ -267,7 +267,7 @@ namespace SeltaVo.Model {
         }
 
         public static DateTime scheduleCalls(List<string> accIds, DateTime startDate, int callsPerDay, Dictionary<string, List<string>> parentChildMappings = null, int callDuration = 30, bool disregardBestTimes = false, bool allowAutoSend = true) {
-            return scheduleCalls(accIds, startDate, callsPerDay, CallScheduleCallerType.CallNotesWeb, parentChildMappings, callDuration, "", "", false, allowAutoSend);
+            return scheduleCalls(accIds, startDate, callsPerDay, CallScheduleCallerType.CallNotesWeb, parentChildMappings, callDuration, "", "", disregardBestTimes, allowAutoSend);
         }
 
         /// <summary>
@@ -1232,7 +1232,7 @@ namespace SeltaVo.Model {
                 int ordAddrCity = reader.GetOrdinal("city__v");
                 int ordAddrState = reader.GetOrdinal("state_province__v");
                 int ordAddrZip = reader.GetOrdinal("zip__v");
-                int ordBestTimes = reader.GetOrdinal("best_times__v");
+                int ordBestTimes = isBestTimesExists ? reader.GetOrdinal("best_times__v") : -1;
                 int prdLicense = reader.GetOrdinal("license__v");
                 int personType = reader.GetOrdinal("person_type__v");
                 int objType = reader.GetOrdinal("object_type__v");
