@@ -25,7 +25,7 @@ namespace SeltaVo.Model
                 case "urgent_mail__v":
                     // A linked address wins unless its name is the "none" placeholder. Otherwise
                     // the address is built from the inquiry's own fields.
-                    if (medInq.address__v != null && !medInq.address__v.name__v.Equals(SeltaVo.Settings.MessageManager.StringNone))
+                    if (medInq.address__v != null && !string.Equals(medInq.address__v.name__v, SeltaVo.Settings.MessageManager.StringNone))
                     {
                         var sb = new StringBuilder();
 
