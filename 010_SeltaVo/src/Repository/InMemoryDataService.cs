@@ -105,6 +105,7 @@ namespace SeltaVo.Repository
         public override bool Save(SObject sobject, ISet<string> relationships, SQLiteConnection conn)
         {
             bool result = true;
+            bool allSaved = true;
             if (sobject.IsDeleted)
             {
                 result &= delete(conn, sobject);
@@ -172,18 +173,19 @@ namespace SeltaVo.Repository
                                 }
 
                             }
+                        }
 
-                            if (false == result)
-                            {
-                                break;
-                            }
+                        if (false == result)
+                        {
+                            allSaved = false;
+                            break;
                         }
                     }
 
                 }
             }
 
-            return result;
+            return result && allSaved;
         }
 
         protected override void ClearStatusFlag(SObject sobject, ISet<string> relationships)

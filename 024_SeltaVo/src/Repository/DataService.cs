@@ -931,6 +931,8 @@ namespace SeltaVo.Repository
 						if (!success)
 							break;
 					}
+					if (!success)
+						break;
 				}
 			}
 			return success;

@@ -107,6 +107,32 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Assert.Equal("preferences__v", conn.ExecuteScalar<string>("SELECT ObjectType FROM AddLog_vod WHERE id = ?", prefs.id));
         }
 
+        [Fact]
+        public void A_child_that_fails_to_save_fails_the_whole_save_although_a_later_relationship_saves()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE preferences__v (id TEXT PRIMARY KEY, name__v TEXT, mobile_id__v TEXT, IsNew_vod TEXT, IsChanged_vod TEXT, IsDeleted TEXT, UploadTimeStamp TEXT, user__v TEXT, last_view_used__v TEXT, time_zone__v TEXT, created_by__v TEXT)");
+            DatabaseFunc.createAddLogTable(conn);
+            conn.Execute("INSERT INTO preferences__v (id) VALUES ('P-TAKEN')");
+            ServiceLocator.Current.GetInstance<IMetadataProvider>().GetDescribeObjectResult("preferences__v").ChildRelationships = new[] { "a__vr", "b__vr" }
+                .Select(name => new ChildRelationship { Name = name, ChildObject = "preferences__v", Field = "last_view_used__v" }).ToArray();
+            var prefs = new MPreferences { user__v = "U1", IsNew_vod = true };
+            prefs.AddChild("a__vr", new MPreferences { id = "P-TAKEN", IsNew_vod = true });
+            prefs.AddChild("b__vr", new MPreferences { IsNew_vod = true });
+            var service = DataServiceFactory.GetInstance();
+            service.ObjectName = "preferences__v";
+            foreach (var relationship in new[] { "a__vr", "b__vr" })
+            {
+                var child = DataServiceFactory.GetInstance();
+                child.ObjectName = "preferences__v";
+                service.AddChild(relationship, child);
+            }
+
+            // The taken id fails the first relationship's insert; the second's insert must not make the save succeed.
+            Assert.False(service.Save(prefs, new SortedSet<string> { "a__vr", "b__vr" }));
+            Assert.Equal(1, conn.ExecuteScalar<int>("SELECT COUNT(*) FROM preferences__v"));
+        }
+
         public class PrefRow
         {
             public string id { get; set; }
