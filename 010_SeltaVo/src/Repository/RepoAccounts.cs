@@ -330,6 +330,7 @@ namespace SeltaVo.Repository
                 var child = SObjectBuilder.CreateNewInstance("child_account__v") as MChildAccount;
                 child.parent_account__v = primaryParentId;
                 child.child_account__v = childAccountId;
+                child.primary__v = isPrimary ? yesValue : noValue;
                 ds.Save(child);
             }
         }
@@ -653,11 +654,10 @@ namespace SeltaVo.Repository
                             qSb.Append(" LEFT OUTER JOIN user_role__sys ON user__sys.userroleid__v = user_role__sys.id");
                         }
                         
-                        // The territory filter and the ordering are only added when
-                        // ShowTerritoryName is set.
+                        // The ordering is only added when ShowTerritoryName is set.
+                        qSb.Append($" WHERE {territoryObjectName}.api_name__v IN ").Append(territoriesStr);
                         if (vmTerritoryLink.ShowTerritoryName)
                         {
-                            qSb.Append($" WHERE {territoryObjectName}.api_name__v IN ").Append(territoriesStr);
                             if (vmTerritoryLink.ShowUserName)
                             {
                                 qSb.Append($" ORDER  BY {territoryObjectName}.name__v, user__sys.name__v");
