@@ -300,7 +300,7 @@ namespace SeltaVo.Repository
             {
                 var lineFields = metadataProvider.GetFieldsOnLayout("contract_line__v", recordTypeId).ToList();
 
-                if (lineFields.Contains(startDateField) == lineFields.Contains(endDateField))
+                if (lineFields.Contains(startDateField) && lineFields.Contains(endDateField))
                     return true;
             }
             return false;
