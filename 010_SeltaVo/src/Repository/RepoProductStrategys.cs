@@ -76,8 +76,8 @@ namespace SeltaVo.Repository
                             parent.name__v = product.name__v;
                             parent.id = product.id;
                             parent.PlanName = product.name__v;
-                            parent.detail_group__v = currProd;
-                            parent.product__v = currGroup;
+                            parent.detail_group__v = currGroup;
+                            parent.product__v = currProd;
                             parent.IsGroup = true;
 
                             List<MProductStrategy> children = new List<MProductStrategy>();
@@ -87,8 +87,8 @@ namespace SeltaVo.Repository
                                 mobChild.name__v = child.name__v;
                                 mobChild.id = child.id;
                                 mobChild.PlanName = product.name__v;
-                                mobChild.detail_group__v = currProd;
-                                mobChild.product__v = currGroup;
+                                mobChild.detail_group__v = currGroup;
+                                mobChild.product__v = currProd;
                                 children.Add(mobChild);
                             }
 
