@@ -26,8 +26,6 @@ namespace SeltaVo.Repository
                 return _allSampleCredentials;
             }
 
-            _allSampleCredentials = new List<MSampleStateCredentialSetting>();
-
             var ds = DataServiceFactory.GetInstance();
 
             ds.ObjectName = "samples_state_credential_settings__v";
