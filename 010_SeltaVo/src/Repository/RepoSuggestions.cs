@@ -97,7 +97,7 @@ namespace SeltaVo.Repository
             {
                 return null;
             }
-            var group = suggestions.GroupBy(s => s.object_type__v);
+            var group = suggestions.GroupBy(s => s.object_type__v ?? String.Empty);
             if (group is not null)
             {
                 ret = new Dictionary<string, IList<MSuggestion>>();
@@ -105,7 +105,7 @@ namespace SeltaVo.Repository
                 foreach (var item in group)
                 {
                     // Add throws on a duplicate key, but GroupBy yields each key once. A null
-                    // object_type__v key would make Add throw.
+                    // object_type__v is grouped under an empty key.
                     ret.Add(item.Key, item.ToList().Select(x => x).ToList());
                 }
             }
@@ -617,7 +617,7 @@ namespace SeltaVo.Repository
             var resultQuery = string.Empty;
             // replace turns the ";;" separators into "','" so the list becomes a quoted SQL
             // in-list.
-            var query = @"select distinct ""(s.account__v = '"" || a.id || ""' and p.name__v in ('"" || replace(a.restricted_products__v, ';;', ""','"") || ""'))"" ";
+            var query = @"select distinct ""(s.account__v = '"" || a.id || ""' and p.name__v in ('"" || replace(replace(a.restricted_products__v, '''', ''''''), ';;', ""','"") || ""'))"" ";
             query += " from account__v a ";
             query += " inner join suggestion__v s on a.id = s.account__v ";
             query += " where a.restricted_products__v is not null and length(a.restricted_products__v) > 0 ";
