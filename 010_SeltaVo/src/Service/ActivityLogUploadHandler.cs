@@ -43,7 +43,7 @@ namespace SeltaVo.Service
       HttpResponseMessage response = null;
       bool hasSuccessResponse = false;
       // A supplied handler gets a fresh client; otherwise the shared instance is used, and
-      // CancelPendingRequests below affects every request on it.
+      // CancelPendingRequests below is called only on a fresh client.
       var client = _httpMessageHandler != null ? new HttpClient(_httpMessageHandler) : HttpClientInstanceAuth.Instance;
       
       // Serialises uploads so two callers cannot send or clean the same log concurrently.
@@ -134,7 +134,10 @@ namespace SeltaVo.Service
                     if (retry && _retryCount < RetryCount)
                     {
                       _retryCount++;
-                      client.CancelPendingRequests();
+                      if (client != HttpClientInstanceAuth.Instance)
+                      {
+                        client.CancelPendingRequests();
+                      }
                       // TaskExt.Delay skips the wait in unit tests.
                       await TaskExt.Delay(5000);
                       continue;

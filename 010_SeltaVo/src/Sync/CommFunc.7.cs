@@ -211,10 +211,6 @@ namespace SeltaVo.Sync
                                 if (retry && retryCount < RETRYCOUNT)
                                 {
                                     retryCount++;
-                                    // Pending requests are cancelled on the shared client instance
-                                    // before waiting. This affects every request in flight on that
-                                    // singleton, not only this upload.
-                                    client.CancelPendingRequests();
 
                                     // wait to retry
                                     await Task.Delay(5000);
