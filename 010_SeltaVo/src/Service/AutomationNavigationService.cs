@@ -109,6 +109,7 @@ namespace SeltaVo.Service
             {
                 //This exists because we don't store enough information to properly refresh an existing page as the error list is transient
                 _frame.OnNavigatedFrom(CurrentVM);
+                History.Push(navigationHistory);
             }
             else
             {
