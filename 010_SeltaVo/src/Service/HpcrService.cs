@@ -174,9 +174,9 @@ namespace SeltaVo.Service
             {
                 var viewModel = GetCallReport();
 
-                // GetCallReport can return null here, and then reading IsGroupUnique throws on the
-                // UI thread; the attendee is opened only for a unique group with a non-empty id.
-                if (viewModel.IsGroupUnique && entityId.IsSomething())
+                // GetCallReport can return null here, and then nothing is opened; the attendee is
+                // opened only for a unique group with a non-empty id.
+                if (viewModel != null && viewModel.IsGroupUnique && entityId.IsSomething())
                 {
                     var attendee = viewModel.Attendees.FirstOrDefault(x => x.Entity.id == entityId);
                     attendee?.OpenEntity.Execute(null);
