@@ -2252,6 +2252,12 @@ public class MetadataDbService : IMetadataDbService
                 Logger.Debug("swap tables", command.CommandText);
             }
 
+            _dbConnectionProvider.SqliteConn3.Commit();
+            ParseUtils.updateAnalyticsTimestamp(_dbConnectionProvider.SqliteConn3, ParseUtils.Timestamp);
+            if (CommFunc.syncStats != null)
+            {
+                CommFunc.syncStats.VInsightsSuccessful = true;
+            }
         }
         catch (Exception e)
         {
@@ -2268,15 +2274,6 @@ public class MetadataDbService : IMetadataDbService
             ActivityLog.updateActionLog("SyncError", "", "Error, Analytics Refresh failed. " + e.Message, CommFunc.SyncId, "", "", "", "", ActivityLog.logid.SyncErrorAnalyticsGeneric);
             ActivityLog.updateActionLog("SyncError", "", "Error, Analytics Refresh failed. " + e.StackTrace, CommFunc.SyncId, "", "", "", "", ActivityLog.logid.SyncErrorAnalyticsDetails);
             return false;
-        }
-        finally
-        {
-            _dbConnectionProvider.SqliteConn3.Commit();
-            ParseUtils.updateAnalyticsTimestamp(_dbConnectionProvider.SqliteConn3, ParseUtils.Timestamp);
-            if (CommFunc.syncStats != null)
-            {
-                CommFunc.syncStats.VInsightsSuccessful = true;
-            }
         }
 
         return true;
