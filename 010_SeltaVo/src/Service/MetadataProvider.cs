@@ -804,10 +804,9 @@ namespace SeltaVo.Service
                 return new List<string> { list[^1] };
             }
 
-            // Braces and spaces are trimmed only at the ends, and the parts are not trimmed or
-            // unquoted. So "{a,b}" gives "a" and "b", but quoted or spaced parts will not match
-            // entry names.
-            return picklistFormula.Trim(new char[] { '{', '}', ' ' }).Split(',').ToList();
+            // Braces and spaces are trimmed at the ends, and each part is trimmed and unquoted.
+            // So "{a,b}" and {"a", "b"} both give "a" and "b".
+            return picklistFormula.Trim(new char[] { '{', '}', ' ' }).Split(',').Select(part => part.Trim().Trim('"')).ToList();
         }
 
         public bool IsDetailTopicEnabled()
