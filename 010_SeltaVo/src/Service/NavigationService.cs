@@ -751,7 +751,7 @@ namespace SeltaVo.Service
                         Navigate(nameof(TimelinePage), new ViewModel.Account.Overview.VMAccountOverview(accountId));
                         return;
                     }
-                    else
+                    else if (account != null)
                     {
                         // Only the first sunrise bar item decides the landing page. If it is
                         // neither of the two commands, the code falls through to the default
