@@ -100,20 +100,21 @@ public class RelatedListMetadataProvider : IRelatedListMetadataProvider
                 foreach (var settingType in listOfSettings)
                 {
                     var setting = settingType.Split(':');
-                    // Entries with fewer than three colon-separated parts are skipped, and parts
-                    // after the third are ignored.
+                    // Entries with fewer than three colon-separated parts are skipped; an entry with
+                    // four or more parts starts with the server code, and later parts are ignored.
                     if (setting.Length >= 3)
                     {
-                        // The first part is the parent object and the third is the object. For
-                        // example "a:b|c:d" gives parent "a", object "d" and record types "b" and
-                        // "c".
+                        int offset = setting.Length >= 4 ? 1 : 0;
+                        // Without the server code, the first part is the parent object and the third
+                        // is the object. For example "a:b|c:d" gives parent "a", object "d" and
+                        // record types "b" and "c".
                         DisableRLNew newSetting = new()
                         {
-                            SObject = setting[2],
-                            ParentSObject = setting[0],
+                            SObject = setting[2 + offset],
+                            ParentSObject = setting[offset],
                             RecordTypeNames = []
                         };
-                        var recordTypes = setting[1].Split('|');
+                        var recordTypes = setting[1 + offset].Split('|');
                         newSetting.RecordTypeNames.AddRange(recordTypes);
                         _newBtnSettings.Add(newSetting);
                     }
