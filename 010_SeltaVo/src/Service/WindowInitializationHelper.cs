@@ -50,7 +50,6 @@ public static class WindowInitializationHelper
         {
             // Only the system menu Close entry is greyed, through its command id.
             EnableMenuItem(hMenu, SC_CLOSE, MF_GRAYED);
-            DestroyMenu(hMenu);
         }
     }
 }
