@@ -17,7 +17,21 @@ namespace SeltaVo.Settings
         #endregion
 
         #region Public Properties
-        public bool IsInternalBuildVersion { get { return isInternalBuildVersion; } set { isInternalBuildVersion = value; } }
+        public bool IsInternalBuildVersion
+        {
+            get { return isInternalBuildVersion; }
+            set
+            {
+                var wasInternalBuildVersion = isInternalBuildVersion;
+                isInternalBuildVersion = value;
+                // go fetch the data from the database once the build is known to be internal
+                if (value && !wasInternalBuildVersion)
+                {
+                    CreateVodOptionsTable();
+                    GetPersistedData();
+                }
+            }
+        }
 
         public bool InternalBuild_AutoSyncEnabled { get; set; }
         #endregion
