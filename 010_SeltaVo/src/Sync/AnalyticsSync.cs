@@ -588,6 +588,7 @@ namespace SeltaVo.Sync
             {
                 writeToActivityLog("SyncError", "", "Error. No Analytics timestamp received from server.  Account Analytics Sync failed.", _syncId, "", "", "", "", logid.SYNC_ANALYTICS_ACCOUNTS_RECEIVE_NO_TIMESTAMP);
                 writeToLog("Config or Sync error", "Error. No Analytics timestamp received from server.  Account Analytics Sync failed.");
+                success = false;
             }
             else
             {
