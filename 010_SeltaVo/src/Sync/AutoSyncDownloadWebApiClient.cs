@@ -270,6 +270,10 @@ namespace SeltaVo.Sync
                 catch (Exception ex)
                 {
                     _logger.WriteException(nameof(RegisterAndGetDeviceIDAsync), ex);
+                    if (cancelToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
                 }
                 if (!retryNeeded)
                 {
