@@ -95,6 +95,32 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             }, rows);
         }
 
+        [Fact]
+        public async Task A_blank_number_from_the_server_is_stored_as_null()
+        {
+            using (var conn = DbFunc.NewDbConn)
+            {
+                conn.Execute("CREATE TABLE AutoSyncCompletedContext_vod (ContextId TEXT, ContextTimestamp TEXT)");
+                conn.Execute("CREATE TABLE AutoSyncDataResponse_vod (ContextId TEXT, ObjectType TEXT, ObjectId TEXT, ObjectMobileId TEXT, LastModifiedDate TEXT, IsDeleted TEXT, Details TEXT)");
+                conn.Execute("CREATE TABLE DeleteTracking_vod (id TEXT)");
+                conn.Execute("CREATE TABLE product__v (id TEXT PRIMARY KEY, name__v TEXT, qty__v INTEGER, tags__v TEXT, UploadTimeStamp TEXT)");
+                conn.Execute("INSERT INTO AutoSyncCompletedContext_vod VALUES ('ctx-1', '1')");
+                Row(conn, "P-BLANK", false, "{\"id\":\"P-BLANK\",\"name__v\":\"blank\",\"qty__v\":\"\"}");
+            }
+            var merged = new TaskCompletionSource<HashSet<string>>();
+            var manager = new AutoSyncMergeManager(Fake<IActivityLogWrapper>.Create().Service) { OnDataMergeOccurred = t => merged.TrySetResult(t) };
+
+            manager.StartMergeProcess();
+
+            await merged.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            using var check = DbFunc.NewDbConn;
+            for (int i = 0; i < 200 && check.ExecuteScalar<int>("SELECT count(*) FROM AutoSyncCompletedContext_vod") > 0; i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.Equal("null", check.ExecuteScalar<string>("SELECT typeof(qty__v) FROM product__v WHERE id = 'P-BLANK'"));
+        }
+
         private class ProductRow
         {
             public string id { get; set; }

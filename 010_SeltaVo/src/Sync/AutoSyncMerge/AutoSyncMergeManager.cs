@@ -120,6 +120,7 @@ namespace SeltaVo.Sync.AutoSyncMerge
                     bool bNeedsDownloadOfAttachmentOrMedia = false;
                     bool bShouldDownloadNewMedia = false;
                     bool bNeedsMediaSetUpAndDownload = false;
+                    bool bNeedsBusyWait = false;
 
                     // Each context gets its own connection and transaction, so a failed context
                     // rolls back alone.
@@ -426,7 +427,7 @@ namespace SeltaVo.Sync.AutoSyncMerge
                             if (ess.Result == SQLite3.Result.Busy)
                             {
                                 bConnectionError = false; // Suppress exception in this case.
-                                System.Threading.Thread.Sleep(20 * 1000); // (arbitrary) sleep 20 seconds in hopes that another process closes their connection -- say the UI is doing a lot of work
+                                bNeedsBusyWait = true; // Wait after the rollback and connection close, so no locks are held while waiting.
                             }
                             else
                             {
@@ -498,6 +499,11 @@ namespace SeltaVo.Sync.AutoSyncMerge
                                 }
                             }
                         }
+                    }
+
+                    if (bNeedsBusyWait)
+                    {
+                        System.Threading.Thread.Sleep(20 * 1000); // (arbitrary) sleep 20 seconds in hopes that another process closes their connection -- say the UI is doing a lot of work
                     }
 
                     // A stop or a disallowed commit leaves the context in place to be merged
@@ -670,7 +676,7 @@ namespace SeltaVo.Sync.AutoSyncMerge
         {
             // Missing numeric and date values become NULL; other missing values become an empty
             // string.
-            if (value == null && field != null)
+            if (string.IsNullOrEmpty(value) && field != null)
             {
                 if (field.IsNumberFieldType)
                 {
