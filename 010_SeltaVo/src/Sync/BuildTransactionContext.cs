@@ -78,7 +78,10 @@ namespace SeltaVo.Sync
             // Identify expense attachment deletes (Name = 'expense_header__v')
             List<ObjectSync> expenseAttachmentDeletes = deleteObjects
                 .Where(o => o.SObjectType == "attachment__sys" && o.Data.TryGetValue("Name", out var name) && name == "expense_header__v").ToList();
-            deleteObjects.RemoveAll(o => expenseAttachmentDeletes.Contains(o));
+            if (expenseTransactions.Count > 0)
+            {
+                deleteObjects.RemoveAll(o => expenseAttachmentDeletes.Contains(o));
+            }
 
             // Attach attachment transactions (creates + deletes) to expense transactions
             foreach (var expenseObj in expenseTransactions)
@@ -89,6 +92,10 @@ namespace SeltaVo.Sync
                 {
                     creat.TransactionId = creat.Data["attachment_id__sys"];
                     expenseObj.Transactions.Add(creat);
+                }
+                if (expenseObj != expenseTransactions[0])
+                {
+                    continue;
                 }
                 foreach (var del in expenseAttachmentDeletes)
                 {
