@@ -317,10 +317,10 @@ namespace SeltaVo.Sync
                                 await sendSyncTracking(cancelToken, conn);
                                 if (AnalyticsSync.IsAnalyticsEnabled() && !cancelToken.IsCancellationRequested)
                                 {
-                                    // The AnalyticsSync instance is created once and then reused
-                                    // across syncs. Because of this, the forced value and the
-                                    // cancel token it captured come from its first creation.
-                                    analyticsSync ??= new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT,
+                                    // A new AnalyticsSync instance is created for each sync, so
+                                    // the forced value, syncId and cancel token it captures come
+                                    // from the current run.
+                                    analyticsSync = new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT,
                                         syncId, forced,
                                         IsSystemMaint, _syncProgressStatus);
                                     await analyticsSync.DownloadAnalytics();

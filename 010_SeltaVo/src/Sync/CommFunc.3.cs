@@ -148,13 +148,10 @@ namespace SeltaVo.Sync
                             syncStats.DownloadSuccessful = true;
                             if (AnalyticsSync.IsAnalyticsEnabled() && !cancelToken.IsCancellationRequested)
                             {
-                                // The AnalyticsSync instance is created once and then reused, so
+                                // A new AnalyticsSync instance is created for each refresh, so
                                 // the connection, session id and cancel token it holds come from
-                                // the first refresh that created it.
-                                if (analyticsSync == null)
-                                {
-                                    analyticsSync = new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT, syncId, forced, IsSystemMaint, _syncProgressStatus);
-                                }
+                                // the current run.
+                                analyticsSync = new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT, syncId, forced, IsSystemMaint, _syncProgressStatus);
                                 await analyticsSync.RefreshAnalytics();
                             }
                             if (Nitro.NitroSync.Instance.IsEnabled() && !cancelToken.IsCancellationRequested)

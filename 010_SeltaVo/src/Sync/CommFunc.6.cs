@@ -99,12 +99,9 @@ namespace SeltaVo.Sync
                     // Set analytics sync period to end today (i.e., 23:59:59).
                     ParseUtils.updateAnalyticsTimestamp(DbConnectionProvider.SqliteConn3);
 
-                    // An AnalyticsSync kept from an earlier run is reused as it is; its session,
-                    // cancel token and sync id are not refreshed here.
-                    if (analyticsSync == null)
-                    {
-                        analyticsSync = new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT, syncId, forced, IsSystemMaint, _syncProgressStatus);
-                    }
+                    // A new AnalyticsSync is created for each run, so its session, cancel token
+                    // and sync id come from this run.
+                    analyticsSync = new AnalyticsSync(conn, SessionId, cancelToken, RETRYCOUNT, syncId, forced, IsSystemMaint, _syncProgressStatus);
 
                     bool analyticsSuccess = await analyticsSync.DownloadAnalytics();
                     if (!analyticsSuccess)
