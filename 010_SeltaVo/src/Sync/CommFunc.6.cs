@@ -635,9 +635,8 @@ namespace SeltaVo.Sync
                 response?.Dispose();
             }
 
-            // Not reached in practice: every path inside the retry loop returns, and the loop
-            // exits only by returning.
-            return true;
+            // Reached only when every attempt failed authentication, so nothing was uploaded.
+            return false;
 
         }
 
