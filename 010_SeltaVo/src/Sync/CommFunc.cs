@@ -515,12 +515,18 @@ namespace SeltaVo.Sync
             ActivityLog.updateActionLog("Sync", "", "Beginning Send / Receive", syncId, freeListCount.ToString(), "", "", "", ActivityLog.logid.SYNC_START);
             
             // The screen stays locked for the whole sync. If PerformIncrementalSendReceive throws,
-            // the unlock below is skipped.
+            // the screen is still unlocked.
             DisplayLocker.LockScreen();
+            try
+            {
             
-            await PerformIncrementalSendReceive(cancellationToken);
+                await PerformIncrementalSendReceive(cancellationToken);
             
-            DisplayLocker.UnlockScreen();
+            }
+            finally
+            {
+                DisplayLocker.UnlockScreen();
+            }
 
             // The log level is reloaded from options only when no restart is pending.
             if (!restart)
