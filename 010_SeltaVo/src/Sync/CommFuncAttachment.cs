@@ -352,8 +352,8 @@ namespace SeltaVo.Sync
 
                         var newOrBlank = field.Value.NewValue;
                         xmlout.WriteAttributeString("value", RemoveInvalidXmlChars(newOrBlank));
-                        // The old value is written without filtering, unlike the new value.
-                        xmlout.WriteAttributeString("oldValue", field.Value.OriginalValue);
+                        // The old value is filtered the same way as the new value.
+                        xmlout.WriteAttributeString("oldValue", RemoveInvalidXmlChars(field.Value.OriginalValue));
                         xmlout.WriteEndElement();
                     }
                 }
@@ -377,8 +377,17 @@ namespace SeltaVo.Sync
             try
             {
                 if (text.IsNothing(true)) { return text; }
-                char[] arrayText = text.Where(ch => XmlConvert.IsXmlChar(ch)).ToArray();
-                return new string(arrayText);
+                var result = new StringBuilder(text.Length);
+                for (int i = 0; i < text.Length; i++)
+                {
+                    if (XmlConvert.IsXmlChar(text[i])) { result.Append(text[i]); }
+                    else if (i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], text[i]))
+                    {
+                        result.Append(text[i]).Append(text[i + 1]);
+                        i++;
+                    }
+                }
+                return result.ToString();
             }
             catch (Exception)
             {

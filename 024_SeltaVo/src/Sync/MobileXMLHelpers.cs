@@ -736,7 +736,7 @@ namespace SeltaVo.Sync
                 // left out for mobile_id__v and for fields the update object lists in
                 // ExcludeOldValueFields.
                 if (!pair.Key.Equals("mobile_id__v") && !updatedObject.ExcludeOldValueFields.Contains(pair.Key))
-                    xmlout.WriteAttributeString("oldValue", pair.Value.OriginalValue);
+                    xmlout.WriteAttributeString("oldValue", RemoveInvalidXmlChars(pair.Value.OriginalValue));
                 xmlout.WriteEndElement();
             }
 

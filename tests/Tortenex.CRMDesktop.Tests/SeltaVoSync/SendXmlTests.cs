@@ -1,3 +1,5 @@
+using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
@@ -73,6 +75,22 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             (root, comm) = Build(context);
             Assert.False(comm.OfflineGeneratedJobId);
             Assert.Equal("job-7", (string)root.Attribute("JobId"));
+        }
+
+        [Fact]
+        public void A_new_attachment_keeps_characters_beyond_the_basic_plane_in_its_description()
+        {
+            var xml = new StringBuilder();
+            using (var writer = XmlWriter.Create(xml, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                CommFuncAttachment.WriteInsertXmlTransaction(_conn, writer, new Dictionary<string, string>
+                {
+                    ["attachment_id__sys"] = "AT-1", ["IsNew_vod"] = "true", ["description__sys"] = "Team \U0001F600 photo",
+                });
+            }
+
+            var description = XElement.Parse(xml.ToString()).Descendants("FIELD").Single(f => (string)f.Attribute("name") == "description__sys");
+            Assert.Equal("Team \U0001F600 photo", (string)description.Attribute("value"));
         }
     }
 }
