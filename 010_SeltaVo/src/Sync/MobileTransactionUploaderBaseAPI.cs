@@ -68,6 +68,8 @@ namespace SeltaVo.Sync
         public virtual async Task<int> Send(CancellationToken cancellationToken, SyncType syncType)
         {
             int errorCount = 0;
+            // The group that last got a not-found answer; a second one for it ends the send.
+            string notFoundGroupId = null;
 
             if (RealTimeSyncUtils.IsAutoSyncDisabled)
             {
@@ -199,12 +201,15 @@ namespace SeltaVo.Sync
                                 CommFuncCaller.ClearTransactionGroupJobId(mobileTransactionObject.GroupId);
                                 CommFuncCaller.WritePauseActivityLogMessage();
                                 bool isSuccess = await CommFuncCaller.RefreshSessionForOnline();
-                                if (isSuccess == false)
+                                // The group stays queued: it is sent once more after the refresh,
+                                // and a second not-found for it stops the send.
+                                if (isSuccess == false || notFoundGroupId == mobileTransactionObject.GroupId)
                                 {
                                     return -1;
                                 }
                                 else
                                 {
+                                    notFoundGroupId = mobileTransactionObject.GroupId;
                                     mobileTransactionObject = CommFuncCaller.GetNextTransactionGroup();
                                     continue;
                                 }

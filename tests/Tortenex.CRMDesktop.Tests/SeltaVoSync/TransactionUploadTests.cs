@@ -80,20 +80,20 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             return o;
         }
 
-        private (MobileTransactionUploader Uploader, Fake<ICommFuncCallerEx> Caller) Uploader(MobileTransactionContext group)
+        /// <param name="timesQueued">How often the queue hands out the group (a group stays queued until removed).</param>
+        private (MobileTransactionUploader Uploader, Fake<ICommFuncCallerEx> Caller) Uploader(MobileTransactionContext group, bool sessionRenews = false, int timesQueued = 1)
         {
-            var queue = new Queue<MobileTransactionContext>(new[] { group });
             ICommFuncCallerEx callerService = null;
             var caller = Fake<ICommFuncCallerEx>.Create(
                 ("GetTransactionGroupRecordCounts", _ => new Dictionary<string, int>()),
-                ("GetNextTransactionGroup", _ => queue.Count > 0 ? queue.Dequeue() : null),
+                ("GetNextTransactionGroup", _ => timesQueued-- > 0 ? group : null),
                 ("BuildMobileComm", a => Build((Stream)a[0], (MobileTransactionContext)a[1])),
                 ("UpdateMobileTransactionObjects", _ => true),
                 ("MoveVTransToProcessed", a => CommFunc.MoveVTransToProcessed((MobileTransactionContext)a[0])),
                 ("GetRestApiBaseUrl", _ => "https://vault.test"),
                 ("ConstructRestApiRequestFromUrl", a => new HttpRequestMessage((HttpMethod)a[0], (string)a[1])),
                 ("get_Version", _ => "24.1"),
-                ("RefreshSessionForOnline", _ => Task.FromResult(false)),
+                ("RefreshSessionForOnline", _ => Task.FromResult(sessionRenews)),
                 ("ClearSession", _ => Task.CompletedTask));
             callerService = caller.Service;
             var client = new MobileTransactionUploadWebApiClientAPI(Fake<IAuthLogger>.Create().Service, callerService,
@@ -196,6 +196,19 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             Assert.Single(_requests);
             Assert.False(caller.Calls.ContainsKey("RemoveGroupFromUploadQueue"));
             Assert.False(caller.Calls.ContainsKey("MoveVTransToProcessed"));
+        }
+
+        [Fact]
+        public async Task Send_OnNotFoundAfterARenewedSession_TriesTheGroupOnceMore_ThenStopsAndKeepsIt()
+        {
+            _answer = r => new HttpResponseMessage(HttpStatusCode.NotFound) { Content = new StringContent("{}") };
+            var group = new MobileTransactionContext { GroupId = "4" };
+            group.OtherObjects.Add(Inquiry("MI-0005", named: true));
+            var (uploader, caller) = Uploader(group, sessionRenews: true, timesQueued: 5);
+
+            Assert.Equal(-1, await uploader.Send(CancellationToken.None, SyncType.Sync));
+            Assert.Equal(2, _requests.Count);
+            Assert.False(caller.Calls.ContainsKey("RemoveGroupFromUploadQueue"));
         }
     }
 }
