@@ -285,11 +285,13 @@ namespace SeltaVo.Sync.Nitro
         {
             bool result = true;
 
-            DescribeNitroObject describeNitroObject = _metadataDbService.GetDescribeNitroObject_B(objectName, nitroConnection);
+            DescribeNitroObject describeNitroObject = tempTable
+                ? _metadataDbService.GetDescribeNitroObject_B(objectName, nitroConnection)
+                : _metadataDbService.GetDescribeNitroObject(objectName, nitroConnection);
             if (describeNitroObject == null)
                 return false;
 
-            string tableName = objectName + "_b";
+            string tableName = tempTable ? objectName + "_b" : objectName;
 
             // 'Create Table' statement - loop is used for comma separated list of columns
             StringBuilder createTableStatement = new StringBuilder($"CREATE table {tableName} (");
@@ -511,8 +513,8 @@ namespace SeltaVo.Sync.Nitro
                     {
                         if (!_metadataDbService.DoesTableExist(objectName, conn))
                         {
-                            // tempTable is false here, but CreateTable still builds the
-                            // "objectName_b" staging table and not the live table.
+                            // tempTable is false here, so CreateTable builds the live table
+                            // from the live metadata row.
                             CreateTable(conn, objectName, false);
                         }
                     }
