@@ -451,6 +451,7 @@ public class NitroMessageParser : INitroMessageParser
         catch (Exception e)
         {
             Logger.WriteException("parseNitroData", e);
+            return false;
         }
 
         return true;
