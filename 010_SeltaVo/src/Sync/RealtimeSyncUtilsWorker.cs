@@ -155,22 +155,26 @@ namespace SeltaVo.Sync {
             // Drains the holding table oldest first. A row is deleted only after its transactions
             // reach UpdateQueue_vod. On a failed write the loop stops and the row stays for a
             // later pass.
-            var tuple = readContextFromHoldingTable(conn);
+            lock (_HoldingLock) {
+                var tuple = readContextFromHoldingTable(conn);
 
-            while (tuple != null) {
-                int id = tuple.Item1;
-                var mtc = tuple.Item2;
-                // build attachment data (on another connection)
-                using (var newConn = DbFunc.NewDbConn) {
-                    CommFunc.BuildMobileTransactionObjectPhase2(newConn, mtc);
+                while (tuple != null) {
+                    int id = tuple.Item1;
+                    var mtc = tuple.Item2;
+                    // build attachment data (on another connection)
+                    using (var newConn = DbFunc.NewDbConn) {
+                        CommFunc.BuildMobileTransactionObjectPhase2(newConn, mtc);
+                    }
+                    // write transactions
+                    if (!writeTransactionsToUpdateQueue(conn, mtc)) {
+                        break;
+                    }
+                    // delete from holding table
+                    if (!deleteContextFromHoldingTable(conn, id)) {
+                        break;
+                    }
+                    tuple = readContextFromHoldingTable(conn);
                 }
-                // write transactions
-                if (!writeTransactionsToUpdateQueue(conn, mtc)) {
-                    break;
-                }
-                // delete from holding table
-                deleteContextFromHoldingTable(conn, id);
-                tuple = readContextFromHoldingTable(conn);
             }
         }
 
@@ -195,7 +199,9 @@ namespace SeltaVo.Sync {
                             break;
                         }
                         // delete from holding table
-                        deleteContextFromHoldingTable(conn, id);
+                        if (!deleteContextFromHoldingTable(conn, id)) {
+                            break;
+                        }
                         tuple = readContextFromHoldingTable(conn);
                     }
                 }
@@ -210,8 +216,8 @@ namespace SeltaVo.Sync {
         }
 
         /// <summary>
-        /// Returns false and logs on failure. Callers ignore the result, so a row that fails to
-        /// delete is read and queued again on the next pass.
+        /// Returns false and logs on failure. Callers stop draining on failure, so a row that fails
+        /// to delete is read and queued again on a later pass.
         /// </summary>
         static bool deleteContextFromHoldingTable(SQLiteConnection conn, int id) {
             bool success = false;
