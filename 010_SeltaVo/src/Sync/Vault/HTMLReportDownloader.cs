@@ -159,13 +159,6 @@ namespace SeltaVo.Sync.Vault
                                 reportFolder = DirectoryHelpers.CreateDirectory(folder.FullName, attachment.object_record_id__sys);
                             }
 
-                            // The empty marker file is created before the content is written. If
-                            // extraction or writing then fails, the marker stays, so later calls
-                            // return true early without retrying the download.
-                            using (var textFileStream = new FileStream(textFileFullPath, FileMode.Create, FileAccess.ReadWrite))
-                            {
-                            }
-
                             // A zip body is extracted straight into the record folder. Any other
                             // body is saved under its own file name.
                             if (attachment.file_name__sys.EndsWith(".zip", StringComparison.CurrentCultureIgnoreCase))
@@ -192,6 +185,16 @@ namespace SeltaVo.Sync.Vault
                                 {
                                     Logger.WriteException("DownloadHTMLReportFile Write Content", exc);
                                     retryCount++;
+                                }
+                            }
+
+                            // The empty marker file is created only after the content is written.
+                            // If extraction or writing fails, no marker is left, so later calls
+                            // download the report again.
+                            if (success)
+                            {
+                                using (var textFileStream = new FileStream(textFileFullPath, FileMode.Create, FileAccess.ReadWrite))
+                                {
                                 }
                             }
                         }
