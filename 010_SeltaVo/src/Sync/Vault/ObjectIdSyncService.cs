@@ -293,9 +293,9 @@ public class ObjectIdSyncService : IObjectIdSyncService
     
     public async Task<(bool success, string error)> GetObjectsFromServerAndSaveToDb(string syncId, Dictionary<string, List<string>> objectIds)
     {
-        // Chunk splits the dictionary into groups of up to 250000 object types, not IDs, so in
-        // practice a single request carries every type and all of its IDs together.
-        var chunks = objectIds.Chunk(ENHANCED_SYNC_IDS_LIMIT);
+        // The IDs are split into groups of up to 250000 IDs in total, so one request never
+        // carries more IDs than the limit.
+        var chunks = ChunkByIdCount(objectIds, ENHANCED_SYNC_IDS_LIMIT);
         foreach (var chunk in chunks)
         {
             // Each chunk is registered under a fresh GUID; the POST queues the request and the
@@ -381,17 +381,25 @@ public class ObjectIdSyncService : IObjectIdSyncService
                 // write into even for an object type that never had one.
                 metadataDbService.CreateBTable(objectName, sqliteConn);
                 sqliteConn.BeginTransaction();
-                var cmd = sqliteConn.CreateCommand();
-                // The object name is double-quoted with inner quotes doubled, because it becomes
-                // part of the SQL text; the IDs are bound as a parameter on one reused command.
-                cmd.CommandText = "REPLACE INTO \"" + objectName.Replace("\"", "\"\"") + "_b\" (" + "id"
-                                       + ", IsDeleted" + ") " + "VALUES (" + ":1, 'true'" + ")";
-                foreach (string objectId in objectIds)
+                try
                 {
-                    cmd.Bind(":1", objectId);
-                    cmd.ExecuteNonQuery();
+                    var cmd = sqliteConn.CreateCommand();
+                    // The object name is double-quoted with inner quotes doubled, because it becomes
+                    // part of the SQL text; the IDs are bound as a parameter on one reused command.
+                    cmd.CommandText = "REPLACE INTO \"" + objectName.Replace("\"", "\"\"") + "_b\" (" + "id"
+                                           + ", IsDeleted" + ") " + "VALUES (" + ":1, 'true'" + ")";
+                    foreach (string objectId in objectIds)
+                    {
+                        cmd.Bind(":1", objectId);
+                        cmd.ExecuteNonQuery();
+                    }
+                    sqliteConn.Commit();
                 }
-                sqliteConn.Commit();
+                catch
+                {
+                    sqliteConn.Rollback();
+                    throw;
+                }
                 
                 // Adding the name to Synced marks this object type as changed for the later CLM
                 // helper-table rebuild.
@@ -483,6 +491,30 @@ public class ObjectIdSyncService : IObjectIdSyncService
         }
 
         return ids;
+    }
+
+    private static IEnumerable<KeyValuePair<string, List<string>>[]> ChunkByIdCount(Dictionary<string, List<string>> objectIds, int limit)
+    {
+        var current = new List<KeyValuePair<string, List<string>>>();
+        int count = 0;
+        foreach (var kvp in objectIds)
+        {
+            foreach (var part in kvp.Value.Chunk(limit))
+            {
+                if (count + part.Length > limit && current.Count > 0)
+                {
+                    yield return current.ToArray();
+                    current = new List<KeyValuePair<string, List<string>>>();
+                    count = 0;
+                }
+                current.Add(new KeyValuePair<string, List<string>>(kvp.Key, part.ToList()));
+                count += part.Length;
+            }
+        }
+        if (current.Count > 0)
+        {
+            yield return current.ToArray();
+        }
     }
 
     private void LogActivity(string objectName, string syncId, string message, bool isError = false)
