@@ -5,6 +5,7 @@ using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Service;
 using SeltaVo.Settings;
 using SeltaVo.Sync;
+using SeltaVo.Sync.Vault;
 using SQLite;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
@@ -138,6 +139,20 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             Assert.Equal("G1", rows[2].GroupId);
             Assert.All(rows, r => Assert.False(string.IsNullOrEmpty(r.GroupId)));
             Assert.NotEqual(rows[0].GroupId, rows[1].GroupId);
+        }
+
+        [Fact]
+        public void Errors_of_records_no_longer_queued_are_cleared_while_an_offline_record_is_queued()
+        {
+            _conn.Execute("CREATE TABLE UpdateQueue_vod (Id INTEGER PRIMARY KEY AUTOINCREMENT, SObjectId TEXT, MobileId TEXT)");
+            _conn.Execute("CREATE TABLE ErrorTransactions_vod (SObjectId TEXT, IsCleared TEXT)");
+            // The record created offline has no server id yet.
+            _conn.Execute("INSERT INTO UpdateQueue_vod (SObjectId, MobileId) VALUES ('a', 'ma'), (NULL, 'm1')");
+            _conn.Execute("INSERT INTO ErrorTransactions_vod VALUES ('a', 'FALSE'), ('m1', 'FALSE'), ('b', 'FALSE')");
+
+            Assert.True(new SyncConfigService().ClearErrorTransactions(_conn).ok);
+
+            Assert.Equal(new[] { "b" }, _conn.QueryScalars<string>("SELECT SObjectId FROM ErrorTransactions_vod WHERE IsCleared = 'TRUE'"));
         }
 
         public class QueueRow

@@ -183,7 +183,7 @@ namespace SeltaVo.Sync.Vault
             {
                 // Only clear error transactions if the SObjectId is not in the queues
                 cmd.CommandText = "UPDATE ErrorTransactions_vod SET IsCleared = 'TRUE' WHERE " +
-                      "SObjectId NOT IN (SELECT SObjectId FROM UpdateQueue_vod UNION SELECT MobileId FROM UpdateQueue_vod) ";
+                      "SObjectId NOT IN (SELECT SObjectId FROM UpdateQueue_vod WHERE SObjectId IS NOT NULL UNION SELECT MobileId FROM UpdateQueue_vod WHERE MobileId IS NOT NULL) ";
 
                 cmd.ExecuteNonQuery();
 
