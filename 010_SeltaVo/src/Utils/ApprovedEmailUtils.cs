@@ -707,7 +707,7 @@ public class ApprovedEmailUtils
         ds.SelectFields = new HashSet<string>() { "id" };
         // Unlike the template list query, this one also filters on object_name__v, and with
         // several matches the first row wins.
-        ds.WhereClause = "object_name__v = 'approved_document__v' AND " + WhichTemplateVod(module);
+        ds.WhereClause = "object_name__v = 'approved_document__v' AND (" + WhichTemplateVod(module) + ")";
         ds.Execute();
         return ds.GetSObjects().FirstOrDefault()?.id;
     }
@@ -722,7 +722,7 @@ public class ApprovedEmailUtils
     /// <summary>
     /// Builds the api_name__v filter for template record types. The generic Email entry point
     /// returns an OR list with no surrounding parentheses, so callers that AND it onto another
-    /// condition, as GetRecordTypeId does, bind only to the first alternative.
+    /// condition must wrap it in parentheses, as GetRecordTypeId does.
     /// </summary>
     private static string WhichTemplateVod(ApprovedEmailEntryModule module)
     {
@@ -1065,7 +1065,7 @@ public class ApprovedEmailUtils
             if (santWrd.StartsWith('"') && santWrd.EndsWith('"'))
             {
                 whichSet = fullWords;
-                santWrd = santWrd.Substring(1, santWrd.Length - 2);
+                santWrd = santWrd.Length > 1 ? santWrd.Substring(1, santWrd.Length - 2) : string.Empty;
             }
 
             // The {{detailproduct}} placeholder expands to the escaped name of every product; when
