@@ -423,8 +423,8 @@ namespace SeltaVo.Utils
                     {
                         result = true;
                         // Finds no item when the id came only from the passed-in tactic and no
-                        // discussion uses it, in which case reading Data dereferences null.
-                        AccountTacticComboBoxItem relatedAccountTactic = atList.FirstOrDefault(x => x.Data.id == atID);
+                        // discussion uses it, in which case the passed-in tactic is used.
+                        AccountTacticComboBoxItem relatedAccountTactic = atList.FirstOrDefault(x => x.Data.id == atID) ?? item;
                         co.RelatedToAccountTacticText = relatedAccountTactic.Data.name__v;
                         co.ShowAccountTacticRelation = true;
                         co.LaunchAction.SelectionChangedAction(true);
