@@ -196,21 +196,20 @@ namespace SeltaVo.Utils
 
             if (objType.IsArray)
             {
-                // The element type comes from the name with "[]" removed, so "System.Int32[]"
-                // gives "System.Int32". When that name cannot be resolved, the array is copied as
-                // null.
-                Type elementType = Type.GetType(objType.FullName.Replace("[]", string.Empty));
+                // Every dimension keeps its length; jagged arrays clone their inner arrays as elements.
+                Type elementType = objType.GetElementType();
                 var initArray = obj as Array;
                 if (elementType == null)
                     return null;
 
-                var copiedArray = Array.CreateInstance(elementType, initArray.Length);
+                var copiedArray = Array.CreateInstance(elementType, Enumerable.Range(0, initArray.Rank).Select(initArray.GetLength).ToArray());
                 linkTable[obj] = copiedArray;
                 for (int i = 0; i < initArray.Length; i++)
                 {
                     // Skipped elements become null slots here instead of being removed, so element
                     // indexes stay the same.
-                    copiedArray.SetValue(CloneProcedure(initArray.GetValue(i), linkTable, skipClone, fieldsToKeep, fieldsToIgnore, objTypeHelper), i);
+                    var indices = GetArrayIndices(initArray, i);
+                    copiedArray.SetValue(CloneProcedure(initArray.GetValue(indices), linkTable, skipClone, fieldsToKeep, fieldsToIgnore, objTypeHelper), indices);
                 }
 
                 return copiedArray;
@@ -323,8 +322,8 @@ namespace SeltaVo.Utils
                     // Need to have a default parameterless constructor
                     var cnstrs = info.DeclaredConstructors.Any(x => x.IsPublic && (x.GetParameters() == null || x.GetParameters().Length == 0));
 
-                    // Types without a public parameterless constructor are copied as null.
-                    if (!cnstrs)
+                    // Reference types without a public parameterless constructor are copied as null.
+                    if (!cnstrs && !info.IsValueType)
                     {
                         return null;
                     }
@@ -418,6 +417,18 @@ namespace SeltaVo.Utils
             }
 
             else throw new ArgumentException($"DeepClone The object is unknown type");                            
+        }
+
+        static private int[] GetArrayIndices(Array arr, int flatIndex)
+        {
+            var indices = new int[arr.Rank];
+            for (int d = arr.Rank - 1; d >= 0; d--)
+            {
+                int len = arr.GetLength(d);
+                indices[d] = flatIndex % len;
+                flatIndex /= len;
+            }
+            return indices;
         }
 
         /// <summary>
