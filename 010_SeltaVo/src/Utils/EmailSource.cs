@@ -61,10 +61,11 @@ namespace SeltaVo.Utils
             }
             set
             {
-                if (_useDataBaseValues = value)
+                if (_useDataBaseValues != value)
                 {
                     _useDataBaseValues = value;
-                    GetEmailData();
+                    if (SObj != null)
+                        GetEmailData();
                 }
             }
         }
