@@ -25,6 +25,7 @@ namespace SeltaVo.Utils
         private static int? _beforeTrackingVersion;
         public static void ClearCache() {
             _hpcontent = null;
+            _beforeTrackingVersion = null;
             _newApprovedDocId.Clear();
             _existingSlides.Clear();
             _existingPresentations.Clear();
@@ -133,6 +134,7 @@ namespace SeltaVo.Utils
             // a higher CLM version. For example, before 3 and latest 4 gives true. Equal versions,
             // or no PrepareTracking in this sync, give false.
             await SaveContentDataFile(_beforeTrackingVersion != null && (latestVersion > _beforeTrackingVersion));
+            _beforeTrackingVersion = null;
 
             // reload the alert
             if (VMHomePage.MainData?.DataAlert != null) {
