@@ -30,7 +30,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
         private const string SORT_DESCENDING = "desc";
         private const string SORT_ASCENDING = "asc";
         private const string B1_FIELDNAME = "b1__v";
-        private const string BUCKET_FIELDNAME_FORMAT = "B{0}_vod__c";
+        private const string BUCKET_FIELDNAME_FORMAT = "b{0}__v";
         private const string WEEK_SCALE_DATE_FORMAT = "yyyy-MM-dd";
         private const string MONTH_SCALE_DATE_FORMAT = "yyyy-MM";
 
@@ -403,6 +403,10 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             if (String.IsNullOrEmpty(clauseData.DataType))
                             {
                                 clauseData.DataType = value.Trim();
+                                if (!Regex.IsMatch(clauseData.DataType, @"^(['""])[^'""]*\1$"))
+                                {
+                                    clauseData.ContainsInvalidValues = true;
+                                }
                             }
                             else
                             {
@@ -479,7 +483,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 return false;
             }
 
-            Regex regEx = new Regex(String.Format(@"\s*[oO][rR]\s*\w*\s*({0})", String.Join("|", WhereClauseData.SupportedOperators)), RegexOptions.IgnoreCase);
+            Regex regEx = new Regex(String.Format(@"\s*\b[oO][rR]\b\s*\w*\s*({0})", String.Join("|", WhereClauseData.SupportedOperators)), RegexOptions.IgnoreCase);
             MatchCollection matches = regEx.Matches(whereClause);
             if(matches.Count > 0)
             {
@@ -847,7 +851,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             return salesData;
                         }
 
-                        SQLite.SQLiteCommand cmd = conn.CreateCommand();
+                        SQLite.SQLiteCommand cmd = null;
                         List<string> tables = new List<string>();
                         if (DatabaseFunc.IsTableExisting(conn, String.Format(MULTI_MARKET_TABLE_FORMAT, dataMapTemplateId)))
                         {
@@ -864,6 +868,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             StringBuilder commandBuilder = new StringBuilder();
                             commandBuilder.Append(String.Format(@"SELECT * FROM {0}", t));
                             commandBuilder.Append(String.Format(@" WHERE {0}", whereClause));
+                            cmd = conn.CreateCommand();
                             cmd.CommandText = commandBuilder.ToString();
 
                             try
@@ -1092,6 +1097,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 {
                     
                     Logger.WriteException("buildResponse", e);
+                    return null;
                 }
                 
             }
@@ -1261,7 +1267,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                         int startBucketNumber = getBucketStartIndex(data.NumBuckets, b1Date, data.Scale, whereClauseData.EndDate, firstBucketIndex);
 
                         // ensure that valid indexes are generated and it is not possible for the end bucket index to be less than start bucket index
-                        if (endBucketNumber > 0 && startBucketNumber > 0 && startBucketNumber < endBucketNumber)
+                        if (endBucketNumber > 0 && startBucketNumber > 0 && startBucketNumber <= endBucketNumber)
                         {
                             for (int i = startBucketNumber; i <= endBucketNumber; ++i)
                             {
@@ -1433,7 +1439,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 return firstBucketIndex;
             }
 
-            for (int i = firstBucketIndex; i < totalNumBuckets; ++i)
+            for (int i = firstBucketIndex; i < firstBucketIndex + totalNumBuckets; ++i)
             {
                 DateTime? bucketDate = getBucketDate(i, b1Date.Value, scale, totalNumBuckets);
                 // See if the bucket date is on or before the end date
