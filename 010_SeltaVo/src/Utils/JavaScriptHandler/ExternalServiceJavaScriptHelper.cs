@@ -334,6 +334,13 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                 headers.Add(header.Key, String.Join(", ", header.Value));
                             }
                         }
+                        if (response.Content?.Headers != null)
+                        {
+                            foreach (var header in response.Content.Headers)
+                            {
+                                headers[header.Key] = String.Join(", ", header.Value);
+                            }
+                        }
                         string protocol = response.RequestMessage?.RequestUri?.Scheme.ToUpper() + " / " + response.Version.ToString();
 
                         if ("BLOB" == _expect)
@@ -405,6 +412,12 @@ namespace SeltaVo.Utils.JavaScriptHandler
             bool result = true;
             if (header.Value != null)
             {
+                if ((request.Content == null) && header.Key.ToLowerInvariant() is "content-type" or "content-length" or "content-disposition" or "content-encoding"
+                    or "content-language" or "content-range" or "content-location" or "content-md5" or "expires" or "last-modified")
+                {
+                    //no body is sent, so body headers are not added
+                    return result;
+                }
                 try
                 {
                     DateTimeOffset dtoTemp;
