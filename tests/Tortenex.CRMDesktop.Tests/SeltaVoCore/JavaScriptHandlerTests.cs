@@ -116,6 +116,15 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
         }
 
         [Fact]
+        public void A_translated_where_clause_keeps_dotted_names_signs_and_decimals()
+        {
+            var (ok, where) = JavaScriptHelpers.GetTranslatedWhereClause(true, new IdentityCcmTranslator(), null,
+                "WHERE account__vr.name__v != null AND rank__v > -1.5", "call2__v", ApiJsValues.QUERY_RECORDS, null);
+            Assert.True(ok);
+            Assert.Equal(" account__vr.name__v != null AND rank__v > -1.5", where);
+        }
+
+        [Fact]
         public void A_Nitro_record_query_runs_the_fields_filter_sort_and_limit_the_page_asked_for()
         {
             var queries = new List<string>();

@@ -116,7 +116,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     callBackArg = null;
                     callBackArgStringBuilder = null;
                     
-                    await webView.ExecuteScriptFunctionAsync(callBackFunctionName, new object[]{args});
+                    await webView.ExecuteScriptFunctionAsync(callBackFunctionName, args.ToArray());
                 }
                 catch (OutOfMemoryException outofMemExc)
                 {
@@ -1725,7 +1725,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             // make List of field names
 
             // last argument is someone need only one field.  In this case, just gimme field but we use same data structure
-            var hasFieldName = !argValues.ContainsKey(ApiJsKeys.FIELD_NAME);
+            var hasFieldName = argValues.ContainsKey(ApiJsKeys.FIELD_NAME) || argValues.ContainsKey(ApiJsKeys.FIELDS);
             var fieldNames = new List<String>();
             var translatedFieldNames = new List<String>();
             // check if fields match existing metadata
@@ -2311,7 +2311,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     // This character is not a reserved character. Contacenate to the current token and do not translate
                     currentTokenSB.Append(c);
                 }
-                else if (IsTokenSeparator(c))
+                else
                 {
                     // We have now read the end of the current token. Process it
                     if (!ProcessToken())
@@ -2340,12 +2340,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             // Text of delegates defined for readability
             bool IsTokenChar(char ch)
             {
-                return Char.IsLetterOrDigit(ch) || IsCharQuote(ch) || ch == '_';
-            }
-
-            bool IsTokenSeparator(char ch)
-            {
-                return ch == ' ' || ch == ',' || ch == '=' || ch == '>' || ch == '<' || ch == '!' || ch == '(' || ch == ')' || ch == '{' || ch == '}';
+                return Char.IsLetterOrDigit(ch) || IsCharQuote(ch) || ch == '_' || ch == '.';
             }
 
             bool IsReservedKeyword(string str)
@@ -2511,7 +2506,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                 if (!string.IsNullOrEmpty(dbExcludeClause))
                 {
-                    currentObjectWhereClause = currentObjectWhereClause + " AND " + dbExcludeClause;
+                    currentObjectWhereClause = String.IsNullOrEmpty(currentObjectWhereClause) ? dbExcludeClause : currentObjectWhereClause + " AND " + dbExcludeClause;
                 }
 
                 service.SQLConnection = origSQConnection;
