@@ -143,8 +143,8 @@ public abstract class MyInsightsJavaScriptHelpers2 : MyInsightsJavaScriptHelpers
     protected void setFieldValue(string key, object FildValue)
     {
         // Writes go only to a parsed fields dictionary. Existing keys are never overwritten, so
-        // the first value wins. When fields failed to parse, _fields is null here and this throws.
-        if (Fields != null && !string.IsNullOrEmpty(key) && !_fields!.ContainsKey(key))
+        // the first value wins. When fields failed to parse, nothing is written.
+        if (getFields() != null && !string.IsNullOrEmpty(key) && !_fields!.ContainsKey(key))
         {
             _fields[key] = FildValue;
         }
