@@ -762,14 +762,14 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                         foreach (var targetIdCollection in targetIds)
                         {
-                            // string.Equals treats two nulls as equal, so a report with no
-                            // external id matches a target that also lacks it.
+                            // Only ids the target entry actually gives are compared, so a report
+                            // with no external id never matches a target that also lacks it.
                             targetReport = accountReports.FirstOrDefault(accountReport =>
-                                    string.Equals(accountReport.id, targetIdCollection.Id, StringComparison.OrdinalIgnoreCase)
-                                    || string.Equals(accountReport.external_id__v, targetIdCollection.ExternalId, StringComparison.OrdinalIgnoreCase)
-                                    || string.Equals(accountReport.external_id__v, targetIdCollection.LegacyExternalId, StringComparison.OrdinalIgnoreCase)
-                                    || string.Equals(accountReport.studio_id__v, targetIdCollection.StudioId, StringComparison.OrdinalIgnoreCase)
-                                    || string.Equals(accountReport.studio_id__v, targetIdCollection.LegacyStudioId, StringComparison.OrdinalIgnoreCase)
+                                    (!string.IsNullOrEmpty(targetIdCollection.Id) && string.Equals(accountReport.id, targetIdCollection.Id, StringComparison.OrdinalIgnoreCase))
+                                    || (!string.IsNullOrEmpty(targetIdCollection.ExternalId) && string.Equals(accountReport.external_id__v, targetIdCollection.ExternalId, StringComparison.OrdinalIgnoreCase))
+                                    || (!string.IsNullOrEmpty(targetIdCollection.LegacyExternalId) && string.Equals(accountReport.external_id__v, targetIdCollection.LegacyExternalId, StringComparison.OrdinalIgnoreCase))
+                                    || (!string.IsNullOrEmpty(targetIdCollection.StudioId) && string.Equals(accountReport.studio_id__v, targetIdCollection.StudioId, StringComparison.OrdinalIgnoreCase))
+                                    || (!string.IsNullOrEmpty(targetIdCollection.LegacyStudioId) && string.Equals(accountReport.studio_id__v, targetIdCollection.LegacyStudioId, StringComparison.OrdinalIgnoreCase))
                             );
                             if (targetReport != null)
                             {
