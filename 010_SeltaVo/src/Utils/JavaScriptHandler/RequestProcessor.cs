@@ -151,9 +151,9 @@ namespace SeltaVo.Utils.JavaScriptHandler
                         else if (instance is XpagesViewSectionHelper xpagesViewSectionHelper)
                         {
                             var objectDefinition = ServiceLocator.Current.GetInstance<IMetadataProvider>();
-                            // Reads _htmlReport without a null check; when there is no report this
-                            // throws and the whole request is only logged.
-                            if (Enum.TryParse(objectDefinition.GetObjectTypeApiNameById(_htmlReport.object_type__v, "html_report__v", ObjectTypeFilter.None), true,
+                            // When there is no report the helper is left unconfigured and the
+                            // request still runs.
+                            if (_htmlReport != null && Enum.TryParse(objectDefinition.GetObjectTypeApiNameById(_htmlReport.object_type__v, "html_report__v", ObjectTypeFilter.None), true,
                                     out HTMLReportTypes htmlReportType))
                             {
                                 xpagesViewSectionHelper.HtmlReportType = htmlReportType;
