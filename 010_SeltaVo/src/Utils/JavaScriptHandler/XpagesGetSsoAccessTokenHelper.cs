@@ -55,8 +55,8 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 var responseJson = await RequestAccessToken();
                 var jsonObject = JObject.Parse(responseJson);
                 // Token and redirect URL are read only when responseStatus is "SUCCESS", compared
-                // without regard to case. Any other status leaves the token empty, so the sign-in
-                // window is opened.
+                // without regard to case. Any other status leaves the token and redirect URL empty,
+                // so failure is reported without opening the sign-in window.
                 if (string.Equals(jsonObject?.Value<string>("responseStatus"), RESPONSE_STATUS_SUCCESS, StringComparison.OrdinalIgnoreCase))
                 {
                     var data = jsonObject?.Value<JObject>(DATA_KEY);
@@ -64,10 +64,11 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     redirectUrl = data?.Value<string>("authorizationRedirectUrl");
                     // The redirect_uri query value marks the end of the sign-in flow. The
                     // navigation handler closes the window when a page URL starts with it.
-                    ssoRedirectUrl = System.Web.HttpUtility.ParseQueryString(redirectUrl).Get("redirect_uri");
-                    success = true;
+                    var queryStart = redirectUrl?.IndexOf('?') ?? -1;
+                    ssoRedirectUrl = queryStart >= 0 ? System.Web.HttpUtility.ParseQueryString(redirectUrl.Substring(queryStart + 1)).Get("redirect_uri") : null;
+                    success = token.IsSomething();
                 }
-                if (token.IsNothing())
+                if (token.IsNothing() && redirectUrl.IsSomething())
                 {
                     var window = new Microsoft.UI.Xaml.Window
                     {
@@ -89,15 +90,27 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     // the token again and sends the only response for this path.
                     window.Closed += async (sender, args) =>
                     {
-                        webView.CoreWebView2.NavigationCompleted -= navigationHandler;
-                        var responseData = await RequestAccessToken();
-                        var data = JObject.Parse(responseData);
-                        if (string.Equals(data?.Value<string>("responseStatus"), RESPONSE_STATUS_SUCCESS, StringComparison.OrdinalIgnoreCase))
+                        try
                         {
-                            var accessTokenData = data?.Value<JObject>(DATA_KEY);
-                            token = accessTokenData?.Value<string>("accessToken");
-                            redirectUrl = accessTokenData?.Value<string>("authorizationRedirectUrl");
-                            success = true;
+                            if (webView.CoreWebView2 != null)
+                            {
+                                webView.CoreWebView2.NavigationCompleted -= navigationHandler;
+                            }
+                            success = false;
+                            var responseData = await RequestAccessToken();
+                            var data = JObject.Parse(responseData);
+                            if (string.Equals(data?.Value<string>("responseStatus"), RESPONSE_STATUS_SUCCESS, StringComparison.OrdinalIgnoreCase))
+                            {
+                                var accessTokenData = data?.Value<JObject>(DATA_KEY);
+                                token = accessTokenData?.Value<string>("accessToken");
+                                redirectUrl = accessTokenData?.Value<string>("authorizationRedirectUrl");
+                                success = true;
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            success = false;
+                            Logger.WriteException("XpagesGetSsoAccessTokenHelper", e);
                         }
                         SendResponse(success, token);
                     };
