@@ -103,7 +103,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     // one opened.
                     var report = accountReports.Concat(reports)
                         .Concat(kolReports)
-                        .FirstOrDefault(htmlReport => htmlReport.id == id || htmlReport.external_id__v == externalId || htmlReport.studio_id__v == studioId);
+                        .FirstOrDefault(htmlReport => (id != null && htmlReport.id == id) || (externalId != null && htmlReport.external_id__v == externalId) || (studioId != null && htmlReport.studio_id__v == studioId));
 
                     // A missing report leaves success false, and the page receives the not-found
                     // error.
@@ -127,7 +127,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     var territoryInsightsDefault = RepoHTMLReports.GetReportsForType(HTMLReportTypes.territory_insights_default__v);
 
                     var report = territoryInsights.Concat(territoryInsightsDefault)
-                        .FirstOrDefault(htmlReport => htmlReport.id == id || htmlReport.external_id__v == externalId || htmlReport.studio_id__v == studioId);
+                        .FirstOrDefault(htmlReport => (id != null && htmlReport.id == id) || (externalId != null && htmlReport.external_id__v == externalId) || (studioId != null && htmlReport.studio_id__v == studioId));
 
                     if (report != null)
                     {
