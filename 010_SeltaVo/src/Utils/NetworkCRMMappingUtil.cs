@@ -61,9 +61,8 @@ namespace SeltaVo.Utils
                         networkAccount.ParentAddress = parent["address"]?.Value<string>();
                     }
 
-                    // This throws when the account has no "addresses" token at all, and the catch
-                    // block then decides whether the partial record is kept.
-                    if (account["addresses"].HasValues && account["addresses"].Children().Count() > 0 && !TortenexSettings.IsNASDisplayParentHCO)
+                    // An account with no "addresses" token at all skips this block.
+                    if (account["addresses"] != null && account["addresses"].HasValues && account["addresses"].Children().Count() > 0 && !TortenexSettings.IsNASDisplayParentHCO)
                     {           
                         foreach (var address in account["addresses"].Children())
                         {
@@ -120,8 +119,8 @@ namespace SeltaVo.Utils
                                     Address = p["address"]?.Value<string>(),
                                     CrmID = p["crmId"]?.Value<string>(),
                                     NetworkID = p["networkId"]?.Value<string>(),
-                                    RelationshhipCrmId = p["relationshipData"]["crmId"]?.Value<string>(),
-                                    RelationshipNetworkId = p["relationshipData"]["networkId"]?.Value<string>()
+                                    RelationshhipCrmId = p["relationshipData"]?["crmId"]?.Value<string>(),
+                                    RelationshipNetworkId = p["relationshipData"]?["networkId"]?.Value<string>()
 
                                 });
                             }
@@ -131,7 +130,7 @@ namespace SeltaVo.Utils
                     // Anything the first address pass added is discarded here, so every address
                     // list is rebuilt in full, whatever the parent display setting is.
                     networkAccount.Addresses.Clear();
-                    if (account["addresses"].HasValues)
+                    if (account["addresses"] != null && account["addresses"].HasValues)
                     {
                         foreach (var address in account["addresses"].Children())
                         {
@@ -230,7 +229,7 @@ namespace SeltaVo.Utils
                             else if (crmFieldDef.Type == FieldType.Object)
                             {
                                 var refmapping =
-                                    $"network_field_mapping__v = {ids} AND crm_lookup_id__v = '{safeVal}'";
+                                    $"network_field_mapping__v in {ids} AND crm_lookup_id__v = '{safeVal}'";
                                 var refItem =
                                        DataServiceUtils.GetObjectsByQuery("network_reference_mapping__v", new List<string>() { "network_reference_code__v" }, refmapping).FirstOrDefault();
                                 if (refItem != null)
