@@ -94,10 +94,10 @@ namespace SeltaVo.Utils
                         else if (value is DateTime?)
                         {
                             DateTime? dt = (DateTime?)value;
-                            // A null DateTime? also matches this branch, and .Value then throws;
-                            // the catch turns that into a false result.
                             sobj.SetValue(field.Name, dt.Value.ToLocalTime());
                         }
+                        else
+                            success = false;
                         break;
 
                     case FieldType.Date:
@@ -125,6 +125,8 @@ namespace SeltaVo.Utils
                             // Only the day is kept; the time of day is dropped.
                             sobj.SetValue(field.Name, dt.Value.Date);
                         }
+                        else
+                            success = false;
                         break;
 
                     case FieldType.Boolean:
@@ -151,6 +153,8 @@ namespace SeltaVo.Utils
                                         sobj.SetValue(field.Name, null);
                                 }
                             }
+                            else
+                                success = false;
                         }
                         break;
                     case FieldType.Time:
