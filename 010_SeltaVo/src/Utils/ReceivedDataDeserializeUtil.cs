@@ -452,9 +452,9 @@ namespace SeltaVo.Utils
             var filterStr = string.Empty;
             foreach (var pair in field.ActivePicklistValues)
             {
-                // Contains is a substring test, so "AB" in the input also matches an active value
-                // "A".
-                if (input.Contains(pair.Name))
+                // Only a whole ';'-separated entry of the input matches an active value, so "AB"
+                // does not match "A".
+                if (input.Split(';').Contains(pair.Name))
                 {
                     filterStr = filterStr + pair.Name + ";";
                 }

@@ -1,3 +1,5 @@
+using Metadata.SeltaVo.Metadata.VaultObject;
+using SeltaVo.Model;
 using SeltaVo.Utils;
 using Xunit;
 
@@ -31,5 +33,20 @@ public class ConvertHelperTests
         ConvertHelper.SetPropertyValue(t, typeof(Target).GetProperty(nameof(Target.Amount)), null);
         Assert.Equal(12, t.Count);
         Assert.Null(t.Amount);
+    }
+
+    [Fact]
+    public void A_received_multi_picklist_keeps_only_the_active_values_selected_whole()
+    {
+        var field = new Field
+        {
+            Name = "specialty__v", Type = FieldType.Picklist,
+            PicklistValues = new[] { new PicklistEntry { Name = "A" }, new PicklistEntry { Name = "AB" }, new PicklistEntry { Name = "C" } },
+        };
+        var sobj = new SObject { SObjName = "account__v", id = "0AC000000000001" };
+
+        ReceivedDataDeserializeUtil.SetSObjectAccordingToType(sobj, field, new KeyValuePair<string, object>("specialty__v", "AB;C"));
+
+        Assert.Equal("AB;C", sobj.GetValue("specialty__v"));
     }
 }
