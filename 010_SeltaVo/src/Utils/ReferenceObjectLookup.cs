@@ -143,7 +143,10 @@ namespace SeltaVo.Utils
             int removeIndex = IndexOf(value);
 
             // Remove the object.
-            RemoveAt(removeIndex);
+            if (removeIndex >= 0)
+            {
+                RemoveAt(removeIndex);
+            }
         }
 
         public void RemoveAt(int index)
