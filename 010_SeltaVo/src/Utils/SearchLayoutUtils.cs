@@ -50,7 +50,7 @@ public class SearchLayoutUtils
         {
             {
                 "em_attendee__v",
-                ImmutableList.Create("account_v","person__v","event__v","user__v")
+                ImmutableList.Create("account__v","person__v","event__v","user__v")
             },
             {
                 "em_event_material__v",
