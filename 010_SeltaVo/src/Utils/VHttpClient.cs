@@ -20,8 +20,7 @@ namespace SeltaVo.Utils
 
 		public async Task InvokeOnHttpClient(Func<HttpClient, Task<HttpResponseMessage>> func)
         {
-			HttpClientWithProxyCredentials httpClient = CreateHttpClient();
-
+			using (HttpClientWithProxyCredentials httpClient = CreateHttpClient())
 			using (var response = await func.Invoke(httpClient))
 			{
 				// Non-success status codes throw HttpRequestException before any body is read.
@@ -31,8 +30,7 @@ namespace SeltaVo.Utils
 
 		public async Task<T> InvokeOnHttpClient<T>(Func<HttpClient, Task<HttpResponseMessage>> func)
         {
-			HttpClientWithProxyCredentials httpClient = CreateHttpClient();
-
+			using (HttpClientWithProxyCredentials httpClient = CreateHttpClient())
 			using (var response = await func.Invoke(httpClient))
 			{
 				response.EnsureSuccessStatusCode();
