@@ -65,8 +65,8 @@ namespace SeltaVo.View.AOC
 
             Grid lhsHeaders = new Grid();
             lhsHeaders.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            // The rest width is reset on each header rebuild, but the first width is not, so it
-            // grows by one column's width each time the header is rebuilt.
+            // Both widths are reset on each header rebuild.
+            _firstColumnWidth = 0.0;
             _restColumnWidth = 0.0;
 
             // Zero on a fresh grid; it indexes the pinned column and is then reused to count
