@@ -45,9 +45,8 @@ namespace SeltaVo.View.AOC
             if (vmAoc == null || vmAoc.Model == null) return false;
             if (ViewMode)
             {
-                // Equals is called on the status value, so a null status would throw here rather
-                // than show the button.
-                if (vmAoc.AOC.content_acknowledgement_status__v.Equals("completed__v") && detail.Name == "edit__v")
+                // A null status is treated as not completed, so the button is shown.
+                if (string.Equals(vmAoc.AOC.content_acknowledgement_status__v, "completed__v") && detail.Name == "edit__v")
                     return false;
             }
             else
