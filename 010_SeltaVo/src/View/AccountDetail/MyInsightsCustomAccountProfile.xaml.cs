@@ -87,8 +87,8 @@ namespace SeltaVo.View.AccountDetail
             var titlebar =
                 TitlebarUtils.GetTitlebar(CachedTitlebarType.AccountDetail, _vm.Account?.id);
 
-            // Margin is set before the null-conditional call, so a null titlebar would throw here.
-            titlebar.Margin = new Thickness(16, 16, 16, 0);
+            // Margin is set before the null-conditional call, only when a titlebar was found.
+            if (titlebar != null) titlebar.Margin = new Thickness(16, 16, 16, 0);
 
             titlebar?.AddTitlebar(_vm, mainGrid, 0);
         }
