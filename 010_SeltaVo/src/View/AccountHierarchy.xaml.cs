@@ -238,7 +238,7 @@ namespace SeltaVo.View
         {
             TortenexSunrisebar sunrisebar = GetSunrisebar();
             sunrisebar?.AddSunrisebar(_viewModel, SunriseBarHolder, 0);
-            sunrisebar.SelectHeaderByName("View_Hierarchy_vod");
+            sunrisebar?.SelectHeaderByName("View_Hierarchy_vod");
         }
 
         private void RemoveSunrisebar()
