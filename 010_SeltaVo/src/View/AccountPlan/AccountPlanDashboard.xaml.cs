@@ -91,7 +91,7 @@ namespace SeltaVo.View.AccountPlan
         private void AddTitlebar()
         {
             var titlebar = TitlebarUtils.GetTitlebar(CachedTitlebarType.AccountPlanDetail, _vm.AccountPlan.id);
-            titlebar.Margin = new(16, 16, 16, 0);
+            if (titlebar != null) titlebar.Margin = new(16, 16, 16, 0);
             titlebar?.AddTitlebar(_vm, mainGrid, 0);
             
             TitlebarUtils.SetTitlebarParentDataContext(titlebar, _vm);
