@@ -32,12 +32,17 @@ namespace SeltaVo.View.AccountPlan
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // On back navigation the existing DataContext and bottom bar state are kept as they
-            // were.
+            this.DataContext = _myData;
+
+            if (accountPlanListView != null)
+            {
+                accountPlanListView.SelectionChanged -= AccountPlanListView_SelectionChanged;
+                accountPlanListView.SelectionChanged += AccountPlanListView_SelectionChanged;
+            }
+
+            // On back navigation the bottom bar state is kept as it was.
             if (e.NavigationMode == NavigationMode.Back)
                 return;
-
-            this.DataContext = _myData;
 
             // The bar is opened and made sticky so it stays visible; the Closing handler reopens
             // it if it starts to close.
