@@ -324,9 +324,9 @@ namespace SeltaVo.View.AccountProfiling
 
         private static DataTemplate GenerateTooManyMetricsError(string title)
         {
-            var message = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_RATINGS_TOO_MANY_VALUES, MessageCatalogConstants.MSG_CAT_RATINGS, title);
-            // The message is placed straight into a XAML attribute. A quote or angle bracket in
-            // the localized text or in the title would break parsing, and Load would throw.
+            var message = System.Security.SecurityElement.Escape(MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_RATINGS_TOO_MANY_VALUES, MessageCatalogConstants.MSG_CAT_RATINGS, title));
+            // The message is escaped before it is placed into a XAML attribute, so a quote or
+            // angle bracket in the localized text or in the title does not break parsing.
             return (DataTemplate)Microsoft.UI.Xaml.Markup.XamlReader.Load($@"
                 <DataTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
                               xmlns:designSystem='using:Tortenex.CrmDesktop.Views.Controls.DesignSystem'>
@@ -440,7 +440,7 @@ namespace SeltaVo.View.AccountProfiling
                                  Margin='0,0,8,0' VerticalAlignment='Center' Visibility='{dotVisibility}' />
                         <TextBlock Grid.Column='1' Text='{{Binding {displayRef}}}'
                                    VerticalAlignment='Center' TextTrimming='CharacterEllipsis' {fontWeightBinding} />
-                        <TextBlock Grid.Column='1' Text='{column.Title}'
+                        <TextBlock Grid.Column='1' Text='{System.Security.SecurityElement.Escape(column.Title)}'
                                    VerticalAlignment='Center' TextTrimming='CharacterEllipsis' Foreground='{{ThemeResource TextFillColorDisabledBrush}}'
                                    Visibility='{{Binding {displayRef}, Converter={{StaticResource InvertedEmptyToVisibilityConverter}}}}'/>
 
@@ -456,7 +456,7 @@ namespace SeltaVo.View.AccountProfiling
                         <TextBlock Text='{{Binding {displayRef}}}'
                                    Padding='12,2,5,2' VerticalAlignment='Center' {fontWeightBinding}
                                    />
-                        <TextBlock Text='{column.Title}'
+                        <TextBlock Text='{System.Security.SecurityElement.Escape(column.Title)}'
                                    Padding='5,2,5,2' VerticalAlignment='Center'
                                    Foreground='{{ThemeResource TextFillColorDisabledBrush}}'
                                    Visibility='{{Binding {displayRef}, Converter={{StaticResource InvertedEmptyToVisibilityConverter}}}}'
@@ -538,11 +538,10 @@ namespace SeltaVo.View.AccountProfiling
                 if (saveResult.CellErrors == 0)
                 {
                     profilingSheet.profiling_sheet_status__v = "submitted__v";
-                    // The comment flag forces a save even when no cells changed. A status change
-                    // alone only reaches the repository together with a cell or comment change.
+                    // The status change forces a save even when no cells or comment changed.
+                    didUpdateProfilingSheet = true;
                     if (profilingSheet.comment__v != commentBox.Text)
                     {
-                        didUpdateProfilingSheet = true;
                         profilingSheet.comment__v = commentBox.Text;
                     }
                 }
