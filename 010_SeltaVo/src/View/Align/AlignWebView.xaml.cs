@@ -30,9 +30,8 @@ namespace SeltaVo.View.Align
             try
             {
                 DataContext = ViewModel = new VMAlignWebView();
-                // NavigateToString renders the request message's text as HTML; it does not send
-                // the request.
-                WebViewer.NavigateToString(ViewModel.HttpRequestMessage.ToString());
+                // The web view navigates to the feedback page's address.
+                WebViewer.Source = ViewModel.HttpRequestMessage;
             }
             catch (Exception ex)
             {
