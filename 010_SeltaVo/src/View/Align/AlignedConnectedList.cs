@@ -354,18 +354,20 @@ namespace SeltaVo.View.Align
         /// </summary>
         internal virtual void BindItemsSource()
         {
-            // AlignedObjects is enumerated without a null check, so a null list with a non-null
-            // context throws.
+            // A null AlignedObjects list with a non-null context is treated as empty.
             if (_dataContext != null && _sourceColl.Count==0)
             {
                 List<AlignConnectedObject> tempColl = DataContext.AlignedObjects;
                 _sourceColl.Clear();
-                foreach (var item in tempColl)
+                if (tempColl != null)
                 {
-                    _sourceColl.Add(item);
+                    foreach (var item in tempColl)
+                    {
+                        _sourceColl.Add(item);
+                    }
                 }
-                _rl.ItemsSource = _sourceColl;
             }
+            _rl.ItemsSource = _sourceColl;
         }
     }
 }
