@@ -177,7 +177,12 @@ namespace SeltaVo.View.Align
             // "process" is skipped here as it is in the header and the row template, so the
             // default sort column is the first column the user can actually see. The Count check
             // above covers an empty field list.
-            AlignField firstField = DataContext.meta.fields.Where(x => x.name != "process").ToList()[0];
+            var visibleFields = DataContext.meta.fields.Where(x => x.name != "process").ToList();
+            if (visibleFields.Count < 1)
+            {
+                return new RelatedlistSortCmdParam("","");
+            }
+            AlignField firstField = visibleFields[0];
             RelatedlistSortCmdParam retVal =  new RelatedlistSortCmdParam(firstField.name, firstField.label);
             retVal.Ascending = true;
             return retVal;
