@@ -82,7 +82,7 @@ namespace SeltaVo.View.Align
         {
             // With no sibling projects the popup never opens, so the list of projects is never
             // shown empty.
-            if (_vm.SiblingProjects == null || _vm.SiblingProjects.Count == 0)
+            if (_vm == null || _vm.SiblingProjects == null || _vm.SiblingProjects.Count == 0)
             {
                 return;
             }
