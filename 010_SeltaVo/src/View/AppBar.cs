@@ -241,17 +241,17 @@ namespace SeltaVo.View
                         {
                             if (!string.IsNullOrEmpty(tabUrl))
                             {
-                                // The tapped element's DataContext is expected to be VMAccounts on
-                                // this page.
-                                VMAccounts vmAccount = (e.OriginalSource as FrameworkElement).DataContext as VMAccounts;
+                                // The page shown in the navigation frame is expected to have
+                                // VMAccounts as its DataContext.
+                                VMAccounts vmAccount = (_navigationService.Frame?.Content as FrameworkElement)?.DataContext as VMAccounts;
                                 // If user selected a View, append the viewId to the URL.
-                                if (vmAccount.SelectedDataView != null)
+                                if (vmAccount?.SelectedDataView != null)
                                 {
                                     // Each key is appended with '&', so the tab URL is expected to
                                     // already contain a '?'.
                                     tabUrl = tabUrl + "&vwid=" + vmAccount.SelectedDataView.ViewId;
                                 }
-                                if (vmAccount.SelectedDataTerritory != null)
+                                if (vmAccount?.SelectedDataTerritory != null)
                                 {
                                     tabUrl = tabUrl + "&terrid=" + vmAccount.SelectedDataTerritory.Key;
                                 }
