@@ -114,7 +114,7 @@ namespace SeltaVo.View.Behaviors
             // The binding must be set on the checkbox itself, since InternalStateChanged casts its
             // sender to CheckBox.
             nullableCheckbox.SetBinding(InternalStateProperty, binding);
-            nullableCheckbox.IsChecked = (bool?)InternalState;
+            nullableCheckbox.IsChecked = (bool?)nullableCheckbox.GetValue(InternalStateProperty);
         }
 
         public void Detach() { }
