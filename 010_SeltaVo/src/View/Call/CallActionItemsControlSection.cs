@@ -169,10 +169,10 @@ namespace SeltaVo.View.Call
      else if (e?.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
      {
       var insertIndex = e.NewStartingIndex;
-      var newItems = e.NewItems.OfType<VMCallActionItems>().ToList();
+      var newItems = e.NewItems.Cast<object>().ToList();
       if (newItems.Count > 0)
       {
-       var wrappers = _actionItemsVM.AvailableActionItems.Select((x, index) => new MultipartItemWrapper(x, GetActionItemTemplate(IsEditMode, index == _actionItemsVM.AvailableActionItems.Count - 1))).ToList<object>();
+       var wrappers = _actionItemsVM.AvailableActionItems.Skip(insertIndex).Take(newItems.Count).Select((x, index) => new MultipartItemWrapper(x, GetActionItemTemplate(IsEditMode, insertIndex + index == _actionItemsVM.AvailableActionItems.Count - 1))).ToList<object>();
        _items.InsertRange(insertIndex, wrappers);
        
        object previousItem;
