@@ -89,7 +89,7 @@ namespace SeltaVo.View.Call
                     followup.Subject = task.Subject;
                     if (followup.Subject == null || followup.Subject == string.Empty)
                     {
-                        followup.Subject = "test subject";
+                        followup.Subject = string.Empty;
                     }
                     // The subject can be changed only when it matches the name of a default
                     // follow-up template.
