@@ -301,6 +301,7 @@ namespace SeltaVo.View.Call
                         }
                         else
                         {
+                            InitOneEntryPageField(co);
                             var displayOrderEnabled = _metadataProvider.GetObjectField("display_order__v", "call_objective__v", true) != null;
                             var vmGroup = new VMCallObjectiveGroup()
                             {
