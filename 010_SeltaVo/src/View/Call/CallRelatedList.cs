@@ -72,7 +72,7 @@ class CallRelatedList : TortenexRelatedList
 
             dataService.ObjectName = MCall.GetObjectName;
             dataService.SelectFields = new HashSet<string>();
-            foreach (var propertyInfo in typeof(MAccount).GetTypeInfo().DeclaredProperties)
+            foreach (var propertyInfo in typeof(MCall).GetTypeInfo().DeclaredProperties)
             {
                 dataService.SelectFields.Add(propertyInfo.Name);
             }
