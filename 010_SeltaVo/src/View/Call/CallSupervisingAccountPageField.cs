@@ -30,7 +30,7 @@ class CallSupervisingAccountPageField(DescribeFieldConfig descr) : TortenexPageF
     internal override FrameworkElement? CreateControlInstance()
     {
         // read-only if not edit, as save as draft or pending signature request
-        if (CallData.VMState == eObjectState.New || CallData.HasPendingAsyncSignatureRequest)
+        if (!CallData.IsEditMode() || CallData.HasPendingAsyncSignatureRequest)
         {
             var readOnlyControl = new TextBox { Style = Application.Current.Resources["TortenexValueTextBoxStyle"] as Style, };
             if (!string.IsNullOrEmpty(CallData.Call.supervising_physician__v))
