@@ -90,8 +90,8 @@ namespace SeltaVo.View.Call
             PageFieldBinding.Mode = BindingMode.TwoWay;
             cb.SetBinding(ComboBox.SelectedValueProperty, PageFieldBinding);
             // Remembered when the control is created. The selection handler compares against it,
-            // and cancel restores it. It is not updated on confirm, so later comparisons are still
-            // against this value.
+            // and cancel restores it. It is updated on confirm, so later comparisons are against
+            // the confirmed value.
             _callTerritory = CallData.Call.territory__v;
 
             cb.SelectionChanged += territory_SelectionChanged;
@@ -116,6 +116,7 @@ namespace SeltaVo.View.Call
 
         private void territory_ConfirmChanged(object s, RoutedEventArgs e)
         {
+            _callTerritory = CallData.Call.territory__v;
             CallData.TerritoryChanged();
         }
 
