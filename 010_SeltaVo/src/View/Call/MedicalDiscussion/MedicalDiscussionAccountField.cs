@@ -34,8 +34,14 @@ public class MedicalDiscussionAccountField : TortenexPageField
         ComboBox AccountsComboBox = new ComboBox();
         AccountsComboBox.SetBinding(ItemsControl.ItemsSourceProperty, (BindingBase)ItemsBinding);
 
-        // SelectedValuePath is set, but no selected value or item is bound here.
+        // SelectedValuePath is set, and the selected value is bound to the discussion's account.
         AccountsComboBox.SelectedValuePath = "CallDiscussion.account__v";
+        Binding SelectedBinding = new Binding
+        {
+            Mode = BindingMode.TwoWay,
+            Path = new PropertyPath("CallDiscussion.account__v")
+        };
+        AccountsComboBox.SetBinding(ComboBox.SelectedValueProperty, (BindingBase)SelectedBinding);
         AccountsComboBox.ItemTemplate = Application.Current.Resources["CallDiscussionProductTemplate"] as DataTemplate;
 
         AccountsComboBox.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
