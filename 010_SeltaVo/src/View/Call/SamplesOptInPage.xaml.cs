@@ -359,7 +359,7 @@ namespace SeltaVo.View.Call
 
             // Get the minimum points check progressively
             // Signature required unless a paper consent id can be and is given
-            if (_minLength > 0 && SignatureCanvas.Children.Count - _initialChildrenOnCanvas < ConstantsAPI.MINIMUM_SIGNATURE_POINTS)
+            if (_minLength > 0 || SignatureCanvas.Children.Count - _initialChildrenOnCanvas < ConstantsAPI.MINIMUM_SIGNATURE_POINTS)
                 if (_metadataProvider.GetObjectField("signature_id__v", "multichannel_consent__v") == null
                     || string.IsNullOrEmpty(PaperConsentTextBox.Text))
                     _vm.AddError(SampleOptInMessageManager.GetSampleOptInSignatureRequiredMessage());
