@@ -49,6 +49,8 @@ public sealed partial class SignaturePage : Page, IModalPage
     private bool _existingSignature;
     private bool _exited;
     private int _initialChildrenOnCanvas;
+    private bool _changesLocked;
+    private EventHandler<object> _swapSigneeClosedHandler;
     private Popup swapSigneePopup;
     private Popup selectShipToPopup;
     private CallSignaturePageResult _CallSignaturePageResult;
@@ -353,8 +355,11 @@ public sealed partial class SignaturePage : Page, IModalPage
         {
             _vmCallReport.SignNow();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            var message = new Windows.UI.Popups.MessageDialog(ex.Message);
+            WinRT.Interop.InitializeWithWindow.Initialize(message, App.WindowHandle);
+            _ = message.ShowAsync();
             return;
         }
     }
@@ -492,11 +497,12 @@ public sealed partial class SignaturePage : Page, IModalPage
                         }
                         // Accept is enabled only once the strokes cover MINIMUM_SIGNATURE_LENGTH
                         // in total and at least MINIMUM_SIGNATURE_POINTS lines were added since
-                        // load. The !appBarAccept.IsEnabled check makes the lock-down of ship-to,
+                        // load. The !_changesLocked check makes the lock-down of ship-to,
                         // swap-signer and graphic pick run once per signature rather than on every
                         // later segment.
-                        if (_minLength <= 0 && SignatureCanvas.Children.Count - _initialChildrenOnCanvas >= ConstantsAPI.MINIMUM_SIGNATURE_POINTS && !appBarAccept.IsEnabled)
+                        if (_minLength <= 0 && SignatureCanvas.Children.Count - _initialChildrenOnCanvas >= ConstantsAPI.MINIMUM_SIGNATURE_POINTS && !_changesLocked)
                         {
+                            _changesLocked = true;
                             enableSelectShipToAddress(false);
                             enableSwapSigner(false);
                             enableGraphicPick(false);
@@ -641,6 +647,7 @@ public sealed partial class SignaturePage : Page, IModalPage
         }
         // The length budget is reset so that a new signature must again meet the full minimum.
         _minLength = ConstantsAPI.MINIMUM_SIGNATURE_LENGTH;
+        _changesLocked = false;
         enableSignatureCapture = true;
         AllowChanges(true);
         SignatureTime.Text = DateTime.Now.ToString("f", LocalizationUtils.Culture);
@@ -811,8 +818,7 @@ public sealed partial class SignaturePage : Page, IModalPage
             }
             _vmCallReport.Call.signature__v = signature;
             _vmCallReport.Call.signature_page_image__v = _vm.LogoImage;
-            // SignNow failures are swallowed in saveSign, so Accept gives no error if saving
-            // fails.
+            // SignNow failures are reported by saveSign in a message dialog.
             saveSign();
         }
         catch (Exception)
@@ -881,14 +887,17 @@ public sealed partial class SignaturePage : Page, IModalPage
         swapSigneePopup.Height = App.Window.Bounds.Height;
         swapSigneePopup.Width = App.Window.Bounds.Width;
         swapSigneePopup.Child = lookup;
-        // A handler is added on every swap, because the popup is reused across swaps.
-        swapSigneePopup.Closed += (s, arg) =>
+        // The popup is reused across swaps, so the previous swap's handler is replaced.
+        if (_swapSigneeClosedHandler != null)
+            swapSigneePopup.Closed -= _swapSigneeClosedHandler;
+        _swapSigneeClosedHandler = (s, arg) =>
         {
             if (vmSwapSignee.HasError())
             {
                 _vm.NewCall = null;
             }
         };
+        swapSigneePopup.Closed += _swapSigneeClosedHandler;
 
         lookup.SearchCancelled += (s, arg) =>
         {
