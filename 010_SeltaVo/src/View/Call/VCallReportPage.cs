@@ -418,9 +418,13 @@ namespace SeltaVo.View.Call
             }
 
             // This replaces the whole flyout model, so any scheduling buttons inserted earlier are
-            // dropped. ProcessSchedulingButtons adds them again only if its once-only flag is
-            // still unset.
+            // dropped. The once-only flag is cleared so that ProcessSchedulingButtons adds them
+            // to the new model.
             ViewModel.ActionFlyoutVM = new VMActionItems(ViewModel, items);
+            lock (_schedulingLock)
+            {
+                _hasSchedulingBeenChecked = false;
+            }
             ProcessSchedulingButtons();
         }
 
@@ -991,9 +995,9 @@ namespace SeltaVo.View.Call
             // property-changed handler as well as from InitVMActionFlyout.
             lock (_schedulingLock)
             {
-                // The scheduling buttons are added at most once per page instance, and only after
-                // the user check has finished. InitVMActionFlyout calls this again on every
-                // rebuild, so without this flag the meeting buttons would be prepended repeatedly.
+                // The scheduling buttons are added at most once per flyout model, and only after
+                // the user check has finished. InitVMActionFlyout clears this flag when it replaces
+                // the model, so the meeting buttons are not prepended repeatedly to one model.
                 if (!_hasSchedulingBeenChecked && ViewModel.RemoteMeetingVM.IsUserEngageCheckComplete)
                 {
                     _hasSchedulingBeenChecked = true;
