@@ -77,7 +77,7 @@ namespace SeltaVo.View.CallObjectives
             // Only the delete action of an objective with a loaded record is checked; every other
             // action goes straight to the base rule.
             if (detail.Name == "delete__v" && DataContext != null && 
-                (DataContext as VMCallObjectiveInCallReport) is var vCallObjective && vCallObjective.Objective is { } callObjective)
+                DataContext is VMCallObjectiveInCallReport vCallObjective && vCallObjective.Objective is { } callObjective)
             {
                 var currCallId = callObjective.call2__v;
                 if (!string.IsNullOrEmpty(currCallId))
