@@ -37,6 +37,7 @@ namespace SeltaVo.View.CoachReporting
 
             AddTitlebar();
 
+            itemListView.Items.Clear();
             foreach (var item in _vm.DetailSections)
             {
                 itemListView.Items.Add(item);
@@ -44,6 +45,7 @@ namespace SeltaVo.View.CoachReporting
 
             // The error bar's margin is set only when validation errors exist, so the row takes no
             // space otherwise.
+            ErrorBarHolder.Children.Clear();
             var infoBar = _vm.DetailPage.BuildValidationErrorsInfoBar();
             if (infoBar is not null)
             {
