@@ -99,7 +99,7 @@ namespace SeltaVo.View.CoachReporting
                         string outboundName = field.DefnField.RelationshipOutboundName;
                         // The Contains check stops a row that matches in several columns from
                         // being added more than once.
-                        if (item.References[outboundName].name__v.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0 && !list.Contains(item))
+                        if (item.References != null && item.References.TryGetValue(outboundName, out var reference) && reference?.name__v?.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0 && !list.Contains(item))
                         {
                             list.Add(item);
                         }
