@@ -18,12 +18,12 @@ namespace SeltaVo.View.Contract
 
             // The header labels come from the attachment object's field metadata; a field with no
             // definition leaves its header blank.
-            Field hdrField = _metadataProvider.GetFieldDefn("attachment__sys", "name__v", true);
+            Field hdrField = _metadataProvider.GetFieldDefn("attachment__sys", "file_name__sys", true);
             if (hdrField != null) 
             {
                 HeaderName.Text = hdrField.Label;
             }
-            hdrField = _metadataProvider.GetFieldDefn("attachment__sys", "Description", true);
+            hdrField = _metadataProvider.GetFieldDefn("attachment__sys", "description__sys", true);
             if (hdrField != null) 
             {
                 HeaderDescription.Text = hdrField.Label;
