@@ -330,19 +330,19 @@ namespace SeltaVo.View.Contract
 		/// </summary>
 		private void UpdateVisualSteteButton()
 		{
-			if (_contractHeader.IsChecked.HasValue)
+			if (_contractHeader != null && _contractHeader.IsChecked.HasValue)
 				if (_contractHeader.IsChecked.Value)
 				{
 					VisualStateManager.GoToState(_contractHeader, "Checked", false);
 					return;
 				}
-			if (_contractPartnerBtn.IsChecked.HasValue)
+			if (_contractPartnerBtn != null && _contractPartnerBtn.IsChecked.HasValue)
 				if (_contractPartnerBtn.IsChecked.Value)
 				{
 					VisualStateManager.GoToState(_contractPartnerBtn, "Checked", false);
 					return;
 				}
-			if (_contractLineBtn.IsChecked.HasValue)
+			if (_contractLineBtn != null && _contractLineBtn.IsChecked.HasValue)
 				if (_contractLineBtn.IsChecked.Value)
 					VisualStateManager.GoToState(_contractLineBtn, "Checked", false);
 		}
