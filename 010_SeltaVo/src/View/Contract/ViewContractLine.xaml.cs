@@ -190,6 +190,7 @@ namespace SeltaVo.View.Contract
 
 			// remove the current selection from the Products ListView and details view
 			(DataContext as VMContract).SelectedLine = null;
+			(DataContext as VMContract).RLSelectedLine = null;
 		}
 
         private void Brand_SelectionChanged(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
