@@ -125,15 +125,16 @@ public sealed partial class Timeline : global::Microsoft.UI.Xaml.Controls.UserCo
 
 	/// <summary>
 	/// Manipulation stays blocked until the view model reports DataLoadComplete. The view model is
-	/// taken from DataContext only once, so the handler is attached once.
+	/// taken from DataContext only once; the handler is attached on each Loaded and removed on Unloaded.
 	/// </summary>
 	private void overviewListView_Loaded(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e) {
 		_allowManipulation = false;
 		if (_vm == null && base.DataContext != null && base.DataContext is global::SeltaVo.ViewModel.Account.Overview.VMAccountOverview) {
 			_vm = base.DataContext as global::SeltaVo.ViewModel.Account.Overview.VMAccountOverview;
-			if (_vm != null) {
-				_vm.DataLoadComplete += _vm_DataLoadComplete;
-			}
+		}
+		if (_vm != null) {
+			_vm.DataLoadComplete -= _vm_DataLoadComplete;
+			_vm.DataLoadComplete += _vm_DataLoadComplete;
 		}
 	}
 
