@@ -51,6 +51,10 @@ namespace SeltaVo.View.Controls.AccountOverview
             protected override string GetNameCore()
             {
                 var vm = _expander.DataContext as ViewModel.Account.Overview.VMMonthSummaryItem;
+                if (vm == null)
+                {
+                    return base.GetNameCore();
+                }
                 return $"Summary Item: {vm.AutomationType} - {vm.Count}";
             }
         }
