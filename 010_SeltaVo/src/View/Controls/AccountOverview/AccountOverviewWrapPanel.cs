@@ -11,8 +11,8 @@ namespace SeltaVo.View.Controls.AccountOverview
 
         public HorizontalAlignment HorizontalContentAlignment
         {
-            get { return (HorizontalAlignment) GetValue(FrameworkElement.HorizontalAlignmentProperty); }
-            set { SetValue(FrameworkElement.HorizontalAlignmentProperty, value); }
+            get { return (HorizontalAlignment) GetValue(HorizontalContentAlignmentProperty); }
+            set { SetValue(HorizontalContentAlignmentProperty, value); }
         }
         
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(AccountOverviewWrapPanel), null);
