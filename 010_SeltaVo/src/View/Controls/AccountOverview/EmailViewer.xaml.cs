@@ -70,6 +70,10 @@ namespace SeltaVo.View.Controls.AccountOverview {
 		}
 
 		private void EmailWebView_CoreWebView2Initialized(WebView2 sender, CoreWebView2InitializedEventArgs args) {
+			// Nothing to set up when initialization failed or the popup was closed meanwhile.
+			if (emailWebView?.CoreWebView2 == null) {
+				return;
+			}
 			emailWebView.CoreWebView2.Settings.AreDevToolsEnabled = false;
 			emailWebView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
 
@@ -119,8 +123,8 @@ namespace SeltaVo.View.Controls.AccountOverview {
 		}
 
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
-			if (this.emailWebView != null) {
-				// Assumes the core was created; the field is cleared below, so this runs only on
+			if (this.emailWebView != null && this.emailWebView.CoreWebView2 != null) {
+				// Skipped when the core was never created; the field is cleared below, so this runs only on
 				// the first unload.
 				this.emailWebView.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
 			}
