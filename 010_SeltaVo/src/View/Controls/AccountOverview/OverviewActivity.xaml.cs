@@ -259,7 +259,7 @@ namespace SeltaVo.View.Controls.AccountOverview
             ViewModel.Account.Overview.VMActivityDetails viewModelActivity = (ViewModel.Account.Overview.VMActivityDetails)item;
             ViewModel.Account.Overview.ActivityType activityType = ViewModel.Account.Overview.ActivityType.Blank;
             if (viewModelActivity.Model is Model.MMultiChannelActivity)
-                _ = ((Model.MMultiChannelActivity)viewModelActivity.Model).ActivityType;
+                activityType = ((Model.MMultiChannelActivity)viewModelActivity.Model).ActivityType;
 
             DataTemplate template = this.BlankTemplate;
             switch (activityType)
