@@ -2,6 +2,7 @@ using SeltaVo.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
@@ -31,6 +32,8 @@ namespace SeltaVo.View.Controls
         // To keep track of every button in the list. Since the width of every button in a listview is the size of the largest button, if the largest one expands in size then 
         // we want to resize all of the others
         private readonly List<WeakReference<Button>> _Buttons = new List<WeakReference<Button>>();
+        // The ActionItem each grid was last bound with, so it can be unbound after the DataContext changes.
+        private readonly ConditionalWeakTable<Grid, ActionItem> _BoundItems = new ConditionalWeakTable<Grid, ActionItem>();
         public ActionItemListCtrl()
         {
             this.InitializeComponent();
@@ -76,7 +79,8 @@ namespace SeltaVo.View.Controls
 
             // Clear must come before Set so a Click handler is not attached twice and old bindings
             // do not linger.
-            ClearBinding(grid, actionItem);
+            if (_BoundItems.TryGetValue(grid, out var boundItem))
+                ClearBinding(grid, boundItem);
             SetBinding(grid, actionItem);
         }
 
@@ -184,8 +188,17 @@ namespace SeltaVo.View.Controls
                 button.ClearValue(FrameworkElement.TagProperty);
 
                 // The branches mirror SetButtonBinding's Click/CommandPath branches. An
-                // OverrideCommand is not removed here; SetButtonBinding sets it again on the next
-                // bind.
+                // OverrideCommand is removed here as well.
+                if (actionItem.OverrideCommand != null)
+                {
+                    button.ClearValue(ButtonBase.CommandProperty);
+                }
+
+                if (actionItem.Children.Any())
+                {
+                    button.ClearValue(Button.FlyoutProperty);
+                }
+
                 if (actionItem.ActionItemClick != null)
                 {
                     button.Click -= actionItem.ActionItemClick;
@@ -261,6 +274,7 @@ namespace SeltaVo.View.Controls
             if (actionItem == null)
                 return;
 
+            _BoundItems.AddOrUpdate(grid, actionItem);
             SetGridVisibilityBinding(grid, actionItem);
             var button = grid.GetFirstDescendantOfType<DSButton>();
             if (button != null)
@@ -359,7 +373,7 @@ namespace SeltaVo.View.Controls
                 {
                     button.SetBinding(ButtonBase.CommandParameterProperty, actionItem.CommandParameterBinding);
                 }
-                else if (actionItem.CommandParameter != null && !(actionItem.CommandParameter is string s3 && s3 == "PlacementTargetButton"))
+                else if (actionItem.CommandParameter != null && !(actionItem.CommandParameter is string s3 && (s3 == "PlacementTargetButton" || s3 == "ActionItemParentButton")))
                 {
                     button.CommandParameter = actionItem.CommandParameter;
                 }
