@@ -167,7 +167,7 @@ namespace SeltaVo.View.Controls.Attachments
             }
             else if(parentRecord != null)
             {
-                 if (moreButtonDatacontext.CanRecordBeEditted(parentRecord))
+                 if (moreButtonDatacontext.IsEditable() && moreButtonDatacontext.CanRecordBeEditted(parentRecord))
                 {
                     actionItems.Add(new ActionItem(null){   
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_EDIT, MessageCatalogConstants.MSG_CAT_COMMON, "Edit"),
@@ -177,7 +177,7 @@ namespace SeltaVo.View.Controls.Attachments
                         DSButtonStyle = DSButtonStyle.Borderless,
                         DSButtonType = DSButtonType.Default});
                 }
-                if (moreButtonDatacontext.CanRecordBeDeleted(parentRecord))
+                if (moreButtonDatacontext.IsDeleteable() && moreButtonDatacontext.CanRecordBeDeleted(parentRecord))
                 {
                     actionItems.Add(new ActionItem(null){   
                         DisplayName = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_DELETE, MessageCatalogConstants.MSG_CAT_COMMON, "Delete"),
