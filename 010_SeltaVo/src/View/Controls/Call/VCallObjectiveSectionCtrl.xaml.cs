@@ -62,7 +62,11 @@ namespace SeltaVo.View.Controls.Call
                 // the tree, does not stack a duplicate section. When buildPage returns null, the
                 // panel simply stays empty.
                 currentSP.Children.Clear();
-                currentSP.Children.Add(buildPage(ViewModel));
+                FrameworkElement builtPage = buildPage(ViewModel);
+                if (builtPage != null)
+                {
+                    currentSP.Children.Add(builtPage);
+                }
             }
         }
 
