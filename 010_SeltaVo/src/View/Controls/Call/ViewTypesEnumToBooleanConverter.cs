@@ -31,6 +31,9 @@ namespace SeltaVo.View.Controls.Call
             if (parameter == null)
                 return Microsoft.UI.Xaml.DependencyProperty.UnsetValue;
 
+            if (!(value is bool isChecked && isChecked))
+                return Microsoft.UI.Xaml.DependencyProperty.UnsetValue;
+
             // Only parses SampleQuantityViewTypes, whatever target type the binding asks for.
             return Enum.Parse(typeof(ViewModel.Call.SampleQuantityViewTypes), enumString);
         }
