@@ -439,6 +439,10 @@ namespace SeltaVo.View.Controls.ColorPicker
             {
                 CollapseButtonBorder.Visibility = Visibility.Collapsed;
                 ExpandButtonBorder.Visibility = Visibility.Collapsed;
+                if (ListView != null)
+                {
+                    ListView.ItemsSource = _colorPickerList;
+                }
             }
         }
         private void SetColorItemSize()
