@@ -103,10 +103,16 @@ namespace SeltaVo.View.Controls.ConnectedMode
 
             StartSpinningUI();
             MaskInputs();
-            // Inputs stay masked for the whole await; an exception from workFunc skips
-            // UnMaskInputs and leaves the mask open.
-            var result = await _workFunc();
-            UnMaskInputs();
+            // Inputs stay masked for the whole await; the mask is closed even if workFunc throws.
+            PageProgressResult result;
+            try
+            {
+                result = await _workFunc();
+            }
+            finally
+            {
+                UnMaskInputs();
+            }
 
             // A null result throws here.
             FinishOrRetry(result.Result, result.DisplayMsg);
@@ -205,8 +211,8 @@ namespace SeltaVo.View.Controls.ConnectedMode
         }
 
         /// <summary>
-        /// async void because it is an event handler; exceptions from retryFunc are not caught
-        /// here.
+        /// async void because it is an event handler; exceptions from retryFunc show the error
+        /// view.
         /// </summary>
         private async void RetryButtonClick(object sender, RoutedEventArgs e)
         {
@@ -214,7 +220,17 @@ namespace SeltaVo.View.Controls.ConnectedMode
 
             StartSpinningUI();
             MaskInputs();
-            var result = await _retryFunc();
+            PageProgressResult result;
+            try
+            {
+                result = await _retryFunc();
+            }
+            catch (Exception)
+            {
+                UnMaskInputs();
+                InErrorMode();
+                return;
+            }
             UnMaskInputs();
 
             FinishOrRetry(result.Result, result.DisplayMsg);
