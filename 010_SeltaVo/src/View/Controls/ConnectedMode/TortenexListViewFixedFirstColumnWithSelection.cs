@@ -201,14 +201,15 @@ namespace SeltaVo.View.Controls.ConnectedMode
                 return false;
             }
 
-            // In Single or Extended mode only SelectedItem is compared, so a second item selected
-            // in Extended mode reports false here.
+            // In Single mode only SelectedItem is compared; Multiple and Extended modes also
+            // check SelectedItems.
             if (item == SelectedItem)
             {
                 return true;
             }
 
-            if (SelectionMode == ListViewSelectionMode.Multiple
+            if ((SelectionMode == ListViewSelectionMode.Multiple
+                || SelectionMode == ListViewSelectionMode.Extended)
                 && SelectedItems != null
                 && SelectedItems.Contains(item))
             {
