@@ -247,11 +247,21 @@ namespace SeltaVo.View.Controls
             _lastBindableList = null;
             this.SelectionChanged += CtrlSelectionChanged;
             this.Unloaded += TortenexListViewEx_Unloaded;
+            this.Loaded += TortenexListViewEx_Loaded;
+        }
+
+        private void TortenexListViewEx_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.SelectionChanged -= CtrlSelectionChanged;
+            this.SelectionChanged += CtrlSelectionChanged;
+            this.Unloaded -= TortenexListViewEx_Unloaded;
+            this.Unloaded += TortenexListViewEx_Unloaded;
+            HookLastBindableListCollectionChanged(this);
         }
 
         /// <summary>
-        /// Detaches everything, including this handler, so once unloaded the control no longer
-        /// pushes selection changes to the bound list.
+        /// Detaches everything, including this handler, so while unloaded the control no longer
+        /// pushes selection changes to the bound list. Loaded attaches them again.
         /// </summary>
         private void TortenexListViewEx_Unloaded(object sender, RoutedEventArgs e)
         {
