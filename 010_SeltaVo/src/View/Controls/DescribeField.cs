@@ -406,16 +406,15 @@ namespace SeltaVo.View.Controls
 
         void TortenexPivot_Loaded(object sender, RoutedEventArgs e)
         {
+            // Detach first, so a pivot that is loaded again does not subscribe to
+            // SelectionChanged a second time.
+            this.SelectionChanged -= this.TortenexPivot_SelectionChanged;
             this.SelectionChanged += this.TortenexPivot_SelectionChanged;
         }
 
         void TortenexPivot_Unloaded(object sender, RoutedEventArgs e)
         {
             this.SelectionChanged -= this.TortenexPivot_SelectionChanged;
-            // The Loaded handler is detached as well, so a pivot that is unloaded and loaded again
-            // does not subscribe to SelectionChanged a second time.
-            this.Loaded -= this.TortenexPivot_Loaded;
-            this.Unloaded -= this.TortenexPivot_Unloaded;
         }
 
         void TortenexPivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
