@@ -215,6 +215,7 @@ public sealed partial class EMDataTableView : UserControl
             // Clearing the flyout drops the flyout's links to this button and its row item once
             // the button is unloaded.
             moreActionsBtn.Flyout = null;
+            moreActionsBtn.Loaded += MoreActionsButton_Loaded;
         }
 
         moreActionsBtn.Unloaded += OnUnloaded;
@@ -388,6 +389,7 @@ public sealed partial class EMDataTableView : UserControl
             moreActionsBtn.Unloaded -= OnUnloaded;
             row.PointerEntered -= OnPointerEntered;
             row.PointerExited -= OnPointerExited;
+            moreActionsBtn.Loaded += RowHover_Loaded;
         }
 
         moreActionsBtn.Unloaded += OnUnloaded;
@@ -1439,6 +1441,10 @@ public sealed partial class EMDataTableView : UserControl
     {
         // Every update method returns early until the control is loaded, so everything set before
         // loading is applied here at once.
+        DynamicDataGrid.SelectionChanged -= DynamicDataGrid_SelectionChanged;
+        DynamicDataGrid.SelectionChanged += DynamicDataGrid_SelectionChanged;
+        DynamicDataGrid.Sorting -= DynamicDataGrid_Sorting;
+        DynamicDataGrid.Sorting += DynamicDataGrid_Sorting;
         UpdateItemsSource();
         RebuildColumns();
         UpdateVisualState();
@@ -1449,8 +1455,8 @@ public sealed partial class EMDataTableView : UserControl
         // Disconnecting these handlers allows the GC to collect the DynamicDataGrid
         // immediately after the ContentDialog that contains the EMDataTableView closes.
         DynamicDataGrid.SelectionChanged -= DynamicDataGrid_SelectionChanged;
-        // Only the XAML-declared handlers are removed. A later Loaded does not add them back, so a
-        // control that is unloaded and then reloaded will not handle selection or sorting.
+        // Only the XAML-declared handlers are removed. A later Loaded adds them back, so a
+        // control that is unloaded and then reloaded still handles selection and sorting.
         DynamicDataGrid.Sorting -= DynamicDataGrid_Sorting;
 
         // If you don't set these to null, the binding will continue to run even though the view is disposed
