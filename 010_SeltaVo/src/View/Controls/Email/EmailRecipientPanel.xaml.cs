@@ -490,6 +490,7 @@ namespace SeltaVo.View.Controls.Email
                 set 
                 {
                     _EntryPointModule = value; 
+                    IsLanguageFieldOnPageLayout = ApprovedEmailUtils.IsLanguageFieldOnPageLayout(value);
                     RaisePropertyChanged("ShowAddNewButton");
                 }
             }
