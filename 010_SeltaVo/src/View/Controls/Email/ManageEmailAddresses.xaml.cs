@@ -152,6 +152,11 @@ namespace SeltaVo.View.Controls.Email
             if (_checkResize)
             {
                 FrameworkElement focusedElement = FocusManager.GetFocusedElement() as FrameworkElement;
+                if (focusedElement == null)
+                {
+                    _checkResize = false;
+                    return;
+                }
 
                 Point relativePosition = focusedElement.TransformToVisual(ManageEmailItemsControl.ItemsPanelRoot).TransformPoint(new Point());
                 Rect moveRect = new Rect(relativePosition, new Size(focusedElement.ActualWidth, focusedElement.ActualHeight));

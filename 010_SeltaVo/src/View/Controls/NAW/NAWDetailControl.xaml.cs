@@ -208,7 +208,12 @@ namespace SeltaVo.View.Controls.NAW
             // The focused element and its position are read on the UI thread.
             ThreadingUtil.ForceOnUI(delegate ()
             {
-                Rect fRec = ViewUtils.GetElementRect(FocusManager.GetFocusedElement() as FrameworkElement);
+                FrameworkElement focusedElement = FocusManager.GetFocusedElement() as FrameworkElement;
+                if (focusedElement == null)
+                {
+                    return;
+                }
+                Rect fRec = ViewUtils.GetElementRect(focusedElement);
                 // Nothing moves if the focused field already ends above the keyboard.
                 if (fRec.Y + fRec.Height >= keyboardY)
                 {
