@@ -191,8 +191,11 @@ namespace SeltaVo.View.Controls.Email
         private void OnlyShowFavorites_Toggled(object sender, RoutedEventArgs e)
         {
             _vm.OnlyShowFavorites = (sender as ToggleSwitch)?.IsOn ?? false;
+            AboutTemplateSelectionChanged(false);
             // The list is rebuilt here from the search text alone, not from the expander filters.
             ShowTemplateList.ItemsSource = _vm.GetEmailTemplates(ctrlSearch.SearchText);
+            SyncWithTabCtrl();
+            AboutTemplateSelectionChanged(true);
         }
 
         
