@@ -99,16 +99,26 @@ namespace SeltaVo.View.Controls.Email
         }
 
         /// <summary>
-        /// Unlike SendErrorButton, these two handlers do not check for a missing mediator or
-        /// account.
+        /// Like SendErrorButton, these two handlers stop with a message when the mediator or
+        /// account is missing.
         /// </summary>
         private void ClearAllErrors(object sender, TappedRoutedEventArgs e)
         {
+            if (_parentTab.EmailMediator == null || _parentTab.Account == null)
+            {
+                TortenexMessageOK.ShowMessage("Probably there is no selected account in RecipientPanel", sender);
+                return;
+            }
             _parentTab.EmailMediator.NotifyClearAlertsByAccountId(_parentTab, _parentTab.Account.Account.id);
         }
 
         private void ClearOneError(object sender, TappedRoutedEventArgs e)
         {
+            if (_parentTab.EmailMediator == null || _parentTab.Account == null)
+            {
+                TortenexMessageOK.ShowMessage("Probably there is no selected account in RecipientPanel", sender);
+                return;
+            }
             //send errors
             testAlerts = new List<EmailPageAlert>();
             EmailPageAlert AP0 = new EmailPageAlert(_parentTab.Account.Account.id, "This is just a warning. Take it easy (will be removed in ClearOneError)", EmailAlertLevel.Warning);
