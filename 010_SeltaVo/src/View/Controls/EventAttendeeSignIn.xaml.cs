@@ -206,6 +206,7 @@ namespace SeltaVo.View.Controls
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -500,9 +501,8 @@ namespace SeltaVo.View.Controls
                 return;
             }
 
-            // The popup closes before saving, so a failure inside saveSign leaves no visible
-            // error.
-            this.parentPopup.IsOpen = false;
+            // The popup closes only after saving succeeds, so a failure inside saveSign is shown
+            // in an error dialog.
             // The meal choice is written only when the option is shown; otherwise the model keeps
             // its current value.
             if (_vm.ShowMealOption)
@@ -512,7 +512,16 @@ namespace SeltaVo.View.Controls
             }
 
             signeeValue = signeeField.Text;
-            saveSign(signValue, signeeValue);
+            try
+            {
+                saveSign(signValue, signeeValue);
+            }
+            catch (Exception ex)
+            {
+                await this.ShowErrorMessageDlg(String.Empty, ex.Message);
+                return;
+            }
+            this.parentPopup.IsOpen = false;
         }
 
         private string MealOptInErrorMsg(dynamic dyn)
