@@ -75,8 +75,7 @@ public sealed partial class Expander : UserControl
     }
 
     /// <summary>
-    /// Collapsing does not hide the content border here; only SetCollapseMode and SetNormalMode
-    /// hide it.
+    /// Collapsing hides the content border before listeners are notified.
     /// </summary>
     private void toggleButton_Unchecked(object sender, RoutedEventArgs e)
     {
@@ -84,6 +83,7 @@ public sealed partial class Expander : UserControl
         {
             return;
         }
+        ContentBorder.Visibility = Visibility.Collapsed;
         FireActions();
     }
 
