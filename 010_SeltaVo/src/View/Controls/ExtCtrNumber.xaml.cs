@@ -372,7 +372,7 @@ public sealed partial class ExtCtrNumber : UserControl
                 // The total count is split into whole cases and leftover boxes. For example, 25
                 // with ValueBoxPerCase 10 gives 2 cases and 5 boxes. ValueBoxPerCase must be
                 // non-zero here, or the decimal division throws.
-                ValueCase = Math.Floor(ValueNumber.Value / ValueBoxPerCase);
+                ValueCase = Math.Truncate(ValueNumber.Value / ValueBoxPerCase);
                 ValueBox = ValueNumber.Value % ValueBoxPerCase;
             }
         }
