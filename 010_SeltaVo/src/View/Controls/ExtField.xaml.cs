@@ -210,7 +210,7 @@ public sealed partial class ExtField : UserControl, IExtField
     public bool IsReadOnly
         {
             get { return (bool)GetValue(IsReadOnlyProperty); }
-            set { SetValue(IsReadOnlyProperty, value); }
+            set { base.SetValue(IsReadOnlyProperty, value); }
         }
 
 
@@ -237,7 +237,7 @@ public sealed partial class ExtField : UserControl, IExtField
     public bool IsCheckBox
     {
         get { return (bool)GetValue(IsCheckBoxProperty); }
-        set { SetValue(IsCheckBoxProperty, value); }
+        set { base.SetValue(IsCheckBoxProperty, value); }
     }
 
     public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register
@@ -331,7 +331,7 @@ public sealed partial class ExtField : UserControl, IExtField
     public bool BoxesEnabled
         {
             get { return (bool)GetValue(BoxesEnabledProperty); }
-            set { SetValue(BoxesEnabledProperty, value); }
+            set { base.SetValue(BoxesEnabledProperty, value); }
         }
 
     public static readonly DependencyProperty AllowValueChangedWithoutChangeProperty = DependencyProperty.Register
@@ -343,7 +343,7 @@ public sealed partial class ExtField : UserControl, IExtField
     public bool AllowValueChangedWithoutChange
         {
             get { return (bool)GetValue(AllowValueChangedWithoutChangeProperty); }
-            set { SetValue(AllowValueChangedWithoutChangeProperty, value); }
+            set { base.SetValue(AllowValueChangedWithoutChangeProperty, value); }
         }
         
     public bool SkipNextNavigation {get;set;}
