@@ -360,7 +360,7 @@ public sealed partial class ExtPanel : UserControl
             ExtraEditButton.Visibility = Visibility.Collapsed;
             // The back button is hidden only on the first split field. SetDeliveryWizardMode reads
             // this visibility, so it has to be set before ActivatePanel0/1 run.
-            headBackButton.Visibility = (_SplitFields.IndexOf(extField) == 0) ? Visibility.Collapsed : Visibility.Visible;
+            headBackButton.Visibility = (!_InSplitMode || _SplitFields.IndexOf(extField) == 0) ? Visibility.Collapsed : Visibility.Visible;
         }
         
         if (lastFocusedExtField != null && lastFocusedExtField != extField)
