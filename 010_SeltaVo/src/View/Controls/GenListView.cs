@@ -71,7 +71,8 @@ namespace SeltaVo.View.Controls
             // Loaded replaces the DataContext with the control itself, so the incoming DataContext
             // is read first as the row collection; anything that is not an
             // ObservableCollection<object> makes Data null, and SortData then does nothing.
-            MainData.Data = DataContext as ObservableCollection<object>;
+            if (DataContext != this)
+                MainData.Data = DataContext as ObservableCollection<object>;
             // Sorting runs before the DataContext switch, so the header and item bindings pick up
             // the already sorted Data once they resolve against this control.
             MainData.SortData();
