@@ -14,8 +14,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.CallObjective
         }
 
         /// <summary>
-        /// When a template-exclusion predicate exists it replaces the base filter entirely rather
-        /// than being combined with it.
+        /// When a template-exclusion predicate exists it is combined with the base filter.
         /// </summary>
         protected override string WhereClause()
         {
@@ -23,7 +22,8 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.CallObjective
 
             if (templateWherePred.Length > 0)
             {
-                return templateWherePred;
+                string baseWherePred = base.WhereClause();
+                return string.IsNullOrEmpty(baseWherePred) ? templateWherePred : "(" + baseWherePred + ") AND (" + templateWherePred + ")";
             }
 
             return base.WhereClause();
