@@ -79,8 +79,11 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.ChildAccount
                         _lookupVM.SelectedItem = matchingItems[0];
                         var dataContext = GetDataContext();
 
-                        dataContext.LookUpTextErrors[VMField.DescribeControl.DefnField.Name] = string.Empty;
-                        dataContext.ClearFieldError(VMField.DescribeControl.DefnField.Name, null);
+                        if (dataContext != null)
+                        {
+                            dataContext.LookUpTextErrors[VMField.DescribeControl.DefnField.Name] = string.Empty;
+                            dataContext.ClearFieldError(VMField.DescribeControl.DefnField.Name, null);
+                        }
 
                         return;
                     }
