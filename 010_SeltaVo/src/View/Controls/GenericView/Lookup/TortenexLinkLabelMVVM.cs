@@ -206,8 +206,12 @@ public class TortenexLinkLabelMVVM : TortenexLinkLabel
 
                     //Since we now have a single lookup hit, we will clear the error.
                     var vm = GetDataContext();
-                    vm.LookUpTextErrors[VMField.DescribeControl.DefnField.Name] = string.Empty;
-                    vm.ClearFieldError(VMField.DescribeControl.DefnField.Name);
+                    if (vm != null)
+                    {
+                        UpdateModelReferenceField(results[0].Id, results[0].Name);
+                        vm.LookUpTextErrors[VMField.DescribeControl.DefnField.Name] = string.Empty;
+                        vm.ClearFieldError(VMField.DescribeControl.DefnField.Name);
+                    }
                     return;
                 }
             }

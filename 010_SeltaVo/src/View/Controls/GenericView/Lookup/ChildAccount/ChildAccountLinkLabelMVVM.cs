@@ -81,6 +81,7 @@ namespace SeltaVo.View.Controls.GenericView.Lookup.ChildAccount
 
                         if (dataContext != null)
                         {
+                            this.UpdateModelReferenceField(matchingItems[0].Id, matchingItems[0].Name);
                             dataContext.LookUpTextErrors[VMField.DescribeControl.DefnField.Name] = string.Empty;
                             dataContext.ClearFieldError(VMField.DescribeControl.DefnField.Name, null);
                         }
