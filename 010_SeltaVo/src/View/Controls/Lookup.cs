@@ -206,6 +206,7 @@ namespace SeltaVo.View.Controls
             _topOverlayGrid.Children.Add(_accountListView);
             _topOverlayGrid.Children.Add(_noResultsGrid);
 
+            _noResultsGrid.Children.Clear();
             _noResultsGrid.Children.Add(_noResults);
 
 
@@ -217,6 +218,7 @@ namespace SeltaVo.View.Controls
             ModalBackgroundGrid mbGrid = new ModalBackgroundGrid { Height = App.Window.Bounds.Height, Width = App.Window.Bounds.Width };
             Grid.SetColumn(_mainPanel, 1); 
             Grid.SetRow(_mainPanel, 1);
+            (_mainPanel.Parent as Panel)?.Children.Remove(_mainPanel);
             mbGrid.Children.Add(_mainPanel);
             _searchPopup.Child = mbGrid;
 
@@ -226,6 +228,7 @@ namespace SeltaVo.View.Controls
             _accountListView.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Path = new PropertyPath("Results"), Mode = BindingMode.OneWay });
             // Any selection both reports the result and closes the popup. See
             // accountListView_SelectionChanged.
+            _accountListView.SelectionChanged -= accountListView_SelectionChanged;
             _accountListView.SelectionChanged += accountListView_SelectionChanged;
 
             //We would prefer this be in the constructor, but this LinkLabel doesn't appear to fire it's Refresh method (which peforms VM async loading) from the constructor
@@ -1148,6 +1151,18 @@ namespace SeltaVo.View.Controls
             {
                 InitLookup();
             }
+            else
+            {
+                foreach (TortenexSunriseHeader colHeader in _columnHeaders)
+                {
+                    colHeader.HeaderClick -= SortHeader_Click;
+                    colHeader.HeaderClick += SortHeader_Click;
+                }
+            }
+
+            _accountListView.SelectionChanged -= accountListView_SelectionChanged;
+            _accountListView.SelectedItem = null;
+            _accountListView.SelectionChanged += accountListView_SelectionChanged;
 
             _searchPopup.IsOpen = true;
         }
@@ -1157,6 +1172,12 @@ namespace SeltaVo.View.Controls
             // A null or empty value becomes "". Any other value is trimmed, so "  abc " is stored
             // as "abc".
             _searchText = (string.IsNullOrEmpty(searchText)) ? string.Empty : searchText.Trim();
+            if (_initiated)
+            {
+                if (_searchBox != null)
+                    _searchBox.SearchText = _searchText;
+                filterSearchResults(_searchText);
+            }
             open();
         }
 
