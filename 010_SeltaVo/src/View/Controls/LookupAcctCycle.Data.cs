@@ -307,8 +307,8 @@ namespace SeltaVo.View.Controls
         Microsoft.UI.Xaml.HorizontalAlignment _alignment;
         bool _enabled;
         /// <summary>
-        /// Setting the label also notifies IsVisible, because visibility is worked out from the
-        /// label.
+        /// Setting the label also notifies IsVisible and Width, because both are worked out from
+        /// the label.
         /// </summary>
         public string ColLabel
         {
@@ -318,6 +318,7 @@ namespace SeltaVo.View.Controls
                 _colLabel = value;
                 RaisePropertyChanged("ColLabel");
                 RaisePropertyChanged("IsVisible");
+                RaisePropertyChanged("Width");
             }
         }
 
