@@ -108,7 +108,7 @@ namespace SeltaVo.View.Controls
             Brush a = new SolidColorBrush(Microsoft.UI.Colors.Black);
             a.Opacity = 0.5;
             border.Name = "popUpBorder";
-            border.BorderBrush = a;
+            border.Background = a;
             border.Tapped += new Microsoft.UI.Xaml.Input.TappedEventHandler(border_Tapped);
             border.Height = App.Window.Bounds.Height;
             border.Width = App.Window.Bounds.Width;
