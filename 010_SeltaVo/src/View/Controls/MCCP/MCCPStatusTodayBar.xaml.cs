@@ -36,11 +36,11 @@ namespace SeltaVo.View.Controls.MCCP
       set { SetValue(WedgeDisplayToggleProperty, value); }
     }
     /// <summary>
-    /// Default is null on a bool property; the callback only switches which elements are visible
+    /// Default is false; the callback only switches which elements are visible
     /// and does not recompute margins.
     /// </summary>
     public static readonly DependencyProperty WedgeDisplayToggleProperty =
-      DependencyProperty.Register("WedgeDisplayToggle", typeof(bool), typeof(MCCPStatusTodayBar), new PropertyMetadata(null, (d, a) =>
+      DependencyProperty.Register("WedgeDisplayToggle", typeof(bool), typeof(MCCPStatusTodayBar), new PropertyMetadata(false, (d, a) =>
       { ((MCCPStatusTodayBar)d).ToggleWedgeOrLine(); }));
     private void ToggleWedgeOrLine()
     {
