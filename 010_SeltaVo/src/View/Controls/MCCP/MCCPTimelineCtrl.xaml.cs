@@ -35,7 +35,7 @@ namespace SeltaVo.View.Controls.MCCP
 
         private void UpdateStartDate()
         {
-            txtLeftDate.Text = LocalizationUtils.DateToString(StartDate.Value, "d");
+            txtLeftDate.Text = StartDate.HasValue ? LocalizationUtils.DateToString(StartDate.Value, "d") : string.Empty;
             UpdateRemainingDays();
         }
 
@@ -50,7 +50,7 @@ namespace SeltaVo.View.Controls.MCCP
 
         private void UpdateEndDate()
         {
-            txtRightDate.Text = LocalizationUtils.DateToString(EndDate.Value, "d");
+            txtRightDate.Text = EndDate.HasValue ? LocalizationUtils.DateToString(EndDate.Value, "d") : string.Empty;
             UpdateRemainingDays();
         }
 
