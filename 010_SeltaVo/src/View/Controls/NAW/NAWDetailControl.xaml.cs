@@ -581,6 +581,8 @@ namespace SeltaVo.View.Controls.NAW
         private void appBarCancel_Click(object sender, RoutedEventArgs e)
         {
             parentPopup.IsOpen = false;
+            ServiceLocator.Current.GetInstance<IAutoSyncMergeManager>().SetMergeStatus(ServiceLocator.Current.GetInstance<IAutoSyncNavigationHelpers>().CheckCurrentNavMergeStatus());
+            Cleanup();
         }
 
         /// <summary>
