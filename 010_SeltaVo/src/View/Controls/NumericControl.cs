@@ -232,8 +232,20 @@ public class NumericControl : Control
     {
         if (d is NumericControl control && !control._isUpdating)
         {
-            // Reparsing the current text applies the new rounding limit to Value at once.
-            control.UpdateValueFromText();
+            // The new rounding limit is applied to Value at once: editable text is reparsed, while
+            // formatted display text is left alone and Value itself is rounded.
+            if (control._inputBox is not null && control._inputBox.FocusState != FocusState.Unfocused)
+            {
+                control.UpdateValueFromText();
+            }
+            else
+            {
+                if (control.Value.HasValue)
+                {
+                    control.Value = control.RoundAndClampValue(control.Value.Value);
+                }
+                control.UpdateTextFromValue();
+            }
         }
     }
     
@@ -398,7 +410,7 @@ public class NumericControl : Control
         {
             formattedValue = NumericControlTextFormatting switch
             {
-                NumericControlTextFormatting.Currency => Value.Value.ToString($"C{MinimumDecimalPlaces}", culture),
+                NumericControlTextFormatting.Currency => Value.Value.ToString($"C{Math.Max(MinimumDecimalPlaces, Math.Min(MaximumDecimalPlaces, GetDecimalPlaces(Value.Value)))}", culture),
                 NumericControlTextFormatting.Percent => FormatPercentString(Value.Value, MinimumDecimalPlaces, MaximumDecimalPlaces, culture),
 
                 _ => FormatDecimalString(Value.Value, MinimumDecimalPlaces, MaximumDecimalPlaces, culture)
@@ -419,6 +431,16 @@ public class NumericControl : Control
             
 
         _isUpdating = false;
+    }
+
+    private static int GetDecimalPlaces(decimal value)
+    {
+        var places = 0;
+        while (value != decimal.Round(value, places))
+        {
+            places++;
+        }
+        return places;
     }
 
     private string FormatPercentString(decimal value, int minimumDecimalDigits, int maximumDecimalDigits,
