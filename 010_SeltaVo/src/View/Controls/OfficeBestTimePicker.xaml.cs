@@ -69,7 +69,7 @@ namespace SeltaVo.View.Controls
             // Stored times are minutes since midnight, so 570 splits into 9 hours and 30 minutes.
             int startHour = OBTSegment.StartTime / 60;
             int startMinute = OBTSegment.StartTime % 60;
-            int endHour = OBTSegment.EndTime / 60;
+            int endHour = (OBTSegment.EndTime / 60) % 24;
             int endMinute = OBTSegment.EndTime % 60;
             StartTime.Time = new TimeSpan(startHour, startMinute, 0);
             EndTime.Time = new TimeSpan(endHour, endMinute, 0);
@@ -101,7 +101,7 @@ namespace SeltaVo.View.Controls
             BEST_TIMES_MIN_TIME.Text = MessageManager.getMessageCatalogWithDefault("BEST_TIMES_MIN_TIME", MessageCatalogConstants.MSG_CAT_OFFICEBESTTIMES, "Time ranges must be at least 30 minutes long");
             BEST_TIMES_GAP_ERROR.Text = MessageManager.getMessageCatalogWithDefault("BEST_TIMES_GAP_ERROR", MessageCatalogConstants.MSG_CAT_OFFICEBESTTIMES, "Time ranges must be at least 30 minutes apart");
             BEST_TIMES_OTHER.Text = MessageManager.getMessageCatalogWithDefault("BEST_TIMES_OTHER", MessageCatalogConstants.MSG_CAT_OFFICEBESTTIMES, "Other best times on this day");
-            BEST_TIMES_OTHER.Visibility = _OBTData.WeekdayBestTimeSegments[_dayOfTheWeek].Count == 0 ? Visibility.Collapsed : Visibility.Visible;
+            BEST_TIMES_OTHER.Visibility = (_OBTData.WeekdayBestTimeSegments[_dayOfTheWeek]?.Count ?? 0) == 0 ? Visibility.Collapsed : Visibility.Visible;
 
             START_END_TIME_ERROR.Visibility = Visibility.Collapsed;
             BEST_TIMES_GAP_ERROR.Visibility = Visibility.Collapsed;
