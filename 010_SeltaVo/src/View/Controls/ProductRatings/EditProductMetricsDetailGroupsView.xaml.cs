@@ -30,7 +30,9 @@ namespace SeltaVo.View.Controls.ProductRatings
 
             // Items are rebuilt on every activation, so clearing first keeps groups from being
             // listed twice when the view is activated again.
+            this.DetailGroupListView.SelectionChanged -= this.DetailGroupListView_OnSelectionChanged;
             this.DetailGroupListView.Items.Clear();
+            this.DetailGroupListView.SelectionChanged += this.DetailGroupListView_OnSelectionChanged;
 
             foreach (var availableGroup in this.ViewModel.AvailableGroups)
             {
