@@ -22,6 +22,7 @@ namespace SeltaVo.View.Controls.ProductRatings
 
         private bool _originalValueSet;
         private object _originalValue;
+        private Metrics _originalValueModel;
 
         public ProductMetricNumberPicker()
         {
@@ -89,12 +90,13 @@ namespace SeltaVo.View.Controls.ProductRatings
             if ((this.DataContext is Metrics modelMetrics) &&
                 this.MetricName.IsSomething())
             {
-                // Captured only once, before this control first writes to the model, so later
+                // Captured once per model, before this control first writes to that model, so later
                 // edits are still compared with the loaded value and not with the previous edit.
-                if (this._originalValueSet == false)
+                if (this._originalValueSet == false || !ReferenceEquals(this._originalValueModel, modelMetrics))
                 {
                     this._originalValue = modelMetrics.Metric.GetValue(this.MetricName);
                     this._originalValueSet = true;
+                    this._originalValueModel = modelMetrics;
                 }
 
                 // number is null for an invalid entry or after Clear, so that case records null as
