@@ -100,15 +100,18 @@ namespace SeltaVo.View.Controls.ProductRatings
 
                 ComboBoxItem container = ItemContainerGenerator.ContainerFromIndex(SelectedIndex) as ComboBoxItem;
 
-                // SelectedIndex maps straight into the picklist values, so the item order must
-                // match AvailablePicklistValues.
-                string newValue = metrics.AvailablePicklistValues[MetricName][SelectedIndex];
+                if (metrics != null)
+                {
+                    // SelectedIndex maps straight into the picklist values, so the item order must
+                    // match AvailablePicklistValues.
+                    string newValue = metrics.AvailablePicklistValues[MetricName][SelectedIndex];
 
-                object oldValue = metrics.Metric.GetValue(MetricName);
+                    object oldValue = metrics.Metric.GetValue(MetricName);
                 
-                //This is necessary as setting the Metric field here means
-                //that the combobox generator will not refrsh the brush override
-                metrics.Metric.AddModifiedField(MetricName, oldValue, newValue);
+                    //This is necessary as setting the Metric field here means
+                    //that the combobox generator will not refrsh the brush override
+                    metrics.Metric.AddModifiedField(MetricName, oldValue, newValue);
+                }
                 // Assigning an equal value to a dependency property raises no change, so clearing
                 // first forces the brush to be applied again even when it is the same brush.
                 Tag = null;
