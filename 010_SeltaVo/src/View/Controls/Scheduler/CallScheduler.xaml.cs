@@ -269,7 +269,7 @@ public sealed partial class CallScheduler
 		// the backdate check fails.
 		int.TryParse(callsPerDay.SelectedItem.ToString(), out _callsPerDayValue);
 		_preferences.CallsPerDay = _callsPerDayValue;
-		_stDate = startDate.Date.Value;
+		_stDate = this.StartDate;
 
 		WarningText.Title = string.Empty;
 		// Dates further back than the backdate threshold block scheduling and show the threshold
