@@ -306,6 +306,11 @@ namespace SeltaVo.View.Controls.Scheduler
         {
             VM.PropertyChanged += new PropertyChangedEventHandler(OnVMCycleView_PropertyChanged);
 
+            if (data == null)
+            {
+                data = new ObservableCollection<DayViewData>();
+            }
+
             InitializeCalendar();
             controlLoaded = true;
 
@@ -612,9 +617,9 @@ namespace SeltaVo.View.Controls.Scheduler
 
             IDataService mService = DataServiceFactory.GetInstance();
             mService.ObjectName = "call_cycle_entry__v";
-            // Only duration__v is listed, so IsChanged_vod is set in memory but is not among the
-            // saved fields here.
-            mService.SelectFields = new HashSet<String>() { "duration__v" };
+            // Only duration__v and IsChanged_vod are listed, so other columns of the entry are
+            // left untouched by the save.
+            mService.SelectFields = new HashSet<String>() { "duration__v", "IsChanged_vod" };
 
             mService.Save(item.CallCycleData);
 
