@@ -170,10 +170,10 @@ namespace SeltaVo.View.Controls.Scheduler
                     // current start.
                     flipview.SelectedIndex = 1;
 
-                    // Walks backward one day at a time from the new start. If any of those days is
-                    // over the scheduler's date range, the calendar items are reloaded for a
-                    // window of three months on each side of the new start.
-                    bool isFlipForward = OverTheDateRange(adjustedDate, numberOfDays, false);
+                    // Walks forward and backward one day at a time from the new start. If any of
+                    // those days is over the scheduler's date range, the calendar items are
+                    // reloaded for a window of three months on each side of the new start.
+                    bool isFlipForward = OverTheDateRange(adjustedDate, numberOfDays, true) || OverTheDateRange(adjustedDate, numberOfDays, false);
                     if (isFlipForward)
                     {
                         ReloadData(true, adjustedDate.AddMonths(-3), adjustedDate.AddMonths(3));
