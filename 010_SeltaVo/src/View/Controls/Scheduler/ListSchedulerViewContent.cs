@@ -143,16 +143,14 @@ namespace SeltaVo.View.Controls.Scheduler
         }
 
         /// <summary>
-        /// Two dates advance together here. dateStamp drives the labels and, in Days10 mode, skips
-        /// weekend days. dayCount goes up by exactly one day per column and becomes the Tag used
-        /// for navigation and call creation. In Days10 the label date can therefore run ahead of
-        /// the tagged date.
+        /// dateStamp drives the labels and, in Days10 mode, skips weekend days. It also becomes the
+        /// Tag that a header tap navigates to, so the tagged date always matches the label. A
+        /// content cell keeps its own column date; see ContentBoxTappedAsync.
         /// </summary>
         public void RefreshHeaderDisplay()
         {
             DateTime dateStamp = _viewModel.GetAbsoluteFirstDayInScheduler(out int nCount);
             DateTime firstDay = dateStamp;
-            DateTime dayCount = dateStamp;
             foreach (Grid gd in DayHeaders)
             {
                 if (_viewModel.SchedulerDisplayMode == ListSchedulerMode.Days10)
@@ -160,14 +158,12 @@ namespace SeltaVo.View.Controls.Scheduler
                     dateStamp = LocalizationUtils.LocaleSkipWeekends(dateStamp);
                 }
 
-                gd.Tag = dayCount;
+                gd.Tag = dateStamp;
                 UpdateCalendarLabelAttributes(gd, dateStamp);
                 dateStamp = dateStamp.AddDays(1);
-                dayCount = dayCount.AddDays(1);
             }
 
-            // Valid columns are worked out from the unskipped first day, matching the dates stored
-            // in the Tags.
+            // Valid columns are worked out from the unskipped first day.
             PrepareListSchedulerValidColumns(firstDay, _viewModel.MaxSchedulerColumns, _viewModel.SchedulerDisplayMode);
         }
 
@@ -303,11 +299,11 @@ namespace SeltaVo.View.Controls.Scheduler
             ResetSelectedItem(cellData);
 
             int columnIndex = cellData.ColumnIndex;
-            // The index is not checked for being negative. DayHeaders must already be built to
-            // cover this column.
-            if (columnIndex < _viewModel.MaxSchedulerColumns && DayHeaders[columnIndex].Tag is DateTime)  
+            // The call goes on the cell's own column date, the one its calls are looked up by. In
+            // Days10 that is not the weekday label of the header above it.
+            if (SchedulerContentColumnVisibilityConverter.IsInValidColumns(columnIndex, out DateTime? columnDate))
             {
-                DateTime targetDate = (DateTime)DayHeaders[columnIndex].Tag;
+                DateTime targetDate = columnDate.Value;
                 VMCalendarItem calendarItem = _viewModel.CreateCallIfNotAlreadyExist(item, targetDate, out bool isCreateNewCalendarItem);
                 cellData.IsBusy = false;
                 // When no item comes back, the cell's selection is cleared, but _selectedCellData
