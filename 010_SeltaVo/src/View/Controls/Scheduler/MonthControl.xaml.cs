@@ -62,9 +62,8 @@ public sealed partial class MonthControl : UserControl, ISchedulerView
     }
 
     /// <summary>
-    /// Unloaded detaches itself here, but the constructor is the only place that attaches it. If
-    /// the control is unloaded and then loaded again, drop handlers and the merge and calendar
-    /// subscriptions are not released a second time.
+    /// Unloaded detaches itself here, and Loaded attaches it again. Each unload releases the drop
+    /// handlers and the merge and calendar subscriptions.
     /// </summary>
     private void MonthControl_Unloaded(object sender, RoutedEventArgs e)
     {
@@ -82,14 +81,23 @@ public sealed partial class MonthControl : UserControl, ISchedulerView
 
     /// <summary>
     /// Load can run more than once for the same instance. Releasing the drop handlers first clears
-    /// _controlsForDrop before the cells are built again and registered.
+    /// _controlsForDrop before the cells are registered again.
     /// </summary>
     private async void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
+        Unloaded -= MonthControl_Unloaded;
+        Unloaded += MonthControl_Unloaded;
         ReleaseDropHandlers();
         // The cells must exist before any refresh. InitData, ResetData and RefreshDisplay all
         // return early until _dayControls[0, 0] is set.
-        BuildMonthDayControls();
+        if (IsControlReady)
+        {
+            ReEnableDropHandlers();
+        }
+        else
+        {
+            BuildMonthDayControls();
+        }
 
         // make sure the sidebar views are in sync
         if (DataContext is VMScheduler vm)
@@ -471,6 +479,19 @@ public sealed partial class MonthControl : UserControl, ISchedulerView
         }
 
         _controlsForDrop.Clear();
+    }
+
+    private void ReEnableDropHandlers()
+    {
+        for (var row = 0; row < NUMBER_OF_WEEKS; row++)
+        {
+            for (var col = 0; col < DAYS_IN_WEEK; col++)
+            {
+                var index = row * DAYS_IN_WEEK + col;
+                EnableDropHandler(_dayBorders[row, col], index);
+                EnableDropHandler(_dayControls[row, col], index);
+            }
+        }
     }
 
     private void EnableDropHandler(UIElement element, int index)
