@@ -399,8 +399,11 @@ namespace SeltaVo.View.Controls.Scheduler
 
         private void FlyoutClosing(FlyoutBase sender, FlyoutBaseClosingEventArgs args)
         {
-            _flyout.Closing -= FlyoutClosing;
-            _flyout = null;
+            sender.Closing -= FlyoutClosing;
+            if (ReferenceEquals(_flyout, sender))
+            {
+                _flyout = null;
+            }
         }
 
         void ISchedulerView.HidePopup()

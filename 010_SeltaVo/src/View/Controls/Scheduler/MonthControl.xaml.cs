@@ -920,8 +920,11 @@ public sealed partial class MonthControl : UserControl, ISchedulerView
 
     private void FlyoutClosing(FlyoutBase sender, FlyoutBaseClosingEventArgs args)
     {
-        _flyout.Closing -= FlyoutClosing;
-        _flyout = null;
+        sender.Closing -= FlyoutClosing;
+        if (ReferenceEquals(_flyout, sender))
+        {
+            _flyout = null;
+        }
     }
 
     void ISchedulerView.HidePopup()

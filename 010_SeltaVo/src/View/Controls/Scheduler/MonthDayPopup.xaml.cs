@@ -240,8 +240,11 @@ namespace SeltaVo.View.Controls.Scheduler
         {
             // The handler is detached so the discarded flyout does not keep this overlay
             // subscribed.
-            _flyout.Closing -= FlyoutClosing;
-            _flyout = null;
+            sender.Closing -= FlyoutClosing;
+            if (ReferenceEquals(_flyout, sender))
+            {
+                _flyout = null;
+            }
         }
 
         void ISchedulerView.HidePopup()
