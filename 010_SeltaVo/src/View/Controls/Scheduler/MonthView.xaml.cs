@@ -44,6 +44,8 @@ namespace SeltaVo.View.Controls.Scheduler
             VMScheduler.FlipBackwardRequested += OnFlipBackwardRequested;
             VMScheduler.SettingsUpdated += OnSettingsUpdated;
             VMScheduler.PropertyChanged += VMScheduler_PropertyChanged;
+            this.myFlipView.SelectionChanged -= myFlipView_SelectionChanged;
+            this.myFlipView.SelectionChanged += myFlipView_SelectionChanged;
 
             // The sidebar is reopened only if it was open last time and the user can still add
             // calls.
