@@ -23,6 +23,7 @@ namespace SeltaVo.View.Controls.Scheduler
         private Flyout parentFlyout;
         private ISchedulerView parentView;
         private FrameworkElement placementTarget;
+        private RoutedEventHandler deleteAction;
 
         public PopupInfoCallCycle(
             VMCalendarItem data,
@@ -37,6 +38,7 @@ namespace SeltaVo.View.Controls.Scheduler
             DataContext = this.data;
             this.parentView = parentView;
             this.placementTarget = placementTarget;
+            this.deleteAction = action;
 
             // Runs before InitializeComponent so the bindings read the refreshed parent account on
             // their first evaluation.
@@ -67,8 +69,8 @@ namespace SeltaVo.View.Controls.Scheduler
 
         private PopupInfoCallCycle Clone()
         {
-            // Passes a null delete action, so the copy's delete button throws when clicked.
-            return new PopupInfoCallCycle(data, parentView, placementTarget, parentFlyout, null);
+            // Passes the same delete action, so the copy's delete button behaves like this card's.
+            return new PopupInfoCallCycle(data, parentView, placementTarget, parentFlyout, deleteAction);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
