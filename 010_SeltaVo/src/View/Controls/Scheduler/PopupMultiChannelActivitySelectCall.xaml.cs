@@ -591,7 +591,7 @@ namespace SeltaVo.View.Controls.Scheduler
                         _vmCallReport.Attendees.Where(x => x.Entity.id.Equals((newAttendee.Entity as MAccount).id)).FirstOrDefault().Attending = false;
                     }
 
-                    VMCLM.ShowErrorMessageDialog(string.Format(MessageManager.getMessageCatalogWithDefault("CANNOT_ADD_ATTENDEES", MessageCatalogConstants.MSG_CAT_IPAD, "The following accounts cannot be added as attendees: {0}", sb.ToString())));
+                    VMCLM.ShowErrorMessageDialog(string.Format(MessageManager.getMessageCatalogWithDefault("CANNOT_ADD_ATTENDEES", MessageCatalogConstants.MSG_CAT_IPAD, "The following accounts cannot be added as attendees: {0}"), sb.ToString()));
                     
                     // Unselect user selected Invalid attendee(s) from the Select Attendee tray
                     foreach (VMCallEntity entity in newAttendeesInvalid)
