@@ -55,6 +55,7 @@ public class ScrollClient
 {
     private readonly ScrollViewersMediator _mediator = null;
     private readonly ScrollViewer _scrollViewer = null;
+    private bool _isApplyingMediatorOffset = false;
 
     public string Name { get; private set; }
 
@@ -76,8 +77,13 @@ public class ScrollClient
 
     public void ReceiveFromMediator(double offset)
     {
-        // Scrolls with animation disabled so followers jump straight to the offset; this raises
-        // their own ViewChanged, which relays the same offset back.
+        // Scrolls with animation disabled so followers jump straight to the offset; the ViewChanged
+        // this raises is not relayed back, so the originator is not pulled to a clamped offset.
+        double target = System.Math.Max(0, System.Math.Min(offset, _scrollViewer.ScrollableHeight));
+        if (target != _scrollViewer.VerticalOffset)
+        {
+            _isApplyingMediatorOffset = true;
+        }
         _scrollViewer.ChangeView(null, offset, null, true);
     }
 
@@ -88,6 +94,15 @@ public class ScrollClient
 
     private void _scrollViewer_ViewChanged(object sender, ScrollViewerViewChangedEventArgs e)
     {
+        if (_isApplyingMediatorOffset)
+        {
+            if (!e.IsIntermediate)
+            {
+                _isApplyingMediatorOffset = false;
+            }
+            return;
+        }
+
         ScrollViewer scrollViewer = sender as ScrollViewer;
         if (scrollViewer != null)
         {
