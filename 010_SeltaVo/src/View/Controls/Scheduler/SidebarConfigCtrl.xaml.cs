@@ -135,7 +135,7 @@ namespace SeltaVo.View.Controls.Scheduler
                     if (configItem.Channels.Count > 0)
                         cmbChannel.SelectedItem = configItem.Channels[0];
 
-                    PopulateMccpFieldsComboBox(configItem);
+                    PopulateMccpFieldsComboBox(configItem, cmbProduct.SelectedItem as SidebarDisplayConfiguration);
                     SelectField(configItem);
                 }
             }
