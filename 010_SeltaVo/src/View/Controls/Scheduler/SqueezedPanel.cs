@@ -46,12 +46,17 @@ public class SqueezedPanel : Panel
             if (currentSize.Width + item.DesiredSize.Width + SqueezedItemsContentPresenter.DesiredSize.Width > availableSize.Width)
             {
                 // The last item needs no room for the indicator, so it counts as squeezed only if
-                // it does not fit alone. In the example 50+40=90 fits.
-                if (Children.Count - 1 == Children.IndexOf(item))
+                // it does not fit alone. In the example 50+40=90 fits, and then every item fits,
+                // so none counts as squeezed.
+                if (Children.Last(c => c != SqueezedItemsContentPresenter) == item)
                 {
                     if (currentSize.Width + item.DesiredSize.Width > availableSize.Width)
                     {
                         squeezedCount++;
+                    }
+                    else
+                    {
+                        squeezedCount = 0;
                     }
                 }
                 else
@@ -97,11 +102,13 @@ public class SqueezedPanel : Panel
         double xPos = 0;
         double yPos = 0;
         double splitWidth = 0;
+        int visibleCount = Children.Count(c => c != SqueezedItemsContentPresenter) - (Children.Contains(SqueezedItemsContentPresenter) ? SqueezedItemsCount : 0);
+        int index = 0;
 
         foreach (UIElement child in Children)
         {
-            // Overflowing items get a zero-size rect at the right edge, which hides them.
-            if (xPos + child.DesiredSize.Width > finalSize.Width && !child.Equals(SqueezedItemsContentPresenter))
+            // Items counted as squeezed in measure get a zero-size rect at the right edge, which hides them.
+            if (!child.Equals(SqueezedItemsContentPresenter) && index++ >= visibleCount)
             {
                 if (splitWidth == 0)
                 {
