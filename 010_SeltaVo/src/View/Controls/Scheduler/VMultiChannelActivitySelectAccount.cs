@@ -410,7 +410,7 @@ internal class VMultiChannelActivitySelectAccount
                     // a combined message that lists their names replaces the last single message.
                     if (tmpAccts.Count > 1)
                     {
-                        errorMsg = string.Format(MessageManager.getMessageCatalogWithDefault("CANNOT_ADD_ATTENDEES", MessageCatalogConstants.MSG_CAT_IPAD, "The following accounts cannot be added as attendees: {0}", string.Join(", ", tmpAccts.Select(x => x.name__v))));
+                        errorMsg = string.Format(MessageManager.getMessageCatalogWithDefault("CANNOT_ADD_ATTENDEES", MessageCatalogConstants.MSG_CAT_IPAD, "The following accounts cannot be added as attendees: {0}"), string.Join(", ", tmpAccts.Select(x => x.name__v)));
                     }
 
                     if (!string.IsNullOrEmpty(errorMsg))
