@@ -1407,7 +1407,7 @@ namespace SeltaVo.View.Controls.Scheduler
                     myFlipView.SelectedIndex = 1;
                     // Near the edge of the loaded range, data is reloaded for three months on each
                     // side of the new week; otherwise cached items are reused.
-                    if (this.OverTheDateRange(this.DateStart, false))
+                    if (this.OverTheDateRange(this.DateStart, false) || this.OverTheDateRange(this.DateStart, true))
                     {
                         ReloadData(clearCache: true, startDate: newDate.AddMonths(-3), endDate: newDate.AddMonths(3));
                     }
