@@ -96,7 +96,6 @@ namespace SeltaVo.View.Controls.SchedulerSidebar
         public void ClearValue()
         {
             compared_TextCtrl.Text = "";
-            compared_ComboCtrl.ItemsSource = null;
             compared_ComboCtrl.SelectedItem = null;
             compared_DateTimeCtrl.Date = null;
         }
