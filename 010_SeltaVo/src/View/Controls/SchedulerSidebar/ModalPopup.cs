@@ -130,8 +130,10 @@ public class ModalPopup : IDisposable
 		if (_popup is not null)
 		{
 			_popup.Closed -= OnPopupClosed;
+			_popup.IsOpen = false;
 			_popup = null;
 		}
+		_root?.Children.Clear();
 		_root = null;
 	}
 
