@@ -161,12 +161,12 @@ namespace SeltaVo.View.Controls.SchedulerSidebar
                 var svi = tblock.DataContext as SchedulerViewSelectorItem;
                 if (svi != null)
                 {
-                    // The row container is made non-hit-testable; selection and the tap handler on
+                    // The row container is kept hit-testable; selection and the tap handler on
                     // the inner Grid rely on the Grid still receiving input.
                     var listContainer = AcctViewsListView.ContainerFromItem(svi) as ListViewItem;
                     if (listContainer != null)
                     {
-                        listContainer.IsHitTestVisible = false;
+                        listContainer.IsHitTestVisible = true;
                     }
                 }
             }
