@@ -296,7 +296,7 @@ namespace SeltaVo.View.Controls.SectionHeaderColumns
 				// called.
 				for (int i = 0; i < HeaderColumnButtons.Count; i++)
 				{
-					if (HeaderColumnButtons[i] == btn && !IsThisColumnAllowSorting(i))
+					if (HeaderColumnButtons[i] == btn && !IsThisColumnAllowSorting((int)btn.Tag))
 					{
 						buttonClickIndex = -1;
 						return;
@@ -316,7 +316,7 @@ namespace SeltaVo.View.Controls.SectionHeaderColumns
 					// through the list.
 					if (upArrow == null || downArrow == null || headerDispText == null)
 						return;
-					if (button == btn && IsThisColumnAllowSorting( i))
+					if (button == btn && IsThisColumnAllowSorting((int)button.Tag))
 					{
 						buttonClickIndex = i;
 						headerTxt = headerDispText.Text ?? string.Empty;
