@@ -24,6 +24,8 @@ namespace SeltaVo.View.Controls.SignatureCtrl
 
         private DateTime _signatureDateTime = DateTime.Now;
 
+        private bool _isSignatureCanvasLoaded;
+
         /// <summary>
         /// SignatureBox.
         /// </summary>
@@ -162,14 +164,20 @@ namespace SeltaVo.View.Controls.SignatureCtrl
 
         private async void UserControl_Loaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
+            // A Loaded after an Unloaded only re-attaches the pointer handlers, so the strokes
+            // drawn so far stay and still match what ReportStrokesChanged last reported.
+            if (this._isSignatureCanvasLoaded)
+            {
+                this._captureStrokes.ResumeSignatureCanvas();
+                return;
+            }
+
+            this._isSignatureCanvasLoaded = true;
             await this._captureStrokes.LoadSignatureCanvas();
         }
 
         private void UserControl_Unloaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.Loaded -= this.UserControl_Loaded;
-            this.Unloaded -= this.UserControl_Unloaded;
-
             this._captureStrokes.UnloadSignatureCanvas();
         }
 

@@ -125,6 +125,13 @@ namespace SeltaVo.View.Controls.SignatureCtrl
             { return; }
         }
 
+        public void ResumeSignatureCanvas()
+        {
+            if (!_isValid)
+                return;
+            SubscribeEvents(true);
+        }
+
         public void UnloadSignatureCanvas()
         {
             if (!_isValid)
