@@ -384,7 +384,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             textComments.Text = dataChild.Affiliation.comments__v ?? string.Empty;
             // The read-only therapeutic area text lists labels joined by ", ". For example, two
             // selected areas show as "Label1, Label2".
-            txtTherapeuticArea.Text = string.Join(", ", therapeuticAreasSelected.Select(x => x.Value));
+            txtTherapeuticArea.Text = string.Join(", ", therapeuticAreasSelected?.Select(x => x.Value) ?? Enumerable.Empty<string>());
 
             if (_viewModel.IsCommentsPicklist)
             {
@@ -905,6 +905,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                 {
                     "from_account__v",
                     "to_account__v",
+                    "from_person__v",
                     "to_person__v",
                     "child_affiliation__v",
                     "disable_trigger__v",
