@@ -542,11 +542,11 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
 
             if (!string.IsNullOrEmpty(value))
             {
-                // The key follows the first ")". A value that ends in ")" is taken whole as a key,
+                // The key follows the last ")". A value that ends in ")" is taken whole as a key,
                 // so "(High)K1" yields "K1" but "K1(x)" stays "K1(x)".
                 if (value.Contains("(") && value.Contains(")") && !value.EndsWith(")"))
                 {
-                    int end = value.IndexOf(")");
+                    int end = value.LastIndexOf(")");
                     keyValue = value.Substring(end + 1);
                 }
                 else
