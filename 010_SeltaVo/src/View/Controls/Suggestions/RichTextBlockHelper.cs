@@ -84,7 +84,7 @@ public class RichTextBlockHelper
                 return;
             }
 
-            string html = e.NewValue.ToString();
+            string html = e.NewValue?.ToString() ?? string.Empty;
 
             // strip line breaks
             html = System.Text.RegularExpressions.Regex.Replace(html, @"(\r\n)+|\r+|\n+|\t+", string.Empty, System.Text.RegularExpressions.RegexOptions.Singleline);
@@ -128,6 +128,11 @@ public class RichTextBlockHelper
                     // loaded only inside the UI callback below because XamlReader needs the UI
                     // thread.
                     xaml = await ConvertHTMLToXAML(html, full);
+                    // A newer value may have been set while this conversion ran.
+                    if (!Equals(GetHtmlText(richText), e.NewValue))
+                    {
+                        return;
+                    }
                 }
                 ThreadingUtil.RunOnUI(() =>
                 {
@@ -186,6 +191,10 @@ public class RichTextBlockHelper
                     }
                     catch
                     {
+                        if (richText.DataContext is VMSuggestionBlock vMSuggestionBlock && vMSuggestionBlock.IsOnSuggestionDetail)
+                        {
+                            SuggestionDetailSetBusyMessage.Send(new BoolMessage(false));
+                        }
                     }
                 });
             }
