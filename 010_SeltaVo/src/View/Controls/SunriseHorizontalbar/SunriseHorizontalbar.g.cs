@@ -362,7 +362,7 @@ namespace SeltaVo.View.Controls.SunriseHorizontalbar
             if (GetTemplateChild(PART_ITEMSCONTROL) is global::Microsoft.UI.Xaml.Controls.ItemsControl itemsControl)
             {
                 _itemsControl = itemsControl;
-                if (ReadLocalValue(BarItemsSourceProperty) != global::Microsoft.UI.Xaml.DependencyProperty.UnsetValue)
+                if (BarItemsSource != null)
                 {
                     _itemsControl.ItemsSource = BarItemsSource;
                 }
@@ -383,7 +383,7 @@ namespace SeltaVo.View.Controls.SunriseHorizontalbar
                 {
                     _itemsControl.Margin = ItemsControlMargin;
                 }
-                if (ReadLocalValue(BarItemsSourceProperty) != global::Microsoft.UI.Xaml.DependencyProperty.UnsetValue)
+                if (BarItemTemplate != null)
                 {
                     _itemsControl.ItemTemplate = BarItemTemplate;
                 }
