@@ -37,6 +37,7 @@ namespace SeltaVo.View.Controls
             comboBox.DropDownOpened += SunriseStyleComboBox_DropDownOpened;
             comboBox.Unloaded += SunriseStyleComboBox_Unloaded;
             comboBox.GettingFocus += SunriseStyleComboBox_GettingFocus;
+            comboBox.Loaded += SunriseStyleComboBox_Loaded;
         }
 
         #endregion
@@ -175,11 +176,23 @@ namespace SeltaVo.View.Controls
         /// </summary>
         private void SunriseStyleComboBox_Unloaded(object sender, RoutedEventArgs e)
         {
-            // All three subscriptions are dropped, so a control that is unloaded and then loaded
-            // again no longer reacts to these events.
+            // All three subscriptions are dropped; the Loaded handler attaches them again.
             DropDownOpened -= SunriseStyleComboBox_DropDownOpened;
             Unloaded -= SunriseStyleComboBox_Unloaded;
             GettingFocus -= SunriseStyleComboBox_GettingFocus;
+        }
+
+        /// <summary>
+        /// Handle loaded event
+        /// </summary>
+        private void SunriseStyleComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            DropDownOpened -= SunriseStyleComboBox_DropDownOpened;
+            DropDownOpened += SunriseStyleComboBox_DropDownOpened;
+            Unloaded -= SunriseStyleComboBox_Unloaded;
+            Unloaded += SunriseStyleComboBox_Unloaded;
+            GettingFocus -= SunriseStyleComboBox_GettingFocus;
+            GettingFocus += SunriseStyleComboBox_GettingFocus;
         }
 
         #endregion

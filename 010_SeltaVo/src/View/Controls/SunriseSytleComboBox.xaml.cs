@@ -37,6 +37,7 @@ namespace SeltaVo.View.Controls
             comboBox.DropDownOpened += SunriseSytleComboBox_DropDownOpened;
             comboBox.Unloaded += SunriseSytleComboBox_Unloaded;
             comboBox.GettingFocus += SunriseStyleComboBox_GettingFocus;
+            comboBox.Loaded += SunriseSytleComboBox_Loaded;
         }
 
         #endregion
@@ -175,11 +176,23 @@ namespace SeltaVo.View.Controls
         /// </summary>
         private void SunriseSytleComboBox_Unloaded(object sender, RoutedEventArgs e)
         {
-            // All three subscriptions are dropped, so a control that is unloaded and then loaded
-            // again no longer reacts to these events.
+            // All three subscriptions are dropped; the Loaded handler attaches them again.
             DropDownOpened -= SunriseSytleComboBox_DropDownOpened;
             Unloaded -= SunriseSytleComboBox_Unloaded;
             GettingFocus -= SunriseStyleComboBox_GettingFocus;
+        }
+
+        /// <summary>
+        /// Handle loaded event
+        /// </summary>
+        private void SunriseSytleComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            DropDownOpened -= SunriseSytleComboBox_DropDownOpened;
+            DropDownOpened += SunriseSytleComboBox_DropDownOpened;
+            Unloaded -= SunriseSytleComboBox_Unloaded;
+            Unloaded += SunriseSytleComboBox_Unloaded;
+            GettingFocus -= SunriseStyleComboBox_GettingFocus;
+            GettingFocus += SunriseStyleComboBox_GettingFocus;
         }
 
         #endregion
