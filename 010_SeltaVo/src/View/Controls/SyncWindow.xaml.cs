@@ -75,6 +75,10 @@ namespace SeltaVo.View.Controls
 
         public void SyncWindow_Loaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
+            VMSyncWindow.Instance.PropertyChanged -= Instance_PropertyChanged;
+            VMSyncWindow.Instance.PropertyChanged += Instance_PropertyChanged;
+            App.Window.SizeChanged -= OnSizeChanged;
+            App.Window.SizeChanged += OnSizeChanged;
             setLayout();
         }
 
@@ -104,8 +108,6 @@ namespace SeltaVo.View.Controls
                 VMSyncWindow.Instance.PropertyChanged -= Instance_PropertyChanged;
             }
             App.Window.SizeChanged -= OnSizeChanged;
-            Unloaded -= SyncWindow_Unloaded;
-            Loaded -= SyncWindow_Loaded;
         }
 
         private void PasswordBox_Loaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
