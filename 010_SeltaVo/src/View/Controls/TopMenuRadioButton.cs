@@ -24,6 +24,6 @@ namespace SeltaVo.View.Controls
         }
 
         public static readonly DependencyProperty CornerRadiusProperty =
-            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(TopMenuRadioButton), new PropertyMetadata(null));
+            DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(TopMenuRadioButton), new PropertyMetadata(default(CornerRadius)));
     }
 }
