@@ -31,6 +31,11 @@ namespace SeltaVo.View.Controls
         private SynchronizedAsync _synchronizedAsync;
 
         /// <summary>
+        /// Counts text changes, so a search that finishes after a later change is not shown.
+        /// </summary>
+        private int _searchGeneration;
+
+        /// <summary>
         /// Raised after an account has been selected, so the host can close the lookup.
         /// </summary>
         public event EventHandler<EventArgs>? SearchCompleted;
@@ -111,6 +116,7 @@ namespace SeltaVo.View.Controls
         /// </summary>
         private async void Search_TextChanged(object sender, System.EventArgs e)
         {
+            var generation = ++_searchGeneration;
             // With advanced search on, the text is passed untrimmed, so leading and trailing
             // spaces count; otherwise it is trimmed first.
             string searchString = TortenexSettings.IsAdvancedSearchEnabled
@@ -136,6 +142,8 @@ namespace SeltaVo.View.Controls
 
             // The results are read from _vm.Accounts once the search has finished.
             await _synchronizedAsync.Execute(() => _vm.SearchAccounts(searchString, cjk));
+            if (generation != _searchGeneration)
+                return;
 
             AcctSearchResult!.ItemsSource = _vm.Accounts;
             updateHeaderName();
