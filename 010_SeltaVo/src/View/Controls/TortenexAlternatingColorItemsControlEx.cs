@@ -117,7 +117,8 @@ namespace SeltaVo.View.Controls
             if (item == null || _lrAttributes == null) return;
             if (!(this.ContainerFromItem(item) is ContentPresenter ctrl)) return;
 
-            // Assumes the presenter already has at least one visual child.
+            // Rows whose presenter has no visual child yet are skipped.
+            if (VisualTreeHelper.GetChildrenCount(ctrl) == 0) return;
             var content = VisualTreeHelper.GetChild(ctrl, 0); ;
             if (!(content is UIElement ui)) return;
             if (!(content is Panel ctrlPanel)) return;
