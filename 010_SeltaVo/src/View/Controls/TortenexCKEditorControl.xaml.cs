@@ -67,7 +67,7 @@ namespace SeltaVo.View.Controls
 
         private async void CKEditorWebView_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (sender is WebView2 webView2)
+            if (sender is WebView2 webView2 && this._addCKEditorControl != null)
                 await this._addCKEditorControl.WebViewGotFocus(webView2);
         }
 
@@ -189,8 +189,8 @@ namespace SeltaVo.View.Controls
         private async void CKEditorWebView_LostFocus(object sender, RoutedEventArgs e)
         {
             // _addCKEditorControl is set only in the initialized handler. If focus is lost before
-            // that, this line throws a NullReferenceException outside the try.
-            if (ckEditorWebView != null && _addCKEditorControl.Mapping.Count > 0)
+            // that, no contents are requested.
+            if (ckEditorWebView != null && _addCKEditorControl != null && _addCKEditorControl.Mapping.Count > 0)
             {
                 try
                 {
