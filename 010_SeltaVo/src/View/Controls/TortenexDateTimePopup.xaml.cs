@@ -719,15 +719,15 @@ namespace SeltaVo.View.Controls
                     DateTime currentMonthLastDay = currentMonth.AddMilliseconds(-1);
                     DateTime convertedSelectedDate;
 
-                    // The past-date check uses the selected date's year, not the viewed year.
+                    // The past-date check uses the viewed year.
                     // Month 13 maps to January of the following year.
                     if (month > 12)
                     {
-                        convertedSelectedDate = new DateTime(SelectedDate.AddYears(1).Year, month - 12, 1);
+                        convertedSelectedDate = new DateTime(_currentDate.AddYears(1).Year, month - 12, 1);
                     }
                     else
                     {
-                        convertedSelectedDate = new DateTime(SelectedDate.Year, month, 1);
+                        convertedSelectedDate = new DateTime(_currentDate.Year, month, 1);
                     }
 
                     if (convertedSelectedDate < currentMonthLastDay && _dontAllowDatesFromPast)
