@@ -38,7 +38,7 @@ namespace SeltaVo.View.Controls
             HyperlinkButton hyperlink;
             if (VMField.ReadOnly)
             {
-                value = GetDataContext().GetValue(VMField.DescribeControl.DefnField.Name) as String;
+                value = vmForDataContext?.GetValue(VMField.DescribeControl.DefnField.Name) as String;
                 // An empty value shows empty read-only text, not a link with no target.
                 if (String.IsNullOrEmpty(value))
                 {
