@@ -111,6 +111,7 @@ namespace SeltaVo.View.Controls
                 // equality.
                 _itemsSource.Add(new MyKeyValue(item.Key, item.Value));
             }
+            UpdateSelectedValue();
         }
 
         public string SelectedValue
