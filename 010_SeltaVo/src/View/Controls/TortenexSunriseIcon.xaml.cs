@@ -24,7 +24,7 @@ namespace SeltaVo.View.Controls
         }
 
         public static readonly DependencyProperty ImageSourceProperty =
-            DependencyProperty.Register(nameof(ImageSource), typeof(Uri), typeof(TortenexSunriseIcon), new PropertyMetadata(null));
+            DependencyProperty.Register(nameof(ImageSource), typeof(ImageSource), typeof(TortenexSunriseIcon), new PropertyMetadata(null));
 
         public static readonly DependencyProperty IconStateProperty =
             DependencyProperty.Register(nameof(State), typeof(IconState), typeof(TortenexSunriseIcon), new PropertyMetadata(IconState.DefaultBlue));
