@@ -45,7 +45,7 @@ public sealed partial class VCallMIFR : UserControl
 	/// </summary>
 	internal void ControlUpdated(VMMedicalInqFFResponse newViewModel) {
 
-		VMFulfillment.UpdateResponseChild(newViewModel);
+		VMFulfillment?.UpdateResponseChild(newViewModel);
 		this.DataContext = newViewModel;
 		ViewModel = newViewModel;
 		currentSP.Children.Clear();
@@ -131,7 +131,7 @@ public sealed partial class VCallMIFR : UserControl
 		}
 
 		// Runs on every click, whether or not a new response was inserted.
-		VMFulfillment.ResponseUpdated();
+		VMFulfillment?.ResponseUpdated();
 	}
 
 	// Delete button logic
