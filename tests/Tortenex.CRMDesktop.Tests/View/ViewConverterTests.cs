@@ -1,8 +1,16 @@
 using System;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
 using Microsoft.UI.Xaml;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Utility;
 using SeltaVo.ViewModel.Call;
+using SeltaVo.ViewModel.Contracts;
+using SeltaVo.ViewModel.Interfaces;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Utilities;
+using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.View
@@ -52,6 +60,31 @@ namespace Tortenex.CRMDesktop.Tests.View
         {
             Assert.Equal(0, CalendarUtils.NumDaysInPeriod(new DateTime(2024, 3, 5), new DateTime(2024, 3, 1)));
             Assert.Equal(1, CalendarUtils.NumDaysInPeriod(new DateTime(2024, 3, 1, 23, 0, 0), new DateTime(2024, 3, 2, 1, 0, 0)));
+        }
+    }
+
+    /// <summary>
+    /// View converters that read field definitions or the message catalogue through the service
+    /// locator (metadata and view model builder are test doubles, so every catalogue lookup gives its
+    /// default): a contract product without a product is the total order line.
+    /// </summary>
+    [Collection(nameof(ServiceLocatorCollection))]
+    public class ViewConverterLocatorTests
+    {
+        public ViewConverterLocatorTests()
+        {
+            DispatcherHelper.Initialize(true);
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            builder.RegisterInstance(Fake<IViewModelBuilder>.Create().Service).As<IViewModelBuilder>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+        }
+
+        [Fact]
+        public void ContractProductWithoutAProductIsTheTotalOrderLine()
+        {
+            Assert.Equal("Total Order", new ContractLineTotalOrderConverter2().Convert(new ContractProduct(), typeof(string), null, string.Empty));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace SeltaVo.View.Converter
             
             if(value != null) 
             {
-                // A contract product with no product or no name keeps the empty result.
+                // A contract product with no product or no name returns the total order label.
                 if (value is ContractProduct)
                 {
                     ContractProduct contractProduct = value as ContractProduct;
@@ -36,6 +36,11 @@ namespace SeltaVo.View.Converter
                       !String.IsNullOrEmpty(contractProduct.Product.name__v))
                     {
                         result = contractProduct.Product.name__v;
+                    }
+                    else
+                    {
+                        return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CONTRACTS_TOTAL_ORDER, 
+                                                                MessageCatalogConstants.MSG_CAT_CONTRACTS, "Total Order");
                     }
                 }
                 if (value is string)
@@ -82,7 +87,7 @@ namespace SeltaVo.View.Converter
                 }
             }
 
-            // Only a null value falls back to the total order label; a known object with no name
+            // Only a null value falls back to the total order label here; a product with no name
             // shows an empty string.
             if(value == null && String.IsNullOrEmpty(result))
             {
