@@ -1,10 +1,15 @@
 using System;
+using System.Globalization;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml;
+using SeltaVo.Settings;
 using SeltaVo.View.Converter;
+using SeltaVo.View.Metadata;
 using SeltaVo.View.Utility;
+using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Call;
 using SeltaVo.ViewModel.Contracts;
 using SeltaVo.ViewModel.Interfaces;
@@ -66,11 +71,15 @@ namespace Tortenex.CRMDesktop.Tests.View
     /// <summary>
     /// View converters that read field definitions or the message catalogue through the service
     /// locator (metadata and view model builder are test doubles, so every catalogue lookup gives its
-    /// default): a contract product without a product is the total order line.
+    /// default): typed numbers keep their sign and unreadable text is flagged, and a contract product
+    /// without a product is the total order line.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]
     public class ViewConverterLocatorTests
     {
+        private readonly List<string> _errors = new List<string>();
+        private readonly IFieldErrorSupport _vmObject;
+
         public ViewConverterLocatorTests()
         {
             DispatcherHelper.Initialize(true);
@@ -79,6 +88,41 @@ namespace Tortenex.CRMDesktop.Tests.View
             builder.RegisterInstance(Fake<IViewModelBuilder>.Create().Service).As<IViewModelBuilder>();
             var locator = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => locator);
+            _vmObject = Fake<IFieldErrorSupport>.Create(("SetFieldError", a => { _errors.Add((string)a[1]); return null; })).Service;
+        }
+
+        private class EditConverter : VMSourceToViewTarget
+        {
+            public object Back(object value, VMSourceToViewTargetParameter param) => convertBackForEdit(value, param);
+        }
+
+        private object ConvertBack(Field field, string text, bool toDecimal = false) =>
+            new EditConverter().Back(text, new VMSourceToViewTargetParameter
+            {
+                CultureInfo = CultureInfo.InvariantCulture,
+                VMObject = _vmObject,
+                VMField = new VMField(new DescribeFieldConfig(field)),
+                ConvertNumberToDecimal = toDecimal,
+            });
+
+        [Fact]
+        public void EditedNegativeIntegersKeepTheirSign()
+        {
+            var currency32 = new Field { Name = "amount__v", Type = FieldType.Number, SubType = "Currency", MaxValue = 1000000, MinValue = -1000000 };
+            var percent64 = new Field { Name = "share__v", Type = FieldType.Number, SubType = "Percent", MaxValue = 99999999999, MinValue = -99999999999 };
+
+            Assert.Equal(-12, ConvertBack(currency32, "(12)"));
+            Assert.Equal(-12L, ConvertBack(percent64, "-12"));
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void UnreadableDecimalTextIsFlaggedAsInvalidFormat()
+        {
+            var rate = new Field { Name = "rate__v", Type = FieldType.Number, Scale = 2, MaxValue = 1000 };
+
+            Assert.Null(ConvertBack(rate, "abc", toDecimal: true));
+            Assert.Equal(new[] { MessageManager.ErrInvalidFormat }, _errors);
         }
 
         [Fact]

@@ -532,6 +532,10 @@ namespace SeltaVo.View.Converter
 								{
 									decimalResult = result;
 								}
+								else if (strValue != null)
+								{
+									param.VMObject.SetFieldError(field, MessageManager.ErrInvalidFormat);
+								}
 							}
 
 							if (field.IsIntegralType)
@@ -589,6 +593,10 @@ namespace SeltaVo.View.Converter
 								if (field.IsSystemInt32)
 								{
 									var result = ValueFormatter.ValueToInt(value, param.CultureInfo);
+									if (result != null && bNegative)
+									{
+										result = -result;
+									}
 									unformattedValue = result;
 
 									if (unformattedValue == null)
@@ -607,7 +615,7 @@ namespace SeltaVo.View.Converter
 										ValueFormatter.ValueToInt64(value, param.CultureInfo);
 									if (result != null)
 									{
-										if (field.IsCurrency && bNegative)
+										if ((field.IsCurrency || field.IsPercent) && bNegative)
 										{
 											result = -result;
 										}
