@@ -31,8 +31,8 @@ namespace SeltaVo.View.Converter
                 {
                     if (paramStr.StartsWith("order_line__v.quantity__v"))
                     {
-                        // Falls through to return null below, so the zero is never formatted.
-                        value = 0L;
+                        // The zero is formatted like any other quantity value.
+                        return Convert(0L, targetType, parameter, language);
                     }
                     else
                     {
