@@ -1779,7 +1779,7 @@ namespace SeltaVo.View
                             new XAttribute(XNamespace.Xmlns + "core", core),
                             new XElement(xmlns + "Border",
                                 new XAttribute("Width", _firstColWidth.ToString()),
-                                new XAttribute("Background", "{ThemeResource SystemAltHighColor}"),
+                                new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
                                 new XAttribute("BorderBrush", "{ThemeResource  DividerStrokeColorDefaultBrush}"),
                                 new XAttribute("BorderThickness", "0 0 1 1")));
 

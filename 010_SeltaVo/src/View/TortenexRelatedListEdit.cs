@@ -401,7 +401,7 @@ namespace SeltaVo.View
                 new XAttribute(XNamespace.Xmlns + "local", local),
                 new XAttribute(XNamespace.Xmlns + "vm", vm),
                 new XElement(xmlns + "Border",
-                    new XAttribute("Background", "{ThemeResource SystemAltHighColor}"),
+                    new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
                     new XAttribute("BorderBrush", "{ThemeResource  DividerStrokeColorDefaultBrush}"),
                     new XAttribute("BorderThickness", "0 0 1 1"),
                     grid = new XElement(xmlns + "Grid",

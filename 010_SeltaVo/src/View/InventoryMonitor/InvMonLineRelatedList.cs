@@ -626,7 +626,7 @@ namespace SeltaVo.View.InventoryMonitor {
         new XAttribute(XNamespace.Xmlns + "conv", conv),
         new XAttribute(XNamespace.Xmlns + "ord", ord),
         new XElement(xmlns + "Border",
-          new XAttribute("Background", "{ThemeResource SystemAltHighColor}"),
+          new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
           new XAttribute("BorderThickness", "0,0,1,1"),
           new XAttribute("BorderBrush", "{ThemeResource DividerStrokeColorDefaultBrush}"),
           new XAttribute("Visibility", "{Binding Lines.Count, Converter={StaticResource CountToVisibility}, Mode=OneWay}"),

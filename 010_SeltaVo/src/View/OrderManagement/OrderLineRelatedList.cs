@@ -591,7 +591,7 @@ namespace SeltaVo.View.OrderManagement
                     new XAttribute(XNamespace.Xmlns + "conv", ConverterNamespace),
                     new XAttribute(XNamespace.Xmlns + "ord", OrderManagementNamespace),
                     new XElement(xmlns + "Border",
-                        new XAttribute("Background", "{ThemeResource SystemAltHighColor}"),
+                        new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
                         new XAttribute("BorderBrush",
                             "{ThemeResource  DividerStrokeColorDefaultSolid}"),
                         new XAttribute("BorderThickness", "0 0 1 1"),

@@ -1148,7 +1148,7 @@ namespace SeltaVo.View.Controls.MCCP
                 new XAttribute(XNamespace.Xmlns + "ctrl2", ctrl2),
                 new XAttribute(XNamespace.Xmlns + "local2", local2),
                 new XElement(xmlns + "Grid",
-                    new XAttribute("Background", "{ThemeResource SystemAltHighColor}"),
+                    new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
                     new XAttribute("VerticalAlignment", "Center"),
                     new XElement(xmlns + "Grid.Resources",
                         new XElement(local + "VMValueToViewConverter",
