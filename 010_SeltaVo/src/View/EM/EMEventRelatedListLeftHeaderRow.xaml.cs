@@ -33,11 +33,11 @@ namespace SeltaVo.View.EM
         public static readonly DependencyProperty RowContentProperty = DependencyProperty.Register(nameof(RowContent), typeof(object), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(null, RowContentChanged));
         public static readonly DependencyProperty TextToolTipProperty = DependencyProperty.Register(nameof(TextToolTip), typeof(object), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(null));
         /// <summary>
-        /// The double properties register with a null default, so they should always be set before
-        /// the getter's unboxing cast runs.
+        /// The double properties register with a zero default, so the getter's unboxing cast is
+        /// safe before they are set.
         /// </summary>
-        public static readonly DependencyProperty TotalColumnWidthProperty = DependencyProperty.Register(nameof(TotalColumnWidth), typeof(double), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(null));
-        public static readonly DependencyProperty RowHeightProperty = DependencyProperty.Register(nameof(RowHeight), typeof(double), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(null));
+        public static readonly DependencyProperty TotalColumnWidthProperty = DependencyProperty.Register(nameof(TotalColumnWidth), typeof(double), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(0d));
+        public static readonly DependencyProperty RowHeightProperty = DependencyProperty.Register(nameof(RowHeight), typeof(double), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(0d));
         public static readonly DependencyProperty IconUriProperty = DependencyProperty.Register(nameof(IconUri), typeof(object), typeof(EMEventRelatedListLeftHeaderRow), new PropertyMetadata(null));
 
         private IPageLayoutEngine _layoutEngine;
@@ -380,7 +380,8 @@ namespace SeltaVo.View.EM
             {
                 if (current is IRelatedSectionsHost host)
                 {
-                    host.HostPage.RefreshRelatedLists(sectionModel.ContentContainer.RelationshipName, true);
+                    if (sectionModel != null)
+                        host.HostPage.RefreshRelatedLists(sectionModel.ContentContainer.RelationshipName, true);
                     break;
                 }
             }
