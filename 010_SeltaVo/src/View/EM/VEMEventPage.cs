@@ -234,6 +234,11 @@ namespace SeltaVo.View.EM
 			// The sync starts before the spinner is shown, because ShowAsync only returns once the
 			// spinner is closed: by cancel, or by Hide in the finally blocks below.
 			var syncTask = SyncAndApplyEventAction();
+			if (syncTask.IsCompleted)
+			{
+				await syncTask;
+				return;
+			}
 
 			var result = await spinner.ShowAsync();
 			// A cancel returns without awaiting the sync. The cancelled token makes
