@@ -40,6 +40,7 @@ namespace SeltaVo.View.EM.WalkIn
             if (item == null || ui == null)
             {
                 regItem.Visibility = Visibility.Collapsed;
+                _ui = null;
                 return;
             }
 
@@ -80,7 +81,7 @@ namespace SeltaVo.View.EM.WalkIn
             ui.Margin = new Thickness(0.0);
             ui.VerticalAlignment = VerticalAlignment.Center;
             ui.HorizontalAlignment = HorizontalAlignment.Left;
-            ui.Tapped += CheckBox_Tapped;
+            ui.Click += CheckBox_Click;
             ui.Unloaded += CheckBox_Unloaded;
         }
 
@@ -118,7 +119,7 @@ namespace SeltaVo.View.EM.WalkIn
         {
             if (sender is CheckBox cb)
             {
-                cb.Tapped -= CheckBox_Tapped;
+                cb.Click -= CheckBox_Click;
                 cb.Unloaded -= CheckBox_Unloaded;
             }
         }
@@ -147,7 +148,7 @@ namespace SeltaVo.View.EM.WalkIn
             // itself.
             _afterInputAction?.Invoke(null);
         }
-        private void CheckBox_Tapped(object sender, Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e)
+        private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             _afterInputAction?.Invoke(null);
         }
