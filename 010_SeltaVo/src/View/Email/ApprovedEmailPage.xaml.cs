@@ -484,7 +484,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
         {
             templateId = _selectedTemplate;
         }
-        else if (templates.Count == 1)
+        else if (templates != null && templates.Count == 1)
         {
             templateId = templates[0].TemplateId;
         }
