@@ -162,16 +162,16 @@ namespace SeltaVo.View.HomePage
                     ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(maccountDelta.account_identifier__v, num++, mainData));
                 string label = objectType == null ? "" : objectType.Label;
                 ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(label, num++, mainData));
-                // Assumes modifieddate__v is set; a null value throws here.
+                // A missing modifieddate__v leaves the date cell empty.
                 nullable = maccountDelta.modifieddate__v;
-                DateTime date = nullable.Value;
+                DateTime date = nullable.GetValueOrDefault();
                 string str = LocalizationUtils.Culture.DateTimeFormat.ShortDatePattern;
                 string dateString = LocalizationUtils.DateToString(date, str);
                 nullable = maccountDelta.modifieddate__v;
-                DateTime dt = nullable.Value;
+                DateTime dt = nullable.GetValueOrDefault();
                 string shortTimePattern = LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern;
                 string str1 = LocalizationUtils.DateToString(dt, shortTimePattern);
-                string text = dateString + " " + str1;
+                string text = nullable.HasValue ? dateString + " " + str1 : "";
                 ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(text, num++, mainData));
             }
             return grid;
