@@ -12,7 +12,7 @@ namespace SeltaVo.View.HomePage
 
     public sealed partial class HPSyncIcon : Page
     {
-        private const string GLYPH_SOURCE_CHECK_MARK = "&#xE73E;";
+        private const string GLYPH_SOURCE_CHECK_MARK = "\uE73E";
 
         public static readonly DependencyProperty CircleDiameterProperty = DependencyProperty.Register(
             "CircleDiameter",
@@ -24,7 +24,7 @@ namespace SeltaVo.View.HomePage
             "CircleStrokeThickness",
             typeof(double),
             typeof(HPSyncIcon),
-            new PropertyMetadata(8, DiameterChanged));
+            new PropertyMetadata(8d, DiameterChanged));
 
         public static readonly DependencyProperty IconFontSizeProperty = DependencyProperty.Register(
             "IconFontSize",
