@@ -31,7 +31,7 @@ namespace SeltaVo.View.HomePage
             {
                 await Task.Delay(delay, token);
 
-                this.HPCntWidget.Visibility = Visibility.Visible;
+                this.HPCntWidget.Visibility = Visibility.Collapsed;
                 this.PrgRing.Visibility = Visibility.Visible;
                 this.PrgRing.IsActive = true;
             }
