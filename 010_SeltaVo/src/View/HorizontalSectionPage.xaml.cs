@@ -135,9 +135,10 @@ public partial class HorizontalSectionPage : Page
 
     private void buildPageBody()
     {
-        // Both views are cleared first so that calling loadPage again does not duplicate columns.
+        // Both views are cleared first so that calling loadPage again does not duplicate columns;
+        // the zoomed-out view shows _sectionsZoom through its ItemsSource.
+        _sectionsZoom.Clear();
         itemGridView.Items.Clear();
-        groupGridView.Items.Clear();
 
         if (_tortenexPage == null)
         {
