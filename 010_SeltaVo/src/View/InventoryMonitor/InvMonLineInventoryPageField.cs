@@ -39,7 +39,7 @@ namespace SeltaVo.View.InventoryMonitor
                 searchBox.FieldType = ExtFieldType.CaseBox;
                 // The case and box labels are set only for a positive quantity per case; for null
                 // or zero they stay unset.
-                if(line.Product.quantity_per_case__v.HasValue)
+                if(line.Product != null && line.Product.quantity_per_case__v.HasValue)
                 {
                     if (line.Product.quantity_per_case__v.Value > 0)
                     {
