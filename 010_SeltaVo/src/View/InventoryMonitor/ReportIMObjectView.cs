@@ -93,7 +93,9 @@ public class ReportIMObjectView : IObjectView
         {
             // Reading the property builds the whole view on first access, because GetObjectView
             // assigns the host field.
-            return _xPageHost ?? (_xPageHost = GetObjectView() as XPageHostControl);
+            if (_xPageHost == null)
+                GetObjectView();
+            return _xPageHost;
         }
     }
 

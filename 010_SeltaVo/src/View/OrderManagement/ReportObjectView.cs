@@ -94,7 +94,16 @@ namespace SeltaVo.View.OrderManagement
             }
         }
 
-        public XPageHostControl XPageHost => _xPageHost ?? (_xPageHost = GetObjectView() as XPageHostControl);
+        public XPageHostControl XPageHost
+        {
+            get
+            {
+                // GetObjectView assigns the host field when it builds the view.
+                if (_xPageHost == null)
+                    GetObjectView();
+                return _xPageHost;
+            }
+        }
 
         /// <summary>
         /// Builds the layout once, on first call; later calls return the same grid.
