@@ -106,7 +106,7 @@ namespace SeltaVo.View {
                 _vm.OpenKOLSectionDetailsAction -= OnOpenKOLSectionDetailsAction;
             }
 
-            if(_vm.IsUsingHTML)
+            if(_vm != null && _vm.IsUsingHTML)
             {                
                 var kolReport = _vm.VMKOLXPage.Report?.HTMLReport;
                 if (kolReport != null)
@@ -116,8 +116,11 @@ namespace SeltaVo.View {
             }
             
             base.OnNavigatingFrom(e);
-            RemoveTitlebar();
-            RemoveSunrisebar();
+            if (_vm != null)
+            {
+                RemoveTitlebar();
+                RemoveSunrisebar();
+            }
         }
     }
 }
