@@ -142,7 +142,14 @@ public sealed partial class MCCPPage : Page
     protected override void OnNavigatedTo(NavigationEventArgs e)
     {
         if (e.NavigationMode == NavigationMode.Back)
+        {
+            if (this._vm != null)
+            {
+                this._vm.RegisterMessage();
+                this._vm.PropertyChanged += MCCPPage_PropertyChanged;
+            }
             return;
+        }
 
         InitPage(e.Parameter);
         OpenBottomAppBar();
