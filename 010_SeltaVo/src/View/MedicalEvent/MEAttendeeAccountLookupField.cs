@@ -180,8 +180,8 @@ namespace SeltaVo.View.MedicalEvent
 
           var colToFetch = new List<string>
           {
-              "first_name__v",
-              "last_name__v",
+              "first_name_cda__v",
+              "last_name_cda__v",
           };
           // Only name columns are fetched. The names stay as they were if the account is not
           // found.

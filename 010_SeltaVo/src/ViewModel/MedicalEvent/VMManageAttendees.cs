@@ -1322,8 +1322,8 @@ namespace SeltaVo.ViewModel.MedicalEvent
                             ea.attendee_name__v = name;
                             // child account need to have reference to account as well
                             var acctFields = new List<string> { 
-                                "first_name__v", 
-                                "last_name__v"
+                                "first_name_cda__v", 
+                                "last_name_cda__v"
                             };
                             var acct = DataServiceUtils.GetObjectFromId(MAccount.SObjectTypeName, item.AccountId, acctFields) as MAccount;
                             if (acct != null)
