@@ -98,8 +98,9 @@ namespace SeltaVo.View.MedicalEvent
 
             base.OnNavigatedFrom(e);
             // Guarded because a page that was never navigated to forward has no view model to
-            // clean up.
-            if (_vm != null) {
+            // clean up. Cleanup runs only when leaving backwards, so a page kept in the back stack
+            // still has a live view model when it is shown again.
+            if (_vm != null && e.NavigationMode == NavigationMode.Back) {
                 _vm.Cleanup();
                 _vm.PropertyChanged -= VM_PropertyChanged;
             }
