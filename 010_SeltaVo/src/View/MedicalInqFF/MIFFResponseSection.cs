@@ -181,10 +181,10 @@ public class MIFFResponseSection : TortenexSection
       fields.Add(deliveryDetailField);
       AddedVMFields.Add(deliveryDetailField.VMField);
       // Without field-level access to the method's target field(s), only the picklist is inserted.
-      // The early return also skips the InsertRange below, so nothing is shown at all in that
-      // case.
+      // It is inserted before the early return, which skips the InsertRange below.
       if (!CheckDeliveryMethodHasFLS(defaultDeliveryMethod))
       {
+        PageFields.InsertRange(initialIndex, fields);
         return;
       }
 
@@ -223,10 +223,11 @@ public class MIFFResponseSection : TortenexSection
         fields.Add(deliveryDetailField);
       }
 
-      // As in edit mode, this early return skips the final insert, so the view mode text field is
-      // not shown either.
+      // As in edit mode, the view mode text field is inserted before this early return, which
+      // skips the final insert.
       if (!CheckDeliveryMethodHasFLS(defaultDeliveryMethod))
       {
+        PageFields.InsertRange(initialIndex, fields);
         return;
       }
 
