@@ -94,7 +94,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
 
 
     /// <summary>
-    /// Rebuilds every block; unlike the first build, removed siblings are not skipped here.
+    /// Rebuilds every block; as in the first build, removed siblings are skipped here.
     /// </summary>
     public void Refresh()
     {
@@ -104,6 +104,8 @@ class MedicalInqMultiProdSection : TortenexControlSection
 
         foreach (VMMedicalInquiry mi in MIData.SilbingMIs)
         {
+            if (mi.IsRemoved)
+                continue;
             FrameworkElement sectionControl = BuildSection(mi, false);
             _itemsControl.Items.Add(sectionControl);
         }
