@@ -1859,7 +1859,7 @@ namespace SeltaVo.View.MedicalInquiry
 
             if (!string.IsNullOrEmpty(_medicalInquiry.account__v))
             {
-                Account = DataServiceUtils.GetObjectFromId("account__v", _medicalInquiry.account__v, new HashSet<string>() { "id", "name__v", "object_type__v", "last_name_cda__v", "first_name_cda__v", "salutation__v", "credentials__v", "do_not_call__v", "approved_email_opt_type__v", "ispersonaccount__v" }) as MAccount;
+                Account = DataServiceUtils.GetObjectFromId("account__v", _medicalInquiry.account__v, new HashSet<string>() { "id", "name__v", "object_type__v", "last_name_cda__v", "first_name_cda__v", "salutation__v", "credentials__v", "do_not_call__v", "approved_email_opt_type__v", "ispersonaccount__v", "language__v" }) as MAccount;
                 if (Account != null)
                 {
                     _AccountEmailInfo = new AccountEmailInfo(Account);
@@ -1928,11 +1928,11 @@ namespace SeltaVo.View.MedicalInquiry
             foreach (string siblingId in RepoMedicalInq.GetSiblingMIs(_medicalInquiry.id, _medicalInquiry.group_identifier__v))
             {
                 // Siblings open in the same state as the main record and take its section signals
-                // after their own initialisation.
+                // before their own initialisation.
                 VMMedicalInquiry siblingVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(siblingId, "medical_inquiry__v", _medicalInquiry.object_type__v, this.VMState) as VMMedicalInquiry;
                 siblingVM.IsSibling = true;
-                siblingVM.PostInitInstance();
                 siblingVM.CloneSectionSignals(this);
+                siblingVM.PostInitInstance();
                 _siblingMIs.Add(siblingVM);
             }
         }
@@ -1972,7 +1972,7 @@ namespace SeltaVo.View.MedicalInquiry
 
         private void UpdateAccountRelatedData()
         {
-            Account = DataServiceUtils.GetObjectFromId("account__v", _medicalInquiry.account__v, new HashSet<string>() { "id", "name__v", "object_type__v", "last_name_cda__v", "first_name_cda__v", "salutation__v", "credentials__v", "do_not_call__v", "approved_email_opt_type__v", "ispersonaccount__v" }) as MAccount;
+            Account = DataServiceUtils.GetObjectFromId("account__v", _medicalInquiry.account__v, new HashSet<string>() { "id", "name__v", "object_type__v", "last_name_cda__v", "first_name_cda__v", "salutation__v", "credentials__v", "do_not_call__v", "approved_email_opt_type__v", "ispersonaccount__v", "language__v" }) as MAccount;
             foreach (VMMedicalInquiry vm in _siblingMIs)
             {
                 vm.MedicalInquiry.account__v = _medicalInquiry.account__v;
