@@ -281,8 +281,9 @@ namespace SeltaVo.View.Metadata.Call
                     break;
             }
             // Reference fields are always read-only. For an object key other than address__v or
-            // account__v, pageField is still null here and this line throws.
-            pageField.ReadOnly = true;
+            // account__v, pageField stays null and the item is skipped.
+            if (pageField != null)
+                pageField.ReadOnly = true;
             return pageField;
         }
 
