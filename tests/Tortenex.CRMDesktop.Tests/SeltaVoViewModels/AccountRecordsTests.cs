@@ -21,7 +21,8 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
         private const string AccountType = "{\"id\":\"OT1\",\"name\":\"hcp__v\",\"apiName\":\"hcp__v\",\"label\":\"HCP\",\"objectName\":\"account__v\",\"active\":true,\"default\":true,\"creatable\":true}";
         private const string AccountLayout = ":BEGINLAYOUT:account__v:CRC32:7\n{\"objectTypeMapping\":{\"OT1\":\"hcp_layout\"},\"layouts\":[{\"name\":\"hcp_layout\",\"sections\":[" +
             "{\"type\":\"detail\",\"title\":\"Details\",\"name\":\"d\",\"columns\":1,\"items\":[{\"type\":\"Field\",\"field\":\"name__v\"}]}," +
-            "{\"type\":\"control\",\"controlName\":\"territory_field_section__v\",\"title\":\"Territory\",\"name\":\"t\"}]}]}\n:ENDLAYOUT:\n";
+            "{\"type\":\"control\",\"controlName\":\"territory_field_section__v\",\"title\":\"Territory\",\"name\":\"t\"}]," +
+            "\"actions\":[{\"name\":\"email_opt_in_action__v\",\"label\":\"Opt In\"}]}]}\n:ENDLAYOUT:\n";
 
         private const string CallType = "{\"id\":\"CT1\",\"name\":\"call__v\",\"apiName\":\"call__v\",\"label\":\"Call\",\"objectName\":\"call2__v\",\"active\":true,\"default\":true,\"creatable\":true}";
         private const string CallLayout = ":BEGINLAYOUT:call2__v:CRC32:8\n{\"objectTypeMapping\":{\"CT1\":\"call_layout\"},\"layouts\":[{\"name\":\"call_layout\",\"sections\":[" +
@@ -91,6 +92,14 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
 
             Assert.False(page.ViewMode);
             Assert.True(page.HasTSF);
+        }
+
+        [Fact]
+        public void The_opt_in_action_of_the_layout_shows_once()
+        {
+            var page = Assert.IsType<DescribeAccountPage>(DescribePageBuilder.CreatePageConfig("account__v", "OT1", eObjectState.View));
+
+            Assert.Single(page.DescribeLayoutActions, a => a.Name == "email_opt_in_action__v");
         }
     }
 }

@@ -362,6 +362,7 @@ namespace SeltaVo.View.Metadata
             if(ApprovedEmailUtils.IsAbleToSendEmail() && ApprovedEmailUtils.IsEntryPointAllowed(ApprovedEmailEntryPoint.AccountDetail)){
                 var approvedEmailAction = custom.FirstOrDefault(x => x.Name == "send_approved_email__v");
                 if (approvedEmailAction != null) {
+                    main.Remove(approvedEmailAction);
                     main.Add(approvedEmailAction);
                 } else {
                     var sendApprovedEmailButton = new DescribeLayoutAction();
@@ -375,6 +376,7 @@ namespace SeltaVo.View.Metadata
             if(ApprovedEmailUtils.IsEmailOptInEnabledInEmailSetting()) {
                 var optInAction = custom.FirstOrDefault(x => x.Name == "email_opt_in_action__v");
                 if(optInAction != null) {
+                    main.Remove(optInAction);
                     main.Add(optInAction);
                 } else {
                     var optInButton = new DescribeLayoutAction();
