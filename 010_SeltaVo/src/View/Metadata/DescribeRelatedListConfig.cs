@@ -367,15 +367,15 @@ namespace SeltaVo.View.Metadata
                 }
 
                 // The lookup field itself must be selected on the child so the parent records can
-                // be joined; it is added only when the parent is first created.
+                // be joined.
                 dataSvc.SelectFields.UnionWith(new HashSet<string> { fieldName });
                 dataSvc.AddParent(relationShipName, parent);
             }
             else
             {
-                // When the parent already exists, fieldName is added to the parent's own select
-                // list rather than to dataSvc.
-                parent.SelectFields.UnionWith(new HashSet<string> { fieldName });
+                // When the parent already exists, fieldName is still kept on dataSvc's select
+                // list so the lookup field stays requested on the child.
+                dataSvc.SelectFields.UnionWith(new HashSet<string> { fieldName });
             }
 
         }
