@@ -36,9 +36,9 @@ namespace SeltaVo.View.Metadata.EM
 			// configs that read them.
 			_emCatalogDependentFieldNames = _materialService.GetDependentEventMaterialFieldNames("em_catalog__v");
 			_approvedDocDependentFieldNames = _materialService.GetDependentEventMaterialFieldNames("approved_document__v");
-			// A field that depends on both sources goes in the union and gets the either-source
+			// A field that depends on both sources goes in the intersection and gets the either-source
 			// binding, because that branch is checked before the single-source ones.
-			_eitherSourceDependentFieldNames = _emCatalogDependentFieldNames.Union(_approvedDocDependentFieldNames).ToHashSet();
+			_eitherSourceDependentFieldNames = _emCatalogDependentFieldNames.Intersect(_approvedDocDependentFieldNames).ToHashSet();
 			return base.BuildPageFields(detailSection);
 		}
 
