@@ -70,6 +70,7 @@ namespace SeltaVo.View.Metadata.MedicalEvent
                         });
                     if ((sendApprovedEmail != null))
                     {
+                        this.DescribeLayoutActions.Remove(sendApprovedEmail);
                         this.DescribeLayoutActions.Add(sendApprovedEmail);
                     }
                     else
