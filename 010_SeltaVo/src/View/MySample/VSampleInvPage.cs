@@ -81,7 +81,7 @@ namespace SeltaVo.View.MySample
         /// <summary>
         /// Runs as the Continue handler of the upload warning. The browser opens only when the
         /// modal ends in Success and the upload reported zero errors; otherwise an upload error
-        /// message is built.
+        /// message is shown.
         /// </summary>
         private async void SyncAction(object s, RoutedEventArgs e)
         {
@@ -115,6 +115,7 @@ namespace SeltaVo.View.MySample
                 {
                     TortenexMessageOK msg = new (MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_SM_UPLOAD_ERROR, MessageCatalogConstants.MSG_CAT_SAMPLES_MGMT, "Upload Error"),
                     MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_SM_UPLOAD_ERROR_BODY, MessageCatalogConstants.MSG_CAT_SAMPLES_MGMT, "Unable to send inventory data online. Try again later."));
+                    msg.Show();
                 }
             }
         }
