@@ -99,9 +99,8 @@ namespace SeltaVo.View.MySchedule
             if (_vm.IsDateNotYetInitialized())
             {
                 global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.SaveViewMode = global::SeltaVo.ViewModel.MySchedule.VMScheduler.GetFirstValidCalendarType();
-                _vm.CurrentViewMode = global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.SaveViewMode;
             }
-            else if (_vm.CurrentViewMode != global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.SaveViewMode)
+            if (_vm.CurrentViewMode != global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.SaveViewMode)
             {
                 _vm.CurrentViewMode = global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.SaveViewMode;
             }
@@ -419,10 +418,13 @@ namespace SeltaVo.View.MySchedule
                 // Second phase deals with adding weekend blackout dates if necessary
                 if(global::SeltaVo.Localization.LocalizationUtils.LocaleIsWeekend(args.Item.Date.DateTime))
                 {
-                    // Day items are recycled while scrolling, so IsBlackout is set on every pass
-                    // and only for weekend dates. A recycled item that moves from a weekend to a
-                    // weekday keeps whatever IsBlackout value it had before.
+                    // Day items are recycled while scrolling, so IsBlackout is set on every pass,
+                    // for weekend dates here and cleared for weekdays below.
                     args.Item.IsBlackout = !global::SeltaVo.ViewModel.MySchedule.SchedulerInfo.EnabledWeekend;
+                }
+                else
+                {
+                    args.Item.IsBlackout = false;
                 }
 
                 // Register a handler for the next phase.
