@@ -31,17 +31,11 @@ namespace SeltaVo.View.NetworkIntegration
             SaveCancel.PositiveCmd = ViewModel.PositiveCmd;
             SaveCancel.NegativeCmd = ViewModel.NegativeCmd;
 
-            // Computed once per activation from the current NotesField, so the three visibility
-            // bindings below ignore later NotesField values and keep this snapshot.
-            Visibility notesVisibility = (ViewModel.NotesField?.Creatable == true)
-                ? Visibility.Visible
-                : Visibility.Collapsed;
-
             this.OneWayBindDispose(disposable, ViewModel, vm => vm.Title, (v) => v.Title.Text);
             this.OneWayBindDispose(disposable, ViewModel, vm => vm.ErrorMessage, (v) => v.ErrorText.Text);
-            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.WarningGrid.Visibility, x => notesVisibility);
-            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.NotesLabel.Visibility, x => notesVisibility);
-            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.Notes.Visibility, x => notesVisibility);
+            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.WarningGrid.Visibility, x => (x?.Creatable == true) ? Visibility.Visible : Visibility.Collapsed);
+            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.NotesLabel.Visibility, x => (x?.Creatable == true) ? Visibility.Visible : Visibility.Collapsed);
+            this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.Notes.Visibility, x => (x?.Creatable == true) ? Visibility.Visible : Visibility.Collapsed);
             // A null NotesField yields a null MaxLength here.
             this.OneWayBindDispose(disposable, ViewModel, vm => vm.NotesField, v => v.Notes.MaxLength, x => x?.MaxLength);
             // This path reads NotesField.Label, so it depends on NotesField being set.
