@@ -631,10 +631,10 @@ namespace SeltaVo.View.OrderManagement
                         };
                         dateConfig.DescribeField.BindProperty = "Date";
                         Controls.ExtField dateExtCtl = Controls.ExtField.CreateExtField(dateConfig.CreateTortenexPageField());
-                        // Count 1 means this is the only delivery, so its date is preset to the
-                        // day after the order date. The date stays null if the order has no order
-                        // date.
-                        if (order.DeliveryDates.Count==1)
+                        // A new delivery with count 1 is the only delivery, so its date is preset
+                        // to the day after the order date. The date stays null if the order has no
+                        // order date.
+                        if (_newDate && order.DeliveryDates.Count==1)
                         {
                             _tempDate.Date = order.Order.order_date__v?.AddDays(1);
                         }
@@ -898,14 +898,14 @@ namespace SeltaVo.View.OrderManagement
             var parentOrder = orderLine.Parent;
             dt.ErrorDate = string.Empty;
             List<string> returnErrors = new List<string>();
-            // Date missing or before the order date blocks. order_date__v must have a value when
-            // dt has a date.
+            // Date missing or before the order date blocks. Without an order date only the
+            // missing date is checked here.
             if (!dt.Date.HasValue)
             {
                 dt.ErrorDate = Settings.MessageManager.getMessageCatalog(Settings.MessageCatalogConstants.MSG_TABLET_FIELD_REQUIRED, Settings.MessageCatalogConstants.MSG_CAT_TABLET);
                 returnErrors.Add(Settings.MessageManager.getMessageCatalog(Settings.MessageCatalogConstants.MSG_TABLET_FIELD_REQUIRED, Settings.MessageCatalogConstants.MSG_CAT_TABLET));
             }
-            else if (dt.Date.Value.CompareTo(parentOrder.Order.order_date__v.Value) < 0)
+            else if (parentOrder.Order.order_date__v.HasValue && dt.Date.Value.CompareTo(parentOrder.Order.order_date__v.Value) < 0)
             {
                 dt.ErrorDate = Settings.MessageManager.getMessageCatalogWithDefault(Settings.MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, Settings.MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date.");
                 returnErrors.Add(Settings.MessageManager.getMessageCatalogWithDefault(Settings.MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, Settings.MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date."));

@@ -63,7 +63,7 @@ namespace SeltaVo.ViewModel.OrderManagement {
                 if (dt.Date == null) {
                     dt.ErrorDate = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_TABLET_FIELD_REQUIRED, MessageCatalogConstants.MSG_CAT_TABLET);
                     hasErrors = true;
-                } else if (dt.Date.Value.CompareTo(Order.order_date__v.Value) < 0) {
+                } else if (Order.order_date__v.HasValue && dt.Date.Value.CompareTo(Order.order_date__v.Value) < 0) {
                     dt.ErrorDate = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date.");
                     hasErrors = true;
                 }
@@ -420,7 +420,7 @@ namespace SeltaVo.ViewModel.OrderManagement {
             dt.WarningDate = datesWarningString;
 
             if (dt.Date != null) {
-                if (((DateTime)dt.Date).CompareTo(Order.order_date__v.Value) < 0) {
+                if (Order.order_date__v.HasValue && ((DateTime)dt.Date).CompareTo(Order.order_date__v.Value) < 0) {
                     errorDateString = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date.");
                     dt.ErrorMessages.Add(errorDateString);
                     hasDateErrors = true;

@@ -104,7 +104,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 					}
 					else
 					{
-						if (dates.Date.Value.CompareTo(Order.order_date__v.Value) < 0)
+						if (Order.order_date__v.HasValue && dates.Date.Value.CompareTo(Order.order_date__v.Value) < 0)
 						{
 							dates.ErrorDate = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date.", Array.Empty<string>());
 							RecordErrors.Add(string.Format("{0} {1}: {2}", label, i, dates.ErrorDate));
@@ -260,7 +260,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 					int i = DeliveryDates.IndexOf(deliverySplitDate) + 1;
 					if (deliverySplitDate.Date.HasValue)
 					{
-						if (deliverySplitDate.Date.Value.CompareTo(Order.order_date__v.Value) < 0)
+						if (Order.order_date__v.HasValue && deliverySplitDate.Date.Value.CompareTo(Order.order_date__v.Value) < 0)
 						{
 							deliverySplitDate.ErrorDate = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_OM_EARLY_DELIVERY_DATE, MessageCatalogConstants.MSG_CAT_ORDER_MANAGEMENT, "Delivery Date can not be earlier than the order date.", Array.Empty<string>());
 							RecordErrors.Add(string.Format("{0} {1}: {2}", label, i, deliverySplitDate.ErrorDate));
