@@ -276,7 +276,8 @@ namespace SeltaVo.View.OrderManagement
 
             // SortFieldName is blanked before returning. SetupHeader marks a header arrow only
             // when SortFieldName equals that header's field name.
-            defaultParam.SortFieldName = string.Empty;
+            if (defaultParam != null)
+                defaultParam.SortFieldName = string.Empty;
             return defaultParam;
         }
         
@@ -815,7 +816,7 @@ namespace SeltaVo.View.OrderManagement
 
                 // An arrow is shown only when the sort field matches. When a header label is
                 // stored, it must also match, which tells apart columns that share a field name.
-                if (CurrentSortColumn.SortFieldName == field.DefnField.Name)
+                if (CurrentSortColumn?.SortFieldName == field.DefnField.Name)
                 {
                     if (string.IsNullOrEmpty(CurrentSortColumn.ColumnHeaderlabel) || CurrentSortColumn.ColumnHeaderlabel == field.GetColumnHeaderLabel())
                     {
