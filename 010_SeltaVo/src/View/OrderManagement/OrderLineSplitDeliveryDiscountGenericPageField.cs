@@ -162,9 +162,9 @@ namespace SeltaVo.View.OrderManagement
             FrameworkElement headerField = base.CreateControlInstance() as ExtField;
             if (headerField == null)
             {
-                // With no ExtField the header is null. Callers still add it to the grid and give
-                // it a row.
-                return null;
+                // With no ExtField the header is an empty border, which keeps the header row in
+                // place for the callers.
+                return headerBorder;
             }
             ((ExtField)headerField).DataSetting.DefaultBackgroundBrush = formattedBackgroundBrush;
             headerBorder.Child = headerField;
