@@ -39,6 +39,7 @@ namespace SeltaVo.View.OrderManagement
         private object _parameter;
         private ListView _linesListView;
         private OrderSignaturePageResult _orderSignaturePageResult;
+        private bool _isPageLoaded;
         private readonly IMetadataProvider _metadataProvider = CommonServiceLocator.ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
         public OrderSignaturePage()
@@ -71,6 +72,13 @@ namespace SeltaVo.View.OrderManagement
             TapToSignText.Text = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_SIGN,
                 MessageCatalogConstants.MSG_CAT_TABLET, "Sign");
             
+            _isPageLoaded = true;
+            if (_tortenexOrderPage != null)
+                BuildHeaderSections();
+        }
+
+        private void BuildHeaderSections()
+        {
             // Only sections that render as visible are added to the header tab; a section that
             // builds no UI is skipped.
             foreach (TortenexSection section in _tortenexOrderPage.VSections)
@@ -108,10 +116,12 @@ namespace SeltaVo.View.OrderManagement
             var orderSignaturePageInitializer = new OrderSignaturePageInitializer();
             var pageResult = await orderSignaturePageInitializer.NavigateToPage(_pageType, _parameter);
             _orderSignaturePageResult = pageResult as OrderSignaturePageResult;
-            // Page_Loaded and the tab handlers read _tortenexOrderPage, so they rely on this
-            // assignment having completed.
+            // The header sections and the tab handlers read _tortenexOrderPage, so they rely on
+            // this assignment having completed.
             _tortenexOrderPage = _orderSignaturePageResult.VOrderPage;
             _tortenexOrderPage.InitControls(false);
+            if (_isPageLoaded)
+                BuildHeaderSections();
         }
 
         protected override async void OnNavigatedFrom(NavigationEventArgs e)
@@ -187,7 +197,7 @@ namespace SeltaVo.View.OrderManagement
         {
             // The order-lines related list is looked up on every layout pass; nothing is widened
             // until the lines tab has been built and _linesListView is set.
-            OrderLineRelatedList list = _tortenexOrderPage.VRelatedLists.FirstOrDefault(x =>
+            OrderLineRelatedList list = _tortenexOrderPage?.VRelatedLists.FirstOrDefault(x =>
                 x.DescribeControl.ObjectName == "order_line__v") as OrderLineRelatedList;
 
             if (list != null && _linesListView != null)
