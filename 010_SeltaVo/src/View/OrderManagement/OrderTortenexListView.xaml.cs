@@ -14,6 +14,8 @@ using SeltaVo.ViewModel.OrderManagement.OrderLine;
             // All other rows keep the base behaviour.
             if (item is VMBundleSeparator) {
                 listViewItem.IsHitTestVisible = false;
+            } else {
+                listViewItem.IsHitTestVisible = true;
             }
         }
     }
