@@ -205,7 +205,7 @@ namespace SeltaVo.View.OrderManagement
 
                     TextBlock mLab = new TextBlock
                     {
-                        Style = Application.Current.Resources["FieldLabel"] as Style, Text = deliveryDate.Label + (i + 1), Margin = TortenexSection.LabelMargin
+                        Style = Application.Current.Resources["FieldLabel"] as Style, Text = (deliveryDate?.Label ?? string.Empty) + (i + 1), Margin = TortenexSection.LabelMargin
                     };
                     deliveryGrid.Children.Add(mLab);
                     Grid.SetRow(mLab, deliveryGrid.RowDefinitions.Count - 1);
