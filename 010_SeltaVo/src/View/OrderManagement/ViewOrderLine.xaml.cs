@@ -1022,7 +1022,7 @@ namespace SeltaVo.View.OrderManagement
                 // The label and field name are placed into XAML text with string replace and
                 // parsed at runtime; the value run binds to Order through ValueToViewConverter
                 // with parameter "order__v.<name>".
-                this.OrderTotalFields.Inlines.Add(XamlReader.Load(RUN1.Replace("{0}", field.Label)) as Microsoft.UI.Xaml.Documents.Run);
+                this.OrderTotalFields.Inlines.Add(XamlReader.Load(RUN1.Replace("{0}", System.Security.SecurityElement.Escape(field.Label))) as Microsoft.UI.Xaml.Documents.Run);
                 this.OrderTotalFields.Inlines.Add(XamlReader.Load(RUN2.Replace("{0}", field.Name)) as Microsoft.UI.Xaml.Documents.Run);
             }
         }
