@@ -27,6 +27,11 @@ namespace SeltaVo.View.Utility
         /// </summary>
         private VMMedicalInquiry _lastMedicalInquiryVM;
 
+        /// <summary>
+        /// The call for which the last medical inquiry was opened through OpenOverlayMI.
+        /// </summary>
+        private VMCallReport _lastMedicalInquiryCall;
+
         public bool CanOverlayBeClosed { get; private set; } = true;
 
         public bool IsOverlayActive { get; private set; }
@@ -91,6 +96,7 @@ namespace SeltaVo.View.Utility
                 // one and both IsMPISectionSignalActive and GroupIdentifierVisible are true.
                 if (!string.IsNullOrEmpty(recordTypeId) &&
                     recordTypeId == latestMedicalInquiry.RecordTypeId &&
+                    _lastMedicalInquiryCall == call &&
                     latestMedicalInquiry != null &&
                     latestMedicalInquiry.IsMPISectionSignalActive &&
                     latestMedicalInquiry.GroupIdentifierVisible)
@@ -100,6 +106,7 @@ namespace SeltaVo.View.Utility
                 }
             }
 
+            _lastMedicalInquiryCall = call;
             NavigateToVM("medical_inquiry__v", parameters);
         }
 
