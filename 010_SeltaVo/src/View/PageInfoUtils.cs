@@ -34,7 +34,7 @@ namespace SeltaVo.View
             pageInfoCtrl.IDLabel = mdP.GetObjectFieldLabel("id", vm.SObjectName);
             pageInfoCtrl.RecordTypeLabel = mdP.GetObjectFieldLabel("object_type__v", vm.SObjectName);
             pageInfoCtrl.IDText = vm.Model?.id;
-            pageInfoCtrl.RecordTypeText = mdP.GetObjectTypeLabelById(vm.Model.object_type__v, vm.SObjectName);
+            pageInfoCtrl.RecordTypeText = vm.Model == null ? null : mdP.GetObjectTypeLabelById(vm.Model.object_type__v, vm.SObjectName);
 
             // The mobile id row is filled only for objects that define mobile_id__v, and is left
             // unset otherwise.
