@@ -67,13 +67,13 @@ namespace SeltaVo.View
             {
                 var _vm = DataContext as VMPageLogin;
                 // At most one metrics control is hosted. When the flag is set and the grid is
-                // empty, one is added. Any other change removes the existing one, including a
-                // repeat true.
+                // empty, one is added. When the flag is cleared, the existing one is removed; a
+                // repeat true keeps it.
                 if (UserMetricsGrid.Children.Count == 0 && _vm.ShowUserMetricsForm)
                 {
                     UserMetricsGrid.Children.Add(new UserMetricsCtrl());
                 }
-                else if (UserMetricsGrid.Children.Count > 0)
+                else if (UserMetricsGrid.Children.Count > 0 && !_vm.ShowUserMetricsForm)
                 {
                     UserMetricsGrid.Children.RemoveAt(0);
                 }
