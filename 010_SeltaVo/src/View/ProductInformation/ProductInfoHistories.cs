@@ -371,7 +371,7 @@ namespace SeltaVo.View.ProductInformation
             header.ShowSortDown = !ascending;
 
             // Sort entries
-            Sort(headerButton.Name, ascending);
+            Sort(header.Name, ascending);
         }
 
         // The number of entries we have
