@@ -44,10 +44,12 @@ namespace SeltaVo.View
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // On back navigation the page keeps its existing view model and bars, so none of the
-            // setup below runs again.
-            if (e.NavigationMode == NavigationMode.Back)
+            // On back navigation an existing view model is kept and only the bars removed on
+            // leave are added again.
+            if (e.NavigationMode == NavigationMode.Back && _viewModel != null)
             {
+                AddTitlebar();
+                AddSunrisebar();
                 return;
             }
            
@@ -450,7 +452,7 @@ namespace SeltaVo.View
         public object ConvertBack(object value, Type targetType, object parameter, string language)
         {
             var enumString = parameter as string;
-            if (parameter == null)
+            if (parameter == null || !(value is bool isChecked && isChecked))
             {
                 return DependencyProperty.UnsetValue;
             }
