@@ -65,7 +65,7 @@ namespace SeltaVo.View
             // The view model drives the paging control and the graph control directly, so both
             // must exist, which means it is created after InitializeComponent.
             _viewModel = new VMSOI(pagingCtrl.VM, mySOI);
-            // Subscribed for the page's lifetime. No unsubscribe appears in this class.
+            // Subscribed here and again on load; removed when the page unloads.
             App.Window.Activated += Current_Activated;
         }
 
@@ -572,6 +572,7 @@ namespace SeltaVo.View
                     {
                         if (!affiliation.IsOutofTerritory
                             && affiliation.AccountPersonLocation != null
+                            && affiliation.AccountPersonLocation.Account != null
                             && affiliation.AccountPersonLocation.Account.DefaultOrderType != null)
                         {
                             // Setting ReturnState to the current navigation entry lets the order
@@ -873,6 +874,8 @@ namespace SeltaVo.View
         {
             territoryToggle.InsideTerritoryCheckChanged += TerritoryToggle_InsideTerritoryCheckChanged;
             territoryToggle.OutsideTerritoryCheckChanged += TerritoryToggle_OutsideTerritoryCheckChanged;
+            App.Window.Activated -= Current_Activated;
+            App.Window.Activated += Current_Activated;
             
             // After a territory mini-sync, reload so that newly added accounts show up.
             SeltaVo.Utils.AppMessage.TerritoryAddMiniSyncCompletedMessage.Register(this, (_) => ReloadData(null));
@@ -896,6 +899,7 @@ namespace SeltaVo.View
         {
             territoryToggle.InsideTerritoryCheckChanged -= TerritoryToggle_InsideTerritoryCheckChanged;
             territoryToggle.OutsideTerritoryCheckChanged -= TerritoryToggle_OutsideTerritoryCheckChanged;
+            App.Window.Activated -= Current_Activated;
         }
 
         private void newBookmarkPopup_CancelButtonClicked(object sender, EventArgs e)
