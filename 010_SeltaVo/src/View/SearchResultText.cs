@@ -146,6 +146,9 @@ namespace SeltaVo.View
                 if (rtb.ActualHeight > 0)
                     overflowBlock.MaxHeight = rtb.ActualHeight;
             };
+            // The block already has its size here, so the cap is applied once now as well.
+            if (rtb.ActualHeight > 0)
+                overflowBlock.MaxHeight = rtb.ActualHeight;
 
             // When the RichTextBlock overflows, *and* turns out to have overflow content (there is a
             // subtle difference) then the flyout button becomes visible.
