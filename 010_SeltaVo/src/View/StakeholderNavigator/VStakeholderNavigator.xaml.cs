@@ -139,7 +139,7 @@ public sealed partial class VStakeholderNavigator : Page, IModalPage, ISNKeyStak
         if (_vm == null) return;
 
         var titlebar = GetTortenexTitlebar(_vm);
-        titlebar!.Margin = new Thickness(16, 16, 16, 0);
+        if (titlebar != null) titlebar.Margin = new Thickness(16, 16, 16, 0);
 
         // Bars already in the grid are cleared first so returning to the page doesn't stack
         // duplicates.
