@@ -31,7 +31,7 @@ namespace SeltaVo.View.Surveys
                     "date__v" => this.DatePickerTemplate,
                     "datetime__v" => this.DateTimePickerTemplate,
                     "multiselect__v" => this.MultiSelectTemplate,
-                    "number__v" => this.DecimalTemplate,
+                    "number__v" => this.NumberTemplate,
                     "decimal__v" => this.DecimalTemplate,
                     "picklist__v" => this.PicklistTemplate,
                     "radio__v" => this.RadioButtonTemplate,
