@@ -49,7 +49,7 @@ protected override void OnNavigatedTo(NavigationEventArgs e)
 {
 // Returning to the page keeps the state built on the first visit; only forward navigation rebuilds
 // it.
-if (e.NavigationMode == NavigationMode.Back) return;
+if (e.NavigationMode == NavigationMode.Back) { AddTitlebar(); return; }
 MSurveyTarget mSurveyTarget = null;
 if (e.Parameter is MSurveyTarget)
 mSurveyTarget = e.Parameter as MSurveyTarget;
