@@ -145,8 +145,11 @@ public sealed partial class TimelinePage : Page, IModalPage
 
         // The cached bars are detached from mainGrid here so they can be attached to another
         // page's grid.
-        RemoveTitlebar();
-        RemoveSunrisebar();
+        if (_vm != null)
+        {
+            RemoveTitlebar();
+            RemoveSunrisebar();
+        }
 
         AccountOverviewInitializer _AccountOverviewInitializer = new();
         await _AccountOverviewInitializer.NavigateFromPage(_AccountOverviewResult);
