@@ -1558,14 +1558,17 @@ namespace SeltaVo.View
                 // top and bottom items should be always there
                 FrameworkElement topItem = _rlControl.Children[0] as FrameworkElement;
                 FrameworkElement itemsSource = _rlControl.Children[1] as FrameworkElement;
-                FrameworkElement scrollView = _rlControl.Children[2] as FrameworkElement;
+                FrameworkElement scrollView = _rlControl.Children.Count > 2 ? _rlControl.Children[2] as FrameworkElement : null;
 
                 // minus out these margin to make sure all elements can fit in one page
                 double topHeight = topItem.ActualHeight + topItem.Margin.Top + topItem.Margin.Bottom;
                 double itemsHeight = itemsSource.ActualHeight + itemsSource.Margin.Top + itemsSource.Margin.Bottom;
                 // The third element gets whatever height is left in the parent after the title and
                 // the list, minus 20 pixels.
-                scrollView.Height = ((_rlControl.Parent as FrameworkElement).ActualHeight - topHeight - itemsHeight - 20);
+                if (scrollView != null)
+                {
+                    scrollView.Height = ((_rlControl.Parent as FrameworkElement).ActualHeight - topHeight - itemsHeight - 20);
+                }
 
                 ScrollViewer sv = new ScrollViewer()
                 {
@@ -1579,11 +1582,17 @@ namespace SeltaVo.View
 
                 // now re-organize the panel: put items source and scroll view into one stack panel.
                 _rlControl.Children.Remove(itemsSource);
-                _rlControl.Children.Remove(scrollView);
+                if (scrollView != null)
+                {
+                    _rlControl.Children.Remove(scrollView);
+                }
 
                 var sp = new StackPanel();
                 sp.Children.Add(itemsSource);
-                sp.Children.Add(scrollView);
+                if (scrollView != null)
+                {
+                    sp.Children.Add(scrollView);
+                }
 
                 sv.Content = sp;
                 _rlControl.Children.Add(sv);
@@ -1778,7 +1787,7 @@ namespace SeltaVo.View
                             new XAttribute(XNamespace.Xmlns + "interactivity", interactivity),
                             new XAttribute(XNamespace.Xmlns + "core", core),
                             new XElement(xmlns + "Border",
-                                new XAttribute("Width", _firstColWidth.ToString()),
+                                new XAttribute("Width", _firstColWidth.ToString(System.Globalization.CultureInfo.InvariantCulture)),
                                 new XAttribute("Background", "{ThemeResource SystemControlBackgroundAltHighBrush}"),
                                 new XAttribute("BorderBrush", "{ThemeResource  DividerStrokeColorDefaultBrush}"),
                                 new XAttribute("BorderThickness", "0 0 1 1")));
@@ -1893,7 +1902,7 @@ namespace SeltaVo.View
                 XElement colDefinition = null;
                 if (DescribeControl.PageFields.Count > 1)
                 {
-                    colDefinition = new XElement(xmlns + "ColumnDefinition", new XAttribute("Width", _colWidth.ToString()));
+                    colDefinition = new XElement(xmlns + "ColumnDefinition", new XAttribute("Width", _colWidth.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                 }
                 else if (_isFullListView)
                 {
