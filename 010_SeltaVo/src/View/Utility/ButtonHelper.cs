@@ -41,8 +41,8 @@ namespace SeltaVo.View.Utility
                 Orientation = Orientation.Horizontal
             };
 
-            SvgImageSource iconSource = SvgImageSourceCache.GetSvgImageSource(iconUri);
-            if (iconUri == null)
+            SvgImageSource iconSource = iconUri != null ? SvgImageSourceCache.GetSvgImageSource(iconUri) : null;
+            if (iconSource == null && iconUri != null)
             {
                 iconSource = new SvgImageSource(new Uri(iconUri));
             }
