@@ -156,7 +156,7 @@ namespace SeltaVo.View.Utility {
                         // key is added. The new key is the entry's name, with spaces stripped and
                         // upper-cased. Adding a clean_name that is already present still throws,
                         // because Dictionary.Add rejects duplicates.
-                        if (color_labels.TryGetValue(entry.Label.ToUpper(), out old_label)) {
+                        if (!String.IsNullOrEmpty(entry.Label) && color_labels.TryGetValue(entry.Label.ToUpper(), out old_label)) {
                             color_labels.Remove(entry.Label.ToUpper());
                         }
                         // Keys are stored with spaces removed and upper-cased so that GetColorText
