@@ -163,7 +163,7 @@ namespace SeltaVo.View.Utility
                 bool IsRunningRM = LegacySupport.LegacyApplicationType == LegacyApplicationType.RM;
 
                 // acct can be null here if objId does not resolve. The timeline branch below then
-                // dereferences acct.kol_cda__v, but only when accountOverTimelinePref is true.
+                // treats it as a non-KOL account.
                 MAccount acct = Repository.DataServiceUtils.GetObjectFromId("account__v", objId) as SeltaVo.Model.MAccount;
                 int account_over_setting = SeltaVo.Settings.TortenexSettings.GetIntegerWithDefault("default_account_profile__v");
                 bool accountOverTimelinePref = SeltaVo.Settings.TortenexSettings.GetIntegerWithDefault("default_kol_profile__v") == 1;
@@ -177,7 +177,7 @@ namespace SeltaVo.View.Utility
 
                 // A KOL account with the KOL timeline preference set skips the timeline-first
                 // layout, so the report tabs lead.
-                if (isTimelineDefaultPreference && (!accountOverTimelinePref || !acct.kol_cda__v))
+                if (isTimelineDefaultPreference && (!accountOverTimelinePref || acct == null || !acct.kol_cda__v))
                 {
                     sunrisebarVM.SunrisebarHeaders.Add(new VMSunrisebarItem()
                     {
@@ -353,7 +353,7 @@ namespace SeltaVo.View.Utility
         /// <summary>
         /// describePage is not consulted. The setting must be exactly "&lt;acct types
         /// key&gt;;;&lt;stakeholder category&gt;", which points at a catalog entry holding a
-        /// ";"-separated list of account types. acct must be non-null once these checks pass.
+        /// ";"-separated list of account types. A null acct matches no listed account type.
         /// </summary>
         public static bool ShouldShowStakeholderNavigatorForAccount(DescribePageConfigBase describePage, MAccount acct)
         {
@@ -386,7 +386,7 @@ namespace SeltaVo.View.Utility
             string[] acctTypeApiNameParts = acctTypeApiNames.Split(new string[] { ";" }, System.StringSplitOptions.RemoveEmptyEntries);
             // A list that contains only separators splits into zero parts and does not restrict
             // anything, so every account type is allowed.
-            if (acctTypeApiNameParts.Length > 0 && !acctTypeApiNameParts.Contains(acct.AccountType))
+            if (acctTypeApiNameParts.Length > 0 && !acctTypeApiNameParts.Contains(acct?.AccountType))
             {
                 return false;
             }
