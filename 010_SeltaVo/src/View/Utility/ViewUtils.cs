@@ -541,7 +541,7 @@ namespace SeltaVo.View.Utility
                 if (targetUrl.StartsWith("/"))
                     targetUrl = targetUrl.Substring(1);
 
-                targetUrl = System.Net.WebUtility.HtmlEncode(targetUrl);
+                targetUrl = Uri.EscapeDataString(targetUrl);
 
                 // frontdoor.jsp signs the browser in with the session id and then redirects to
                 // retURL.
