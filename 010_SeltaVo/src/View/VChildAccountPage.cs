@@ -152,7 +152,7 @@ internal class VChildAccountPage : TortenexPage
         if (vmChildAccount.VMState == eObjectState.Active)
         {
             TortenexButton btnCall = describePageConfig.TortenexButtons.FirstOrDefault(x =>
-                x.DescribeLayoutAction.Name == "record_a_call__v");
+                x.DescribeLayoutAction?.Name == "record_a_call__v");
             if (btnCall != null && DisplayButton(btnCall.DescribeLayoutAction))
             {
                 CallChannelActionItem item = new CallChannelActionItem
@@ -173,7 +173,7 @@ internal class VChildAccountPage : TortenexPage
             }
 
             TortenexButton btnLaunchMedia = describePageConfig.TortenexButtons.FirstOrDefault(x =>
-                x.DescribeLayoutAction.Name == "launch_media__v");
+                x.DescribeLayoutAction?.Name == "launch_media__v");
             if (btnLaunchMedia != null && DisplayButton(btnLaunchMedia.DescribeLayoutAction))
             {
                 ActionItem item = new ActionItem
@@ -190,7 +190,7 @@ internal class VChildAccountPage : TortenexPage
         }
         else
         {
-            TortenexButton saveBtn = describePageConfig.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "save__v");
+            TortenexButton saveBtn = describePageConfig.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction?.Name == "save__v");
             if (saveBtn != null && DisplayButton(saveBtn.DescribeLayoutAction))
             {
                 ActionItem item = new ActionItem
@@ -204,7 +204,7 @@ internal class VChildAccountPage : TortenexPage
                 items.Add(item);
             }
 
-            TortenexButton savePrimaryBtn = describePageConfig.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "save_primary__v");
+            TortenexButton savePrimaryBtn = describePageConfig.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction?.Name == "save_primary__v");
             if (savePrimaryBtn != null && DisplayButton(savePrimaryBtn.DescribeLayoutAction))
             {
                 ActionItem item = new ActionItem
