@@ -45,10 +45,15 @@ namespace SeltaVo.View
 
         protected override async void OnNavigatedTo(NavigationEventArgs e)
         {
-            // Returning on back navigation keeps the view model, title bar and sunrise bar set up
-            // on the earlier visit; nothing is rebuilt or re-subscribed.
+            // Returning on back navigation keeps the view model set up on the earlier visit; the
+            // title bar and sunrise bar removed on leaving are added again.
             if (e.NavigationMode == NavigationMode.Back)
             {
+                if (_vm is not null)
+                {
+                    AddTitlebar();
+                    AddSunrisebar();
+                }
                 return;
             }
 
