@@ -140,13 +140,12 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                             // Decoding at a height of 140 keeps the bitmap small; the width
                             // follows the image's aspect ratio.
                             bi.DecodePixelHeight = 140;
-                            using (var memStream = new System.IO.MemoryStream(Convert.FromBase64String(encPhoto)))
-                            {
-                                // The decode is started but not awaited; the bitmap is handed back
-                                // at once and fills in when the decode ends.
-                                bi.SetSourceAsync(memStream.AsRandomAccessStream());
-                                _acctPhoto = bi;
-                            }
+                            // The decode is started but not awaited; the bitmap is handed back
+                            // at once and fills in when the decode ends, so the stream is left
+                            // open for it.
+                            var memStream = new System.IO.MemoryStream(Convert.FromBase64String(encPhoto));
+                            bi.SetSourceAsync(memStream.AsRandomAccessStream());
+                            _acctPhoto = bi;
                         }
                     }
                     // Covers a missing field, no account, and an empty stored value alike.
@@ -284,9 +283,9 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                     if (_selectedKOLSection != null)
                     {
                         _selectedKOLSection.IsSelected = true;
+                        SelectedKOLSummaryChart = new VMKOLProfileRelatedInfoSummaryChart(_selectedKOLSection);
+                        SelectedKOLRelatedInfo = new VMKOLProfileRelatedInfoPage(AccountId, _selectedKOLSection.ObjName, _selectedKOLSection.SObjs, this);
                     }
-                    SelectedKOLSummaryChart = new VMKOLProfileRelatedInfoSummaryChart(_selectedKOLSection);
-                    SelectedKOLRelatedInfo = new VMKOLProfileRelatedInfoPage(AccountId, _selectedKOLSection.ObjName, _selectedKOLSection.SObjs, this);
                 }
             }
         }
@@ -1010,7 +1009,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                         // leaves it on screen until the photo loads again.
                         using (var memStream = new System.IO.MemoryStream(Convert.FromBase64String(photoatt)))
                         {
-                            bi.SetSourceAsync(memStream.AsRandomAccessStream());
+                            await bi.SetSourceAsync(memStream.AsRandomAccessStream());
                             AcctPhoto = bi;
                         }
 
@@ -1058,7 +1057,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                             bi.DecodePixelHeight = 140;
                             using (var memStream = new System.IO.MemoryStream(Convert.FromBase64String(photoatt)))
                             {
-                                bi.SetSourceAsync(memStream.AsRandomAccessStream());
+                                await bi.SetSourceAsync(memStream.AsRandomAccessStream());
                                 AcctPhoto = bi;
                             }
                             saveAccountPhoto(photoatt);
