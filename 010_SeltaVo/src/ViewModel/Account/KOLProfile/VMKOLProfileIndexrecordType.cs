@@ -110,8 +110,8 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
         }
 
         /// <summary>
-        /// Rebuilds the rows of chart pairs; Clear keeps the same list instance, so the row list is
-        /// rebuilt without raising BarCharts.
+        /// Rebuilds the rows of chart pairs, then assigns them as a new list instance so BarCharts
+        /// is raised.
         /// </summary>
         private void update()
         {
@@ -153,6 +153,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                     BarCharts.Add(new Tuple<VMKOLProfileIndexrecordTypeBarChart, VMKOLProfileIndexrecordTypeBarChart>(barChart, null));
                 }
             }
+            BarCharts = new List<Tuple<VMKOLProfileIndexrecordTypeBarChart, VMKOLProfileIndexrecordTypeBarChart>>(BarCharts);
         }
 
         public int ColSpan
@@ -376,14 +377,17 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
 
         private void updateChart(double percent, double avgLeftMargin)
         {
-            // The bar and marker are only updated when both the fill and the marker offset are
-            // positive, so a zero score or an average near the bar start leaves the defaults in
-            // place.
-            if(percent > 0 && avgLeftMargin > 0)
+            // The bar is only updated when the fill is positive and the marker only when its
+            // offset is positive, so a zero score or an average near the bar start leaves that
+            // part's default in place.
+            if(percent > 0)
             {
                 BarFilledColor = getFillColor(percent * 100.0);
                 // Fill width is the fraction of ChartWidth, for example 0.5 of 300 gives 150.
                 BarFilledWidth = percent * ChartWidth;
+            }
+            if(avgLeftMargin > 0)
+            {
                 AvgMargin = new Microsoft.UI.Xaml.Thickness(avgLeftMargin, 0, 0, 0);
             }
         }
