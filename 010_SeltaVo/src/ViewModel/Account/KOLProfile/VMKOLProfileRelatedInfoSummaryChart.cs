@@ -249,13 +249,13 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
                     otherCount += sortedDataRows[i].Value;
                 }
                 sortedDataRows.RemoveRange(5, (sortedDataRows.Count - 5));
-                // If a real category already carries the "Other" label, Add at line 606 throws.
+                // If a real category already carries the "Other" label, the two counts are merged below.
                 sortedDataRows.Add(new KeyValuePair<string, int>(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_VIEW_OTHER, MessageCatalogConstants.MSG_CAT_VIEW, "Other"), otherCount));
             }
             _dataRows.Clear();
             foreach (KeyValuePair<string, int> sortedld in sortedDataRows)
             {
-                _dataRows.Add(sortedld.Key, sortedld.Value);
+                _dataRows[sortedld.Key] = (_dataRows.TryGetValue(sortedld.Key, out var existingCount) ? existingCount : 0) + sortedld.Value;
             }
 
             // Six collapsed rows are created up front so the view always has slots for every
