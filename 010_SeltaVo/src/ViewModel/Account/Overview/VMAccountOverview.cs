@@ -549,10 +549,9 @@ namespace SeltaVo.ViewModel.Account.Overview
                 _nameLookup = new Dictionary<string, Tuple<string, string>>();
                 foreach (var productGroup in productGroups)
                 {
-                    // Only groups whose product is known and whose catalog is set are indexed. The
-                    // catalog id is then looked up in the same product dictionary to build the
-                    // name.
-                    if (productGroup?.product__v != null && _productData.ContainsKey(productGroup.product__v) && !string.IsNullOrEmpty(productGroup?.product_catalog__v))
+                    // Only groups whose product and catalog are both known are indexed. The
+                    // catalog id is looked up in the same product dictionary to build the name.
+                    if (productGroup?.product__v != null && _productData.ContainsKey(productGroup.product__v) && !string.IsNullOrEmpty(productGroup?.product_catalog__v) && _productData.ContainsKey(productGroup.product_catalog__v))
                     {
                         _nameLookup[string.Format("{0} | {1}", _productData[productGroup.product__v].name__v, _productData[productGroup.product_catalog__v].name__v)] = new Tuple<string, string>(productGroup.product__v, productGroup.product_catalog__v);
                     }
