@@ -196,7 +196,7 @@ namespace SeltaVo.ViewModel
 
             // CT counts only items whose account still exists locally; lists without
             // display_order__v sort after ordered ones.
-            cmd.CommandText = "Select a.id, a.Name, a.icon_name__v, a.ownerid__v, (Select count(*) from account_list_item__v b, Account c where b.account_list__v=a.id and b.account__v=c.id) AS CT from account_list__v a where ownerid__v='" + userId?.Replace("'", "''") + "' order by CASE WHEN display_order__v Is NULL Then 1 Else 0 End, display_order__v";
+            cmd.CommandText = "Select a.id, a.name__v, a.icon_name__v, a.ownerid__v, (Select count(*) from account_list_item__v b, account__v c where b.account_list__v=a.id and b.account__v=c.id) AS CT from account_list__v a where ownerid__v='" + userId?.Replace("'", "''") + "' order by CASE WHEN display_order__v Is NULL Then 1 Else 0 End, display_order__v";
             SQLiteDataReader r = null;
 
             try

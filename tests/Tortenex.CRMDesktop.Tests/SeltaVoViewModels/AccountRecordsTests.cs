@@ -1,9 +1,13 @@
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
+using SeltaVo.Service;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
 using SeltaVo.ViewModel.Interfaces;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Dto.GlobalAccountSearch;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -13,7 +17,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
 {
     /// <summary>
     /// Accounts after a full sync, with the program's own container: importing one, recording a
-    /// call from its page, and its edit page.
+    /// call from its page, the user's account lists, and its edit page.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]
     public class AccountRecordsTests : IClassFixture<AccountRecordsTests.SyncedAccounts>
@@ -42,8 +46,12 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
                     Describe("call2__v", CallType, "id:ID", "mobile_id__v:String", "name__v:String", "account__v:Lookup:account__v", "call_datetime__v:DateTime",
                         "call_date__v:Date", "call2_status__v:Picklist", "ownerid__v:Lookup:user__sys", "territory__v:String", "object_type__v:Lookup:object_type__v"),
                     Describe("user__sys", "", "id:ID", "name__v:String", "country__v:String"),
+                    Describe("account_list__v", "", "id:ID", "name__v:String", "icon_name__v:String", "ownerid__v:Lookup:user__sys", "display_order__v:Number"),
+                    Describe("account_list_item__v", "", "id:ID", "account_list__v:Lookup:account_list__v", "account__v:Lookup:account__v"),
                     Data("user__sys", "id,name__v,country__v", "U1,ann,US") +
-                    Data("account__v", "id,name__v,formatted_name__v,object_type__v", "A1,Berg,Dr. Berg,OT1")).GetAwaiter().GetResult();
+                    Data("account__v", "id,name__v,formatted_name__v,object_type__v", "A1,Berg,Dr. Berg,OT1") +
+                    Data("account_list__v", "id,name__v,icon_name__v,ownerid__v", "AL1,Visits,red__v,U1") +
+                    Data("account_list_item__v", "id,account_list__v,account__v", "ALI1,AL1,A1")).GetAwaiter().GetResult();
             }
         }
 
@@ -83,6 +91,36 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             var call = Assert.IsType<MCall>(Assert.IsType<VMCallReport>(vm).Model);
             Assert.Equal("A1", call.account__v);
             Assert.True(call.IsNew_vod);
+        }
+
+        [Fact]
+        public void The_users_account_lists_are_read_with_the_count_of_their_accounts()
+        {
+            WithUser(new GetUserInfoResult { userId = "U1" }, () =>
+            {
+                var list = Assert.Single(AccountList.getMyAccountLists());
+
+                Assert.Equal(("AL1", "Visits", 1), (list.Id, list.Name, list.Count));
+            });
+        }
+
+        /// <summary>Runs the action with the synced database and a metadata double that answers the given user info.</summary>
+        private void WithUser(GetUserInfoResult user, Action action)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create(("GetUserInfo", _ => user)).Service).As<IMetadataProvider>();
+            builder.RegisterInstance(Fake<IMetadataDbService>.Create().Service).As<IMetadataDbService>();
+            builder.RegisterInstance(_start.Locator.GetInstance<IDbConnectionProvider>()).As<IDbConnectionProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => locator);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => _start.Locator);
+            }
         }
 
         [Fact]
