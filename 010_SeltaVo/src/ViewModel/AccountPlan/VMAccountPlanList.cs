@@ -619,14 +619,15 @@ namespace SeltaVo.ViewModel.AccountPlan
         }
 
         /// <summary>
-        /// Removes only from the shown rows; the plan stays in _results and comes back on the next
-        /// search or filter pass.
+        /// Removes the plan from the shown rows and from _results, so it does not come back on the
+        /// next search or filter pass.
         /// </summary>
         internal void Delete(MAccountPlan data)
         {
             if (data != null)
             {
                 AccountPlansData.Remove(data);
+                _results = _results.Where(x => !Equals(x, data)).ToList();
                 Count = AccountPlansData.Count;
             }
         }
