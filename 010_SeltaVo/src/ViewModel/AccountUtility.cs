@@ -163,6 +163,11 @@ namespace SeltaVo.ViewModel
         /// </summary>
         public bool getChildTerritoryNames(string territoryId, ref List<String> childTerritories)
         {
+            return getChildTerritoryNames(territoryId, ref childTerritories, new HashSet<string> { territoryId });
+        }
+
+        private bool getChildTerritoryNames(string territoryId, ref List<String> childTerritories, HashSet<string> visitedIds)
+        {
             var cmd = ((SQLiteConnection)ServiceLocator.Current.GetInstance<IDbConnectionProvider>().SqliteConn).CreateCommand();
             cmd.CommandText = QueryService.GetChildTerritoriesQueryText(territoryId);
             SQLiteDataReader reader = null;
@@ -177,12 +182,15 @@ namespace SeltaVo.ViewModel
                 {
                     hasData = true;
                     String terrName = reader.VGetString(terrNameIndex);                    
-                    childTerritories.Add(terrName);
+                    var terrId = reader.VGetString(terrIdIndex);
 
-                    // Unlike getChildTerritories, nothing tracks visited ids here, so a territory
-                    // reachable through two parents adds its name twice and a cycle recurses
-                    // without end.
-                    getChildTerritoryNames(reader.VGetString(terrIdIndex), ref childTerritories);
+                    // Visited ids are tracked so a territory reachable through two parents adds
+                    // its name once and a cycle is not walked again.
+                    if (visitedIds.Add(terrId))
+                    {
+                        childTerritories.Add(terrName);
+                        getChildTerritoryNames(terrId, ref childTerritories, visitedIds);
+                    }
                 }
             }
             catch (Exception e)
