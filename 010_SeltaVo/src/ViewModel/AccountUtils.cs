@@ -78,11 +78,11 @@ namespace SeltaVo.ViewModel
                         // stored only under its mobile id is still matched.
                         if (!string.IsNullOrEmpty(childId) && childId.Length > 20 && MetadataProvider.DoesFieldExist("account__v", "mobile_id__v"))
                         {
-                            cmdInsert.CommandText= $@"Update Account set primary_parent__v='' where id = '{EscapeSql(childId)}' or mobile_id__v = '{EscapeSql(childId)}'"; ;
+                            cmdInsert.CommandText= $@"Update account__v set primary_parent__v='' where id = '{EscapeSql(childId)}' or mobile_id__v = '{EscapeSql(childId)}'"; ;
                         }
                         else
                         {
-                            cmdInsert.CommandText = "Update Account set primary_parent__v='' where id = '" + EscapeSql(childId)  + "'";
+                            cmdInsert.CommandText = "Update account__v set primary_parent__v='' where id = '" + EscapeSql(childId)  + "'";
                         }
                         // The original value is saved after the local update so sync sees
                         // primary_parent__v change from parentId to empty and does not restore the
