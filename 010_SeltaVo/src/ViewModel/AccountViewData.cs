@@ -73,11 +73,14 @@ namespace SeltaVo.ViewModel
             }
 
             // Setting the territory saves preferences at once, and an empty value is replaced by
-            // the last territory or "all".
+            // the last territory or "all"; without user info there are no preferences to save.
             set
             {
                 terrId = value;
-                updatePreferences();
+                if (preferences != null)
+                {
+                    updatePreferences();
+                }
             }
         }
 
@@ -141,7 +144,7 @@ namespace SeltaVo.ViewModel
 
             initialize(myAccts);
 
-            if (!myAccts.SkipSavePreferences)
+            if (myAccts == null || !myAccts.SkipSavePreferences)
             {
                 updatePreferences();
             }

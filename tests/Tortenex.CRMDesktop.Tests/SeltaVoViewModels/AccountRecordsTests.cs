@@ -104,6 +104,20 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             });
         }
 
+        [Fact]
+        public void Setting_the_territory_without_user_info_leaves_the_view_data_as_it_is()
+        {
+            WithUser(null, () =>
+            {
+                var data = new AccountViewData("V1", "T1", "", false, false, null, false);
+
+                data.TerrId = "T2";
+
+                Assert.Equal("T2", data.TerrId);
+                Assert.Null(data.Preference);
+            });
+        }
+
         /// <summary>Runs the action with the synced database and a metadata double that answers the given user info.</summary>
         private void WithUser(GetUserInfoResult user, Action action)
         {
