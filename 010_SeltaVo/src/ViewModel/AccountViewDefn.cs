@@ -113,7 +113,7 @@ namespace SeltaVo.ViewModel
             set
             {
                 _ownershipScope = value;
-                OwnershipScopeMine = _ownershipScope.Equals("mine");
+                OwnershipScopeMine = "mine".Equals(_ownershipScope);
             }
         }
         public bool OwnershipScopeMine { get; private set; } = false;
@@ -1633,7 +1633,7 @@ namespace SeltaVo.ViewModel
                     }
                     else
                     {
-                        where = colName + " " + op + " " + value;
+                        where = colName + " " + op + " " + (isNumberFieldType ? value : "'" + EscapeSqlValue(value) + "'");
                     }
                     node.WhereClause = (node.WhereClause?.IsNothing() ?? true) ? where : node.WhereClause + " AND " + where;
                     node.SelectFields.Add(colName);
