@@ -15,7 +15,7 @@ namespace SeltaVo.ViewModel.Align
     {
         /// <summary>
         /// Name of the dictionary property on T; it must be set before any Add call, or building
-        /// the property expression throws and the filter is only logged.
+        /// the property expression throws and the failure is logged.
         /// </summary>
         public string DictionaryName { get; set; }
         public TerritoryFeedbackGenericFilters()
@@ -117,7 +117,7 @@ namespace SeltaVo.ViewModel.Align
                    });
 
                 // The runtime type of comparisonValue picks the conversion, so a null value throws
-                // here and the filter is only logged.
+                // here and the filter matches no rows.
                 Type comparisonType = comparisonValue.GetType();
                 Type nullableType = null;
                 bool isValueType = true;
@@ -211,6 +211,8 @@ namespace SeltaVo.ViewModel.Align
             catch (Exception ex)
             {
                 Logger.Critical("Add method in TerritoryFeedbackGenericFilters", ex.Message);
+                var noMatch = Expression.Constant(false);
+                _bodyFilter = _bodyFilter == null ? noMatch : Expression.AndAlso(_bodyFilter, noMatch);
             }
         }
 
@@ -283,6 +285,8 @@ namespace SeltaVo.ViewModel.Align
             catch (Exception ex)
             {
                 Logger.Critical("Add method in TerritoryFeedbackGenericFilters", ex.Message);
+                var noMatch = Expression.Constant(false);
+                _bodyFilter = _bodyFilter == null ? noMatch : Expression.AndAlso(_bodyFilter, noMatch);
             }
 
         }
