@@ -143,7 +143,7 @@ namespace SeltaVo.ViewModel.Align
 
                 // Saved reasons are matched by picklist name. New instances are added to
                 // SelectedReasons, not the saved ones, so an unsaved edit never changes the model.
-                var selectedReason = _challengedObj.ChallengeReasons.FirstOrDefault(x => x.Name == entry.name);
+                var selectedReason = _challengedObj?.ChallengeReasons.FirstOrDefault(x => x.Name == entry.name);
                 if (selectedReason != null)
                 {
                     if (challengeReason.Name == "other__aln")
