@@ -27,6 +27,7 @@ namespace SeltaVo.ViewModel.Align
         private VMTerritoryFilterPopup _territoryFilterPopupVM;
         private bool _isGoingBack;
         private MAlignedTerritory _currentTerritory;
+        private MAlignedTerritory _previousTerritory;
         private MTerritoryProject _currentProject;
         private bool _hideHeader;
         private TerritoryAssignmentsState _territoryAssignmentsData;
@@ -88,6 +89,7 @@ namespace SeltaVo.ViewModel.Align
                 // confirm first.
                 if ((_currentTerritory == null && value != null)
                     || (_currentTerritory != null && !_currentTerritory.Equals(value)) ) {
+                    _previousTerritory = _currentTerritory;
                     _currentTerritory = value;
                     RaisePropertyChanged("CurrentTerritory");
                     if(_isInilitiazed)
@@ -461,7 +463,15 @@ namespace SeltaVo.ViewModel.Align
         public RelayCommand CancelNavCommand {
             get
             {
-                return new RelayCommand(() => { IsWarningVisible = false; });
+                return new RelayCommand(() =>
+                {
+                    IsWarningVisible = false;
+                    if (!_isGoingBack && _previousTerritory != null)
+                    {
+                        _currentTerritory = _previousTerritory;
+                        RaisePropertyChanged("CurrentTerritory");
+                    }
+                });
             }
         }
 
@@ -946,9 +956,8 @@ namespace SeltaVo.ViewModel.Align
                     BusyIndicatorAction = BusyIndicatorAction.Fail;
                 }
 
-                // As with assignments, on failure the list is rebuilt from the last successful
-                // TerritoryGeographiesData, if there is one.
-                if (TerritoryGeographiesData != null && TerritoryGeographiesData.geographies != null)
+                // The list is rebuilt from TerritoryGeographiesData only after a successful load.
+                if (!_hasGetDataError && TerritoryGeographiesData != null && TerritoryGeographiesData.geographies != null)
                 {
                     try
                     {
