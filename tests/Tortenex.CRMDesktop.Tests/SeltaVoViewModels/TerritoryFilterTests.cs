@@ -1,4 +1,7 @@
+using System.Globalization;
+using SeltaVo.Sync.Align;
 using SeltaVo.ViewModel.Align;
+using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
 
@@ -28,6 +31,30 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             var rows = new[] { NewRow(3), NewRow(null) };
 
             Assert.Empty(rows.AsQueryable().Where(filters.GetExpression()));
+        }
+
+        [Fact]
+        public void A_date_rule_reads_the_picked_date_back_in_the_users_culture()
+        {
+            DispatcherHelper.Initialize(true);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                var popup = new VMTerritoryFilterPopup();
+                popup.FieldPickList.Add(new AlignField { name = "review_date__c", label = "Review date", type = AlignFieldType.Date });
+                popup.SelectedFieldPickListIndex = 0;
+                popup.SelectedOperatorPickListIndex = 0;
+                popup.DateTimeEntryValue = new DateTime(2024, 3, 5);
+
+                popup.AddCustomFilterCommand.Execute(null);
+
+                Assert.Equal(new DateTime(2024, 3, 5), Assert.Single(popup.CustomFilters).ComparisonValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

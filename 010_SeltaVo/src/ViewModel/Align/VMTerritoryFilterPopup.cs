@@ -1098,8 +1098,8 @@ namespace SeltaVo.ViewModel.Align
                         break;
                     case AlignFieldType.Date:
                     case AlignFieldType.DateTime:
-                        // The entered text is read back as a date in the invariant culture.
-                        comparisonValue = LocalizationUtils.TargetStringToSourceDate(ValueText, CultureInfo.InvariantCulture);
+                        // The entered text is read back as a date in the current culture.
+                        comparisonValue = LocalizationUtils.TargetStringToSourceDate(ValueText, CultureInfo.CurrentCulture);
                         comparisonValueType = comparisonValue != null ? typeof(DateTime) : typeof(DateTime?);
                         break;
                     case AlignFieldType.Boolean:
