@@ -370,8 +370,8 @@ namespace SeltaVo.ViewModel.Align
                 if (dataState is TerritoryProjectsState)
                 {
                     List<MTerritoryProject> projList = (dataState as TerritoryProjectsState).projects;
-                    // An empty or null project list leaves the previously loaded projects in
-                    // place.
+                    // An empty or null project list leaves the list empty.
+                    TerritoryProjects.Clear();
                     if (projList != null && projList.Count > 0)
                     {
                         try
