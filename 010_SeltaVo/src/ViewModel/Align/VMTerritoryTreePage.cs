@@ -95,6 +95,8 @@ namespace SeltaVo.ViewModel.Align {
             set {
                 if (_currentProject != value) {
                     _currentProject = value;
+                    ActionCancellationTokenSource.Cancel();
+                    ActionCancellationTokenSource = new CancellationTokenSource();
                     RaisePropertyChanged(nameof(CurrentProject));
                     // The task is not awaited; the load runs fire-and-forget whenever the project
                     // changes.
@@ -300,7 +302,11 @@ namespace SeltaVo.ViewModel.Align {
                 HideHeader = true;
                 ErrorMessage = string.Empty;
                 this.BusyIndicatorAction = BusyIndicatorAction.Start;
-                ReturnDataState retData = await AlignRequestsHelper.GetTerritoryTree(this.CurrentProject.id, ActionCancellationTokenSource.Token);
+                var cts = ActionCancellationTokenSource;
+                ReturnDataState retData = await AlignRequestsHelper.GetTerritoryTree(this.CurrentProject.id, cts.Token);
+                if (cts != ActionCancellationTokenSource) {
+                    return;
+                }
                 if (retData != null && retData.Success) {
                     if (retData.meta != null && retData.meta.fields != null && retData.meta.fields.Count > 0) {
                         setColumnHeaders(retData.meta.fields);
@@ -309,10 +315,11 @@ namespace SeltaVo.ViewModel.Align {
 
                     if (retData is AlignedTerritoriesState) {
                         var territories = (retData as AlignedTerritoriesState).territories;
-                        // ClearPreviousState runs before the null check on territories that
-                        // follows, so a null list would throw here.
-                        foreach (var terr in territories) {
-                            ClearPreviousState(terr);
+                        // Cached child state is reset before the territories are added.
+                        if (territories != null) {
+                            foreach (var terr in territories) {
+                                ClearPreviousState(terr);
+                            }
                         }
                         if (territories != null && territories.Count > 0) {
                             this.TerritoryTree = new TreeNode(this.CurrentProject.id);
@@ -354,7 +361,7 @@ namespace SeltaVo.ViewModel.Align {
                 } else {
                     // A cancelled token cannot be reused, so a fresh source is installed for the
                     // next request. A cancel shows no error message.
-                    if (retData.IsCancelled) {
+                    if (retData != null && retData.IsCancelled) {
                         ActionCancellationTokenSource = new CancellationTokenSource();
                     } else {
                         ErrorMessage = TerritoryErrors.UnableToLoadPageMsg;
@@ -444,10 +451,13 @@ namespace SeltaVo.ViewModel.Align {
                 if (!alignedTerr.HasSubTerrData) {
                     ErrorMessage = string.Empty;
                     this.BusyIndicatorAction = BusyIndicatorAction.Start;
-                    ReturnDataState retData = await AlignRequestsHelper.GetTerritoryTree(this.CurrentProject.id, ActionCancellationTokenSource.Token, alignedTerr.id);
+                    var cts = ActionCancellationTokenSource;
+                    ReturnDataState retData = await AlignRequestsHelper.GetTerritoryTree(this.CurrentProject.id, cts.Token, alignedTerr.id);
+                    if (cts != ActionCancellationTokenSource) {
+                        return;
+                    }
                     if (retData != null && retData.Success && retData is AlignedTerritoriesState &&
                         (retData as AlignedTerritoriesState).territories != null) {
-                        alignedTerr.HasSubTerrData = true;
                         // idx ends one past the parent's position, so children are inserted
                         // directly below it. For example, a parent at index 2 gives idx 3. If the
                         // parent is not found, idx equals the count and the children go at the
@@ -467,6 +477,7 @@ namespace SeltaVo.ViewModel.Align {
                         if (node == null) {
                             return;
                         }
+                        alignedTerr.HasSubTerrData = true;
                         int idxSibling = 0;
                         // Children are inserted in server order, and each insert moves idx forward
                         // so the next sibling lands below the previous one. SiblingIndex records
@@ -490,7 +501,7 @@ namespace SeltaVo.ViewModel.Align {
                         }
                         this.BusyIndicatorAction = BusyIndicatorAction.Success;
                     } else {
-                        if (retData.IsCancelled) {
+                        if (retData != null && retData.IsCancelled) {
                             ActionCancellationTokenSource = new CancellationTokenSource();
                         } else {
                             ErrorMessage = TerritoryErrors.UnableToLoadPageMsg;
