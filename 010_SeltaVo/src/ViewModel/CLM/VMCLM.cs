@@ -549,7 +549,10 @@ namespace SeltaVo.ViewModel.CLM
                 // If adding more than one product or adding products to an existing call detail string, add a comma
                 if (!string.IsNullOrEmpty(submittedResult))
                 {
-                    submittedResult += ",";
+                    if (!submittedResult.Contains(prodKey + ";;"))
+                    {
+                        submittedResult += ",";
+                    }
                 }
                 else
                 {
