@@ -267,7 +267,7 @@ namespace SeltaVo.ViewModel.Call.CallFollowup
                 //Don't remove these accounts because they are the defaults
                 if (availableAccounts.Contains(_accounts[i]) ||
                     _accounts[i].Entity.id == string.Empty ||
-                    _accounts[i].Entity.id == CallReport.Entity.Account.id) continue;
+                    _accounts[i].Entity.id == CallReport.Entity.Account?.id) continue;
 
                 //Remove the Account
                 _accounts.RemoveAt(i);
