@@ -154,7 +154,7 @@ public class VMAgenticCallSamplesSection : VMAgenticCallSection
         {
             return false;
         }
-        if (callSample.Product == null)
+        if (callSample.Product?.Product == null)
         {
             return false;
         }
