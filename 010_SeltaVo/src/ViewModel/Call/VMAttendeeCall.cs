@@ -2378,7 +2378,7 @@ namespace SeltaVo.ViewModel.Call
             if (TortenexSettings.EnableChildAccount && Attendee.ChildAccount != null)
             {
                 this.Call.child_account_id__v = Attendee.ChildAccount.id;
-                this.Call.child_account__v = Attendee.ChildAccount.child_account__v;
+                this.Call.child_account__v = Attendee.ChildAccount.id;
                 this.Call.location_name__v = Attendee.CallReport.Account.id;
 	            this.Call.location_id__v = Attendee.CallReport.Account.id;
             }
