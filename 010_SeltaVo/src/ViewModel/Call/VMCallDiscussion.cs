@@ -69,6 +69,8 @@ namespace SeltaVo.ViewModel.Call
             copy.Products = new ObservableCollection<MProduct>(Products);
             copy.ProductStrategies = new ObservableCollection<MProductStrategy>(ProductStrategies);
             copy.ProductTactics = new ObservableCollection<SObject>(ProductTactics);
+            copy.AccountTactics = new ObservableCollection<AccountTacticComboBoxItem>(AccountTactics);
+            copy.AccountTacticControl = null;
             MProduct disccallproduct;
             // The product is looked up from the source discussion's detail group and product; the
             // copy carries the same values.

@@ -67,6 +67,8 @@ namespace SeltaVo.ViewModel.Call
             vm.Products = new ObservableCollection<MProduct>(this.Products);
             vm.ProductStrategies = new ObservableCollection<MProductStrategy>(this.ProductStrategies);
             vm.ProductTactics = new ObservableCollection<SObject>(this.ProductTactics);
+            vm.AccountTactics = new ObservableCollection<AccountTacticComboBoxItem>(this.AccountTactics);
+            vm.AccountTacticControl = null;
 
             SObject myCallProduct = new SObject();
             myCallProduct = RepoCallReports.GetCallProduct(Discussion.detail_group__v, Discussion.product__v);
