@@ -261,7 +261,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 // Restricted to addresses in the call address's state. When none match,
                 // getDefaultAddress falls back to all addresses.
-                return getDefaultAddress(Addresses.Where(x => x.state_province__v == CallReport.CallAddress.state_province__v).ToList());
+                return getDefaultAddress(Addresses.Where(x => x.state_province__v == CallReport.CallAddress?.state_province__v).ToList());
             }
         }
 
@@ -2361,7 +2361,8 @@ namespace SeltaVo.ViewModel.Call
                 // When the window month is January, the deadline falls in the next year. For
                 // example, a December 2024 call with setting "1,5" gets a deadline of 2025-01-05
                 // 23:59:59, so the whole last day still counts as inside the window.
-                var submissionDeadline = new DateTime(submissionWindowMonth == 1 ? callDate.Year + 1 : callDate.Year, submissionWindowMonth, submissionWindowDict[submissionWindowMonth], 23, 59, 59);
+                var deadlineYear = submissionWindowMonth == 1 ? callDate.Year + 1 : callDate.Year;
+                var submissionDeadline = new DateTime(deadlineYear, submissionWindowMonth, Math.Min(submissionWindowDict[submissionWindowMonth], DateTime.DaysInMonth(deadlineYear, submissionWindowMonth)), 23, 59, 59);
                 // A deadline that has already passed by local time adds one error. The message
                 // shows the deadline date and the name of the call's month, both in the app
                 // culture.
@@ -2396,8 +2397,8 @@ namespace SeltaVo.ViewModel.Call
                     if (settingData.Length == 2 && int.TryParse(settingData[0], out int month) && int.TryParse(settingData[1], out int day))
                     {
                         // The day is only range-checked to 31 here. A day that does not exist in
-                        // the target month, such as 31 for month 4, reaches the DateTime
-                        // constructor in validateCallDateLimit unchanged.
+                        // the target month, such as 31 for month 4, is capped to that month's
+                        // last day in validateCallDateLimit.
                         if (month >= 1 && month <= 12 && day >= 1 && day <= 31)
                         {
                             settingWindows[month] = day;
