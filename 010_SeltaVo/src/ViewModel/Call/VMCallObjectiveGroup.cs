@@ -261,7 +261,7 @@ namespace SeltaVo.ViewModel.Call
 
             // always check if we have any COs that are selected and all account tatics category, if so, we will add them to the list
             // because they won't be "on by default" and need to be visible
-            var selectedAccountTacticTiles = DisplayingObjectiveTiles.Where(x => x.Objective.HasAssociation || x.Selected).ToList();
+            var selectedAccountTacticTiles = DisplayingObjectiveTiles.Where(x => (x.Objective != null && x.Objective.HasAssociation) || x.Selected).ToList();
 
             // Except leaves out tiles already in the list. For example, if A and B are on by
             // default and B and C are selected, only C is added.
