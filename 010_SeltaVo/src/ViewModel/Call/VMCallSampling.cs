@@ -131,14 +131,14 @@ namespace SeltaVo.ViewModel.Call
         }
 
         /// <summary>
-        /// Empty unless the ship_to_address__v field is defined on call2__v and Samples_sbl is on.
+        /// Empty unless the ship_to_location__v field is defined on call2__v and Samples_sbl is on.
         /// Both conditions are checked on every read.
         /// </summary>
         public string ShipToLocation
         {
             get
             {
-                if (_metadataProvider.GetFieldDefn("call2__v", "ship_to_address__v", true) == null || !CallReport.Samples_sbl)
+                if (_metadataProvider.GetFieldDefn("call2__v", "ship_to_location__v", true) == null || !CallReport.Samples_sbl)
                 {
                     return String.Empty;
                 }
