@@ -486,7 +486,7 @@ namespace SeltaVo.ViewModel.Call
         /// <param name="locationChanged">Set to true if call location changed</param>
         private void GetParentAcctId(bool locationChanged)
         {
-            // _parentAcctId is only written here and is never cleared. If no branch applies, the
+            // _parentAcctId is only written here and is cleared only after a location change. If no branch applies, the
             // value from an earlier call stays in place.
             if (SeltaVo.ViewModel.MCCP.VMMCCPTargets.IsChildAccountSupportedInCall)
             {
@@ -494,11 +494,15 @@ namespace SeltaVo.ViewModel.Call
                 {
                     // On the first load the parent comes from the call's default location, or from
                     // the call's own location name when that default is empty. After a location
-                    // change this step is skipped, and only the CallLocation entity below can set
+                    // change the parent is cleared, and only the CallLocation entity below can set
                     // the parent.
                     if (!locationChanged)
                     {
                         _parentAcctId = string.IsNullOrEmpty(CallData.DefaultLocationFromCA) ? CallData.Call.location_name__v : CallData.DefaultLocationFromCA;
+                    }
+                    else
+                    {
+                        _parentAcctId = null;
                     }
 
                     // When a CallLocation entity is present it overrides the default chosen above.
