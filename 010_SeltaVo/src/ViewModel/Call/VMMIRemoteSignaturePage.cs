@@ -370,7 +370,16 @@ namespace SeltaVo.ViewModel.Call
             if (!string.IsNullOrEmpty(Disclaimer))
                 VMMI.MedicalInquiry.disclaimer__v = Disclaimer;
 
-            saveSign();
+            try
+            {
+                saveSign();
+            }
+            catch (Exception e)
+            {
+                Logger.WriteException(nameof(acceptSignature), e);
+                showErrorModal(_errorLabel, _signatureCaptureFailedLabel);
+                return;
+            }
             VMMI.NavigationService.Navigate("medical_inquiry__v", VMMI);
         }
 
@@ -380,17 +389,11 @@ namespace SeltaVo.ViewModel.Call
         /// </summary>
         private void saveSign()
         {
-            try
-            {
-                VMMI.SignRemote(signValue: _vmRemoteSignature!.SignatureValue,
-                              disclaimer: Disclaimer,
-                              signTime: (DateTime)_vmRemoteSignature!.SignatureCaptureTimeValue!,
-                              signeeName: SigneeName
-                              );
-            }
-            catch (Exception)
-            {
-            }
+            VMMI.SignRemote(signValue: _vmRemoteSignature!.SignatureValue,
+                          disclaimer: Disclaimer,
+                          signTime: (DateTime)_vmRemoteSignature!.SignatureCaptureTimeValue!,
+                          signeeName: SigneeName
+                          );
         }
 
         /// <summary>
@@ -488,10 +491,14 @@ namespace SeltaVo.ViewModel.Call
             if (retVal == VMRemoteSignature.ValidateAttendeesResult.Valid)
             {
                 // A request is sent only for an inquiry that exists and has no signature yet.
-                // Otherwise nothing is sent and the status stays at Connecting.
+                // Otherwise nothing is sent and the status returns to None.
                 if (ValidateMISignable(VMMI.MedicalInquiry))
                 {
                     sendSignatureRequest(_vmRemoteSignature!.GetSigneeZoomUserId(attendeeZoomUsers));
+                }
+                else
+                {
+                    SignatureStatus = VMRemoteSignaturePage.SignatureCaptureStatus.None;
                 }
             }
             else
@@ -808,7 +815,7 @@ namespace SeltaVo.ViewModel.Call
                         // A failed status is not failed again after the timeout. Each later
                         // network event past the 60 second limit would otherwise stop the wait
                         // again and raise the status notifications once more.
-                        if (timeDiff.TotalSeconds > _internetLostTimeout && SignatureStatus != VMRemoteSignaturePage.SignatureCaptureStatus.Fail)
+                        if (timeDiff.TotalSeconds > _internetLostTimeout && IsRequestActive && SignatureStatus != VMRemoteSignaturePage.SignatureCaptureStatus.Fail)
                         {
                             ThreadingUtil.RunOnUILow(() =>
                             {
