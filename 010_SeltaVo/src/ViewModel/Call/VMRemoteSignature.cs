@@ -824,7 +824,7 @@ namespace SeltaVo.ViewModel.Call
             };
             if (isAsync)
             {
-                transactionObject.Add(TRANSACTIONDATE, DateTime.Now.Date.ToUniversalTime().ToString("yyyy-MM-dd"));
+                transactionObject.Add(TRANSACTIONDATE, DateTime.Now.Date.ToString("yyyy-MM-dd"));
             }
             //Samples
             List<object> samples = new List<object>();
