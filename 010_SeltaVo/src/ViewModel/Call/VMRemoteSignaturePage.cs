@@ -473,10 +473,8 @@ namespace SeltaVo.ViewModel.Call
             }
             this.VMCallReport.Call.signature__v = _vmRemoteSignature.SignatureValue;
             this.VMCallReport.Call.signature_page_image__v = LogoImage;
-            // saveSign swallows its exceptions, so navigation below happens even when SignRemote
-            // throws.
+            // saveSign navigates back to the call only when SignRemote does not throw.
             saveSign();
-            VMCallReport.NavigationService.Navigate("VCallReportPage", VMCallReport.ReturnToParentCallAfterSign ? VMCallReport.ParentVM : VMCallReport);
         }
 
         private void saveSign()
@@ -487,6 +485,7 @@ namespace SeltaVo.ViewModel.Call
                 // here and is swallowed by the catch. The username falls back to an empty string
                 // when there is no remote signee.
                 VMCallReport.SignRemote(_vmRemoteSignature.SignatureCaptureTimeValue.Value, _vmRemoteSignature.SigneeZoomUser?.username ?? string.Empty, IsReviewingAsyncSignature);
+                VMCallReport.NavigationService.Navigate("VCallReportPage", VMCallReport.ReturnToParentCallAfterSign ? VMCallReport.ParentVM : VMCallReport);
             }
             catch (Exception)
             {
@@ -671,11 +670,14 @@ namespace SeltaVo.ViewModel.Call
             // selection dialog to show.
             if (_vmRemoteSignature.ValidateSignatureRequestAttendees(attendeeZoomUsers) == VMRemoteSignature.ValidateAttendeesResult.Valid)
             {
-                // If the call is not signable, the status stays Connecting, because no branch here
-                // resets it.
+                // If the call is not signable, the status is reset to None.
                 if (_vmRemoteSignature.ValidateCallSignable(VMCallReport?.Call))
                 {
                     sendSignatureRequest(_vmRemoteSignature.GetSigneeZoomUserId(attendeeZoomUsers));
+                }
+                else
+                {
+                    SignatureStatus = SignatureCaptureStatus.None;
                 }
             }
             else
@@ -814,7 +816,7 @@ namespace SeltaVo.ViewModel.Call
                     // is cancelled on the server before a new one goes out.
                     if (_isAsyncSignatureRequestSent)
                     {
-                        if (!(await sendRequestTocancelExistingSignatureRequest()).IsSuccess)
+                        if (!((await sendRequestTocancelExistingSignatureRequest())?.IsSuccess ?? false))
                         {
                             ShowTryAgainError();
                             SignatureStatus = SignatureCaptureStatus.None;
@@ -875,9 +877,9 @@ namespace SeltaVo.ViewModel.Call
         {
             ActivityLog.updateActionLog("sendAsyncSignatureRequest", "call2__v", $"Updating existing signature request status to cancelled");
             var response = await _vmRemoteSignature.UpdateSignatureRequest(VMCallReport?.Call?.signature_request_uuid__v, VMRemoteSignature.UpdateSignatureRequestStatus.Cancelled);
-            // This uses response.IsSuccess directly, so a null response throws. Callers above
-            // catch that.
-            if (response.IsSuccess)
+            // A null response is logged as a failure and returned as it is; callers treat null as
+            // failure.
+            if (response?.IsSuccess == true)
             {
                 ActivityLog.updateActionLog("sendAsyncSignatureRequest", "call2__v", $"Signature request cancelled Successfully");
             }
@@ -1244,9 +1246,9 @@ namespace SeltaVo.ViewModel.Call
                     }
                     else if (_internetLostTime != null)
                     {
-                        // The Fail check keeps repeated offline events from stopping the wait and
-                        // failing the request more than once.
-                        if ((DateTime.Now - _internetLostTime.Value).TotalSeconds > _internetLostTimeout && SignatureStatus != SignatureCaptureStatus.Fail)
+                        // Only an in-progress request is failed, so repeated offline events do not
+                        // stop the wait and fail the request more than once.
+                        if ((DateTime.Now - _internetLostTime.Value).TotalSeconds > _internetLostTimeout && SignatureStatus == SignatureCaptureStatus.InProgress)
                         {
                             ThreadingUtil.RunOnUILow(() =>
                             {
