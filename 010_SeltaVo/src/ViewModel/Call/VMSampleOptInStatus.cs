@@ -100,9 +100,14 @@ namespace SeltaVo.ViewModel.Call
 
         private void LoadSampleOptIn()
         {
-            // Assumes the editable sample consent type exists; signature.id is read without a null
-            // check.
+            // Without an editable sample consent type the status is hidden and nothing is loaded.
             var signature = _metadataProvider.GetObjectTypeByApiName("sample_consent__v", "multichannel_consent__v", ObjectTypeFilter.Editable);
+            if (signature == null)
+            {
+                ShowSampleOptInConsentStatus = false;
+                ShowSampleOptInButton = false;
+                return;
+            }
             var optInsQuery = DataServiceFactory.GetInstance();
             optInsQuery.ObjectName = "multichannel_consent__v";
             optInsQuery.SelectFields = new HashSet<string>{
