@@ -432,7 +432,7 @@ namespace SeltaVo.ViewModel.Call
                     {
                         foreach (var callItem in SampleProductsToDisplay)
                         {
-                            if (callItem.Product.parent_product__v == SelectedProduct.id)
+                            if (callItem.Product != null && callItem.Product.parent_product__v == SelectedProduct.id)
                             {
                                 var newMCallSample = new MCallSample { product__v = callItem.Product.id };
                                 // Promotional, high value promotional and Other items get the
