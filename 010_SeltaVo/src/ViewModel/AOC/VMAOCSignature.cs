@@ -994,7 +994,7 @@ namespace SeltaVo.ViewModel.AOC
                 return;
             attach.ProductName = product.name__v;
 
-            if (attach.name__v.StartsWith("signature_graphic_", StringComparison.OrdinalIgnoreCase)
+            if (attach.name__v != null && attach.name__v.StartsWith("signature_graphic_", StringComparison.OrdinalIgnoreCase)
                 && attach.name__v.Length > 18)
             {
                 // parse Base64 name from iPhone done prior to P2 2013R2 in order to have a decent descriptive name for the image

@@ -551,9 +551,8 @@ namespace SeltaVo.ViewModel.Call
             }
 
             attach.ProductName = product.name__v;
-            // This assumes name__v is non-null. A null name would throw here, even though
-            // initLogoImage lets unnamed images through.
-            if (attach.name__v.StartsWith("signature_graphic_", StringComparison.OrdinalIgnoreCase) && attach.name__v.Length > 18)
+            // A null name gets no suffix, because initLogoImage lets unnamed images through.
+            if (attach.name__v != null && attach.name__v.StartsWith("signature_graphic_", StringComparison.OrdinalIgnoreCase) && attach.name__v.Length > 18)
             {
                 // If the only "." falls inside the prefix, indexpos is less than 18 and Substring
                 // throws, so the file name must have its extension after the prefix.
