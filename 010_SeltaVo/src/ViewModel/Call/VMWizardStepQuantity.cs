@@ -22,15 +22,15 @@ namespace SeltaVo.ViewModel.Call
 
         public VMWizardStepQuantity(VMSampleWizardHostBase host) : base(host)
         {
+            _negSampleErrorMessage = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_NEG_SAMPLE_ERROR, MessageCatalogConstants.MSG_CAT_CALLREPORT, MessageCatalogConstants.DEFAULT_CALLREPORT_NEG_SAMPLE_ERROR);
             Init();
         }
 
         public VMWizardStepQuantity(VMSampleWizardHostBase host, int? quantity) : base(host)
         {
             SampleQuantity = quantity;
-            // Only this constructor loads the negative-sample message, so a step built with the
-            // host-only constructor shows an empty warning even when the item flags negative
-            // inventory.
+            // Both constructors load the negative-sample message shown when the item flags
+            // negative inventory.
             _negSampleErrorMessage = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_CALLREPORT_NEG_SAMPLE_ERROR, MessageCatalogConstants.MSG_CAT_CALLREPORT, MessageCatalogConstants.DEFAULT_CALLREPORT_NEG_SAMPLE_ERROR);
             Init();
         }
