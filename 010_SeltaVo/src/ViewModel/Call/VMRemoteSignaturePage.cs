@@ -1106,12 +1106,21 @@ namespace SeltaVo.ViewModel.Call
 
         private async void CancelSignatureWithNoConfirmation()
         {
-            var uuId = VMCallReport.Call.signature_request_uuid__v;
-            var status = await VMCallReport.VmRemoteSignature!.Value.CheckForAsyncSignatureCapture(uuId);
-            await VmCallAsyncSignatureRequestBanner.CancelConfirmationAction(this, VMCallReport, VMCallReport.ReturnToParentCallAfterSign ? VMCallReport.ParentVM : VMCallReport, uuId, status, false);
-            // Reset after the share dialog is closed, so the next send does not try to cancel a
-            // request that is already handled.
-            _isAsyncSignatureRequestSent = false; //Reset since the share link modal was closed
+            try
+            {
+                var uuId = VMCallReport.Call.signature_request_uuid__v;
+                var status = await VMCallReport.VmRemoteSignature!.Value.CheckForAsyncSignatureCapture(uuId);
+                await VmCallAsyncSignatureRequestBanner.CancelConfirmationAction(this, VMCallReport, VMCallReport.ReturnToParentCallAfterSign ? VMCallReport.ParentVM : VMCallReport, uuId, status, false);
+                // Reset after the share dialog is closed, so the next send does not try to cancel a
+                // request that is already handled.
+                _isAsyncSignatureRequestSent = false; //Reset since the share link modal was closed
+            }
+            catch (Exception ex)
+            {
+                ActivityLog.updateActionLog(nameof(CancelSignatureWithNoConfirmation), "call2__v", $"Exception: {ex}");
+                closeProgressModal();
+                ShowTryAgainError();
+            }
         }
         #endregion
 

@@ -300,10 +300,22 @@ public class VmCallAsyncSignatureRequestBanner : TortenexObservableObject
                         OpenCancelConfirmationModal
                         (
                             modalVm,
-                            async () => await CancelConfirmationAction
-                            (
-                                modalVm, requestingCallReport, backtoCallReport, uuId, result, true
-                            )
+                            async () =>
+                            {
+                                try
+                                {
+                                    await CancelConfirmationAction
+                                    (
+                                        modalVm, requestingCallReport, backtoCallReport, uuId, result, true
+                                    );
+                                }
+                                catch (Exception e)
+                                {
+                                    ActivityLog.updateActionLog(nameof(TryCancelSignature), nameof(VmCallAsyncSignatureRequestBanner), e.ToString());
+                                    modalVm.VmTortenexProgressModalControl.IsOpen = false;
+                                    OpenTryAgainModal(modalVm, _tryAgainLabel, _tryAgainErrorLabel);
+                                }
+                            }
                         );
                         break;
                     case CheckForSignatureCaptureResult.SignatureStatus.Captured:
@@ -723,7 +735,7 @@ public class VmCallAsyncSignatureRequestBanner : TortenexObservableObject
             var isRemoteMeetingOn =  (localMeetingOn || asyncMeetingOn) && requestingCallReport.ValidateCallRemoteSignable();
             // Compares names to decide whether signing returns to the parent call. A child call
             // signed from its parent's screen returns there.
-            requestingCallReport.ReturnToParentCallAfterSign = requestingCallReport.ParentVM.Call.Name == backtoCallReport.Call.Name;
+            requestingCallReport.ReturnToParentCallAfterSign = requestingCallReport.ParentVM?.Call.Name == backtoCallReport.Call.Name;
 
             // The remote page gets a fresh remote signature view model built for this call's
             // remote meeting id, unlike the review path, which reuses the existing one.
