@@ -192,9 +192,9 @@ namespace SeltaVo.ViewModel.CoachingReports
             get
             {
                 // Completion is offered only to the employee while the report is under review. The
-                // layout check looks for the copy__v button, not a complete button.
+                // layout check looks for the complete__v button.
                 if (SurveyTargetModel.report_status__v == SurveyUtils.UNDER_EMPLOYEE_REVIEW_STATUS
-                    && AdvCoachingReportUtils.HasButtonOnLayout(Model.SObjName, "copy__v", Model.object_type__v)
+                    && AdvCoachingReportUtils.HasButtonOnLayout(Model.SObjName, "complete__v", Model.object_type__v)
                     && SurveyTargetModel.employee__v == _metadataProvider.GetUserInfo().userId)
                     return Visibility.Visible;
                 return Visibility.Collapsed;
