@@ -97,7 +97,7 @@ namespace SeltaVo.ViewModel.CoachingReports
 		public string CountText => MessageManager.getMessageCatalogWithDefault("NUMBER_OF_ROWS", MessageCatalogConstants.MSG_CAT_TABLET, "{0} rows", this.RowsCount.ToString());
 
 		internal RelatedlistSortCmdParam CurrentSortColumn;
-		internal List<SObject> OriginalSourceColl => new List<SObject>();
+		internal List<SObject> OriginalSourceColl { get; } = new List<SObject>();
 
 		protected ObservableCollection<SObject> _sourceColl = new ObservableCollection<SObject>();
 
