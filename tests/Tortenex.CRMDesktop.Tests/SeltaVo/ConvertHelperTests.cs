@@ -1,6 +1,7 @@
 using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Model;
 using SeltaVo.Utils;
+using Tortenex.CrmDesktop.Common.Utilities;
 using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -38,6 +39,7 @@ public class ConvertHelperTests
     [Fact]
     public void A_received_multi_picklist_keeps_only_the_active_values_selected_whole()
     {
+        DispatcherHelper.Initialize(true);
         var field = new Field
         {
             Name = "specialty__v", Type = FieldType.Picklist,
