@@ -114,7 +114,7 @@ namespace SeltaVo.ViewModel.ConnectedMode
                 }
                 _descFieldCtrls.Add(CreateSignatureCtrlField());
             }
-            else
+            else if (_originalDesc != null)
             {
                 foreach (DescribeFieldConfig d in _originalDesc.PageFields)
                 {
