@@ -1775,7 +1775,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                                 // again under the new record's id. The record then holds the new
                                 // upload path, not the consent type's file handle.
                                 var filePath = await SaveAttachmentFields("multichannel_consent__v", newMc.id, "disclaimer_text_file__v", strVal);
-                                newMc.disclaimer_text_file__v = filePath.ToString();
+                                newMc.disclaimer_text_file__v = filePath;
                             }
                         }
 
@@ -1793,7 +1793,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                                 if (defaultConsentDatatype != null && defaultConsentDatatype.IsChecked)
                                 {
                                     var filePath = await SaveAttachmentFields("multichannel_consent__v", newMc.id, "default_consent_text_file__v", defaultConsentText);
-                                    newMc.default_consent_text_file__v = filePath.ToString();
+                                    newMc.default_consent_text_file__v = filePath;
                                 }
                             }
                         }
@@ -2466,7 +2466,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
         {
             approvedDocIds = new List<string>();
 
-            if (!IsEmailReceiptSupported)
+            if (CurrentHeader == null || !IsEmailReceiptSupported)
             {
                 return false;
             }
