@@ -722,9 +722,9 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 }
                 else
                 {
-                    // This compares the source's latest consent, not its confirmed one, against
-                    // the line's confirmed consent.
-                    if (EmailValidation.MCC_CaptureDateTime(_parent.LatestConsent) >
+                    // This compares the source's confirmed consent against the line's confirmed
+                    // consent.
+                    if (EmailValidation.MCC_CaptureDateTime(_parent.ConfirmedConsent) >
                         EmailValidation.MCC_CaptureDateTime(latestConfirmedConsent))
                     {
                         latestConfirmedConsent = _parent.ConfirmedConsent;
