@@ -811,6 +811,7 @@ public class VMConsentType : TortenexObservableObject
 
                     if (fldName != "disclaimer_text_file__v"
                         && !fldName.StartsWith("zvod_consent_")
+                        && fldName != "consent_line__v"
                         && fldName != "opt_out_consent_line__v"
                         && fldName != "opt_out_disclaimer_text__v")
                     {
