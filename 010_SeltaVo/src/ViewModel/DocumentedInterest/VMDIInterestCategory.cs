@@ -108,10 +108,10 @@ namespace SeltaVo.ViewModel.DocumentedInterest
         public void PopulateInterestCategoryPicklist(string interestCategories, string scientificInterestObjectTypeId)
         {
             DisplayInterestCategories.Clear();
-            // Splitting an empty string yields one empty element, so Any() is still true and the
-            // branch is taken; the empty value then matches no entry and the list stays empty.
+            // Splitting an empty string yields one empty element, so empty input is checked
+            // directly and takes the default branch.
             var categories = interestCategories?.Split(";");
-            if (categories != null && categories.Any())
+            if (!string.IsNullOrEmpty(interestCategories) && categories.Any())
             {
                 var metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
                 var field = metadataProvider.GetObjectField("interest_category__v", "scientific_interest__v", true);
