@@ -139,11 +139,21 @@ namespace SeltaVo.ViewModel.EM.Actions
                 OnPropertyChanged(nameof(CanConfirm));
                 // The token passed is None, so the request is never aborted. Cancellation only
                 // decides whether its result is used.
-                EMEventRescheduleValidationResponse response = await _actionService.SendRescheduleValidationRequest(
-                    _emEvent.id,
-                    StartTime.Value,
-                    EndTime.Value,
-                    CancellationToken.None);
+                EMEventRescheduleValidationResponse response = null;
+                try
+                {
+                    response = await _actionService.SendRescheduleValidationRequest(
+                        _emEvent.id,
+                        StartTime.Value,
+                        EndTime.Value,
+                        CancellationToken.None);
+                }
+                catch (Exception)
+                {
+                    // A request that throws, or a missing start or end time, counts as a failed
+                    // request below.
+                    response = null;
+                }
 
                 // A stale response returns here without touching _isValidating or the list. That
                 // state belongs to the call that replaced the source, so an older, slower reply
@@ -154,7 +164,7 @@ namespace SeltaVo.ViewModel.EM.Actions
                 _isValidating = false;
                 // Data is read only when IsSuccess is true. A failed request clears the
                 // related-events warning instead of keeping an old one.
-                _childEventWarningMessage = response.IsSuccess && response.Data.ChildEventsWillBeRescheduled == true
+                _childEventWarningMessage = response != null && response.IsSuccess && response.Data.ChildEventsWillBeRescheduled == true
                     ? EMMessageManager.RescheduleRelatedEventsMessage
                     : null;
             }
@@ -206,7 +216,7 @@ namespace SeltaVo.ViewModel.EM.Actions
         {
             // With no budgets loaded, for example when not rescheduling, there is never a budget
             // warning.
-            if (_budgets == null || _budgets.Count == 0)
+            if (_budgets == null || _budgets.Count == 0 || StartTime == null)
                 return false;
 
             DateOnly startDate = DateOnly.FromDateTime(StartTime.Value);
