@@ -34,7 +34,8 @@ namespace SeltaVo.ViewModel.EM
                 return false;
             else if (_cantEqualAnything || key._cantEqualAnything)
                 return false;
-            else if (_vaultID == key._vaultID || _mobileID == key._mobileID)
+            else if ((!string.IsNullOrEmpty(_vaultID) && _vaultID == key._vaultID)
+                || (!string.IsNullOrEmpty(_mobileID) && _mobileID == key._mobileID))
                 return true;
             else
                 return false;
