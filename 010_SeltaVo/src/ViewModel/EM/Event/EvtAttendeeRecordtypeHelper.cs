@@ -51,9 +51,13 @@ namespace SeltaVo.ViewModel.EM.Event
             string[] settingEntries = recordTypeSettingString.Split(new string[] { ";;" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string settingEntry in settingEntries)
             {
-                // Each entry is trimmed only at its ends before splitting on ",". Pieces keep
-                // inner spaces, so " a__v , B" gives the key "a__v " with a trailing space.
+                // Each entry is trimmed at its ends before splitting on ",", and each piece is
+                // trimmed too, so " a__v , B" gives the key "a__v".
                 string[] settingEntryParts = settingEntry.Trim().Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < settingEntryParts.Length; i++)
+                {
+                    settingEntryParts[i] = settingEntryParts[i].Trim();
+                }
                 // Entries with more or fewer than two parts are ignored, and so are duplicate
                 // keys. This keeps the first mapping for an event record type even when later
                 // entries repeat it.
