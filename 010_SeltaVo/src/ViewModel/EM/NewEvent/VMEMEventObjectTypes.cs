@@ -49,8 +49,13 @@ public class VMEMEventObjectTypes : VMRecordType
 
  public void LoadNewEventItems()
  {
-  // Assigns the backing field directly, so no property change is raised for Items.
-  _items = new ObservableCollection<EMNewEventItem>(GetNewEventItems());
+  // Refills the existing collection, so views bound to Items see the new entries.
+  var newItems = GetNewEventItems();
+  _items.Clear();
+  foreach (var item in newItems)
+  {
+   _items.Add(item);
+  }
  }
 
  private List<EMNewEventItem> GetNewEventItems()
