@@ -48,11 +48,11 @@ namespace SeltaVo.ViewModel.EM.PLE {
             // decides.
             var buttons = eventLayout?.VisibleButtonsList.Contains(button.Name()) ?? true;
 
-            // Only Edit and Delete carry an OLS check, so any other button is never visible here.
+            // Only Edit and Delete carry an OLS check, so any other button passes OLS here.
             var ols = button switch {
                 PLEButton.Edit => _metadata.CanUpdate(criteria.ObjectName),
                 PLEButton.Delete => _metadata.CanDelete(criteria.ObjectName),
-                _ => false
+                _ => true
             };
 
             // In this mode the PLE button list is ignored completely.
@@ -104,10 +104,10 @@ namespace SeltaVo.ViewModel.EM.PLE {
                 }
             }
 
-            // The default layout gets no actions, so the buttons come only from the PLE layout.
+            // The default layout keeps its own actions, so every button shows without PLE.
             var defaultLayout = _metadata.GetDescribeLayout(criteria.ObjectName, criteria.ObjectTypeId);
             if (defaultLayout == null) return null;
-            return LayoutFrom(defaultLayout, Array.Empty<DescribeLayoutAction>());
+            return LayoutFrom(defaultLayout, defaultLayout.Actions ?? Array.Empty<DescribeLayoutAction>());
         }
 
         private DescribeLayoutAction[] GetVisibleActions(string objectName, string objectTypeId, Model.EM.MEMEventLayout emLayout) {
