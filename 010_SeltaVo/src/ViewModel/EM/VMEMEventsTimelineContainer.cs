@@ -628,13 +628,13 @@ namespace SeltaVo.ViewModel.EM
             // Items value that's not existed in DES speaker status values
             var undefinedSpeakerStatusValues = speakerStatuses.Except(desSpeakerStatusValues).ToList();
             // add "" value, will handle empty value in later part
-            undefinedSpeakerStatusValues.Add("");
+            if (!undefinedSpeakerStatusValues.Contains("")) undefinedSpeakerStatusValues.Add("");
             var emeSpeakerStatusMapping = desSpeakerStatusValues.Zip(desSpeakerStatusLabels.Select((label, index) => (index, label)),
                 (status, tuple) => (status, tuple));
 
             var knownCount = emeSpeakerStatusMapping.Count();
-            // If a status in speakerStatuses is the empty string, the extra "" added above becomes
-            // a duplicate key, and ToDictionary will throw.
+            // If a status in speakerStatuses is the empty string, no extra "" is added above, so
+            // the empty value appears only once as a key.
             var undefinedSpeakerStatusMapping = undefinedSpeakerStatusValues.Select((value, index) => (value, (knownCount + index, value)));
             var unionSpeakerStatusMapping = emeSpeakerStatusMapping.Concat(undefinedSpeakerStatusMapping);
             return unionSpeakerStatusMapping.ToDictionary(pair => pair.Item1, pair => pair.Item2);
