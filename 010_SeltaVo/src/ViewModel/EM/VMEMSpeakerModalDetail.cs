@@ -157,7 +157,7 @@ public partial class VMEMSpeakerModalDetail : VMEMObjectModalDetail
         MEMEventRule rule = EMUtils.FetchEventRules(_event, MEMEventRule.ObjectType.speaker_fields__v, null).FirstOrDefault();
         // Without an event rule for speakers, the built-in field list applies, so the CV,
         // services, recent events and training sections all show by default.
-        string speakerFields = rule == null ? DefaultSpeakerFields : rule.speaker_fields__v;
+        string speakerFields = rule?.speaker_fields__v ?? DefaultSpeakerFields;
         // Entries are lower-cased, trimmed and de-duplicated, so "CV", " cv " and a repeated "cv"
         // all count once, and the keywords below match regardless of case in the rule.
         IEnumerable<string> entries = speakerFields.ToLower()
