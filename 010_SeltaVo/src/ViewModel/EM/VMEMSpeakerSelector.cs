@@ -45,7 +45,7 @@ public partial class VMEMSpeakerSelector : VMEMRecordSelector
 		{
 			ApplyFilter(_ => true);
 		}
-		else if (oldIDs.IsSubsetOf(newIDs)) // adding new filter
+		else if (oldIDs.Count > 0 && oldIDs.IsSubsetOf(newIDs)) // adding new filter
 		{
 			// Incremental case: only rows that passed before are tested against the larger set.
 			ApplyFilter(i => i.SatisfiesFilter && i.HasQualifications(newIDs));
