@@ -195,9 +195,9 @@ namespace SeltaVo.ViewModel.EM.WalkIn
                 return;
 
             string firstName = string.Empty, lastName = string.Empty;
-            // Reads with must-have fields left out (false), so fields added only for
-            // reconciliation are not copied here.
-            foreach (var item in DataBatch.config.GetWalkInFieldItems(false))
+            // Reads with must-have fields added for a reconciliation walk-in, so every field
+            // shown on the form is copied here.
+            foreach (var item in DataBatch.config.GetWalkInFieldItems(IsReconciliationWalkIn))
             {
                 var fldName = item.Fld.Name;
                 var fieldValue = item.SObj.GetValue(fldName);
