@@ -264,15 +264,15 @@ namespace SeltaVo.ViewModel.EM.WalkIn
 
         private string PrepareEventName(MMedicalEvent medEvent)
         {
-            // A null event gives an empty name; the display-name lookup below still reads the
-            // event when the field exists.
+            // A null event gives an empty name; the display-name lookup below skips a null
+            // event.
             var eventName = medEvent != null ? medEvent.name__v : string.Empty;
             if (!HasDisplayNameReadPermission)
                 return eventName;
 
             // A stored display name takes priority over the event name; an empty one falls back to
             // name__v.
-            var eventDisplayName = medEvent.GetValue("event_display_name__v") as string;
+            var eventDisplayName = medEvent?.GetValue("event_display_name__v") as string;
             if (!string.IsNullOrEmpty(eventDisplayName))
                 return eventDisplayName;
 
