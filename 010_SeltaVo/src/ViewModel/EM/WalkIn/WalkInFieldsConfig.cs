@@ -130,7 +130,7 @@ namespace SeltaVo.ViewModel.EM.WalkIn
 				return;
 			}
 
-			var mealOptInHasIndex = keys.FindIndex(x => x.StartsWith("Meal_Opt_In_vod"));
+			var mealOptInHasIndex = keys.FindIndex(x => x.StartsWith("meal_opt_in__v"));
 			if (mealOptInHasIndex >= 0)
             {
 				keys.RemoveAt(mealOptInHasIndex);
