@@ -189,7 +189,7 @@ namespace SeltaVo.ViewModel.Email
             if (_vm != null)
             {
                 // add what the call is for the account on the call
-                accountCallRelationship[_vm.Account.id] = GetCorrectCallId(_vm);
+                if (_vm.Account != null) accountCallRelationship[_vm.Account.id] = GetCorrectCallId(_vm);
 
                 // do the same for each attendee as well
                 foreach (var melreza in _vm.Attendees)
