@@ -105,9 +105,8 @@ namespace SeltaVo.ViewModel.Email
                 data.SelectFields = new HashSet<string>() { "id" };
                 data.WhereClause = "object_type__v = ? AND account__v = ? AND channel_value__v = ? AND email_delivery_error__v = 'bounced__v'";
                 // Null ids and addresses bind as empty strings, so the query runs but matches
-                // nothing rather than failing. SelectedEmail itself is dereferenced without a null
-                // check.
-                data.SetBindVariables(new List<object>() { channel_metrics_object_type ?? string.Empty, accountInfo.Account.id ?? string.Empty, accountInfo.SelectedEmail.Email ?? string.Empty });
+                // nothing rather than failing. A null SelectedEmail is treated the same way.
+                data.SetBindVariables(new List<object>() { channel_metrics_object_type ?? string.Empty, accountInfo.Account.id ?? string.Empty, accountInfo.SelectedEmail?.Email ?? string.Empty });
                 data.Execute();
                 // One bounced metrics row for this account and address is enough to raise the
                 // error.
