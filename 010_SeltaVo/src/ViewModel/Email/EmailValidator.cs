@@ -121,9 +121,13 @@ namespace SeltaVo.ViewModel.Email
                 return false;
             }
 
-            // The template may be null here if it was missing; IsFragmentAllowed would then throw,
-            // so when stopOnFirstError is false this relies on the template check having passed.
+            // The template may be null here if it was missing; the template check has already
+            // reported that, so the fragments cannot be checked and this step fails.
             var template = GetApprovedDocumentRecord(email.approved_email_template__v);
+            if (template == null)
+            {
+                return false;
+            }
             if (fragments.Any(f => !IsFragmentAllowed(template, f)))
             {
                 result.Errors.Add(EmailValidationErrorCode.FragmentNotAllowed);
