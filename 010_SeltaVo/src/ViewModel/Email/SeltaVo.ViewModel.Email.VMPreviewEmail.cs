@@ -131,7 +131,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 				{
 					// A picklist selection stores its entry name; any other selection is stored as
 					// it is.
-					var entry = (PicklistEntry)response.Value.Cb.SelectedItem;
+					var entry = response.Value.Cb.SelectedItem as PicklistEntry;
 					if (entry != null)
 					{
 						sentEmail.CustomFields[response.Key] = entry.Name;
