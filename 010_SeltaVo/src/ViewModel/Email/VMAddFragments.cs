@@ -470,11 +470,10 @@ namespace SeltaVo.ViewModel.Email
                 if (_maxSelected > 0)
                 {
                     // Fragments already on the email (passed in as originalIds) are pre-selected
-                    // and counted in _disabledCount, and they are also counted again in
-                    // SelectedCount because they have Selected set. With a limit of 5, two
-                    // existing fragments and one new pick give 2 + 3 = 5 and still pass; the check
-                    // fails only when the total is strictly greater than the limit.
-                    int selectedCount = _disabledCount + SelectedCount;
+                    // and so already counted in SelectedCount because they have Selected set.
+                    // With a limit of 5, two existing fragments and three new picks give 5 and
+                    // still pass; the check fails only when the total is strictly greater than the limit.
+                    int selectedCount = SelectedCount;
                     if (_maxSelected < selectedCount)
                     {
                         string msg = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_APPROVED_EMAIL_FRAGMENTS_LIMIT_ERROR, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, "Select no more than {0} document(s).");
@@ -846,9 +845,9 @@ namespace SeltaVo.ViewModel.Email
                 }
 
                 objectIds.Add(sobj.id);
-                // language__v is assumed non-null here, since ToString would throw otherwise.
+                // A missing language__v is treated as an empty code.
                 // Language names are resolved once per distinct code through languageLookup.
-                string sobjLanguage = (sobj.GetValue("language__v")).ToString();
+                string sobjLanguage = sobj.GetValue("language__v")?.ToString() ?? string.Empty;
                 if (!languageLookup.ContainsKey(sobjLanguage))
                     languageLookup.Add(sobjLanguage, LanguageCodeHelpers.CodeNameToLanguage("approved_document__v", sobj.object_type__v, sobjLanguage));
                 data.Model = sobj as MApprovedDocument;
