@@ -78,7 +78,7 @@ namespace SeltaVo.ViewModel.Email
                 }
             }
 
-            if (navStates.Any(x => x.PageType.Name != "EMSendEmailPage" || x.PageType.Name != "EMSelectRecipientPage" || x.PageType.Name != "EMSelectTemplatePage"))
+            if (navService.History.ToArray().Any(x => x.PageType.Name == "EMSendEmailPage" || x.PageType.Name == "EMSelectRecipientPage" || x.PageType.Name == "EMSelectTemplatePage"))
                 return;
 
             CommonServiceLocator.ServiceLocator.Current.GetInstance<INavigationService>().GoBack();
