@@ -114,7 +114,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
 				sentEmail.activity_tracking_mode__v = firstEmail.activity_tracking_mode__v;
 				sentEmail.approved_email_template__v = firstEmail.approved_email_template__v;
 				sentEmail.capture_datetime__v = DateTime.UtcNow;
-				if (EmailValidation.ShouldCheckConsent(_EmailTemplate, _entryPointModule.EntryPoint))
+				if (_entryPointModule != null && EmailValidation.ShouldCheckConsent(_EmailTemplate, _entryPointModule.EntryPoint))
 				{
 					sentEmail.mc_capture_datetime__v = GetMCCaptureDateTime(emailAccount);
 				}

@@ -222,9 +222,8 @@ namespace SeltaVo.ViewModel.Email
                         sentEmail.scheduled_send_datetime__v = isDraft ? null : _ScheduledTime;
                         sentEmail.capture_datetime__v = DateTime.UtcNow;
 
-                        // _entryPointModule is dereferenced here without a null check, unlike the
-                        // other uses of it.
-                        if (EmailValidation.ShouldCheckConsent(_EmailTemplate, this._entryPointModule.EntryPoint))
+                        // _entryPointModule is checked for null here, like the other uses of it.
+                        if (this._entryPointModule != null && EmailValidation.ShouldCheckConsent(_EmailTemplate, this._entryPointModule.EntryPoint))
                         {
                             sentEmail.mc_capture_datetime__v = this.GetMCCaptureDateTime(emailAccount);
                         }
