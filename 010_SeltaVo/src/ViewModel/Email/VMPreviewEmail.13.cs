@@ -121,9 +121,9 @@ namespace SeltaVo.ViewModel.Email
 
             var split2 = msg.Split(new[] { "_" }, 2, StringSplitOptions.None);
             var index = -1;
-            // A message that does not start with a number leaves index at 0 after TryParse fails,
-            // so the index < 0 check does not reject it.
-            int.TryParse(split2[0], out index);
+            // A message that does not start with a number, or that has no underscore, is ignored.
+            if (!int.TryParse(split2[0], out index) || split2.Length < 2)
+                return;
             if (index < 0)
                 return;
 
