@@ -787,10 +787,10 @@ namespace SeltaVo.ViewModel.Email
 			IDataService dataService = DataServiceFactory.GetInstance();
 			dataService.ObjectName = MSentEmail.SOBJECT_NAME;
 			// Only these columns are written by this save, so a value set on the email but missing
-			// here is not stored. email_config_values_file__v, includes_clm__v and
-			// ai_assisted_email__v are set above but not listed.
+			// here is not stored. includes_clm__v and ai_assisted_email__v are set above but not
+			// listed.
 			dataService.SelectFields = new HashSet<string> { "account__v", "account_email__v", "email_source__v",
-				"email_config_values__v", "sender_email__v", "approved_email_template__v",
+				"email_config_values__v", "email_config_values_file__v", "sender_email__v", "approved_email_template__v",
 				"receipt_entity_type__v", "receipt_record_id__v", "sent_email_status__v", "capture_datetime__v",
 				"valid_consent_exists__v", "name__v", "last_device__v",
 				"subject__v", "user_input_text__v"};
