@@ -217,7 +217,8 @@ namespace SeltaVo.ViewModel.Email
                 // truncate the subject if max_length is specified
                 if (_subjectMaxLength > 0)
                 {
-                    subject = _selectedSubject.BaseValue.Length > _subjectMaxLength ? _selectedSubject.BaseValue.Substring(0, _subjectMaxLength) : _selectedSubject.BaseValue;
+                    string replacedSubject = _embeddedTokenRegex.Replace(_selectedSubject.BaseValue, replaceEmbeddedTokensForSave);
+                    subject = replacedSubject.Length > _subjectMaxLength ? replacedSubject.Substring(0, _subjectMaxLength) : replacedSubject;
                 }
                 else
                 {
@@ -277,9 +278,30 @@ namespace SeltaVo.ViewModel.Email
             // Truncate to the maximum configured length
             if (customText.Length > MaxUserInputLength)
             {
-                customText = customText.Substring(0, MaxUserInputLength);
+                customText = TruncateUserTextJson(customText, MaxUserInputLength);
             }
             return customText;
+        }
+
+        private static string TruncateUserTextJson(string json, int maxLength)
+        {
+            // Dates are left as text, so each value is written back exactly as it was entered.
+            JArray entries = JArray.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
+            int i = entries.Count - 1;
+            while (i >= 0 && json.Length > maxLength)
+            {
+                JProperty prop = ((JObject)entries[i]).Properties().First();
+                string value = (string)prop.Value ?? string.Empty;
+                if (value.Length == 0)
+                {
+                    i--;
+                    continue;
+                }
+                int cut = Math.Min(value.Length, json.Length - maxLength);
+                prop.Value = value.Substring(0, value.Length - cut);
+                json = entries.ToString(Formatting.None);
+            }
+            return json;
         }
         /// <summary>
         /// Populate user text values to the matching template.
