@@ -786,9 +786,9 @@ namespace SeltaVo.ViewModel.Email
             // after the null check.
             if (tokenIn.StartsWith("ACCOUNT__V.") || tokenIn.StartsWith("USER__SYS.")
                 || tokenIn.StartsWith("APPROVED_DOCUMENT__V.") || tokenIn.StartsWith("USER_DETAIL__V.")
-                || (_entryPointModule != null && ((_entryPointModule.EntryPoint == ApprovedEmailEntryPoint.MedicalInquiry || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.Email) && tokenIn.StartsWith("MEDICAL_INQUIRY__V."))
+                || (_entryPointModule != null && (((_entryPointModule.EntryPoint == ApprovedEmailEntryPoint.MedicalInquiry || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.Email) && tokenIn.StartsWith("MEDICAL_INQUIRY__V."))
                     || ((_entryPointModule.EntryPoint == ApprovedEmailEntryPoint.CALL || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.MSTeams || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.RemoteMeeting || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.CLM || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.Email) && tokenIn.StartsWith("CALL2__V."))
-                    || ((tokenIn.StartsWith("EVENT_ATTENDEE__V.") || tokenIn.StartsWith("MEDICAL_EVENT__V.")) && (AllowMedicalEventTokens() || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.Email))))
+                    || ((tokenIn.StartsWith("EVENT_ATTENDEE__V.") || tokenIn.StartsWith("MEDICAL_EVENT__V.")) && (AllowMedicalEventTokens() || _entryPointModule.EntryPoint == ApprovedEmailEntryPoint.Email)))))
             {
                 return true;
             }
