@@ -380,9 +380,9 @@ public partial class VMPreviewEmail : TortenexObservableObject
                     {
                         return false;
                     }
-                    // account.id is read without a null check, so this case expects a recipient
-                    // account. The attendee is matched by that account in EmailList.
-                    var accountInfo = EmailList.FirstOrDefault(x => x.Account.id == account.id);
+                    // Without a recipient account no attendee is matched. The attendee is
+                    // matched by that account in EmailList.
+                    var accountInfo = EmailList.FirstOrDefault(x => account != null && x.Account.id == account.id);
                     if (accountInfo?.EventAttendee == null)
                     {
                         return false;
@@ -557,7 +557,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
                     {
                         return string.Empty;
                     }
-                    var accountInfo = EmailList.FirstOrDefault(x => x.Account.id == account.id);
+                    var accountInfo = EmailList.FirstOrDefault(x => account != null && x.Account.id == account.id);
                     if (accountInfo?.EventAttendee == null)
                     {
                         return string.Empty;
