@@ -383,6 +383,10 @@ namespace SeltaVo.ViewModel.GenericFilters
                     {
                         _bodyFilter = Expression.AndAlso(_bodyFilter, nullCheck);
                     }
+                    else if (nullCheck != null)
+                    {
+                        filter1 = Expression.OrElse(Expression.Not(nullCheck), filter1);
+                    }
 
                     if (comparisonOperator == ExpressionType.NotEqual && equalNull != null)
                     {
@@ -451,7 +455,7 @@ namespace SeltaVo.ViewModel.GenericFilters
                     }
                     else
                     {
-                        exp = Expression.Call(fieldAccess, mi, obj1);
+                        exp = Expression.Call(fieldAccess.Type == typeof(string) ? fieldAccess : Expression.Convert(fieldAccess, typeof(string)), mi, obj1);
                     }
 
                     if (methodName == "NotContain")
