@@ -275,8 +275,8 @@ namespace SeltaVo.ViewModel.GenericFilters
                 }
                 sb.Append(criteria[i]);
             }
-            // Text after the last parenthesis counts as a clause even when it is only whitespace.
-            if (sb.Length > 0)
+            // Text after the last parenthesis counts as a clause unless it is only whitespace.
+            if (!string.IsNullOrWhiteSpace(sb.ToString()))
             {
                 clausesList.Add(sb.ToString());
             }
