@@ -248,9 +248,9 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
                 else if (item is PropertyLookupItem)
                 {
                     var propItem = item as PropertyLookupItem;
-                    // If AlternativeFieldForLabel is null, this call throws. A property item
-                    // without a label override needs that value set.
-                    if (_fldList.ContainsKey(propItem.AlternativeFieldForLabel))
+                    // If AlternativeFieldForLabel is null or has no cached metadata, the label
+                    // is left empty.
+                    if (propItem.AlternativeFieldForLabel != null && _fldList.ContainsKey(propItem.AlternativeFieldForLabel))
                         label = _fldList[propItem.AlternativeFieldForLabel].Label;
                     else
                         label = string.Empty;
@@ -275,6 +275,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
 
         protected void BuildRawItems(List<LookupItem> validLookupItems, IEnumerable<SeltaVo.Model.SObject> Sobjs)
         {
+            _rawItems.Clear();
             foreach (var sobj in Sobjs)
             {
                 var lookupText = sobj.GetValue(SearchTextField) as string;
@@ -294,7 +295,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
                                     if (String.IsNullOrEmpty(lookupItem.ImageLookupName))
                                         image = new VMLookupImage { Image = ImageLookup(lookupItem.ImageLookUpId) };
                                     else
-                                        image = new VMLookupImage { Image = ImageLookup(sobj.GetValue(lookupItem.ImageLookupName).ToString()) };
+                                        image = new VMLookupImage { Image = ImageLookup(sobj.GetValue(lookupItem.ImageLookupName)?.ToString()) };
                                 }
                                 else
                                     image = new VMLookupImage { Image = ImageLookup(lookupItem.ImageLookUpId) };
@@ -394,7 +395,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
                                 if (String.IsNullOrEmpty(lookupItem.ImageLookupName))
                                     image = new VMLookupImage { Image = ImageLookup(lookupItem.ImageLookUpId) };
                                 else
-                                    image = new VMLookupImage { Image = ImageLookup(sobj.GetValue(lookupItem.ImageLookupName).ToString()) };
+                                    image = new VMLookupImage { Image = ImageLookup(sobj.GetValue(lookupItem.ImageLookupName)?.ToString()) };
                             }
                             else
                                 image = new VMLookupImage { Image = ImageLookup(lookupItem.ImageLookUpId) };
