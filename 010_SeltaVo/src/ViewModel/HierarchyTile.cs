@@ -77,7 +77,7 @@ namespace SeltaVo.ViewModel
                 {
                     ChildAccountModel = childAccount;
                     // An empty or whitespace parent_child_name__v falls back to child_name__v.
-                    Name = string.IsNullOrWhiteSpace(childAccount.parent_child_name__v) ? childAccount.child_name__v : childAccount.parent_child_name__v;
+                    Name = (string.IsNullOrWhiteSpace(childAccount.parent_child_name__v) ? childAccount.child_name__v : childAccount.parent_child_name__v) ?? string.Empty;
                     Identifier = childAccount.child_account_identifier__v;
                 }
             }
@@ -110,8 +110,8 @@ namespace SeltaVo.ViewModel
                 if (TortenexSettings.EnableChildAccount)
                 {
                     // Unlike the in-territory constructor, only an empty name falls back, not a
-                    // whitespace one. The fallback here may itself be null.
-                    Name = string.IsNullOrEmpty(childAccount.parent_child_name__v) ? childAccount.child_name__v : childAccount.parent_child_name__v;
+                    // whitespace one. A null fallback gives an empty name.
+                    Name = (string.IsNullOrEmpty(childAccount.parent_child_name__v) ? childAccount.child_name__v : childAccount.parent_child_name__v) ?? string.Empty;
                 }
                 else
                 {
@@ -214,8 +214,7 @@ namespace SeltaVo.ViewModel
 
         public override string ToString()
         {
-            // Name is set in every constructor, at minimum to an empty string, except where a
-            // child-account name fallback yields null.
+            // Name is set in every constructor, at minimum to an empty string.
             return Name.ToString();
         }
 
