@@ -35,8 +35,8 @@ namespace SeltaVo.ViewModel.HomePage
         private bool _enableAccountIdentifier = false;
 
         /// <summary>
-        /// The public field bypasses change notification. LoadData sets it and then assigns
-        /// ListData.
+        /// The public field bypasses change notification. LoadData sets it and then raises the
+        /// list properties.
         /// </summary>
         public ObservableCollection<object> _listData = new ObservableCollection<object>();
         public ObservableCollection<object> ListData
@@ -184,11 +184,13 @@ namespace SeltaVo.ViewModel.HomePage
             EnableAccountIdentifier = _metadataProvider.DoesFieldExist("account__v", "account_identifier__v");
             recTypeBusinessProfessional = _metadataProvider.GetActiveBusinessProfessionalObjectTypeId();
 
-            // The counts must be computed before ListData is assigned. Assigning a new instance
-            // raises the list properties, but only when it differs from the current one.
+            // The counts must be computed before the list properties are raised. The backing
+            // field already holds the new instance, so the list properties are raised here.
             _listData = getData();
             UpdateCounts();
-            ListData = _listData;
+            RaisePropertyChanged(nameof(ListData));
+            RaisePropertyChanged(nameof(CountText));
+            RaisePropertyChanged(nameof(HasData));
         }
         private void UpdateCounts()
         {
