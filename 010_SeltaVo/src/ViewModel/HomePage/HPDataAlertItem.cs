@@ -200,10 +200,9 @@ namespace SeltaVo.ViewModel.HomePage
                     nullable2 = ContentDownloadedDateTime;
                 else
                     nullable2 = IsContentAlert ? GetCLMCompareToDate(this) : new DateTime?();
-                // When this item has no date it reports -1 even if the other has none too, so two
-                // undated items each claim to come first.
+                // When only this item has no date it sorts first; two undated items compare equal.
                 if (!nullable2.HasValue)
-                    return -1;
+                    return nullable1.HasValue ? -1 : 0;
                 if (!nullable1.HasValue)
                     return 1;
                 DateTime dateTime1 = nullable1.Value;
