@@ -341,11 +341,12 @@ public class HPDataMultiChannel : TortenexObservableObject, IHomePageVM
             this.DisplayData.RemoveAt(0);
         }
 
-        // When both priorities are off, the list is left empty and the count and label
-        // notifications below are skipped. CountText and IsAnyDisplayData can then show the values
-        // from the previous pass.
+        // When both priorities are off, the list is left empty and only CountText and
+        // IsAnyDisplayData are raised before returning.
         if (!EnabledNormal && !EnabledUrgent)
         {
+            RaisePropertyChanged(nameof(IsAnyDisplayData));
+            RaisePropertyChanged(nameof(this.CountText));
             return;
         }
 
