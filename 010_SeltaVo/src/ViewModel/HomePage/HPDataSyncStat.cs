@@ -200,11 +200,15 @@ class HPDataSyncStat : TortenexObservableObject,IHomePageVM
         // throws InvalidCastException.
         ErrorsCount = DatabaseFunc.getErrorCount((global::SQLite.SQLiteConnection)connectionProvider.SqliteConn);
         double warnInterval;
-        // SyncWarn is only ever set to true here and is never reset to false, so once the warning
-        // appears, calling LoadData again will not clear it.
+        // SyncWarn is set from the overdue check on every call, so the warning clears once the
+        // interval is no longer exceeded.
         if (SeltaVo.Repository.RepoLogin.isPastSendReceiveInterval(out warnInterval))
         {
             SyncWarn = true;
+        }
+        else
+        {
+            SyncWarn = false;
         }
     }
     #endregion
