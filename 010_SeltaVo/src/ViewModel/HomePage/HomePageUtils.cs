@@ -181,7 +181,7 @@ namespace SeltaVo.ViewModel.HomePage
         {
             var ds = DataServiceFactory.GetInstance();
             ds.ObjectName = objectName;
-            var nameField = "Name";
+            var nameField = "name__v";
             if (objectName == "Case")
             {
                 nameField = "CaseNumber";
