@@ -92,9 +92,9 @@ namespace SeltaVo.ViewModel.HomePage
 				if (flag2)
 				{
 					_listData = value;
-					// Raises "ListData" instead of the property's own name, so bindings on
-					// HomePageListData are not told when the list is replaced.
-					RaisePropertyChanged("ListData");
+					// Raises the property's own name, so bindings on
+					// HomePageListData are told when the list is replaced.
+					RaisePropertyChanged("HomePageListData");
 				}
 			}
 		}
