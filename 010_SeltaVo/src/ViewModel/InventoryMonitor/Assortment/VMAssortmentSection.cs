@@ -144,8 +144,8 @@ namespace SeltaVo.ViewModel.InventoryMonitor.Assortment
 
         public void RaiseLinePropertyChanges() 
         {
-            // Raises a "HasLines" change, while the count-based property here is HasElements.
-            RaisePropertyChanged("HasLines");
+            // Raises a change for the count-based HasElements property.
+            RaisePropertyChanged("HasElements");
             RaisePropertyChanged("Name");
         }
 
