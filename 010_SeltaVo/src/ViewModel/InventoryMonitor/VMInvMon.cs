@@ -640,7 +640,8 @@ namespace SeltaVo.ViewModel.InventoryMonitor
         internal void OnRecordTypeChanged()
         {
             _inRecTypeChange = true;
-            InvMonLines.Clear();
+            while (_lines.Count > 0)
+                _lines.RemoveAt(0);
             //Mark the contract lines for deletion
             foreach (SObject obj in Model.GetChild("inventory_monitoring_lines__vr"))
             {
@@ -651,9 +652,9 @@ namespace SeltaVo.ViewModel.InventoryMonitor
             // A linked order is kept only when the new type appears in the
             // last_inventory_monitoring_type__v setting. Otherwise it is blanked. The first
             // original id is remembered so DoSave can clear the link on the order side.
-            // getValidIMTypes returns null when that setting is empty, and this line needs it to
-            // return a list.
-            if(!String.IsNullOrEmpty(InvMon.related_order__v) && !(getValidIMTypes().Contains(InvMon.object_type__v)))
+            // getValidIMTypes returns null when that setting is empty, which means every type is
+            // valid, as on the order side.
+            if(!String.IsNullOrEmpty(InvMon.related_order__v) && !(getValidIMTypes()?.Contains(InvMon.object_type__v) ?? true))
             {
                 if(String.IsNullOrEmpty(_originalLinkedOrder))
                 {
@@ -1674,7 +1675,7 @@ namespace SeltaVo.ViewModel.InventoryMonitor
                     if (activeAssortment != null)
                         SelectedAssortment = activeAssortment;
                     else
-                        SelectedAssortment = Assortments[0];
+                        SelectedAssortment = Assortments.FirstOrDefault() ?? IMAssortment.AssortmentNone;
                 }
                 else
                 {
@@ -1682,7 +1683,7 @@ namespace SeltaVo.ViewModel.InventoryMonitor
                     if (activeAssortment != null)
                         _selectedAssortment = activeAssortment;
                     else
-                        _selectedAssortment = Assortments[0];
+                        _selectedAssortment = Assortments.FirstOrDefault() ?? IMAssortment.AssortmentNone;
                     RebuildDisplayItems();
                 }
             }
