@@ -281,7 +281,7 @@ namespace SeltaVo.ViewModel.InventoryMonitor
                             if (!Cloned)
                             {
                                 int id = Parent.InvMonLines.IndexOf(this);
-                                if (id + 1 < Parent.InvMonLines.Count && Parent.InvMonLines[id + 1].Product.id == Product.id && Parent.InvMonLines[id + 1].Cloned)
+                                if (id + 1 < Parent.InvMonLines.Count && Parent.InvMonLines[id + 1].Product?.id == Product?.id && Parent.InvMonLines[id + 1].Cloned)
                                 {
                                     Parent.InvMonLines[id + 1].Cloned = false;
                                 }
@@ -289,7 +289,10 @@ namespace SeltaVo.ViewModel.InventoryMonitor
                             Parent.InvMonLines.Remove(this);
                             // Ranks of the remaining lines of this product are renumbered after
                             // removal, so a gap such as 1,3 becomes 1,2.
-                            Parent.RebuildLineRank(Product.id, true);
+                            if (Product != null)
+                            {
+                                Parent.RebuildLineRank(Product.id, true);
+                            }
 
                             // Product search hits are refreshed because the product's line count
                             // changed.
