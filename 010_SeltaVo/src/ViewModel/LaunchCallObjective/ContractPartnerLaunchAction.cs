@@ -133,7 +133,7 @@ namespace SeltaVo.ViewModel.LaunchCallObjective
         {
             // Selected is set before launching; if GoToContractPartner stops early it clears it
             // again.
-            VMco.Selected = true;
+            VMco.Selected = selected;
             if (selected)
             {
                 GoToContractPartner();
