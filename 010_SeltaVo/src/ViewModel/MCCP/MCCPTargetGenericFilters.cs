@@ -187,13 +187,16 @@ namespace SeltaVo.ViewModel.MCCP
                             targetProp = Expression.Convert(targetProp, nullableComparisonValueType);
                             try
                             {
-                                dateHasValueExp = Expression.Property(targetProp, "HasValue");
-                                targetProp = Expression.Property(targetProp, "Value");
-                                if (targetCustomFieldsTypeAlt == typeof(DateTime))
+                                if (comparisonValue != null)
                                 {
-                                    // Date comparisons drop the time of day, so Equal on a date
-                                    // matches any time on that day.
-                                    targetProp = Expression.Property(targetProp, "Date");
+                                    dateHasValueExp = Expression.Property(targetProp, "HasValue");
+                                    targetProp = Expression.Property(targetProp, "Value");
+                                    if (targetCustomFieldsTypeAlt == typeof(DateTime))
+                                    {
+                                        // Date comparisons drop the time of day, so Equal on a date
+                                        // matches any time on that day.
+                                        targetProp = Expression.Property(targetProp, "Date");
+                                    }
                                 }
                             }
                             catch
@@ -257,11 +260,14 @@ namespace SeltaVo.ViewModel.MCCP
                             targetProp = Expression.Convert(targetProp, nullableComparisonValueType);
                             try
                             {
-                                dateHasValueExp = Expression.Property(targetProp, "HasValue");
-                                targetProp = Expression.Property(targetProp, "Value");
-                                if (targetCustomFieldsType == typeof(DateTime))
+                                if (comparisonValue != null)
                                 {
-                                    targetProp = Expression.Property(targetProp, "Date");
+                                    dateHasValueExp = Expression.Property(targetProp, "HasValue");
+                                    targetProp = Expression.Property(targetProp, "Value");
+                                    if (targetCustomFieldsType == typeof(DateTime))
+                                    {
+                                        targetProp = Expression.Property(targetProp, "Date");
+                                    }
                                 }
                             }
                             catch
@@ -278,8 +284,8 @@ namespace SeltaVo.ViewModel.MCCP
 
                     bool aAddedPredicate = false;
 
-                    // If the field is nullable on the object, add a != null filter
-                    if (_nullableFields.Contains(fieldName))
+                    // If the field is nullable on the object and a value is given, add a != null filter
+                    if (_nullableFields.Contains(fieldName) && comparisonValue != null)
                     {
                         // These metric properties are nullable value types. A not-null check is
                         // added and Value is unwrapped, so the comparison runs on the underlying
@@ -291,6 +297,11 @@ namespace SeltaVo.ViewModel.MCCP
 
                     // The field expression and the constant must have matching types here, or
                     // MakeBinary throws and the filter is skipped and logged.
+                    // A null value compared with a nullable field is typed to that field.
+                    if (comparisonValue == null && Nullable.GetUnderlyingType(targetProp.Type) != null)
+                    {
+                        constLeft = Expression.Constant(null, targetProp.Type);
+                    }
                     var binExp = Expression.MakeBinary(comparisonOperator, targetProp, constLeft);
 
                     // A null string filter also treats an empty string as "no value". Equal
@@ -542,7 +553,7 @@ namespace SeltaVo.ViewModel.MCCP
                         {
                             string subString = fieldName.Substring(14, fieldName.Length - 16);
                             targetProp = Expression.Property(targetProp, "CustomFields");
-                            targetProp = Expression.MakeIndex(targetProp, typeof(IDictionary<string, object>).GetProperty("Item"), new ConstantExpression[] { Expression.Constant(subString) });
+                            targetProp = Expression.Condition(Expression.Call(targetProp, typeof(IDictionary<string, object>).GetMethod("ContainsKey", new Type[] { typeof(string) }), Expression.Constant(subString)), Expression.MakeIndex(targetProp, typeof(IDictionary<string, object>).GetProperty("Item"), new ConstantExpression[] { Expression.Constant(subString) }), Expression.Constant(null, typeof(object)));
 
                             // Picklist fields are sent with value only. So we need to get the label and set the value accordingly.
                             targetProp = GetPickListFieldExpression(firstParam, subString, targetProp);
@@ -561,7 +572,7 @@ namespace SeltaVo.ViewModel.MCCP
                         {
                             string subString = fieldName.Substring(14, fieldName.Length - 16);
                             targetProp = Expression.Property(targetProp, "CustomFields");
-                            targetProp = Expression.MakeIndex(targetProp, typeof(IDictionary<string, object>).GetProperty("Item"), new ConstantExpression[] { Expression.Constant(subString) });
+                            targetProp = Expression.Condition(Expression.Call(targetProp, typeof(IDictionary<string, object>).GetMethod("ContainsKey", new Type[] { typeof(string) }), Expression.Constant(subString)), Expression.MakeIndex(targetProp, typeof(IDictionary<string, object>).GetProperty("Item"), new ConstantExpression[] { Expression.Constant(subString) }), Expression.Constant(null, typeof(object)));
 
                             // Picklist fields are sent with value only. So we need to get the label and set the value accordingly.
                             targetProp = GetPickListFieldExpression(firstParam, subString, targetProp);
