@@ -478,7 +478,7 @@ namespace SeltaVo.ViewModel.MCCP
                 {
                     // Start and end dates are compared by date only, so a plan that starts or ends
                     // today counts as in progress.
-                    VMMCCyclePlan currentCyclePlanInProgress = MCCPListData.Where(x => x.CyclePlan.mc_cycle_plan_status__v == "in_progress__v" && x.CyclePlan.start_date__v.HasValue && x.CyclePlan.start_date__v.Value.Date <= DateTime.Today && x.CyclePlan.end_date__v.HasValue && x.CyclePlan.end_date__v.Value.Date >= DateTime.Today).FirstOrDefault();
+                    VMMCCyclePlan currentCyclePlanInProgress = MCCPListData.Where(x => x.CyclePlan != null && x.CyclePlan.mc_cycle_plan_status__v == "in_progress__v" && x.CyclePlan.start_date__v.HasValue && x.CyclePlan.start_date__v.Value.Date <= DateTime.Today && x.CyclePlan.end_date__v.HasValue && x.CyclePlan.end_date__v.Value.Date >= DateTime.Today).FirstOrDefault();
                     if (currentCyclePlanInProgress != null)
                     {
                         CurrentMCCyclePlan = currentCyclePlanInProgress;
