@@ -63,7 +63,7 @@ namespace SeltaVo.ViewModel.MCCP
                         // yields one priority entry and one pass over the targets. Two priorities
                         // for the same product on call2__v therefore give two entries, and each
                         // target gets products added twice, once per priority.
-                        foreach ((int? detaiL_priority__v ,string? product__v ,string? detail_group__v ,string? channel_object__v) in mmccyclePlanProducts.Where(x => x.channel_object__v == channel_object_name).OrderBy(x => x.detail_priority__v).Select(x => (x.detail_priority__v, x.product__v, x.detail_group__v, x.channel_object__v)).Distinct().ToList())
+                        foreach ((int? detaiL_priority__v ,string? product__v ,string? detail_group__v ,string? channel_object__v) in mmccyclePlanProducts.Where(x => x.channel_object__v == channel_object_name).OrderBy(x => x.detail_priority__v).Select(x => (x.channel_object__v == "call2__v" ? x.detail_priority__v : null, x.product__v, x.detail_group__v, x.channel_object__v)).Distinct().ToList())
                         {
                             // Only the call2__v channel keeps a detail priority. For every other
                             // channel DetailPriority is null, so all priorities of a product
