@@ -177,9 +177,8 @@ namespace SeltaVo.ViewModel.MedicalEvent
         public void BuildMapping()
         {
             _medEventObjectTypes = _metadataProvider.GetObjectTypes("medical_event__v").ToList();
-            // _emEventObjectTypes is always reset to empty here, so ExactNameMatch never finds a
-            // match after BuildMapping.
-            _emEventObjectTypes = Enumerable.Empty<ObjectType>().ToList();
+            // _emEventObjectTypes is loaded here so ExactNameMatch can map record types.
+            _emEventObjectTypes = _metadataProvider.GetObjectTypes("em_event__v").ToList();
             _labelData = new Dictionary<string, List<KeyValuePair<string, string>>>();
 
             //When the status is a picklist, the table is not created.
