@@ -61,7 +61,7 @@ namespace SeltaVo.ViewModel.MedicalEvent
             Status      = GetStatusString();
             Location    = me.location__v    ?? String.Empty;
 
-            if (ownerIdNameMap != null &&
+            if (ownerIdNameMap != null && me.ownerid__v != null &&
                 ownerIdNameMap.ContainsKey(me.ownerid__v))
             {
                 OwnerName = ownerIdNameMap[me.ownerid__v];

@@ -163,8 +163,10 @@ public class VMMedicalEventList : TortenexObservableObject
             var data = new MedicalEventListDisplayData(medEvent, existingNamesByUserID);
             _allData.Add(data);
             // This caches the owner name by owner id so the next row with the same owner can reuse
-            // it. An owner met again overwrites the earlier entry.
-            existingNamesByUserID[medEvent.ownerid__v] = data.OwnerName;
+            // it. An owner met again overwrites the earlier entry; an event without an owner is
+            // not cached.
+            if (medEvent.ownerid__v != null)
+                existingNamesByUserID[medEvent.ownerid__v] = data.OwnerName;
         }
     }
 
