@@ -110,19 +110,19 @@ namespace SeltaVo.ViewModel.MedicalEvent
 
             foreach (MEventAttendee eventAttendee in eventAttendees)
             {
-                // The checks compare against string.Empty only, so a null reference counts as set
-                // and routes the record to that branch. If two attendee records share the same
-                // reference, only the first one is kept.
-                if (eventAttendee.account__v != string.Empty)
+                // A null or empty reference counts as unset, so the record moves on to the next
+                // branch. If two attendee records share the same reference, only the first one is
+                // kept.
+                if (!string.IsNullOrEmpty(eventAttendee.account__v))
                 {
                     if (!eventAccountAttendees.ContainsKey(eventAttendee.account__v)) { eventAccountAttendees.Add(eventAttendee.account__v, eventAttendee); }
 					
                 }
-                else if (eventAttendee.user__v != string.Empty)
+                else if (!string.IsNullOrEmpty(eventAttendee.user__v))
                 {
                     if (!eventUserAttendees.ContainsKey(eventAttendee.user__v)) { eventUserAttendees.Add(eventAttendee.user__v, eventAttendee); }
                 }
-                else if (eventAttendee.person__v != string.Empty)
+                else if (!string.IsNullOrEmpty(eventAttendee.person__v))
                 {
                     if (!eventPersonAttendees.ContainsKey(eventAttendee.person__v)) { eventPersonAttendees.Add(eventAttendee.person__v, eventAttendee); }
                 }
