@@ -349,7 +349,7 @@ namespace SeltaVo.ViewModel
                 // The selection is tracked by label rather than index because the list order
                 // changes after the rebuild; for example, label "B" at index 3 may become index 1.
                 string selectedLabel = null;
-                if (selectedIndex >= 0)
+                if (selectedIndex >= 0 && selectedIndex < PicklistSelectedLabels[dependentField.Name].Count)
                 {
                     selectedLabel = PicklistSelectedLabels[dependentField.Name].ElementAt(selectedIndex);
                 }
@@ -368,13 +368,16 @@ namespace SeltaVo.ViewModel
                     _picklistSelectedLabels[dependentField.Name].Add(value);
                 }
 
-                // When the previous label is gone the old index is left as is, so it may now point
-                // at a different entry or past the end.
+                // When the previous label is gone the selection is cleared to -1.
                 if ((!string.IsNullOrEmpty(selectedLabel)) && (_picklistSelectedLabels[dependentField.Name].Contains(selectedLabel)))
                 {
                     int newIndex = _picklistSelectedLabels[dependentField.Name].IndexOf(selectedLabel);
 
                     _picklistSelectedIndexValues[dependentField.Name] = newIndex;
+                }
+                else
+                {
+                    _picklistSelectedIndexValues[dependentField.Name] = -1;
                 }
 
                 if (Enabled.ContainsKey(dependentField.Name))
