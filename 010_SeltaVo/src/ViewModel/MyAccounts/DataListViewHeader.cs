@@ -158,10 +158,10 @@ namespace SeltaVo.ViewModel.MyAccounts
         {
             get
             {
-                // A non-zero cached total is returned as is, so widths changed after the first
+                // A non-zero cached total is reused, so widths changed after the first
                 // read are never picked up. A total that sums to zero is recomputed on every call.
                 if (_totalWidth != 0)
-                    return _totalWidth;
+                    return _totalWidth + 80;
 
                 // Only calculate the total once since this is called many times.
                 for (int i = 0; i < NumHeaderColumns; i++)
@@ -171,9 +171,8 @@ namespace SeltaVo.ViewModel.MyAccounts
                     // three columns of 100, 150 and 50 pixels give 300.
                     _totalWidth += GetHeaderColumnByIndex(i).Width.Value;
                 }
-                // The extra 80 is added only to the first computed result and is not stored in
-                // _totalWidth. With the 300-pixel example the first call returns 380, and later
-                // calls return 300.
+                // The extra 80 is added to every result and is not stored in
+                // _totalWidth. With the 300-pixel example every call returns 380.
                 return _totalWidth + 80;
             }
         }
@@ -379,13 +378,12 @@ namespace SeltaVo.ViewModel.MyAccounts
             {
                 if (hdr == SortColumnPrimary)
                 {
-                    // The visible text is the order flag, "True" or "False", followed by a space
-                    // and the original text. For example, an ascending "Name" column shows "True
-                    // Name".
-                    hdr.Text = bSortAscending.ToString() + " " + hdr.TextOriginal;
+                    // The visible text is the original text; the order is shown by the sort
+                    // indicator.
+                    hdr.Text = hdr.TextOriginal;
                     hdr.SortIndicator = bSortAscending;
                 }
-                else if (!hdr.TextOriginal.Equals(hdr.Text))
+                else if (hdr.SortIndicator != null || !hdr.TextOriginal.Equals(hdr.Text))
                 {
                     hdr.Text = hdr.TextOriginal;
                     hdr.SortIndicator = null;
