@@ -241,7 +241,7 @@ namespace SeltaVo.ViewModel
 						{
 							// A null-id view matches only when the built definition also has a
 							// null view id. The first such view in the list wins.
-							if (data.AvDefn.ViewId != null) continue;
+							if (data.AvDefn == null || data.AvDefn.ViewId != null) continue;
 							// Assigning the field and not ActiveView avoids Reset, which would
 							// discard the data just built.
 							activeView = viewFilter;
