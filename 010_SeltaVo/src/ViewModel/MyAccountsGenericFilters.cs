@@ -611,8 +611,8 @@ namespace SeltaVo.ViewModel
                                 // second names the relationship.
                                 string fieldRelaName = parts[2];
                                 // The relationship name is turned into the member name. For
-                                // example, "address__vr" becomes "address__c".
-                                fieldApiName = fieldApiName.Replace("__vr", "__c");
+                                // example, "address__vr" becomes "address__v".
+                                fieldApiName = fieldApiName.Replace("__vr", "__v");
                                 nameProperty = Expression.Property(nameProperty, fieldApiName);
                                 // The related object must not be null before its field is read.
                                 Expression fieldIsNotNull = Expression.NotEqual(nameProperty, Expression.Constant(null, typeof(object)));
@@ -706,7 +706,7 @@ namespace SeltaVo.ViewModel
                         }
                         try
                         {
-                            if (type.GetMethod("HasValue") != null)
+                            if (finalType.GetProperty("HasValue") != null)
                             {
                                 if (hasValueExp == null)
                                     hasValueExp = Expression.Property(nameProperty, "HasValue");
@@ -844,7 +844,7 @@ namespace SeltaVo.ViewModel
                         case MyAccountsFilterType.Parent_Relation_Child:
                             {
                                 string fieldRelaName = parts[2];
-                                fieldApiName = fieldApiName.Replace("__vr", "__c");
+                                fieldApiName = fieldApiName.Replace("__vr", "__v");
                                 nameProperty = Expression.Property(nameProperty, fieldApiName);
                                 Expression fieldIsNotNull = Expression.NotEqual(nameProperty, Expression.Constant(null, typeof(object)));
                                 if (_bodyFilter == null)
@@ -1313,9 +1313,9 @@ namespace SeltaVo.ViewModel
                         }
                     }
 
-                    // The first segment is always read from the row. For the None filter type,
-                    // this bare property is the sort key.
-                    firstExpression = Expression.Property(_paramExp, parts[0]);
+                    // The first segment (or the child account object for a child account field) is
+                    // read from the row. For the None filter type, this bare property is the sort key.
+                    firstExpression = Expression.Property(_paramExp, filterType == MyAccountsFilterType.Child_Account_vod ? "child_account__v" : parts[0]);
 
                     if (filterType == MyAccountsFilterType.Child_Account_vod 
                         || filterType == MyAccountsFilterType.ChildAccount_TSF_vod)
@@ -1328,7 +1328,7 @@ namespace SeltaVo.ViewModel
                             _sortNull = Expression.Equal(firstExpression, Expression.Constant(null, typeof(object)));
                         }
                         // The value is boxed to object because the sort lambda returns object.
-                        firstExpression = Expression.Convert(Expression.Property(firstExpression, parts[1]), typeof(object));
+                        firstExpression = Expression.Convert(Expression.Property(firstExpression, filterType == MyAccountsFilterType.Child_Account_vod ? parts[0] : parts[1]), typeof(object));
                     }
                     else if(filterType == MyAccountsFilterType.Parent_Relation 
                         || filterType == MyAccountsFilterType.Parent_Relation_Child
