@@ -27,8 +27,8 @@ namespace SeltaVo.ViewModel
             }
 
             // Both Key and Value must match, and a null Key or Value on the compared instance
-            // throws here.
-            return kvp.Key.Equals(Key) && kvp.Value.Equals(Value);
+            // matches only a null on this instance.
+            return string.Equals(kvp.Key, Key) && string.Equals(kvp.Value, Value);
         }
 
         public override int GetHashCode()
