@@ -440,8 +440,9 @@ namespace SeltaVo.ViewModel.MySchedule
                             {
                                 // With both times present, the event is kept when either endpoint
                                 // lies in the range. An event that starts before the range and
-                                // ends after it is not kept.
-                                if ((sObject.start_time__v.Value >= startDate && sObject.start_time__v.Value <= endDate) || (sObject.end_time__v.Value >= startDate && sObject.end_time__v.Value <= endDate))
+                                // ends after it is also kept.
+                                if ((sObject.start_time__v.Value >= startDate && sObject.start_time__v.Value <= endDate) || (sObject.end_time__v.Value >= startDate && sObject.end_time__v.Value <= endDate)
+                                    || (sObject.start_time__v.Value < startDate && sObject.end_time__v.Value > endDate))
                                 {
                                     objs.Add(sObject);
                                 }
