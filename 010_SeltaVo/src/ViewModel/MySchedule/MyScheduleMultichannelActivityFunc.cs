@@ -84,7 +84,7 @@ namespace SeltaVo.ViewModel.MySchedule
         private static List<SObject> getSavedForLaterMCAItems(DateTime startDate, DateTime endDate, string Id)
         {
             string start = LocalizationUtils.DateToString(startDate);            
-            string end = LocalizationUtils.DateToString(endDate);
+            string end = LocalizationUtils.DateToString(endDate.Date.AddDays(1));
 
             // Filters by owner, saved-for-later, not deleted, and a start datetime within the
             // inclusive range.
@@ -93,7 +93,7 @@ namespace SeltaVo.ViewModel.MySchedule
                 .Append(MMultiChannelActivity.OWNERID + "=")
                 .Append("'").Append(Id).Append("'");
             whereClause.Append(" and ").Append(MMultiChannelActivity.START_DATETIME).Append(" >=").Append("'").Append(start).Append("'")
-                .Append(" and ").Append(MMultiChannelActivity.START_DATETIME).Append(" <= ").Append("'").Append(end).Append("'");
+                .Append(" and ").Append(MMultiChannelActivity.START_DATETIME).Append(" < ").Append("'").Append(end).Append("'");
 
             IDataService dataService = DataServiceFactory.GetInstance();
             dataService.ObjectName = MMultiChannelActivity.OBJECTNAME;
