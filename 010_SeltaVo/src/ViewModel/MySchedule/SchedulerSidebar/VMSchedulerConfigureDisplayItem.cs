@@ -69,8 +69,7 @@ public class VMSchedulerConfigureDisplayItem : SidebarDisplayConfiguration
 
     public static VMSchedulerConfigureDisplayItem GetDefaultItem()
     {
-        // Without a describe for address__v no default item is made and the list gets a null
-        // entry.
+        // Without a describe for address__v no default item is made and null is returned.
         var accountDescribe = MetadataProvider.GetDescribeObjectResult("address__v", null);
 
         if (accountDescribe != null)
@@ -297,8 +296,12 @@ public class VMSchedulerConfigureDisplayItem : SidebarDisplayConfiguration
         var items = vodConfiguration.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         configItems.Clear();
-        // The formatted-address item is always present and is sorted with the rest.
-        configItems.Add(GetDefaultItem());
+        // The formatted-address item, when available, is sorted with the rest.
+        var defaultItem = GetDefaultItem();
+        if (defaultItem != null)
+        {
+            configItems.Add(defaultItem);
+        }
 
         var mccpFieldItems = items.Where((x) => x.StartsWith("MCCP_")).ToList();
         var otherFieldItems = items.Where((x) => !x.StartsWith("MCCP_")).ToList();
