@@ -277,6 +277,7 @@ namespace SeltaVo.ViewModel.MySchedule
             }
             else if (_parentVM?.Items?.Count < 4) //bugfix for when in a sim and current date is in the past, no events displays but should not
             {
+                NoFutureEventsDateRange = new DateRange();
                 string endDateString = LocalizationUtils.DateToString(lastLoadedEventDate.AddDays(1), "MMM dd, yyyy");
                 NoFutureEventsText = String.Format(_noEventsFormat, endDateString, LocalizationUtils.DateToString(endDate, "MMM dd, yyyy"));
             }
