@@ -965,10 +965,13 @@ namespace SeltaVo.ViewModel.MySchedule
                 SchedulerSidebarItem schedulerSidebarItem = ProxyListSchedulerItem(ld, false);
                 if (IsBusinessProfessionalRecordTypeActive)
                 {
-                    LookupData parentLd;
+                    LookupData parentLd = null;
                     // The parent is looked up only among the accounts in the same list. A parent
                     // outside the list, or an empty one, leaves both parent texts empty.
-                    lookupDataIds.TryGetValue(ld.MAcct.primary_parent__v, out parentLd);
+                    if (ld.MAcct.primary_parent__v != null)
+                    {
+                        lookupDataIds.TryGetValue(ld.MAcct.primary_parent__v, out parentLd);
+                    }
                     schedulerSidebarItem.ParentAccountName = parentLd == null ? String.Empty : parentLd.MAcct.name__v;
                     schedulerSidebarItem.ParentFieldText = parentLd == null ? String.Empty : parentLd.AcctFormattedName;
                 }
