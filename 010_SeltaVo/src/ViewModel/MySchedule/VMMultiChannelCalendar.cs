@@ -130,9 +130,10 @@ namespace SeltaVo.ViewModel.MySchedule
             items.Sort();
             //9.
             _items.Clear();
-            // A new collection instance replaces the old one, so a binding to the previous Items
-            // instance keeps the cleared list.
+            // A new collection instance replaces the old one, and the change is announced so a
+            // binding to Items picks up the new instance.
             _items = new ObservableCollection<VMCalendarItem>(items);
+            RaisePropertyChanged("Items");
             // Runs after the replacement because it reads and updates _items.
             AppendUserNameToCallsCreatedByAnotherUser();
         }
