@@ -202,7 +202,7 @@ namespace SeltaVo.ViewModel.NAW
       }
 
       // With no matched preferred address, addresses are sorted by name and the first primary one
-      // is taken, else the first by name. When a preferred address did match, the row carries no
+      // is taken, else the first by name. When a preferred address did match, the row carries that
       // address.
       if (addressList != null && addressList.Count > 0
                               && objAddress == null)
@@ -214,7 +214,7 @@ namespace SeltaVo.ViewModel.NAW
       }
       else
       {
-        returnList.Add(new VMAccountLookup() { Account = account, Location = locationLookup });
+        returnList.Add(new VMAccountLookup() { Account = account, Location = locationLookup, Address = objAddress as MAddress });
       }
 
       return returnList;
