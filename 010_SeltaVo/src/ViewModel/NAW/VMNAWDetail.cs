@@ -146,7 +146,7 @@ namespace SeltaVo.ViewModel.NAW
                 string recordTypeId = null;
                 if (!String.IsNullOrEmpty(_accountRecordTypeId))
                 {
-                    string accountObjName = MetadataProvider.GetObjectTypeApiNameById(RecordTypeId, SObjectName, ObjectTypeFilter.All);
+                    string accountObjName = MetadataProvider.GetObjectTypeApiNameById(_accountRecordTypeId, "account__v", ObjectTypeFilter.All);
                     var accountTSFRT = MetadataProvider.GetObjectTypeByApiName(accountObjName, "tsf__v", ObjectTypeFilter.ReadOnly);
                     if (accountTSFRT != null)
                     {
