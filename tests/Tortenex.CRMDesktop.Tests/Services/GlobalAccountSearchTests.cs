@@ -8,8 +8,10 @@ using Prism.Events;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
+using SeltaVo.ViewModel.Network;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Auth;
+using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Dto.GlobalAccountSearch;
 using Tortenex.CrmDesktop.Services.GlobalAccountSearch;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
@@ -94,6 +96,23 @@ namespace Tortenex.CRMDesktop.Tests.Services
             _answer = "{\"responseStatus\":\"FAILURE\",\"data\":[{\"id\":\"a2\"}]}";
             Assert.Null((await service.GlobalAccountSearchAsync("sess-1", "net-1", "x")).AccountDetails);
             Assert.Contains("\"accountType\":\"ALL\"", _requests[1].Body);
+        }
+
+        [Fact]
+        public async Task AnAccountWithAnEmptyMultiValueFieldStillReachesTheResultsList()
+        {
+            var service = new GlobalAccountSearchService(new LogWrapper(), Session());
+            _answer = "{\"responseStatus\":\"SUCCESS\",\"data\":[{\"id\":\"a1\",\"accountFieldValueMap\":{\"account__v.formatted_name__v\":\"Clinic\",\"account__v.specialty_1__v\":[]},\"parentAccountRecords\":[]}]}";
+            var found = await service.GlobalAccountSearchAsync("sess-1", "net-1", "clinic");
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+
+            var account = Assert.Single(GAStoNASAccountDataUtils.ToNASAccountDtoList(found));
+
+            Assert.Equal("Clinic", account.FormattedName);
+            Assert.Null(account.Details.Fields.Single(f => f.FieldName == "specialty_1__v").Value);
         }
 
         [Fact]

@@ -108,10 +108,10 @@ namespace SeltaVo.ViewModel.Network
     {
       if (fieldValue == null) return fieldValue;
 
-      // Multi-value fields keep only their first element as text; an empty array would throw here.
+      // Multi-value fields keep only their first element as text; an empty array gives null.
       if (fieldValue is Newtonsoft.Json.Linq.JArray jArray)
       {
-        return jArray[0].ToString();
+        return jArray.Count > 0 ? jArray[0].ToString() : null;
       }
       else
       {
