@@ -436,13 +436,14 @@ namespace SeltaVo.ViewModel.Network
             // id field when NAS has one configured, and otherwise on the record id.
             var localAccounts = RepoAccounts.SearchLocalMatchingAccounts(idFieldName == "id" ? searchResults.NASResults.Select(x => x.Id).ToHashSet() : searchResults.NASResults.Select(x => x.ExternalId).ToHashSet(), idFieldName);
             var matchingLocalAccountIds = localAccounts.Select(x => idFieldName == "id" ? x.Id : x.NetworkId).ToList();
+            var matchingLocalRecordIds = localAccounts.Select(x => x.Id).ToList();
 
             // Network results that already exist locally are removed, so one account never shows
             // in both lists.
             var nasResults = idFieldName == "id" ? searchResults.NASResults.Where(x => !matchingLocalAccountIds.Contains(x.Id)).ToList() : searchResults.NASResults.Where(x => !matchingLocalAccountIds.Contains(x.ExternalId)).ToList();
 
             // Skips the query when nothing matched, so no empty Contains filter is issued.
-            IList<MAccount> localResults = matchingLocalAccountIds.Count == 0 ? new List<MAccount>() : _accountDataService.ExecuteQuery(x => matchingLocalAccountIds.Contains(x.id));
+            IList<MAccount> localResults = matchingLocalRecordIds.Count == 0 ? new List<MAccount>() : _accountDataService.ExecuteQuery(x => matchingLocalRecordIds.Contains(x.id));
 
             // Local search hits and network results already present locally are merged. Union
             // removes duplicates by reference equality, and the merged list is capped at the NAS
@@ -670,8 +671,10 @@ namespace SeltaVo.ViewModel.Network
             string primaryParentName;
             var vmAccountSelector = ServiceLocator.Current.GetInstance<VMAccountParentSelector>();
             List<ITerritoryObject> territories = new();
+            if (account is null)
+                return;
 
-            var parents = account.Details.ParentAccounts.Select(NASParentAccountDtoToMNetworkAccountParent).ToList();
+            var parents = (account.Details.ParentAccounts ?? Array.Empty<NASParentAccountDto>()).Select(NASParentAccountDtoToMNetworkAccountParent).ToList();
 
             var primaryParent = account.Details.Fields.FirstOrDefault(x => x.FieldName.IsSameAs("primary_parent__v"));
             if(primaryParent is not null)
@@ -730,7 +733,7 @@ namespace SeltaVo.ViewModel.Network
             var accountImportRequestDto = new GlobalAccountImportRequestDto
             {
                 AccountId = account.Id,
-                ParentAccountIds = account.Details.ParentAccounts.Where(x => parents.Contains(x.FormattedName)).Select(x => x.AccountIdentifier).ToList(),
+                ParentAccountIds = (account.Details.ParentAccounts ?? Array.Empty<NASParentAccountDto>()).Where(x => parents.Contains(x.FormattedName)).Select(x => x.AccountIdentifier).ToList(),
                 TerritoryToAdd = territoryNames
             };
 
@@ -817,7 +820,7 @@ namespace SeltaVo.ViewModel.Network
                   }));
 
                   // The last saved record whose network id matches the selection is used.
-                  var importedAccount = mAccounts.LastOrDefault(account => IsAccountIdMatch(account, SelectedNetworkAccount?.Id));
+                  var importedAccount = mAccounts.LastOrDefault(account => IsAccountIdMatch(account, SelectedNetworkAccount?.Id) || IsAccountIdMatch(account, SelectedNetworkAccount?.ExternalId));
                   if (importedAccount != null)
                   {
                       var addressesDataDto = nasImportResultDto.NASImportResultDataDto.Where(x => x.ObjectName.IsSameAs("address__v")).ToList();
