@@ -24,7 +24,13 @@ namespace SeltaVo.ViewModel
             
             // accept commands from ObjectVm
             if (objectVm.IsSaveEnabled)
-                PrimaryCmd = new RelayCommand(Save, CanSave);
+            {
+                var saveCmd = new RelayCommand(Save, CanSave);
+                PrimaryCmd = saveCmd;
+                ICommand innerSaveCmd = objectVm.SaveCmdVM?.Command;
+                if (innerSaveCmd != null)
+                    innerSaveCmd.CanExecuteChanged += (s, e) => saveCmd.NotifyCanExecuteChanged();
+            }
             // Cancel is taken straight from the wrapped view model, so cancelling runs that
             // model's own cancel logic.
             SecondaryCmd = ObjectVM.Commandcancel__v;
