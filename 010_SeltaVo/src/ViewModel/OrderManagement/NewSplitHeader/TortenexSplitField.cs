@@ -314,8 +314,8 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                 if (string.IsNullOrEmpty(_fieldName)) return null;
 
                 // For lookups with a display property, the read returns the display value, not the
-                // record. UpdateLookupText casts the value to SObject only after checking
-                // DisplayProperty.
+                // record. UpdateLookupText uses that display value as the search text only after
+                // checking DisplayProperty.
                 if (_splitType == SplitFieldType.Lookup && !string.IsNullOrEmpty(_displayProperty))
                 {
                     if (_dt.GetValue(_fieldName) is SObject sob) return sob.GetValue(_displayProperty);
@@ -481,7 +481,7 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
                 if (FieldValue != null)
                 {
                     if (string.IsNullOrEmpty(DisplayProperty)) return;
-                    SearchText = $"{((SObject)FieldValue).GetValue(DisplayProperty)}";
+                    SearchText = $"{FieldValue}";
                 }
             }
         }
