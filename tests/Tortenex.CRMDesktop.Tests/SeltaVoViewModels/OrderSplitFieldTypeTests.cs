@@ -1,8 +1,12 @@
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
+using Metadata;
+using Metadata.SeltaVo.Metadata.VaultLayout;
 using Metadata.SeltaVo.Metadata.VaultObject;
+using SeltaVo.Model;
 using SeltaVo.Service;
+using SeltaVo.View.Metadata;
 using SeltaVo.View.Metadata.OrderManagement;
 using SeltaVo.View.OrderManagement;
 using SeltaVo.ViewModel.OrderManagement;
@@ -53,6 +57,35 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             delivery.ErrorDate = "Too early";
             Assert.Equal("Too early", date.ErrorText);
             Assert.Null(split.Fields.Single(f => f.FieldName == "WholeSaler").ErrorText);
+        }
+
+        [Fact]
+        public void Delivery_entries_rebuilt_after_a_ship_address_change_keep_their_positions()
+        {
+            DispatcherHelper.Initialize(true);
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            builder.RegisterInstance(Fake<INavigationService>.Create().Service).As<INavigationService>();
+            builder.RegisterInstance(Fake<IAuthProvider>.Create().Service).As<IAuthProvider>();
+            builder.RegisterInstance(Fake<IMetadataDbService>.Create().Service).As<IMetadataDbService>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+
+            var page = new DescribeOrderPageConfig("order__v", "standard__v", null, false);
+            page.NewSplitFieldFlags.Add("delivery_date__v");
+            var addressSection = new DescribeLayoutControlSection();
+            addressSection.SectionSignals.Add(new DescribeLayoutSectionSignal(SectionSignalType.Billing_Shipping_Fields, true));
+            page.VSections.Add(new DescribeSectionConfig { DescrSection = addressSection });
+            var order = new VMOrder { DescrPageControl = page };
+            order.DeliveryDates.Add(new DeliveryDate());
+            order.DeliveryDates.Add(new DeliveryDate());
+            var header = new VMSplitHeader(order, false);
+
+            order.ShipAddresses.Add(new MAddress { id = "address1" });
+
+            // Each entry's index names its quantity slot, which deleting an earlier date moves.
+            Assert.Equal(new[] { 0, 1 }, header.Dates.Select(d => d.Index));
+            header.Cleanup();
         }
     }
 }

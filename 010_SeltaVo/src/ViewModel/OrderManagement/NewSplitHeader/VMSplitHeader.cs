@@ -55,7 +55,9 @@ namespace SeltaVo.ViewModel.OrderManagement.NewSplitHeader
             _dates.Clear();
             foreach (DeliveryDate deliveryDate in _order.DeliveryDates)
             {
-                _dates.Add(new VMSplitItem(deliveryDate, _order, this, _isReadOnly));
+                VMSplitItem vmSplitItem = new VMSplitItem(deliveryDate, _order, this, _isReadOnly);
+                vmSplitItem.Index = _dates.Count;
+                _dates.Add(vmSplitItem);
             }
         }
 
