@@ -2302,7 +2302,7 @@ namespace SeltaVo.ViewModel.OrderManagement.OrderLine
         {
             if (Product.Product.fixed_um__v)
             {
-                if (Product.Product.quantity_per_case__v != null)
+                if (Product.Product.quantity_per_case__v != null && Product.Product.quantity_per_case__v.Value > 0)
                 {
                     if (Quantity % Product.Product.quantity_per_case__v != 0)
                     {
