@@ -46,7 +46,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             _product = new MProduct()
             { 
                 id = "ProductView",
-                name__v = _productView.name__v
+                name__v = _productView?.name__v
             };
         }
 
