@@ -162,9 +162,8 @@ namespace SeltaVo.ViewModel.OrderManagement
             NetPriceMin = net_price_min__v ?? 0;
             DiscountOverrideMax = discount_override_max__v ?? 1;
 
-            // Unset relationship fields are compared against string.Empty here, so a null value
-            // still counts as set and adds the weight.
-            if (account__v != string.Empty)
+            // Unset relationship fields may be null or empty, so only a set value adds the weight.
+            if (!string.IsNullOrEmpty(account__v))
             {
                 Hierarchy += OrderRule.WEIGHT_ACCT;
             }
@@ -183,17 +182,17 @@ namespace SeltaVo.ViewModel.OrderManagement
                 Hierarchy += OrderRule.WEIGHT_PRICE_BOOK - priority;
             }
 
-            if (account_group__v != string.Empty)
+            if (!string.IsNullOrEmpty(account_group__v))
             {
                 Hierarchy += OrderRule.WEIGHT_ACCTGROUP;
             }
 
-            if (order_campaign__v != string.Empty)
+            if (!string.IsNullOrEmpty(order_campaign__v))
             {
                 Cluster |= OrderRuleCluster.Campaign;
             }
 
-            if (contract__v != string.Empty)
+            if (!string.IsNullOrEmpty(contract__v))
             {
                 Cluster |= OrderRuleCluster.Contract;
             }
