@@ -157,6 +157,10 @@ namespace SeltaVo.ViewModel.OrderManagement
                 {
                     ProductComparisonType = ComparisonType.ListValue;
                 }
+                else if (product_comparison_type__v == "net_value__v")
+                {
+                    ProductComparisonType = ComparisonType.NetValue;
+                }
             }
 
             NetPriceMin = net_price_min__v ?? 0;

@@ -205,12 +205,16 @@ namespace SeltaVo.ViewModel.OrderManagement
                     }
                     else
                     {
-                        // Quantity compares line quantities; every other type compares list
-                        // amounts, so a net-value product comparison is measured on list amount.
+                        // Quantity compares line quantities, net value compares net amounts and
+                        // every other type compares list amounts.
                         decimal? productTotalValue = null;
                         if (matchingRule.ProductComparisonType == ComparisonType.Quantity)
                         {
                             productTotalValue = toRuleProducts.Sum(x => x.OrderLine.LineQuantity);
+                        }
+                        else if (matchingRule.ProductComparisonType == ComparisonType.NetValue)
+                        {
+                            productTotalValue = toRuleProducts.Sum(x => x.OrderLine.net_amount__v);
                         }
                         else
                         {
