@@ -240,9 +240,11 @@ namespace SeltaVo.ViewModel.OrderManagement
 
                     case PricingRuleType.discount_rule__v:
                             foreach (var line in VMOrder.SafeOrderLines) {
-                                if (line.OrderLine.product__v == rule.product__v && !line.DiscountRules.Contains(rule)) {
-                                    line.DiscountRules.Add(rule);
-                                    _moreAffected.Add(line);
+                                if (line.OrderLine.product__v == rule.product__v) {
+                                    if (!line.DiscountRules.Contains(rule)) {
+                                        line.DiscountRules.Add(rule);
+                                        _moreAffected.Add(line);
+                                    }
                                     break;
                                 }
                             }
@@ -283,9 +285,11 @@ namespace SeltaVo.ViewModel.OrderManagement
 
                     case PricingRuleType.discount_rule__v:
                             foreach (var line in VMOrder.SafeOrderLines) {
-                                if (line.OrderLine.product__v == rule.product__v && !line.DiscountRules.Contains(rule)) {
-                                    line.DiscountRules.Add(rule);
-                                    _moreAffected.Add(line);
+                                if (line.OrderLine.product__v == rule.product__v) {
+                                    if (!line.DiscountRules.Contains(rule)) {
+                                        line.DiscountRules.Add(rule);
+                                        _moreAffected.Add(line);
+                                    }
                                     break;
                                 }
                             }
