@@ -56,6 +56,8 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             // Every value the rule names must be among the line's, in any order.
             Assert.True(Match("displays__v", "c;a"));
             Assert.False(Match("displays__v", "a;d"));
+            // A rule with no value does not match a line that has values.
+            Assert.False(Match("displays__v", null));
             Assert.True(Match("layer__v", "top"));
             Assert.False(Match("layer__v", "Top"));
             // An empty line value matches only an empty rule value; an unknown field or no line never.

@@ -251,7 +251,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                         return string.IsNullOrEmpty(subValue);
                     }
                     var lineValuesSplit = multilineValue.Split(";");
-                    var subValuesSplit = subValue.Split(";");
+                    var subValuesSplit = (subValue ?? string.Empty).Split(";");
                     if (lineValuesSplit.Length == 0 || subValuesSplit.Length == 0)
                         return false;
                     bool ret = true;
