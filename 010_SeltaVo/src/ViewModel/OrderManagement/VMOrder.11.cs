@@ -589,10 +589,14 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
                 catch (SQLiteException)
                 {
-                    // Only SQLite errors are caught here. Other exceptions still roll back through
-                    // finally, because result is true only if every save succeeded, and they then
-                    // propagate.
+                    // SQLite errors are swallowed here. Other exceptions also clear result so that
+                    // finally rolls back, and they then propagate.
                     result = false;
+                }
+                catch (Exception)
+                {
+                    result = false;
+                    throw;
                 }
                 finally
                 {
