@@ -90,9 +90,8 @@ namespace SeltaVo.ViewModel.OrderManagement
             if (_receiptSelection == null) return;
             if (!IsEmailReceiptSupported) return;
             if (AccountEmailInfo == null) return;
-            // A list holding only the "none" placeholder has nothing to pick. A null list does not
-            // return here, and the loop below would then fail.
-            if (AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) == 0) return;
+            // A null list, or a list holding only the "none" placeholder, has nothing to pick.
+            if ((AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) ?? 0) == 0) return;
 
             TortenexMenuFlyout flyout = new TortenexMenuFlyout();
             flyout.Items.Clear();
