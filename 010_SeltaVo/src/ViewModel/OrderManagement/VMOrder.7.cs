@@ -513,8 +513,8 @@ namespace SeltaVo.ViewModel.OrderManagement
 			}
 			catch (Exception)
 			{
-				// If the wipe fails, the method returns with DataSvc still pointing at the memory
-				// service.
+				// If the wipe fails, the real data service is restored and the method returns.
+				DataSvc = active;
 				return;
 			}
 
