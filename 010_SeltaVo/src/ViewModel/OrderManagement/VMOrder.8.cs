@@ -159,7 +159,8 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
             // The loaded IM is used for rules only if its type is still valid. Otherwise, in edit
             // mode, the stale link is queued for removal and cleared, and the lookup is retried
             // once.
-            if (this.GetValidIMTypes().Contains(im.object_type__v))
+            List<string> validIMTypes = this.GetValidIMTypes();
+            if (validIMTypes == null || validIMTypes.Contains(im.object_type__v))
             {
                 this._imMonRules = im;
                 this.Order.last_inventory_monitoring__v = this._imMonRules.id;
