@@ -30,12 +30,12 @@ namespace SeltaVo.ViewModel
         }
 
         /// <summary>
-        /// Sets only the sort field; SObjectName, RLName and RefFieldName stay null.
+        /// Sets the sort field and header label; SObjectName, RLName and RefFieldName stay null.
         /// </summary>
         public RelatedlistSortCmdParam(string sortFieldName, string headerLabel)
         {
             SortFieldName = sortFieldName;
-            ColumnHeaderlabel = string.Empty;
+            ColumnHeaderlabel = headerLabel;
         }
 
         public RelatedlistSortCmdParam Clone()
