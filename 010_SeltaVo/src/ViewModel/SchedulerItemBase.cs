@@ -182,15 +182,14 @@ namespace SeltaVo.ViewModel
             IsChildAccount = true;
             ChildAccount = childAccount;
 
-            // The account is dereferenced here before the null checks below, so account must be
-            // non-null in practice.
-            AccountRecordTypeId = account.object_type__v;
-            IsPersonAccount = account.ispersonaccount__v;
-            AccountName = account.name__v;
-            AccountFormattedName = account.formatted_name__v;
-            AccountFurigana = account.furigana__v;
-            AccountSearch_FirstLast = account.account_search_firstlast__v;
-            AccountSearch_LastFirst = account.account_search_lastfirst__v;
+            // When account is null, the account-derived fields stay null or false.
+            AccountRecordTypeId = account?.object_type__v;
+            IsPersonAccount = account?.ispersonaccount__v ?? false;
+            AccountName = account?.name__v;
+            AccountFormattedName = account?.formatted_name__v;
+            AccountFurigana = account?.furigana__v;
+            AccountSearch_FirstLast = account?.account_search_firstlast__v;
+            AccountSearch_LastFirst = account?.account_search_lastfirst__v;
             AccountId = account == null ? string.Empty : account.id;
             kol__v = account?.kol_cda__v ?? false;
             AccountIdentifier = childAccount?.child_account_identifier__v ?? string.Empty;
