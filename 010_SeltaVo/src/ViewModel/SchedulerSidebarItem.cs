@@ -142,10 +142,9 @@ namespace SeltaVo.ViewModel
     {
       if (config.IsDefault)
       {
-        // This reads _lookupData without the null check made below, so the default path expects
-        // lookup data to be present.
-        this.UserSelectedField1 = GetAddrNameAndLine2(this._lookupData.MAddr);
-        this.UserSelectedField2 = GetAddrCityStateZip(this._lookupData.MAddr);
+        // Without lookup data there is no address, so both fields come out empty.
+        this.UserSelectedField1 = GetAddrNameAndLine2(this._lookupData?.MAddr);
+        this.UserSelectedField2 = GetAddrCityStateZip(this._lookupData?.MAddr);
         return;
       }
 
