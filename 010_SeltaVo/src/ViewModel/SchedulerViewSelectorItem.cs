@@ -126,7 +126,7 @@ namespace SeltaVo.ViewModel
 
     public string CyclePlanTerritory { get; private set; }
 
-    public bool IsCyclePlan => this.AccountView.IsCycle;
+    public bool IsCyclePlan => this.AccountView != null && this.AccountView.IsCycle;
 
     public string CyclePlanId { get; private set; }
 
