@@ -118,7 +118,7 @@ namespace SeltaVo.ViewModel.SettingsPane
                     // The whole file was scanned, so the first line of the file counts as a line
                     // too.
                     if (i == streamstart)
-                        newlinepos.Add(i);
+                        newlinepos.Add(i + 1);
 
                     for (int j = 0; j < newlinepos.Count - 1; ++j)
                     {
