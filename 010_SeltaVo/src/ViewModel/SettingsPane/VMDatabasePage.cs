@@ -222,8 +222,8 @@ namespace SeltaVo.ViewModel.SettingsPane
             switch( column )
             {
                 case "RecordCount":
-                    // Ordering is on the count as text, so "9" sorts after "10".
-                    newOrderByClause = _objInfo.OrderBy( objectInfo => objectInfo.RecordCount );
+                    // Ordering is on the count as a number, so "9" sorts before "10".
+                    newOrderByClause = _objInfo.OrderBy( objectInfo => Convert.ToInt64( objectInfo.RecordCount ) );
                     break;
                 case "ObjectName":
                     newOrderByClause = _objInfo.OrderBy( objectInfo => objectInfo.ObjectName );
