@@ -564,9 +564,8 @@ public class SidebarFilterItem : TortenexObservableObject
                                     picklistSelectedIndex: pickListIndex);
 
 
-                                // Duplicates are judged by operator and value only, not by table
-                                // or field.
-                                if (!sidebarFilters.Any(x => x.TablePropertyOperData == item.TablePropertyOperData))
+                                // Duplicates are judged by table, field, operator and value.
+                                if (!sidebarFilters.Any(x => x.EqualsTableAndProperty(item) && x.TablePropertyOperData == item.TablePropertyOperData))
                                 {
                                     //  Filter controls only display for supported field types
                                     //  All base (CALLS, Account etc) objects are included if metadata from front end can be found

@@ -1054,7 +1054,7 @@ namespace SeltaVo.ViewModel.MySchedule
       foreach (SidebarFilterItem item in VMSchedulerSidebarFilter.ConvertSerializableObjectsToSideBarFilterItems(IsSidebar, AvailableFilterFields, AvailableMccpFilterFields))
       {
         // Dedup the filter (team__v shows up twice)
-        if (!DataBookmarks.SelectedBookmark.SidebarFilterItems.Any(x => x.TablePropertyOperData == item.TablePropertyOperData))
+        if (!DataBookmarks.SelectedBookmark.SidebarFilterItems.Any(x => x.EqualsTableAndProperty(item) && x.TablePropertyOperData == item.TablePropertyOperData))
         {
           DataBookmarks.SelectedBookmark.SidebarFilterItems.Add(item);
         }
