@@ -44,7 +44,7 @@ namespace SeltaVo.ViewModel
             if (string.IsNullOrEmpty(whereClause)) return whereClause;
 
             System.Text.RegularExpressions.MatchCollection matchCollection =
-                System.Text.RegularExpressions.Regex.Matches(whereClause, @"\d\d\d\d-\d\d-\d\d");
+                System.Text.RegularExpressions.Regex.Matches(whereClause, @"\d\d\d\d-\d\d-\d\d(T\d\d:\d\d:\d\d(\.\d+)?(Z|[+-]\d\d:?\d\d)?)?");
             if (matchCollection.Count == 0) return EscapeSoqlSingleQuoteToSQLString(whereClause);
 
             int lastIndex = 0;
@@ -303,9 +303,9 @@ namespace SeltaVo.ViewModel
                 string expression = WhereClause;
                 if (expression.IndexOf(PartTerr) >= 0)
                 {
-                    // viewDfn is dereferenced here with no null check, unlike the owner checks
-                    // below.
-                    if (!string.IsNullOrEmpty(viewDfn.QueryTerrList))
+                    // With no view definition, the placeholder is handled as an empty territory
+                    // list.
+                    if (viewDfn != null && !string.IsNullOrEmpty(viewDfn.QueryTerrList))
                     {
                         expression = expression.Replace(PartTerr, viewDfn.QueryTerrList);
                     }
@@ -378,7 +378,7 @@ namespace SeltaVo.ViewModel
                     // The field name is the last word before the operator, and the value list must
                     // sit directly in the parentheses.
                     if (string.IsNullOrEmpty(prefixParts[1]) || string.IsNullOrEmpty(postfixParts[0])) break;
-                    string[] values = postfixParts[0].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] values = postfixParts[0].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToArray();
                     if (values.Length == 0) break;
 
                     StringBuilder strBuilder = new StringBuilder();
