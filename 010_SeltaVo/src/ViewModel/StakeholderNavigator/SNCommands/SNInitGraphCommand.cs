@@ -117,14 +117,13 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
         private Dictionary<string, object> GetDisplayFieldOverrides()
         {
             var accountFldsOverride = TortenexSettings.GetSetting("sn_account_fields_override__v", "tortenex_settings__v", null);
-            // Indexing part 1 below throws if the setting holds no ";;" separator, and Split
-            // throws if GetSetting returns null.
-            var accountFldsParts = accountFldsOverride.Split(";;");
+            // Without the setting or a ";;" separator, the default display fields are used.
+            var accountFldsParts = accountFldsOverride?.Split(";;") ?? Array.Empty<string>();
 
-            var fldNames = accountFldsParts[0];
+            var fldNames = accountFldsParts.FirstOrDefault() ?? string.Empty;
             // Part 0 is a message name and part 1 its category; the catalog text, not the setting
             // itself, carries the per-account-type field lists.
-            var (personFields, businessFields) = GetAccountFields(Settings.MessageManager.getMessageCatalogWithDefault(fldNames, accountFldsParts[1], string.Empty));
+            var (personFields, businessFields) = GetAccountFields(accountFldsParts.Length > 1 ? Settings.MessageManager.getMessageCatalogWithDefault(fldNames, accountFldsParts[1], string.Empty) : null);
             var identifierFields = GetAccountIdentifiers(TortenexSettings.GetSetting("sn_account_identifier_override__v", "tortenex_settings__v", null));
             var customAffPicklistFlds = GetAffCustomFields(_metadataProvider.GetDefaultObjectTypeId("affiliation__v", false) ?? string.Empty);
 
