@@ -240,9 +240,9 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
             mirrorFieldData["to_account__v"] = fromId;
             if (fieldData.TryGetValue("influence__v", out var fieldInfluence) && fieldInfluence is string strIf)
             {
-                // Only has_influence__v is flipped, to is_influenced__v; every other value is
-                // copied as it is.
-                mirrorFieldData["influence__v"] = (strIf == "has_influence__v") ? "is_influenced__v" : strIf;
+                // has_influence__v and is_influenced__v are swapped for each other; every other
+                // value is copied as it is.
+                mirrorFieldData["influence__v"] = strIf switch { "has_influence__v" => "is_influenced__v", "is_influenced__v" => "has_influence__v", _ => strIf };
             }
             return mirrorFieldData;
         }
