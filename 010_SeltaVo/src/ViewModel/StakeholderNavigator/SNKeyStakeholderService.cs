@@ -91,6 +91,10 @@ namespace SeltaVo.ViewModel.StakeholderNavigator {
             dataSvc.SelectFields = new HashSet<string>();
 
             ApplyCreatableFieldData(ks, fieldData, dataSvc);
+            ks.SetValue(KeyStakeholderSchema.FldAccountPlan, planId);
+            ks.SetValue(KeyStakeholderSchema.FldKeyStakeholder, accountId);
+            dataSvc.SelectFields.Add(KeyStakeholderSchema.FldAccountPlan);
+            dataSvc.SelectFields.Add(KeyStakeholderSchema.FldKeyStakeholder);
 
             var saved = dataSvc.Save(new List<SObject> { ks });
             if (!saved) {
