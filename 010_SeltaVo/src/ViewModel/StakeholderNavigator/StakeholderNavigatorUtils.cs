@@ -194,9 +194,9 @@ namespace SeltaVo.ViewModel.StakeholderNavigator {
                     var objectValue = RecursivelyReplaceKeysInDict(
                         obj.ToObject<Dictionary<string, object>>(),
                         entry.Key.FirstCharToLowerCase());
-                    // The check uses the converted key, so it only matches a key whose converted
-                    // name still equals the listed incoming name.
-                    if (IsArrayWithSingleDict(newKey)) {
+                    // The check uses the incoming key, lowercased at the first letter, so it
+                    // matches the listed incoming names.
+                    if (IsArrayWithSingleDict(entry.Key.FirstCharToLowerCase())) {
                         newDict[newKey] = new List<object> { objectValue };
                         continue;
                     }
