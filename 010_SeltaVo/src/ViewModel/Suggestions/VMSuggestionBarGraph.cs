@@ -192,8 +192,12 @@ namespace SeltaVo.ViewModel.Suggestions
                     }
                     else if (metadataObject.ApiName == "product__v")
                     {
-                        // Product keys are not checked for empty, and a null product__v makes the
-                        // dictionary lookup throw.
+                        // Product keys are not checked for empty, and tags with a null product__v
+                        // are left out.
+                        if (tag.product__v == null)
+                        {
+                            continue;
+                        }
                         if (RecordTypeToTagMap.ContainsKey(tag.product__v))
                         {
                             RecordTypeToTagMap[tag.product__v].Add(tag);
