@@ -744,8 +744,8 @@ namespace SeltaVo.ViewModel.Suggestions
         private bool CreateCallObjective(MSuggestion suggestion, FrameworkElement sender)
         {
             // Auto-sync merging is turned off while the call objective and its feedback record are
-            // written. At the end it is set back to whatever the current navigation reports. Every
-            // exit after this line must reach that restore, so an early return leaves merging off.
+            // written. At the end it is set back to whatever the current navigation reports, and
+            // each early return below sets it back the same way.
             ServiceLocator.Current.GetInstance<IAutoSyncMergeManager>().SetMergeStatus(false);
             bool successSave = false;
 
@@ -763,6 +763,7 @@ namespace SeltaVo.ViewModel.Suggestions
                     recordTypeName = suggestion.call_objective_record_type__v;
                     break;
                 default:
+                    ServiceLocator.Current.GetInstance<IAutoSyncMergeManager>().SetMergeStatus(ServiceLocator.Current.GetInstance<IAutoSyncNavigationHelpers>().CheckCurrentNavMergeStatus());
                     return false;
             }
 
@@ -844,6 +845,7 @@ namespace SeltaVo.ViewModel.Suggestions
                                 else
                                 {
                                     // invalid clm instance ID can't save vod object
+                                    ServiceLocator.Current.GetInstance<IAutoSyncMergeManager>().SetMergeStatus(ServiceLocator.Current.GetInstance<IAutoSyncNavigationHelpers>().CheckCurrentNavMergeStatus());
                                     return false;
                                 }
                             }
