@@ -115,9 +115,9 @@ namespace SeltaVo.ViewModel.Suggestions
             }
             else
             {
-                // NaN never equals 360, and rounding can also miss it; in either case no slices
-                // are drawn. Example: 1 urgent and 3 normal give 90 + 270 = 360, so SetAngle(270).
-                if(DegreeValue360 + DegreeValue180 == 360)
+                // The sum is rounded before the comparison so floating point error does not hide
+                // the slices. Example: 1 urgent and 3 normal give 90 + 270 = 360, so SetAngle(270).
+                if(Math.Round(DegreeValue360 + DegreeValue180) == 360)
                 {
                     SetAngle((int)DegreeValue360);
                 }
