@@ -182,41 +182,46 @@ namespace SeltaVo.ViewModel.Suggestions
         /// </summary>
         private async void Init()
         {
-            var suggestionFeedbackDescribeObject = _metadataProvider.GetDescribeObjectResult("suggestion_feedback__v");
-
-            if (suggestionFeedbackDescribeObject != null &&
-                suggestionFeedbackDescribeObject.Creatable &&
-                suggestionFeedbackDescribeObject.ObjectTypes != null &&
-                suggestionFeedbackDescribeObject.ObjectTypes.Count() > 0)
+            try
             {
-                foreach (var objectType in suggestionFeedbackDescribeObject.ObjectTypes)
-                {
-                    var recordTypeDeveloperName = RepoSuggestions.GetRecordTypeDeveloperNameByRecordTypeID(objectType.Id);
+                var suggestionFeedbackDescribeObject = _metadataProvider.GetDescribeObjectResult("suggestion_feedback__v");
 
-                    switch (recordTypeDeveloperName)
+                if (suggestionFeedbackDescribeObject != null &&
+                    suggestionFeedbackDescribeObject.Creatable &&
+                    suggestionFeedbackDescribeObject.ObjectTypes != null &&
+                    suggestionFeedbackDescribeObject.ObjectTypes.Count() > 0)
+                {
+                    foreach (var objectType in suggestionFeedbackDescribeObject.ObjectTypes)
                     {
-                        case "activity_execution__v":
-                            IsActivityExecutionDefined = objectType.Available;                            
-                            break;
-                        case "dismiss__v":
-                            IsDismissDefined = objectType.Available;                            
-                            break;
-                        case "mark_as_complete__v":
-                            IsMarkAsCompleteDefined = objectType.Available;
-                            // This continue and the breaks above have the same effect because the
-                            // switch is the last statement in the loop.
-                            continue;
-                    }
+                        var recordTypeDeveloperName = RepoSuggestions.GetRecordTypeDeveloperNameByRecordTypeID(objectType.Id);
+
+                        switch (recordTypeDeveloperName)
+                        {
+                            case "activity_execution__v":
+                                IsActivityExecutionDefined = objectType.Available;                            
+                                break;
+                            case "dismiss__v":
+                                IsDismissDefined = objectType.Available;                            
+                                break;
+                            case "mark_as_complete__v":
+                                IsMarkAsCompleteDefined = objectType.Available;
+                                // This continue and the breaks above have the same effect because the
+                                // switch is the last statement in the loop.
+                                continue;
+                        }
 
                    
 
+                    }
                 }
+
+                // Score display depends only on whether the suggestion object has that field.
+                IsDisplayScoreDefined = _metadataProvider.GetObjectField("display_score__v", "suggestion__v", true) != null;
+
+                await GetSuggestionsData();
             }
-
-            // Score display depends only on whether the suggestion object has that field.
-            IsDisplayScoreDefined = _metadataProvider.GetObjectField("display_score__v", "suggestion__v", true) != null;
-
-            await GetSuggestionsData();
+            catch
+            { }
         }
 
         private async Task GetSuggestionsData()
