@@ -158,8 +158,11 @@ public partial class VMSurveyTarget : VMBase
                 }
 
                 ShowError = false;
-                // Unlike Submit, navigation goes ahead even if DoSave returns false.
-                DoSave();
+                // As with Submit, navigation stops if DoSave returns false.
+                if (!DoSave())
+                {
+                    return;
+                }
                 SurveyTargetModel.IsUpdateModeActive = false;
                 if (IsInOverlayMode)
                 {
