@@ -311,8 +311,8 @@ namespace SeltaVo.ViewModel.Survey
                             if (reponse.question_text__v.Trim().ReplaceLineEndings().IsSameAs(sq.text__v.Trim().ReplaceLineEndings()) &&
                                 reponse.type__v.Equals(sq.object_type__v))
                             {
-                                ObservableCollection<AnswerChoice> sQAnswerChoices = ConvertToWeightsAndValues(sq.answer_choice__v.Split(';', StringSplitOptions.TrimEntries));
-                                ObservableCollection<AnswerChoice> qRAnswerChoices = ConvertToWeightsAndValues(reponse.answer_choice__v.Split(';', StringSplitOptions.TrimEntries));
+                                ObservableCollection<AnswerChoice> sQAnswerChoices = ConvertToWeightsAndValues(sq.answer_choice__v?.Split(';', StringSplitOptions.TrimEntries) ?? Array.Empty<string>());
+                                ObservableCollection<AnswerChoice> qRAnswerChoices = ConvertToWeightsAndValues(reponse.answer_choice__v?.Split(';', StringSplitOptions.TrimEntries) ?? Array.Empty<string>());
 
                                 // Choices are compared by position after weights are split off, so
                                 // reordering the options also stops the old answer from being
@@ -491,7 +491,7 @@ namespace SeltaVo.ViewModel.Survey
             {
                 answerChoices = item.QuestionResponseData.answer_choice__v
                                                  .Split(';', StringSplitOptions.TrimEntries);
-                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v.Split(';', StringSplitOptions.TrimEntries));
+                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v?.Split(';', StringSplitOptions.TrimEntries) ?? Array.Empty<string>());
             }
             else
             {
@@ -540,7 +540,7 @@ namespace SeltaVo.ViewModel.Survey
             {
                 answerChoices = item.QuestionResponseData.answer_choice__v
                                                  .Split(';', StringSplitOptions.TrimEntries);
-                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v.Split(';', StringSplitOptions.TrimEntries));
+                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v?.Split(';', StringSplitOptions.TrimEntries) ?? Array.Empty<string>());
             }
             else
             {
@@ -571,7 +571,7 @@ namespace SeltaVo.ViewModel.Survey
             {
                 answerChoices = item.QuestionResponseData.answer_choice__v
                                                  .Split(';', StringSplitOptions.TrimEntries);
-                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v.Split(';', StringSplitOptions.TrimEntries));
+                responsedAnswerChoices = ConvertToWeightsAndValues(item.QuestionResponseData.response__v?.Split(';', StringSplitOptions.TrimEntries) ?? Array.Empty<string>());
             }
             else
             {
