@@ -149,6 +149,11 @@ namespace SeltaVo.ViewModel
 
         public void SaveSign(VMAOCSignature vm)
         {
+            var previousStatus = this.AOC.content_acknowledgement_status__v;
+            var previousSignatureDate = this.AOC.signature_date__v;
+            var previousRequestReceipt = this.AOC.request_receipt__v;
+            var previousSignatureImage = this.AOC.signature_page_image__v;
+            var previousDisclaimer = this.AOC.disclaimer__v;
             try
             {
                 // The signature time is the local clock at save time.
@@ -173,6 +178,12 @@ namespace SeltaVo.ViewModel
             }
             catch (Exception)
             {
+                this.AOC.content_acknowledgement_status__v = previousStatus;
+                this.AOC.signature_date__v = previousSignatureDate;
+                this.AOC.request_receipt__v = previousRequestReceipt;
+                this.AOC.signature_page_image__v = previousSignatureImage;
+                this.AOC.disclaimer__v = previousDisclaimer;
+                throw;
             }
         }
 

@@ -432,7 +432,16 @@ namespace SeltaVo.View.AOC
 
                 if (_vm.ValidateSigning())
                 {
-                    _vmAOC.SaveSign(_vm);
+                    try
+                    {
+                        _vmAOC.SaveSign(_vm);
+                    }
+                    catch (Exception ex)
+                    {
+                        // The acknowledgement was not signed, so the page stays open.
+                        await new TortenexMessageOK(CommonMessageManager.ErrorMessage, ex.Message).Show(sender);
+                        return;
+                    }
                     _vm.OpenNextAOC();
                 }
                 else
