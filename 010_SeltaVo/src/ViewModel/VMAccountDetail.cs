@@ -1446,9 +1446,8 @@ namespace SeltaVo.ViewModel
                             // so "a;;;;b" yields a and b. A None entry is always listed first.
                             var picklistValues = item.available_values__v.Split(";;", StringSplitOptions.RemoveEmptyEntries);
                             ObservableCollection<TortenexPicklistEntry> picklistEntries = null;
-                            // The first configuration wins for a given attribute name. The
-                            // non-empty branch skips duplicates, but the empty-values branch uses
-                            // Add, which throws on a duplicate key.
+                            // The first configuration wins for a given attribute name. Both
+                            // branches skip duplicates.
                             if (!_pickListDictionary.TryGetValue(item.attribute_name__v, out picklistEntries))
                             {
                                 picklistEntries = new ObservableCollection<TortenexPicklistEntry>();
@@ -1475,7 +1474,8 @@ namespace SeltaVo.ViewModel
                             {
                                 new TortenexPicklistEntry(MessageManager.StringNone, string.Empty)
                             };
-                            _pickListDictionary.Add(item.attribute_name__v, picklistEntries);
+                            if (!_pickListDictionary.ContainsKey(item.attribute_name__v))
+                                _pickListDictionary.Add(item.attribute_name__v, picklistEntries);
                         }
                     }
                 }
