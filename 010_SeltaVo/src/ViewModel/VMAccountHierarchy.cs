@@ -1026,7 +1026,7 @@ namespace SeltaVo.ViewModel
                                 // When the centre is a child account record, only the parent named
                                 // on that record is shown. For any other centre, every parent is
                                 // shown.
-                                if (!(_centeredAccountVM is VMChildAccount) || mchildAcctAppGHost.parent_account__v == (_centeredAccountVM.Model as MChildAccountGAB).parent_account__v)
+                                if (!(_centeredAccountVM is VMChildAccount) || mchildAcctAppGHost.parent_account__v == (_centeredAccountVM.Model as MChildAccount).parent_account__v)
                                 {
                                     // An outside-territory centre takes its primary flag from the
                                     // primary__v formula value. An inside-territory centre
