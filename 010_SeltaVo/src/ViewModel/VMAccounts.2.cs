@@ -580,7 +580,7 @@ namespace SeltaVo.ViewModel
 
             LoadHierarchyData();
 
-            if (!_viewDefn.IsChildAccountView)
+            if (_viewDefn != null && !_viewDefn.IsChildAccountView)
             {
                 // Dependencies are loaded only when the view shows or filters by address, TSF or
                 // product metrics.
