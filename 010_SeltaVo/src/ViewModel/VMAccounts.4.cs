@@ -332,7 +332,7 @@ namespace SeltaVo.ViewModel {
                         }
 
                         // Restore the selected value if "all"
-                        if (selected.Equals("all")) {
+                        if (selected.Equals("all") && DataTerritories.Count > 0) {
                             SelectedDataTerritory = DataTerritories[0];
                         }
                     } else if (!IsChildAccount && !DataTerritories[0].Value.Equals(_allTerrValue)) {
@@ -342,7 +342,7 @@ namespace SeltaVo.ViewModel {
                         }
 
                         // Restore the selected value if "all"
-                        if (selected.Equals("all")) {
+                        if (selected.Equals("all") && DataTerritories.Count > 0) {
                             SelectedDataTerritory = DataTerritories[0];
                         }
                     }
