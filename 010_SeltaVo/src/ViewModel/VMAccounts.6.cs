@@ -273,6 +273,10 @@ namespace SeltaVo.ViewModel
                 count = GetAccountsCount(acctViewDefn);
             }
 
+            else if (cancellationToken.IsCancellationRequested)
+            {
+                return count;
+            }
             else if (!cancellationToken.IsCancellationRequested)
             {
                 var childAccts = GetChildAccountsData(true, acctViewDefn);
