@@ -257,7 +257,7 @@ namespace SeltaVo.ViewModel
                 // If no sibling supplied licence data and the state changed since the screen
                 // opened, the old licence values belong to another state and are cleared. If the
                 // state is unchanged, the existing values are kept.
-                if (!found && !_oldState.Equals(addr.state_province__v))
+                if (!found && !_oldState.Equals(addr.state_province__v ?? string.Empty))
                 {
                     addr.license__v = string.Empty;
                     addr.license_expiration_date__v = null;
@@ -499,8 +499,11 @@ namespace SeltaVo.ViewModel
             }
 
             SObject account = DataServiceUtils.GetObjectFromId("account__v", (Model as MAddress).account__v);
-            // This assumes the account exists; a missing account makes account.id throw.
-            parameters.Add("DCRCountryCode", NetworkCRMMappingUtil.GetCountryCodeBasedOnMapping("account__v", account.id, (account as MAccount).ispersonaccount__v, CountryCode));
+            // The country code is only passed when the account exists locally.
+            if (account != null)
+            {
+                parameters.Add("DCRCountryCode", NetworkCRMMappingUtil.GetCountryCodeBasedOnMapping("account__v", account.id, (account as MAccount).ispersonaccount__v, CountryCode));
+            }
 
            
 
