@@ -238,7 +238,7 @@ namespace SeltaVo.ViewModel
 
         public void ClearVMFieldCollection()
         {
-            VMFields.Clear();
+            VMFields = new Dictionary<string, VMField>();
         }
 
         public void ClearDescribePageControl()
@@ -1254,7 +1254,7 @@ namespace SeltaVo.ViewModel
                         // Before child rules run, each child that points to this record by id gets
                         // this Model as its reference, so parent fields in child rules read the
                         // unsaved values.
-                        if (!string.IsNullOrEmpty(childField.ReferenceTo) || childField.RelationshipOutboundName!= null)
+                        if (!string.IsNullOrEmpty(childField.ReferenceTo) && childField.RelationshipOutboundName!= null)
                         {
                             if (string.Equals(childField.ReferenceTo, Model.SObjName, StringComparison.OrdinalIgnoreCase))
                             {
