@@ -128,9 +128,9 @@ namespace SeltaVo.ViewModel
                     if (!validatedNotNull)
                     {
                         validatedNotNull = true;
-                        // Unlike the precision branch, this branch and the one below do not check
-                        // defnField for null before using its label.
-                        RecordErrors.Add(defnField.Label + ": " + sampleChild.ErrorQuantity);
+                        // Unlike the precision branch, this branch and the one below still add the
+                        // bare message when defnField is null.
+                        RecordErrors.Add((defnField != null ? defnField.Label + ": " : string.Empty) + sampleChild.ErrorQuantity);
                     }
                 }
                 else if (sampleChild.Sample.quantity__v <= 0)
@@ -141,7 +141,7 @@ namespace SeltaVo.ViewModel
                     if (!validatedPositive)
                     {
                         validatedPositive = true;
-                        RecordErrors.Add(defnField.Label + ": " + sampleChild.ErrorQuantity);
+                        RecordErrors.Add((defnField != null ? defnField.Label + ": " : string.Empty) + sampleChild.ErrorQuantity);
                     }
                 }
                 else if (defnField != null &&  sampleChild.Sample.quantity__v.ToString().Length > defnField.Precision)
