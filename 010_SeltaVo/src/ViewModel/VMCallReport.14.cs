@@ -203,6 +203,7 @@ namespace SeltaVo.ViewModel
                     {
                         this.NavigationService.GoBack();
                     }
+                    return;
                 }
 
                 // Submit and Save differ only in the status stamped. DoSave stamps the same value
