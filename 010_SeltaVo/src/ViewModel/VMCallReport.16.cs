@@ -220,9 +220,9 @@ namespace SeltaVo.ViewModel
 
 		private void CheckAndUpdateDateTimeOverride()
 		{
-			// The override runs for any value other than 0, including the default of -1 when the
-			// setting is absent. Only an explicit 0 keeps the original call_datetime.
-			if (TortenexSettings.GetIntegerWithDefault("disable_call_datetime_overwrite__v", string.Empty, string.Empty, -1, "tortenex_settings__v") != 0)
+			// The override runs only for a negative value, such as the default of -1 when the setting
+			// is absent, as the sample limit check reads it; 0 or more keeps the original call_datetime.
+			if (TortenexSettings.GetIntegerWithDefault("disable_call_datetime_overwrite__v", string.Empty, string.Empty, -1, "tortenex_settings__v") < 0)
 			{
 				Call.call_datetime__v = Call.signature_date__v;
 				// A group parent pushes the signature date to its child calls and returns, so it
