@@ -153,8 +153,8 @@ namespace SeltaVo.ViewModel
             }
 
             // When the account's only entries are the "none" placeholder, no flyout opens. A null
-            // Emails list gives a null count here, so this check does not stop it.
-            if (AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) == 0)
+            // Emails list counts as empty here, so no flyout opens either.
+            if ((AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) ?? 0) == 0)
             {
                 return;
             }

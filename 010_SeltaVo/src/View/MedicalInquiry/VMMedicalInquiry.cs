@@ -447,7 +447,7 @@ namespace SeltaVo.View.MedicalInquiry
 
             // The flyout is not shown when the account has no real email addresses, only the
             // "none" entry.
-            if (AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) == 0)
+            if ((AccountEmailInfo.Emails?.Count(x => x.Email != ApprovedEmailUtils.NoneText) ?? 0) == 0)
             {
                 return;
             }
