@@ -911,12 +911,12 @@ namespace SeltaVo.ViewModel
 
         #region MS Teams
         /// <summary>
-        /// ReactiveCommand.Create wraps an async lambda here, so the command finishes at the first
-        /// await. Exceptions thrown by the scheduling task are not seen by the command.
+        /// Each command stays executing until its task completes. Exceptions thrown by the task
+        /// are written to debug output by the command.
         /// </summary>
-        public ICommand CommandScheduleMSTeams => _commandScheduleMSTeams ??= ReactiveCommand.Create(async () => await ScheduleMSTeamsActionAsync());
-        public ICommand CommandMeetNowMSTeams => _commandMeetNowMSTeams ??= ReactiveCommand.Create(async () => await ScheduleMSTeamsActionAsync(isMeetNow: true));
-        public ICommand CommandSwitchToEngage => _commandSwitchToEngage ??= ReactiveCommand.Create(async () =>
+        public ICommand CommandScheduleMSTeams => _commandScheduleMSTeams ??= CreateAsyncCommand(async () => await ScheduleMSTeamsActionAsync());
+        public ICommand CommandMeetNowMSTeams => _commandMeetNowMSTeams ??= CreateAsyncCommand(async () => await ScheduleMSTeamsActionAsync(isMeetNow: true));
+        public ICommand CommandSwitchToEngage => _commandSwitchToEngage ??= CreateAsyncCommand(async () =>
         {
             // The switch runs only when the user confirms with the primary button. Any other
             // result leaves the call unchanged.
@@ -937,6 +937,13 @@ namespace SeltaVo.ViewModel
                 }
             }
         });
+
+        private static ReactiveCommand<Unit, Unit> CreateAsyncCommand(Func<Task> action)
+        {
+            ReactiveCommand<Unit, Unit> command = ReactiveCommand.CreateFromTask(action);
+            command.ThrownExceptions.Subscribe(ex => System.Diagnostics.Debug.WriteLine(ex));
+            return command;
+        }
         #endregion
         #endregion
     }

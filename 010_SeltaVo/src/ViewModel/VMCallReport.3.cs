@@ -51,7 +51,7 @@ namespace SeltaVo.ViewModel
             {
                 // Built on first use and cached; the dialog is awaited before anything changes, so
                 // a dismissed or secondary answer leaves the meeting and IsScheduling untouched.
-                return _commandSwitchToMSTeams ??= ReactiveUI.ReactiveCommand.Create(async () =>
+                return _commandSwitchToMSTeams ??= CreateAsyncCommand(async () =>
                 {
                     var res = await PromptSwitchToMSTeamsAsync();
                     if (res == ContentDialogResult.Primary)
