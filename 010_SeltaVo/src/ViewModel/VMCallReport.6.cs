@@ -646,6 +646,7 @@ namespace SeltaVo.ViewModel
                         if(callAddress != null)
                         {
                             this._addresses.Add(callAddress);
+                            address = callAddress;
                         }
                     } 
                     else
