@@ -247,7 +247,9 @@ namespace SeltaVo.ViewModel
                 if (y.DetailProduct == null) return 1;
 
                 // Other Category Last
-                if (y.DetailProduct == MProduct.DummyProduct) return 1;
+                if (x.DetailProduct == MProduct.DummyProduct && y.DetailProduct == MProduct.DummyProduct) return 0;
+                if (x.DetailProduct == MProduct.DummyProduct) return 1;
+                if (y.DetailProduct == MProduct.DummyProduct) return -1;
 
                 // A product without a detail group sorts before one that has a detail group; the
                 // reverse pair falls through to the display-order test or CompareTo.
