@@ -371,9 +371,8 @@ namespace SeltaVo.ViewModel
             {
                 base.InCloneValidation = value;
                 if (CPVMForTabView != null) CPVMForTabView.InCloneValidation = value;
-                // The call report always gets true here, whatever the value, so leaving clone
-                // validation does not reset it.
-                if (CallObjective?.CallReport != null) CallObjective.CallReport.InCloneValidation = true;
+                // The call report follows the same value, so leaving clone validation resets it.
+                if (CallObjective?.CallReport != null) CallObjective.CallReport.InCloneValidation = value;
             }
         }
 
@@ -730,8 +729,8 @@ namespace SeltaVo.ViewModel
 
         /// <summary>
         /// Resolves the account, first from the contract's parent reference and then, for an
-        /// existing contract, from the partner's account__v. If no account is found for a new
-        /// contract, the method returns before any line or partner setup is done.
+        /// existing contract, from the partner's account__v. If no account is found, the method
+        /// returns before any line or partner setup is done.
         /// </summary>
         internal override void PostInitInstance()
         {
@@ -755,7 +754,7 @@ namespace SeltaVo.ViewModel
                         if (accountObject != null)
                             Account = accountObject as MAccount;
                     }
-                    else 
+                    if (Account == null)
                     {
                         return;
                     }
@@ -857,12 +856,13 @@ namespace SeltaVo.ViewModel
             }
 
             // The view-model lines are appended to the contract's child list. A line that is
-            // already in that list is added a second time.
+            // already in that list is not added again.
             List<SObject> lines = Contract.GetChild("contract_lines__vr");
             foreach (VMContractLine vmLine in this._lines)
             {
                 (vmLine.Model as MContractLine).contract__v = Contract.id;
-                lines.Add((vmLine.Model as MContractLine));
+                if (!lines.Contains(vmLine.Model as MContractLine))
+                    lines.Add((vmLine.Model as MContractLine));
             }
 
             // A changed line marks the parent as changed, so that the contract is saved together
