@@ -1209,7 +1209,7 @@ namespace SeltaVo.ViewModel
         /// <summary>
         /// True when at least one attendee of the event has a non-empty signature. Ids longer than
         /// 18 characters are first resolved as mobile ids to the event id. If that lookup finds
-        /// nothing, the result is false.
+        /// nothing, the given id is used as it is.
         /// </summary>
         private bool AnySignedAttendeesAssociatedWithEvent(string inputId)
         {
@@ -1218,7 +1218,7 @@ namespace SeltaVo.ViewModel
             {
                 //if it is mobileid, get the salesforce id, if that fails will continue with whats sent because 
                 //the sql statement is not fustrated.
-                eventObjId = DataServiceUtils.GetObjectFromMobileId(ObjectReferences.MEDICAL_EVENT, inputId, new List<string>() { Field.ID })?.id;
+                eventObjId = DataServiceUtils.GetObjectFromMobileId(ObjectReferences.MEDICAL_EVENT, inputId, new List<string>() { Field.ID })?.id ?? inputId;
             }
             else
             {
