@@ -578,8 +578,8 @@ namespace SeltaVo.ViewModel
                     var clRT = _metadataProvider.GetObjectTypeByApiName(rt.ApiName, TortenexObjectName.ContractLineV);
                     var cpRT = _metadataProvider.GetObjectTypeByApiName(rt.ApiName, TortenexObjectName.ContractPartnerV);
 
-                    var foundcl = clDescribe.ObjectTypes.FirstOrDefault(x => x.Id == clRT.Id);
-                    var foundcp = cpDescribe.ObjectTypes.FirstOrDefault(x => x.Id == cpRT.Id);
+                    var foundcl = clRT == null ? null : clDescribe.ObjectTypes.FirstOrDefault(x => x.Id == clRT.Id);
+                    var foundcp = cpRT == null ? null : cpDescribe.ObjectTypes.FirstOrDefault(x => x.Id == cpRT.Id);
                     // if the contract, contract line or contract pariter are not available in the system, then the template cannot be used
                     if (foundcl != null && foundcp != null && foundcl.Available && foundcp.Available)
                     {
@@ -1425,7 +1425,7 @@ namespace SeltaVo.ViewModel
         public override void Cleanup()
         {
             this._dataContext.Clear();
-            this._results.Clear();
+            this._results?.Clear();
             base.Cleanup();
         }
     }
