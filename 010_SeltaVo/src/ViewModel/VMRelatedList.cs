@@ -190,8 +190,11 @@ namespace SeltaVo.ViewModel {
         public virtual RelayCommand<SObject> Commandedit__v {
             get {
                 return new RelayCommand<SObject>((SObject selected) => {
-                    // A null selection is not checked here.
+                    // A null selection returns without navigating.
                     SObject selectedObj = selected;
+                    if (selectedObj == null) {
+                        return;
+                    }
 
                     ServiceLocator.Current.GetInstance<INavigationService>().Navigate(selectedObj.SObjName,
                         ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(

@@ -75,6 +75,10 @@ namespace SeltaVo.ViewModel.Contracts
                 return new RelayCommand<SObject>(new Action<SObject>(selected =>
                 {
                     MContractPartner def = selected as MContractPartner;
+                    if (def == null)
+                    {
+                        return;
+                    }
                     // The stored record is re-read for its contract id, since the list row may not
                     // include that field.
                     string contractId = (DataServiceUtils.GetObjectFromId("contract_partner__v", def.id, new List<string>{"contract__v"}) as MContractPartner).contract__v;
