@@ -206,6 +206,7 @@ namespace SeltaVo.ViewModel
                     RaisePropertyChanged("IsAddNewEnabled");
                 }
                 SetVisibilityOfMainAccountActions(_mainAccount);
+                _recordCallCommand?.NotifyCanExecuteChanged();
                 RaisePropertyChanged("MainAccount");
                 RaisePropertyChanged("IsAddNewEnabled");
             }
@@ -2054,7 +2055,7 @@ namespace SeltaVo.ViewModel
                 "from_account__v",
                 "from_person__v",
                 "to_account__v",
-                "from_person__v",
+                "to_person__v",
                 "role__v",
                 "influence__v",
                 "comments__v",
