@@ -500,8 +500,10 @@ namespace SeltaVo.ViewModel
                         return false;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ActivityLog.updateActionLog("InvokeSync", SyncType.ToString(), e.Message, ActivityLog.logid.SYNCWARNING);
+                Error = true;
             }
             finally
             {
