@@ -210,12 +210,17 @@ namespace SeltaVo.ViewModel
         private void ApplyUserInfoSelections()
         {
             this.Model = MUser.LoginUser;
-            // Only fields flagged missing are overwritten. Valid stored values are kept.
+            // Fields flagged missing take the user's choice; the others take their valid value,
+            // stored or fetched online.
             if (SelectedUserTypeIndex >= 0 && IsUserTypeInfoMissing)
             {
                 // The index maps to UserTypePicklistTranslations because UserTypes was built from
                 // it in the same order.
                 MUser.LoginUser.user_type__v = MessageManager.UserTypePicklistTranslations[SelectedUserTypeIndex].Item1;
+            }
+            else if (!IsUserTypeInfoMissing)
+            {
+                MUser.LoginUser.user_type__v = _lastSavedUserType;
             }
 
             if (SelectedCountryCodeIndex >= 0 && IsCountryCodeInfoMissing)
@@ -223,6 +228,10 @@ namespace SeltaVo.ViewModel
                 // Indexes the name-sorted _countryNames shown in the list, not the unsorted
                 // translations.
                 MUser.LoginUser.country_code__v = _countryNames[SelectedCountryCodeIndex].CountryCode;
+            }
+            else if (!IsCountryCodeInfoMissing)
+            {
+                MUser.LoginUser.country_code__v = _lastSavedCountryCode;
             }
 
             var userType = MetadataProvider.GetFieldDefn(Model.SObjName, "user_type__v");
