@@ -354,7 +354,7 @@ namespace ClmPlayer.Utils
 					switch(header.Key.ToLowerInvariant())
 					{
 						case "content-type":
-							request.Content.Headers.ContentType = new MediaTypeHeaderValue(header.Value.ToString());
+							request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(header.Value.ToString());
 							break;
 						case "content-length":
 							long contentLength;

@@ -424,7 +424,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     switch (header.Key.ToLowerInvariant())
                     {
                         case "content-type":
-                            request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(header.Value.ToString());
+                            request.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(header.Value.ToString());
                             break;
                         case "content-length":
                             long length;
