@@ -31,6 +31,15 @@ public partial class BottomNavBar
 
     private void BottomNavBar_Loaded(object sender, RoutedEventArgs e)
     {
+        Unloaded -= BottomNavBar_OnUnloaded;
+        Unloaded += BottomNavBar_OnUnloaded;
+        StartPresentModeSplitButton.IsEnabledChanged -= AccentedSplitButton_OnIsEnabledChanged;
+        StartPresentModeSplitButton.IsEnabledChanged += AccentedSplitButton_OnIsEnabledChanged;
+        StartPresentInEngageSplitButton.IsEnabledChanged -= AccentedSplitButton_OnIsEnabledChanged;
+        StartPresentInEngageSplitButton.IsEnabledChanged += AccentedSplitButton_OnIsEnabledChanged;
+        StartPresentRemotelySplitButton.IsEnabledChanged -= AccentedSplitButton_OnIsEnabledChanged;
+        StartPresentRemotelySplitButton.IsEnabledChanged += AccentedSplitButton_OnIsEnabledChanged;
+
         // The subscription is only made when the DataContext is a VMBottomNavBar at load time; a
         // DataContext set later is not observed.
         _dataContext = DataContext as VMBottomNavBar;
@@ -54,9 +63,8 @@ public partial class BottomNavBar
     ///////////////////////////////////////////////////////////////////////////////////
     private void BottomNavBar_OnUnloaded(object sender, RoutedEventArgs e)
     {
-        // Detaches every handler this control registered so a later load does not attach
-        // duplicates and the view model does not keep the control alive.
-        Loaded -= BottomNavBar_Loaded;
+        // Detaches every handler this control registered except Loaded, which reattaches them
+        // on a later load, so the view model does not keep the control alive.
         Unloaded -= BottomNavBar_OnUnloaded;
 
         StartPresentModeSplitButton.IsEnabledChanged -= AccentedSplitButton_OnIsEnabledChanged;
