@@ -71,6 +71,14 @@ public sealed partial class ClmFullWindowPopupsControl
         // Registered with handledEventsToo set to true because the read-only TextBox marks pointer
         // presses as handled, so an ordinary event handler would not fire.
         PropertyTextBox.AddHandler(PointerPressedEvent, _pointerEventHandler, true);
+
+        if (_viewModel != null)
+        {
+            _viewModel.CloseProductSelectorFlyoutRequested -= ViewModel_CloseProductSelectorFlyoutRequested;
+            _viewModel.CloseKeywordSelectorFlyoutRequested -= ViewModel_CloseKeywordSelectorFlyoutRequested;
+            _viewModel.CloseProductSelectorFlyoutRequested += ViewModel_CloseProductSelectorFlyoutRequested;
+            _viewModel.CloseKeywordSelectorFlyoutRequested += ViewModel_CloseKeywordSelectorFlyoutRequested;
+        }
     }
     private void PropertyTextBox_PointerPressed(object sender, PointerRoutedEventArgs e)
     {
