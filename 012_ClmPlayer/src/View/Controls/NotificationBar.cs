@@ -115,6 +115,7 @@ namespace ClmPlayer.View.Controls
             // Opacity goes back to 1 only after IsOpen is false, so the next opening starts fully
             // visible.
             IsOpen = false;
+            _fadeOutStoryboard?.Stop();
             Opacity = 1;
         }
 
