@@ -58,6 +58,7 @@ namespace ClmPlayer.View.Controls
             // assigns null when DataContext is null.
             ViewModel = (VMPresenterViewThumbnailPane)this.DataContext;
             _scrollViewer = lvSlides.GetVisualChildByType<ScrollViewer>();
+            AdjustAlignment();
 
             if (!(this.DataContext is VMPresenterViewThumbnailPane))
             {
@@ -304,10 +305,13 @@ namespace ClmPlayer.View.Controls
             mainGrid.SizeChanged -= new Microsoft.UI.Xaml.SizeChangedEventHandler(this.Grid_SizeChanged);
 
             // detach wrap panel loaded
-            this._WrapPanel.Loaded -= new Microsoft.UI.Xaml.RoutedEventHandler(this.WrapPanel_Loaded);
+            if (this._WrapPanel != null)
+            {
+                this._WrapPanel.Loaded -= new Microsoft.UI.Xaml.RoutedEventHandler(this.WrapPanel_Loaded);
 
-            // detach size changed event
-            this._WrapPanel.SizeChanged -= new Microsoft.UI.Xaml.SizeChangedEventHandler(this.WrapPanel_SizeChanged);
+                // detach size changed event
+                this._WrapPanel.SizeChanged -= new Microsoft.UI.Xaml.SizeChangedEventHandler(this.WrapPanel_SizeChanged);
+            }
 
             // detach listview events
             lvSlides.PointerEntered -= this.ListView_MouseEnter;
