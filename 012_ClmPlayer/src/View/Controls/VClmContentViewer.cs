@@ -71,6 +71,20 @@ public partial class VClmContentViewer : UserControl
         ContentMainGrid.ContextRequested -= ContentMainGrid_ContextMenuOpening;
         ContentMainGrid.KeyDown -= ContentMainGrid_KeyDown;
         ContentMainGrid.Unloaded -= ContentMainGrid_OnUnloaded;
+
+        // re-attach on the next load
+        ContentMainGrid.Loaded += ContentMainGrid_OnReloaded;
+    }
+
+    private void ContentMainGrid_OnReloaded(object sender, RoutedEventArgs e)
+    {
+        ContentMainGrid.Loaded -= ContentMainGrid_OnReloaded;
+        ContentMainGrid.Loaded += ContentPresenter_Loaded;
+        ContentMainGrid.DataContextChanged += ContentMainGrid_OnDataContextChanged;
+        ContentMainGrid.ContextRequested += ContentMainGrid_ContextMenuOpening;
+        ContentMainGrid.KeyDown += ContentMainGrid_KeyDown;
+        ContentMainGrid.Unloaded += ContentMainGrid_OnUnloaded;
+        UpdateControlReferences();
     }
 
     private void ContentMainGrid_ManipulationStarted(object sender, ManipulationStartedRoutedEventArgs args)

@@ -105,8 +105,8 @@ namespace ClmPlayer.View.Controls
         }
 
         /// <summary>
-        /// Detaches every handler wired in the markup so the grid holds no references back to this
-        /// control after unload.
+        /// Detaches every handler wired in the markup so the grid holds only the handler that
+        /// re-attaches them when it is loaded again.
         /// </summary>
         private void ContentMainGrid_OnUnloaded(object sender, RoutedEventArgs e)
         {
@@ -125,6 +125,23 @@ namespace ClmPlayer.View.Controls
 
             // detach unloaded
             ContentMainGrid.Unloaded -= ContentMainGrid_OnUnloaded;
+
+            // re-attach on the next load
+            ContentMainGrid.Loaded += ContentMainGrid_OnReloaded;
+        }
+
+        private void ContentMainGrid_OnReloaded(object sender, RoutedEventArgs e)
+        {
+            ContentMainGrid.Loaded -= ContentMainGrid_OnReloaded;
+            ContentMainGrid.Loaded += ContentPresenter_Loaded;
+            ContentMainGrid.DataContextChanged += ContentMainGrid_OnDataContextChanged;
+            ContentMainGrid.PointerPressed += ContentPresenter_TouchDown;
+            ContentMainGrid.PointerMoved += ContentPresenter_TouchMove;
+            ContentMainGrid.PointerReleased += ContentMainGrid_OnPointerReleased;
+            ContentMainGrid.ContextRequested += ContentMainGrid_ContextMenuOpening;
+            ContentMainGrid.KeyDown += ContentMainGrid_KeyDown;
+            ContentMainGrid.Unloaded += ContentMainGrid_OnUnloaded;
+            UpdateControlReferences();
         }
     }
 }
