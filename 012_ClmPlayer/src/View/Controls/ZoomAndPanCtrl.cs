@@ -409,7 +409,7 @@ namespace ClmPlayer.View.Controls
                     cursorPos.Y = positionY - (ActualHeight - _ChildFE.ActualHeight) / 2;
                     break;
                 case RotationState.Left:
-                    cursorPos.X = ActualHeight - positionY;
+                    cursorPos.X = (ActualHeight - _ChildFE.ActualWidth) / 2 + _ChildFE.ActualWidth - positionY;
                     cursorPos.Y = positionX - (ActualWidth - _ChildFE.ActualHeight) / 2;
                     break;
                 case RotationState.Right:
@@ -417,8 +417,8 @@ namespace ClmPlayer.View.Controls
                     cursorPos.X = positionY - (ActualHeight - _ChildFE.ActualWidth) / 2;
                     break;
                 case RotationState.Down:
-                    cursorPos.X = _ChildFE.ActualWidth - positionX;
-                    cursorPos.Y = _ChildFE.ActualHeight - positionY;
+                    cursorPos.X = (ActualWidth - _ChildFE.ActualWidth) / 2 + _ChildFE.ActualWidth - positionX;
+                    cursorPos.Y = (ActualHeight - _ChildFE.ActualHeight) / 2 + _ChildFE.ActualHeight - positionY;
                     break;
             }
 
