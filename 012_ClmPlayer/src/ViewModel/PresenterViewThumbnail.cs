@@ -143,7 +143,7 @@ namespace ClmPlayer.ViewModel
                     bool subPresViewed = _viewedSubPresTracker.IsSubPresViewed(Pres.Id);
                     // A supplied viewed check takes priority over the tracker's per-key-message
                     // record.
-                    bool slideViewed = _isSlideViewed != null ? _isSlideViewed() : _viewedSubPresTracker.IsKeyMsgViewed(Slide.KeyMessage.KeyMessageId);
+                    bool slideViewed = _isSlideViewed != null ? _isSlideViewed() : (Slide.KeyMessage != null && _viewedSubPresTracker.IsKeyMsgViewed(Slide.KeyMessage.KeyMessageId));
 
                     IsRequired = !slideViewed;
 
