@@ -821,9 +821,9 @@ namespace ClmPlayer.ViewModel
                 return true;
             }
 
-            // The elapsed time is made absolute, and only its seconds component (0 to 59) is
-            // passed. For example, 75 seconds elapsed gives 15.
-            return _slideViewingDuration.IsMinDuration((DateTime.Now - CurrentSlideStartViewTime).Duration().Seconds);
+            // The elapsed time is made absolute, and its total whole seconds are passed. For
+            // example, 75 seconds elapsed gives 75.
+            return _slideViewingDuration.IsMinDuration((int)(DateTime.Now - CurrentSlideStartViewTime).Duration().TotalSeconds);
         }
         
         private void markSlideAsViewed()
