@@ -229,18 +229,18 @@ namespace ClmPlayer.ViewModel
             {
                 RefreshLabels();
             }));
-            // Skip(5) drops the first five emissions so that HavePropertiesChanged is set only by
-            // later edits. The initial values and the setup writes made before this subscription
-            // are not meant to mark the presentation as changed. If more setup writes are added,
-            // this count needs checking, otherwise a freshly opened presentation will report
-            // unsaved property changes.
+            // Skip(1) drops the single emission made at subscription so that HavePropertiesChanged
+            // is set only by later edits. The initial values and the setup writes made before this
+            // subscription are not meant to mark the presentation as changed. If setup writes are
+            // added after this subscription, a freshly opened presentation will report unsaved
+            // property changes.
             AddRxDisposable(this.WhenAnyValue(vm => vm.SelectedProduct,
                                                 vm => vm.MetaDescription,
                                                 vm => vm.MetaKeywords,
                                                 vm => vm.SelectedLanguage,
                                                 vm => vm.SelectedProducts,
                                                 vm => vm.SelectedKeywords)
-                                                .Skip(5)
+                                                .Skip(1)
                                                 .Subscribe(_ =>
             {
                 HavePropertiesChanged = true;
