@@ -809,6 +809,7 @@ namespace ClmPlayer.ViewModel
                 return PresenterView.AttendeeViewSlideNavigation.IsPrevSlideEnabled;
             }
             return _vMClmContentViewer?.IsPrevEnabled == true
+                && !_vMClmContentViewer.IsNavigationDisabled
                 && !IsShowingAnyPopup;
         }
 
