@@ -352,7 +352,7 @@ namespace ClmPlayer.ViewModel
                         string dontSaveText = _messageService.GetMessageText(MessageCatalogConstants.MSG_CLM_DONT_SAVE,
                             MessageCatalogConstants.MSG_CAT_CLM, "Don't Save");
                         // Here "Don't Save" takes the cancel slot, so choosing it gives neither
-                        // Primary nor Secondary and ends in the default branch, returning false.
+                        // Primary nor Secondary and ends in the default branch, which discards.
                         promptInfo = new UserPromptInfo(title, message, dontSaveText, saveText, null, null);
                     }
 
@@ -386,6 +386,12 @@ namespace ClmPlayer.ViewModel
                         return true;
 
                     default:
+                        // Without a cancel button, the close slot holds "Don't Save".
+                        if (isSaveOptional && !showCancel)
+                        {
+                            Pres.IsChanged = false;
+                            return true;
+                        }
                         return false;
                 }
             }
