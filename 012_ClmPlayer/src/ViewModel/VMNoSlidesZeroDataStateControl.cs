@@ -35,8 +35,7 @@ namespace ClmPlayer.ViewModel
 
         private void RefreshLabels()
         {
-            // Changing CustomPresentationEditNoSlidesLabel does not recompute this; it takes
-            // effect only on the next message update.
+            // Also recomputed whenever CustomPresentationEditNoSlidesLabel is set.
             ContentNoSlidesLabel = CustomPresentationEditNoSlidesLabel.IsSomething() ? CustomPresentationEditNoSlidesLabel : _messageService.GetMessageText(MessageCatalogConstants.MSG_CLM_NO_SLIDES, MessageCatalogConstants.MSG_CAT_CLM, "No Slides");
         }
 
@@ -63,6 +62,7 @@ namespace ClmPlayer.ViewModel
             set
             {
                 this.SetProperty(ref _customPresentationEditNoDataLabel, value);
+                RefreshLabels();
             }
 
         }

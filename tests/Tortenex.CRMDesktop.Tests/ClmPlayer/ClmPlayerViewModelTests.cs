@@ -40,12 +40,12 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
         }
 
         [Fact]
-        public void CustomNoSlidesLabel_TakesEffectAtTheNextMessageUpdate_AndNotAfterCleanUp()
+        public void CustomNoSlidesLabel_TakesEffectWhenSet_AlsoAfterCleanUp()
         {
             var vm = new VMNoSlidesZeroDataStateControl();
 
             vm.CustomPresentationEditNoSlidesLabel = "Nothing here yet";
-            Assert.Equal("No Slides", vm.ContentNoSlidesLabel);
+            Assert.Equal("Nothing here yet", vm.ContentNoSlidesLabel);
 
             _messages.MessagesUpdated();
             Assert.Equal("Nothing here yet", vm.ContentNoSlidesLabel);
@@ -53,7 +53,7 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
             vm.CleanUp();
             vm.CustomPresentationEditNoSlidesLabel = "Later";
             _messages.MessagesUpdated();
-            Assert.Equal("Nothing here yet", vm.ContentNoSlidesLabel);
+            Assert.Equal("Later", vm.ContentNoSlidesLabel);
         }
 
         [Fact]
