@@ -793,8 +793,8 @@ namespace ClmPlayer.ViewModel
 
         /// <summary>
         /// Inside an unfinished sub-presentation navigation is allowed only once the minimum
-        /// duration has passed. Only the seconds part of the elapsed time is passed, so 1 minute 5
-        /// seconds is checked as 5.
+        /// duration has passed. The whole elapsed time in seconds is passed, so 1 minute 5
+        /// seconds is checked as 65.
         /// </summary>
         private bool isNavigationAllowed()
         {
@@ -803,7 +803,7 @@ namespace ClmPlayer.ViewModel
                 return true;
             }
 
-            return _slideViewingDuration.IsMinDuration(((DateTime.Now - CurrentSlideStartViewTime).Duration()).Seconds);
+            return _slideViewingDuration.IsMinDuration((int)((DateTime.Now - CurrentSlideStartViewTime).Duration()).TotalSeconds);
         }
 
         /// <summary>
@@ -1352,19 +1352,26 @@ namespace ClmPlayer.ViewModel
                 return;
             }
 
-            var jsonToken = JsonConvert.DeserializeObject(messageValue) as JObject;
-            var typeToken = jsonToken?["type"];
-            switch (typeToken?.Value<string>())
+            try
             {
-                case "metadata-loaded":
-                    await InitRemoteClmPresentation();
-                    break;
-                case "go-to-slide":
-                    ProcessJsApiGoToSlideRequest(jsonToken["data"]);
-                    break;
-                case "sync-needed":
-                    await OnSyncNeededMessageReceived();
-                    break;
+                var jsonToken = JsonConvert.DeserializeObject(messageValue) as JObject;
+                var typeToken = jsonToken?["type"];
+                switch (typeToken?.Value<string>())
+                {
+                    case "metadata-loaded":
+                        await InitRemoteClmPresentation();
+                        break;
+                    case "go-to-slide":
+                        ProcessJsApiGoToSlideRequest(jsonToken["data"]);
+                        break;
+                    case "sync-needed":
+                        await OnSyncNeededMessageReceived();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteException(ex);
             }
         }
 
