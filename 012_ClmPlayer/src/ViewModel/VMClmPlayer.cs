@@ -511,7 +511,7 @@ namespace ClmPlayer.ViewModel
             set
             {
                 _vMClmContentViewer = value;
-                OnPropertyChanged("VMClmContentViewer");
+                OnPropertyChanged("VmClmContentViewer");
                 // Raises the dependent UI properties as well, because derived values may read the
                 // content viewer.
                 RaiseUIPropertyChanges();

@@ -428,7 +428,7 @@ namespace ClmPlayer.ViewModel
 			set
 			{
 				_vMClmContentViewer = value;
-				OnPropertyChanged("VMClmContentViewer");
+				OnPropertyChanged(nameof(VmClmContentViewer));
 				OnPropertyChanged(nameof(HasSlideNotes));
 			}
 		}
@@ -958,7 +958,7 @@ namespace ClmPlayer.ViewModel
 		private void SaveAndCloseClmPlayer()
 		{
 			IsCloseConfirmationOpen = false;
-			IsClosePending = false;
+			IsClosePending = IsNew && IsSavePresentationAvailable;
 			IsCloseConfirmed = true;
 			OnSavePresentationCommand();
 			CloseIfConfirmed();
@@ -3228,18 +3228,17 @@ namespace ClmPlayer.ViewModel
 		}
 
 		/// <summary>
-		/// The prompt is awaited on the UI thread before the status changes and before the
-		/// countdown timer starts. The countdown therefore begins only after the awaited prompt
-		/// call returns.
+		/// The status changes and the countdown timer starts on the UI thread before the prompt
+		/// is awaited, so the countdown runs while the prompt is shown.
 		/// </summary>
 		public async void HandleInactivityTimeout()
 		{
 			await _parentWindow.RunOnUIAsync(async () =>
 			{
+				UpdateRemoteClmStatus(false, RemoteClmStatus.InactivityTimeout);
+				_promptTimer?.Start();
 				await ShowClmSessionInactivityPrompt();
 			});
-			UpdateRemoteClmStatus(false, RemoteClmStatus.InactivityTimeout);
-			_promptTimer?.Start();
 		}
 
 		public void UserConfirmedToKeepSession()
