@@ -125,6 +125,7 @@ public class VMSavePresentationControl : VMBase {
       OnPropertyChanged("SaveAsValue");
       // Save is enabled only when the name has at least one non-whitespace character.
       IsSaveEnabled = CanExecuteSave();
+      (SaveCommand as RelayCommand)?.NotifyCanExecuteChanged();
     }
   }
 
