@@ -1039,16 +1039,17 @@ namespace SeltaVo.ViewModel.MedicalEvent
             }
         }
         /// <summary>
-        /// Null or "none" names sort first. When both x and y have such names, -1 is returned for
-        /// both orders, so the comparer is not symmetric for them.
+        /// Null or "none" names sort first. When both x and y have such names, they compare as
+        /// equal.
         /// </summary>
         internal int CompareByAttendeeName(MEventAttendee x, MEventAttendee y)
         {
-            if (x.attendee_name__v == MessageManager.StringNone || x.attendee_name__v == null || y == null)
+            bool yNone = y == null || y.attendee_name__v == MessageManager.StringNone || y.attendee_name__v == null;
+            if (x == null || x.attendee_name__v == MessageManager.StringNone || x.attendee_name__v == null)
             {
-                return -1;
+                return yNone ? 0 : -1;
             }
-            else if (y.attendee_name__v == MessageManager.StringNone || y.attendee_name__v == null)
+            else if (yNone)
             {
                 return 1;
             }
@@ -1467,9 +1468,11 @@ namespace SeltaVo.ViewModel.MedicalEvent
                 references["person__vr"] = new MPerson { id = item.AccountId };
             }
 
-            // Overwrites the empty status set just above, so the status always comes from
-            // PopuplateStatus.
-            eventAttendee.event_attendee_status__v = EMUtils.PopuplateStatus();
+            // Outside the modes above, the status comes from PopuplateStatus.
+            if (!(IsConnectedEMAttendeeMode || EMSwitches.IsEventManagementBehavior()))
+            {
+                eventAttendee.event_attendee_status__v = EMUtils.PopuplateStatus();
+            }
 
             // child account only handles accounts.
             AdjustAttendeeDataForChildAccountIfNeeded(eventAttendee, item);
