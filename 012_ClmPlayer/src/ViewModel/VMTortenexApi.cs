@@ -361,7 +361,7 @@ namespace ClmPlayer.ViewModel
 				else if (apiCmdName.Equals(_launchAEFunctionName, StringComparison.OrdinalIgnoreCase))
 				{
 					var valuesArry = valueOfvalue.Split(',');
-					if (valuesArry != null && valuesArry.Count() >= 2)
+					if (valuesArry != null && valuesArry.Count() >= 1)
 					{
 						reqParams.Add("emailTemplate", valuesArry[0].Trim());
 						List<string> emailFragments = new List<string>();
@@ -1068,6 +1068,12 @@ namespace ClmPlayer.ViewModel
 				}
 				if (products.Count > 0)
 				{
+					if (!string.IsNullOrEmpty(reqParams.WhereString))
+					{
+						var trimmedWhere = reqParams.WhereString.TrimStart();
+						if (trimmedWhere.StartsWith(QR_WHERE, StringComparison.OrdinalIgnoreCase))
+							reqParams.WhereString = "WHERE (" + trimmedWhere.Substring(QR_WHERE.Length).Trim() + ")";
+					}
 					tmpWhere += string.IsNullOrEmpty(reqParams.WhereString) ? " WHERE id CONTAINS (" : " AND id CONTAINS (";
 					var isFirst = true;
 					foreach (var id in products.Select(x => x.id))
@@ -1675,7 +1681,7 @@ namespace ClmPlayer.ViewModel
 					return null;
 				}
 
-				var query = $"SELECT {_getSessionIdResponseParamName} FROM {"call_objective__v"} WHERE {"call2__v"}='{callReportId}' && {"clm_presentation__v"}='{presId}'";
+				var query = $"SELECT {_getSessionIdResponseParamName} FROM {"call_objective__v"} WHERE {"call2__v"}='{callReportId}' AND {"clm_presentation__v"}='{presId}'";
 				var queryResult = await _vaultDataLocalService.QueryAsync(query);
 				if (queryResult != null)
 				{
@@ -2117,7 +2123,7 @@ namespace ClmPlayer.ViewModel
 
 		private async Task<bool> isObjectExisting(string sfdcObjName, string objId)
 		{
-			var queryResult = await _vaultDataLocalService.QueryAsync($"SELECT {_getSessionIdResponseParamName} FROM {sfdcObjName} WHERE {_getSessionIdResponseParamName}='{objId}'");
+			var queryResult = await _vaultDataLocalService.QueryAsync($"SELECT {_getSessionIdResponseParamName} FROM {sfdcObjName} WHERE {_getSessionIdResponseParamName}='{objId?.Replace("'", "''")}'");
 			return queryResult != null && queryResult.Records != null && queryResult.Records.Count != 0;
 		}
 
@@ -3105,7 +3111,7 @@ namespace ClmPlayer.ViewModel
 
 				var translatedWhere = await TokenizeWhereClauseWithFieldInfo(Object, WhereString,
 					objectValue => _vmTortenexApi.CcmTranslator.ObjectToVault(objectValue),
-					fieldName => _vmTortenexApi.CcmTranslator.FieldToVault(Object, fieldName),
+					fieldName => _vmTortenexApi.CcmTranslator.FieldToVault(Object, fieldName) ?? fieldName,
 					(fieldName, fieldValue) => _vmTortenexApi.CcmTranslator.PicklistValueToVault(Object, fieldName, fieldValue));
 				if (!string.IsNullOrWhiteSpace(translatedWhere))
 				{
@@ -3229,7 +3235,7 @@ namespace ClmPlayer.ViewModel
 					{
 						currentTokenSB.Append(ch);
 					}
-					else if (IsDelimiter(ch))
+					else
 					{
 						await ProcessToken();
 						translatedWhereSB.Append(ch);
@@ -3298,26 +3304,6 @@ namespace ClmPlayer.ViewModel
 				}
 
 				static bool IsTokenChar(char ch) => char.IsLetterOrDigit(ch) || IsQuote(ch) || ch == '_';
-
-				static bool IsDelimiter(char ch)
-				{
-					switch (ch)
-					{
-						case ' ':
-						case ',':
-						case '=':
-						case '>':
-						case '<':
-						case '!':
-						case '(':
-						case ')':
-						case '{':
-						case '}':
-							return true;
-						default:
-							return false;
-					}
-				}
 
 				static bool IsReservedKeyword(string str) =>
 					str.IsSameAs(QR_WHERE) || str.IsSameAs("and") || str.IsSameAs("or") || str.IsSameAs("between")

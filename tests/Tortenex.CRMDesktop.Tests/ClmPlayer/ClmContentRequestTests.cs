@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ClmPlayer.Utils;
 using ClmPlayer.ViewModel;
+using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Wrappers;
 using SeltaVo.Model;
@@ -20,11 +21,12 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
     {
         private sealed class ApiRequests : VMTortenexApi
         {
-            public ApiRequests() : base(null, null) { }
+            public ApiRequests(ICcmTranslator ccmTranslator = null) : base(null, ccmTranslator) { }
             public bool IsApiCall(string request) => isTortenexApiCall(request);
             public bool IsNavigation(string request) => isNavigationFunction(request);
             public NavigationFunctionType? Navigation(string request) => getNavigationFunctionType(request);
             public GotoSlideParams GotoSlide(string request, NavigationFunctionType type) => parseGotoSlideRequest(request, type);
+            public Dictionary<string, object> Values(string request, string command) => parseRequestFuncValues(request, command);
         }
 
         [Fact]
@@ -47,6 +49,29 @@ namespace Tortenex.CRMDesktop.Tests.ClmPlayer
             var v2 = api.GotoSlide("vaultcrm:gotoSlideV2(S7, EXT9)", VMTortenexApi.NavigationFunctionType.gotoSlideV2);
             Assert.Equal(("S7", "EXT9"), (v2.Slide, v2.PresentationVaultExternalId));
             Assert.Null(api.GotoSlide("tortenex:nextSlide()", VMTortenexApi.NavigationFunctionType.gotoSlide));
+        }
+
+        [Fact]
+        public void LaunchApprovedEmail_WithATemplateAndNoFragments_KeepsTheTemplate()
+        {
+            var values = new ApiRequests().Values("tortenex:launchApprovedEmail(T1),callback(cb)", "launchApprovedEmail");
+
+            Assert.Equal("T1", values["emailTemplate"]);
+            Assert.False(values.ContainsKey("emailFragments"));
+        }
+
+        [Fact]
+        public async Task QueryWhereClause_KeepsSignsAndDecimals_WhenTranslated()
+        {
+            var query = new VMTortenexApi.QueryRecordParams(new ApiRequests(new IdentityCcmTranslator()), "cb")
+            {
+                Object = "account__v",
+                WhereString = "WHERE rank__v > -1.5"
+            };
+
+            await query.CcmTranslate();
+
+            Assert.Equal("WHERE rank__v > -1.5", query.WhereString);
         }
 
         [Fact]
