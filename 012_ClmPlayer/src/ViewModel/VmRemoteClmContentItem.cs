@@ -139,9 +139,12 @@ namespace ClmPlayer.ViewModel
 
 		public virtual void DeActivate(VmRemoteClmContentItem nextItem = null)
         {
-            // Only the flag is cleared; any pending BrowserReady subscription from Activate stays
-            // attached.
+            // Clears the flag and detaches any pending BrowserReady subscription from Activate.
             _isActive = false;
+            if (_remoteClmPlayerWebBrowser != null)
+            {
+                _remoteClmPlayerWebBrowser.BrowserReady -= _clmPlayerWebBrowser_BrowserReady;
+            }
         }
 
         public virtual async void Activate()
