@@ -220,9 +220,11 @@ background: rgba(0, 0, 0, 0.6);
                 var env = await CommonServiceLocator.ServiceLocator.Current
                     .GetInstance<IWebView2Helper>().GetUserDataFolderAgnosticEnvironment();
 
+                if (this.Browser == null) return;
                 await browser.EnsureCoreWebView2Async(env);
             }
 
+            if (this.Browser == null) return;
             // Loads notes that were set before initialization finished. An empty string navigates
             // to a blank page.
             this.Browser.NavigateToString(!string.IsNullOrEmpty(SlideNotes) ? SlideNotes : string.Empty);
@@ -335,6 +337,7 @@ background: rgba(0, 0, 0, 0.6);
                 var env = await CommonServiceLocator.ServiceLocator.Current
                     .GetInstance<IWebView2Helper>().GetUserDataFolderAgnosticEnvironment();
 
+                if (this.Browser == null) return;
                 await browser.EnsureCoreWebView2Async(env);
             }
 
