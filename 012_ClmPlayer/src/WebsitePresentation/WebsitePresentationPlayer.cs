@@ -137,7 +137,7 @@ namespace ClmPlayer.WebsitePresentation
             // The slide-change callback fires before any tracking or call-mode work, so the
             // desktop app learns of the presentation even if later steps throw; First() throws on
             // an empty slide list, so StartBrowsing must have returned true first.
-            _onSlideChanged?.Invoke(_presentation.Id, _presentation.MobileId, _presentation.PresentationSlides.First().KeyMessage.KeyMessageId, "WebSite Presentation", ClmPresentState.Present, true);
+            _onSlideChanged?.Invoke(_presentation.Id, _presentation.MobileId, _presentation.PresentationSlides.First().KeyMessage?.KeyMessageId, "WebSite Presentation", ClmPresentState.Present, true);
 
             // Training presentations enter preview mode instead of a call; the same service is
             // resolved again here and may be null.
@@ -200,7 +200,7 @@ namespace ClmPlayer.WebsitePresentation
             // Always indexes slide 0, so this must only run after the empty-slide check in
             // StartBrowsing.
             addtlData["clm_presentation_slide__v"] = _presentation.PresentationSlides[0].Id;
-            addtlData["key_message__v"] = _presentation.PresentationSlides[0].KeyMessage.KeyMessageId;
+            addtlData["key_message__v"] = _presentation.PresentationSlides[0].KeyMessage?.KeyMessageId;
 
             // The user id is added only when present, so a link using that placeholder is left to
             // the resolvers to handle when no user is known.
