@@ -184,6 +184,7 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
                     Shutdown();
                     Dispose();
                     _zoomSdk = null;
+                    _authService = null;
                 }
 
                 // This flag must be cleared before the new SDK is created, so that a later
@@ -277,6 +278,7 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
             // The local sharing state is reset for the new session, so the share methods do not
             // skip a start because of a stale state.
             vmi_SharingStatus = VMI_SharingStatus.SharingStopped;
+            userid = 0;
 
             _meetingService = new IMeetingService();
             var ret = _zoomSdk.CreateMeetingService(_meetingService);
@@ -493,6 +495,7 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
                     _logger.Info($"Meeting exists, so, end it. Leave Meeting Results:  {leaveMeetingResult}");
                 }
                 vmi_SharingStatus = VMI_SharingStatus.SharingStopped;
+                userid = 0;
 
                 _meetingService = new IMeetingService();
                 var ret = _zoomSdk.CreateMeetingService(_meetingService);
@@ -637,12 +640,13 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
 
             string primaryScreenName = _screenWrapper.FindPrimaryScreenName();
             // The local state guards against restarting a monitor share that is already running.
-            // The state is set even when StartMonitorShare fails.
+            // The state is set only when StartMonitorShare succeeds.
             if (vmi_SharingStatus != VMI_SharingStatus.SharingMonitor)
             {
                 var result = _shareController.StartMonitorShare(primaryScreenName);
                 _logger.Info($"Start Monitor Share Results: {result.ToString()}");
-                vmi_SharingStatus = VMI_SharingStatus.SharingMonitor;
+                if (result == SDKError.SDKERR_SUCCESS)
+                    vmi_SharingStatus = VMI_SharingStatus.SharingMonitor;
                 return SdkResponse.Create(result);
             }
             _logger.Info("Request to Share Monitor ignored. Already Sharing Monitor.");
@@ -1093,10 +1097,10 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
             initParam.uiWindowIconBigID = 5005;
             initParam.uiWindowIconSmallID = 5005;
             string cultureName = _currentCultureInfo.Name;
-            // Every branch takes the first two characters of the culture name, so this throws if
-            // the name is shorter than two characters; the invariant culture has an empty name and
-            // would throw here. No branch matches an unlisted language, so langID keeps the
-            // default from default(InitParam).
+            // The two-letter branches take the first two characters of the culture name, so this
+            // throws if the name is shorter than two characters; the invariant culture has an
+            // empty name and would throw here. No branch matches an unlisted language, so langID
+            // keeps the default from default(InitParam).
             if (cultureName.Substring(0, 2) == "en")
             {
                 initParam.langID = LANGUAGE_ID.LANGUAGE_English;
@@ -1117,11 +1121,11 @@ namespace MelneDor.Common.Wrappers.ZoomSdk
             {
                 initParam.langID = LANGUAGE_ID.LANGUAGE_Japan;
             }
-            else if (cultureName.Substring(0, 5) == "zh_CN" || cultureName.Substring(0, 5) == "zh-CN")
+            else if (cultureName.StartsWith("zh_CN", StringComparison.Ordinal) || cultureName.StartsWith("zh-CN", StringComparison.Ordinal))
             {
                 initParam.langID = LANGUAGE_ID.LANGUAGE_Chinese_Simplified;
             }
-            else if (cultureName.Substring(0, 5) == "zh_SG" || cultureName.Substring(0, 5) == "zh-SG")
+            else if (cultureName.StartsWith("zh_SG", StringComparison.Ordinal) || cultureName.StartsWith("zh-SG", StringComparison.Ordinal))
             {
                 initParam.langID = LANGUAGE_ID.LANGUAGE_Chinese_Simplified;
             }
