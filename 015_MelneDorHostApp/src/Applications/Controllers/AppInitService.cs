@@ -410,7 +410,7 @@ namespace MelneDor.HostApp.Applications.Controllers
                     }
                     RunTimeInfo.EngageLogEntryPointStart = logEntryPoint;
 
-                    var environmentInformation = GetEnvironmentInformationDictionary(parsedAppArgs.GetRawArgs(), result.Session.AuthContext);
+                    var environmentInformation = GetEnvironmentInformationDictionary(parsedAppArgs.GetRawArgs(), result.Session?.AuthContext);
                     LogEnvironmentalInformation(environmentInformation);
 
                     // This runs only when there is no TortenexMeetingId. The root comes forward if
