@@ -159,7 +159,7 @@ namespace MelneDor.HostApp.Applications.Controllers
             // through ClosedCommand.
             if (_isWindowOpen)
             {
-                _appScreenSharingViewModel.Close();
+                _appScreenSharingViewModel?.Close();
             }
 
             if(_clmPlayerWindowManager != null)
@@ -245,6 +245,10 @@ namespace MelneDor.HostApp.Applications.Controllers
             await DispatcherHelper
                 .CheckBeginInvokeOnUiAsync(() => _appScreenSharingViewModel.ShowSpinnerProgress());
             await Task.Delay(50);
+            if (_appScreenSharingViewModel == null)
+            {
+                return;
+            }
 
             //Get current application windows
             IApplicationWindowItemViewModel currentSelection = clearPreviousSelection ? null : _appScreenSharingViewModel.SelectedApplicationWindow;
@@ -301,7 +305,8 @@ namespace MelneDor.HostApp.Applications.Controllers
                 if (newApplicationWindows.Any())
                 {
                     //Load windows
-                    var loadTasks = new List<Task>();
+                    var loadTasks = new List<Task<Task>>();
+                    var windowId = _appScreenSharingViewModel.WindowId;
                     foreach (var window in newApplicationWindows)
                     {
                         var applicationWindowItemViewModel = _applicationWindowItemViewModelFunc();
@@ -309,25 +314,30 @@ namespace MelneDor.HostApp.Applications.Controllers
                         // keeps the order of newApplicationWindows, with player windows first.
                         _appScreenSharingViewModel.ApplicationWindows.Add(applicationWindowItemViewModel);
 
-                        loadTasks.Add(new Task(async () =>
+                        loadTasks.Add(new Task<Task>(async () =>
                         {
                             await DispatcherHelper.CheckBeginInvokeOnUiAsync(() =>
                             {
-                                applicationWindowItemViewModel.Load(_appScreenSharingViewModel.WindowId, window);
+                                applicationWindowItemViewModel.Load(windowId, window);
                             });
                         }));
                     }
 
                     loadTasks.ForEach(task => task.Start());
-                    await Task.WhenAll(loadTasks);
+                    await Task.WhenAll(loadTasks.Select(task => task.Unwrap()));
                     await Task.Delay(50);
+                }
+
+                if (_appScreenSharingViewModel == null)
+                {
+                    return;
                 }
 
                 _appScreenSharingViewModel.RefreshSelectedWindow(currentSelection);
             }
 
             await DispatcherHelper
-                .CheckBeginInvokeOnUiAsync(() => _appScreenSharingViewModel.HideSpinnerProgress());
+                .CheckBeginInvokeOnUiAsync(() => _appScreenSharingViewModel?.HideSpinnerProgress());
 
             _windowLoaded = true;
         }
