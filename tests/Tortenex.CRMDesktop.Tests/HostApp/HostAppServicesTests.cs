@@ -6,6 +6,7 @@ using MelneDor.Common.Applications.Metadata;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Parameters;
 using MelneDor.Common.Wrappers;
+using MelneDor.HostApp.Applications.Downloads;
 using MelneDor.HostApp.Applications.Services;
 using MelneDor.HostApp.Applications.ViewModels;
 using MelneDor.HostApp.Applications.ViewModels.Features;
@@ -60,6 +61,12 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             Assert.Throws<Exception>(() => provider.AddOrReplaceConnection("Bad", "https://[bad"));
             Assert.True(provider.RemoveConnection(added));
             Assert.False(provider.RemoveConnection(added));
+        }
+
+        [Fact]
+        public void ACdnFolderUrlWithNoFileNameIsKeptAsItIs()
+        {
+            Assert.Equal("https://cdn.test/content/", CDNContentFilePathHelper.ProperlyEncodeHttpFileUrl("https://cdn.test/content/"));
         }
 
         [Fact]

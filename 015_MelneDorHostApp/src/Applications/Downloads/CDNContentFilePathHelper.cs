@@ -18,7 +18,7 @@ namespace MelneDor.HostApp.Applications.Downloads
                 string encodedFileName = Uri.EscapeDataString(fileName);
 
                 // Only the file name is encoded; the rest of the path stays as it came in.
-                string encodedFilePath = rawPath.Replace(fileName, encodedFileName);
+                string encodedFilePath = string.IsNullOrEmpty(fileName) ? rawPath : rawPath.Replace(fileName, encodedFileName);
                 // Null is returned when the escaped result is no longer a valid absolute URI.
                 if (Uri.TryCreate(encodedFilePath, UriKind.Absolute, out _))
                     return encodedFilePath;
