@@ -400,10 +400,8 @@ namespace MelneDor.HostApp.Applications.Downloads
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            // CreateNew throws if a zip of this name is left from an earlier
-                            // attempt. That lands in the general catch below, which logs it but
-                            // leaves ErrorState at NoError.
-                            using (var outputStream = new FileStream(fileService.BuildPath(new[] { path, downloadFileName }), FileMode.CreateNew))
+                            // Create replaces a zip of this name left from an earlier attempt.
+                            using (var outputStream = new FileStream(fileService.BuildPath(new[] { path, downloadFileName }), FileMode.Create))
                             {
                                 await response.Content.CopyToAsync(outputStream);
                             }
@@ -479,7 +477,10 @@ namespace MelneDor.HostApp.Applications.Downloads
                 }
                 catch (Exception ex)
                 {
+                    // A failed request or a transfer cut off mid-file is retried, so a missing or
+                    // partial zip is never unzipped.
                     _logger.Error(ex);
+                    keyIfo.ErrorState = ErrorState.IntermittantError;
                 }
             }).Wait();
 
