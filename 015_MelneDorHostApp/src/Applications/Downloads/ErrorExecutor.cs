@@ -197,6 +197,10 @@ namespace MelneDor.HostApp.Applications.Downloads
             {
                 _executeSemafore.Release();
             }
+
+            // Items enqueued just before the release found the semaphore taken, so look again.
+            if (this.ErrorQueue.Count > 0 && !_cancelToken.IsCancellationRequested)
+                await Execute();
         }
     }
 }
