@@ -95,6 +95,8 @@ namespace MelneDor.HostApp.Applications.Downloads
             if (_executeSemafore.CurrentCount == 0)
                 return;
 
+            bool drained = false;
+
             try
             {
                 await _executeSemafore.WaitAsync();
@@ -117,6 +119,7 @@ namespace MelneDor.HostApp.Applications.Downloads
                         DownloadFinished?.Invoke(this, finishedEventArgs);
                     }
                 }
+                drained = true;
             }
             catch (Exception ex)
             {
@@ -126,6 +129,10 @@ namespace MelneDor.HostApp.Applications.Downloads
             {
                 _executeSemafore.Release();
             }
+
+            // An item enqueued while this pass was finishing would have been skipped; pick it up now.
+            if (drained && this.FinializerQueue.Count > 0 && !_cancelToken.IsCancellationRequested)
+                await Execute();
         }
     }
 
