@@ -70,6 +70,25 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
         }
 
         [Fact]
+        public async Task ACancelledDownloadRunsTotalDoesNotCarryIntoTheNextRun()
+        {
+            static Task Idle(object[] _) => Task.CompletedTask;
+            var initial = new InitialQueue();
+            initial.WorkArrived += (_, _) => { };
+            var controller = new PresentationDownloadController(new LogWrapper(),
+                Fake<IPrepareExecutor>.Create(("Cancel", Idle)).Service, Fake<IDownloadExecutor>.Create(("Cancel", Idle)).Service,
+                Fake<IFinalizerExecutor>.Create(("Cancel", Idle)).Service, initial, Fake<IErrorExecutor>.Create(("Cancel", Idle)).Service);
+
+            controller.AddDownloads(new KeyMessageDownloadInfo[2]);
+            await controller.Cancel(false);
+            controller.AddDownloads(new KeyMessageDownloadInfo[1]);
+            var total = controller.TotalDownloads;
+            await controller.Cancel();
+
+            Assert.Equal(1, total);
+        }
+
+        [Fact]
         public void SignInStartsTheDownloads_AndOpeningThePlayerKeepsTheOfflineMode()
         {
             DispatcherHelper.Initialize(true);

@@ -182,6 +182,9 @@ namespace MelneDor.HostApp.Applications.Downloads
             await FinalizerExecutor?.Cancel();
             await ErrorExecutor?.Cancel();
 
+            CompletedDownloads = 0;
+            TotalDownloads = 0;
+
             CancelComplete?.Invoke(this, new EventArgs());
         }
     }
