@@ -298,7 +298,10 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
                     }
                     else
                     {
-                      fieldValues.Add(column.Name, reader.VGetInt32(ordinalIndex));
+                      if (column.Field.Scale == 0 && column.Field.Precision <= 9)
+                        fieldValues.Add(column.Name, reader.VGetInt32(ordinalIndex));
+                      else
+                        fieldValues.Add(column.Name, reader.VGetDecimal(ordinalIndex, column.Field.Scale));
                     }
 
                     break;
@@ -333,7 +336,9 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
               var val = reader.ValString(reader.GetOrdinal("local_currency__sys"));
               // An unknown currency id leaves the abbreviation null, and that null is still stored
               // under abbreviation__sys.
-              currPresFields.TryGetValue(val, out string currencySymbol);
+              string currencySymbol = null;
+              if (val != null)
+                currPresFields.TryGetValue(val, out currencySymbol);
               fieldValues.Add("local_currency__sys", val);
               fieldValues.Add("abbreviation__sys", currencySymbol);
             }
@@ -445,7 +450,7 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
       }
 
       // Handle currency symbols
-      string abbreviation = field.IsCurrency ? GetValue(pres.PresId, "abbreviation__sys", pres).ToString() : null;
+      string abbreviation = field.IsCurrency ? GetValue(pres.PresId, "abbreviation__sys", pres)?.ToString() : null;
 
       return ValueFormatter.ValueToDisplayString(
         value, field, new CultureInfo(CultureInfo.CurrentUICulture.Name), 
