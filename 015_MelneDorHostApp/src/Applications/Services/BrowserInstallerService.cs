@@ -289,7 +289,8 @@ namespace MelneDor.HostApp.Applications.Services
             try
             {
                 // from a current registry key, get current windows version
-                var isValidWindowsVer = Registry.LocalMachine.OpenSubKey(WINDOWS_VERSION_SUB_KEY)
+                var isValidWindowsVer = (Registry.LocalMachine.OpenSubKey(WINDOWS_VERSION_SUB_KEY)
+                                              ?? Registry.LocalMachine.OpenSubKey(WINDOWS_VERSION_SUB_KEY.Replace(@"\Wow6432Node", "")))
                                               ?.GetValue(WINDOWS_VERSION_PRODUCT_NAME)?.ToString();
 
                 if (string.IsNullOrEmpty(isValidWindowsVer))
