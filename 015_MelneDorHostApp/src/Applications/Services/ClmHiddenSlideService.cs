@@ -253,8 +253,18 @@ namespace MelneDor.HostApp.Applications.Services
                 var toCreate = hiddenSlides
                     .Where(s => !currentVersionHiddenDocIds.Contains(s.KeyMessage?.DocumentBackingObject?.document_id))
                     .ToList();
+                // Inserted here rather than through HideSlides so a failed insert reaches the catch
+                // below and no record is deleted.
                 if (toCreate.Count > 0)
-                    HideSlides(pres, toCreate);
+                    _contentPreferenceService.InsertContentPreferences(toCreate.Select(slide => new content_preference__v
+                    {
+                        object_type__v = _contentPreferenceService.HiddenSlideRecordTypeId,
+                        preference_document__v = pres.Id,
+                        preference_document_unbound__v = pres.DocumentId,
+                        hidden_slide__v = slide.KeyMessage?.KeyMessageId,
+                        hidden_slide_unbound__v = slide.KeyMessage?.DocumentBackingObject?.document_id,
+                        ownerid__v = currentUserId,
+                    }).ToList());
 
                 // A record is removed if it belongs to another version or its document is no
                 // longer hidden. Matching ignores case, as in desiredHiddenDocIds.
