@@ -183,9 +183,9 @@ public class ClmPlayerInfo
     public bool IsShowingAccountSelector()
     {
         var companionService = CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMediaLibraryRootVMCommon>();
-        // ClmPlayerContainerPageVM is dereferenced without a null check here, unlike the later
-        // line, so this method expects the container page to be set.
-        bool ret = companionService.IsAccountSelectorRelatedModal(ClmPlayerContainerPageVM.ModalVM);
+        // ClmPlayerContainerPageVM is null for remote, PowerPoint and website players; no
+        // account selector is reported for them.
+        bool ret = ClmPlayerContainerPageVM != null && companionService.IsAccountSelectorRelatedModal(ClmPlayerContainerPageVM.ModalVM);
         if (!ret)
         {
             if (ClmPlayerContainerPageVM?.ClmPlayerVM?.PresenterView is { IsOpen: true } presenterView)
