@@ -6,10 +6,12 @@ using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Parameters;
 using MelneDor.Common.Wrappers.ZoomSdk;
+using MelneDor.HostApp.Applications.Models;
 using MelneDor.HostApp.Applications.Services;
 using SeltaVo.Utils;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Interfaces.Services.External;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Services.Interfaces;
 using Tortenex.CRMDesktop.Tests.MelneDorCommon;
@@ -44,6 +46,7 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
         private readonly TaskCompletionSource _flowStarted = new();
         private readonly ILifetimeScope _scope;
         private MeetingStatusChanged _sdkStatus;
+        private AuthorizationCompletion _sdkAuthorized;
 
         public EngageMeetingTests()
         {
@@ -60,6 +63,9 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             _zoom = Fake<IZoomSdkWrapper>.Create(
                 ("add_OnMeetingStatusChanged", a => _sdkStatus += (MeetingStatusChanged)a[0]),
                 ("remove_OnMeetingStatusChanged", a => _sdkStatus -= (MeetingStatusChanged)a[0]),
+                ("add_OnAuthorizationComplete", a => _sdkAuthorized += (AuthorizationCompletion)a[0]),
+                ("StartMeeting", _ => SdkResponse.Create(SDKError.SDKERR_SUCCESS)),
+                ("JoinMeeting", _ => SdkResponse.Create(SDKError.SDKERR_SUCCESS)),
                 ("Init", _ => SdkResponse.Create(true, string.Empty)),
                 ("StopMeeting", _ => SdkResponse.Create(SDKError.SDKERR_SUCCESS)));
             // The program's registrations over the SDK double; the app's start flow (sign-in, windows) reduced to the
@@ -127,6 +133,19 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
             _sdkStatus(MeetingStatus.MEETING_STATUS_ENDED, "SDKERR_SUCCESS", string.Empty, string.Empty);
             Assert.Equal((true, string.Empty), await ended.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.False(utils.IsMeetingActive);
+        }
+
+        [Fact]
+        public async Task AJoinAskedForAfterAHostedMeetingIsJoinedOnceZoomAuthorizes()
+        {
+            var zoomMeeting = _scope.Resolve<IZoomRemoteMeetingService>();
+            await zoomMeeting.Initialize(new RemoteMeetingModel { Data = new RemoteMeetingModel.MeetingData { ZoomMeetingId = 1 } });
+            await zoomMeeting.InitializeForJoin(new JoinDetailsModel { UserName = "Guest", Data = new data { ZoomMeetingId = "2" } });
+
+            _sdkAuthorized(SdkResponse.Create(SDKError.SDKERR_SUCCESS));
+
+            Assert.Equal(1, _zoom.Fake.Calls.GetValueOrDefault(nameof(IZoomSdkWrapper.JoinMeeting)));
+            Assert.Equal(0, _zoom.Fake.Calls.GetValueOrDefault(nameof(IZoomSdkWrapper.StartMeeting)));
         }
     }
 }

@@ -162,6 +162,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
                 _zoomSdkWrapper.OnUserNotifyEvent += _zoomSdkWrapper_OnUserNotifyEvent;
 
                 _joinDetailsModel = joinDetailModel;
+                _remoteMeetingModel = null;
 
                 await DispatcherHelper.CheckBeginInvokeOnUiAsync(() =>
                 {
@@ -192,6 +193,7 @@ public class ZoomRemoteMeetingService : IZoomRemoteMeetingService
             else
             {
                 _joinDetailsModel = joinDetailModel;
+                _remoteMeetingModel = null;
                 await DispatcherHelper.CheckBeginInvokeOnUiAsync(() =>
                 {
                     _zoomSdkWrapper.UpdateCreds(joinDetailModel.Data.ZoomSdkKey, joinDetailModel.Data.ZoomSdkSecret,
