@@ -435,7 +435,7 @@ public class AddLabelsViewModel : ReactiveObject, IAddLabelsViewModel
         // When the filter only shrinks the list, items are removed in place from the end, so
         // earlier indexes stay valid and the remaining items keep their instances; otherwise the
         // whole collection is replaced.
-        if (MyLabels.Count() > list.Count)
+        if (MyLabels.Count() > list.Count && list.All(x => MyLabels.Any(y => y.Name == x.Name)))
         {
             for (var i = MyLabels.Count() - 1; i >= 0; i--)
             {
