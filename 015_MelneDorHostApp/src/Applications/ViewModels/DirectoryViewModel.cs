@@ -464,6 +464,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             foreach (var subdirectory in SubDirectories)
             {
                 subdirectory.IsExpanded = false;
+                (subdirectory as DirectoryViewModel)?.CollapseSubDirectories();
             }
         }
 
