@@ -69,8 +69,8 @@ namespace MelneDor.HostApp.Applications.ViewModels
                         {
                             return _presCount.ToString();
                         }
-                        // Unchecking removes the items that had it. Example: 10 - (5 - 3) = 8.
-                        return (_presCount - (_totalCount - _origSelectedCount)).ToString();
+                        // Unchecking removes the items that had it. Example: 10 - 3 = 7.
+                        return (_presCount - _origSelectedCount).ToString();
                     }
                 }
                 else

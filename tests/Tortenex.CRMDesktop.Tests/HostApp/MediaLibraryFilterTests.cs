@@ -1,0 +1,25 @@
+using MelneDor.HostApp.Applications.ViewModels;
+using Tortenex.CrmDesktop.Common.Interfaces.Services;
+using Tortenex.CrmDesktop.Common.Utilities;
+using Tortenex.CRMDesktop.Tests.SeltaVo;
+using Xunit;
+
+namespace Tortenex.CRMDesktop.Tests.HostApp
+{
+    /// <summary>
+    /// The media library's date filter and the label picker's rows.
+    /// </summary>
+    public class MediaLibraryFilterTests
+    {
+        [Fact]
+        public void UncheckingALabel_CountsOffThePresentationsThatHadIt()
+        {
+            // 3 of the 5 chosen presentations carry the label, which 10 presentations carry in all.
+            var row = new LabelSelectedVM("Cardio", 3, 5, 10);
+
+            row.IsSelected = false;
+
+            Assert.Equal("7", row.SelectedCount);
+        }
+    }
+}
