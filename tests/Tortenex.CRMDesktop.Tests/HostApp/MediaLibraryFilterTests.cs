@@ -12,6 +12,20 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
     public class MediaLibraryFilterTests
     {
         [Fact]
+        public void ChangingTheDateCondition_ClearsTheDatesWithoutARequiredFieldError()
+        {
+            DispatcherHelper.Initialize(true);
+            var item = new MediaLibraryDateFilterItem(Fake<IMessageService>.Create().Service);
+            item.SelectedDateFilterOption = item.DateFilterOptions.Single(x => x.FilterType == DateFilterType.IsBefore);
+            item.StartDate = new DateTimeOffset(2026, 3, 10, 0, 0, 0, TimeSpan.Zero);
+
+            item.SelectedDateFilterOption = item.DateFilterOptions.Single(x => x.FilterType == DateFilterType.IsInTheRange);
+
+            Assert.Null(item.StartDate);
+            Assert.False(item.IsDateValidationErrorVisible);
+        }
+
+        [Fact]
         public void UncheckingALabel_CountsOffThePresentationsThatHadIt()
         {
             // 3 of the 5 chosen presentations carry the label, which 10 presentations carry in all.

@@ -186,6 +186,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             // Either date changing re-applies the filter at once; there is no separate apply step
             // for dates.
             AddRxDisposable(this.WhenAnyValue(x => x.EndDate, x => x.StartDate)
+                .Where(_ => !_skipApplyFilter)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ =>
                 {
