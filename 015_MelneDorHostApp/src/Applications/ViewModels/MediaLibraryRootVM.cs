@@ -335,7 +335,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 					{
 						retVal.Insert(retVal.IndexOf(VmBottomBar.MediaTabConfiguration.Item2) + 1, medialibraryNavItem);
 					} 
-					else if (VmBottomBar?.MediaTabConfiguration.Item1 != false)
+					else if (medialibraryNavItem != null && VmBottomBar?.MediaTabConfiguration.Item1 != false)
 					{
 						retVal.Add(medialibraryNavItem);
 					}
