@@ -465,7 +465,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
         public bool IsSearchHistoryOpen
         {
-            get => default;
+            get => _IsSearchHistoryOpen;
             set => this.RaiseAndSetIfChangedTS(ref _IsSearchHistoryOpen, value);
         }
 
