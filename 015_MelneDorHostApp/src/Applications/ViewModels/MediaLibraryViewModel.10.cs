@@ -63,11 +63,13 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     foreach (var keyMessage in vm.KeyMessages)
                     {
                         // The lookup map is keyed by match ID, and a presentation that has several
-                        // key messages with the same match ID is added to that list once per key
-                        // message.
+                        // key messages with the same match ID is added to that list only once.
                         var existingPresentations = presVMByKeyMessageId.ContainsKey(keyMessage.AdvancedSearchMatchId) ? presVMByKeyMessageId[keyMessage.AdvancedSearchMatchId] : new List<IMediaLibraryClmPresentationViewModel>();
                         presVMByKeyMessageId[keyMessage.AdvancedSearchMatchId] = existingPresentations;
-                        existingPresentations.Add(vm);
+                        if (!existingPresentations.Contains(vm))
+                        {
+                            existingPresentations.Add(vm);
+                        }
                     }
                 }
 
