@@ -91,7 +91,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             else
             {
                 //if any are true, set to true
-                IsOpenPresentationVisible = SelectedPresentations.Any(x => x.IsOpenPresentationVisible);
+                IsOpenPresentationVisible = SelectedPresentations != null && SelectedPresentations.Any(x => x.IsOpenPresentationVisible);
             }
 
             IsDuplicatePresentationVisible = IsSingleValidPresentationSelected && SelectedPresentation.IsDuplicatePresentationVisible;
