@@ -59,8 +59,9 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 return;
             }
 
+            var requestedConversation = SelectedConversation;
             var list = await _aiClient.GetMessagesBeforeAsync(
-                SelectedConversation.ConversationId,
+                requestedConversation.ConversationId,
                 firstTimestamped.DateTimeStamp);
 
             List<AiChatMessage> messages = list;
@@ -78,7 +79,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             DispatcherHelper.CheckBeginInvokeOnUi(() =>
             {
                 IsLoadingEarlierMessages = true;
-                SelectedConversation.AddMessages(messages);
+                requestedConversation.AddMessages(messages);
                 IsLoadingEarlierMessages = false;
             });
         }
