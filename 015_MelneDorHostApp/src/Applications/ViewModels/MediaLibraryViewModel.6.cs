@@ -355,9 +355,17 @@ namespace MelneDor.HostApp.Applications.ViewModels
             {
                 lock(_getPresLockObj)
                 {
-                    // A faulted or cancelled fetch returns here without setting
-                    // HasLoadedPresentations and without cleaning up the previous presentations.
-                    if (res.Status != TaskStatus.RanToCompletion) return;
+                    // A faulted or cancelled fetch logs any exception, marks loading as finished
+                    // and returns without cleaning up the previous presentations.
+                    if (res.Status != TaskStatus.RanToCompletion)
+                    {
+                        if (res.Exception != null)
+                        {
+                            _logger.Error(res.Exception);
+                        }
+                        HasLoadedPresentations = true;
+                        return;
+                    }
                     var newPresentations = res.Result;
                     // A null result still marks loading as finished and releases the previous
                     // presentations, but leaves _presentations unchanged.
@@ -382,10 +390,9 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     {
                         p.IsEnhancedSearchTestingEnabled = this.IsEnhancedSearchTestingEnabled;
                     }
-                    // The null-forgiving operator assumes _aiClient is set and that every loaded
-                    // presentation has a non-null Presentation, since Presentation is read without
-                    // a check.
-                    _aiClient!.UpdateListOfClmPresentationIds(_presentations.Where(x => x.Presentation.CanBeSentToAi).Select(x => x.PresId).ToList());
+                    // The null-forgiving operator assumes _aiClient is set. Presentations with a
+                    // null Presentation are skipped.
+                    _aiClient!.UpdateListOfClmPresentationIds(_presentations.Where(x => x.Presentation != null && x.Presentation.CanBeSentToAi).Select(x => x.PresId).ToList());
 
                     stp.Restart();
 
@@ -558,9 +565,9 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
         public IMediaLibraryClmPresentationViewModel GetPresentation(string presId)
         {
-            // Presentation is read without a null check here, whereas AllPresentations filters out
-            // entries with a null Presentation.
-            return _allPresentations.FirstOrDefault(p => p.Presentation.Id == presId);
+            // Entries with a null Presentation are skipped, as AllPresentations also filters them
+            // out.
+            return _allPresentations.FirstOrDefault(p => p.Presentation != null && p.Presentation.Id == presId);
         }
 
         public IReadOnlyList<LogicalPresentation> AllPresentations => _allPresentations.Where(p => p.Presentation != null).Select(p => p.Presentation).ToList();
