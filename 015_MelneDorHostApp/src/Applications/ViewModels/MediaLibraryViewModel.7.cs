@@ -507,8 +507,8 @@ namespace MelneDor.HostApp.Applications.ViewModels
         public void downloadPresWithTask(IMediaLibraryClmPresentationViewModel pres, out Task result)
         {
             // The caller always gets a Task. For a null presentation or a failure before the
-            // download starts, this Task is never started, so awaiting it would not finish.
-            result = new Task(() => {});
+            // download starts, this Task is already completed, so awaiting it returns at once.
+            result = Task.CompletedTask;
             if (pres == null) return;
             
             try
