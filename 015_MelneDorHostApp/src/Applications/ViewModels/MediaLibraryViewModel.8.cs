@@ -387,10 +387,29 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                         // The label candidates are narrowed by the same search, so the label and
                         // directory counts reflect both the filters and the search text.
-                        var presentationsForLabels = weightedSearch(_presentationCandidatesForLabels, searchText, splitWords).ToList();
+                        var labelSnapshot = new List<IMediaLibraryClmPresentationViewModel>();
+                        try
+                        {
+                            _PresentationsLock.EnterReadLock();
+                            labelSnapshot = _presentationCandidatesForLabels.ToList();
+                        }
+                        finally
+                        {
+                            _PresentationsLock.ExitReadLock();
+                        }
 
-                        _presentationCandidatesForLabels.Clear();
-                        _presentationCandidatesForLabels.AddRange(presentationsForLabels);
+                        var presentationsForLabels = weightedSearch(labelSnapshot, searchText, splitWords).ToList();
+
+                        try
+                        {
+                            _PresentationsLock.EnterWriteLock();
+                            _presentationCandidatesForLabels.Clear();
+                            _presentationCandidatesForLabels.AddRange(presentationsForLabels);
+                        }
+                        finally
+                        {
+                            _PresentationsLock.ExitWriteLock();
+                        }
                     }
                     else
                     {
