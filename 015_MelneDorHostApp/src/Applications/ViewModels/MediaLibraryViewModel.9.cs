@@ -167,9 +167,9 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                 _PresentationsLock.EnterWriteLock();
                 List<IMediaLibraryClmPresentationViewModel> searchedPresentations = null;
 
-                // A null id list means "no search", so the full list is restored. It is restored
-                // only when the shown list differs in size.
-                if (result.Item2 == null && SearchedAndFilteredPresentations.Count != Presentations.Count)
+                // A null id list means "no search", so the full list is restored. The visible list
+                // is rebuilt below only when its set of ids differs.
+                if (result.Item2 == null)
                 {
                     searchedPresentations = Presentations;
                 }
@@ -484,7 +484,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
                         }
                         else
                         {
-                            retVal = JsonConvert.DeserializeObject<ContentSearchResponse>(responseContent);
+                            retVal = JsonConvert.DeserializeObject<ContentSearchResponse>(responseContent) ?? new ContentSearchResponse(searchTerm);
 
                             // A total of zero gets its own dialog and a log entry with the raw
                             // response body.
