@@ -23,6 +23,7 @@ namespace MelneDor.HostApp.Presentation.Views
         /// </summary>
         private bool _isWindowHidden = false;
         private TransparentWindow _transparentWindow;
+        private bool _isCentered = false;
 
         public AppScreenSharingWindow() : base(Microsoft.UI.Xaml.ElementTheme.Default)
         {
@@ -124,6 +125,8 @@ namespace MelneDor.HostApp.Presentation.Views
         public new void Show()
         {
             _isWindowHidden = false;
+            // Each showing is centered once; later activations keep where the user moved it.
+            _isCentered = false;
             base.Show();
             showDesktopWindows();
         }
@@ -145,7 +148,11 @@ namespace MelneDor.HostApp.Presentation.Views
 
         private void AppScreenSharingWindow_OnActivated(object sender, WindowActivatedEventArgs args)
         {
-            WinUIEx.WindowExtensions.CenterOnScreen(this);
+            if (!_isCentered)
+            {
+                _isCentered = true;
+                WinUIEx.WindowExtensions.CenterOnScreen(this);
+            }
 
             // Activation can follow a hide request, so the window is hidden again to keep it
             // hidden.
