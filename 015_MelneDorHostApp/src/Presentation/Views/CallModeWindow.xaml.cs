@@ -145,9 +145,9 @@ namespace MelneDor.HostApp.Presentation.Views
 
         protected override void OnPointerMoved(PointerRoutedEventArgs e)
         {
-            // If this page still holds the pointer capture during a drag, the drag is ended and
+            // If this page no longer holds the pointer capture during a drag, the drag is ended and
             // the capture released.
-            if (PointerCaptures != null && PointerCaptures.Contains(e.Pointer) && _InDragMode && _grabbedDragPoint)
+            if ((PointerCaptures == null || !PointerCaptures.Contains(e.Pointer)) && _InDragMode && _grabbedDragPoint)
             {
                 // we lost the capture after the edge of the window (happens on x64)
 
