@@ -29,10 +29,10 @@ namespace MelneDor.HostApp.Presentation.Views
             set
             {
                 _viewmodel = value;
-                // The grid and page bindings run before the null check, so assigning null throws
-                // at the page VM lookup.
+                // The grid and page bindings run before the null check, so assigning null clears
+                // them.
                 ParentGrid.DataContext = _viewmodel;
-                ClmPlayerContainerPage.DataContext = _viewmodel.ClmPlayerContainerPageVM;
+                ClmPlayerContainerPage.DataContext = _viewmodel?.ClmPlayerContainerPageVM;
 
                 if (ViewModel != null)
                 {
