@@ -394,9 +394,6 @@ public partial class MediaLibraryView : IMediaLibraryView
 
     private void MediaLibraryView_Unloaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
-        Loaded   -= MediaLibraryView_Loaded;
-        Unloaded -= MediaLibraryView_Unloaded;
-
         _eventAggregator!.GetEvent<ReloadAdminColumnsEvent>().Unsubscribe(UpdateDataGridAdminColumns);
 
         CleanupRxDisposables();
@@ -1342,9 +1339,8 @@ public partial class MediaLibraryView : IMediaLibraryView
             x = null;
         });
         _rxDisposables.Clear();
-        // The list becomes null after cleanup, so AddRxDisposable throws if it is called again,
-        // for example after a second Loaded.
-        _rxDisposables = null;
+        // The list stays allocated after cleanup, so AddRxDisposable works again, for example
+        // after a second Loaded.
     }
 
     #endregion
@@ -1398,6 +1394,10 @@ public partial class MediaLibraryView : IMediaLibraryView
                 {
                     e.DragUI.SetContentFromSoftwareBitmap(softwareBitmap, new Windows.Foundation.Point(16, 16));
                 }
+            }
+            catch (Exception)
+            {
+                // The drag continues with the default preview.
             }
             finally
             {
