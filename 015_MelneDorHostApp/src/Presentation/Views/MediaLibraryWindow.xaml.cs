@@ -60,6 +60,7 @@ namespace MelneDor.HostApp.Presentation.Views
         private ContentDialog _currentDialog; // Track current dialog reference
         private readonly IEventAggregator _eventAggregator;
         private ToolTip _naviToolTip;
+        private int _busyStateVersion;
 
         public bool AllowClose { get; set; } = false;
 
@@ -681,6 +682,8 @@ namespace MelneDor.HostApp.Presentation.Views
         /// </summary>
         private async void OnBusyStateChanged(object sender, bool isBusy)
         {
+            int version = System.Threading.Interlocked.Increment(ref _busyStateVersion);
+
             if (!isBusy)
             {
                 await Task.Delay(100); // slight delay so the busy indicator doesn't flash up on long running process that reset
@@ -688,6 +691,12 @@ namespace MelneDor.HostApp.Presentation.Views
 
             await DispatcherHelper.CheckBeginInvokeOnUiAsync(() =>
             {
+                // A newer busy state has arrived since this one, so this one is dropped.
+                if (version != System.Threading.Volatile.Read(ref _busyStateVersion))
+                {
+                    return;
+                }
+
                 BusyOverlay.Visibility = isBusy ? Visibility.Visible : Visibility.Collapsed;
             });
         }
