@@ -65,10 +65,6 @@ public class FavoritesUtils : IFavoritesUtils
     {
         try
         {
-            // Cleared first so that a failing query leaves the cache null and the next access
-            // retries the load.
-            _favoritesData = null;
-
             var myFavs = GetSyncedFavorites();
             var mergedData = new List<content_preference__v>();
 
@@ -77,13 +73,15 @@ public class FavoritesUtils : IFavoritesUtils
 
             // Assigned only after the query returned, so readers never see a half-filled list from
             // this load.
-            _favoritesData = [];
-            _favoritesData.AddRange(mergedData);
+            _favoritesData = mergedData;
 
             return true;
         }
         catch (Exception ex)
         {
+            // Cleared so that a failing query leaves the cache null and the next access
+            // retries the load.
+            _favoritesData = null;
             _logger.Error(ex);
             return false;
         }
@@ -284,7 +282,6 @@ public class FavoritesUtils : IFavoritesUtils
     {
         lock (_favoritesDataLock)
         {
-            _favoritesData = null;
             LoadFavorites();
         }
     }
