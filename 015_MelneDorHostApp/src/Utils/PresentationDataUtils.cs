@@ -44,19 +44,22 @@ namespace MelneDor.HostApp.Utils
 			{
 				return null;
 			}
-			if (!this.loadIfNotLoaded())
+			lock (_presDataLock)
 			{
+				if (!this.loadIfNotLoaded())
+				{
+					return null;
+				}
+				if (!string.IsNullOrEmpty(presId) && _presData.ContainsKey(presId))
+				{
+					return _presData[presId];
+				}
+				else if (!string.IsNullOrEmpty(mobilePresId) && _presData.ContainsKey(mobilePresId))
+				{
+					return _presData[mobilePresId];
+				}
 				return null;
 			}
-			if (!string.IsNullOrEmpty(presId) && _presData.ContainsKey(presId))
-			{
-				return _presData[presId];
-			}
-			else if (!string.IsNullOrEmpty(mobilePresId) && _presData.ContainsKey(mobilePresId))
-			{
-				return _presData[mobilePresId];
-			}
-			return null;
 		}
 
 		/// <summary>
@@ -80,12 +83,15 @@ namespace MelneDor.HostApp.Utils
 			{
 				return false;
 			}
-			if (!this.loadIfNotLoaded())
+			lock (_presDataLock)
 			{
-				return false;
+				if (!this.loadIfNotLoaded())
+				{
+					return false;
+				}
+				return this._presData.ContainsKey(presId)
+					   || (!string.IsNullOrEmpty(mobilePresId) && this._presData.ContainsKey(mobilePresId));
 			}
-			return this._presData.ContainsKey(presId)
-				   || (!string.IsNullOrEmpty(mobilePresId) && this._presData.ContainsKey(mobilePresId));
 		}
 
 		/// <summary>
@@ -170,13 +176,16 @@ namespace MelneDor.HostApp.Utils
 				this._dataBaseService.ExecuteNonQuery(_dataBaseService.MainDbConn, insertStatement, queryParams.ToArray());                
 				// This check also loads the cache when it is not loaded yet, so the dictionary is
 				// filled before the write below.
-				if (this.IsPresDataRowExists(presentationData.id, presentationData.id))
+				lock (_presDataLock)
 				{
-					this._presData[presentationData.id] = presentationData;
-				}
-				else
-				{
-					this._presData.Add(presentationData.id, presentationData);
+					if (this.IsPresDataRowExists(presentationData.id, presentationData.id))
+					{
+						this._presData[presentationData.id] = presentationData;
+					}
+					else
+					{
+						this._presData.Add(presentationData.id, presentationData);
+					}
 				}
 				return true;
 			}
