@@ -216,14 +216,19 @@ namespace MelneDor.HostApp.Utils
                 options.Add(new WindowsTrayOption(index++, null, null));
             }
 
+            if (IsCallModeActive)
+            {
+                options.Add(new WindowsTrayOption(index++, ToggleBannerLabel, ToggleBannerCmd));
+                options.Add(new WindowsTrayOption(index++, EndCallLabel, EndCallCmd));
+            }
+
             if (!IsCallModeActive)
             {
                 options.Add(new WindowsTrayOption(index++, null, null));
                 options.Add(new WindowsTrayOption(index++, LogOutLabel, LogOutCmd));
             }
 
-            // This separator is always added. In call mode it can end up as the only entry, or
-            // directly follow another separator.
+            // This separator is always added. In call mode it follows the end call entry.
             options.Add(new WindowsTrayOption(index++, null, null));
 
             if (!IsCallModeActive)
