@@ -10,6 +10,6 @@ public struct DXGI_GAMMA_CONTROL
     public DXGI_RGB Scale;
 
     public DXGI_RGB Offset;
-    [MarshalAs(UnmanagedType.Struct)]
-    private DXGI_RGB GammaCurve;
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1025)]
+    private DXGI_RGB[] GammaCurve;
 }
