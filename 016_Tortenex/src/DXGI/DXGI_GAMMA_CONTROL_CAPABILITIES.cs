@@ -15,6 +15,6 @@ public struct DXGI_GAMMA_CONTROL_CAPABILITIES
     public float MinConvertedValue;
 
     public uint NumGammaControlPoints;
-    [MarshalAs(UnmanagedType.R4)]
-    private float ControlPointPositions;
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1025)]
+    private float[] ControlPointPositions;
 }
