@@ -32,5 +32,5 @@ public interface IDXGIAdapter1 : IDXGIAdapter
 
     new HRESULT CheckInterfaceSupport([In] ref Guid InterfaceName, out LARGE_INTEGER pUMDVersion);
 
-    HRESULT GetDesc1(DXGI_ADAPTER_DESC1 pDesc);
+    HRESULT GetDesc1(out DXGI_ADAPTER_DESC1 pDesc);
 }
