@@ -210,11 +210,17 @@ public struct D2D1_BLEND_DESCRIPTION
     public D2D1_BLEND destinationBlendAlpha;
     public D2D1_BLEND_OPERATION blendOperationAlpha;
     /// <summary>
-    /// Forces a four-byte float on the native side, keeping the struct at seven consecutive 32-bit
-    /// fields.
+    /// Forces a four-byte float on the native side. blendFactor is the first of four consecutive
+    /// float channels that together form the native four-element blend factor.
     /// </summary>
     [MarshalAs(UnmanagedType.R4)]
     public float blendFactor;
+    [MarshalAs(UnmanagedType.R4)]
+    public float blendFactor1;
+    [MarshalAs(UnmanagedType.R4)]
+    public float blendFactor2;
+    [MarshalAs(UnmanagedType.R4)]
+    public float blendFactor3;
 }
 public enum D2D1_BLEND_OPERATION : uint
 {
