@@ -24,6 +24,7 @@ namespace Direct2D
         new void GetFactory(out ID2D1Factory factory);
         void SetOpacity(float opacity);
         void SetTransform(D2D1_MATRIX_3X2_F transform);
+        [PreserveSig]
         float GetOpacity();
         void GetTransform(out D2D1_MATRIX_3X2_F transform);
     }
@@ -571,6 +572,7 @@ namespace Direct2D
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ID2D1OffsetTransform : ID2D1TransformNode
     {
+        [PreserveSig]
         new uint GetInputCount();
         void SetOffset(D2D1_POINT_2L offset);
         D2D1_POINT_2L GetOffset();
@@ -581,6 +583,7 @@ namespace Direct2D
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ID2D1BoundsAdjustmentTransform : ID2D1TransformNode
     {
+        [PreserveSig]
         new uint GetInputCount();
         void SetOutputBounds(ref D2D1_RECT_L outputBounds);
         void GetOutputBounds(out D2D1_RECT_L outputBounds);

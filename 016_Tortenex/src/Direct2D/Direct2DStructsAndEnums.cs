@@ -99,6 +99,7 @@ namespace Direct2D
             );
 
         /// Return the current opacity of the brush.
+        [PreserveSig]
         float GetOpacity();
 
         /// Return the current transform of the brush.
@@ -123,6 +124,7 @@ namespace Direct2D
     public interface ID2D1SourceTransform : ID2D1Transform, ID2D1TransformNode
     {
         /// Returns the number of transform inputs.
+        [PreserveSig]
         new UInt32 GetInputCount();
 
         /// Returns the required input rectangles needed to produce the given output
@@ -182,10 +184,10 @@ namespace Direct2D
         [PreserveSig]
         GlobalStructures.HRESULT AddSprites(
             [In] UInt32 spriteCount,
-            [In, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_RECT_F[] destinationRectangles,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_RECT_U[] sourceRectangles,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_COLOR_F_STRUCT[] colors,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_MATRIX_3X2_F_STRUCT[] transforms,
+            [In, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] D2D1_RECT_F[] destinationRectangles,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] D2D1_RECT_U[] sourceRectangles,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] D2D1_COLOR_F_STRUCT[] colors,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] D2D1_MATRIX_3X2_F_STRUCT[] transforms,
             [In] uint destinationRectanglesStride,
             [In] uint sourceRectanglesStride,
             [In] uint colorsStride,
@@ -197,10 +199,10 @@ namespace Direct2D
         GlobalStructures.HRESULT SetSprites(
             [In] UInt32 startIndex,
             [In] UInt32 spriteCount,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] D2D1_RECT_F[] destinationRectangles,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] D2D1_RECT_U[] sourceRectangles,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] D2D1_COLOR_F_STRUCT[] colors,
-            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] D2D1_MATRIX_3X2_F_STRUCT[] transforms,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_RECT_F[] destinationRectangles,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_RECT_U[] sourceRectangles,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_COLOR_F_STRUCT[] colors,
+            [In, Optional, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] D2D1_MATRIX_3X2_F_STRUCT[] transforms,
             [In] uint destinationRectanglesStride,
             [In] uint sourceRectanglesStride,
             [In] uint colorsStride,
@@ -550,6 +552,7 @@ namespace Direct2D
             [In] float dashOffset = 1f);
 
         /// Returns the number of dashes in the stroke's dash pattern.
+        [PreserveSig]
         uint GetStrokeDashesCount();
 
         /// Gets the properties of the brush used to paint the glyph's stroke.
@@ -950,6 +953,7 @@ namespace Direct2D
         /// <summary>
         /// Number of inputs this node accepts. Connection indexes must be below it.
         /// </summary>
+        [PreserveSig]
         uint GetInputCount();
     }
     /// <summary>

@@ -197,6 +197,7 @@ namespace Direct2D
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ID2D1ConcreteTransform : ID2D1TransformNode
     {
+        [PreserveSig]
         uint GetInputCount();
         GlobalStructures.HRESULT SetOutputBuffer(D2D1_BUFFER_PRECISION bufferPrecision, D2D1_CHANNEL_DEPTH channelDepth);
         void SetCached(bool isCached);

@@ -101,6 +101,7 @@ namespace Direct2D
 
 		void GetInput([In] uint index, [Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1Image input);
 
+		[PreserveSig]
 		uint GetInputCount();
 
 		void GetOutput([Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1Image outputImage);
