@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using GlobalStructures;
@@ -43,13 +44,18 @@ public interface ID2D1Factory6 :
     new HRESULT CreateDxgiSurfaceRenderTarget([In] nint dxgiSurface, [In] ref D2D1_RENDER_TARGET_PROPERTIES renderTargetProperties, [In, Out] ref ID2D1RenderTarget renderTarget);
     new HRESULT CreateDCRenderTarget([In] ref D2D1_RENDER_TARGET_PROPERTIES renderTargetProperties, [In, Out] ref ID2D1DCRenderTarget dcRenderTarget);
     new HRESULT CreateDevice([In] IDXGIDevice dxgiDevice, [Out] out ID2D1Device d2dDevice);
-    new HRESULT CreateStrokeStyle([In] D2D1_STROKE_STYLE_PROPERTIES1 strokeStyleProperties, [In] float dashes, [In] uint dashesCount, [Out] out ID2D1StrokeStyle1 strokeStyle);
+    new HRESULT CreateStrokeStyle([In] D2D1_STROKE_STYLE_PROPERTIES1 strokeStyleProperties, [In, MarshalAs(UnmanagedType.LPArray)] float[]? dashes, [In] uint dashesCount, [Out] out ID2D1StrokeStyle1 strokeStyle);
     new HRESULT CreatePathGeometry([Out] out ID2D1PathGeometry1 pathGeometry);
-    new HRESULT CreateDrawingStateBlock([In] D2D1_DRAWING_STATE_DESCRIPTION1 drawingStateDescription, [In] ref IDWriteRenderingParams textRenderingParams, [Out] out ID2D1DrawingStateBlock1 drawingStateBlock);
+    new HRESULT CreateDrawingStateBlock([In] D2D1_DRAWING_STATE_DESCRIPTION1 drawingStateDescription, [In] IDWriteRenderingParams textRenderingParams, [Out] out ID2D1DrawingStateBlock1 drawingStateBlock);
     /// <summary>
     /// The stream may be null, as the nullable IStream allows.
     /// </summary>
     new HRESULT CreateGdiMetafile([In] IStream? metafileStream, [Out] out ID2D1GdiMetafile metafile);
+    new HRESULT RegisterEffectFromStream([In] ref Guid classId, [In] IStream propertyXml, [In] nint bindings, [In] uint bindingsCount, [In] nint effectFactory);
+    new HRESULT RegisterEffectFromString([In] ref Guid classId, [In, MarshalAs(UnmanagedType.LPWStr)] string propertyXml, [In] nint bindings, [In] uint bindingsCount, [In] nint effectFactory);
+    new HRESULT UnregisterEffect([In] ref Guid classId);
+    new HRESULT GetRegisteredEffects([Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] Guid[]? effects, [In] uint effectsCount, [Out] out uint effectsReturned, [Out] out uint effectsRegistered);
+    new HRESULT GetEffectProperties([In] ref Guid effectId, [Out] out nint properties);
     /// <summary>
     /// Overloads differ only by out type; each maps to a distinct slot, so their declaration order
     /// is what selects the native method.
