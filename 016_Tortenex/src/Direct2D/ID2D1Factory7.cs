@@ -38,10 +38,15 @@ public interface ID2D1Factory7 :
     new HRESULT CreateDxgiSurfaceRenderTarget([In] nint dxgiSurface, [In] ref D2D1_RENDER_TARGET_PROPERTIES renderTargetProperties, [In, Out] ref ID2D1RenderTarget renderTarget);
     new HRESULT CreateDCRenderTarget([In] ref D2D1_RENDER_TARGET_PROPERTIES renderTargetProperties, [In, Out] ref ID2D1DCRenderTarget dcRenderTarget);
     new HRESULT CreateDevice([In] IDXGIDevice dxgiDevice, [Out] out ID2D1Device d2dDevice);
-    new HRESULT CreateStrokeStyle([In] D2D1_STROKE_STYLE_PROPERTIES1 strokeStyleProperties, [In] float dashes, [In] uint dashesCount, [Out] out ID2D1StrokeStyle1 strokeStyle);
+    new HRESULT CreateStrokeStyle([In] D2D1_STROKE_STYLE_PROPERTIES1 strokeStyleProperties, [In, MarshalAs(UnmanagedType.LPArray)] float[]? dashes, [In] uint dashesCount, [Out] out ID2D1StrokeStyle1 strokeStyle);
     new HRESULT CreatePathGeometry([Out] out ID2D1PathGeometry1 pathGeometry);
-    new HRESULT CreateDrawingStateBlock([In] D2D1_DRAWING_STATE_DESCRIPTION1 drawingStateDescription, [In] ref IDWriteRenderingParams textRenderingParams, [Out] out ID2D1DrawingStateBlock1 drawingStateBlock);
+    new HRESULT CreateDrawingStateBlock([In] D2D1_DRAWING_STATE_DESCRIPTION1 drawingStateDescription, [In] IDWriteRenderingParams textRenderingParams, [Out] out ID2D1DrawingStateBlock1 drawingStateBlock);
     new HRESULT CreateGdiMetafile([In] IStream? metafileStream, [Out] out ID2D1GdiMetafile metafile);
+    new HRESULT RegisterEffectFromStream([In] ref System.Guid classId, [In] IStream propertyXml, [In] nint bindings, [In] uint bindingsCount, [In] nint effectFactory);
+    new HRESULT RegisterEffectFromString([In] ref System.Guid classId, [In, MarshalAs(UnmanagedType.LPWStr)] string propertyXml, [In] nint bindings, [In] uint bindingsCount, [In] nint effectFactory);
+    new HRESULT UnregisterEffect([In] ref System.Guid classId);
+    new HRESULT GetRegisteredEffects([Out, MarshalAs(UnmanagedType.LPArray)] System.Guid[]? effects, [In] uint effectsCount, out uint effectsReturned, out uint effectsRegistered);
+    new HRESULT GetEffectProperties([In] ref System.Guid effectId, [Out] out nint properties);
     new HRESULT CreateDevice([In] IDXGIDevice dxgiDevice, [Out] out ID2D1Device1 d2dDevice1);
     new HRESULT CreateDevice([In] IDXGIDevice dxgiDevice, [Out] out ID2D1Device2 d2dDevice2);
     new HRESULT CreateDevice([In] IDXGIDevice dxgiDevice, [Out] out ID2D1Device3 d2dDevice3);
