@@ -29,11 +29,13 @@ public interface IDWriteBitmapRenderTarget
     );
 
     /// <summary>
-    /// GetMemoryDC and GetPixelsPerDip have no PreserveSig, so a failing HRESULT from either of
-    /// them is thrown as an exception.
+    /// GetMemoryDC and GetPixelsPerDip return their values directly rather than an HRESULT,
+    /// so both keep their native signatures.
     /// </summary>
+    [PreserveSig]
     IntPtr GetMemoryDC();
 
+    [PreserveSig]
     float GetPixelsPerDip();
 
     [PreserveSig]
