@@ -126,7 +126,7 @@ namespace Direct2D
 
 		GlobalStructures.HRESULT CreateBorderTransform([In] D2D1_EXTEND_MODE extendModeX, [In] D2D1_EXTEND_MODE extendModeY, [Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1BorderTransform transform);
 
-		GlobalStructures.HRESULT CreateOffsetTransform([In] ref    D2D1_POINT_2L offset, [Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1OffsetTransform transform);
+		GlobalStructures.HRESULT CreateOffsetTransform([In] D2D1_POINT_2L offset, [Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1OffsetTransform transform);
 
 		GlobalStructures.HRESULT CreateBoundsAdjustmentTransform([In] ref    D2D1_RECT_L outputRectangle, [Out] [MarshalAs(UnmanagedType.Interface)] out ID2D1BoundsAdjustmentTransform transform);
 
