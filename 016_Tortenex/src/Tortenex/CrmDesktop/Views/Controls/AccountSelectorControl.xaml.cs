@@ -86,6 +86,7 @@ public partial class AccountSelectorControl : UserControl
         }
 
         _deleteButton.Click -= DeleteButton_Click;
+        _deleteButton       =  null;
     }
 
     private void DeleteButton_Click(object sender, RoutedEventArgs e)
