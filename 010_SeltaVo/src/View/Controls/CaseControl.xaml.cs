@@ -17,21 +17,17 @@ namespace SeltaVo.View.Controls
 {
 	public sealed partial class CaseControl:UserControl
 	{
-		/// <summary>
-		/// Registered with null defaults; the getters cast to long and int, so a value must be set
-		/// before the getter is read.
-		/// </summary>
 		public static readonly DependencyProperty TotalValuelProperty = DependencyProperty.Register(
 			nameof(TotalValue),
 			typeof(long),
 			typeof(CaseControl),
-			new PropertyMetadata(null));
+			new PropertyMetadata(0L));
 
 		public static readonly DependencyProperty BoxesPerCaseProperty = DependencyProperty.Register(
 			nameof(BoxesPerCase),
 			typeof(int),
 			typeof(CaseControl),
-			new PropertyMetadata(null));
+			new PropertyMetadata(0));
 
 		public static readonly DependencyProperty UMTextProperty = DependencyProperty.Register(
 			nameof(UMText),

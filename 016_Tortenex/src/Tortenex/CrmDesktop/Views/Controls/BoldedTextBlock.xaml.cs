@@ -57,13 +57,13 @@ public sealed partial class BoldedTextBlock : UserControl
     }
 
     public static readonly DependencyProperty TextWrappingProperty =
-        DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(BoldedTextBlock), new PropertyMetadata(null));
+        DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(BoldedTextBlock), new PropertyMetadata(TextWrapping.NoWrap));
 
     public static readonly DependencyProperty MaxLinesProperty =
         DependencyProperty.Register("MaxLines", typeof(int), typeof(BoldedTextBlock), new PropertyMetadata(0));
 
     public static readonly DependencyProperty IsSearchResultProperty =
-        DependencyProperty.Register("IsSearchResult", typeof(bool), typeof(BoldedTextBlock), new PropertyMetadata(null));
+        DependencyProperty.Register("IsSearchResult", typeof(bool), typeof(BoldedTextBlock), new PropertyMetadata(false));
 
     public static readonly DependencyProperty SearchTextProperty =
         DependencyProperty.Register("SearchText", typeof(string), typeof(BoldedTextBlock), new PropertyMetadata(null));
