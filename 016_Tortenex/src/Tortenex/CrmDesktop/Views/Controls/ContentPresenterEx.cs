@@ -14,7 +14,7 @@ namespace Tortenex.CrmDesktop.Views.Controls
     {
         #region Fields
         public static readonly DependencyProperty TranslationZProperty =
-            DependencyProperty.Register("TranslationZ", typeof(double), typeof(ContentPresenterEx), new PropertyMetadata(null, OnTranslationZChanged));
+            DependencyProperty.Register("TranslationZ", typeof(double), typeof(ContentPresenterEx), new PropertyMetadata(0d, OnTranslationZChanged));
         #endregion
 
         #region Properties
