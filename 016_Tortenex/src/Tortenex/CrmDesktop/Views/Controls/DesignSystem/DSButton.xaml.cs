@@ -452,13 +452,13 @@ public sealed partial class DSButton : Button
 
         var typeValue = (DSButtonChevronType)args.NewValue;
         // The XAML chevron points down at angle 0 and rotates about its centre. Clockwise quarter
-        // turns give Right at 90, Up at 180 and Left at 270. Unknown values fall back to Down.
+        // turns give Left at 90, Up at 180 and Right at 270. Unknown values fall back to Down.
         button.ChevronRotateTransform.Angle = typeValue switch
         {
             DSButtonChevronType.Down => 0,
-            DSButtonChevronType.Right => 90,
+            DSButtonChevronType.Right => 270,
             DSButtonChevronType.Up => 180,
-            DSButtonChevronType.Left => 270,
+            DSButtonChevronType.Left => 90,
             _ => 0
         };
     }
