@@ -35,7 +35,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
             InitializeComponent();
         }
 
-        private IList _collection => (IList) MultiSelectComboBoxSource;
+        private IList _collection => MultiSelectComboBoxSource as IList ?? MultiSelectComboBoxSource?.Cast<object>().ToList();
 
         public IEnumerable MultiSelectComboBoxSource
         {
@@ -45,7 +45,8 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
 
         /// <summary>
         /// Unhooks the old source before reloading so a replaced collection no longer triggers
-        /// reloads. The new source is hooked only after the first load.
+        /// reloads. The new source is hooked only after the first load, and SelectedItems is
+        /// reapplied to its rows.
         /// </summary>
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -58,6 +59,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
                 }
 
                 genericComboBox.LoadItemsSource();
+                genericComboBox.SelectItems();
 
                 if (e.NewValue is INotifyCollectionChanged newCollection)
                 {
@@ -174,11 +176,12 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
             foreach (var item in SelectedItems)
             {
                 // GetPropValue returns the item itself when DisplayMemberPath is empty. A null
-                // property value makes ToString throw here.
+                // property value matches no row.
                 var comboBoxItem =
                     _multiSelectComboBoxDataItems.FirstOrDefault(i =>
+                        i.DisplayItemText != null &&
                         i.DisplayItemText == MultiSelectComboBoxDataItem.GetPropValue(item, DisplayMemberPath)
-                            .ToString());
+                            ?.ToString());
 
                 if (comboBoxItem != null)
                 {
@@ -192,6 +195,7 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
         private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             LoadItemsSource();
+            SelectItems();
         }
 
         /// <summary>
@@ -200,18 +204,20 @@ namespace Tortenex.CrmDesktop.Views.Controls.MultiSelectComboBox
         /// </summary>
         private void LoadItemsSource()
         {
+            _isUpdatingListViewSelectedItems = true;
             while (_multiSelectComboBoxDataItems.Count > 0)
             {
                 _multiSelectComboBoxDataItems.RemoveAt(0);
             }
+            _isUpdatingListViewSelectedItems = false;
 
             if (_collection == null)
             {
                 return;
             }
 
-            // The source is read through the IList cast, so a MultiSelectComboBoxSource that is
-            // only an IEnumerable fails here.
+            // The source is read through _collection, which copies a MultiSelectComboBoxSource
+            // that is only an IEnumerable into a list.
             foreach (var item in _collection)
             {
                 var newItem = new MultiSelectComboBoxDataItem(item, DisplayMemberPath);
