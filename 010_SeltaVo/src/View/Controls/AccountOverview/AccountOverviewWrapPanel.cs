@@ -72,10 +72,11 @@ namespace SeltaVo.View.Controls.AccountOverview
                     }
                     else
                     {
-                        // After the last child, the reported width is the whole available width,
-                        // not the width of the widest row, and the height of the final row is
-                        // added in.
-                        point.X = availableSize.Width;
+                        // After the last child, the reported width is the whole available width
+                        // when that width is finite (otherwise the width of the single unwrapped
+                        // row), not the width of the widest row, and the height of the final row
+                        // is added in.
+                        point.X = double.IsInfinity(availableSize.Width) ? point.X : availableSize.Width;
                         point.Y += currentRowHeight;
                     }
                     childIndex++;
@@ -101,7 +102,7 @@ namespace SeltaVo.View.Controls.AccountOverview
                     else
                     {
                         point.X += currentColumnWidth;
-                        point.Y = availableSize.Height;
+                        point.Y = double.IsInfinity(availableSize.Height) ? point.Y : availableSize.Height;
                     }
                     childIndex++;
                 }

@@ -105,9 +105,9 @@ public class TortenexWrapPanel : Panel
         }
         else
         {
-          // After the last child the desired width is the full available width, so the panel
-          // always asks for the whole width it was offered.
-          nextPoint.X = availableSize.Width;
+          // After the last child the desired width is the full available width when that width is
+          // finite; otherwise it is the width of the single unwrapped row.
+          nextPoint.X = double.IsInfinity(availableSize.Width) ? nextPoint.X : availableSize.Width;
           nextPoint.Y += maxLineHeight;
         }
 
@@ -142,8 +142,9 @@ public class TortenexWrapPanel : Panel
         else
         {
           nextPoint.X += maxLineWidth;
-          // The vertical case mirrors this: the last column asks for the full available height.
-          nextPoint.Y = availableSize.Height;
+          // The vertical case mirrors this: the last column asks for the full available height
+          // when it is finite.
+          nextPoint.Y = double.IsInfinity(availableSize.Height) ? nextPoint.Y : availableSize.Height;
         }
 
         i++;
