@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Microsoft.UI.Xaml.Data;
 
 namespace Tortenex.CrmDesktop.Views.Converters;
@@ -19,7 +20,7 @@ public class BooleanToOpacityConverter : IValueConverter
 
         // A numeric parameter replaces the 0.5 used for false, e.g. "0.2"; anything unparsable
         // keeps 0.5.
-        if (double.TryParse(parameter?.ToString(), out var newValue))
+        if (double.TryParse(parameter?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var newValue))
         {
             collapseValue = newValue;
         }

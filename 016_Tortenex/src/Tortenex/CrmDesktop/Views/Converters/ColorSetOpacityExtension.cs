@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Markup;
 using System;
+using System.Globalization;
 using Windows.UI;
 
 namespace Tortenex.CrmDesktop.Views.Converters;
@@ -36,7 +37,7 @@ public class ColorSetOpacityExtension : MarkupExtension
     private byte GetAlpha()
     {
         double alphaValue = 1.0;
-        if (!double.TryParse(Opacity, out alphaValue))
+        if (!double.TryParse(Opacity, NumberStyles.Float, CultureInfo.InvariantCulture, out alphaValue))
             alphaValue = 1.0;
 
         // Unparsable opacity resets to 1.0, out of range is clamped; the cast truncates, e.g. 0.5
