@@ -53,7 +53,7 @@ public class PresentationMediaTypeDisplayConverter : System.Windows.Data.IValueC
                     stringVal = "Video";
                     break;
                 case MediaType.Document:
-                    stringVal = "Website";
+                    stringVal = "Document";
                     break;
             }
         }
