@@ -1,3 +1,4 @@
+using System.Globalization;
 using SeltaVo.Localization;
 using Tortenex.CrmDesktop.Common.Features;
 using Tortenex.CrmDesktop.Views.Controls;
@@ -69,6 +70,24 @@ namespace Tortenex.CRMDesktop.Tests.Views
             Assert.Equal("\uE74D", FontIconGlyphLookup.LookupGlyph(FontIconType.Delete));
             Assert.Equal("\uE89F", FontIconGlyphLookup.LookupGlyph(FontIconType.ClosePane));
             Assert.Null(FontIconGlyphLookup.LookupGlyph(FontIconType.Unknown));
+        }
+
+        [Fact]
+        public void RgbaCssStringWritesTheAlphaWithADotWhateverTheCurrentCulture()
+        {
+            var current = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                var color = new global::Windows.UI.Color { A = 128, R = 10, G = 20, B = 30 };
+                Assert.Equal("rgba(10, 20, 30, 0.502)", color.ToRgbaCssString());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
         }
 
         private static (double, double) Dims(global::Windows.Foundation.Size size) => (size.Width, size.Height);

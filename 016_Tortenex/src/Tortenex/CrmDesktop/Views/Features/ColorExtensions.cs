@@ -8,6 +8,6 @@ public static class ColorExtensions
     {
         // Alpha becomes a 0–1 fraction with three decimals, e.g. A=128 gives 0.502.
         public string ToRgbaCssString() =>
-            $"rgba({color.R}, {color.G}, {color.B}, {color.A / 255.0:F3})";
+            System.FormattableString.Invariant($"rgba({color.R}, {color.G}, {color.B}, {color.A / 255.0:F3})");
     }
 }
