@@ -76,7 +76,8 @@ public partial class SlideListView : SlideListViewBase
             // Show correct header texts when user switches language in AppSettings
             ServiceLocator.Current.GetInstance<IMessageService>().WhenAnyValue(x => x.MessageUpdateCount)
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(_ => SetDataGridHeaders());
+                .Subscribe(_ => SetDataGridHeaders())
+                .DisposeWith(disposable);
         });
     }
 
