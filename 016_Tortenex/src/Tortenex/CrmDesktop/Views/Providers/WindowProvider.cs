@@ -372,7 +372,7 @@ namespace Tortenex.CrmDesktop.Views.Providers
                 var windowIds = Windows.Keys.ToList();
                 foreach (var id in windowIds)
                 {
-                    if (!Windows[id].TryGetTarget(out var target))
+                    if (Windows.TryGetValue(id, out var weakRef) && !weakRef.TryGetTarget(out var target))
                     {
                         Remove(id);
                     }
@@ -759,6 +759,14 @@ namespace Tortenex.CrmDesktop.Views.Providers
 
                 if (mediaLibraryWindow != null)
                     mediaLibraryWindow.IsShowingPrompt = false;
+            }
+
+            lock (_LockObj)
+            {
+                if (_activeDialog == contentDialog)
+                {
+                    _activeDialog = null;
+                }
             }
 
             parentWindow?.BringToFront();
