@@ -77,10 +77,10 @@ public static class PositionExtension
         if (main?.Content != null)
         {
             // Check if the Content is a FrameworkElement with a parent
-            if (main.Content is FrameworkElement { Parent: FrameworkElement } frameworkElement)
+            if (main.Content is FrameworkElement { Parent: FrameworkElement parentElement } && parentElement.XamlRoot != main)
             {
                 // This indicates the XAML Island is nested within a XAML Island, we need to find the root element
-                return GetXamlRoot(frameworkElement);
+                return GetXamlRoot(parentElement);
             }
         }
 
