@@ -114,16 +114,13 @@ public class ScreenUtils: IDisposable
     }
 
     /// <summary>
-    /// Reads a non-public field through reflection and returns 0 if that field is absent or the
-    /// read fails.
+    /// Reads the top of the window position and returns 0 if the read fails.
     /// </summary>
     public double GetWindowActualTop(Microsoft.UI.Xaml.Window window)
     {
         try
         {
-            return (double)typeof(Microsoft.UI.Xaml.Window)
-                .GetField("_actualTop", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(window);
+            return window.AppWindow.Position.Y;
         }
         catch (Exception e)
         {
