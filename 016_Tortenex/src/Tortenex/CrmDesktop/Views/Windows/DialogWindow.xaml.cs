@@ -71,14 +71,14 @@ public partial class DialogWindow : WindowBase
         {
             return;
         }
-        // Example: owner at X 100, width 800 gives center 500; this 400-wide window moves to X
-        // 300.
-        var ownerCenterX = ownerWindow.Position.X + (int)ownerWindow.Width / 2;
-        var ownerCenterY = ownerWindow.Position.Y + (int)ownerWindow.Height / 2;
+        // Position and Size are both in pixels. Example: owner at X 100, width 800 gives center
+        // 500; this 400-wide window moves to X 300.
+        var ownerCenterX = ownerWindow.Position.X + ownerWindow.Size.Width / 2;
+        var ownerCenterY = ownerWindow.Position.Y + ownerWindow.Size.Height / 2;
 
         var windowRect = new PointInt32(
-            ownerCenterX - (int)this.Width / 2,
-            ownerCenterY - (int)this.Height / 2);
+            ownerCenterX - this.Size.Width / 2,
+            ownerCenterY - this.Size.Height / 2);
 
         this.Move(windowRect);
     }

@@ -54,9 +54,9 @@ public class WindowBase : Window, IWindowBase {
 		_basePanel.Children.Add(_mainContent);
 		base.Content = _basePanel;
 
-		// SetTheme above already applied the override. The queued call then replaces it with the
+		// SetTheme above already applied any override. Without one, the queued call applies the
 		// application theme once the constructor is done and bound objects can dispatch.
-		if (overrideTheme != ElementTheme.Default) {
+		if (overrideTheme == ElementTheme.Default) {
 			// DestinationBaseWindows have some bound objects which require dispatch calls, so we want to change the theme after the window is fully constructed.
 
 			ForceOnUILow(() =>
@@ -835,11 +835,10 @@ public class WindowBase : Window, IWindowBase {
   /// <param name="centerOnOwner"></param>
   public void SetOwner(WindowBase ownerWindow, bool centerOnOwner = true, bool isModal = false) {
 	  if (ownerWindow != null) {
-		  // The owner's center comes from its position in pixels plus half its Width and Height,
-		  // which are in device-independent units. The two only match at 96 DPI; at 192 DPI a
-		  // 1000-unit-wide owner at X=0 gives a center of 500 pixels instead of 1000.
-		  int centerX = ownerWindow.Position.X + (int)ownerWindow.Width / 2;
-		  int centerY = ownerWindow.Position.Y + (int)ownerWindow.Height / 2;
+		  // The owner's center comes from its position in pixels plus half its size, also in
+		  // pixels.
+		  int centerX = ownerWindow.Position.X + ownerWindow.Size.Width / 2;
+		  int centerY = ownerWindow.Position.Y + ownerWindow.Size.Height / 2;
 		  this.SetOwner(WinRT.Interop.WindowNative.GetWindowHandle(ownerWindow), centerOnOwner, centerX, centerY);
 		  // Only a modal registers with its owner. That blocks the owner's input and its CanClose
 		  // until the modal closes.
@@ -896,7 +895,7 @@ public class WindowBase : Window, IWindowBase {
 		  if (centerOnOwner) {
 			  // The new position is the given center minus half this window's size, e.g. a center
 			  // of (800, 600) and a 400x300 window put the top-left at (600, 450).
-			  this.Move(new global::Windows.Graphics.PointInt32(centerX - ((int)this.Width / 2), centerY - ((int)this.Height / 2)));
+			  this.Move(new global::Windows.Graphics.PointInt32(centerX - (this.Size.Width / 2), centerY - (this.Size.Height / 2)));
 		  }
 	  }
   }
