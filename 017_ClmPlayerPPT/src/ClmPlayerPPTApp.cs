@@ -92,8 +92,8 @@ namespace ClmPlayerPPT
 
 			if (hideReferencingWindow)
 			{
-				// The referencing window is hidden before PowerPoint starts, so it stays hidden
-				// when Start returns false.
+				// The referencing window is hidden before PowerPoint starts, and it is shown again
+				// when no deck is found to open.
 				referencingWindow?.Hide();
 			}
 
@@ -108,6 +108,11 @@ namespace ClmPlayerPPT
 			string fileToOpenFullPath = GetPath();
 			if (string.IsNullOrWhiteSpace(fileToOpenFullPath))
 			{
+				ReleaseCOMObject(ref _pptInstance);
+				if (hideReferencingWindow)
+				{
+					referencingWindow?.Show();
+				}
 				return false;
 			}
 			_pptPresentations = _pptInstance.Presentations;
