@@ -23,6 +23,9 @@ namespace ZOOM_SDK_WRAP
                 RemoteControlStatusEventArgs e = new RemoteControlStatusEventArgs();
 				e.status = (int)status;
 				e.userID = userId;
+				EventHandler handler = eventHandler;
+				if (handler != null)
+					handler(this, e);
 				return;
 			}
 			
