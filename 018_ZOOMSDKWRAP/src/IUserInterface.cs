@@ -64,7 +64,13 @@ namespace ZOOM_SDK_WRAP
 			
 			public virtual void onParticipantListBtnClicked()
 			{
+				EventHandler handler = eventHandler;
                 ParticipantListBtnClickedEventArgs e = new ParticipantListBtnClickedEventArgs();
+				
+				if (null != handler)
+				{
+					handler(this, e);
+				}
 				return;
 			}
 		}
