@@ -52,9 +52,15 @@ namespace ZOOM_SDK_WRAP
 		/// </summary>
 		public virtual void onSpotlightVideoChangeNotification([MarshalAs(UnmanagedType.U1)] bool bSpotlight, UInt64 userID)
 		{
+		    EventHandler handler = eventHandler;
 		    SpotlightVideoChangedEventArgs e = new SpotlightVideoChangedEventArgs();
 			e.bSpotlight = bSpotlight;
 			e.userID = userID;
+
+			if(null != handler)
+			{
+				handler(this, e);
+			}
             return;
 		}
 
