@@ -23,6 +23,7 @@ namespace ZOOM_SDK_WRAP
             vanityID = vanityID_;
             hDirectShareAppWnd = hDirectShareAppWnd_;
             customer_key = customer_key_;
+            isDirectShareDesktop = isDirectShareDesktop_;
             isVideoOff = isVideoOff_;
             isAudioOff = isAudioOff_;
             isMyVoiceInMix = isMyVoiceInMix_;
