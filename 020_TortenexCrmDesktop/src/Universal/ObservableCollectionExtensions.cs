@@ -82,7 +82,7 @@ public static class ObservableCollectionExtensions
         // get the items we've added or removed this time around
 
         for (var i = oc.Count - 1;
-                 i >= 1;
+                 i >= 0;
                  i--)
         {
             var itemToCheck = oc[i];

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Tortenex.CrmDesktop.Universal;
 using Windows.Foundation.Collections;
@@ -39,6 +40,15 @@ namespace Tortenex.CRMDesktop.Tests.Universal
             items.ReplaceDumblogic(new List<string> { "x", "y" });
             Assert.Equal(new[] { "x", "y" }, items);
             Assert.Equal(1, raised);
+        }
+
+        [Fact]
+        public void ReplaceDropsAFirstItemThatIsNoLongerWanted()
+        {
+            var items = new ObservableCollection<string>(new[] { "a", "b" });
+
+            items.Replace(new[] { "b", "c" });
+            Assert.Equal(new[] { "b", "c" }, items);
         }
 
         [Fact]
