@@ -298,7 +298,7 @@ namespace DallaNor
             builder.Register<HttpMessageHandler>(
                     o =>
                     {
-                        return default;
+                        return new HttpClientHandler() { DefaultProxyCredentials = System.Net.CredentialCache.DefaultNetworkCredentials };
                     })
                 .SingleInstance();
             
