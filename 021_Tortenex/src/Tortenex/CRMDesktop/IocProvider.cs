@@ -197,9 +197,10 @@ public static class IOCProvider
             // This registers a factory, not a view model. Passing true resolves the DWM capture
             // view model and false resolves the screenshot one. Neither is a singleton, so every
             // call returns a new instance.
-            builder.Register<Func<bool, IWindowCaptureViewModel>>(o => isDwmEnabled =>
+            builder.Register<Func<bool, IWindowCaptureViewModel>>(o =>
             {
-                return isDwmEnabled ? o.Resolve<DvmWindowCaptureViewModel>() : o.Resolve<ScreenshotWindowCaptureViewModel>();
+                var context = o.Resolve<IComponentContext>();
+                return isDwmEnabled => isDwmEnabled ? context.Resolve<DvmWindowCaptureViewModel>() : context.Resolve<ScreenshotWindowCaptureViewModel>();
             });
             // One shared instance serves all six interfaces, so state set through one interface is
             // visible through the others. The last interface is fully qualified to select the one
