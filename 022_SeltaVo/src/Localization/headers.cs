@@ -89,6 +89,7 @@ namespace SeltaVo.Database
     public class DatabaseNewNameHelpers
     {
         private static long _counter = -1L;
+        private static readonly object _counterLock = new object();
 
         /// <summary>
         /// Resolved from the service locator on every access, so it always reflects the current
@@ -118,13 +119,24 @@ namespace SeltaVo.Database
 
         /// <summary>
         /// Same as the one-argument overload, but it always takes the next value from the given
-        /// connection and skips the in-memory counter. The calling code's own connection or lock
-        /// stays in charge.
+        /// connection and then moves the in-memory counter up to that value. The calling code's own
+        /// connection or lock stays in charge.
         /// </summary>
         public static string getNewName(string prefix, SQLite.SQLiteConnection conn)
         {
             string name = prefix;
             string counter = getNextCounterValue(conn);
+            long taken;
+            if (long.TryParse(counter, out taken))
+            {
+                lock (_counterLock)
+                {
+                    if (_counter >= 0L && taken > _counter)
+                    {
+                        _counter = taken;
+                    }
+                }
+            }
             for (int i = counter.Length; i < 9; i++)
             {
                 name += "0";
@@ -158,28 +170,31 @@ namespace SeltaVo.Database
         {
             // TryParse sets _counter to 0 when the database call returned an empty string. Later
             // calls then count from 1 in memory without going back to the table.
-            if (_counter < 0L)
+            lock (_counterLock)
             {
-                long.TryParse(getNextCounterValue(DbConnectionProvider.SqliteConn), out _counter);
-            }
-            else
-            {
-                _counter++;
-                // The insert runs on a separate task, so the caller does not wait on the database.
-                // The returned value comes only from the in-memory counter, not from this insert.
-                Task task = new Task(() =>
+                if (_counter < 0L)
                 {
-                    SQLite.SQLiteConnectionWithLock connection = DbConnectionProvider.SqliteConn;
-                    // Takes the connection's lock so this insert and the rowid read that follows
-                    // are not interleaved with other work on the shared connection.
-                    using (connection.Lock(true))
+                    long.TryParse(getNextCounterValue(DbConnectionProvider.SqliteConn), out _counter);
+                }
+                else
+                {
+                    _counter++;
+                    // The insert runs on a separate task, so the caller does not wait on the database.
+                    // The returned value comes only from the in-memory counter, not from this insert.
+                    Task task = new Task(() =>
                     {
-                        getNextCounterValue(connection);
-                    }
-                });
-                task.Start();
+                        SQLite.SQLiteConnectionWithLock connection = DbConnectionProvider.SqliteConn;
+                        // Takes the connection's lock so this insert and the rowid read that follows
+                        // are not interleaved with other work on the shared connection.
+                        using (connection.Lock(true))
+                        {
+                            getNextCounterValue(connection);
+                        }
+                    });
+                    task.Start();
+                }
+                return _counter.ToString();
             }
-            return _counter.ToString();
         }
 
         /// <summary>
