@@ -172,6 +172,8 @@ namespace SeltaVo.Service
             break;
         }
 
+        for (var ordinal = 0; ordinal < minLevel.Ordinal; ordinal++)
+          _loggingRule.DisableLoggingForLevel(NLog.LogLevel.FromOrdinal(ordinal));
         // Enables every level from minLevel up to Fatal; for example, Warning turns on Warn, Error
         // and Fatal.
         _loggingRule.EnableLoggingForLevels(minLevel, NLog.LogLevel.Fatal);
