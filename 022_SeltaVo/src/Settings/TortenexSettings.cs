@@ -1055,6 +1055,7 @@ namespace SeltaVo.Settings
             _acctRectypeIconMap = null;
             _NASBusinessResultFields = null;
             _NASPersonResultFields = null;
+            _GASPreviewFields = null;
             _assignAllTerr = null;
             _enableUserAssignedTerr = null;
             _DCRChangeRequestMode = null;
@@ -1062,6 +1063,7 @@ namespace SeltaVo.Settings
             _IMTouchEntryMode = null;
             _kitComponentsFixed = null;
             _supportNetworkAddressInheritance = null;
+            _addParentsToTerritory = null;
             _DCRAlertNumDays = null;
             _CRMManagedRecordTypes = null;
             _thirdPartyRecordTypes = null;

@@ -106,6 +106,17 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
         }
 
         [Fact]
+        public void ValuesDerivedFromTheSettingsAreDroppedWithThem()
+        {
+            _db.SqliteConn.Execute("ALTER TABLE network_settings__v ADD COLUMN add_parents_to_territory__v TEXT");
+            Assert.Equal(0, TortenexSettings.AddParentsToTerritory);
+            _db.SqliteConn.Execute("UPDATE network_settings__v SET add_parents_to_territory__v = '1'");
+
+            TortenexSettings.Clear();
+            Assert.Equal(1, TortenexSettings.AddParentsToTerritory);
+        }
+
+        [Fact]
         public void WithoutUserInfoNoSettingsLoadAndDefaultsApply()
         {
             _user = null;
