@@ -94,8 +94,7 @@ public class ZipUtils {
     // UNZIP route
 
     public static bool UnZipStream(DirectoryInfo folder, Stream zipStream) {
-        // The result reflects only the last entry extracted, so an earlier failed entry is hidden
-        // if a later one succeeds.
+        // The result is false if any entry fails to extract, even when later entries succeed.
         bool process = true;
         if (zipStream.Length > 0) {
             try {
@@ -107,7 +106,7 @@ public class ZipUtils {
                     // Directory entries have an empty Name and are skipped; their folders are
                     // created when a file inside them is extracted.
                     if (!string.IsNullOrWhiteSpace(entry.Name)) {
-                        process = ExtractFile(folder, entry);
+                        process &= ExtractFile(folder, entry);
                     }
                 }
             } catch (Exception) {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO.Compression;
 using System.Text.Json;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json.Linq;
@@ -60,5 +61,29 @@ public class CoreHelperTests
         var ids = new Dictionary<string, List<string>> { ["account__v"] = new() { "1", "2" } };
         var json = JsonSerializer.Serialize(new IdentityGetBatchRequest<Dictionary<string, List<string>>>(ids));
         Assert.Equal("{\"identities\":{\"account__v\":[\"1\",\"2\"]}}", json);
+    }
+
+    [Fact]
+    public void UnZipStream_FailsWhenAnEntryFailsEvenIfALaterOneIsWritten()
+    {
+        var folder = Directory.CreateTempSubdirectory("crm-unzip-");
+        try
+        {
+            using var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                archive.CreateEntry("pages/a.html");
+                // A file entry named like the folder just made cannot be written.
+                archive.CreateEntry("pages");
+                archive.CreateEntry("index.html");
+            }
+
+            Assert.False(ZipUtils.UnZipStream(folder, zip));
+            Assert.True(File.Exists(Path.Combine(folder.FullName, "index.html")));
+        }
+        finally
+        {
+            folder.Delete(true);
+        }
     }
 }
