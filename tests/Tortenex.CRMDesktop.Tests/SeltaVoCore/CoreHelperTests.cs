@@ -64,6 +64,21 @@ public class CoreHelperTests
     }
 
     [Fact]
+    public void RunSync_GivesTheCallerItsContextBackWhenTheTaskFails()
+    {
+        var before = SynchronizationContext.Current;
+        try
+        {
+            Assert.Throws<AggregateException>(() => AsyncHelpers.RunSync<int>(() => Task.FromException<int>(new InvalidOperationException("down"))));
+            Assert.Same(before, SynchronizationContext.Current);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(before);
+        }
+    }
+
+    [Fact]
     public void UnZipStream_FailsWhenAnEntryFailsEvenIfALaterOneIsWritten()
     {
         var folder = Directory.CreateTempSubdirectory("crm-unzip-");

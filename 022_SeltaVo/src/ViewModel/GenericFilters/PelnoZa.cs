@@ -233,9 +233,14 @@ namespace SeltaVo.Utils
             }, null);
             // Returns only after EndMessageLoop's item runs, which the finally block posts on both
             // success and failure.
-            synch.BeginMessageLoop();
-
-            SynchronizationContext.SetSynchronizationContext(oldContext);
+            try
+            {
+                synch.BeginMessageLoop();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(oldContext);
+            }
         }
 
         /// <summary>
@@ -264,8 +269,14 @@ namespace SeltaVo.Utils
                     synch.EndMessageLoop();
                 }
             }, null);
-            synch.BeginMessageLoop();
-            SynchronizationContext.SetSynchronizationContext(oldContext);
+            try
+            {
+                synch.BeginMessageLoop();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(oldContext);
+            }
             return ret;
         }
 
