@@ -392,8 +392,8 @@ TransactionContext TEXT)";
         }
 
         /// <summary>
-        /// createBTable appends "_b" to the created table, but the DROP below always targets the
-        /// name without the suffix. Returns false when there is no metadata or the create fails.
+        /// createBTable appends "_b" to the created table, and the DROP below targets the same
+        /// name. Returns false when there is no metadata or the create fails.
         /// </summary>
         public static bool createTable(string objectName, SQLite.SQLiteConnection conn, bool createBTable = true)
         {
@@ -441,7 +441,7 @@ TransactionContext TEXT)";
             var Cmd = new SQLiteCommand(conn);
             try
             {
-                Cmd.CommandText = "DROP TABLE IF EXISTS " + objectName;
+                Cmd.CommandText = "DROP TABLE IF EXISTS " + objectName + (createBTable ? "_b" : string.Empty);
                 Cmd.ExecuteNonQuery();
                 Cmd.CommandText = sb.ToString();
                 Cmd.ExecuteNonQuery();
@@ -997,6 +997,7 @@ ErrorCode TEXT)";
             }
             catch (Exception)
             {
+                result = "notok";
             }
             finally
             {
@@ -1036,6 +1037,7 @@ ErrorCode TEXT)";
             }
             catch (Exception)
             {
+                result = "notok";
             }
             finally
             {
@@ -1214,11 +1216,13 @@ ErrorCode TEXT)";
         public static bool CommitAccountAnalyticsChanges(bool bUpdateTS)
         {
             var metadataProvider = MetadataProvider;
+            bool success = true;
             using (SQLiteConnection conn = DbFunc.NewDbConn)
             {
                 conn.BeginTransaction();
                 using (SQLiteConnection analyticsConn = DbFunc.NewAnalyticsDbConn)
                 {
+                    analyticsConn.BeginTransaction();
                     try
                     {
                         // Handle the tables in the main DB first
@@ -1395,13 +1399,14 @@ ErrorCode TEXT)";
                             ;
                         }
 
+                        success = false;
                         return false;
                     }
                     finally
                     {
-                        // This block runs even after the catch has already rolled back and
-                        // returned false. In that case Commit is called on connections that are no
-                        // longer in a transaction, and that failure is only logged.
+                        // This block commits only when the merge above succeeded. A commit
+                        // failure is logged and the method then returns false.
+                        if (success)
                         try
                         {
                             if (bUpdateTS)
@@ -1415,13 +1420,13 @@ ErrorCode TEXT)";
                         {
                             Logger.WriteException("CommitAccountAnalyticsChanges", e);
                             ActivityLog.updateActionLog("SyncError", "", $"Error, Commit Analytics Changes failed. {e.StackTrace}", CommFunc.SyncId, "", "", "", "", ActivityLog.logid.GENERAL_EXCEPTION_ERROR);
+                            success = false;
                         }
                     }
                 }
             }
-            // This returns true whenever the catch did not run, including when the commit in
-            // finally failed.
-            return true;
+            // This returns false when the merge or a commit in finally failed.
+            return success;
         }
 
         public static void updateAccountTerritories(Dictionary<string, string> results)

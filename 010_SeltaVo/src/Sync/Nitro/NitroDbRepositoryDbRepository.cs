@@ -594,6 +594,7 @@ namespace SeltaVo.Sync.Nitro
             catch (Exception ex)
             {
                 Logger.WriteException("DoIntegrityCheck", ex);
+                result = "notok";
             }
             finally
             {
