@@ -208,13 +208,13 @@ namespace SeltaVo.Model.AOC
 
         /// <summary>
         /// Sorts newest due date first, with missing dates last. If neither item has a due date, it
-        /// returns 1 for either order, so the comparer is not symmetric for that pair.
+        /// returns 0, so the pair counts as equal.
         /// </summary>
         public static int SortByAOCDueDate(MContentAcknowledgement x, MContentAcknowledgement y)
         {
             if (!x.aoc_due_date__v.HasValue)
             {
-                return 1;
+                return y.aoc_due_date__v.HasValue ? 1 : 0;
             }
 
             if (!y.aoc_due_date__v.HasValue)
