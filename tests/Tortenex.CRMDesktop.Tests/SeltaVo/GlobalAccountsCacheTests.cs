@@ -56,6 +56,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
 
             cache.Delete();
             Assert.Null(cache.Query("A1"));
+            Assert.False(cache.IsCached("A1"));
             Assert.False(_logger.Fake.Calls.ContainsKey("WriteException"));
         }
 

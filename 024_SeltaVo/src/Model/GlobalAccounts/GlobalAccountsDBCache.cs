@@ -118,10 +118,11 @@ namespace SeltaVo.Model.GlobalAccounts
                 SQLiteCommand cmd = new SQLiteCommand(con);
                 try
                 {
-                    // Removes the rows but not the table, and the in-memory set is not cleared, so
-                    // IsCached can still return true for ids with no row.
+                    // Removes the rows but not the table, and clears the in-memory set so
+                    // IsCached returns false for ids whose rows were removed.
                     cmd.CommandText = "DELETE FROM " + _dbTableName;
                     cmd.ExecuteNonQuery();
+                    _cachedAccounts.Clear();
                 }
                 catch (Exception ex)
                 {
