@@ -873,15 +873,15 @@ namespace SeltaVo.Model
         {
             get
             {
-                // The summary is looked up once by id and cached. It assumes this account appears
-                // in the summaries, since no null check is made before reading PreferredLocation.
+                // The summary is looked up by id and cached once found. An account that is not in
+                // the summaries gives a null location.
                 if (_lookupData == null)
                 {
                     _lookupData = LookupDataFetcher.DataFetcher.GetAccountsSummaries()
                         .FirstOrDefault(x => x.MAcct.id == id);
                 }
 
-                return _lookupData.PreferredLocation;
+                return _lookupData?.PreferredLocation;
             }
         }
 
@@ -897,7 +897,7 @@ namespace SeltaVo.Model
                         _lookupData = LookupDataFetcher.DataFetcher.GetAccountsSummaries()
                             .FirstOrDefault(x => x.MAcct.id == id);
                     }
-                    _preferedAddress = _lookupData.PreferredAddress;
+                    _preferedAddress = _lookupData?.PreferredAddress;
                 }
                 return _preferedAddress;
             }
@@ -1305,8 +1305,8 @@ namespace SeltaVo.Model
 
         /// <summary>
         /// name__v and formatted_name__v are dereferenced without a null check, so both must be
-        /// set. The CJK fields are matched case-sensitively and must be non-null when cjk is true;
-        /// SearchAccount selects them only in that case.
+        /// set. The CJK fields are matched case-sensitively and skipped when null; SearchAccount
+        /// selects them only when cjk is true.
         /// </summary>
         public bool IsSearchHitWExtraFields(string searchString, bool cjk)
         {
@@ -1321,7 +1321,7 @@ namespace SeltaVo.Model
 
             if (cjk == true)
             {
-                if (this.account_search_firstlast__v.Contains(searchString) || this.account_search_lastfirst__v.Contains(searchString))
+                if (this.account_search_firstlast__v?.Contains(searchString) == true || this.account_search_lastfirst__v?.Contains(searchString) == true)
                 {
                     return true;
                 }
@@ -1588,7 +1588,7 @@ namespace SeltaVo.Model
             IDataService ds = DataServiceFactory.GetInstance();
 
             ds.ObjectName = "account__v";
-            ds.SelectFields = new HashSet<string>() { "id", "first_name_cda__v", "last_name_cda__v", "formatted_name__v", "furigana__v", "account_identifier__v" };
+            ds.SelectFields = new HashSet<string>() { "id", "name__v", "first_name_cda__v", "last_name_cda__v", "formatted_name__v", "furigana__v", "account_identifier__v" };
             if (isCJK == true)
             {
                 ds.SelectFields.Add("account_search_firstlast__v");
