@@ -87,7 +87,11 @@ namespace SeltaVo.Model
 			int retval = 0;
 			if (string.IsNullOrEmpty(this.name__v))
 			{
-				retval = 1;
+				retval = string.IsNullOrEmpty(other.name__v) ? 0 : 1;
+			}
+			else if (string.IsNullOrEmpty(other.name__v))
+			{
+				retval = -1;
 			}
 			else
 			{
