@@ -40,7 +40,10 @@ namespace SeltaVo.Model
 		/// </summary>
 		public int CompareTo(object other)
 		{
-			return this.name__v == null ? 1 : StringComparer.Ordinal.Compare(this.name__v, ((MAccountTerritory)other).name__v);
+			string otherName = ((MAccountTerritory)other).name__v;
+			if (this.name__v == null)
+				return otherName == null ? 0 : 1;
+			return otherName == null ? -1 : StringComparer.Ordinal.Compare(this.name__v, otherName);
 		}
 
 		/// <summary>
