@@ -1192,15 +1192,15 @@ namespace SeltaVo.Model
         }
 
         /// <summary>
-        /// Primary wins: if addr1 is primary the result is -1 even when addr2 is also primary. Name
-        /// order applies only when neither is primary. Null arguments are not checked.
+        /// Primary wins: a primary address sorts before a non-primary one. Name
+        /// order applies when both or neither are primary. Null arguments are not checked.
         /// </summary>
         public static int CompareByPrimaryAndName(MAddress addr1, MAddress addr2)
         {
-            if (addr1.primary_cda__v)
+            if (addr1.primary_cda__v && !addr2.primary_cda__v)
                 return -1;
 
-            if (addr2.primary_cda__v)
+            if (addr2.primary_cda__v && !addr1.primary_cda__v)
                 return 1;
 
             return SObject.CompareByName(addr1, addr2);
