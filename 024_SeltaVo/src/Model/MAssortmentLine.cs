@@ -119,8 +119,8 @@ namespace SeltaVo.Model
         /// <summary>
         /// Lines with a sorting__v value come before lines without one; ties, including both empty,
         /// fall back to section_label__v. With sorting 2 vs none the result is -1, and 3 vs 5 gives
-        /// -2 or another negative. A null other, or a null section_label__v on this line when the
-        /// fallback runs, throws.
+        /// -2 or another negative. A null other throws; a null section_label__v sorts before any
+        /// label.
         /// </summary>
         public int CompareTo(MAssortmentLine other)
         {
@@ -137,7 +137,7 @@ namespace SeltaVo.Model
                     return result;
                 }
             }
-            return this.section_label__v.CompareTo(other.section_label__v);
+            return string.Compare(this.section_label__v, other.section_label__v);
         }
 
         /// <summary>
