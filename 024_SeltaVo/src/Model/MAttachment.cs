@@ -484,7 +484,7 @@ namespace SeltaVo.Model
                         // Throws on malformed base64; the catch below turns any failure into a
                         // null image.
                         dataWriter.WriteBytes(Convert.FromBase64String(Body));
-                        dataWriter.StoreAsync().GetResults();
+                        dataWriter.StoreAsync().AsTask().GetAwaiter().GetResult();
                     }
 
                     var image = new BitmapImage();
@@ -874,7 +874,7 @@ namespace SeltaVo.Model
             // get byteArr and bytes.length
             try
             {
-                var fs = await inputFile.OpenStreamForReadAsync();
+                using var fs = await inputFile.OpenStreamForReadAsync();
                 if (fs != null)
                 {
                     // The cast assumes the file fits in an int; larger files overflow it.

@@ -251,7 +251,7 @@ namespace SeltaVo.ViewModel.EM.WalkIn
                     {
                         writer.WriteBytes(Convert.FromBase64String(body));
                         // Write the buffered data to the output stream.
-                        writer.StoreAsync().GetResults();
+                        writer.StoreAsync().AsTask().GetAwaiter().GetResult();
                     }
                     // Create the image and set its source to the memory-based stream
                     var imgBmp = new BitmapImage();
