@@ -2005,7 +2005,7 @@ namespace SeltaVo.Model
                     return;
                 }
 
-                _remote_meeting_type__v = newValue;
+                remote_meeting_type__v = newValue;
             }
         }
 
