@@ -20,12 +20,12 @@ namespace SeltaVo.Model
 
 			if (string.IsNullOrEmpty(this.name__v))
 			{
-				compareResult = 1;
+				compareResult = (other != null && string.IsNullOrEmpty(other.name__v)) ? 0 : 1;
 			}
 			else
 			{
-				// Throws if other is null; a null other.name__v compares as smaller.
-				compareResult = this.name__v.CompareTo(other.name__v);
+				// Throws if other is null; an empty or null other.name__v compares as greater.
+				compareResult = string.IsNullOrEmpty(other.name__v) ? -1 : this.name__v.CompareTo(other.name__v);
 			}
 			return compareResult;
 		}
