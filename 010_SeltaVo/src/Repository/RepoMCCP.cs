@@ -501,7 +501,7 @@ namespace SeltaVo.Repository
         var isFormattedName = metadataProvider.DoesFieldExist("account__v", "formatted_name__v");
         var currentUser = MetadataProvider.GetUserInfo();
 
-        var userLang = currentUser?.userLanguage.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false;
+        var userLang = currentUser?.userLanguage?.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false;
 
         string locationItemListQuery = string.Empty;
 

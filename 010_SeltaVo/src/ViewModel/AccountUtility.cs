@@ -63,7 +63,7 @@ namespace SeltaVo.ViewModel
             var userInfo = metadataProvider.GetUserInfo();
             // Matches any language code that starts with "ja" in any case, so "ja" and "ja_JP"
             // both count; a null user info yields false instead of throwing.
-            bool val =  userInfo?.userLanguage.ToUpper().StartsWith("JA") == true;
+            bool val =  userInfo?.userLanguage?.ToUpper().StartsWith("JA") == true;
 
             IsUserJapanese = val;
         }

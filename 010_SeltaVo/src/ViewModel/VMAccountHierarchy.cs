@@ -1082,7 +1082,7 @@ namespace SeltaVo.ViewModel
                         // Furigana is searched only when that field exists and the user's language
                         // starts with JA.
                         if (_metadataProvider.GetObjectField(AppConst.SF_CHILD_FURIGANA_FLD, AppConst.SF_CHILDACCOUNT_OBJ, true) != null
-                            && (_metadataProvider.GetUserInfo().userLanguage.StartsWith("JA", StringComparison.OrdinalIgnoreCase)))
+                            && (_metadataProvider.GetUserInfo().userLanguage?.StartsWith("JA", StringComparison.OrdinalIgnoreCase) == true))
                         {
                             _parentsFiltered = _allParents.Where(d =>
                                 d.Name.ToUpper().Contains(searchText)
@@ -1182,7 +1182,7 @@ namespace SeltaVo.ViewModel
             {
                 // The null-conditional makes a missing user info count as not Japanese.
                 if (_metadataProvider.GetObjectField(AppConst.SF_CHILD_FURIGANA_FLD, AppConst.SF_CHILDACCOUNT_OBJ, true) != null
-                    && (_metadataProvider.GetUserInfo()?.userLanguage.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false))
+                    && (_metadataProvider.GetUserInfo()?.userLanguage?.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false))
                 {
                     return d.Name.ToUpper().Contains(searchText)
                                 || (d.ChildAccountModel != null && !string.IsNullOrEmpty(d.ChildAccountModel.child_account_identifier__v) && d.ChildAccountModel.child_account_identifier__v.ToUpper().Contains(searchText))

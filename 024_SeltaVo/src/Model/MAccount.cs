@@ -1518,7 +1518,7 @@ namespace SeltaVo.Model
             }
 
             // And the user's language is Japanese
-            if (metadataProvider.GetUserInfo()?.userLanguage.StartsWith("JA", StringComparison.OrdinalIgnoreCase) == true)
+            if (metadataProvider.GetUserInfo()?.userLanguage?.StartsWith("JA", StringComparison.OrdinalIgnoreCase) == true)
             {
                 return true;
             }

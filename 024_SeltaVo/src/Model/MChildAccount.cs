@@ -528,7 +528,7 @@ namespace SeltaVo.Model
             }
 
             // A null user info, or a null userLanguage, yields false through the ?? operator.
-            if (metadataProvider.GetUserInfo()?.userLanguage.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false)
+            if (metadataProvider.GetUserInfo()?.userLanguage?.StartsWith("JA", StringComparison.OrdinalIgnoreCase) ?? false)
             {
                 return true;
             }

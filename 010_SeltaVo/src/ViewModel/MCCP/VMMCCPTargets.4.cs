@@ -67,7 +67,7 @@ namespace SeltaVo.ViewModel.MCCP
                     List<VMMCCPTarget> sortedTargets = null;
                     // The phonetic sort applies to any language code starting with "JA" in any
                     // case, such as "ja" or "JA_JP".
-                    bool isJapanese = _metadataProvider.GetUserInfo().userLanguage.StartsWith("JA",StringComparison.OrdinalIgnoreCase);
+                    bool isJapanese = _metadataProvider.GetUserInfo().userLanguage?.StartsWith("JA",StringComparison.OrdinalIgnoreCase) == true;
                     if (param.Ascending)
                     {
                         // The account-name column gets its own ordering only when child accounts

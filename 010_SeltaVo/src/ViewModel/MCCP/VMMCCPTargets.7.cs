@@ -613,7 +613,7 @@ namespace SeltaVo.ViewModel.MCCP
                     // either an account formatted name or both location and parent-child name. The
                     // other branch drops every target without an account formatted name, even
                     // child accounts that would sort by parent-child name.
-                    if(_metadataProvider.GetUserInfo().userLanguage.StartsWith("JA", System.StringComparison.OrdinalIgnoreCase) && VMMCCPTargets.IsChildAccountSupported)
+                    if(_metadataProvider.GetUserInfo().userLanguage?.StartsWith("JA", System.StringComparison.OrdinalIgnoreCase) == true && VMMCCPTargets.IsChildAccountSupported)
                     {
                         // Sort given the furigana and the display name
                         interactionList = interactionList.Where(x => x.Model != null && ((x.Account != null && !string.IsNullOrEmpty(x.Account.formatted_name__v)) || (!string.IsNullOrEmpty(x.Model.location__v) && !string.IsNullOrEmpty(x.Model.parent_child_name__v))))
