@@ -314,10 +314,11 @@ namespace SeltaVo.Model
 
                 if (iRes == 0)
                 {
-                    // An empty name always sorts after the other item, even when the other name is
-                    // also empty.
+                    // An empty name sorts after a non-empty name; two empty names are equal.
                     if (string.IsNullOrEmpty(this.name__v))
-                        return 1;
+                        return string.IsNullOrEmpty(other.name__v) ? 0 : 1;
+                    if (string.IsNullOrEmpty(other.name__v))
+                        return -1;
                     iRes = this.name__v.CompareTo(other.name__v);
                 }
             }
