@@ -67,9 +67,8 @@ namespace SeltaVo.Model
             }
             else
             {
-                // newValue is dereferenced without a null check, so a null new value throws here;
-                // a null original value becomes a null string.
-                ModifiedFields.Add(new Tuple<String, String, String>(fieldName, originalValue != null ? originalValue.ToString() : null, newValue.ToString()));
+                // A null original or new value becomes a null string.
+                ModifiedFields.Add(new Tuple<String, String, String>(fieldName, originalValue != null ? originalValue.ToString() : null, newValue != null ? newValue.ToString() : null));
             }
         }
 

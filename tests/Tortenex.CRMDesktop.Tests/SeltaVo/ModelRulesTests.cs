@@ -9,8 +9,8 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVo
 {
     /// <summary>
-    /// Rules the records keep themselves: the order account plans are listed in. The metadata (not
-    /// built yet) is a test double that knows no field.
+    /// Rules the records keep themselves: the order account plans are listed in, and the change
+    /// log of a product rating. The metadata (not built yet) is a test double that knows no field.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]
     public class ModelRulesTests
@@ -34,6 +34,16 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             plans.Reverse();
             plans.Sort();
             Assert.Equal(new[] { "Growth", "" }, plans.Select(p => p.name__v));
+        }
+
+        [Fact]
+        public void A_cleared_rating_is_logged_with_its_first_value()
+        {
+            var metrics = new MProductMetrics();
+            metrics.AddModifiedField("segment__c", "A", "B");
+            metrics.AddModifiedField("segment__c", "B", null);
+
+            Assert.Equal(Tuple.Create("segment__c", "A", (string)null), Assert.Single(metrics.ModifiedFields));
         }
     }
 }
