@@ -71,13 +71,17 @@
 
         /// <summary>
         /// Orders by external id ignoring case. A null own id or a null other sorts first, checked
-        /// before the other's id; a null other id sorts after.
+        /// before the other's id, and two null ids compare equal; a null other id sorts after.
         /// </summary>
         public int CompareTo(MSampleStateCredentialSetting other)
         {
-            if (this.external_id__v == null || other == null)
+            if (other == null)
             {
-                return -1;
+                return 1;
+            }
+            if (this.external_id__v == null)
+            {
+                return other.external_id__v == null ? 0 : -1;
             }
             if (other.external_id__v == null)
             {
