@@ -27,13 +27,16 @@ namespace SeltaVo.Model
         }
 
 		/// <summary>
-		/// Ordinal comparison by name. A territory with a null name always sorts after the other;
+		/// Ordinal comparison by name. A territory with a null name sorts after any named territory;
 		/// other must be an MTerritory or the cast throws. Example: "B" sorts before "a" because
 		/// uppercase letters have lower ordinals.
 		/// </summary>
 		public int CompareTo(object other)
 		{
-			return name__v is not null ? string.Compare(name__v, ((MTerritory) other).name__v, StringComparison.Ordinal) : 1;
+			var otherName = ((MTerritory) other).name__v;
+			if (name__v is null)
+				return otherName is null ? 0 : 1;
+			return otherName is not null ? string.Compare(name__v, otherName, StringComparison.Ordinal) : -1;
 		}
 
 		/// <summary>
