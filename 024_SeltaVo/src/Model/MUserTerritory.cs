@@ -43,10 +43,11 @@ namespace SeltaVo.Model
             // an object that is not an MUserTerritory throws an InvalidCastException.
             if (name__v != null)
             {
-                return StringComparer.Ordinal.Compare(name__v, ((MUserTerritory)other).name__v);
+                var otherName = ((MUserTerritory)other).name__v;
+                return otherName == null ? -1 : StringComparer.Ordinal.Compare(name__v, otherName);
             }
             else
-                return 1;
+                return other != null && ((MUserTerritory)other).name__v == null ? 0 : 1;
 
         }
 
