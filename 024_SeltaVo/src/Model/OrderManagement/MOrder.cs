@@ -1490,11 +1490,11 @@ namespace SeltaVo.Model.OrderManagement
                 return order1.delivery_rank__v.CompareTo(order2.delivery_rank__v);
             }
 
-            // An order without a delivery date falls back to CompareById, even when the other
-            // order has a date.
+            // Two orders without a delivery date fall back to CompareById; an order without a
+            // date sorts after one that has a date.
             if (!order1.delivery_date__v.HasValue)
             {
-                return CompareById(order1, order2);
+                return order2.delivery_date__v.HasValue ? 1 : CompareById(order1, order2);
             }
             else if (!order2.delivery_date__v.HasValue)
             {
