@@ -375,6 +375,7 @@ namespace SeltaVo.Repository
 
 				// Each child must select its reference field so that its rows can be attached to
 				// their parents in BuildSObjectsChildren.
+				if (child.Value.SelectFields == null) child.Value.SelectFields = new HashSet<string>();
 				child.Value.SelectFields.Add(child.Value.ReferenceField);
 			}
 
@@ -1488,9 +1489,9 @@ namespace SeltaVo.Repository
                     allIds.UnionWith(pair.Value);
                 }
                 
-                // MIFR rows are cascaded only for calls whose id is shorter than 20 characters.
+                // MIFR rows are cascaded only for calls whose id is longer than 20 characters.
                 // Fulfillments with status completed__v are kept.
-                if (sobject.SObjName == "call2__v" && sobject.id.Length < 20)
+                if (sobject.SObjName == "call2__v" && sobject.id.Length > 20)
                 {
                     //cascade the delete to MIFRs for only offline Calls. This is needed when a user deletes a line from an offline call with an inserted MIFR
                     foreach (var mifr in RepoMedicalInqFF.GetMIFRs(sobject.id, sobject.mobile_id__v))

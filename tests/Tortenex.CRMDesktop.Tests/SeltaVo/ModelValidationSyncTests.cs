@@ -133,6 +133,28 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Assert.Equal(1, conn.ExecuteScalar<int>("SELECT COUNT(*) FROM preferences__v"));
         }
 
+        [Fact]
+        public void A_record_loads_with_its_children_when_the_child_service_names_no_fields()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE preferences__v (id TEXT PRIMARY KEY, name__v TEXT, mobile_id__v TEXT, IsNew_vod TEXT, user__v TEXT, last_view_used__v TEXT)");
+            conn.Execute("INSERT INTO preferences__v (id, user__v, last_view_used__v) VALUES ('P1', 'U1', ''), ('P2', 'U1', 'P1')");
+            var describe = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetDescribeObjectResult("preferences__v");
+            describe.Fields = describe.Fields.Append(new Field { Name = "id", Type = FieldType.Id }).ToArray();
+            describe.ChildRelationships = new[] { new ChildRelationship { Name = "a__vr", ChildObject = "preferences__v", Field = "last_view_used__v" } };
+            var service = DataServiceFactory.GetInstance();
+            service.ObjectName = "preferences__v";
+            service.WhereClause = "id = 'P1'";
+            var child = DataServiceFactory.GetInstance();
+            child.ObjectName = "preferences__v";
+            service.AddChild("a__vr", child);
+
+            service.Execute();
+
+            var parent = Assert.Single(service.GetSObjects());
+            Assert.Equal("P2", Assert.Single(parent.Children["a__vr"]).id);
+        }
+
         public class PrefRow
         {
             public string id { get; set; }
