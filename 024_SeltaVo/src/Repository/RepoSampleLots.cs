@@ -211,7 +211,7 @@ namespace SeltaVo.Repository
             }
             // This returns the cached list itself, not a copy, so changes made by the caller show
             // up in the cache.
-            return _sampleLots[sample];
+            return _sampleLots.TryGetValue(sample, out var lots) ? lots : new List<MSampleLot>();
         }
 
         public static MSampleLot GetSampleLotByName(string sample, string lot)

@@ -155,6 +155,21 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Assert.Equal("P2", Assert.Single(parent.Children["a__vr"]).id);
         }
 
+        [Fact]
+        public void Lots_asked_for_by_product_id_without_a_product_field_are_an_empty_list()
+        {
+            RepoSampleLots.Clear();
+            try
+            {
+                // The lot object has no product__v field here, so no lot can match a product id.
+                Assert.Empty(RepoSampleLots.GetSampleLots("PROD-1", matchingId: true));
+            }
+            finally
+            {
+                RepoSampleLots.Clear();
+            }
+        }
+
         public class PrefRow
         {
             public string id { get; set; }
