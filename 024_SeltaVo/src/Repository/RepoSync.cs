@@ -370,8 +370,8 @@ namespace SeltaVo.Repository {
                     } else { //Since we are looping over these tables, they can't be empty
                         // Empty placeholders so the later NOT IN subqueries and the swap loop
                         // still find these tables.
-                        conn.Execute("CREATE TABLE KeyMessagesWithShared_b AS Select * from key_message__v WHERE 0 = 1");
-                        conn.Execute("CREATE TABLE InValidSharedKeyMessageIds_b AS Select * from key_message__v WHERE 0 = 1");
+                        conn.Execute("CREATE TABLE KeyMessagesWithShared_b AS Select * from CombinedKeyMessages WHERE 0 = 1");
+                        conn.Execute("CREATE TABLE InValidSharedKeyMessageIds_b AS Select * from CombinedKeyMessages WHERE 0 = 1");
                     }
 
                     // A slide is inactive when its key message is absent, deleted, expired, points
