@@ -97,7 +97,7 @@ namespace SeltaVo.Sync
         /// <summary>
         /// The data contract serializer does not run field initializers, so a payload missing a
         /// collection would leave it null. This resets each one to empty so clearFlags can
-        /// enumerate without null checks. FollowupTaskIds is not reset here.
+        /// enumerate without null checks.
         /// </summary>
         [OnDeserialized()]
         private void OnDeserialized(StreamingContext c)
@@ -115,6 +115,8 @@ namespace SeltaVo.Sync
                 _discussionIds = new Dictionary<string, bool>();
             if (_taskData == null)
                 _taskData = new List<Dictionary<string, string>>();
+            if (_followupTaskIds == null)
+                _followupTaskIds = new Dictionary<string, bool>();
             if (_surveyIds == null)
                 _surveyIds = new Dictionary<string, bool>();
             if (_keyMessageIds == null)
