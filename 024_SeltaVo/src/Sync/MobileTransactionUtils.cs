@@ -175,14 +175,14 @@ namespace SeltaVo.Sync
                 // written as a decimal.
                 if (field.IsSystemInt32 && int.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out intValue))
                 {
-                    formattedValue = intValue.ToString();
+                    formattedValue = intValue.ToString(CultureInfo.InvariantCulture);
                 }
                 // Verify value is correct format. Need it not in local format since stored in DB
                 else if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out i))
                 {
                     if (field.IsPercent)
                         i *= 100;
-                    formattedValue = i.ToString();
+                    formattedValue = i.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace SeltaVo.Sync
                     // non-empty reference decides the type.
                     if (data.ContainsKey("account__v") && !string.IsNullOrEmpty(data["account__v"]))
                     {
-                        if (!IsPersonAccount(data["account__v"], conn))
+                        if (IsPersonAccount(data["account__v"], conn))
                         {
                             data["attendee_type__v"] = "person_account__v";
                         }
@@ -3423,7 +3423,8 @@ namespace SeltaVo.Sync
                             originalMobileId = dict["mobile_id__v"];
 
                         dict["id"] = newCallId;                 
-                        dict["mobile_id__v"] = newCallId;
+                        if (dict.ContainsKey("mobile_id__v"))
+                            dict["mobile_id__v"] = newCallId;
                         dict["IsNew_vod"] = "true";
 
                         // need to set entity_reference_id

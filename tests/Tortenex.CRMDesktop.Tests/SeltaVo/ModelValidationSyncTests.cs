@@ -1,3 +1,4 @@
+using System.Globalization;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
@@ -167,6 +168,37 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             finally
             {
                 RepoSampleLots.Clear();
+            }
+        }
+
+        [Fact]
+        public void A_number_default_is_written_in_invariant_form_whatever_the_user_culture()
+        {
+            _formulas["quantity__v"] = "1,5";
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", MobileTransactionUtils.getDefaultValue("call2__v", new Field { Name = "quantity__v", Type = FieldType.Number }));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void An_uploaded_attendee_without_a_type_takes_the_type_of_its_account()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE account__v (id TEXT PRIMARY KEY, ispersonaccount__v TEXT)");
+            conn.Execute("INSERT INTO account__v (id, ispersonaccount__v) VALUES ('A-PERSON', 'true'), ('A-GROUP', 'false')");
+
+            foreach (var (account, type) in new[] { ("A-PERSON", "person_account__v"), ("A-GROUP", "group_account__v") })
+            {
+                var data = new Dictionary<string, string> { ["entity_reference_id__v"] = "", ["attendee_type__v"] = "", ["account__v"] = account };
+                MobileTransactionUtils.setEntityReference(conn, ref data, "call2__v");
+                Assert.Equal(type, data["attendee_type__v"]);
             }
         }
 
