@@ -1562,12 +1562,12 @@ namespace SeltaVo.Sync
                                 }
                                 else
                                 {
-                                    cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                    cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                                 }
                             }
                             else
                             {
-                                cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                             }
                         }
                         else if (pair.Key.Equals("parent_address__v"))
@@ -1581,17 +1581,17 @@ namespace SeltaVo.Sync
                                 }
                                 else
                                 {
-                                    cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                    cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                                 }
                             }
                             else
                             {
-                                cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                             }
                         }
                         else
                         {
-                            cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                            cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                         }
                     }
                 }
@@ -1654,12 +1654,12 @@ namespace SeltaVo.Sync
                                 }
                                 else
                                 {
-                                    cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                    cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                                 }
                             }
                             else
                             {
-                                cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                             }
                         }
                         else if (pair.Key.Equals("parent_address__v"))
@@ -1673,17 +1673,17 @@ namespace SeltaVo.Sync
                                 }
                                 else
                                 {
-                                    cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                    cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                                 }
                             }
                             else
                             {
-                                cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                                cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                             }
                         }
                         else
                         {
-                            cmd.Bind(":" + i.ToString(), MetadataProvider.EscapeSingleQuotes(pair.Value));
+                            cmd.Bind(":" + i.ToString(), pair.Value ?? string.Empty);
                         }
                     }
                 }

@@ -712,10 +712,10 @@ namespace SeltaVo.Sync
                             // fields give "(IsNew_vod,a,b) values ('true',:1,:2)".
                             query.Append("," + DBUtils.Esc(field.Key));
                             values.Append(",:" + count);
-                            // The insert path also escapes single quotes, even though the value is
-                            // bound as a parameter. The update path below binds the raw value.
+                            // The value is bound as a parameter, so it is passed as is. The update
+                            // path below binds the raw value as well.
                             // Keep the two paths in mind together when changing either.
-                            cmd.Bind(":" + count.ToString(), MetadataProvider?.EscapeSingleQuotes(value) ?? String.Empty);
+                            cmd.Bind(":" + count.ToString(), value ?? String.Empty);
                             count++;
                         }
                     }
@@ -745,6 +745,8 @@ namespace SeltaVo.Sync
                     {
                         Logger.WriteException("reapply create", e);
                         Logger.Info("Failed SQL", cmd.CommandText);
+                        cmd.Dispose();
+                        return false;
                     }
 
                     cmd.Dispose();

@@ -6,9 +6,11 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Database;
 using SeltaVo.Metadata;
 using SeltaVo.Repository;
+using SeltaVo.Service;
 using SeltaVo.Model;
 using SeltaVo.Sync;
 using SeltaVo.Validation;
+using SeltaVo.Validation.SearchFilter;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Utilities;
 using Tortenex.CrmDesktop.Services.Core;
@@ -26,6 +28,8 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
         private readonly string _folder = Directory.CreateTempSubdirectory("crm-024-").FullName;
         private readonly DbConnectionProvider _db;
         private readonly Dictionary<string, string> _formulas = new Dictionary<string, string>();
+        private bool _onLayout;
+        private readonly Dictionary<string, Field> _fields = new Dictionary<string, Field>();
 
         public ModelValidationSyncTests()
         {
@@ -42,13 +46,18 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             };
             var metadata = Fake<IMetadataProvider>.Create(
                 ("GetDefaultValueFormula", a => _formulas.GetValueOrDefault((string)a[1])),
+                ("GetFieldDefn", a => a[1] is string field ? _fields.GetValueOrDefault(field) : null),
+                ("EscapeSingleQuotes", a => ((string)a[0])?.Replace("'", "''") ?? string.Empty),
                 ("GetDescribeObjectResult", a => (string)a[0] == "preferences__v" ? preferences : null),
                 ("GetSysFields", _ => new[] { "created_by__v" }),
-                ("GetUserInfo", _ => new GetUserInfoResult { userId = "U1" }));
+                ("GetUserInfo", _ => new GetUserInfoResult { userId = "U1" }),
+                ("IsFieldOnEditLayout", _ => _onLayout));
             var builder = new ContainerBuilder();
             builder.RegisterInstance(folders).As<ICommonFolderPathProvider>();
             builder.RegisterInstance(_db).As<IDbConnectionProvider>();
             builder.RegisterInstance(metadata.Service).As<IMetadataProvider>();
+            builder.RegisterType<SearchFilterHelpers>().As<ISearchFilterHelpers>();
+            builder.RegisterInstance(Fake<IMetadataDbService>.Create(("DoesTableExist", _ => true)).Service).As<IMetadataDbService>();
             var locator = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => locator);
             // Change notifications go through the dispatcher helper (test mode: run inline).
@@ -202,6 +211,38 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             }
         }
 
+        [Fact]
+        public void A_failed_record_that_is_reapplied_keeps_its_apostrophes_as_typed()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE preferences__v (id TEXT PRIMARY KEY, mobile_id__v TEXT, IsNew_vod TEXT, last_view_used__v TEXT)");
+            DatabaseFunc.createAddLogTable(conn);
+            _fields["last_view_used__v"] = new Field { Name = "last_view_used__v", Type = FieldType.String };
+            var failed = new ObjectSync { SObjectType = "preferences__v" };
+            failed.Data["id"] = "M-0000000000-0000000000-1";
+            failed.Data["last_view_used__v"] = "My 'Accounts'";
+
+            Assert.True(failed.reapply(conn, false));
+
+            Assert.Equal("My 'Accounts'", conn.ExecuteScalar<string>("SELECT last_view_used__v FROM preferences__v"));
+        }
+
+        [Fact]
+        public void A_changed_order_without_a_mobile_id_does_not_take_other_pending_orders_as_its_children()
+        {
+            var conn = _db.SqliteConn;
+            conn.Execute("CREATE TABLE order__v (id TEXT PRIMARY KEY, mobile_id__v TEXT, parent_order__v TEXT, IsNew_vod TEXT, IsChanged_vod TEXT)");
+            conn.Execute("CREATE TABLE order_line__v (id TEXT PRIMARY KEY, order__v TEXT, IsNew_vod TEXT, IsChanged_vod TEXT)");
+            conn.Execute("INSERT INTO order__v VALUES ('O-SERVER', '', '', 'false', 'true'), ('O-NEW-000000000000000001', 'O-NEW-000000000000000001', '', 'true', 'false')");
+            foreach (var field in new[] { "mobile_id__v", "parent_order__v" })
+                _fields[field] = new Field { Name = field, Type = FieldType.String };
+
+            var orders = OrderObject.getOrderTransactionIds(conn);
+
+            Assert.Equal(new[] { "O-NEW-000000000000000001", "O-SERVER" }, orders.Select(o => o.Id).OrderBy(id => id));
+            Assert.All(orders, o => Assert.Empty(o.ChildOrders));
+        }
+
         public class PrefRow
         {
             public string id { get; set; }
@@ -234,6 +275,36 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             record.SetFieldDefaultValue(new Field { Name = "name__v", Type = FieldType.String });
 
             Assert.Equal("kept", record.name__v);
+        }
+
+        private static object Evaluate(string formula, SObject record = null) =>
+            ParsingEngine.ParseValidationString(formula).Result(record ?? new SObject { SObjName = "call2__v" });
+
+        [Fact]
+        public void Formula_comments_weekday_and_text_functions_give_the_expected_text()
+        {
+            // "//" inside a quoted constant is text; a comment on the last line has no newline.
+            Assert.Equal("http://xy", Evaluate("\"http://x\" // a link\n & \"y\" // the end"));
+            Assert.Equal(((int)DateTime.Now.DayOfWeek + 1).ToString(), Evaluate("TEXT(WEEKDAY())"));
+            Assert.Equal("bc", Evaluate("MIDDLE(\"abc\", 2, 10)"));
+            Assert.Equal("  ab|ab  ", Evaluate("LPAD(\"ab\", 4, \"\") & \"|\" & RPAD(\"ab\", 4, \"\")"));
+        }
+
+        [Fact]
+        public void A_field_hidden_on_one_record_gives_null_and_does_not_blank_the_next_record()
+        {
+            // hidden__v is not in the user's metadata, so a blank value on the layout reads as a hidden field.
+            _onLayout = true;
+            var blank = new MPreferences { id = "P1" };
+            Assert.Null(Evaluate("DAY(hidden__v)", blank));
+            var rule = ParsingEngine.ParseValidationString("UPPER(hidden__v)");
+            Assert.Null(rule.Result(blank));
+
+            rule.ClearErrorInfo();
+
+            var filled = new MPreferences { id = "P2" };
+            filled.SetValue("hidden__v", "kept");
+            Assert.Equal("KEPT", rule.Result(filled));
         }
 
         [Fact]
