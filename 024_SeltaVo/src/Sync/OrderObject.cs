@@ -100,7 +100,7 @@ namespace SeltaVo.Sync
             var order = getOrderObjectDetailsRTS(id, isNew, ifo);
             // Only orders flagged as master gather their children. A child order is loaded as its
             // own object only when it reaches this method as a top-level id.
-            if (order.ParentTransaction.Data.ContainsKey("master_order__v") && order.ParentTransaction.Data["master_order__v"] == StringValues.TrueValue)
+            if (order.ParentTransaction != null && order.ParentTransaction.Data.ContainsKey("master_order__v") && order.ParentTransaction.Data["master_order__v"] == StringValues.TrueValue)
             {
                 try
                 {
@@ -894,10 +894,9 @@ namespace SeltaVo.Sync
             {
                 command.CommandText = $"SELECT {MetaData.Object.Id}, {MetaData.Object.MobileId} ,{MetaData.Object.IsNew}, {MetaData.Object.IsChanged} FROM {MetaData.Order.EntityDef} WHERE ({MetaData.Order.parent_order} = ? OR {MetaData.Order.parent_order} = ?)";
                 command.Bind(orderIfo.Id);
-                // A null mobile id is bound as an empty string, which only matches top-level
-                // orders. The IsNew and IsChanged filter added below drops any of those that are
-                // not pending.
-                command.Bind(orderIfo.MobileId ?? string.Empty);
+                // A null or empty mobile id is replaced by the order id, so that top-level
+                // orders with an empty parent_order are not matched.
+                command.Bind(string.IsNullOrEmpty(orderIfo.MobileId) ? orderIfo.Id : orderIfo.MobileId);
             }
             else
             {
