@@ -104,6 +104,8 @@ namespace SeltaVo.Sync
         {
             if (_childCalls == null)
                 _childCalls = new Dictionary<string, bool>();
+            if (_childMobile == null)
+                _childMobile = new List<string>();
 
             if (_sampleIds == null)
                 _sampleIds = new Dictionary<string, bool>();

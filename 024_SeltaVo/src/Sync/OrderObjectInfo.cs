@@ -69,6 +69,10 @@ namespace SeltaVo.Sync
             {
                 _lineIds = new Dictionary<string, bool>();
             }
+            if (_childMobile == null)
+            {
+                _childMobile = new List<string>();
+            }
         }
 
         /// <summary>
