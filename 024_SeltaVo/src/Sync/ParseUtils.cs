@@ -976,7 +976,7 @@ namespace SeltaVo.Sync
                 }
             }
 
-            if (objectName.Equals("call2__v") && CommFunc.SyncStats.Calls > 0)
+            if (objectName.Equals("call2__v") && CommFunc.SyncStats != null && CommFunc.SyncStats.Calls > 0)
             {
 				ActivityLog.updateActionLog("Sync", "", "Receiving " + CommFunc.SyncStats.Calls + (CommFunc.SyncStats.Calls == 1 ? " Call." : " Calls."), ActivityLog.logid.CallReceived);
             }
@@ -1843,7 +1843,7 @@ namespace SeltaVo.Sync
                     var rowId = new List<MAttachment>();
                     using (SQLiteDataReader r = cmd.ExecuteReader())
                     {
-                        int parentIdIdx = r.GetOrdinal("object_record_id__sys");
+                        int parentIdIdx = r.GetOrdinal("ParentId");
                         int idIdx = r.GetOrdinal("id");
                         int bodyLengthIdx = r.GetOrdinal("BodyLength");
                         while (r.Read())
