@@ -474,9 +474,9 @@ namespace SeltaVo.Sync
                                 updatedObjects.Add(update);
                         }
 
-                        // Plain Add, so a repeated field for the same id throws and ends reading
-                        // through the outer catch.
-                        update.Data.Add(reader.VGetString(fieldCol), new DataPair(reader.VGetString(valueCol), reader.VGetString(newValueCol)));
+                        // The first log row for a field wins over later duplicates.
+                        if (!update.Data.ContainsKey(reader.VGetString(fieldCol)))
+                            update.Data.Add(reader.VGetString(fieldCol), new DataPair(reader.VGetString(valueCol), reader.VGetString(newValueCol)));
                     }
                 }
             }
