@@ -21,7 +21,12 @@ namespace SeltaVo.Utils
                 if (WeakReferenceMessenger.Default.IsRegistered<EMEventNotificationMessageInfo, uint>(recipient, 16u))
                     return;
 
-                WeakReferenceMessenger.Default.Register<object, EMEventNotificationMessageInfo, uint>(recipient, 16u, (r, m) => action(m));
+                WeakReferenceMessenger.Default.Register<object, EMEventNotificationMessageInfo, uint>(recipient, 16u, (r, m) =>
+                {
+                    if (ReferenceEquals(_pendingMessage, m))
+                        _pendingMessage = null;
+                    action(m);
+                });
 
                 if (_pendingMessage != null)
                 {
