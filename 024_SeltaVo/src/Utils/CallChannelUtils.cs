@@ -211,10 +211,12 @@ namespace SeltaVo.Utils
                 HashSet<string> allowedRestrictedOptions = new(){ "email__v", "message__v", "other__v" };
                 foreach (var restricedString in restrictedStringList)
                 {
-                    var result = options.FirstOrDefault(x => x.Value.Equals(restricedString, StringComparison.OrdinalIgnoreCase) && allowedRestrictedOptions.Contains(restricedString, StringComparer.OrdinalIgnoreCase))?.Value;
+                    var option = options.FirstOrDefault(x => x.Value.Equals(restricedString, StringComparison.OrdinalIgnoreCase) && allowedRestrictedOptions.Contains(restricedString, StringComparer.OrdinalIgnoreCase));
+                    var result = option?.Value;
                     if (!string.IsNullOrEmpty(result))
                     {
                         _restrictedCallChannels.Add(result);
+                        option.IsRestricted = true;
                     }
                 }
             }
