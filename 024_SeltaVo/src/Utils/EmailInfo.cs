@@ -48,5 +48,10 @@ namespace SeltaVo.Utils
                 return base.Equals(obj);
             }
         }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(Email, Source);
+        }
     }
 }
