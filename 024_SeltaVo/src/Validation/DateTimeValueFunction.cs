@@ -45,10 +45,16 @@ namespace SeltaVo.Validation
 
         /// <summary>
         /// Returns the value in UTC. Text without a trailing Z gets one appended, so
-        /// "2024-03-01T10:00" is parsed as UTC rather than local time. Any other input throws.
+        /// "2024-03-01T10:00" is parsed as UTC rather than local time. A null input returns null;
+        /// any other input throws.
         /// </summary>
         private DateTime? GetUniversalDateTime(object input)
         {
+            if (input == null)
+            {
+                return null;
+            }
+
             if (input is DateTime)
             {
                 var dateInput = (DateTime)input;
