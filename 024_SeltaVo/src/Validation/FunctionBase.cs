@@ -68,9 +68,9 @@ namespace SeltaVo.Validation
         {
             MissingObjects.Clear();
             MissingFLS.Clear();
-            foreach (var param in _params)
+            for (int i = 0; i < ParameterCount; i++)
             {
-                param?.ClearErrorInfo();
+                this[i]?.ClearErrorInfo();
             }
         }
 
@@ -159,6 +159,10 @@ namespace SeltaVo.Validation
                 try
                 {
                     param = this[i].Result(sobj, blankAsBlank);
+                    if (this[i].MissingFLS.Any())
+                    {
+                        continue;
+                    }
                 }
                 catch (Exception e)
                 {

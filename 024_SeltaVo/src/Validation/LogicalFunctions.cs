@@ -391,7 +391,7 @@ namespace SeltaVo.Validation
             try
             {
                 // The result is discarded; the only question is whether conversion to double
-                // throws, so any failure, including a missing field, reads as not a number.
+                // throws, so any failure, including a blank field, reads as not a number.
                 EvaluateParams<double>(sobj, blankAsBlank, true);
 				// Missing data yields null, not true.
 				if (CheckInternalParamsForMissingFLSandObjects())
