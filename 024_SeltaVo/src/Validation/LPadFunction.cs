@@ -19,10 +19,18 @@ namespace SeltaVo.Validation
             }
 
             string paddingString = " ";
-            // Without a third argument the pad is a single space.
+            // Without a third argument, or with a blank one, the pad is a single space.
             if (this[2] != null)
             {
-                paddingString = results.paramValues[2].ToString();
+                paddingString = results.paramValues[2]?.ToString();
+                if (string.IsNullOrEmpty(paddingString))
+                {
+                    paddingString = " ";
+                }
+            }
+            if (results.paramValues[0] == null)
+            {
+                return null;
             }
             string originalString = results.paramValues[0].ToString();
 
