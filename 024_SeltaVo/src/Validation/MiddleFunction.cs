@@ -16,15 +16,20 @@ namespace SeltaVo.Validation
                 return null;
             }
 
-            string fullString = results.paramValues[0].ToString();
+            string fullString = results.paramValues[0]?.ToString() ?? string.Empty;
 
             int? startPos = ValidationHelpers.GetValueFromObject<int>(results.paramValues[1], false, false);
 
             int? length = ValidationHelpers.GetValueFromObject<int>(results.paramValues[2], false, false);
 
-            // Substring throws when start or length runs past the text, and a null position throws
-            // here too.
-            return fullString.Substring(startPos.Value - 1, length.Value);
+            // Start and length are kept within the text, but a null position throws
+            // here.
+            int start = System.Math.Max(startPos.Value - 1, 0);
+            if (start >= fullString.Length)
+            {
+                return string.Empty;
+            }
+            return fullString.Substring(start, System.Math.Min(length.Value, fullString.Length - start));
         }
 	}
 }
