@@ -46,7 +46,7 @@ namespace SeltaVo.Validation
         private static string[] OPERATORS = new string[] { "-", "^", "*", "/", "%", "+", "&", "=", "<", ">", "<=", ">=", "<>", "==", "!=", "!", "&&", "||"};
 
         //Regexp helper object to filter comments out of the string passed.
-        private static Regex _commentFilter = new Regex("(/\\*.*?\\*/)|(//.*?\\n)");
+        private static Regex _commentFilter = new Regex("(\"[^\"]*\")|('[^']*')|(/\\*.*?\\*/)|(//[^\\n]*)", RegexOptions.Singleline);
 
         /// <summary>
         /// Takes a string and returns a function calculated from the passed in string.
@@ -61,9 +61,10 @@ namespace SeltaVo.Validation
             CoreFunction lCurrentFunction = lCoreLevelFunction;
 
             StringBuilder sb = new StringBuilder();
-            // Comments are removed before scanning. A "//" comment is removed only up to a
-            // newline, so one on the last line with no newline stays in the text.
-            char[] lValidationChars = _commentFilter.Replace(ValidationString, string.Empty).ToCharArray();
+            // Comments are removed before scanning. A "//" comment is removed up to a newline or
+            // the end of the text. Quoted string constants are kept as they are.
+            char[] lValidationChars = _commentFilter.Replace(ValidationString,
+                m => (m.Value.StartsWith("\"") || m.Value.StartsWith("'")) ? m.Value : string.Empty).ToCharArray();
 
             bool lInStringConstant = false; //Are we in a string?
             string lQuoteType = null;
