@@ -20,7 +20,15 @@ namespace SeltaVo.Validation
             string paddingString = " ";
             if (this[2] != null)
             {
-                paddingString = results.paramValues[2].ToString();
+                paddingString = results.paramValues[2]?.ToString();
+                if (string.IsNullOrEmpty(paddingString))
+                {
+                    paddingString = " ";
+                }
+            }
+            if (results.paramValues[0] == null)
+            {
+                return null;
             }
             string originalString = results.paramValues[0].ToString();
 
