@@ -14,12 +14,12 @@ namespace SeltaVo.Validation
 			{
 				return null;
 			}
-			// Only the blank-as-blank case is guarded; a null value without it throws on ToUpper.
+			// Only the blank-as-blank case is overwritten; a null value without it stays null.
 			if (results.paramValues[0] == null && blankAsBlank)
 			{ //ok to overwrite the list
 				results.paramValues[0] = string.Empty;
 			}
-			return results.paramValues[0].ToUpper();
+			return results.paramValues[0]?.ToUpper();
 		}
 	}
 }
