@@ -19,7 +19,7 @@ namespace SeltaVo.Validation
         public override object Result(SObject sobj, bool blankAsBlank = false)
         {
             var res = DateTime.Now.DayOfWeek;
-            return (DayOfWeek)((int)res + 1);
+            return (int)res + 1;
         }
     }
 }
