@@ -68,6 +68,7 @@ namespace SeltaVo.ViewModel
         HashSet<string> _accountFields = new HashSet<string>();
         HashSet<string> _lookupAccountFields = new HashSet<string>();
         HashSet<string> _addressFields = new HashSet<string>();
+        private bool _countryRefAdded;
 
         /// <summary>
         /// CleanupAsync drops every name in this list, so it must match the names used in the
@@ -234,7 +235,7 @@ SET
         FROM
             Country_Name_Ref_Table a, country__v c 
         WHERE
-            c.country_name__v = a.KeyValue AND c.id = {0}.CountryAccountRef);";
+            c.country_name__v = a.KeyValue AND c.id = {0}.CountryAccountRef)";
 
         /// <summary>
         /// These are object and table names as well as column names in the virtual tables. Each
@@ -762,7 +763,8 @@ SET
             cmd.ExecuteNonQuery();
 
             //load lookup virtual table
-            var countryRefAdded = _lookupAccountFields.Contains("country__v");
+            _countryRefAdded = _lookupAccountFields.Contains("country__v");
+            var countryRefAdded = _countryRefAdded;
             // The lookup table holds both account and address columns, so shared names would
             // create duplicate FTS columns. For example, a search-layout country__v on the account
             // side is dropped here and carried as CountryAccountRef instead.
@@ -1059,7 +1061,7 @@ SET
                 return false;
             }
 
-            if (_metadataFuncManager.getFieldDefn(COL_ACCOUNT_ID, "ParentId", true) == null)
+            if (_metadataFuncManager.getFieldDefn(COL_ACCOUNT_ID, "primary_parent__v", true) == null)
             {
                 return false;
             }
@@ -1222,6 +1224,11 @@ SET
                 string.Join(",", "NEW.id", "NEW.mobile_id__v", string.Join(",", _lookupAccountFields.Select(x => "NEW." + x)))
                 :
                 string.Join(",", "NEW.id", string.Join(",", _lookupAccountFields.Select(x => "NEW." + x)));
+            if (_countryRefAdded)
+            {
+                lookupAcctFieldDefns += ",CountryAccountRef";
+                lookupAcctValueDefns += ",NEW.country__v";
+            }
 
 
             // The new account gets one row with no address columns. The trigger then recomputes
@@ -1255,9 +1262,13 @@ SET
             // account__v is reassigned from NEW.id, and rows are matched on NEW.id or OLD.id, so
             // an id change carries over to every address row.
             var accountassignments = string.Join(",", _accountFields.Select(x => x + "=NEW." + x)) + ", account__v=NEW.id";
-            // The lookup table is updated from the base account fields only. Search-layout-only
-            // columns keep the values they had at insert.
-            var lookupAccountassignments = string.Join(",", _accountFields.Select(x => x + "=NEW." + x)) + ", account__v=NEW.id";
+            // The lookup table is updated from the lookup account fields, including search-layout
+            // columns.
+            var lookupAccountassignments = string.Join(",", _lookupAccountFields.Select(x => x + "=NEW." + x)) + ", account__v=NEW.id";
+            if (_countryRefAdded)
+            {
+                lookupAccountassignments += ", CountryAccountRef=NEW.country__v";
+            }
 
             cmd.CommandText = ($"CREATE TRIGGER {"Account_Update_Trigger"} AFTER UPDATE ON {COL_ACCOUNT_ID} " +
                               $"BEGIN UPDATE {"Account_Address_vtl"} SET {accountassignments} WHERE {COL_ACCOUNT_ID}=NEW.{"id"} OR {COL_ACCOUNT_ID}=OLD.{"id"}; " +

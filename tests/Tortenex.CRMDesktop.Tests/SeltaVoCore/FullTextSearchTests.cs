@@ -23,11 +23,13 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
         private readonly string _folder = Directory.CreateTempSubdirectory("crm-fts-").FullName;
         private bool _advancedSearch = true;
         private string _disabledTerms;
+        private string[] _searchLayout;
 
         private static readonly Dictionary<string, string[]> Fields = new()
         {
-            ["account__v"] = new[] { "id", "mobile_id__v", "formatted_name__v", "npi__v", "ispersonaccount__v" },
+            ["account__v"] = new[] { "id", "mobile_id__v", "formatted_name__v", "npi__v", "ispersonaccount__v", "specialty__v", "country__v" },
             ["address__v"] = new[] { "id", "account__v", "name__v", "city_cda__v" },
+            ["country__v"] = new[] { "id", "country_name__v" },
         };
 
         public FullTextSearchTests()
@@ -37,7 +39,11 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             var metadata = Fake<IMetadataProvider>.Create(
                 ("DoesFieldExist", a => Of(a[0], a[1]) != null),
                 ("GetObjectField", a => Of(a[1], a[0])),
-                ("GetDescribeObjectResult", a => Fields.ContainsKey((string)a[0]) ? new DescribeObjectResult { Name = (string)a[0] } : null)).Service;
+                ("GetDescribeObjectResult", a => Fields.ContainsKey((string)a[0]) ? new DescribeObjectResult { Name = (string)a[0] } : null),
+                ("SearchLayoutsEnabled", _ => _searchLayout != null),
+                ("GetSearchLayout", _ => Layout(_searchLayout)),
+                ("GetFieldDefn", a => a[0] as string == "country__v"
+                    ? new Field { Name = "country_name__v", PicklistValues = new[] { new PicklistEntry { Name = "pt__v", Label = "Portugal" } } } : null)).Service;
             var settings = Fake<ITortenexSettingsManager>.Create(
                 ("get_IsAdvancedSearchEnabled", _ => _advancedSearch),
                 ("get_DisableSearchTerms", _ => _disabledTerms)).Service;
@@ -63,6 +69,13 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
         }
 
         private static IFullTextSearch Search() => ServiceLocator.Current.GetInstance<IFullTextSearch>();
+
+        private static DescribeSearchLayout Layout(string[] fields)
+        {
+            var layout = new DescribeSearchLayout();
+            layout.Fields.AddRange(fields);
+            return layout;
+        }
 
         [Fact]
         public async Task Accounts_are_found_by_name_address_and_id_prefix_and_the_triggers_keep_the_index_in_step()
@@ -114,6 +127,31 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             await Assert.ThrowsAsync<InvalidOperationException>(() => fts.FindMatchingAccountsSetAsync("smi"));
             await Assert.ThrowsAsync<InvalidOperationException>(() => Search().InitializeAsync());
             Assert.Equal(new[] { "A1", "A3" }, (await fts.SearchAccountAsync("smi")).OrderBy(i => i));
+        }
+
+        [Fact]
+        public async Task Lookup_search_follows_a_new_accounts_country_and_an_edited_search_layout_field()
+        {
+            _searchLayout = new[] { "specialty__v", "country__v" };
+            using (var conn = DbFunc.NewDbConn)
+            {
+                conn.Execute("ALTER TABLE account__v ADD COLUMN specialty__v TEXT");
+                conn.Execute("ALTER TABLE account__v ADD COLUMN country__v TEXT");
+                conn.Execute("CREATE TABLE country__v (id TEXT PRIMARY KEY, country_name__v TEXT)");
+                conn.Execute("INSERT INTO country__v VALUES ('C1', 'pt__v')");
+                conn.Execute("UPDATE account__v SET specialty__v = 'Cardiology' WHERE id = 'A1'");
+            }
+            var fts = Search();
+            await fts.InitializeAsync();
+
+            using (var conn = DbFunc.NewDbConn)
+            {
+                conn.Execute("INSERT INTO account__v VALUES ('A4', 'mA4', 'Smithers Wayland', NULL, 'false', NULL, 'C1')");
+                conn.Execute("UPDATE account__v SET specialty__v = 'Oncology' WHERE id = 'A1'");
+            }
+            Assert.Equal(new[] { "A4", "mA4" }, (await fts.FindMatchingAccountsSetAsync("portugal", fromLookup: true)).OrderBy(i => i));
+            Assert.Equal(new[] { "A1", "mA1" }, (await fts.FindMatchingAccountsSetAsync("oncology", fromLookup: true)).OrderBy(i => i));
+            Assert.Empty(await fts.FindMatchingAccountsSetAsync("cardiology", fromLookup: true));
         }
     }
 }
