@@ -100,11 +100,13 @@ namespace SeltaVo.ViewModel
         }
 
         /// <summary>
-        /// Requires GetAccountsSummaries to have run first; Allsummaries and _acct are dereferenced
-        /// without null checks. It clears and refills the shared cached list in place.
+        /// Calls GetAccountsSummaries first so any pending reload happens before the list is
+        /// rebuilt; _acct is dereferenced without a null check. It clears and refills the shared
+        /// cached list in place.
         /// </summary>
         public List<LookupData> GatherAccountSummariesByTerritory(string territory)
         {
+            GetAccountsSummaries();
             Allsummaries.Clear();
             foreach (MAccount account in (from x in _acct select x.Value).ToList())
             {
