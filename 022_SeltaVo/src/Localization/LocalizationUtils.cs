@@ -167,7 +167,7 @@ namespace SeltaVo.Localization
                
 
             // Order matters here. The culture must exist before the currency fields below are
-            // written to it, and the calendar reset runs last so the default branch can read the
+            // written to it, and the calendar reset runs after them so the default branch can read the
             // new Culture.
             initCultureInfo(result);
 
@@ -179,7 +179,9 @@ namespace SeltaVo.Localization
 
             Language = user.userLanguage;
 
+            _locale = result;
             LocaleResetCalendarInfo();
+            RelativeDateUtils.StartOfWeek = LocaleFirstDayOfWeek();
 
             return result;
         }
@@ -202,8 +204,8 @@ namespace SeltaVo.Localization
                 // "en". With no hyphen left, _cultureInfo keeps its previous value.
                 _cultureInfo = new CultureInfo(locale);
                 ValueFormatter.CultureInfo = _cultureInfo;
-                // Reads dow as it stands at this moment. PrepareLocale calls
-                // LocaleResetCalendarInfo only after this point.
+                // Reads dow as it stands at this moment. PrepareLocale sets it again once
+                // LocaleResetCalendarInfo has run.
                 RelativeDateUtils.StartOfWeek = LocaleFirstDayOfWeek();
             }
             catch (Exception)
@@ -912,12 +914,11 @@ namespace SeltaVo.Localization
             DateTime date = new DateTime();
             var result = value;
 
-            // Parses with the invariant culture as local, converts to UTC, then keeps only the
-            // date. Near midnight this can shift the day, for example local 00:30 at UTC+2 becomes
-            // the previous date.
+            // Parses with the invariant culture as local, then keeps only the parsed calendar
+            // date, so the day does not shift with the time zone.
             if (DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out date))
             {
-                date = TimeZoneInfo.ConvertTime(date, TimeZoneInfo.Utc);
+                date = DateTime.SpecifyKind(date.Date, DateTimeKind.Utc);
 
                 result = convertSourceDateToDBString(date);
             }

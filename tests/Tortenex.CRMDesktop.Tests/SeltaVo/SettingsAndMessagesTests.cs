@@ -4,6 +4,7 @@ using CommonServiceLocator;
 using SeltaVo.Localization;
 using SeltaVo.Metadata;
 using SeltaVo.Settings;
+using SeltaVo.ViewModel.GenericFilters;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Services;
 using Tortenex.CrmDesktop.Common.Utilities;
@@ -122,6 +123,23 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             _user = null;
             Assert.False(TortenexSettings.GetBooleanWithDefault("enable_feature__v", false));
             Assert.Equal(7, TortenexSettings.GetIntegerWithDefault("page_size__v", null, null, 7));
+        }
+
+        [Fact]
+        public void ALocaleChangeTakesTheWeekOfTheNewLocale()
+        {
+            _user = new GetUserInfoResult { userId = "u1", userLanguage = LocalizationUtils.Language, userLocale = "de_DE", corpCurrencyIsoCode = "EUR" };
+            try
+            {
+                LocalizationUtils.UpdateLocaleCultureLanguageWithUserInfo();
+                Assert.Equal(DayOfWeek.Monday, LocalizationUtils.LocaleFirstDayOfWeek());
+                Assert.Equal(DayOfWeek.Monday, RelativeDateUtils.StartOfWeek);
+            }
+            finally
+            {
+                _user.userLocale = "en_US";
+                LocalizationUtils.UpdateLocaleCultureLanguageWithUserInfo();
+            }
         }
 
         [Fact]
