@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Office.Interop.PowerPoint and Microsoft.Office.Core (the Office primary interop assemblies,
-// which come with an Office install and no registry serves): the members that 017_ClmPlayerPPT calls. PowerPoint is a
+// which come with an Office install and no registry serves): the members that ClmPlayerPPT calls. PowerPoint is a
 // host program that this build neither has nor starts: creating the Application fails as the interop assembly's does
 // on a machine without PowerPoint (COMException, class not registered), so the player reports that PowerPoint cannot
 // be started. The other types only carry the shapes the caller uses.

@@ -1,5 +1,5 @@
 // Stand-in for the native Zoom Windows SDK (sdk.dll and its C++ headers), a device-like native SDK that no registry
-// serves: the native types and calls that the managed wrapper (018_ZOOMSDKWRAP, namespace ZOOM_SDK_WRAP) uses. This
+// serves: the native types and calls that the managed wrapper (src/ZOOM_SDK_WRAP) uses. This
 // stand-in answers as a machine on which the SDK is not installed: InitSDK reports that the SDK module cannot be
 // loaded, no service object is ever created (Create* hands out null), and a call made on a service anyway answers
 // SDKERR_UNINITIALIZE (queries answer false). Nothing here starts, joins or hosts a meeting, and nothing authenticates.

@@ -46,18 +46,17 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             var notBuilding = File.ReadAllLines(Path.Combine(root, "build/not-yet-building.txt")).Select(l => l.Trim()).ToHashSet();
             var problems = new List<string>();
             int files = 0;
-            foreach (var dir in Directory.GetDirectories(root, "0*_*"))
-                foreach (var path in Directory.GetFiles(Path.Combine(dir, "src"), "*.xaml", SearchOption.AllDirectories))
-                {
-                    string rel = Path.GetRelativePath(root, path).Replace('\\', '/');
-                    var doc = XDocument.Load(path, LoadOptions.SetLineInfo);
-                    string xClass = (string)doc.Root.Attribute(XName.Get("Class", XamlNs));
-                    if (xClass == null || notBuilding.Contains(rel + ".cs")) continue;
-                    files++;
-                    var cls = typeof(App).Assembly.GetType(xClass.Trim());
-                    if (cls == null) problems.Add($"{rel}: x:Class {xClass} is not built");
-                    else Check(doc.Root, cls, cls, false, rel, problems);
-                }
+            foreach (var path in Directory.GetFiles(Path.Combine(root, "src"), "*.xaml", SearchOption.AllDirectories))
+            {
+                string rel = Path.GetRelativePath(root, path).Replace('\\', '/');
+                var doc = XDocument.Load(path, LoadOptions.SetLineInfo);
+                string xClass = (string)doc.Root.Attribute(XName.Get("Class", XamlNs));
+                if (xClass == null || notBuilding.Contains(rel + ".cs")) continue;
+                files++;
+                var cls = typeof(App).Assembly.GetType(xClass.Trim());
+                if (cls == null) problems.Add($"{rel}: x:Class {xClass} is not built");
+                else Check(doc.Root, cls, cls, false, rel, problems);
+            }
             Assert.True(files > 0);
             Assert.True(problems.Count == 0, string.Join("\n", problems));
         }
@@ -76,16 +75,15 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
                 .SelectMany(t => { try { return t.GetProperties(Any); } catch (Exception) { return Array.Empty<PropertyInfo>(); } })
                 .Select(p => p.Name.Substring(p.Name.LastIndexOf('.') + 1)).ToHashSet();
             var problems = new List<string>();
-            foreach (var dir in Directory.GetDirectories(root, "0*_*"))
-                foreach (var path in Directory.GetFiles(Path.Combine(dir, "src"), "*.xaml", SearchOption.AllDirectories))
-                {
-                    string rel = Path.GetRelativePath(root, path).Replace('\\', '/');
-                    if (notBuilding.Contains(rel + ".cs")) continue;
-                    foreach (var a in XDocument.Load(path, LoadOptions.SetLineInfo).Descendants().Attributes())
-                        if (a.Value.Trim() is var v && Regex.IsMatch(v, @"^\{Binding[\s}]") && FirstStep(v.Substring(8, v.Length - 9)) is string first
-                                && !declared.Contains(first))
-                            problems.Add($"{rel}({((System.Xml.IXmlLineInfo)a).LineNumber}): {a.Name.LocalName}=\"{v}\": no type declares a property {first}");
-                }
+            foreach (var path in Directory.GetFiles(Path.Combine(root, "src"), "*.xaml", SearchOption.AllDirectories))
+            {
+                string rel = Path.GetRelativePath(root, path).Replace('\\', '/');
+                if (notBuilding.Contains(rel + ".cs")) continue;
+                foreach (var a in XDocument.Load(path, LoadOptions.SetLineInfo).Descendants().Attributes())
+                    if (a.Value.Trim() is var v && Regex.IsMatch(v, @"^\{Binding[\s}]") && FirstStep(v.Substring(8, v.Length - 9)) is string first
+                            && !declared.Contains(first))
+                        problems.Add($"{rel}({((System.Xml.IXmlLineInfo)a).LineNumber}): {a.Name.LocalName}=\"{v}\": no type declares a property {first}");
+            }
             Assert.True(problems.Count == 0, string.Join("\n", problems));
         }
 
@@ -108,7 +106,7 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             while (!File.Exists(Path.Combine(root, "Tortenex.CRMDesktop.csproj"))) root = Path.GetDirectoryName(root);
             var notBuilding = File.ReadAllLines(Path.Combine(root, "build/not-yet-building.txt")).Select(l => l.Trim()).ToHashSet();
             string Rel(string path) => Path.GetRelativePath(root, path).Replace('\\', '/');
-            var sources = Directory.GetDirectories(root, "0*_*").SelectMany(d => Directory.GetFiles(Path.Combine(d, "src"), "*.*", SearchOption.AllDirectories));
+            var sources = Directory.GetFiles(Path.Combine(root, "src"), "*.*", SearchOption.AllDirectories);
             var xamls = sources.Where(p => p.EndsWith(".xaml") && !notBuilding.Contains(Rel(p) + ".cs"))
                 .ToDictionary(Rel, p => XDocument.Load(p, LoadOptions.SetLineInfo));
 
@@ -118,7 +116,7 @@ namespace Tortenex.CRMDesktop.Tests.XamlTypeInfo
             string generic = assets.RootElement.GetProperty("packageFolders").EnumerateObject()
                 .Select(f => Path.Combine(f.Name, winui, "lib/native/Microsoft.UI/Themes/generic.xaml")).First(File.Exists);
             var appWide = Keys(XDocument.Load(generic).Root).ToHashSet();
-            foreach (var merged in xamls["021_Tortenex/src/Tortenex/CRMDesktop/App.xaml"].Descendants()
+            foreach (var merged in xamls["src/Tortenex/CrmDesktop/App.xaml"].Descendants()
                          .Where(e => e.Name.LocalName == "ResourceDictionary.MergedDictionaries").Elements())
             {
                 string source = (string)merged.Attribute("Source"), type = merged.Name.NamespaceName.Replace("using:", "") + "." + merged.Name.LocalName;
