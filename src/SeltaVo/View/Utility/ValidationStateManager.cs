@@ -1,31 +1,71 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
 namespace SeltaVo.View.Utility
 {
-    using Microsoft.UI.Xaml;
-
     /// <summary>
-    /// Attached property any element can carry to mark itself invalid; styles or triggers read it
-    /// to show the error state.
+    /// Attached property that drives "Valid" and "Invalid" visual states on any Control whose
+    /// template defines them.
     /// </summary>
-    public static class ValidationStateManager
+    public class ValidationStateManager
     {
-        /// <summary>
-        /// Defaults to false, so an element is treated as valid until something sets it.
-        /// </summary>
         public static readonly DependencyProperty IsInvalidProperty =
             DependencyProperty.RegisterAttached(
                 "IsInvalid",
                 typeof(bool),
                 typeof(ValidationStateManager),
-                new PropertyMetadata(default(bool)));
+                new PropertyMetadata(false, OnIsInvalidChanged));
 
-        public static bool GetIsInvalid(DependencyObject obj)
+        public static void SetIsInvalid(DependencyObject element, bool value)
         {
-            return (bool)obj.GetValue(IsInvalidProperty);
+            element.SetValue(IsInvalidProperty, value);
         }
 
-        public static void SetIsInvalid(DependencyObject obj, bool value)
+        public static bool GetIsInvalid(DependencyObject element)
         {
-            obj.SetValue(IsInvalidProperty, value);
+            return (bool)element.GetValue(IsInvalidProperty);
+        }
+
+        private static void OnIsInvalidChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // Non-Control targets keep the value but get no visual state change.
+            if (d is not Control control)
+            {
+                return;
+            }
+
+            UpdateVisualState(control);
+        }
+
+        private static void UpdateVisualState(Control control)
+        {
+            var state = GetIsInvalid(control) ? "Invalid" : "Valid";
+
+            // First attempt. Can succeed if template is already applied.
+            if (VisualStateManager.GoToState(control, state, useTransitions: true))
+            {
+                return;
+            }
+
+            // Template not applied yet — defer until Loaded
+            if (!control.IsLoaded)
+            {
+                // Unsubscribing before subscribing keeps a single handler when the value changes
+                // several times before Loaded.
+                control.Loaded -= OnControlLoaded;
+                control.Loaded += OnControlLoaded;
+            }
+        }
+
+        private static void OnControlLoaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is Control control)
+            {
+                // The handler detaches itself so the state is applied once per deferral; if the
+                // state still fails after Loaded, nothing retries.
+                control.Loaded -= OnControlLoaded;
+                UpdateVisualState(control);
+            }
         }
     }
 }
