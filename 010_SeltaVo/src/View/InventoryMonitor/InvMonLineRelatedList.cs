@@ -275,11 +275,11 @@ namespace SeltaVo.View.InventoryMonitor {
     /// area.
     /// </summary>
     public override void SetupHeader() {
-      Border firstBordu = getHeaderBorder();
-      Border otherBordu = getHeaderBorder();
+      Border firstBorder = getHeaderBorder();
+      Border otherBorder = getHeaderBorder();
       // Only the right-hand header gets a right border, which closes off the last scrolling
       // column.
-      otherBordu.BorderThickness = new Thickness(0, 1, 1, 0);
+      otherBorder.BorderThickness = new Thickness(0, 1, 1, 0);
 
       Grid g1 = new Grid();
       g1.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
@@ -355,15 +355,15 @@ namespace SeltaVo.View.InventoryMonitor {
 
           canvasContainer.Children.Add(collapsedCanvas);
 
-          var darkBruh = Application.Current.Resources["TortenexBrandBlue"] as Brush;
+          var darkBrush = Application.Current.Resources["TortenexBrandBlue"] as Brush;
 
           Microsoft.UI.Xaml.Shapes.Path chevronUp = new Microsoft.UI.Xaml.Shapes.Path {
             Stretch = Microsoft.UI.Xaml.Media.Stretch.Fill,
             Width = 17,
             Height = 9,
             StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round,
-            Stroke = darkBruh,
-            Fill = darkBruh
+            Stroke = darkBrush,
+            Fill = darkBrush
           };
           Binding binding = new Binding() { Source = "F1 M 18.5,7L 10.5,15L 26.5,15L 18.5,7 Z " };
           chevronUp.SetBinding(Microsoft.UI.Xaml.Shapes.Path.DataProperty, binding);
@@ -373,8 +373,8 @@ namespace SeltaVo.View.InventoryMonitor {
             Width = 17,
             Height = 9,
             StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round,
-            Stroke = darkBruh,
-            Fill = darkBruh
+            Stroke = darkBrush,
+            Fill = darkBrush
           };
           binding = new Binding() { Source = "F1 M 18.5,29L 26.5,21L 10.5,21L 18.5,29 Z " };
           chevronDown.SetBinding(Microsoft.UI.Xaml.Shapes.Path.DataProperty, binding);
@@ -406,8 +406,8 @@ namespace SeltaVo.View.InventoryMonitor {
             Width = 17,
             Height = 9,
             StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round,
-            Stroke = darkBruh,
-            Fill = darkBruh
+            Stroke = darkBrush,
+            Fill = darkBrush
           };
           binding = new Binding() { Source = "F1 M 18.5,15L 26.5,7L 10.5,7L 18.5,15 Z " };
           chevronHorizontal.SetBinding(Microsoft.UI.Xaml.Shapes.Path.DataProperty, binding);
@@ -417,8 +417,8 @@ namespace SeltaVo.View.InventoryMonitor {
             Width = 17,
             Height = 9,
             StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round,
-            Stroke = darkBruh,
-            Fill = darkBruh
+            Stroke = darkBrush,
+            Fill = darkBrush
           };
           binding = new Binding() { Source = "F1 M 18.5,21L 10.5,29L 26.5,29L 18.5,21 Z " };
           chevronReverse.SetBinding(Microsoft.UI.Xaml.Shapes.Path.DataProperty, binding);
@@ -512,12 +512,12 @@ namespace SeltaVo.View.InventoryMonitor {
           ++currentIndex;
         }
       }
-      // The names are crossed: firstBordu carries g1 (the scrolling columns) and goes to
-      // TopContent, while otherBordu carries g2 (the pinned side) and goes to TopLeftContent.
-      firstBordu.Child = g1;
-      otherBordu.Child = g2;
-      _rl.TopContent = firstBordu;
-      _rl.TopLeftContent = otherBordu;
+      // The names are crossed: firstBorder carries g1 (the scrolling columns) and goes to
+      // TopContent, while otherBorder carries g2 (the pinned side) and goes to TopLeftContent.
+      firstBorder.Child = g1;
+      otherBorder.Child = g2;
+      _rl.TopContent = firstBorder;
+      _rl.TopLeftContent = otherBorder;
     }
 
     /// <summary>
