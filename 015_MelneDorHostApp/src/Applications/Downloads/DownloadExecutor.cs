@@ -40,7 +40,7 @@ namespace MelneDor.HostApp.Applications.Downloads
         private CancellationToken _cancelToken;
 
         // Presentations we are in the process of downloading. Maps the already active presentation id to a list of ids that we stopped being dl. Once the originally active download is finished, the waiting KeyMessageIds will be added to the Prepared Queue
-        private Dictionary<string, List<KeyMessageDownloadInfo>> _waitingKeyMessageDownloadIfo = new Dictionary<string, List<KeyMessageDownloadInfo>>();
+        private Dictionary<string, List<KeyMessageDownloadInfo>> _waitingKeyMessageDownloadInfo = new Dictionary<string, List<KeyMessageDownloadInfo>>();
         /// <summary>
         /// Read and changed only while both semaphores are held in Execute or Cancel; download
         /// tasks never touch this list.
@@ -126,8 +126,8 @@ namespace MelneDor.HostApp.Applications.Downloads
 
                 while (this.PreparedQueue.Count > 0)
                 {
-                    KeyMessageDownloadInfo keyIfo;
-                    if (!this.PreparedQueue.TryDequeue(out keyIfo)) // Kick off a delay to try to empty the queue
+                    KeyMessageDownloadInfo keyInfo;
+                    if (!this.PreparedQueue.TryDequeue(out keyInfo)) // Kick off a delay to try to empty the queue
                         await Task.Delay(20);
                 }
 
@@ -180,29 +180,29 @@ namespace MelneDor.HostApp.Applications.Downloads
                         switch (_ActiveDownloads[i].Item1.Status)
                         {
                             case TaskStatus.RanToCompletion:
-                                var keyIfo = _ActiveDownloads[i].Item2;
+                                var keyInfo = _ActiveDownloads[i].Item2;
                                 // DownloadKeyMessage records failures in ErrorState rather than
                                 // throwing, so a task that ran to completion can still carry an
                                 // error.
-                                if (keyIfo.ErrorState == ErrorState.NoError)
+                                if (keyInfo.ErrorState == ErrorState.NoError)
                                 {
-                                    _logger.Info("Download Operation: Moving " + keyIfo.Media_File_Name + " to finalizer queue");
-                                    TransitionToNextQueue(this.FinializerQueue, _waitingKeyMessageDownloadIfo, keyIfo);
+                                    _logger.Info("Download Operation: Moving " + keyInfo.Media_File_Name + " to finalizer queue");
+                                    TransitionToNextQueue(this.FinializerQueue, _waitingKeyMessageDownloadInfo, keyInfo);
                                 }
                                 else
                                 {
                                     // After three failed attempts the fourth bumps the count to 4
                                     // > MAX_RETRIES, and the error executor then treats the item
                                     // as fatal.
-                                    keyIfo.DownloadRetries++;
-                                    if (keyIfo.DownloadRetries > MAX_RETRIES)
+                                    keyInfo.DownloadRetries++;
+                                    if (keyInfo.DownloadRetries > MAX_RETRIES)
                                     {
-                                        keyIfo.ErrorState = ErrorState.RetryExhausted;
-                                        _logger.Info("Retries exhausted for " + keyIfo.Media_File_Name);
+                                        keyInfo.ErrorState = ErrorState.RetryExhausted;
+                                        _logger.Info("Retries exhausted for " + keyInfo.Media_File_Name);
                                     }
                                                                                  
-                                    _logger.Info("Download Operation: Moving " + keyIfo.Media_File_Name + " to error queue");
-                                    TransitionToNextQueue(this.ErrorQueue, _waitingKeyMessageDownloadIfo, keyIfo);
+                                    _logger.Info("Download Operation: Moving " + keyInfo.Media_File_Name + " to error queue");
+                                    TransitionToNextQueue(this.ErrorQueue, _waitingKeyMessageDownloadInfo, keyInfo);
                                 }
                                 break;
 
@@ -216,27 +216,27 @@ namespace MelneDor.HostApp.Applications.Downloads
                                     _logger.Error(_ActiveDownloads[i].Item1.Exception.InnerException);
                                 }
 
-                                keyIfo = _ActiveDownloads[i].Item2;
-                                if (keyIfo.ErrorState == ErrorState.NoError)
+                                keyInfo = _ActiveDownloads[i].Item2;
+                                if (keyInfo.ErrorState == ErrorState.NoError)
                                 {
-                                    keyIfo.DownloadRetries++;
+                                    keyInfo.DownloadRetries++;
                                     
                                     DownloadQueue<KeyMessageDownloadInfo> nextQueue = this.PreparedQueue;
                                     string logQueueName = "prepared";
-                                    if (keyIfo.DownloadRetries > MAX_RETRIES)
+                                    if (keyInfo.DownloadRetries > MAX_RETRIES)
                                     {
                                         nextQueue = this.ErrorQueue;
-                                        keyIfo.ErrorState = ErrorState.RetryExhausted;
+                                        keyInfo.ErrorState = ErrorState.RetryExhausted;
                                         logQueueName = "error";
                                     }
 
-                                    _logger.Info($"Download Operation: Moving {keyIfo.Media_File_Name} to {logQueueName} queue");
-                                    TransitionToNextQueue(nextQueue, _waitingKeyMessageDownloadIfo, keyIfo);
+                                    _logger.Info($"Download Operation: Moving {keyInfo.Media_File_Name} to {logQueueName} queue");
+                                    TransitionToNextQueue(nextQueue, _waitingKeyMessageDownloadInfo, keyInfo);
                                 }
                                 else
                                 {
-                                    _logger.Info("Download Operation: Moving " + keyIfo.Media_File_Name + " to error queue");
-                                    TransitionToNextQueue(this.ErrorQueue, _waitingKeyMessageDownloadIfo, keyIfo);
+                                    _logger.Info("Download Operation: Moving " + keyInfo.Media_File_Name + " to error queue");
+                                    TransitionToNextQueue(this.ErrorQueue, _waitingKeyMessageDownloadInfo, keyInfo);
                                 }
                                 break;
 
@@ -284,13 +284,13 @@ namespace MelneDor.HostApp.Applications.Downloads
                         else if (_ActiveDownloads.Any(x => x.Item2.Hash == nextKey.Hash))
                         {
                             //We are in the process of downloading this key message. Add it to a list to be looked at later
-                            if (_waitingKeyMessageDownloadIfo.ContainsKey(nextKey.Hash))
+                            if (_waitingKeyMessageDownloadInfo.ContainsKey(nextKey.Hash))
                             {
-                                _waitingKeyMessageDownloadIfo[nextKey.Hash].Add(nextKey);
+                                _waitingKeyMessageDownloadInfo[nextKey.Hash].Add(nextKey);
                             }
                             else
                             {
-                                _waitingKeyMessageDownloadIfo[nextKey.Hash] = new List<KeyMessageDownloadInfo>() { nextKey };
+                                _waitingKeyMessageDownloadInfo[nextKey.Hash] = new List<KeyMessageDownloadInfo>() { nextKey };
                             }
                         }
                         else
@@ -321,20 +321,20 @@ namespace MelneDor.HostApp.Applications.Downloads
         }
 
         /// <summary>
-        /// Runs on a pool thread and reports its result only through keyIfo.ErrorState. Each exit
+        /// Runs on a pool thread and reports its result only through keyInfo.ErrorState. Each exit
         /// schedules Execute so the finished task is collected promptly.
         /// </summary>
-        private void DownloadKeyMessage(KeyMessageDownloadInfo keyIfo, CancellationToken tok)
+        private void DownloadKeyMessage(KeyMessageDownloadInfo keyInfo, CancellationToken tok)
         {
             var fileService = ServiceLocator.Current.GetInstance<IFileSystemService>();
 
             tok.ThrowIfCancellationRequested();
 
             // Get the URL for the key message
-            var theUrl = buildUrl(keyIfo);
+            var theUrl = buildUrl(keyInfo);
             if (string.IsNullOrEmpty(theUrl))
             {
-                keyIfo.ErrorState = ErrorState.BadURL;
+                keyInfo.ErrorState = ErrorState.BadURL;
                 
                 // Fired without awaiting. If a pass is already running this call may return at
                 // once, and the task is then collected by the next pass.
@@ -348,14 +348,14 @@ namespace MelneDor.HostApp.Applications.Downloads
             // downloadUrl keeps the URL without its query, which holds the access key, so it can
             // be logged and uploaded. The request itself still uses the full URL.
             uriBuilder.Query = string.Empty;
-            keyIfo.downloadUrl = uriBuilder.Uri.AbsoluteUri;
+            keyInfo.downloadUrl = uriBuilder.Uri.AbsoluteUri;
 
             tok.ThrowIfCancellationRequested();
 
             tok.ThrowIfCancellationRequested();
 
             // If we already have this KM, short circuit 
-            if (keyIfo.IsDownloaded())
+            if (keyInfo.IsDownloaded())
             {
                 Task.Run(() => Execute());
                 return;
@@ -363,10 +363,10 @@ namespace MelneDor.HostApp.Applications.Downloads
 
             // Creating the folder may find that a download sharing this content already finished,
             // so IsDownloaded is checked again below.
-            var path = createKeyMessageFolder(keyIfo);
+            var path = createKeyMessageFolder(keyInfo);
 
             // We may have been in the process of downloading this key message already with a separate key message. This way outcome A and Outcome B get the same content folder. 
-            if (keyIfo.IsDownloaded())
+            if (keyInfo.IsDownloaded())
             {
                 Task.Run(() => Execute());
                 return;
@@ -374,7 +374,7 @@ namespace MelneDor.HostApp.Applications.Downloads
 
             if (string.IsNullOrEmpty(path))
             {
-                keyIfo.ErrorState = ErrorState.BadPath;
+                keyInfo.ErrorState = ErrorState.BadPath;
                 
                 Task.Run(() => Execute());
                 
@@ -384,11 +384,11 @@ namespace MelneDor.HostApp.Applications.Downloads
             tok.ThrowIfCancellationRequested();
 
 
-            _logger.Info("Downloading " + keyIfo.Media_File_Name);
+            _logger.Info("Downloading " + keyInfo.Media_File_Name);
 
             // Download .zip file as a temp .zip file and them unzip
 
-            string downloadFileName = keyIfo.KeyMessageId + ".zip";
+            string downloadFileName = keyInfo.KeyMessageId + ".zip";
 
             // Blocks this pool thread until the HTTP transfer ends. The download task stays
             // running for that whole time, so it keeps its slot.
@@ -409,20 +409,20 @@ namespace MelneDor.HostApp.Applications.Downloads
                         else
                         {
                             // Did this fail as a 403 or a real error and do we have a retry left?
-                            keyIfo.HttpErrorCode = (int)response.StatusCode;
+                            keyInfo.HttpErrorCode = (int)response.StatusCode;
                             // 401 and 403 mean the access key has expired, and the error executor
                             // sends the item back to get a new one.
                             if ((int)response.StatusCode == 403 || (int)response.StatusCode == 401) // 403 Forbidden, 401 Unauthorized
                             {
-                                keyIfo.ErrorState = ErrorState.Download403Error;
+                                keyInfo.ErrorState = ErrorState.Download403Error;
                             }
                             else if ((int)response.StatusCode >= 500 && (int)response.StatusCode <= 599) // 500 - 511 are various server errors. we want to report and retry
                             {
-                                keyIfo.ErrorState = ErrorState.IntermittantError;
+                                keyInfo.ErrorState = ErrorState.IntermittantError;
                             }
                             else
                             {
-                                keyIfo.ErrorState = ErrorState.HardFailure;
+                                keyInfo.ErrorState = ErrorState.HardFailure;
                             }
                         }
                     }
@@ -436,40 +436,40 @@ namespace MelneDor.HostApp.Applications.Downloads
                             if (wex.Response != null && wex.Response is HttpWebResponse)
                             {
                                 // Did this fail as a 403 or a real error and do we have a retry left?
-                                keyIfo.HttpErrorCode = (int)(wex.Response as HttpWebResponse).StatusCode;
+                                keyInfo.HttpErrorCode = (int)(wex.Response as HttpWebResponse).StatusCode;
                                 if ((int)(wex.Response as HttpWebResponse).StatusCode == 403 || (int)(wex.Response as HttpWebResponse).StatusCode == 401) // 403 Forbidden, 401 Unauthorized
                                 {
-                                    keyIfo.ErrorState = ErrorState.Download403Error;
+                                    keyInfo.ErrorState = ErrorState.Download403Error;
                                 }
                                 else if ((int)(wex.Response as HttpWebResponse).StatusCode >= 500 && (int)(wex.Response as HttpWebResponse).StatusCode <= 599) // 500 - 511 Microsoft defined intermittant service errors. We want to report and retry
                                 {
-                                    keyIfo.ErrorState = ErrorState.IntermittantError;
+                                    keyInfo.ErrorState = ErrorState.IntermittantError;
                                 }
                                 else
-                                    keyIfo.ErrorState = ErrorState.HardFailure;
+                                    keyInfo.ErrorState = ErrorState.HardFailure;
                             }
                             else
-                                keyIfo.ErrorState = ErrorState.HardFailure;                                
+                                keyInfo.ErrorState = ErrorState.HardFailure;                                
                             break;
 
                         case WebExceptionStatus.NameResolutionFailure: // Intermittant error
-                            keyIfo.ErrorState = ErrorState.IntermittantError;
+                            keyInfo.ErrorState = ErrorState.IntermittantError;
                             break;
 
                         case WebExceptionStatus.ConnectFailure: // Intermittant error
-                            keyIfo.ErrorState = ErrorState.IntermittantError;
+                            keyInfo.ErrorState = ErrorState.IntermittantError;
                             break;
 
                         case WebExceptionStatus.ReceiveFailure:// Intermittant error
-                            keyIfo.ErrorState = ErrorState.IntermittantError;
+                            keyInfo.ErrorState = ErrorState.IntermittantError;
                             break;
 
                         case WebExceptionStatus.Timeout:
-                            keyIfo.ErrorState = ErrorState.IntermittantError;
+                            keyInfo.ErrorState = ErrorState.IntermittantError;
                             break;
 
                         default:
-                            keyIfo.ErrorState = ErrorState.HardFailure;
+                            keyInfo.ErrorState = ErrorState.HardFailure;
                             break;
                     }
 
@@ -480,19 +480,19 @@ namespace MelneDor.HostApp.Applications.Downloads
                     // A failed request or a transfer cut off mid-file is retried, so a missing or
                     // partial zip is never unzipped.
                     _logger.Error(ex);
-                    keyIfo.ErrorState = ErrorState.IntermittantError;
+                    keyInfo.ErrorState = ErrorState.IntermittantError;
                 }
             }).Wait();
 
             // check to see if the download failed
-            if (keyIfo.ErrorState != ErrorState.NoError)
+            if (keyInfo.ErrorState != ErrorState.NoError)
             {
-                _logger.Info("Download Operation: Download " + keyIfo.Media_File_Name + " had a download error");
+                _logger.Info("Download Operation: Download " + keyInfo.Media_File_Name + " had a download error");
                 Task.Run(() => Execute());
                 return;
             }
 
-            _logger.Info("Download Operation: Unzipping " + keyIfo.Media_File_Name);
+            _logger.Info("Download Operation: Unzipping " + keyInfo.Media_File_Name);
 
             string zipFilePath = fileService.BuildPath(new[] { path, downloadFileName });
 
@@ -500,11 +500,11 @@ namespace MelneDor.HostApp.Applications.Downloads
             {
                 // crc.txt is written only after a good extract. IsDownloaded checks for it, so a
                 // failed unzip never looks finished.
-                fileService.WriteToFile(fileService.BuildPath(new[] { path, "crc.txt" }), keyIfo.Media_File_CRC);
+                fileService.WriteToFile(fileService.BuildPath(new[] { path, "crc.txt" }), keyInfo.Media_File_CRC);
                 fileService.DeleteFile(zipFilePath);
             }
             else
-                keyIfo.ErrorState = ErrorState.UnZipFailed;
+                keyInfo.ErrorState = ErrorState.UnZipFailed;
 
             Task.Run(() => Execute());
             return;
@@ -513,35 +513,35 @@ namespace MelneDor.HostApp.Applications.Downloads
         /// <summary>
         /// Prefers the CDN path with its access key, optionally rewritten for the alternate CDN,
         /// and falls back to the media server when only a vault guid exists. Returns null when
-        /// neither is set, or when keyIfo is null.
+        /// neither is set, or when keyInfo is null.
         /// </summary>
-        public string buildUrl(KeyMessageDownloadInfo keyIfo)
+        public string buildUrl(KeyMessageDownloadInfo keyInfo)
         {
-            if (keyIfo == null)
+            if (keyInfo == null)
                 return null;
 
             string theUrl = null;
-            if (!string.IsNullOrEmpty(keyIfo.Cdn_Auth_Key))
+            if (!string.IsNullOrEmpty(keyInfo.Cdn_Auth_Key))
             {
-                theUrl = CDNContentFilePathHelper.ProperlyEncodeHttpFileUrl(keyIfo.CDN_Path) + "?" + keyIfo.Cdn_Auth_Key;
+                theUrl = CDNContentFilePathHelper.ProperlyEncodeHttpFileUrl(keyInfo.CDN_Path) + "?" + keyInfo.Cdn_Auth_Key;
                 var alternateCDN = ServiceLocator.Current.GetInstance<IAlternateCdnUtils>();
                 if (alternateCDN.IsAlternateCdnEnabled)
                 {
                     theUrl = alternateCDN.BuildAlternateCdnKeyMsgUrl(theUrl);
                 }
             }
-            else if (!string.IsNullOrEmpty(keyIfo.vault_guid__v))
+            else if (!string.IsNullOrEmpty(keyInfo.vault_guid__v))
             {
                 var sessionContext = ServiceLocator.Current.GetInstance<SessionContextProvider>();
-                theUrl = $"{sessionContext.AuthContext.MCServerURL}&oType=mediasrv&id={keyIfo.KeyMessageId}&SyncId={_syncId}";
+                theUrl = $"{sessionContext.AuthContext.MCServerURL}&oType=mediasrv&id={keyInfo.KeyMessageId}&SyncId={_syncId}";
             }
 
             return theUrl;
         }
 
-        public string createKeyMessageFolder(KeyMessageDownloadInfo keyIfo)
+        public string createKeyMessageFolder(KeyMessageDownloadInfo keyInfo)
         {
-            var folder = ServiceLocator.Current.GetInstance<IMultiProductFileHelper>().CreateKMFolder(keyIfo.KeyMessageId, keyIfo.CDN_Path, keyIfo.Media_File_CRC);
+            var folder = ServiceLocator.Current.GetInstance<IMultiProductFileHelper>().CreateKMFolder(keyInfo.KeyMessageId, keyInfo.CDN_Path, keyInfo.Media_File_CRC);
 
             if (folder == null)
                 return null;
@@ -553,13 +553,13 @@ namespace MelneDor.HostApp.Applications.Downloads
         /// Waiting items share the hash and so the content folder, so they take over the main
         /// item's outcome and retry count.
         /// </summary>
-        private void CopyKeyIfoState(KeyMessageDownloadInfo mainIfo, List<KeyMessageDownloadInfo> otherIfos)
+        private void CopyKeyInfoState(KeyMessageDownloadInfo mainInfo, List<KeyMessageDownloadInfo> otherInfos)
         {
-            foreach (var otherIfo in otherIfos)
+            foreach (var otherInfo in otherInfos)
             {
-                otherIfo.ErrorState = mainIfo.ErrorState;
-                otherIfo.ErrorMessage = mainIfo.ErrorMessage;
-                otherIfo.DownloadRetries = mainIfo.DownloadRetries;
+                otherInfo.ErrorState = mainInfo.ErrorState;
+                otherInfo.ErrorMessage = mainInfo.ErrorMessage;
+                otherInfo.DownloadRetries = mainInfo.DownloadRetries;
             }
         }
 
@@ -567,19 +567,19 @@ namespace MelneDor.HostApp.Applications.Downloads
         /// Sends the main item along with every item that was waiting on the same hash, then clears
         /// the wait entry so later duplicates start a new download.
         /// </summary>
-        private void TransitionToNextQueue(DownloadQueue<KeyMessageDownloadInfo> queue, Dictionary<string, List<KeyMessageDownloadInfo>> waitingDl,  KeyMessageDownloadInfo mainIfo)
+        private void TransitionToNextQueue(DownloadQueue<KeyMessageDownloadInfo> queue, Dictionary<string, List<KeyMessageDownloadInfo>> waitingDl,  KeyMessageDownloadInfo mainInfo)
         {
             List<KeyMessageDownloadInfo> others;
-            if (waitingDl.TryGetValue(mainIfo.Hash, out others))
+            if (waitingDl.TryGetValue(mainInfo.Hash, out others))
             {
-                CopyKeyIfoState(mainIfo, others);
-                others.Add(mainIfo);
+                CopyKeyInfoState(mainInfo, others);
+                others.Add(mainInfo);
                 queue.EnqueueRange(others);
-                waitingDl.Remove(mainIfo.Hash);
+                waitingDl.Remove(mainInfo.Hash);
             }
             else
             {
-                queue.Enqueue(mainIfo);
+                queue.Enqueue(mainInfo);
             }
         }
     }

@@ -75,14 +75,14 @@ namespace MelneDor.HostApp.Applications.Downloads
         /// The low signal fires on every dequeue while the count is under 500, so subscribers must
         /// handle repeated calls. It has no null check either.
         /// </summary>
-        public new bool TryDequeue(out KeyMessageDownloadInfo kmIfo)
+        public new bool TryDequeue(out KeyMessageDownloadInfo kmInfo)
         {
             if (this.Count < 500)
             {
                 Task.Run(() => PreparedQueueLow.Invoke(this, new EventArgs()));
             }
 
-            return base.TryDequeue(out kmIfo);
+            return base.TryDequeue(out kmInfo);
         }
     }
 

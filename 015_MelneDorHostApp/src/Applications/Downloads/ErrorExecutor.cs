@@ -70,8 +70,8 @@ namespace MelneDor.HostApp.Applications.Downloads
 
                 while (this.ErrorQueue.Count > 0)
                 {
-                    KeyMessageDownloadInfo keyIfo;
-                    if (!this.ErrorQueue.TryDequeue(out keyIfo)) // Kick off a delay to try to empty the queue
+                    KeyMessageDownloadInfo keyInfo;
+                    if (!this.ErrorQueue.TryDequeue(out keyInfo)) // Kick off a delay to try to empty the queue
                         await Task.Delay(20);
                 }
             }
@@ -115,9 +115,9 @@ namespace MelneDor.HostApp.Applications.Downloads
                     if (_cancelToken.IsCancellationRequested)
                         return;
 
-                    KeyMessageDownloadInfo keyIfo;
+                    KeyMessageDownloadInfo keyInfo;
 
-                    if (!this.ErrorQueue.TryDequeue(out keyIfo))
+                    if (!this.ErrorQueue.TryDequeue(out keyInfo))
                     {
                         await Task.Delay(20);
                     }
@@ -126,24 +126,24 @@ namespace MelneDor.HostApp.Applications.Downloads
                         if (_cancelToken.IsCancellationRequested)
                             return;
 
-                        _logger.Info($"Processing error for {keyIfo.Media_File_Name}, error state: {keyIfo.ErrorState}");
+                        _logger.Info($"Processing error for {keyInfo.Media_File_Name}, error state: {keyInfo.ErrorState}");
 
-                        switch (keyIfo.ErrorState)
+                        switch (keyInfo.ErrorState)
                         {
                             // NoError should not reach this queue. The item is sent on as finished
                             // or restarted from the initial stage, so it is not lost.
                             case ErrorState.NoError:
                                 {
                                     _logger.Error("Invalid entry in error queue. KeyIfo with no error found");
-                                    if (keyIfo.IsDownloaded())
+                                    if (keyInfo.IsDownloaded())
                                     {
-                                        _logger.Info("Moving "+ keyIfo.Media_File_Name + " to FinalizerQueue");
-                                        this.FinializerQueue.Enqueue(keyIfo);
+                                        _logger.Info("Moving "+ keyInfo.Media_File_Name + " to FinalizerQueue");
+                                        this.FinializerQueue.Enqueue(keyInfo);
                                     }
                                     else
                                     {
-                                        _logger.Info("Moving " + keyIfo.Media_File_Name + " to InitialQueue");
-                                        this.InitialQueue.Enqueue(keyIfo);
+                                        _logger.Info("Moving " + keyInfo.Media_File_Name + " to InitialQueue");
+                                        this.InitialQueue.Enqueue(keyInfo);
                                     }
                                 }
                                 break;
@@ -157,32 +157,32 @@ namespace MelneDor.HostApp.Applications.Downloads
                                 // Fatal items reach the UI through the finalizer with
                                 // HasFatalError set, after a log upload that carries the URL with
                                 // its query removed.
-                                keyIfo.HasFatalError = true;
-                                CommonServiceLocator.ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog("CLM Content Download", "Media download failed", String.Empty, keyIfo.KeyMessageId, keyIfo.CDN_Path, keyIfo.downloadUrl, keyIfo.HttpErrorCode.ToString());
-                                _logger.Info("Moving " + keyIfo.Media_File_Name + " to FinializerQueue. Has a fatal error.");
-                                this.FinializerQueue.Enqueue(keyIfo);
+                                keyInfo.HasFatalError = true;
+                                CommonServiceLocator.ServiceLocator.Current.GetInstance<IEngageLogUploadService>().UploadLog("CLM Content Download", "Media download failed", String.Empty, keyInfo.KeyMessageId, keyInfo.CDN_Path, keyInfo.downloadUrl, keyInfo.HttpErrorCode.ToString());
+                                _logger.Info("Moving " + keyInfo.Media_File_Name + " to FinializerQueue. Has a fatal error.");
+                                this.FinializerQueue.Enqueue(keyInfo);
                                 
                                 break;
 
 
                             case ErrorState.IntermittantError:
-                                _logger.Info("Moving " + keyIfo.Media_File_Name + " to PreparedQueue");
-                                 this.PreparedQueue.Enqueue(keyIfo);
+                                _logger.Info("Moving " + keyInfo.Media_File_Name + " to PreparedQueue");
+                                 this.PreparedQueue.Enqueue(keyInfo);
                                 break;
 
                             // Going back to initial lets the earlier stage fetch a fresh access
                             // key. DownloadRetries is not reset, so repeated expiry still counts
                             // toward the retry limit.
                             case ErrorState.Download403Error:
-                                _logger.Info("Moving " + keyIfo.Media_File_Name + " to InitialQueue");
-                                this.InitialQueue.Enqueue(keyIfo);
+                                _logger.Info("Moving " + keyInfo.Media_File_Name + " to InitialQueue");
+                                this.InitialQueue.Enqueue(keyInfo);
                                 break;
 
                             default:
                                 {
                                     // Shouldnt get here, but log an error and trash it...
-                                    _logger.Error("This should not be possible. Moving " + keyIfo.Media_File_Name + " to FinializerQueue");
-                                    this.FinializerQueue.Enqueue(keyIfo);
+                                    _logger.Error("This should not be possible. Moving " + keyInfo.Media_File_Name + " to FinializerQueue");
+                                    this.FinializerQueue.Enqueue(keyInfo);
                                 }
                                 break;
                         }

@@ -60,8 +60,8 @@ namespace MelneDor.HostApp.Applications.Downloads
 
                 while (this.FinializerQueue.Count > 0)
                 {
-                    KeyMessageDownloadInfo keyIfo;
-                    if (!this.FinializerQueue.TryDequeue(out keyIfo)) // Kick off a delay to try to empty the queue
+                    KeyMessageDownloadInfo keyInfo;
+                    if (!this.FinializerQueue.TryDequeue(out keyInfo)) // Kick off a delay to try to empty the queue
                         await Task.Delay(20);
                 }
             }
@@ -104,16 +104,16 @@ namespace MelneDor.HostApp.Applications.Downloads
 
                 while (this.FinializerQueue.Count > 0)
                 {
-                    KeyMessageDownloadInfo keyIfo;
-                    if (!this.FinializerQueue.TryDequeue(out keyIfo))
+                    KeyMessageDownloadInfo keyInfo;
+                    if (!this.FinializerQueue.TryDequeue(out keyInfo))
                     {
                         await Task.Delay(20);
                     }
                     else
                     {
                         // Lets let the world know we are done and let UI do what it wants
-                        _logger.Info($"Download Operation: Sending {keyIfo.Media_File_Name} to UI layer. HasError:{keyIfo.HasFatalError}");
-                        var finishedEventArgs = new DownloadFinishedEventArgs(keyIfo.HasFatalError, keyIfo);
+                        _logger.Info($"Download Operation: Sending {keyInfo.Media_File_Name} to UI layer. HasError:{keyInfo.HasFatalError}");
+                        var finishedEventArgs = new DownloadFinishedEventArgs(keyInfo.HasFatalError, keyInfo);
                         // Handlers run on this pass's thread. An exception from one ends the pass
                         // and leaves the remaining items queued until the next enqueue or kick.
                         DownloadFinished?.Invoke(this, finishedEventArgs);
@@ -138,9 +138,9 @@ namespace MelneDor.HostApp.Applications.Downloads
 
     public class DownloadFinishedEventArgs : EventArgs
     {
-        public DownloadFinishedEventArgs(bool hasError, KeyMessageDownloadInfo keyIfo)
+        public DownloadFinishedEventArgs(bool hasError, KeyMessageDownloadInfo keyInfo)
         {
-            KeyMessageDownloadInfo = keyIfo;
+            KeyMessageDownloadInfo = keyInfo;
             HasError = hasError;
         }
         public KeyMessageDownloadInfo KeyMessageDownloadInfo { get; }

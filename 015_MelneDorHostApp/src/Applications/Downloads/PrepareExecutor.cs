@@ -162,8 +162,8 @@ namespace MelneDor.HostApp.Applications.Downloads
                 if (numberToGrab <= 0 || InitialQueue.Count == 0)
                     return;
 
-                List<KeyMessageDownloadInfo> cdnKeyIfos = new List<KeyMessageDownloadInfo>();
-                while (cdnKeyIfos.Count < numberToGrab && this.InitialQueue.Count > 0)
+                List<KeyMessageDownloadInfo> cdnKeyInfos = new List<KeyMessageDownloadInfo>();
+                while (cdnKeyInfos.Count < numberToGrab && this.InitialQueue.Count > 0)
                 {
                     // A cancel during this loop drops the items already dequeued, because Cancel
                     // is clearing the queue anyway.
@@ -180,7 +180,7 @@ namespace MelneDor.HostApp.Applications.Downloads
                             continue;
                         }
 
-                        cdnKeyIfos.Add(keyInfo);
+                        cdnKeyInfos.Add(keyInfo);
                     }
                     else
                     {
@@ -188,11 +188,11 @@ namespace MelneDor.HostApp.Applications.Downloads
                     }
                 }
 
-                _logger.Info($"Download Operation: GettingAuthKeys for {cdnKeyIfos.Count} key messages");
+                _logger.Info($"Download Operation: GettingAuthKeys for {cdnKeyInfos.Count} key messages");
 
                 // One request covers the whole batch, so every token in the batch arrives in a
                 // single round trip.
-                await GetCdnAuths(cdnKeyIfos);
+                await GetCdnAuths(cdnKeyInfos);
             }
             catch (Exception ex)
             {
