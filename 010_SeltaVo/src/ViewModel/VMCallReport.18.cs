@@ -209,10 +209,10 @@ namespace SeltaVo.ViewModel
         /// Sets the address without raising change notifications and without touching
         /// RequestReceipt.
         /// </summary>
-        public void UpdateSelecteEmailInfoOnSwap(EmailInfo emailIfo)
+        public void UpdateSelecteEmailInfoOnSwap(EmailInfo emailInfo)
         {
-            _selectedEmailInfo = emailIfo;
-            Call.receipt_email__v = emailIfo?.Email;
+            _selectedEmailInfo = emailInfo;
+            Call.receipt_email__v = emailInfo?.Email;
         }
         private void EmailSelected(EmailInfo emailInfo)
         {

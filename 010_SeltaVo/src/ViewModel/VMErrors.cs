@@ -186,15 +186,15 @@ namespace SeltaVo.ViewModel
 
                             // The stored message is HTML-encoded. It is decoded so that entities
                             // such as &amp; show as plain characters.
-                            ErrorInfo ifo = new ErrorInfo(objName, id, errorId, objType, tranType, WebUtility.HtmlDecode(errMsg), errorCode);
+                            ErrorInfo info = new ErrorInfo(objName, id, errorId, objType, tranType, WebUtility.HtmlDecode(errMsg), errorCode);
 
                             // Only decides whether the "more" button shows. The flyout rebuilds
                             // its items on each click, so the buttons reflect the record's state
                             // at that moment. GetActionItems may also rewrite the row's Id and the
                             // stored error id as a side effect.
-                            List<ActionItem> actionItems = GetActionItems(ifo);
-                            ifo.ShowMoreBtn = actionItems.Count > 0;
-                            _errors.Add(ifo);
+                            List<ActionItem> actionItems = GetActionItems(info);
+                            info.ShowMoreBtn = actionItems.Count > 0;
+                            _errors.Add(info);
                         }
                     }
                 }
@@ -617,18 +617,18 @@ namespace SeltaVo.ViewModel
         /// send. It does nothing when there is no ErrorId. Failures are logged and not rethrown, so
         /// the row is still removed from the list by the caller.
         /// </summary>
-        public void clearError(ErrorInfo ifo)
+        public void clearError(ErrorInfo info)
         {
-            if (ifo == null || String.IsNullOrEmpty(ifo.ErrorId))
+            if (info == null || String.IsNullOrEmpty(info.ErrorId))
                 return;
             
             try
             {
                 var conn = DbFunc.NewPooledConn;
-                var transactionContext = ErrorTransactionUtils.BuildErrorTransactionContext(conn, ifo.ErrorId);
+                var transactionContext = ErrorTransactionUtils.BuildErrorTransactionContext(conn, info.ErrorId);
                 transactionContext.UploadTimeStamp = string.Empty;
                 transactionContext.ClearUploadTimeStampForTransactionObjects(conn);
-                MobileTransactionUtils.deleteErrorTransactionAndList(conn, ifo.ErrorId, null);
+                MobileTransactionUtils.deleteErrorTransactionAndList(conn, info.ErrorId, null);
                 RealTimeSyncUtils.TriggerAutoSend();
             }
             catch (Exception ex)

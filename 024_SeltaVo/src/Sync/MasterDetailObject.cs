@@ -68,11 +68,11 @@ namespace SeltaVo.Sync
 		/// Builds a MasterDetailObject CSObject from the logged in user's copy of the SObject in whole
 		/// </summary>
 		/// <param name="conn"></param>
-		/// <param name="ifo"></param>
+		/// <param name="info"></param>
 		/// <returns>CSObject</returns>
-		public static MasterDetailObject getMDObjectRTS(SQLiteConnection conn, MasterDetailObjectInfo ifo)
+		public static MasterDetailObject getMDObjectRTS(SQLiteConnection conn, MasterDetailObjectInfo info)
         {
-            MasterDetailObject retVal = new MasterDetailObject(ifo.SObjectType);
+            MasterDetailObject retVal = new MasterDetailObject(info.SObjectType);
             SQLiteCommand command = conn.CreateCommand();
             StringBuilder fields;
 
@@ -80,40 +80,40 @@ namespace SeltaVo.Sync
             // The head record's sync field list is read from the connection held by
             // IDbConnectionProvider, not from conn. The child field list below is read from conn.
             var realTimeFieldsMaster = ServiceLocator.Current.GetInstance<IDbConnectionProvider>().SqliteConn;
-            MobileTransactionUtils.getFieldsForSync(realTimeFieldsMaster, ifo.SObjectType, ref fields);
+            MobileTransactionUtils.getFieldsForSync(realTimeFieldsMaster, info.SObjectType, ref fields);
 
-            // The null check on ifo comes after ifo.SObjectType has already been read above, so a
-            // null ifo throws before this point.
-            if (ifo != null && !string.IsNullOrEmpty(ifo.Id) && ifo.Id.Length > 20 && MetadataProvider.DoesFieldExist(ifo.SObjectType, "mobile_id__v"))
+            // The null check on info comes after info.SObjectType has already been read above, so a
+            // null info throws before this point.
+            if (info != null && !string.IsNullOrEmpty(info.Id) && info.Id.Length > 20 && MetadataProvider.DoesFieldExist(info.SObjectType, "mobile_id__v"))
             {
                 // Ids longer than 20 characters are treated as locally generated mobile ids, so
                 // the head row is matched on either id or mobile_id__v. The id is bound twice
                 // because each ? placeholder takes its own value.
-                command.CommandText = $"Select {fields.ToString()} from {ifo.SObjectType} where id = ? or mobile_id__v = ? LIMIT 1";
-                command.Bind(ifo.Id); command.Bind(ifo.Id);
+                command.CommandText = $"Select {fields.ToString()} from {info.SObjectType} where id = ? or mobile_id__v = ? LIMIT 1";
+                command.Bind(info.Id); command.Bind(info.Id);
             }
             else
             {
-                command.CommandText = $"Select {fields.ToString()} from {ifo.SObjectType} where id = ? LIMIT 1";
-                command.Bind(ifo.Id);
+                command.CommandText = $"Select {fields.ToString()} from {info.SObjectType} where id = ? LIMIT 1";
+                command.Bind(info.Id);
             }
-            retVal.TransactionId = ifo.Id;
+            retVal.TransactionId = info.Id;
             try
             {
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
                     if (reader.Read())
                     {
-                        MTransaction rec = new MTransaction(ifo.SObjectType);
+                        MTransaction rec = new MTransaction(info.SObjectType);
                         // readData receives the IsNew flag from the info, so new and existing head
                         // rows can be read with different field sets.
-                        rec.Data = MobileTransactionUtils.readData(reader, ifo.IsNew, ifo.SObjectType);
+                        rec.Data = MobileTransactionUtils.readData(reader, info.IsNew, info.SObjectType);
 
-                        if (!ifo.IsNew)
+                        if (!info.IsNew)
                         {
                             // Only existing head records get the required field defaults. Each one
                             // overwrites any value already read for that field.
-                            var requiredFieldDefaults = MobileTransactionUtils.getRequiredFieldDefaults(conn, ifo.SObjectType, ifo.Id, true);
+                            var requiredFieldDefaults = MobileTransactionUtils.getRequiredFieldDefaults(conn, info.SObjectType, info.Id, true);
                             foreach (var reqField in requiredFieldDefaults)
                             {
                                 if (rec.Data.ContainsKey(reqField.Key))
@@ -127,12 +127,12 @@ namespace SeltaVo.Sync
                         // rec.Data is set back from tmpDict afterwards. The two flag writes
                         // between them act on the same dictionary unless it was replaced.
                         Dictionary<string, string> tmpDict = rec.Data;
-                        MobileTransactionUtils.setEntityReference(conn, ref tmpDict, ifo.SObjectType);
+                        MobileTransactionUtils.setEntityReference(conn, ref tmpDict, info.SObjectType);
                         if (rec.Data.ContainsKey("IsNew_vod"))
                         {
                             // The IsNew_vod sent comes from how the info was collected, not from
                             // the stored column. IsChanged_vod is always sent as "true".
-                            rec.Data["IsNew_vod"] = ifo.IsNew ? "true" : "false";
+                            rec.Data["IsNew_vod"] = info.IsNew ? "true" : "false";
                         }
                         if (rec.Data.ContainsKey("IsChanged_vod"))
                         {
@@ -140,7 +140,7 @@ namespace SeltaVo.Sync
                         }
                         rec.Data = tmpDict;
                         // TransactionId is taken from the row that was read, which can differ from
-                        // ifo.Id when the match was made on mobile_id__v.
+                        // info.Id when the match was made on mobile_id__v.
                         rec.TransactionId = tmpDict["id"];
                         retVal.Transactions.Add(rec);
                         // ParentTransaction stays null when no head row is found. writeTransaction
@@ -158,49 +158,49 @@ namespace SeltaVo.Sync
             // The child field list is rebuilt, so the head's field list is never used for child
             // rows.
             fields = new StringBuilder("id, IsNew_vod, IsChanged_vod");
-            MobileTransactionUtils.getFieldsForSync(conn, ifo.ChildSObjectType, ref fields);
+            MobileTransactionUtils.getFieldsForSync(conn, info.ChildSObjectType, ref fields);
             // RelatedMDIds maps each child id to true for new children and false for changed ones.
             // The two groups are queried separately because they are read differently.
-            var newChildIds = ifo.RelatedMDIds.Where(x => x.Value == true).Select(x => x.Key);
+            var newChildIds = info.RelatedMDIds.Where(x => x.Value == true).Select(x => x.Key);
             if (newChildIds.Any())
             {
                 command = conn.CreateCommand();
-                var mobileIdField = MetadataProvider.GetFieldDefn(ifo.ChildSObjectType, "mobile_id__v", true);
+                var mobileIdField = MetadataProvider.GetFieldDefn(info.ChildSObjectType, "mobile_id__v", true);
                 // The mobile_id__v branch is taken only if the child object has that field and at
                 // least one id is longer than 20 characters. Otherwise the query matches on id
                 // alone.
                 if (mobileIdField != null && newChildIds.Any(x => x != null && x.Length > 20))
                 { // need to do a big sql query to include possible right ids
-                    if (string.IsNullOrEmpty(ifo.MobileId))
+                    if (string.IsNullOrEmpty(info.MobileId))
                     {
                         // Placeholders are bound in the order they appear in the SQL text: parent
                         // id(s), then the id IN list, then the mobile id IN list. The CommandText
                         // is built after binding, so the same order must hold in both. Example:
                         // one parent id and ids {A, Mlong} give the binds parent, A, Mlong, Mlong.
-                        command.Bind(ifo.Id);
+                        command.Bind(info.Id);
                         String strSet = BindInList(command, newChildIds);
                         String strMobileIdSet = BindInList(command, newChildIds.Where(x => x != null && x.Length > 20));
-                        command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where {ifo.ParentFieldName} = ? and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
+                        command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where {info.ParentFieldName} = ? and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
                     }
                     else
                     {
                         // If the head also has a mobile id, children may still point to the parent
                         // through that mobile id, so both parent values are matched.
-                        command.Bind(ifo.Id); command.Bind(ifo.MobileId);
+                        command.Bind(info.Id); command.Bind(info.MobileId);
                         String strSet = BindInList(command, newChildIds);
                         String strMobileIdSet = BindInList(command, newChildIds.Where(x => x != null && x.Length > 20));
-                        command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where ({ifo.ParentFieldName} = ? OR {ifo.ParentFieldName} = ?) and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
+                        command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where ({info.ParentFieldName} = ? OR {info.ParentFieldName} = ?) and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
                     }
                 }
-                else if (string.IsNullOrEmpty(ifo.MobileId))
+                else if (string.IsNullOrEmpty(info.MobileId))
                 {
-                    command.Bind(ifo.Id);
-                    command.CommandText = "Select " + fields.ToString() + " from " + ifo.ChildSObjectType + " where " + ifo.ParentFieldName + "= ? and id IN " + BindInList(command, newChildIds);
+                    command.Bind(info.Id);
+                    command.CommandText = "Select " + fields.ToString() + " from " + info.ChildSObjectType + " where " + info.ParentFieldName + "= ? and id IN " + BindInList(command, newChildIds);
                 }
                 else
                 {
-                    command.Bind(ifo.Id); command.Bind(ifo.MobileId);
-                    command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where ({ifo.ParentFieldName}= ? OR {ifo.ParentFieldName} = ?) and id IN {BindInList(command, newChildIds)}";
+                    command.Bind(info.Id); command.Bind(info.MobileId);
+                    command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where ({info.ParentFieldName}= ? OR {info.ParentFieldName} = ?) and id IN {BindInList(command, newChildIds)}";
                 }
                 try
                 {
@@ -208,10 +208,10 @@ namespace SeltaVo.Sync
                     {
                         while (reader.Read())
                         {
-                            MTransaction rec = new MTransaction(ifo.ChildSObjectType);
+                            MTransaction rec = new MTransaction(info.ChildSObjectType);
                             // New children are always read as new and always sent with both flags
                             // set to "true", whatever is stored.
-                            var stuff = MobileTransactionUtils.readData(reader, true, ifo.ChildSObjectType);
+                            var stuff = MobileTransactionUtils.readData(reader, true, info.ChildSObjectType);
                             if (stuff.ContainsKey("IsNew_vod"))
                             {
                                 stuff["IsNew_vod"] = "true";
@@ -234,37 +234,37 @@ namespace SeltaVo.Sync
 
             // Changed children are read with the readData overload that takes no object type. Only
             // IsChanged_vod is forced to "true"; IsNew_vod is left as read.
-            var updateChildIds = ifo.RelatedMDIds.Where(x => x.Value == false).Select(x => x.Key);
+            var updateChildIds = info.RelatedMDIds.Where(x => x.Value == false).Select(x => x.Key);
             if (updateChildIds.Any())
             {
                 command = conn.CreateCommand();
-                var mobileIdField = MetadataProvider.GetFieldDefn(ifo.ChildSObjectType, "mobile_id__v", true);
+                var mobileIdField = MetadataProvider.GetFieldDefn(info.ChildSObjectType, "mobile_id__v", true);
                 if (mobileIdField != null && updateChildIds.Any(x => x != null && x.Length > 20))
                 { // need to do a big sql query to include possible right ids
-                    if (string.IsNullOrEmpty(ifo.MobileId))
+                    if (string.IsNullOrEmpty(info.MobileId))
                     {
-                        command.Bind(ifo.Id);
+                        command.Bind(info.Id);
                         String strSet = BindInList(command, updateChildIds);
                         String strMobileIdSet = BindInList(command, updateChildIds.Where(x => x != null && x.Length > 20));
-                        command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where {ifo.ParentFieldName} = ? and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
+                        command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where {info.ParentFieldName} = ? and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
                     }
                     else
                     {
-                        command.Bind(ifo.Id); command.Bind(ifo.MobileId);
+                        command.Bind(info.Id); command.Bind(info.MobileId);
                         String strSet = BindInList(command, updateChildIds);
                         String strMobileIdSet = BindInList(command, updateChildIds.Where(x => x != null && x.Length > 20));
-                        command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where ({ifo.ParentFieldName} = ? OR {ifo.ParentFieldName} = ?) and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
+                        command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where ({info.ParentFieldName} = ? OR {info.ParentFieldName} = ?) and (id IN {strSet} OR mobile_id__v IN {strMobileIdSet})";
                     }
                 }
-                else if (string.IsNullOrEmpty(ifo.MobileId))
+                else if (string.IsNullOrEmpty(info.MobileId))
                 {
-                    command.Bind(ifo.Id);
-                    command.CommandText = "Select " + fields.ToString() + " from " + ifo.ChildSObjectType + " where " + ifo.ParentFieldName + "= ? and id IN " + BindInList(command, updateChildIds);
+                    command.Bind(info.Id);
+                    command.CommandText = "Select " + fields.ToString() + " from " + info.ChildSObjectType + " where " + info.ParentFieldName + "= ? and id IN " + BindInList(command, updateChildIds);
                 }
                 else
                 {
-                    command.Bind(ifo.Id); command.Bind(ifo.MobileId);
-                    command.CommandText = $"Select {fields.ToString()} from {ifo.ChildSObjectType} where ({ifo.ParentFieldName}= ? OR {ifo.ParentFieldName} = ?) and id IN {BindInList(command, updateChildIds)}";
+                    command.Bind(info.Id); command.Bind(info.MobileId);
+                    command.CommandText = $"Select {fields.ToString()} from {info.ChildSObjectType} where ({info.ParentFieldName}= ? OR {info.ParentFieldName} = ?) and id IN {BindInList(command, updateChildIds)}";
                 }
                 try
                 {
@@ -272,7 +272,7 @@ namespace SeltaVo.Sync
                     {
                         while (reader.Read())
                         {
-                            MTransaction rec = new MTransaction(ifo.ChildSObjectType);
+                            MTransaction rec = new MTransaction(info.ChildSObjectType);
                             var stuff = MobileTransactionUtils.readData(reader, false);
                             if (stuff.ContainsKey("IsChanged_vod"))
                             {

@@ -2184,19 +2184,19 @@ namespace SeltaVo.Sync
 
             // A sub-call can reference its parent through either the server id or the mobile id,
             // so both are matched when a mobile id is known.
-            foreach (var ifo in reportInfoList)
+            foreach (var info in reportInfoList)
             {
                 cmd.ClearBinding();
-                if (hasMobileIdField && !string.IsNullOrEmpty(ifo.MobileId))
+                if (hasMobileIdField && !string.IsNullOrEmpty(info.MobileId))
                 {
                     cmd.CommandText = "Select id, IsNew_vod, IsChanged_vod, mobile_id__v FROM call2__v WHERE parent_call__v = ? OR parent_call__v = ?";
-                    cmd.Bind(ifo.Id);
-                    cmd.Bind(ifo.MobileId);
+                    cmd.Bind(info.Id);
+                    cmd.Bind(info.MobileId);
                 }
                 else
                 {
                     cmd.CommandText = "Select id, IsNew_vod, IsChanged_vod FROM call2__v WHERE parent_call__v = ?";
-                    cmd.Bind(ifo.Id);
+                    cmd.Bind(info.Id);
                 }
                 try
                 {
@@ -2219,9 +2219,9 @@ namespace SeltaVo.Sync
                             // value is true for a new record and false for a changed one.
                             if (!String.IsNullOrEmpty(callId) && !String.IsNullOrEmpty(isNew) && !String.IsNullOrEmpty(isChanged))
                             {
-                                ifo.ChildCalls[callId] = isNew == "true";
+                                info.ChildCalls[callId] = isNew == "true";
                                 if (hasMobileIdField)
-                                    ifo.ChildMobileIds.Add(rdr.VGetString(idIndexMob));
+                                    info.ChildMobileIds.Add(rdr.VGetString(idIndexMob));
                             }
                         }
                     }
@@ -2236,31 +2236,31 @@ namespace SeltaVo.Sync
                 // sub-call ids and, when the table has mobile ids, the matching mobile ids. Child
                 // tables are searched against the whole list.
                 var idList = new List<string>();
-                idList.Add(ifo.Id);
-                idList.AddRange(ifo.ChildCalls.Select(x=>x.Key));
+                idList.Add(info.Id);
+                idList.AddRange(info.ChildCalls.Select(x=>x.Key));
                 if (hasMobileIdField)
                 {
-                    idList.Add(ifo.MobileId);
-                    idList.AddRange(ifo.ChildMobileIds);
+                    idList.Add(info.MobileId);
+                    idList.AddRange(info.ChildMobileIds);
                 }
 
-                GetCallChildObjectIds(conn, "call2_sample__v", ifo.SampleIds, idList);
-                GetCallChildObjectIds(conn, "call2_expense__v", ifo.ExpenseIds, idList);
-                GetCallChildObjectIds(conn, "expense__v", ifo.MultiExpenseIds, idList);
-                GetCallChildObjectIds(conn, "call2_discussion__v", ifo.DiscussionIds, idList);
-                GetCallChildObjectIds(conn, "call2_key_message__v", ifo.KeyMesssageIds, idList);
-                GetCallChildObjectIds(conn, "call_followup_task__v", ifo.FollowupTaskIds, idList, "call__v");
+                GetCallChildObjectIds(conn, "call2_sample__v", info.SampleIds, idList);
+                GetCallChildObjectIds(conn, "call2_expense__v", info.ExpenseIds, idList);
+                GetCallChildObjectIds(conn, "expense__v", info.MultiExpenseIds, idList);
+                GetCallChildObjectIds(conn, "call2_discussion__v", info.DiscussionIds, idList);
+                GetCallChildObjectIds(conn, "call2_key_message__v", info.KeyMesssageIds, idList);
+                GetCallChildObjectIds(conn, "call_followup_task__v", info.FollowupTaskIds, idList, "call__v");
 
                 var metaProvider = MetadataProvider;
                 // need to verify these objects exist in our metadata
                 if (metaProvider.GetDescribeObjectResult("call_clickstream__v") != null)
-                    GetCallChildObjectIds(conn, "call_clickstream__v", ifo.SurveyIds, idList, "call__v");
+                    GetCallChildObjectIds(conn, "call_clickstream__v", info.SurveyIds, idList, "call__v");
 
                 if (metaProvider.GetDescribeObjectResult("medical_discussion__v") != null)
-                    GetCallChildObjectIds(conn, "medical_discussion__v", ifo.MedicalDiscussionIds, idList, "interaction__v");
+                    GetCallChildObjectIds(conn, "medical_discussion__v", info.MedicalDiscussionIds, idList, "interaction__v");
 
                 if (metaProvider.GetDescribeObjectResult("attachment__sys") != null)
-                    GetCallChildObjectIds(conn, "attachment__sys", ifo.AttachmentIds, idList, "object_record_id__sys");
+                    GetCallChildObjectIds(conn, "attachment__sys", info.AttachmentIds, idList, "object_record_id__sys");
 
                 // Task fields are requested once here and reused for both the new and the changed
                 // query.
@@ -2282,7 +2282,7 @@ namespace SeltaVo.Sync
                                 // in the same way getCallReport drops them.
                                 taskDict.Remove("Priority");
                                 taskDict.Remove("Status");
-                                ifo.TaskData.Add(taskDict);
+                                info.TaskData.Add(taskDict);
                             }
 
                         }
@@ -2303,7 +2303,7 @@ namespace SeltaVo.Sync
                                 var taskDict = readData(rdr, false);
                                 taskDict.Remove("Priority");
                                 taskDict.Remove("Status");
-                                ifo.TaskData.Add(taskDict);
+                                info.TaskData.Add(taskDict);
                             }
                         }
                     }
@@ -2385,17 +2385,17 @@ namespace SeltaVo.Sync
 
             try
             {
-                foreach (var ifo in reportInfos)
+                foreach (var info in reportInfos)
                 {
-                    CallReport report = getCallReportRTS(conn, ifo.Id, ifo.IsNew, ifo);
+                    CallReport report = getCallReportRTS(conn, info.Id, info.IsNew, info);
                     if (report != null)
                     {
                         reportList.Add(report);
-                        foreach (var pair in ifo.ChildCalls)
+                        foreach (var pair in info.ChildCalls)
                         {
                             try
                             {
-                                CallReport subReport = getCallReportRTS(conn, pair.Key, pair.Value, ifo);
+                                CallReport subReport = getCallReportRTS(conn, pair.Key, pair.Value, info);
                                 if (subReport != null)
                                     report.SubHeaderData.Add(subReport);
                             }
@@ -2417,10 +2417,10 @@ namespace SeltaVo.Sync
         }
         /// <summary>
         /// Builds one CallReport, either the top-level call or a sub-call, from the ids collected
-        /// in ifo. Children are read only for the ids listed in ifo, not by scanning the tables
+        /// in info. Children are read only for the ids listed in info, not by scanning the tables
         /// again.
         /// </summary>
-        public static CallReport getCallReportRTS(SQLiteConnection conn, string id, bool isNew, CallReportInfo ifo)
+        public static CallReport getCallReportRTS(SQLiteConnection conn, string id, bool isNew, CallReportInfo info)
         {
             var cmd = conn.CreateCommand();
             var fieldList = new StringBuilder("id, IsNew_vod, IsChanged_vod");
@@ -2489,28 +2489,28 @@ namespace SeltaVo.Sync
 
             var mobileIdForChildren = result.Data.ContainsKey("mobile_id__v") ? result.Data["mobile_id__v"] : string.Empty;
 
-            PopulateCallSubObjectRTS(conn, result.SampleData, ifo.SampleIds, id, mobileIdForChildren, "call2_sample__v", "call2__v");
-            PopulateCallSubObjectRTS(conn, result.ExpenseData, ifo.ExpenseIds, id, mobileIdForChildren, "call2_expense__v", "call2__v");
-            PopulateCallSubObjectRTS(conn, result.MultiExpenseData, ifo.MultiExpenseIds, id, mobileIdForChildren, "expense__v", "call2__v");
-            PopulateCallSubObjectRTS(conn, result.DiscussionData, ifo.DiscussionIds, id, mobileIdForChildren, "call2_discussion__v", "call2__v");
-            PopulateCallSubObjectRTS(conn, result.FollowupTaskData, ifo.FollowupTaskIds, id, mobileIdForChildren, "call_followup_task__v", "call__v");
+            PopulateCallSubObjectRTS(conn, result.SampleData, info.SampleIds, id, mobileIdForChildren, "call2_sample__v", "call2__v");
+            PopulateCallSubObjectRTS(conn, result.ExpenseData, info.ExpenseIds, id, mobileIdForChildren, "call2_expense__v", "call2__v");
+            PopulateCallSubObjectRTS(conn, result.MultiExpenseData, info.MultiExpenseIds, id, mobileIdForChildren, "expense__v", "call2__v");
+            PopulateCallSubObjectRTS(conn, result.DiscussionData, info.DiscussionIds, id, mobileIdForChildren, "call2_discussion__v", "call2__v");
+            PopulateCallSubObjectRTS(conn, result.FollowupTaskData, info.FollowupTaskIds, id, mobileIdForChildren, "call_followup_task__v", "call__v");
 
             // Tasks gathered for the whole family are assigned to the call whose id matches WhatId
             // exactly.
-            var ids = ifo.TaskData.Where(x => x.ContainsKey("WhatId") && x["WhatId"] == id);
+            var ids = info.TaskData.Where(x => x.ContainsKey("WhatId") && x["WhatId"] == id);
             result.TaskData.AddRange(ids);
-            PopulateCallSubObjectRTS(conn, result.KeyMessageData, ifo.KeyMesssageIds, id, mobileIdForChildren, "call2_key_message__v", "call2__v");
+            PopulateCallSubObjectRTS(conn, result.KeyMessageData, info.KeyMesssageIds, id, mobileIdForChildren, "call2_key_message__v", "call2__v");
 
             // need to verify these objects exist in our metadata
             var metaProvider = MetadataProvider;
             if (metaProvider.GetDescribeObjectResult("attachment__sys") != null)
-                PopulateCallSubObjectRTS(conn, result.AttachmentData, ifo.AttachmentIds, id, mobileIdForChildren, "attachment__sys", "object_record_id__sys");
+                PopulateCallSubObjectRTS(conn, result.AttachmentData, info.AttachmentIds, id, mobileIdForChildren, "attachment__sys", "object_record_id__sys");
 
             if (metaProvider.GetDescribeObjectResult("call_clickstream__v") != null)
-                PopulateCallSubObjectRTS(conn, result.SurveyData, ifo.SurveyIds, id, mobileIdForChildren, "call_clickstream__v", "call__v");
+                PopulateCallSubObjectRTS(conn, result.SurveyData, info.SurveyIds, id, mobileIdForChildren, "call_clickstream__v", "call__v");
 
             if (metaProvider.GetDescribeObjectResult("medical_discussion__v") != null)
-                PopulateCallSubObjectRTS(conn, result.MedicalDiscussions, ifo.MedicalDiscussionIds, id, mobileIdForChildren, "medical_discussion__v", "interaction__v");
+                PopulateCallSubObjectRTS(conn, result.MedicalDiscussions, info.MedicalDiscussionIds, id, mobileIdForChildren, "medical_discussion__v", "interaction__v");
 
             return result;
         }

@@ -91,13 +91,13 @@ namespace SeltaVo.Sync
         /// getOrderTransactions skips ids already recorded. A child order that also appears in the
         /// id list as a standalone entry is therefore uploaded only once, inside its master.
         /// </summary>
-        public static OrderObject getOrderObjectRTS(string id, bool isNew, HashSet<string> ProcessedIds, OrderObjectInfo ifo)
+        public static OrderObject getOrderObjectRTS(string id, bool isNew, HashSet<string> ProcessedIds, OrderObjectInfo info)
         {
             // The id is recorded before loading, so an order that fails to load is still treated
             // as processed.
             ProcessedIds.Add(id);
 
-            var order = getOrderObjectDetailsRTS(id, isNew, ifo);
+            var order = getOrderObjectDetailsRTS(id, isNew, info);
             // Only orders flagged as master gather their children. A child order is loaded as its
             // own object only when it reaches this method as a top-level id.
             if (order.ParentTransaction != null && order.ParentTransaction.Data.ContainsKey("master_order__v") && order.ParentTransaction.Data["master_order__v"] == StringValues.TrueValue)
@@ -107,11 +107,11 @@ namespace SeltaVo.Sync
                     // The list is cleared so that a repeated call does not append the same
                     // children twice.
                     order.ChildOrders.Clear();
-                    foreach (var childOrderIfo in ifo.ChildOrders)
+                    foreach (var childOrderInfo in info.ChildOrders)
                     {
-                        ProcessedIds.Add(childOrderIfo.Key);
+                        ProcessedIds.Add(childOrderInfo.Key);
 
-                        var childOrder = getOrderObjectDetailsRTS(childOrderIfo.Key, childOrderIfo.Value, ifo);
+                        var childOrder = getOrderObjectDetailsRTS(childOrderInfo.Key, childOrderInfo.Value, info);
                         order.ChildOrders.Add(childOrder);
 
                         // Child transactions are also appended to the master's flat list.
@@ -129,7 +129,7 @@ namespace SeltaVo.Sync
             return order;
         }
 
-        private static OrderObject getOrderObjectDetailsRTS(string id, bool isNew, OrderObjectInfo ifo)
+        private static OrderObject getOrderObjectDetailsRTS(string id, bool isNew, OrderObjectInfo info)
         {
             // Builds one order from the local tables: the order row itself, then its new lines,
             // then its modified lines. Every query failure is logged and skipped, so the result
@@ -226,7 +226,7 @@ namespace SeltaVo.Sync
             MobileTransactionUtils.getFieldsForSync(DbConnectionProvider.SqliteConn, MetaData.OrderLine.EntityDef, ref sb);
 
             // Get the new order lines..
-            var newOrderLineIds = ifo.LineIds.Where(x => x.Value).Select(x => x.Key);
+            var newOrderLineIds = info.LineIds.Where(x => x.Value).Select(x => x.Key);
             if (newOrderLineIds.Any())
             {
                 command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
@@ -282,7 +282,7 @@ namespace SeltaVo.Sync
             }
 
             // Get the Modified order lines
-            var modOrderLineIds = ifo.LineIds.Where(x => !x.Value).Select(x => x.Key);
+            var modOrderLineIds = info.LineIds.Where(x => !x.Value).Select(x => x.Key);
 
             if (modOrderLineIds.Any())
             {
@@ -734,7 +734,7 @@ namespace SeltaVo.Sync
                         while (reader.Read())
                         {
                             var idValue = reader.VGetString(id);
-                            var ifo = new OrderObjectInfo()
+                            var info = new OrderObjectInfo()
                             {
                                 Id = idValue,
                                 IsNew = true
@@ -742,10 +742,10 @@ namespace SeltaVo.Sync
 
                             if (hasMobileId && mobileIdOrdinal >= 0)
                             {
-                                ifo.MobileId = reader.VGetString(mobileIdOrdinal);
+                                info.MobileId = reader.VGetString(mobileIdOrdinal);
                             }
 
-                            result.Add(ifo);
+                            result.Add(info);
                         }
                     }
                 }
@@ -786,17 +786,17 @@ namespace SeltaVo.Sync
                         {
                             // Ordinal 0 is the Id column, because Id is always selected first.
                             var id = reader.VGetString(0);
-                            var ifo = new OrderObjectInfo()
+                            var info = new OrderObjectInfo()
                             {
                                 Id = id,
                                 IsNew = false
                             };
                             if (hasMobileId && mobileIdOrdinal >= 0)
                             {
-                                ifo.MobileId = reader.VGetString(mobileIdOrdinal);
+                                info.MobileId = reader.VGetString(mobileIdOrdinal);
                             }
 
-                            result.Add(ifo);
+                            result.Add(info);
                         }
                     }
                 }
@@ -845,7 +845,7 @@ namespace SeltaVo.Sync
                             while (reader.Read())
                             {
                                 var id = reader.VGetString(0);
-                                var ifo = new OrderObjectInfo()
+                                var info = new OrderObjectInfo()
                                 {
                                     Id = id,
                                     IsNew = reader.VGetStringAsBool(isNewOrdinal)
@@ -853,10 +853,10 @@ namespace SeltaVo.Sync
 
                                 if (hasMobileId && mobileIdOrdinal >= 0)
                                 {
-                                    ifo.MobileId = reader.VGetString(mobileIdOrdinal);
+                                    info.MobileId = reader.VGetString(mobileIdOrdinal);
                                 }
 
-                                result.Add(ifo);
+                                result.Add(info);
                             }
                         }
                     }
@@ -867,9 +867,9 @@ namespace SeltaVo.Sync
                 }
 
                 // Get the details of any child orders we're going to send as actual fields have been populated now
-                foreach (var orderIfo in result)
+                foreach (var orderInfo in result)
                 {
-                    getChildOrderAndLineIds(conn, orderIfo);
+                    getChildOrderAndLineIds(conn, orderInfo);
                 }
             }
 
@@ -882,7 +882,7 @@ namespace SeltaVo.Sync
         /// children. It then fills LineIds with every line pointing at the order, at any of its
         /// children, or at any of their mobile ids.
         /// </summary>
-        private static void getChildOrderAndLineIds(SQLiteConnection conn, OrderObjectInfo orderIfo)
+        private static void getChildOrderAndLineIds(SQLiteConnection conn, OrderObjectInfo orderInfo)
         {
             SQLiteCommand command = conn.CreateCommand();
 
@@ -893,15 +893,15 @@ namespace SeltaVo.Sync
             if (hasMobileId)
             {
                 command.CommandText = $"SELECT {MetaData.Object.Id}, {MetaData.Object.MobileId} ,{MetaData.Object.IsNew}, {MetaData.Object.IsChanged} FROM {MetaData.Order.EntityDef} WHERE ({MetaData.Order.parent_order} = ? OR {MetaData.Order.parent_order} = ?)";
-                command.Bind(orderIfo.Id);
+                command.Bind(orderInfo.Id);
                 // A null or empty mobile id is replaced by the order id, so that top-level
                 // orders with an empty parent_order are not matched.
-                command.Bind(string.IsNullOrEmpty(orderIfo.MobileId) ? orderIfo.Id : orderIfo.MobileId);
+                command.Bind(string.IsNullOrEmpty(orderInfo.MobileId) ? orderInfo.Id : orderInfo.MobileId);
             }
             else
             {
                 command.CommandText = "SELECT " + MetaData.Object.Id + ", " + MetaData.Object.IsNew + ", " + MetaData.Object.IsChanged + " FROM " + MetaData.Order.EntityDef + " WHERE " + MetaData.Order.parent_order + " = ?";
-                command.Bind(orderIfo.Id);
+                command.Bind(orderInfo.Id);
             }
             command.CommandText += " AND (" + MetaData.Object.IsNew + "='" + StringValues.TrueValue + "' OR " + MetaData.Object.IsChanged + "='" + StringValues.TrueValue + "')";
 
@@ -927,10 +927,10 @@ namespace SeltaVo.Sync
                         // Rows with an empty id or an empty flag value are ignored.
                         if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(isNew) && !string.IsNullOrEmpty(isChanged))
                         {
-                            orderIfo.ChildOrders[id] = isNew == StringValues.TrueValue;
+                            orderInfo.ChildOrders[id] = isNew == StringValues.TrueValue;
                             if (hasMobileId)
                             {
-                                orderIfo.ChildMobileIds.Add(reader.VGetString(mobileIdOrdinal));
+                                orderInfo.ChildMobileIds.Add(reader.VGetString(mobileIdOrdinal));
                             }
                         }
                     }
@@ -942,12 +942,12 @@ namespace SeltaVo.Sync
             }
 
             var orderSet = new List<string>();
-            orderSet.Add(orderIfo.Id);
-            orderSet.AddRange(orderIfo.ChildOrders.Select(x => x.Key));
+            orderSet.Add(orderInfo.Id);
+            orderSet.AddRange(orderInfo.ChildOrders.Select(x => x.Key));
             if (hasMobileId)
             {
-                orderSet.Add(orderIfo.MobileId);
-                orderSet.AddRange(orderIfo.ChildMobileIds);
+                orderSet.Add(orderInfo.MobileId);
+                orderSet.AddRange(orderInfo.ChildMobileIds);
             }
 
             // Do lines now
@@ -973,7 +973,7 @@ namespace SeltaVo.Sync
 
                         if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(isNew) && !string.IsNullOrEmpty(isChanged))
                         {
-                            orderIfo.LineIds[id] = isNew == StringValues.TrueValue;
+                            orderInfo.LineIds[id] = isNew == StringValues.TrueValue;
                         }
                     }
                 }
@@ -1007,7 +1007,7 @@ namespace SeltaVo.Sync
         /// earlier master are skipped. An exception stops the loop and returns the orders built so
         /// far.
         /// </summary>
-        public static List<OrderObject> getOrderTransactions(SQLiteConnection conn, List<OrderObjectInfo> orderIfos)
+        public static List<OrderObject> getOrderTransactions(SQLiteConnection conn, List<OrderObjectInfo> orderInfos)
         {
             List<OrderObject> orders = new List<OrderObject>();
 
@@ -1017,11 +1017,11 @@ namespace SeltaVo.Sync
                 {
                     HashSet<string> processedIds = new HashSet<string>();
 
-                    foreach (var ifo in orderIfos)
+                    foreach (var info in orderInfos)
                     {
-                        if (!processedIds.Contains(ifo.Id))
+                        if (!processedIds.Contains(info.Id))
                         {
-                            orders.Add(getOrderObjectRTS(ifo.Id, ifo.IsNew, processedIds, ifo));
+                            orders.Add(getOrderObjectRTS(info.Id, info.IsNew, processedIds, info));
                         }
                     }
                 }

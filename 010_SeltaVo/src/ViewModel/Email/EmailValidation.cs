@@ -522,7 +522,7 @@ namespace SeltaVo.ViewModel.Email
         /// Builds the "Change Opt Preferences" action. Returns null without consent-update field
         /// access, so the alert then carries no fix.
         /// </summary>
-        public static IEmaiPageAlertResolveAction? GetOptinResolver(AccountEmailInfo emailIfo, ApprovedEmailEntryModule? entryModule)
+        public static IEmaiPageAlertResolveAction? GetOptinResolver(AccountEmailInfo emailInfo, ApprovedEmailEntryModule? entryModule)
         {
             IEmaiPageAlertResolveAction? resolver = null;
             if (ApprovedEmailUtils.HasMCConsentUpdateFLS())
@@ -538,8 +538,8 @@ namespace SeltaVo.ViewModel.Email
                 {
                     if (entryModule != null && entryModule.EntryPoint == ApprovedEmailEntryPoint.MyAccounts)
                     {
-                        var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailIfo.Account.id);
-                        resolver = new EmailPageOptInSignature(manageContent, emailIfo.Account, true, call);
+                        var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailInfo.Account.id);
+                        resolver = new EmailPageOptInSignature(manageContent, emailInfo.Account, true, call);
                     }
                     else
                     {
@@ -550,21 +550,21 @@ namespace SeltaVo.ViewModel.Email
                             // popup.
                             if (entryModule.EntryPoint != ApprovedEmailEntryPoint.EventManagement)
                             {
-                                popup = ApprovedEmailUtils.OptInSignaturePopup(emailIfo.Account, false, emailIfo.SelectedEmail, entryModule.SafeToQueueAndSend);
+                                popup = ApprovedEmailUtils.OptInSignaturePopup(emailInfo.Account, false, emailInfo.SelectedEmail, entryModule.SafeToQueueAndSend);
                             }
                         }
                         else
                         {
                             // With no entry module, queue-and-send is assumed safe.
-                            popup = ApprovedEmailUtils.OptInSignaturePopup(emailIfo.Account, false, emailIfo.SelectedEmail, true);
+                            popup = ApprovedEmailUtils.OptInSignaturePopup(emailInfo.Account, false, emailInfo.SelectedEmail, true);
                         }
-                        var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailIfo.Account.id);
+                        var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailInfo.Account.id);
                         resolver = new EmaiPageAlertResolveWithPopup(manageContent, popup, call, true);
                     }
                 }
                 else
                 {
-                    var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailIfo.Account.id);
+                    var call = ApprovedEmailUtils.ApprovedEmailRecipientPanel_RefreshActionAfterResolved(emailInfo.Account.id);
 
                     string? accountId = null;
                     bool safeToQueue = true;
@@ -573,14 +573,14 @@ namespace SeltaVo.ViewModel.Email
                         // For event management the consent capture gets no account id.
                         if (entryModule.EntryPoint != ApprovedEmailEntryPoint.EventManagement)
                         {
-                            accountId = emailIfo.Account.id;
+                            accountId = emailInfo.Account.id;
                         }
 
                         safeToQueue = entryModule.SafeToQueueAndSend;
                     }
                     else
                     {
-                        accountId = emailIfo.Account.id;
+                        accountId = emailInfo.Account.id;
                     }
                     resolver = new EmailPageAlertConsentCapture(manageContent, accountId, call, safeToQueue);
                 }

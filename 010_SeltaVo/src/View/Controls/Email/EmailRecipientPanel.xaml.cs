@@ -149,12 +149,12 @@ namespace SeltaVo.View.Controls.Email
             }
         }
 
-        private void LaunchManageEmailAddressPopup(AccountEmailInfo accountifo)
+        private void LaunchManageEmailAddressPopup(AccountEmailInfo accountInfo)
         {
-            SeltaVo.Model.MAccount acct = accountifo.Account;
+            SeltaVo.Model.MAccount acct = accountInfo.Account;
             string title = ApprovedEmailUtils.ManageEmailAddressesText;
-            string eventAtendeeId = _vm.EntryPointModule.EntryPoint == ApprovedEmailEntryPoint.MedicalEvent && accountifo.EventAttendee != null
-                ? accountifo.EventAttendee.id
+            string eventAtendeeId = _vm.EntryPointModule.EntryPoint == ApprovedEmailEntryPoint.MedicalEvent && accountInfo.EventAttendee != null
+                ? accountInfo.EventAttendee.id
                 : null;
 
             Popup newPopUp = ApprovedEmailUtils.ManageEmailAddressesPopup(acct, false, eventAtendeeId);
@@ -163,7 +163,7 @@ namespace SeltaVo.View.Controls.Email
             if (EmailValidation.IsExplictOptin(acct))
             {
                 refreshAction = new ActionWithParameters(this, "OpenOptIn",
-                    new object[] { accountifo, newPopUp.Child as ManageEmailAddresses });
+                    new object[] { accountInfo, newPopUp.Child as ManageEmailAddresses });
             }
             else
             {
@@ -270,21 +270,21 @@ namespace SeltaVo.View.Controls.Email
             return new ActionWithParameters(this, "RefreshActionAfterResolve", new object[] {acctId});
         }
 
-        private void OpenOptIn(AccountEmailInfo accountifo, ManageEmailAddresses ManageEmailAddresses)
+        private void OpenOptIn(AccountEmailInfo accountInfo, ManageEmailAddresses ManageEmailAddresses)
         {
-            if (accountifo == null || accountifo.Account == null || this._approvedEmailPage is null)
+            if (accountInfo == null || accountInfo.Account == null || this._approvedEmailPage is null)
             {
                 return;
             }
 
-            IEmaiPageAlertResolveAction validOptinAction = EmailValidation.GetOptinResolver(accountifo, this._approvedEmailPage.EntryPointModule);
+            IEmaiPageAlertResolveAction validOptinAction = EmailValidation.GetOptinResolver(accountInfo, this._approvedEmailPage.EntryPointModule);
             if (validOptinAction != null && validOptinAction.IsValid && ManageEmailAddresses != null && ManageEmailAddresses.IsChanged)
             {
                 validOptinAction.Resolve();
                 return;
             }
 
-            RefreshActionAfterResolve(accountifo.Account.id);
+            RefreshActionAfterResolve(accountInfo.Account.id);
         }
 
         private void RefreshActionAfterResolve(string accountId)
