@@ -56,7 +56,7 @@ namespace SeltaVo.Utils
             // Quotes are doubled because the id goes into a quoted SQL literal; it matches either
             // the server id or the mobile id.
             string attachmentId = (_attachment.id ?? string.Empty).Replace("'", "''"); 
-            byte[] contentDataAsByteArny = null;
+            byte[] contentDataAsByteArray = null;
             IDataService dataService = DataServiceFactory.GetInstance();
             dataService.ObjectName = DefaultTortenexObjects.Attachment;
             dataService.WhereClause = string.Format("id = '{0}' or mobile_id__v = '{0}'", attachmentId);
@@ -67,12 +67,12 @@ namespace SeltaVo.Utils
             {
                 try
                 {
-                    contentDataAsByteArny = Convert.FromBase64String(((MAttachment)dataService.GetSObjects()[0]).Body);
+                    contentDataAsByteArray = Convert.FromBase64String(((MAttachment)dataService.GetSObjects()[0]).Body);
                 }
                 catch { }
                 ((MAttachment)dataService.GetSObjects()[0]).Body = null;
                 dataService = null;
-                return contentDataAsByteArny;
+                return contentDataAsByteArray;
             }
             return null;
         }

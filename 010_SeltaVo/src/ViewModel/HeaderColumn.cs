@@ -233,8 +233,8 @@ namespace SeltaVo.ViewModel
 
 		public string GetValueStringUpper(Object data)
 		{
-			string gettr = GetValueString(data);
-			return gettr.ToString().ToUpper();
+			string valueString = GetValueString(data);
+			return valueString.ToString().ToUpper();
 		}
 
 		public string GetZoomValue(object data)

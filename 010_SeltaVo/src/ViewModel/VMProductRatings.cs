@@ -490,7 +490,7 @@ public class VMProductRatings: TortenexObservableObject
                 // A row counts as new only when it has no created date, is flagged IsNew_vod, and
                 // the selected group is still among the visible tabs; anything else falls through
                 // to the UPDATE path below.
-                if (d.Equals(DateTime.MinValue) && metrix.IsNew_vod && GroupNames.Any(enm))
+                if (d.Equals(DateTime.MinValue) && metrix.IsNew_vod && GroupNames.Any(IsSelectedGroup))
                 {
                     //if new 
                         string SF01_ID_combined  = metrix.id;
@@ -1447,7 +1447,7 @@ public class VMProductRatings: TortenexObservableObject
     /// <summary>
     /// Predicate for GroupNames.Any in SaveMetrics; true for the currently selected tab.
     /// </summary>
-    private bool enm(Group g)
+    private bool IsSelectedGroup(Group g)
     {
         return g.Id == _selectedGroup;
     }

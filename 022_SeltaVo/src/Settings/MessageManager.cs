@@ -110,12 +110,12 @@ namespace SeltaVo.Settings
                 return;
             }
 
-            var symm = ServiceLocator.Current.GetInstance<IMetadataProvider>();
-            var hasUserLanguageCode = symm?.DoesFieldExist("message__v", "user_language_code__v") ?? false;
+            var metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
+            var hasUserLanguageCode = metadataProvider?.DoesFieldExist("message__v", "user_language_code__v") ?? false;
             string userLanguage =  null;
             // The user columns are checked before querying because the local schema may not have
             // them. If a column is missing, its value stays null.
-            if (symm.DoesFieldExist(ConstantsAPI.TBL_USER, "language__sys"))
+            if (metadataProvider.DoesFieldExist(ConstantsAPI.TBL_USER, "language__sys"))
             {
                 userLanguage = conn.ExecuteScalar<string>("Select language__sys from user__sys WHERE id = ?", userInfo.userId);
             }
@@ -123,7 +123,7 @@ namespace SeltaVo.Settings
             //Get the label_set__v here for this user id
             string userLabelSet = null;
 
-            if (symm.DoesFieldExist(ConstantsAPI.TBL_USER, ConstantsAPI.FLD_USER_LABEL_SET))
+            if (metadataProvider.DoesFieldExist(ConstantsAPI.TBL_USER, ConstantsAPI.FLD_USER_LABEL_SET))
             {
                 userLabelSet = conn.ExecuteScalar<string>($"Select {ConstantsAPI.FLD_USER_LABEL_SET} from {ConstantsAPI.TBL_USER} WHERE id = ?", userInfo.userId);
             }
@@ -138,7 +138,7 @@ namespace SeltaVo.Settings
             // When message__v has no label-set column, this single blank clause leaves the query
             // unfiltered by label set.
             var labelSetLabelSetFilterWhereClauses = blankFilter;
-            if (symm.DoesFieldExist("message__v", ConstantsAPI.FLD_LABEL_SET))
+            if (metadataProvider.DoesFieldExist("message__v", ConstantsAPI.FLD_LABEL_SET))
             {
                 if (userLabelSet.IsSomething())
                 {

@@ -25,10 +25,10 @@ namespace SeltaVo.Validation
         {
             // Every operand is evaluated before any operator, so no operator short-circuits;
             // hidden fields anywhere make the whole expression null.
-            var resulties = new List<object>();
+            var results = new List<object>();
             for (int i = 0; i < ParameterCount; i++)
             {
-                resulties.Add(this[i].Result(sobj, blankAsBlank));
+                results.Add(this[i].Result(sobj, blankAsBlank));
             }
 
             if (CheckInternalParamsForMissingFLSandObjects())
@@ -59,14 +59,14 @@ namespace SeltaVo.Validation
                         // operand list, so j stays the same for the next operator.
                         if (op == Operators.Negation)
                         {
-                            resulties[j] = Operations.Negation(resulties[j]);
+                            results[j] = Operations.Negation(results[j]);
                             ops.RemoveAt(j);
                             continue;
                         }
 
                         if (op == Operators.Not)
                         {
-                            resulties[j] = Operations.Not(resulties[j]);
+                            results[j] = Operations.Not(results[j]);
                             ops.RemoveAt(j);
                             continue;
                         }
@@ -74,31 +74,31 @@ namespace SeltaVo.Validation
                         object result = null;
                         if (op == Operators.Exponentiation)
                         {
-                            result = Operations.Exponentiation(resulties[j], resulties[j + 1]);
+                            result = Operations.Exponentiation(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Multiplication)
                         {
-                            result = Operations.Multiplication(resulties[j], resulties[j + 1]);
+                            result = Operations.Multiplication(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Division)
                         {
-                            result = Operations.Division(resulties[j], resulties[j + 1]);
+                            result = Operations.Division(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Remainder)
                         {
-                            result = Operations.Remainder(resulties[j], resulties[j + 1]);
+                            result = Operations.Remainder(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Addition)
                         {
-                            result = Operations.Addition(resulties[j], resulties[j + 1]);
+                            result = Operations.Addition(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Subtraction)
                         {
-                            result = Operations.Subtraction(resulties[j], resulties[j + 1]);
+                            result = Operations.Subtraction(results[j], results[j + 1]);
                         }
                         else if (op == Operators.Concatination)
                         {
-                            result = Operations.Concatination(resulties[j], resulties[j + 1]);
+                            result = Operations.Concatination(results[j], results[j + 1]);
                         }
                         // Comparison and logical operators that throw give null instead of failing
                         // the formula; arithmetic errors still propagate.
@@ -106,35 +106,35 @@ namespace SeltaVo.Validation
                         {
                             if (op == Operators.Equals)
                             {
-                                result = Operations.Equals(resulties[j], resulties[j + 1]);
+                                result = Operations.Equals(results[j], results[j + 1]);
                             }
                             else if(op == Operators.GreaterThan)
                             {
-                                result = Operations.GreaterThan(resulties[j], resulties[j + 1]);
+                                result = Operations.GreaterThan(results[j], results[j + 1]);
                             }
                             else if(op == Operators.LessThan)
                             {
-                                result = Operations.LessThan(resulties[j], resulties[j + 1]);
+                                result = Operations.LessThan(results[j], results[j + 1]);
                             }
                             else if (op == Operators.LessThanOrEqual)
                             {
-                                result = Operations.LessThanOrEqual(resulties[j], resulties[j + 1]);
+                                result = Operations.LessThanOrEqual(results[j], results[j + 1]);
                             }
                             else if (op == Operators.GreaterThanOrEqual)
                             {
-                                result = Operations.GreaterThanOrEqual(resulties[j], resulties[j + 1]);
+                                result = Operations.GreaterThanOrEqual(results[j], results[j + 1]);
                             }
                             else if (op == Operators.NotEqual)
                             {
-                                result = Operations.NotEqual(resulties[j], resulties[j + 1]);
+                                result = Operations.NotEqual(results[j], results[j + 1]);
                             }
                             else if (op == Operators.Or)
                             {
-                                result = Operations.Or(resulties[j], resulties[j + 1]);
+                                result = Operations.Or(results[j], results[j + 1]);
                             }
                             else if (op == Operators.And)
                             {
-                                result = Operations.And(resulties[j], resulties[j + 1]);
+                                result = Operations.And(results[j], results[j + 1]);
                             }
                         }
                         catch (Exception)
@@ -145,15 +145,15 @@ namespace SeltaVo.Validation
                         // Folds the two operands into one slot, keeping operand j lined up with
                         // operator j. For example, 2 + 3 * 4 becomes 2 + 12 and then 14.
                         ops.RemoveAt(j);
-                        resulties.RemoveAt(j + 1);
-                        resulties[j] = result;
+                        results.RemoveAt(j + 1);
+                        results[j] = result;
                     }
                     
                 }
             }
 
             // With no operators this is the single operand; an empty operand list throws here.
-            return resulties[0];
+            return results[0];
         }
 
         /// <summary>

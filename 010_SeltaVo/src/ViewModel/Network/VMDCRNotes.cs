@@ -21,12 +21,12 @@ namespace SeltaVo.ViewModel.Network
     /// </summary>
     public class VMDCRNotes : ModalVM
     {
-        private IMetadataProvider eti;
+        private IMetadataProvider _metadataProvider;
         private string _fieldRequestMessage;
 
         public VMDCRNotes(IMetadataProvider MetadataProvider)
         {
-            eti = MetadataProvider;
+            _metadataProvider = MetadataProvider;
             DCRLines = new DynamicData.Binding.ObservableCollectionExtended<MDataChangeRequestLine>();
             // DisplayLines starts at 4 and changes only when the layout marks notes as required.
             DisplayLines = 4;
@@ -69,7 +69,7 @@ namespace SeltaVo.ViewModel.Network
         {
             // The title uses the DCR object's label when metadata describes it, and the fixed text
             // otherwise.
-            Title = ((IMetadataProviderCommon)eti).GetDescribeObjectResult("data_change_request__v")?.Label ?? "Data Change Request";
+            Title = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("data_change_request__v")?.Label ?? "Data Change Request";
             FieldNameLabel = GetLabel("field_name__v", "Field Name");
             OldValueLabel = GetLabel("old_value__v", "Old Value");
             NewValueLabel = GetLabel("new_value__v", "New Value");
@@ -103,7 +103,7 @@ namespace SeltaVo.ViewModel.Network
                 return;
             }
 
-            global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType dcrType = eti.GetObjectTypeByApiName(MDataChangeRequest.ObjectToDCRRecordType[vmBaseDCR.Model.SObjName], "data_change_request__v");
+            global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType dcrType = _metadataProvider.GetObjectTypeByApiName(MDataChangeRequest.ObjectToDCRRecordType[vmBaseDCR.Model.SObjName], "data_change_request__v");
             if (dcrType == null)
             {
                 // A mapped record type that metadata cannot find ends setup the same way as an
@@ -113,7 +113,7 @@ namespace SeltaVo.ViewModel.Network
 
             // The notes field is loaded only after both record type checks pass, so it stays null
             // when either fails.
-            NotesField = eti.GetObjectField("notes__v", "data_change_request__v", true);
+            NotesField = _metadataProvider.GetObjectField("notes__v", "data_change_request__v", true);
 
             // Mark the notes field as required when it's required on the DCR record type layout,
             // and size the editor to the field's configured line count.
@@ -159,7 +159,7 @@ namespace SeltaVo.ViewModel.Network
 
         private string GetLabel(string fieldName, string defaultValue)
         {
-            string label = eti.GetObjectField(fieldName, "data_change_request_line__v", true)?.Label;
+            string label = _metadataProvider.GetObjectField(fieldName, "data_change_request_line__v", true)?.Label;
             // Only a null label falls back to the default. An empty label from metadata is
             // returned as it is.
             return label == null ? defaultValue : label;

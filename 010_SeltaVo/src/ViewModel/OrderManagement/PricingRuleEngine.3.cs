@@ -389,14 +389,14 @@ namespace SeltaVo.ViewModel.OrderManagement
                         rule.Applied = true;
                         applicableCPR.Add(rule);
                         if (!VMOrder.DeleteLinesOnly && !products_exist) {
-                            var ogs = VMOrder.OrderCatalog.FirstOrDefault(x => x.Product.id == rule.product__v);
-                            if (ogs.Lines.Count == 0) {
+                            var orderProduct = VMOrder.OrderCatalog.FirstOrDefault(x => x.Product.id == rule.product__v);
+                            if (orderProduct.Lines.Count == 0) {
                                 // A line this engine removed earlier is restored, together with
                                 // its kit item lines and kit siblings, rather than new lines being
                                 // created.
-                                if (_removedCrossProducts.ContainsKey(ogs.Product.id)) {
+                                if (_removedCrossProducts.ContainsKey(orderProduct.Product.id)) {
                                     var productsRemovedByCPR = new List<VMOrderLine>();
-                                    var removedLine = _removedCrossProducts[ogs.Product.id];
+                                    var removedLine = _removedCrossProducts[orderProduct.Product.id];
                                     productsRemovedByCPR.Add(removedLine);
                                     foreach (var kitLine in removedLine.GetKitItemLines()) {
                                         productsRemovedByCPR.Add(kitLine);
@@ -412,9 +412,9 @@ namespace SeltaVo.ViewModel.OrderManagement
                                         l.IsDeleted = false;
                                         l.OrderLine.IsChanged_vod = true;
                                     }
-                                    _removedCrossProducts.Remove(ogs.Product.id);
+                                    _removedCrossProducts.Remove(orderProduct.Product.id);
                                 } else {
-                                    foreach (var l in ogs.GetOrderLines(VMOrder, MProduct.ProductEmpty, true, true)) {
+                                    foreach (var l in orderProduct.GetOrderLines(VMOrder, MProduct.ProductEmpty, true, true)) {
                                         // For a rule already handled last run, a fixed rule adds
                                         // lines only if its product had been removed. A percentage
                                         // rule adds lines only if its free count changed or the
@@ -450,7 +450,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             // Attaching rules happens after all lines are added, so restored and new lines both
             // receive the rule.
             foreach (var rule in applicableCPR) {
-                var product = VMOrder.OrderCatalog.FirstOrDefault(ogt => ogt.Product.id == rule.product__v);
+                var product = VMOrder.OrderCatalog.FirstOrDefault(x => x.Product.id == rule.product__v);
                 foreach (var line in product.Lines) {
                     line.FreeGoodsRules.Add(rule);
                     _moreAffected.Add(line);
@@ -465,7 +465,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     if (!rule.Applied) {
                         rule.Applied = true;
                         if (!VMOrder.DeleteLinesOnly) {
-                            var product = VMOrder.OrderCatalog.FirstOrDefault(ogu => ogu.Product.id == rule.product__v);
+                            var product = VMOrder.OrderCatalog.FirstOrDefault(x => x.Product.id == rule.product__v);
                             foreach (var line in product.Lines) {
                                 line.FreeGoodsRules.Add(rule);
                                 _moreAffected.Add(line);

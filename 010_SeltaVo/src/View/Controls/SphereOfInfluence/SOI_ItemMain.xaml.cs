@@ -46,9 +46,9 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
                 VMSOI soi = DataContext as VMSOI;
                 if (soi is not null)
                 {
-                    var mainAccoprp = soi.MainAccount;
+                    var mainAccount = soi.MainAccount;
                     // Out-of-territory or missing main accounts get no flyout at all.
-                    if (mainAccoprp != null && !mainAccoprp.IsOutofTerritory)
+                    if (mainAccount != null && !mainAccount.IsOutofTerritory)
                     {
                         InitVMActionFlyout();
                         var acctFlyout = new Flyout
@@ -80,11 +80,11 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
             
             // The order flag is only reassigned when an account is present; otherwise it keeps its
             // value from the previous call.
-            var mainAccoprp = soi.GetMainAccountPersonLocation();
-            if (mainAccoprp != null && mainAccoprp.Account != null)
+            var mainAccount = soi.GetMainAccountPersonLocation();
+            if (mainAccount != null && mainAccount.Account != null)
             {
                 // New order is offered only when the account has a default order type.
-                if (mainAccoprp.Account != null && mainAccoprp.Account!.DefaultOrderType != null)
+                if (mainAccount.Account != null && mainAccount.Account!.DefaultOrderType != null)
                 {
                     _isNewOrderVisible = true;
                 }
@@ -119,7 +119,7 @@ namespace SeltaVo.View.Controls.SphereOfInfluence
 
             // View account appears only when the back button is shown, i.e. not when this account
             // is already the open one.
-            if (mainAccoprp != null && mainAccoprp.Account != null && (soi.ShowBackButton))
+            if (mainAccount != null && mainAccount.Account != null && (soi.ShowBackButton))
             {
                 actionItems.Add(new ActionItem
                 {

@@ -88,9 +88,9 @@ public sealed partial class WalkInWelcome : UserControl
             VerticalOffset = 0,
             HorizontalOffset = 0
         };
-        WalkInRegister _theStxPanel = new WalkInRegister(new VMWalkInRegister(_vm.DataBatch, false), loginPopup);   
+        WalkInRegister walkInRegister = new WalkInRegister(new VMWalkInRegister(_vm.DataBatch, false), loginPopup);   
 
-        loginPopup.Child = _theStxPanel;
+        loginPopup.Child = walkInRegister;
         loginPopup.IsOpen = true;
     }
 
