@@ -56,10 +56,8 @@ namespace MelneDor.HostApp.Utils
 					string email = ToDecode(Retrieve("&e=", query));
 					string userFullName = ToDecode(Retrieve("&b=", query));
 
-					// The "&msu=" value goes into the mcr slot and the "&mcr=" value into the msu
-					// slot.
-					string mcr = ToDecode(Retrieve("&msu=", query, false));
-					string rsu = Retrieve("&mcr=", query, false);
+					string msu = ToDecode(Retrieve("&msu=", query, false));
+					string mcr = Retrieve("&mcr=", query, false);
 					string jobId = Retrieve("&jid=", query, false);
 
 					var scheme = "com.tortenex.vaultcrm";
@@ -72,8 +70,8 @@ namespace MelneDor.HostApp.Utils
 						, userFullName
 						, jobId
 						, userSessionId
-						, rsu
 						, mcr
+						, msu
 					);
 					return results;
 				}
