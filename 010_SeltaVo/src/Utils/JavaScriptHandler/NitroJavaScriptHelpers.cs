@@ -36,9 +36,9 @@ namespace SeltaVo.Utils.JavaScriptHandler
             var callBack = callBackDic.ToString();
             #region get arg values pass in java script.
             string objectName;
-            if (argValues.TryGetValue("objectName", out var lodDic))
+            if (argValues.TryGetValue("objectName", out var objectNameDic))
             {
-                objectName = lodDic.ToString();
+                objectName = objectNameDic.ToString();
             }
             else
             {

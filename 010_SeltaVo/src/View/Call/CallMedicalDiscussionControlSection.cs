@@ -66,7 +66,7 @@ namespace SeltaVo.View.Call
 
         private FrameworkElement BuildSectionControls()
         {
-            var musp = new StackPanel();
+            var sectionPanel = new StackPanel();
 
             var recordTypes = _metadataProvider.GetObjectTypes("medical_discussion__v").ToList();
             for (int i = 0; i < recordTypes.Count; i++)
@@ -87,7 +87,7 @@ namespace SeltaVo.View.Call
                     Margin = new Thickness(0, 0, 0, 16),
                 };
 
-                musp.Children.Add(recHeaderTb);
+                sectionPanel.Children.Add(recHeaderTb);
 
                 Button newSecBtn = null;
                 // New Button
@@ -134,15 +134,15 @@ namespace SeltaVo.View.Call
                 };
                 ecBrd.Child = ic;
 
-                musp.Children.Add(ecBrd);
+                sectionPanel.Children.Add(ecBrd);
 
 
                 if (newSecBtn != null)
-                    musp.Children.Add(newSecBtn);
+                    sectionPanel.Children.Add(newSecBtn);
             }
 
 
-            return musp;
+            return sectionPanel;
         }
 
         private void newSecBtn_Click(object sender, RoutedEventArgs e)

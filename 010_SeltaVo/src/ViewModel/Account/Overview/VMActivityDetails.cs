@@ -2653,19 +2653,19 @@ public class VMActivityDetails : TortenexObservableObject
     {
         get
         {
-            var olbTime = GetActivityTime();
-            if (olbTime.HasValue)
+            var activityTime = GetActivityTime();
+            if (activityTime.HasValue)
             {
                 var dateFormat = LocalizationUtils.DATEFORMATWITHDAY;
                 // A value with no time-of-day part, such as a date-only call, uses the day-only
                 // format. Anything with a non-midnight time adds hours. A real event at exactly
                 // midnight is therefore shown without a time.
-                if (olbTime.Value.Date != olbTime.Value)
+                if (activityTime.Value.Date != activityTime.Value)
                 {
                     dateFormat = LocalizationUtils.DATEFORMATWITHDAYHOURS;
                 }
                 // Formatted with the app's culture.
-                string dateTime = olbTime.Value.ToString(dateFormat, LocalizationUtils.Culture);
+                string dateTime = activityTime.Value.ToString(dateFormat, LocalizationUtils.Culture);
                 return dateTime;
             }
             return string.Empty;
