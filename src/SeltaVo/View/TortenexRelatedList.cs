@@ -69,7 +69,7 @@ namespace SeltaVo.View
         protected bool _rlFullLoadedEventHandled;
         protected bool _rlControlLoadedEventHandled;
         protected bool _isFullListView = true;
-        protected readonly IMetadataProvider ebh = ServiceLocator.Current.GetInstance<IMetadataProvider>();
+        protected readonly IMetadataProvider metadata = ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
         private Button _deleteButton;
 
@@ -1160,9 +1160,9 @@ namespace SeltaVo.View
             {
                 if (DescribeControl.ParentPage.ObjectName == "account__v")
                 {
-                    ebh.GetDescribeObjectResult(DescribeControl.ObjectName);
+                    metadata.GetDescribeObjectResult(DescribeControl.ObjectName);
                     //determine which field the order object references
-                    ChildRelationship childRelationship = (from x in ebh.GetDescribeObjectResult(
+                    ChildRelationship childRelationship = (from x in metadata.GetDescribeObjectResult(
                         _dataContext.BaseDataContext.SObjectName).ChildRelationships
                                            where x.Name == DescribeControl.Name
                                            select x).FirstOrDefault();
@@ -1199,7 +1199,7 @@ namespace SeltaVo.View
             if (ParentPage.DataContext != null)
             {
                 var baseDataContext = ParentPage.DataContext;
-                rtDevName = ebh.GetObjectTypeApiNameById(baseDataContext.RecordTypeId, baseDataContext.SObjectName);
+                rtDevName = metadata.GetObjectTypeApiNameById(baseDataContext.RecordTypeId, baseDataContext.SObjectName);
             }
 
             // A setting turns off the new button when its object and parent match and it names the
@@ -1221,7 +1221,7 @@ namespace SeltaVo.View
             }
 
             // Apart from the rules above, the metadata create permission decides.
-            return ebh.CanCreate(DescribeControl.ObjectName, true);
+            return metadata.CanCreate(DescribeControl.ObjectName, true);
         }
 
         internal virtual FrameworkElement buildNoRecordsText()
@@ -1511,7 +1511,7 @@ namespace SeltaVo.View
                 }
             }
 
-            return ebh.CanUpdate(sObject.SObjName, true) && sObject.IsEditable();
+            return metadata.CanUpdate(sObject.SObjName, true) && sObject.IsEditable();
         }
 
         protected virtual bool IsDeleteablefromRL(SObject sObject)
@@ -1520,7 +1520,7 @@ namespace SeltaVo.View
             {
                 return false;
             }
-            return ebh.CanDelete(sObject.SObjName);
+            return metadata.CanDelete(sObject.SObjName);
         }
 
 
@@ -2287,13 +2287,13 @@ namespace SeltaVo.View
 
         internal virtual Dictionary<string, object> AddNewArgs()
         {
-            DescribeObjectResult relatedListDescrObj = ebh.GetDescribeObjectResult(DescribeControl.ObjectName);
+            DescribeObjectResult relatedListDescrObj = metadata.GetDescribeObjectResult(DescribeControl.ObjectName);
             Dictionary<string, object> args = new Dictionary<string, object>();
             args.Add("SObjName", DescribeControl.ObjectName);
             // The parent's child relationship whose name matches this list shows which field on
             // the child points to the parent. That field is filled with the parent's id and
             // reference.
-            var parentDescrObj = ebh.GetDescribeObjectResult(_dataContext.BaseDataContext.SObjectName);
+            var parentDescrObj = metadata.GetDescribeObjectResult(_dataContext.BaseDataContext.SObjectName);
             if (_dataContext.BaseDataContext.SObjectName == "account__v")
             {
                 if (DescribeControl.ObjectName == "address__v" || DescribeControl.ObjectName == "child_account__v")

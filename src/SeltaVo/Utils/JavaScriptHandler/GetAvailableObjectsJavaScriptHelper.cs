@@ -26,7 +26,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
         public override Task RunRequest()
         {
-            var objectNames = fhd.GetObjectNames();
+            var objectNames = metadata.GetObjectNames();
             string responseData = BuildAvailableObjectsResponse(objectNames, _ccmTranslator);
             RunCallBack(responseData, _javaScriptHelpersManager);
             return Task.CompletedTask;

@@ -48,7 +48,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             {
                 analyticsJsHelpers = new AnalyticsJavaScriptHelpers();
             }
-            else if (fhd.GetDescribeObjectResult(vaultObjectName) == null)
+            else if (metadata.GetDescribeObjectResult(vaultObjectName) == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getFieldLabel", objectName), _javaScriptHelpersManager);
                 return Task.CompletedTask;
@@ -62,7 +62,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 {
                     string fieldName = s.Trim();
                     string vaultFieldName = _ccmTranslator.FieldToVault(objectName, fieldName);
-                    global::Metadata.SeltaVo.Metadata.VaultObject.Field desField = fhd.GetObjectField(vaultFieldName, vaultObjectName);
+                    global::Metadata.SeltaVo.Metadata.VaultObject.Field desField = metadata.GetObjectField(vaultFieldName, vaultObjectName);
                     string label = string.Empty;
                     if (desField == null)
                     {

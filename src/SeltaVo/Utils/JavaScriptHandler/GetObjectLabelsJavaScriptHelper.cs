@@ -45,7 +45,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             {
                 string objectName = SObjectBuilder.GetRealSobjectName(s.Trim());
                 string vaultObjectName = _ccmTranslator.ObjectToVault(objectName);
-                var desObj = fhd.GetDescribeObjectResult(vaultObjectName);
+                var desObj = metadata.GetDescribeObjectResult(vaultObjectName);
                 string label = string.Empty;
                 string labelPlural = string.Empty;
                 if (desObj == null)

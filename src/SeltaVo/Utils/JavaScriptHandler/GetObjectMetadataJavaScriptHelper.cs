@@ -34,7 +34,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             string objectName = objectNameObj.ToString();
             string vaultObjectName = _ccmTranslator?.ObjectToVault(objectName) ?? objectName;
 
-            var desObj = fhd.GetDescribeObjectResult(vaultObjectName);
+            var desObj = metadata.GetDescribeObjectResult(vaultObjectName);
             if (desObj != null)
             {
                 RunCallBack(BuildObjectMetadataResponse(desObj, objectName, _ccmTranslator), _javaScriptHelpersManager);

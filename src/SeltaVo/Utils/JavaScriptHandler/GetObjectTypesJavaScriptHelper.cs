@@ -38,7 +38,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             string objectName = SObjectBuilder.GetRealSobjectName(objectNameObj.ToString());
             string vaultObjectName = _ccmTranslator.ObjectToVault(objectName);
-            var desObj = fhd.GetDescribeObjectResult(vaultObjectName);
+            var desObj = metadata.GetDescribeObjectResult(vaultObjectName);
             if (desObj == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getObjectTypes", objectName), _javaScriptHelpersManager);
@@ -48,7 +48,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             /*
                 Structure of ObjectTypeResponse - [{"id":"03730000001gxRwAAI","name":"Meeting","label":"Meeting","isActive":true}, ...]
             */
-            List<ObjectTypeResponse> types = fhd.GetObjectTypes(vaultObjectName, ObjectTypeFilter.All)
+            List<ObjectTypeResponse> types = metadata.GetObjectTypes(vaultObjectName, ObjectTypeFilter.All)
                                                 .Where(ot => ot.IsActive)
                                                 .Select(ot => new ObjectTypeResponse() { Id = ot.Id, Name = ot.ApiName, IsActive = ot.IsActive, Label = ot.Label })
                                                 .ToList();

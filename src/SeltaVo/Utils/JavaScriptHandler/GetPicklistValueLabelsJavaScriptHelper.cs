@@ -47,7 +47,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             var sfdcObjectName = SObjectBuilder.GetRealSobjectName(objectNameValue.ToString());
             var vaultObjectName = _ccmTranslator.ObjectToVault(sfdcObjectName);
 
-            var describeResult = ((IMetadataProviderCommon)fhd).GetDescribeObjectResult(vaultObjectName);
+            var describeResult = ((IMetadataProviderCommon)metadata).GetDescribeObjectResult(vaultObjectName);
             if (describeResult == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getPicklistValueLabels", sfdcObjectName), _javaScriptHelpersManager);
@@ -56,7 +56,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             var sfdcFieldName = fieldValue.ToString();
             var vaultFieldName = _ccmTranslator.FieldToVault(sfdcObjectName, sfdcFieldName);
-            var field = fhd.GetObjectField(vaultFieldName, vaultObjectName, true);
+            var field = metadata.GetObjectField(vaultFieldName, vaultObjectName, true);
             if (field == null)
             {
                 RunCallBack(JavaScriptHelpers.GetBadFieldNamesJSON("getPicklistValueLabels", new[] { sfdcFieldName }), _javaScriptHelpersManager);

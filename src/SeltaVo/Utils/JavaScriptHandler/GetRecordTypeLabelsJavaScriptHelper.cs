@@ -39,7 +39,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // A null describe result means the object is unknown or not accessible, reported under
             // the Salesforce name the page sent.
-            var objResult = ((IMetadataProviderCommon)fhd).GetDescribeObjectResult(translatedObjectName);
+            var objResult = ((IMetadataProviderCommon)metadata).GetDescribeObjectResult(translatedObjectName);
             if (objResult == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getRecordTypeLabels", sfdcObjectName), _javaScriptHelpersManager);
@@ -48,7 +48,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // ToDictionary throws if two active types translate to the same Salesforce name; an
             // object with no active types yields an empty map, still a success.
-            var individualRecordTypes = fhd.GetObjectTypes(translatedObjectName)
+            var individualRecordTypes = metadata.GetObjectTypes(translatedObjectName)
                 .Where(x => x.Active)
                 .ToDictionary(
                     recType => _ccmTranslator.ObjectTypeToSalesforce(translatedObjectName, recType.ApiName),

@@ -30,7 +30,7 @@ public class MyInsightsJavaScriptHelpers
     /// The metadata provider is resolved from the service locator whenever any instance is created.
     /// Constructing one before the locator is configured will throw.
     /// </summary>
-    protected readonly IMetadataProvider fhd = ServiceLocator.Current.GetInstance<IMetadataProvider>();
+    protected readonly IMetadataProvider metadata = ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
     public MyInsightsJavaScriptHelpers() { }
 
@@ -140,12 +140,12 @@ public class MyInsightsJavaScriptHelpers
 
     protected virtual global::Metadata.SeltaVo.Metadata.VaultObject.Field? getFieldDefn(string objectName, string fldName)
     {
-        return fhd.GetObjectField(fldName, objectName, false);
+        return metadata.GetObjectField(fldName, objectName, false);
     }
 
     protected virtual bool doesObjectExist(string objectName)
     {
-        IMetadataProviderCommon metadataProvider = fhd;
+        IMetadataProviderCommon metadataProvider = metadata;
         return metadataProvider.GetDescribeObjectResult(objectName, null) != null;
     }
 
@@ -154,14 +154,14 @@ public class MyInsightsJavaScriptHelpers
     /// </summary>
     protected virtual bool isObjectCreateable(string objectName)
     {
-        IMetadataProviderCommon metadataProvider = fhd;
+        IMetadataProviderCommon metadataProvider = metadata;
         var objectDescribeResult = metadataProvider.GetDescribeObjectResult(objectName, null);
-        return objectDescribeResult != null && objectDescribeResult.Creatable && fhd.DoesFieldExist(objectName, "mobile_id__v");
+        return objectDescribeResult != null && objectDescribeResult.Creatable && metadata.DoesFieldExist(objectName, "mobile_id__v");
     }
 
     protected virtual bool isObjectUpdateable(string objectName)
     {
-        IMetadataProviderCommon metadataProvider = fhd;
+        IMetadataProviderCommon metadataProvider = metadata;
         var objectDescribeResult = metadataProvider.GetDescribeObjectResult(objectName, null);
         return objectDescribeResult != null && objectDescribeResult.Editable;
     }
