@@ -165,7 +165,7 @@ namespace MelneDor.Common.Applications.Services
             get
             {
                 // 0 = off, 1 = all activity (always captures preview), 2 = training only.
-                int setting = ServiceLocator.Current.GetInstance<ISettingsService>().GetIntegerWithDefault("track_clm_media_preview__v", null, null, 0, "multichannel_settings__v");
+                int setting = ServiceLocator.Current.GetInstance<ISettingsService>().GetIntegerWithDefault("track_clm_media_preview__v", null, null, TrackClmMediaPreview.Disabled, "multichannel_settings__v");
                 // Only AllActivity enables Save For Later here, although TrainingOnly still allows
                 // tracking when preview or call mode ends.
                 if (setting != TrackClmMediaPreview.AllActivity)
@@ -717,7 +717,7 @@ namespace MelneDor.Common.Applications.Services
 
                 // Setting 2 (training only) still starts preview; whether anything is saved is
                 // decided when the preview ends.
-                int iSaveClmTrackSetting = ServiceLocator.Current.GetInstance<ISettingsService>().GetIntegerWithDefault("track_clm_media_preview__v", null, null, 0, "multichannel_settings__v");
+                int iSaveClmTrackSetting = ServiceLocator.Current.GetInstance<ISettingsService>().GetIntegerWithDefault("track_clm_media_preview__v", null, null, TrackClmMediaPreview.Disabled, "multichannel_settings__v");
                 if (iSaveClmTrackSetting == TrackClmMediaPreview.Disabled)
                 {
                     _logger.Info("Preview mode tracking disabled by track_clm_media_preview setting.");
@@ -765,7 +765,7 @@ namespace MelneDor.Common.Applications.Services
                 // (0=disabled, 1=all activity, 2=training only). The first tracked key message
                 // decides the training case.
                 int iSaveClmTrackSetting = ServiceLocator.Current.GetInstance<ISettingsService>()
-                    .GetIntegerWithDefault("track_clm_media_preview__v", null, null, 0, "multichannel_settings__v");
+                    .GetIntegerWithDefault("track_clm_media_preview__v", null, null, TrackClmMediaPreview.Disabled, "multichannel_settings__v");
                 bool bShouldSafePreview = false;
                 // Nothing is saved when no key messages were viewed. The first key message's
                 // presentation decides whether the session counts as training.
@@ -1352,7 +1352,7 @@ namespace MelneDor.Common.Applications.Services
                         // The track_clm_media_preview setting (0/1/2) controls whether the Save For Later
                         // MCA and MCAL tracking rows are written.
                         int iSaveClmTrackSetting = ServiceLocator.Current.GetInstance<ISettingsService>()
-                            .GetIntegerWithDefault("track_clm_media_preview__v", null, null, 0, "multichannel_settings__v");
+                            .GetIntegerWithDefault("track_clm_media_preview__v", null, null, TrackClmMediaPreview.Disabled, "multichannel_settings__v");
                         // TrainingOnly requires the training__v field and a first key message from
                         // a training presentation.
                         bool bShouldSaveTracking = iSaveClmTrackSetting == TrackClmMediaPreview.AllActivity
@@ -1382,7 +1382,7 @@ namespace MelneDor.Common.Applications.Services
                         var settingsSvc = ServiceLocator.Current.GetInstance<ISettingsService>();
                         if (_CallKeyMessages.Count > 0 && IsSave4LaterPreviewAllowed)
                         {
-                            int iPrevSaveSetting = settingsSvc.GetIntegerWithDefault("track_clm_media_preview__v", null, null, 0, "multichannel_settings__v");
+                            int iPrevSaveSetting = settingsSvc.GetIntegerWithDefault("track_clm_media_preview__v", null, null, TrackClmMediaPreview.Disabled, "multichannel_settings__v");
                             if (iPrevSaveSetting == TrackClmMediaPreview.AllActivity
                                 || (iPrevSaveSetting == TrackClmMediaPreview.TrainingOnly
                                     && _metadata.DoesFieldExist("multichannel_activity__v", "training__v")

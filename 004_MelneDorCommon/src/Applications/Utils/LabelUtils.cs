@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Common.Interfaces.Providers;
+using Tortenex.CrmDesktop.Common.Utilities;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Wrappers;
@@ -283,7 +284,7 @@ namespace MelneDor.Common.Applications.Utils
         public bool IsMobileIdFormat(string id)
         {
             // Any id longer than 20 characters is treated as a mobile id.
-            return !string.IsNullOrEmpty(id) && id.Length > 20;
+            return !string.IsNullOrEmpty(id) && id.Length > ConstantsUtilities.SF_SMARTID_LENGTH;
         }
 
         public void RemoveAllLabelsFromDB(string presentationId)
