@@ -214,13 +214,13 @@ public class SharePresentationVM : BindableBaseThreadSafe, ISharePresentationVM,
 
     private bool IsShowingError
     {
-        get => (0 != Interlocked.Read(ref _isShowingError));
+        get => (InterlockedFalse != Interlocked.Read(ref _isShowingError));
         set => Interlocked.Exchange(ref _isShowingError, value ? InterlockedTrue : InterlockedFalse);
     }
 
     private bool IsShowingPrompt
     {
-        get => (0 != Interlocked.Read(ref _isShowingPrompt));
+        get => (InterlockedFalse != Interlocked.Read(ref _isShowingPrompt));
         set => Interlocked.Exchange(ref _isShowingPrompt, value ? InterlockedTrue : InterlockedFalse);
     }
 
