@@ -122,7 +122,7 @@ namespace Tortenex.CrmDesktop.Services.Core.Settings
             // and DCR Change Request Mode IS NOT Direct Network Customer Master.
             else if (this._metadataProvider.CanCreate("account__v") &&
                     !this.IsNetworkCustomerMasterModeEnabled &&
-                    SeltaVo.Settings.TortenexSettings.DCRChangeRequestMode == 0)
+                    SeltaVo.Settings.TortenexSettings.DCRChangeRequestMode == SeltaVo.Settings.DCRMode.disabled)
             {
                 return true;
             }
