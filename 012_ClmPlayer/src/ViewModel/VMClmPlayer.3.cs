@@ -66,6 +66,7 @@ using Tortenex.CrmDesktop.ValroNor.Service.Labels;
 using Tortenex.CrmDesktop.ValroNor.Interfaces.Service.Labels;
 using SeltaVo.Model.Labels;
 using ClmPlayer.ComponentModel;
+using ClmPlayer.Metadata;
 using CommunityToolkit.WinUI.Extensions;
 
 namespace ClmPlayer.ViewModel
@@ -75,16 +76,16 @@ namespace ClmPlayer.ViewModel
         #region View Init Members
         private ResizeMode _resizeMode = ResizeMode.CanResize;
         private double _maxHeight = double.PositiveInfinity;
-        private double _minHeight = 600;
-        private double _minWidth = 900;
-        private double _thumbnailPaneWidth = 236;
-        private double _bottomNavBarHeight = 50;
-        private double _windowTitleBarHeight = 32;
+        private double _minHeight = NormalModeMinHeight;
+        private double _minWidth = NormalModeMinWidth;
+        private double _thumbnailPaneWidth = ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH;
+        private double _bottomNavBarHeight = ConstantsClm.BOTTOM_NAV_BAR_HEIGHT;
+        private double _windowTitleBarHeight = ConstantsClm.WINDOW_TITLEBAR_HEIGHT;
         /// <summary>
         /// Slide history is created together with the view-model and is never reassigned.
         /// </summary>
         private readonly SlideHistoryManager _slideHistory = new();
-        private int _titleMaxLength = 128;
+        private int _titleMaxLength = LegacyTitleMaxLength;
 
         #endregion
         public ObservableCollectionExtended<MProduct> Products { get; } = new ObservableCollectionExtended<MProduct>();

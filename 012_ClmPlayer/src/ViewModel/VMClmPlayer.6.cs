@@ -46,6 +46,7 @@ using ClmPlayer.Utils.SplitPanel;
 using System.Linq;
 using ClmPlayer.View.Pages;
 using ClmPlayer.Model.Traits;
+using ConstantsClm = ClmPlayer.Metadata.ConstantsClm;
 using Microsoft.UI.Xaml.Markup;
 
 
@@ -593,7 +594,7 @@ namespace ClmPlayer.ViewModel
         {
             ShowBottomNavBar = true;
             // 50 is the bar height in normal mode; present mode uses the values below.
-            BottomNavBarHeight = 50;
+            BottomNavBarHeight = ConstantsClm.BOTTOM_NAV_BAR_HEIGHT;
         }
 
         private void ShowPresentModeNavigation()
@@ -603,7 +604,7 @@ namespace ClmPlayer.ViewModel
             bool isPresKioskMode = false;
             ShowBottomNavBar = !isPresKioskMode;
             BottomNavBarHeight = isPresKioskMode
-                ? (IsSlideshowWindowed ? 20 : 50)
+                ? (IsSlideshowWindowed ? ConstantsClm.BOTTOM_NAV_BAR_HEIGHT_WINDOWED_SLIDESHOW : ConstantsClm.BOTTOM_NAV_BAR_HEIGHT)
                 : 0;
         }
     }

@@ -64,6 +64,7 @@ using Tortenex.CrmDesktop;
 using ClmPlayer.View;
 using ClmPlayer.View.Windows;
 using ClmPlayer.Constants;
+using ClmPlayer.Metadata;
 
 namespace ClmPlayer.ViewModel
 {
@@ -593,7 +594,7 @@ namespace ClmPlayer.ViewModel
         /// A 4 pixel splitter is shown only when the thumbnail pane sits beside the preview. When
         /// it is hidden, the width collapses to 0 so no gap remains.
         /// </summary>
-        public double ThumbnailPaneGridSplitterWidth => ThumbnailPaneGridSplitterShown ? 4 : 0;
+        public double ThumbnailPaneGridSplitterWidth => ThumbnailPaneGridSplitterShown ? ConstantsClm.THUMBNAIL_PANE_GRIDSPLITTER_WIDTH : 0;
 
         public double BottomNavBarHeight
         {
@@ -624,7 +625,7 @@ namespace ClmPlayer.ViewModel
                 // Any positive input becomes a fixed 32, and zero or negative becomes 0. For
                 // example, 48 gives 32 and -1 gives 0. Callers only choose whether a title bar is
                 // shown, not how tall it is.
-                _windowTitleBarHeight = value > 0 ? 32 : 0;
+                _windowTitleBarHeight = value > 0 ? ConstantsClm.WINDOW_TITLEBAR_HEIGHT : 0;
                 OnPropertyChanged("WindowTitleBarHeight");
             }
         }

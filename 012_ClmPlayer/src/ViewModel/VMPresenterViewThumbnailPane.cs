@@ -16,6 +16,7 @@ using MelneDor.Common.Applications.Infrastructure;
 using SeltaVo.Settings;
 using static ClmPlayer.Utils.IPresenterView;
 using ClmPlayer.View.Controls;
+using ClmPlayer.Metadata;
 using GalaSoft.MvvmLight.Command;
 
 namespace ClmPlayer.ViewModel
@@ -30,7 +31,7 @@ namespace ClmPlayer.ViewModel
         private readonly IEventAggregator _eventAggregator;
         private ObservableCollection<VMPresenterViewThumbnail> _thumbnails;
         private VMPresenterViewThumbnail _selectedThumbnail;
-        private double _scrollBarThumbWidth = 2;
+        private double _scrollBarThumbWidth = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
         private IMessageService _messageService;
         private VMPresenterViewThumbnail _contextMenuTargetThumbnail;
         private bool _isHideSlideAvailable;

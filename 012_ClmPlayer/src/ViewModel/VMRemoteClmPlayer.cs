@@ -36,6 +36,7 @@ using MelneDor.Common;
 using MelneDor.Common.Applications.Interfaces;
 using MelneDor.Common.Applications.Interfaces.Events;
 using MelneDor.Common.Applications.Metadata;
+using ConstantsClm = ClmPlayer.Metadata.ConstantsClm;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Applications.Models.Events;
 using MelneDor.Common.Applications.Models.Settings;
@@ -125,13 +126,13 @@ namespace ClmPlayer.ViewModel
 		private ResizeMode _resizeMode = ResizeMode.CanResize;
 
 		private double _maxHeight = Double.PositiveInfinity;
-		private double _minHeight = 470;
-		private double _minWidth = 500;
-		private double _thumbnailPaneWidth = 236;
+		private double _minHeight = NormalModeMinHeight;
+		private double _minWidth = NormalModeMinWidth;
+		private double _thumbnailPaneWidth = ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH;
 		private bool _isPreviewPaneVisible = true;
-		private double _thumbnailPaneGridSplitterWidth = 4;
-		private double _bottomNavBarHeight = 50;
-		private double _windowTitleBarHeight = 32;
+		private double _thumbnailPaneGridSplitterWidth = ConstantsClm.THUMBNAIL_PANE_GRIDSPLITTER_WIDTH;
+		private double _bottomNavBarHeight = ConstantsClm.BOTTOM_NAV_BAR_HEIGHT;
+		private double _windowTitleBarHeight = ConstantsClm.WINDOW_TITLEBAR_HEIGHT;
 		public List<LogicalKeyMessage> SharedResourceKeyMsgs = new List<LogicalKeyMessage>();
 		private ScreenUtils _screenUtils;
 		private bool _isInitialized;
@@ -146,7 +147,7 @@ namespace ClmPlayer.ViewModel
 
 		private bool _isSharingThisPresScreen;
 
-		private double _lastThumbnailPaneWidth = 236;
+		private double _lastThumbnailPaneWidth = ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH;
 
 		private InitialWindowedState _initialWindowedState = InitialWindowedState.Windowed;
 		private InitialPresenterViewState _initialPresenterViewState;
@@ -1304,14 +1305,14 @@ namespace ClmPlayer.ViewModel
 		private void ShowNormalModeNavigation()
 		{
 			ShowBottomNavBar = true;
-			BottomNavBarHeight = 50;
+			BottomNavBarHeight = ConstantsClm.BOTTOM_NAV_BAR_HEIGHT;
 		}
 
 		private void ShowPresentModeNavigation()
 		{
 			bool showNavBar = false;
 			ShowBottomNavBar = showNavBar;
-			BottomNavBarHeight = showNavBar ? (IsSlideshowWindowed ? 20 : 50) : 0;
+			BottomNavBarHeight = showNavBar ? (IsSlideshowWindowed ? ConstantsClm.BOTTOM_NAV_BAR_HEIGHT_WINDOWED_SLIDESHOW : ConstantsClm.BOTTOM_NAV_BAR_HEIGHT) : 0;
 		}
 
 		private void OpenNaviPopup()
@@ -2078,7 +2079,7 @@ namespace ClmPlayer.ViewModel
 			set
 			{
 				// Any positive value snaps to 4 and anything else to 0.
-				_thumbnailPaneGridSplitterWidth = value > 0 ? 4 : 0;
+				_thumbnailPaneGridSplitterWidth = value > 0 ? ConstantsClm.THUMBNAIL_PANE_GRIDSPLITTER_WIDTH : 0;
 				OnPropertyChanged(nameof(ThumbnailPaneGridSplitterWidth));
 			}
 		}
@@ -2111,7 +2112,7 @@ namespace ClmPlayer.ViewModel
 			set
 			{
 				// Any positive value snaps to 32 and anything else to 0.
-				_windowTitleBarHeight = value > 0 ? 32 : 0;
+				_windowTitleBarHeight = value > 0 ? ConstantsClm.WINDOW_TITLEBAR_HEIGHT : 0;
 				OnPropertyChanged(nameof(WindowTitleBarHeight));
 			}
 		}

@@ -18,6 +18,7 @@ using MelneDor.Common.Applications.Infrastructure;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Infrastructure;
 using MelneDor.Common.Applications.Services;
+using ClmPlayer.Metadata;
 
 #endregion
 
@@ -29,10 +30,10 @@ namespace ClmPlayer.ViewModel;
 /// </summary>
 public class VMRemoteClmThumbnailPane : ReactiveObject
 {
-  private double          _thumbPaneWidth              = 236;
+  private double          _thumbPaneWidth              = ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH;
   private bool            _thumbnailPanelEnabled       = true;
   private bool            _isPreviewPaneVisible        = true;
-  private double          _scrollBarThumbWidth         = 2;
+  private double          _scrollBarThumbWidth         = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
   private ListView        _thumbListView;
   private List<IDisposable> _rxDisposables = [];
 
@@ -348,7 +349,7 @@ public class VMRemoteClmThumbnailPane : ReactiveObject
 
     // 236 is the default pane width, so the stored width only ever grows; the thumbnails are still
     // resized for narrower values.
-    if (thumbPaneWidth >= 236) {
+    if (thumbPaneWidth >= ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH) {
       _thumbPaneWidth = thumbPaneWidth;
     }
     // When the width is negative, the 159 × 120 defaults are used.
@@ -358,8 +359,8 @@ public class VMRemoteClmThumbnailPane : ReactiveObject
       // Subtract extra size for border (see XAML for border sizes) and find the actual thumbnail
       // width based on the width of the enclosing grid
       originalWidth = (int)(thumbPaneWidth
-                            - 42
-                            - 5 - 30);
+                            - VMThumbnail.THUMB_COLUMN_0_WIDTH
+                            - VMThumbnail.THUMB_COLUMN_2_WIDTH - 30);
       // Now that width has been recalculated, set the height according to the ratio
       originalHeight = (int)(originalWidth * ratio);
     }

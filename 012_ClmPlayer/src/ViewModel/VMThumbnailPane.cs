@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ClmPlayer.Interfaces;
+using ClmPlayer.Metadata;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.UI;
@@ -37,13 +38,13 @@ namespace ClmPlayer.ViewModel
 {
     public class VMThumbnailPane : ReactiveObject, IRxDisposer
     {
-        private double _thumbPaneWidth = 236;
+        private double _thumbPaneWidth = ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH;
         private bool _thumbnailPanelEnabled = true;
         private bool _isPreviewPaneVisible = true;
         private double _thumbnailZoomFactor = 1;
         private ListView _thumbListView;
         private ObservableCollection<VMThumbnail> _thumbnails;
-        private double _scrollBarThumbWidth = 2;
+        private double _scrollBarThumbWidth = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
         private VMThumbnail _selectedThumbnail;
         private VMThumbnail _keyboardSelectedThumbnail;
         private IEventAggregator _eventAggregator;
@@ -695,7 +696,7 @@ namespace ClmPlayer.ViewModel
             if (!this.VMClmPlayer.IsSlideSorterMode && !_vmClmPlayer.PresenterView.IsOpen)
             {
                 // when thumbPaneWidth is set to -1 it doesn't change _thumbPaneWidth. We want to reuse the last valid width
-                if (thumbPaneWidth >= 236)
+                if (thumbPaneWidth >= ConstantsClm.THUMBNAIL_PANE_DEFAULT_WIDTH)
                 {
                     this._thumbPaneWidth = thumbPaneWidth;
                 }
@@ -706,7 +707,7 @@ namespace ClmPlayer.ViewModel
                     // 77 pixels of padding and scrollbar are taken off. At the minimum width of
                     // 236 this gives 159 wide and 159 * 120 / 159 = 120 high, which is the default
                     // size.
-                    widthResult = (int)(thumbPaneWidth - 42 - 5 - 30);
+                    widthResult = (int)(thumbPaneWidth - VMThumbnail.THUMB_COLUMN_0_WIDTH - VMThumbnail.THUMB_COLUMN_2_WIDTH - 30);
                     thumbaspecResult = (int)(widthResult * ratio);
                 }
             }

@@ -748,7 +748,7 @@ namespace ClmPlayer.ViewModel
 					{
 						attachmentFields.Add(field.Name);
 						var serializedFieldValue = Newtonsoft.Json.JsonConvert.SerializeObject(val.Value);
-						if (Encoding.UTF8.GetBytes(serializedFieldValue).Length > 1258291L)
+						if (Encoding.UTF8.GetBytes(serializedFieldValue).Length > ClmApiDataServiceShared.MAX_FILE_SIZE)
 						{
 							runErrorCallBack(callBack, 1262, new string[] { reqParams.ObjectId });
 							return;

@@ -6,6 +6,7 @@ using System.Reactive.Disposables;
 using CommunityToolkit.WinUI.Controls;
 using CommonServiceLocator;
 using ClmPlayer.ViewModel;
+using ClmPlayer.Metadata;
 using DynamicData.Binding;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -132,7 +133,7 @@ namespace ClmPlayer.View.Controls
             {
                 // The scroll bar thumb widens to 6 while the pointer is over the list and narrows
                 // back to 2 when it leaves.
-                ViewModel.ScrollBarThumbWidth = 6;
+                ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_EXPANDED_WIDTH;
             }
             catch (Exception e)
             {
@@ -145,7 +146,7 @@ namespace ClmPlayer.View.Controls
         {
             try
             {
-                ViewModel.ScrollBarThumbWidth = 2;
+                ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
             }
             catch (Exception e)
             {

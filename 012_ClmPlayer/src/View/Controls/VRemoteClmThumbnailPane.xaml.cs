@@ -34,6 +34,7 @@ using WinUIEx;
 using Tortenex.CrmDesktop.Universal.VOD.Security.BundleACL;
 using Tortenex.CrmDesktop.Universal;
 using ClmPlayer.ViewModel;
+using ClmPlayer.Metadata;
 
 namespace ClmPlayer.View.Controls
 {
@@ -206,7 +207,7 @@ namespace ClmPlayer.View.Controls
             {
                 // The scroll bar thumb widens to 6 while the pointer is over the list and narrows
                 // to 2 when it leaves.
-                this.ViewModel.ScrollBarThumbWidth = 6;
+                this.ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_EXPANDED_WIDTH;
             }
             catch (Exception ex)
             {
@@ -218,7 +219,7 @@ namespace ClmPlayer.View.Controls
         {
             try
             {
-                this.ViewModel.ScrollBarThumbWidth = 2;
+                this.ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
             }
             catch (Exception ex)
             {

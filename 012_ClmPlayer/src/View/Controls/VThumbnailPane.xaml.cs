@@ -20,6 +20,7 @@ using Tortenex.CrmDesktop.Common.Features;
 using MelneDor.Common.Applications.Models;
 using MelneDor.Common.Wrappers;
 using ClmPlayer.ViewModel;
+using ClmPlayer.Metadata;
 using Tortenex.CrmDesktop.DisplayFunctions;
 using Prism.Events;
 using MelneDor.Common.Applications.Models.Events;
@@ -317,7 +318,7 @@ namespace ClmPlayer.View.Controls
             {
                 // The scrollbar thumb widens to 6 while the pointer is over the list and narrows
                 // to 2 when it leaves.
-                ViewModel.ScrollBarThumbWidth = 6;
+                ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_EXPANDED_WIDTH;
             }
             catch (Exception exception)
             {
@@ -329,7 +330,7 @@ namespace ClmPlayer.View.Controls
         {
             try
             {
-                ViewModel.ScrollBarThumbWidth = 2;
+                ViewModel.ScrollBarThumbWidth = ConstantsClm.SCROLLBAR_COLLAPSED_WIDTH;
             }
             catch (Exception exception)
             {

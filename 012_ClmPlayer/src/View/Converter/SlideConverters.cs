@@ -236,11 +236,11 @@ public sealed class Path2Thumb : IValueConverter
 			// selects the placeholder.
 			if (string.IsNullOrEmpty(thumbPath) | useDefaultImg)
 			{
-				bm = LoadPlaceholder(110);
+				bm = LoadPlaceholder(VMThumbnail.THUMB_RENDER_HEIGHT);
 			}
 			else
 			{
-				bm = _fileSystemHelper.GetBitmapImageFromFile(thumbPath, 110, true);
+				bm = _fileSystemHelper.GetBitmapImageFromFile(thumbPath, VMThumbnail.THUMB_RENDER_HEIGHT, true);
 			}
 
 			// A null result from the file service keeps the empty BitmapImage created above rather
