@@ -77,7 +77,7 @@ namespace MelneDor.HostApp.Applications.Downloads
         /// </summary>
         public new bool TryDequeue(out KeyMessageDownloadInfo kmIfo)
         {
-            if (this.Count < 500)
+            if (this.Count < DownloadConstants.KEY_MESSAGE_DOWNLOAD_BOTTOM_THRESHOLD)
             {
                 Task.Run(() => PreparedQueueLow.Invoke(this, new EventArgs()));
             }

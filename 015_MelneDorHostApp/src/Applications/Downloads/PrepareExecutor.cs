@@ -158,7 +158,7 @@ namespace MelneDor.HostApp.Applications.Downloads
                 // Caps the prepared backlog at 1000 items. For example, with 850 already prepared,
                 // at most 150 are taken this round. Items routed to the finalizer queue do not
                 // count toward the cap.
-                int numberToGrab = 1000 - this.PreparedQueue.Count;
+                int numberToGrab = DownloadConstants.KEY_MESSAGE_DOWNLOAD_TOP_THRESHOLD - this.PreparedQueue.Count;
                 if (numberToGrab <= 0 || InitialQueue.Count == 0)
                     return;
 

@@ -1039,7 +1039,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 				}
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
-				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)
+				if (Volatile.Read(ref _hasChatHistoryLoaded) == InterlockedTrue)
 				{
 					_cacheService?.UpdateCache(Conversations, (ConversationViewModel vm) => vm.ToModel());
 				}
@@ -1073,7 +1073,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 				conv.AddMediaResponse([new MediaAiChatResult(ex.Message ?? "Unknown Error occurred.")]);
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
-				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)
+				if (Volatile.Read(ref _hasChatHistoryLoaded) == InterlockedTrue)
 				{
 					_cacheService?.UpdateCache(Conversations, (ConversationViewModel vm) => vm.ToModel());
 				}
@@ -1120,7 +1120,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 				}
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
-				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)
+				if (Volatile.Read(ref _hasChatHistoryLoaded) == InterlockedTrue)
 				{
 					_cacheService?.UpdateCache(Conversations, (ConversationViewModel vm) => vm.ToModel());
 				}
@@ -1146,7 +1146,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 				conv.AddMediaResponse([new MediaAiChatResult(ex.Message ?? "Unknown Error occurred.")]);
 				IsPromptProcessing = false;
 				AddOrPromoteConversation(conv);
-				if (Volatile.Read(ref _hasChatHistoryLoaded) == 1)
+				if (Volatile.Read(ref _hasChatHistoryLoaded) == InterlockedTrue)
 				{
 					_cacheService?.UpdateCache(Conversations, (ConversationViewModel vm) => vm.ToModel());
 				}
@@ -1232,7 +1232,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 		{
 			Conversations.Clear();
 			NewConversation();
-			Interlocked.Exchange(ref _hasChatHistoryLoaded, 0);
+			Interlocked.Exchange(ref _hasChatHistoryLoaded, InterlockedFalse);
 		});
 	}
 }

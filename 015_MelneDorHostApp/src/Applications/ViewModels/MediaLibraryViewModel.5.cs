@@ -121,7 +121,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         {
             // Only the first caller swaps the flag from 0 to 1 and starts the load; later callers
             // only refresh citation info on the UI thread.
-            if (Interlocked.CompareExchange(ref _hasChatHistoryLoaded, 1, 0) != 0)
+            if (Interlocked.CompareExchange(ref _hasChatHistoryLoaded, InterlockedTrue, InterlockedFalse) != InterlockedFalse)
             {
                 DispatcherHelper.CheckBeginInvokeOnUi(UpdateCitationInfo);
                 return;
@@ -169,7 +169,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 _logger.Error(ex);
                 // Resetting the flag to 0 after a failure lets the next call to
                 // LoadChatHistoryFireAndForget try the whole load again.
-                Interlocked.Exchange(ref _hasChatHistoryLoaded, 0);
+                Interlocked.Exchange(ref _hasChatHistoryLoaded, InterlockedFalse);
             }
         }
         #endregion
