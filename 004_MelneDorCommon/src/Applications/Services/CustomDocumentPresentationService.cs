@@ -839,7 +839,7 @@ namespace MelneDor.Common.Applications.Services
             {
                 modifiedDate = DateTime.UtcNow;
             }
-            else // need to set into the future because the Send Data job will pull data on a date >= last date sent: VISTACRM-6397
+            else // need to set into the future because the Send Data job will pull data on a date >= last date sent
             {
                 // Example: a save now is stamped a thousand years ahead, so a send that picks
                 // records modified after its last run cannot catch this record until it is marked

@@ -362,7 +362,7 @@ namespace MelneDor.Common.Applications.Services
             }
             else
             {
-                // RESTORE-549 check if the record is new, there's no chance to have deleted record copied from metadata for new record
+                // Check if the record is new, there's no chance to have deleted record copied from metadata for new record
                 opType = entry != null ? OpType.Edit : OpType.Insert;
             }
 
@@ -435,7 +435,7 @@ namespace MelneDor.Common.Applications.Services
             {
                 if (_isAssemblePresentationsEnabled == null)
                 {
-                    // AUTH-2860: don't calculate things that require treatment DB, if the treatment DB is not yet available
+                    // Don't calculate things that require treatment DB, if the treatment DB is not yet available
                     if (string.IsNullOrWhiteSpace(ServiceLocator.Current.GetInstance<ICommonFolderPathProvider>().UserIdentifier))
                     {
                         return false;

@@ -69,7 +69,7 @@ namespace MelneDor.Common.Applications.Services {
                             // The rule is:
                             // 1) if it is the manual assign messages record type, we only show the messages which has related message template content for the current presentation
                             // 2) if it is universal record type, reguardless if message template content exists for the presentation
-                            //    or not (ENG-327490, ENG-316962), we need to show the universal message if it is valid by status and ISI or PI footer
+                            //    or not, we need to show the universal message if it is valid by status and ISI or PI footer
                             return hasValidStatus && hasValidLanguage && (isUniversalMessageTemplate || isManualAssignMessageTemplate);
                         };
                         _validMessageTemplates = mts.Where(x => IsValidMessageTemplate(x))
@@ -85,7 +85,7 @@ namespace MelneDor.Common.Applications.Services {
                 var langIds = ValidMessageTemplates.GroupBy(x => x.language__v).Select(x => x.First().language__v).Where(x => x != null).ToHashSet();
                 if(!String.IsNullOrWhiteSpace(_userService.CurrentUserLanguage)) {
                     // Ensure the ISI language is valid
-                    // PI language could not be included in filter, logic related to PI is more complex and out of scope for current ENG-310217
+                    // PI language could not be included in filter, logic related to PI is more complex and out of scope here
                     if(!_isiPiDataService.IsIsiPiFooterEnabled || (_isiPiDataService.IsIsiPiFooterEnabled && langIds.Contains(_userService.CurrentUserLanguage))) {
                         langIds.Add(_userService.CurrentUserLanguage);
                     }
