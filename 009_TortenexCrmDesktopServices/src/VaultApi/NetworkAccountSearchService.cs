@@ -79,7 +79,7 @@ public class NetworkAccountSearchService(ILogWrapper LogWrapper, SessionContextP
         HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
         request.Headers.Add(AUTHORIZATION_HEADER, sessionId);
         request.Headers.Add(NETWORK_SESSION_HEADER, networkSessionId);
-        request.Headers.Add(ACCEPT_HEADER, "*/*"); // VAPIC-5081 these specific headers are needed in order for NAS to work
+        request.Headers.Add(ACCEPT_HEADER, "*/*"); // these specific headers are needed in order for NAS to work
 
         try
         {
@@ -162,7 +162,7 @@ public class NetworkAccountSearchService(ILogWrapper LogWrapper, SessionContextP
         HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
         request.Headers.Add(AUTHORIZATION_HEADER, sessionId);
         request.Headers.Add(NETWORK_SESSION_HEADER, networkSessionId);
-        request.Headers.Add(ACCEPT_HEADER, "*/*"); // VAPIC-5081 these specific headers are needed in order for NAS to work
+        request.Headers.Add(ACCEPT_HEADER, "*/*"); // these specific headers are needed in order for NAS to work
 
         try
         {
