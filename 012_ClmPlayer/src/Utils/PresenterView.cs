@@ -587,7 +587,6 @@ namespace ClmPlayer.Utils
 
                     // Make sure we wrap this in the "ZoomSharingPauseResumeEvent" events so it doesn't get paused in client, or we
                     // will get a blank screen
-                    // [DESKMAC-1269]
                     bool isChangingSharing = (_slideshowMirrorSource.SharingThisPresStatus == SharingInEngageStatus.Sharing);
                     try
                     {

@@ -708,7 +708,7 @@ namespace ClmPlayer.ViewModel
 		}
 
 		/// <summary>
-		/// Called after a successful save (EC-22070)
+		/// Called after a successful save
 		/// </summary>
 		public void PresentationWasSaved()
 		{
