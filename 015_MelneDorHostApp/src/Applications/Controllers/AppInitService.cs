@@ -349,9 +349,9 @@ namespace MelneDor.HostApp.Applications.Controllers
 
             IMediaLibraryClmPresentationViewModel pres = mediaLibraryVM.GetPresentation(customAppAction.PresentationId);
 
-            if (!string.IsNullOrWhiteSpace(customAppAction.AccountId))//--> MED-27506 custom action for transition requirement "ACCOUNT_ID"
+            if (!string.IsNullOrWhiteSpace(customAppAction.AccountId))//--> custom action for transition requirement "ACCOUNT_ID"
             {
-                // --> MED-27984 start a ACCOUNT Mode call for offline launch using custom action without call_id
+                // --> start a ACCOUNT Mode call for offline launch using custom action without call_id
                 Dictionary<string, object> accountAttributes = new Dictionary<string, object>();
                 accountAttributes.Add(accountSelectionFieldName, customAppAction.AccountId); //--> always "account__v" because of MC limitation
 
@@ -366,7 +366,7 @@ namespace MelneDor.HostApp.Applications.Controllers
                 {
                     _logger.Error("launchMediaForAccount: Account not found for id " + customAppAction.AccountId);
                 }
-                // --> MED-27984 end a ACCOUNT Mode call
+                // --> end a ACCOUNT Mode call
             }
 
             if (pres != null)

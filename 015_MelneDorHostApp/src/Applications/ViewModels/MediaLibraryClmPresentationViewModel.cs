@@ -1414,7 +1414,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                     statusLabel = _messageService.GetMessageText("INCORRECT_CONTENT_STRUCTURE_ENGAGE", MessageCatalogConstants.MSG_CAT_REMOTE_MEETING, "Incorrect file structure");               
                     break;
                 case PresentationStatus.Downloading:
-                    // PANE-172125 Don't refresh the label too quickly because it triggers a big layout refresh and Downloading text flashes
+                    // Don't refresh the label too quickly because it triggers a big layout refresh and Downloading text flashes
                     if (_lastDLlabelUpdate.HasValue && (DateTime.Now - this._lastDLlabelUpdate.Value).TotalSeconds <= 2)
                     {
                         break;
@@ -2650,7 +2650,6 @@ namespace MelneDor.HostApp.Applications.ViewModels
         /// was created or modified via the ClmPlayerPresentation window.
         /// 
         /// It is an obscure case involving external invocation of assemble presentation and selection of the external_mode option.
-        /// PANE-126336    
         /// </summary>
         public void RefreshCustomPresentation(string presId)
         {
