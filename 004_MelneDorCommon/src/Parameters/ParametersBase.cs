@@ -54,20 +54,18 @@ namespace MelneDor.Common.Parameters
         /// </summary>
         public static T CreateEmpty<T>() where T : ParametersBase, new()
         {
-            T obj = new T
+            return new T
             {
                 ParsingStatus = HostAppExecutionParamsParsingStatus.Pending
             };
-            return obj;
         }
 
         public static T CreateInvalid<T>() where T : ParametersBase, new()
         {
-            T obj = new T
+            return new T
             {
                 ParsingStatus = HostAppExecutionParamsParsingStatus.Fail
             };
-            return obj;
         }
     }
 }

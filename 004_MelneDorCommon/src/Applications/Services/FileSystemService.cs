@@ -121,8 +121,7 @@ namespace MelneDor.Common.Applications.Services
                     return string.Empty;
                 }
 
-                var path = LongPathCombine(pathItems);
-                return path;
+                return LongPathCombine(pathItems);
 
             }
             catch (Exception e)
@@ -681,8 +680,7 @@ namespace MelneDor.Common.Applications.Services
                 {
                     throw new Exception ($"GetShortPathName() failed - error '{System.Runtime.InteropServices.Marshal.GetLastWin32Error()}', HR '{System.Runtime.InteropServices.Marshal.GetHRForLastWin32Error()}'");
                 }
-                var shortName = RemoveLongPath(shortNameBuffer.ToString());
-                return shortName;
+                return RemoveLongPath(shortNameBuffer.ToString());
             }
             catch (Exception e)
             {
