@@ -89,14 +89,12 @@ public class DbConnectionProvider : IDbConnectionProvider, IDisposable
     {
         // Opens the database in the shared vod folder rather than the per-user folder. The caller
         // owns and disposes the connection.
-        var homeFileConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(HomeFilePath(DbName), false), null);
-        return homeFileConn;
+        return new SQLiteConnectionWithLock(new SQLiteConnectionString(HomeFilePath(DbName), false), null);
     }
 
     public SQLiteConnectionWithLock CreateConnection(string dbName)
     {
-        var bindingConn = new SQLiteConnectionWithLock(new SQLiteConnectionString(DbFilePath(dbName), false), null);
-        return bindingConn;
+        return new SQLiteConnectionWithLock(new SQLiteConnectionString(DbFilePath(dbName), false), null);
     }
 
     /// <summary>
@@ -140,14 +138,12 @@ public class DbConnectionProvider : IDbConnectionProvider, IDisposable
 
     public string DbFilePath(string dbName)
     {
-        string file = Path.Combine(_commonFolderPathProvider.UserDataFolder, dbName);
-        return file;
+        return Path.Combine(_commonFolderPathProvider.UserDataFolder, dbName);
     }
 
     public string HomeFilePath(string dbName)
     {
-        string file = Path.Combine(_commonFolderPathProvider.VodFolder, dbName);
-        return file;
+        return Path.Combine(_commonFolderPathProvider.VodFolder, dbName);
     }
 
     public void Dispose()
