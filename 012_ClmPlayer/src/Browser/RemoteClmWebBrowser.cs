@@ -85,8 +85,7 @@ public class RemoteClmWebBrowser
 
         webview2Options.AdditionalBrowserArguments = string.Join(" ", GetWebView2Params());
 
-        var environment = await CoreWebView2Environment.CreateWithOptionsAsync(browserExecutableFolder, FilePathHelpers.WebView2UserDataFolderPath, webview2Options);
-        return environment;
+        return await CoreWebView2Environment.CreateWithOptionsAsync(browserExecutableFolder, FilePathHelpers.WebView2UserDataFolderPath, webview2Options);
     }
 
     private static object _argsLock = new();

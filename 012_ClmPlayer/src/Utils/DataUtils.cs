@@ -36,8 +36,7 @@ namespace ClmPlayer.Utils
             get
             {
                 // Empty when the call report service is not registered.
-                var resp = ServiceLocator.Current.GetInstance<ICallReportService>()?.ChildCalls.Select(x => x.id) ?? new List<string>();
-                return resp;
+                return ServiceLocator.Current.GetInstance<ICallReportService>()?.ChildCalls.Select(x => x.id) ?? new List<string>();
             }
         }
 

@@ -1685,8 +1685,7 @@ namespace ClmPlayer.ViewModel
 				var queryResult = await _vaultDataLocalService.QueryAsync(query);
 				if (queryResult != null)
 				{
-					var queryResultValue = queryResult.Records?.FirstOrDefault()?.Value<JValue>(_getSessionIdResponseParamName)?.ToString();
-					return queryResultValue;
+					return queryResult.Records?.FirstOrDefault()?.Value<JValue>(_getSessionIdResponseParamName)?.ToString();
 				}
 			}
 			catch (Exception ex)
@@ -2353,8 +2352,7 @@ namespace ClmPlayer.ViewModel
 				response.Add(kv.Key, kv.Value);
 			}
 
-			string json = JsonConvert.SerializeObject(response);
-			return json;
+			return JsonConvert.SerializeObject(response);
 		}
 
 		protected static string getErrorMsg(int errorCode, string[] args = null)
