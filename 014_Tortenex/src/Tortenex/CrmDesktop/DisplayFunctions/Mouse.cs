@@ -96,8 +96,7 @@ namespace Tortenex.CrmDesktop.DisplayFunctions
             // Dividing by the scale turns device pixels into scaled units; for example, at a scale
             // of 1.5 a native x of 300 becomes 200.
             DpiScale dpiScale = Display.GetWindowDPIScale(hWnd);
-            Point scaledPoint = new Point(mousePoint.X / dpiScale.DpiScaleY, mousePoint.Y / dpiScale.DpiScaleY);
-            return scaledPoint;
+            return new Point(mousePoint.X / dpiScale.DpiScaleY, mousePoint.Y / dpiScale.DpiScaleY);
         }
 
         /// <summary>
