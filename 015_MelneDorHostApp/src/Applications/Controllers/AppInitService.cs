@@ -871,8 +871,7 @@ namespace MelneDor.HostApp.Applications.Controllers
         {
             var win32Wrapper = ServiceLocator.Current.GetInstance<IWin32Wrapper>();
             // Only the major version is compared, so any Windows 10 or later passes.
-            var versionSupported = win32Wrapper.GetWindowsMajorVersion() >= 10;
-            return versionSupported;
+            return win32Wrapper.GetWindowsMajorVersion() >= 10;
         }
 
         private void initBrowserInstaller()

@@ -101,8 +101,7 @@ public class RemoteMeetingRestApiClient : BaseRestApiClient, IMSTeamsRemoteMeeti
     {
         try
         {
-            var result = await ShareLinkWindow.ShowDialog(new ShareLinkProperties(link, userId, callId), parentWindow);
-            return result;
+            return await ShareLinkWindow.ShowDialog(new ShareLinkProperties(link, userId, callId), parentWindow);
         }
         catch (Exception ex)
         {

@@ -644,8 +644,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
         /// </summary>
         protected TimeSinceUpdate DetermineUpdateTimeState(int days)
         {
-            TimeSinceUpdate timeState = (days >= 2 && days < 4) ? TimeSinceUpdate.Some : (days >= 4) ? TimeSinceUpdate.Many : TimeSinceUpdate.Recent;
-            return timeState;
+            return (days >= 2 && days < 4) ? TimeSinceUpdate.Some : (days >= 4) ? TimeSinceUpdate.Many : TimeSinceUpdate.Recent;
         }
 
         /// <summary>
