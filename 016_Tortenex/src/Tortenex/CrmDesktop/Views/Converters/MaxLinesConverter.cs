@@ -27,8 +27,7 @@ public class MaxLinesConverter : IValueConverter
             }
 
             // Example: a line height of 20 with the default of 2 lines gives 40.
-            var maxHeight = linesCount * lineHeight;
-            return maxHeight;
+            return linesCount * lineHeight;
         }
         catch
         {
