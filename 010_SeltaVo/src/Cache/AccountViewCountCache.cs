@@ -14,7 +14,7 @@ namespace SeltaVo.Cache
         /// </summary>
         public bool ContainsKey(string territoryKey, string viewId)
         {
-            //Additional check for DE165411 Patient List - View More - VMobile C# and Universal
+            //Patient List - View More - VMobile C# and Universal
             //If viewId is null or empty returns false
             if (viewId.IsNothing(considerWhiteSpaceNothing: true))
                 return false;
@@ -36,7 +36,7 @@ namespace SeltaVo.Cache
         /// </summary>
         public void SetViewCount(string territoryKey, string viewId, int viewCount)
         {
-            //Additional check for DE165411 Patient List - View More - VMobile C# and Universal
+            //Patient List - View More - VMobile C# and Universal
             //If viewId is null or empty does not add key-value to dictionary
             if (viewId.IsSomething(considerWhiteSpaceNothing: true))
                 _viewCountDict[((territoryKey), viewId)] = viewCount;

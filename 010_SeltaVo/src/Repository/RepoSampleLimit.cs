@@ -100,7 +100,7 @@ namespace SeltaVo.Repository
             ds.SelectFields = fieldsSet;
             ds.ResultType = typeof(MSampleLimit);
 
-            //CRMBSS-2836: Check for limit amount FLS, if no FLS, then remove amount from query, as it fails.
+            //Check for limit amount FLS, if no FLS, then remove amount from query, as it fails.
             if (MetadataProvider.GetObjectField("limit_amount__v", "sample_limit__v", true) != null)
             {
                 ds.WhereClause = "product__v in " + productIds.ToCommaSeperated() +

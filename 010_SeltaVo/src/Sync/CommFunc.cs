@@ -482,7 +482,7 @@ namespace SeltaVo.Sync
 
         internal static string GetSfdcUrl()
         {
-            // JALNOFEN-141475 if there's any url redirection
+            // if there's any url redirection
             var sfdcUrl = TortenexSyncCommonProvider?.Settings?.SfdcUrl;
             var idpRedirectUrls = TortenexSettings.GetTextWithDefault("go_online_url_redirect__v", string.Empty, "tortenex_settings__v");
             if (!string.IsNullOrEmpty(idpRedirectUrls))
@@ -533,7 +533,7 @@ namespace SeltaVo.Sync
             {
                 Logger.Instance.Level = TortenexOptions.getLogLevel();
             }
-            // JAVA JALNOFEN-76160: moving cleanup transactions to background thread to allow faster logout when sync is complete
+            // moving cleanup transactions to background thread to allow faster logout when sync is complete
             // Clearing transactions also dropping all temporary tables, which was done synchronously before logout
             var clearTransactionService = ServiceLocator.Current.GetInstance<IClearTransactionService>();
             // Clearing old transactions also drops temporary tables; running it on the thread pool

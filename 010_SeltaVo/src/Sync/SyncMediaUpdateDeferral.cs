@@ -21,7 +21,7 @@ namespace SeltaVo.Sync
         /// <summary>
         /// Marks the beginning of achieving a "full commit" before attempting to process pending media updates.
         /// This typically happens when sync/backup restore is taking place.
-        /// Supports nested usage per #841669.
+        /// Supports nested usage.
         /// </summary>
         /// <returns>IDisposable scope that handles cleanup at the end of the returned scope block.</returns>
         public static IDisposable Begin()

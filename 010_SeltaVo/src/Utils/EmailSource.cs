@@ -121,7 +121,7 @@ namespace SeltaVo.Utils
             // instead of being reloaded by id.
             if(_useDataBaseValues)
             {
-                //  MD1-6444 This is actually a really dangerous thing to do for next/prev search.
+                //  This is actually a really dangerous thing to do for next/prev search.
                 //  This is sort of feigning next/prev searching when technically it should just be navigating to whatever is already in this entity
                 objectFromId = DataServiceUtils.GetObjectFromId(SObj.SObjName, SObj.id, fields);
             }

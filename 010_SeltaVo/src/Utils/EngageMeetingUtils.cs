@@ -39,12 +39,12 @@ namespace SeltaVo.Utils
 				// only when that field exists.
 				if (!string.IsNullOrEmpty(remoteMeetingId) && remoteMeetingId.Length > 20 && MetadataProvider.DoesFieldExist("remote_meeting__v", "mobile_id__v"))
 				{
-                    // On launch from Perspectives, a localId is being passed in (MD1-1446)
+                    // On launch from Perspectives, a localId is being passed in
                     dataService.WhereClause = $"id = '{escapedId}' or mobile_id__v = '{escapedId}'";
                 }
 				else
 				{
-                    // MD1-55364 remoteMeetingId can be the server id
+                    // remoteMeetingId can be the server id
                     dataService.WhereClause = "id = '" + escapedId + "'";
 				}
 

@@ -284,7 +284,7 @@ namespace SeltaVo.Utils
                 }
             }
 
-            //CR-1683397 - Connect App now listing incorrect mapping options for picklist based fields
+            //Connect App now listing incorrect mapping options for picklist based fields
             List<NetworkCountryCodeMapping> options = new List<NetworkCountryCodeMapping>();
             // With no usable field, no mapping ids, or a field that is neither a lookup nor a
             // picklist, the options are the valid countries that appear among the known mapped
@@ -343,7 +343,7 @@ namespace SeltaVo.Utils
                     }
                     else
                     {
-                        //CR-1683397 - If no mapping present in metadata, match picklist values to the country codes
+                        //If no mapping present in metadata, match picklist values to the country codes
                         foreach (var option in countries)
                         {
                             // Without any stored mapping, a picklist value counts as a match when
@@ -458,7 +458,7 @@ namespace SeltaVo.Utils
             }
             else
             {
-                //CR-1610041 - Incorrectly Mapping Connect UI Fields
+                //Incorrectly Mapping Connect UI Fields
                 if (countries.FirstOrDefault(x => x == MUser.LoginUser.country_code__v) == null)
                 {
                     countries.Insert(0, MUser.LoginUser.country_code__v);
@@ -493,7 +493,7 @@ namespace SeltaVo.Utils
                         }
                         else
                         {
-                            //CR-1612709 Incorrected label on field mapping dialog for picklist field
+                            //Incorrected label on field mapping dialog for picklist field
                             //Some picklists were not mapping. In that case, there were no picklists mapped for that country.
                             //We should not display those missing options.
                             var missingMap = fld.ActivePicklistValues.FirstOrDefault(x => x.Name == country);
@@ -538,7 +538,7 @@ namespace SeltaVo.Utils
                     }
                 }
             }
-            //CR-1612710 Country Codes now ordered correctly
+            //Country Codes now ordered correctly
             options = options.OrderBy(x => x.Label).ToList();
 
             // When nothing qualifies, a single "none" entry is returned that still carries the

@@ -411,7 +411,7 @@ namespace SeltaVo.View
         }
         void AddAdditionalViews()
         {
-            // JIRA 15881 On iPad with related tabs, we'd like to show additional controls from other plugins (example "Account Compliance Vault", not needed on iOS 
+            // On iPad with related tabs, we'd like to show additional controls from other plugins (example "Account Compliance Vault", not needed on iOS
             if (_tortenexPage == null)
                 return;
 

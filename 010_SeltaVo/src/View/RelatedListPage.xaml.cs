@@ -300,7 +300,7 @@ namespace SeltaVo.View
                     _listView.SelectionChanged += listView_SelectionChanged;
                 }
 
-                // ZOOM-45316: List View in C&DP: Add margins between grid buttons and prevent first row from scrolling over them
+                // List View in C&DP: Add margins between grid buttons and prevent first row from scrolling over them
                 panel.Margin = new Thickness(0, 20, 0, 0);
                 // The whole related list is hosted as a single item inside itemGridView, so
                 // horizontal scrolling comes from the grid view and vertical scrolling from the
@@ -361,7 +361,7 @@ namespace SeltaVo.View
 
         private void listView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // ZOOM-26424 [L][SFE][iPad] Closing the multi-select App Bar by deselecting the last item
+            // [L][SFE][iPad] Closing the multi-select App Bar by deselecting the last item
             // causes problems in the list
             ScollInfoForSelectedItem.OrginialListViewHeight = _listView.Height;
             RightPanel.Children.Clear();
@@ -499,7 +499,7 @@ namespace SeltaVo.View
             }
             else
             {
-                // [ZOOM-14947] RL Button Options for Account Address from HCO - Closing Flyout on tap
+                // RL Button Options for Account Address from HCO - Closing Flyout on tap
             	TortenexFlyout flyout = new TortenexFlyout() { IsOpen = false, Placement = Microsoft.UI.Xaml.Controls.Primitives.PlacementMode.Bottom, PlacementTarget = sender as FrameworkElement };
 
                 flyout.Content = new RecordTypeSelector(flyout, this._relatedList.AddNewArgs());
@@ -835,11 +835,10 @@ namespace SeltaVo.View
                 // list height is shrunk here instead.
                 if (_selItemScollInfo.AppBarOpened)
                 {
-                    // ZOOM-26424 [L][SFE][iPad] Closing the multi-select App Bar by deselecting the last item
+                    // [L][SFE][iPad] Closing the multi-select App Bar by deselecting the last item
                     // causes problems in the list
                     _listView.Height = ScollInfoForSelectedItem.OrginialListViewHeight - _selItemScollInfo.LessHeighPixelsInListView;
                 }
-                // ZOOM-33460, 33690
                 _listViewScroll.UpdateLayout();
                 _listViewScroll.ChangeView(null, _listViewScroll.ScrollableHeight, null);
             }

@@ -161,7 +161,7 @@ public class ActionItem : TortenexObservableObject
 
     #endregion PublicProperties
 
-    #region Request #9002
+    #region Icon and button appearance
 
     public DSIconType DSIconType { get; set; }
 
@@ -192,5 +192,5 @@ public class ActionItem : TortenexObservableObject
 
         public Thickness? ButtonPaddingOverride { get; set; }
 
-        #endregion Request #9002
+        #endregion Icon and button appearance
     }

@@ -67,7 +67,7 @@ namespace SeltaVo.ViewModel
         {
             List<MyAccountsView> toRet = new List<MyAccountsView>();
 
-            //CR-92367 hide this option if child accounts are disabled or there is no source__v
+            //hide this option if child accounts are disabled or there is no source__v
             if (user == null || string.IsNullOrEmpty(user.userId) || !TortenexSettings.EnableChildAccount ||
                !MetadataProvider.DoesFieldExist<view__v>(view__v._SOURCE__V) )
             {
@@ -102,7 +102,7 @@ namespace SeltaVo.ViewModel
                         toRet.Add(activityView);
                     }
 
-                    // BUG-76048 - No locations configured, then show the users all accounts as a grouping 
+                    // No locations configured, then show the users all accounts as a grouping
                     // UI — All Locations grouping 
                     if (toRet.Count == 0)
                     {

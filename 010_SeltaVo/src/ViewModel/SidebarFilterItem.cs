@@ -22,7 +22,6 @@ public class SidebarFilterItem : TortenexObservableObject
 
     //  Pointer char in "Account→Name" was changed from "." to "→" to avoid conflicting
     //  with Save As Field Name "." in Engage APP
-    //  Updated for DE19638
     private const string POINTER_SYMBOL = "\u2192";
 
     private bool _isEnabled = true;
@@ -188,7 +187,6 @@ public class SidebarFilterItem : TortenexObservableObject
         {
             //  unsupported properties are treated as an unfiltered result
             //  proceed to the next property
-            //  DE7075
             return true;
         }
 

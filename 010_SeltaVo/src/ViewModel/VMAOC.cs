@@ -43,7 +43,6 @@ namespace SeltaVo.ViewModel
                 vmSignature.SkipNavigationDateCheck = true;
                 NavigationService.Navigate(typeof(AOCSignaturePage), vmSignature);
             },
-            //DOTNET-9403
             () =>
             {
                 if (!string.IsNullOrEmpty(AOC.content_acknowledgement_status__v) && AOC.content_acknowledgement_status__v.Equals("completed__v"))

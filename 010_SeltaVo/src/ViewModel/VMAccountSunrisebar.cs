@@ -99,7 +99,7 @@ namespace SeltaVo.ViewModel
 
         public RelayCommand<OrderReport> Commandviewaccountprofileoverride__v => _commandviewaccountprofileoverride__v ?? (_commandviewaccountprofileoverride__v = new RelayCommand<OrderReport>(ViewAccountProfileOverride));
 
-        // DOTNET-9645 : Stakeholder Navigator
+        // Stakeholder Navigator
         public RelayCommand CommandStakeholderNavigator => _commandStakeholderNavigator = new RelayCommand(() => {
             // Unlike the other commands, this property builds a new command on every read and
             // never reads the cached field.

@@ -716,7 +716,6 @@ namespace SeltaVo.ViewModel
                         ChildAccountDetail should be nested inside AccountDetail. In these condition the child account will be either -
                         (a) record_type child__v reference to account
                         (b) record_type parent type email address account which is treated as parent account
-                        (c) more information here: SFA-22944
                          * **/
 
                         if (!TortenexSettings.EnableChildAccount && IsForRelatedAccountsPage)
@@ -729,7 +728,7 @@ namespace SeltaVo.ViewModel
                             }
 
                             VMBase viewmodelAccount;
-                            //SFA-22944: the condition where the record_type child__v reference to account (a)
+                            //the condition where the record_type child__v reference to account (a)
                             if (childAccount.child_account__vr != null)
                             {
                                 viewmodelAccount = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(

@@ -257,7 +257,7 @@ namespace SeltaVo.ViewModel
             }
         }
 
-        // CRMSF-29136 iPad Tablet on CLM needs Action Menu
+        // iPad Tablet on CLM needs Action Menu
         VMActionItems _titleBarRightPanelActionsVM = null;
         public VMActionItems TitleBarRightPanelActionsVM
         {
@@ -494,7 +494,7 @@ namespace SeltaVo.ViewModel
         void OnGoOnlineButtonClicked(Button sender)
         {
             IGoOnlineService goOnlineService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IGoOnlineService>();
-            goOnlineService.GoOnline(Model?.SObjName, Model?.id); //PD-38258, 45412 iPad Tablet on-premise, supporting for each type of goonline urls instead of just SF.
+            goOnlineService.GoOnline(Model?.SObjName, Model?.id); //iPad Tablet on-premise, supporting for each type of goonline urls instead of just SF.
         }
 
         string getTabUrlFromSObject(DescribeTabSetResult descTabs)
@@ -568,7 +568,7 @@ namespace SeltaVo.ViewModel
 
                 if (VMState == eObjectState.Insert)
                 {
-                    // PD-32685/CRMTAB-15557 Per DS guidance, we should just navigate back to prior screen (CLM Manage Entities).
+                    // Per DS guidance, we should just navigate back to prior screen (CLM Manage Entities).
                     NavigationService.GoBack();
                     return;
                 }
@@ -615,7 +615,7 @@ namespace SeltaVo.ViewModel
 
         protected virtual void OpenObject(TortenexOpenObjectCmdParam p)
         {
-            // <CRM-41279> disabled the link for key message object in CLM
+            // disabled the link for key message object in CLM
             VMBase vm = ViewModeBuilder.CreateInstance(p.Id, p.SObjectName, p.RecordTypeId, eObjectState.Details);
             if (SeltaVo.ViewModel.CLM.VMCLM.IsShowKeyMsgInfo(this))
             {
@@ -974,7 +974,7 @@ namespace SeltaVo.ViewModel
                 RunOfflineValidationRules(usePageLayout);
             }
 
-            CustomValidations();//CRM-202354
+            CustomValidations();
             // Restores the caller's status value; this must run after every validation path, or
             // the placeholder status would be saved.
             this.Model.status__v = status;
@@ -988,7 +988,7 @@ namespace SeltaVo.ViewModel
 
         public virtual bool SkipFieldRequiredCheck(VMField field)
         {
-            //CRMBH-16267 required check for media thumbnail need to be skipped since this is view only
+            //required check for media thumbnail need to be skipped since this is view only
             return ConstantsAPI.SkipRequiredCheckFields.Contains(field.DescribeControl.DefnField.Name) || (field.IsHiddenByRule);
         }
 
@@ -1031,7 +1031,7 @@ namespace SeltaVo.ViewModel
             // Cleared before per-field checks; field errors gathered later are merged back in at
             // the end, so any record error not derived from a field is rebuilt on every run.
             RecordErrors.Clear();
-            //CRM-370271 - found that there was a case where deleting a CLM Objective would result in an exception being thrown on CLMPresentationPage for a required validation rule against primary_selling_message__c field. 
+            //found that there was a case where deleting a CLM Objective would result in an exception being thrown on CLMPresentationPage for a required validation rule against primary_selling_message__c field.
             //After debugging, it appears that this was due to a recent CLM record being synced (with the field populated) and so the legacy Primary Selling Message appearing in the list of available picklist items that the deleted Objective was unable to navigate away from
             //To prevent this from happening, only consider required and validation rule checking for fields that are on the current active page describe config. By changing the condition to also validate the page layout when the vmField has not been initialized yet.
             HashSet<string> fldsOnLayout = new HashSet<string>();
@@ -1092,7 +1092,7 @@ namespace SeltaVo.ViewModel
             if (describe != null)
             {
                 // Check number field precision if user present value that exceed Field Length.
-                // CRMSF-47333 Turn on the number validation
+                // Turn on the number validation
                 foreach (var field in describe.Fields)
                 {
                     var fieldName = field.Name;
@@ -1154,7 +1154,7 @@ namespace SeltaVo.ViewModel
 
             if (RunValidationRules())
             {
-                //CRMSF-39127 Adding remaining validation rules where no field list is specified
+                //Adding remaining validation rules where no field list is specified
                 //exclude those rules for which we had a field in the layout (already did the check in the previous steps)
                 foreach (var tmp in RepoValidationRules.GetValidationRules(this.Model.SObjName, string.Empty).Where(x => !fldsOnLayout.Contains(x.AssignedField)).ToList())
                 {
@@ -1186,7 +1186,6 @@ namespace SeltaVo.ViewModel
                 RunChildValidationRules();
             }
 
-            //CRM-214527 
             //These fields errors are returned for only specific platform from vault.
             //so it need to check whether the field erros equalt to records erros or not.
             var fieldErrors = GetFieldErrors();
@@ -1198,20 +1197,20 @@ namespace SeltaVo.ViewModel
                 }
             }
 
-            //CRM-38933 Migration from GE Project
+            //Migration from GE Project
             return (_recordErrors.Count == 0);
         }
 
-        //PD-39131 Clone Tablet Validation not Working as Expected for Bulk Shipment
+        //Clone Tablet Validation not Working as Expected for Bulk Shipment
         //Support bulk shipment during clone validation
         public virtual void PreSaveCloneValidation() { }
 
-        //CRM-38933 Migration from GE Project
+        //Migration from GE Project
         public virtual void CustomValidations()
         {
             CustomValidationInvoked?.Invoke(this, EventArgs.Empty);
         }
-        //CRM-38933 Migration from GE Project
+        //Migration from GE Project
         public event EventHandler CustomValidationInvoked;
         /// <summary>
         /// Checks RunValidationRules again because ValidateRequiredByPageDescribe calls this
@@ -1310,7 +1309,7 @@ namespace SeltaVo.ViewModel
         private bool ValidateRequiredByPageDescribe()
         {
             //local validation is not needed when there is no page describe control.
-            //return true in that case, to avoid an index error on the details page (CRM-42038).
+            //return true in that case, to avoid an index error on the details page.
             if (DescrPageControl == null)
             {
                 return true;
@@ -1322,7 +1321,7 @@ namespace SeltaVo.ViewModel
             {
                 foreach (var baseControl in section.PageFields)
                 {
-                    //CRMSF-39372 : handle custom leaks which are not browsable
+                    //handle custom leaks which are not browsable
                     var fieldName = baseControl.GetFieldName();
                     if (!string.IsNullOrEmpty(fieldName))
                     {
@@ -1405,7 +1404,7 @@ namespace SeltaVo.ViewModel
                     }
                 }
             }
-            //CRMSF-39127 Adding remaining validation rules where no field list is specified
+            //Adding remaining validation rules where no field list is specified
             //exclude those rules for which we had a field in the layout (already did the check in the previous steps)
             foreach (var tmp in RepoValidationRules.GetValidationRules(this.Model.SObjName, string.Empty).ToList().Where(x => !fldsOnLayout.Contains(x.AssignedField)))
             {
@@ -1419,7 +1418,7 @@ namespace SeltaVo.ViewModel
             return RecordErrors.Count == 0;
         }
 
-        //CRM-268919 injects validation errors after other validation has run
+        //injects validation errors after other validation has run
         protected void AddRecordError(string errorMsg)
         {
             if (!RecordErrors.Contains(errorMsg))
@@ -1428,7 +1427,7 @@ namespace SeltaVo.ViewModel
             }
         }
 
-        //ViewModel property for checking required fields. CRMSF-40230
+        //ViewModel property for checking required fields.
 
         // Checks if the value corresponding to the input string exists and is not null/whitespace
         internal virtual bool HasRequiredValue(string name)
@@ -1506,7 +1505,7 @@ namespace SeltaVo.ViewModel
         {
             if (!IsInOverlayMode)
             {
-                //CRM-279231 if ReturnState is the page where only LicenseGroup hasn't been created, but others are ready, we shouldn't sync now.
+                //if ReturnState is the page where only LicenseGroup hasn't been created, but others are ready, we shouldn't sync now.
                 if (ReturnState == null || ReturnState.State == eObjectState.Details || ReturnState.State == eObjectState.ViewAll)
                 {
                     RealTimeSyncUtils.TriggerAutoSend();
@@ -1544,7 +1543,7 @@ namespace SeltaVo.ViewModel
             VMBase vm = ViewModeBuilder.CreateInstance(this.Model.id, this.Model.SObjName, this.Model.object_type__v, eObjectState.Clone, null);
             if (vm != null)
             {
-                //CRM-317289 - share alotment icon is invisible after cloned in Catetory 2
+                //share alotment icon is invisible after cloned in Catetory 2
                 vm.InitializeClonedObject();
                 this._navigationService.Navigate(this.Model.SObjName, vm);
             }
@@ -1652,7 +1651,7 @@ namespace SeltaVo.ViewModel
         private readonly List<IDisposable> _rxDisposables = new List<IDisposable>();
         internal virtual void CreateVMCommands()
         {
-            //CRM-64308- CRM-66361 Changes to the Details Page of Clone and Save are made
+            //Changes to the Details Page of Clone and Save are made
             IsDeleteEnabled = IsDeleteable();
 
             foreach (var action in DescrPageControl.DescribeLayoutActions)
@@ -1811,7 +1810,7 @@ namespace SeltaVo.ViewModel
             var listItems = new List<ActionItem>();
             if (PhotoAttachmentHelpers.IsWindowsCameraInstalled())
             {
-                //CRM-131616 - Need "Capture photo" instead of "Use Camera"
+                //Need "Capture photo" instead of "Use Camera"
                 listItems.Add(new ActionItem(null)
                 {
                     DisplayName = MessageManager.getMessageCatalogWithDefault("CAPTURE_PHOTO", MessageCatalogConstants.MSG_CAT_IPAD, "Capture Photo"),
@@ -1858,7 +1857,7 @@ namespace SeltaVo.ViewModel
             return PhotoAttachmentHelpers.IsPhotoAttachmentEnabled() && IsEditMode();
         }
 
-        // CRM-153526 [Mobile Attachment] iPad support attachment
+        // [Mobile Attachment] iPad support attachment
         /// <summary>
         /// Attach from photo library.
         /// </summary>

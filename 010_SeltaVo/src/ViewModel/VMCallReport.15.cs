@@ -385,7 +385,6 @@ namespace SeltaVo.ViewModel
                 else if (IsGroupUnique == true && HasSignedAttendee == true || (IsGroupUnique && HasUUIDPopulatedAttendee == true)
                     || (IsPersonCall() && Entity.IsAsyncRemoteSignatureRequestPending == true))
                 {
-                    // HACO-59681 via part of changes for HACO-128156
                     // We need to check for IsGroupUnique before HasSignedAttendee because there are times that HasSignedAttendee is true for non-group unique calls, like for example
                     // 1. Non group account call
                     // 2. Add attendees and add 'me' as an attendee later than the person who can sign on the call
@@ -657,14 +656,14 @@ namespace SeltaVo.ViewModel
 
         public bool RefreshIsSignEnabled()
         {
-            // HACO-65864. Many scenarios where sign does not make sense, starting with unsaved new calls
+            // Many scenarios where sign does not make sense, starting with unsaved new calls
             if (this.VMState == Metadata.eObjectState.newState || _call == null)
             {
                 IsSignEnabled = false;
                 return false;
             }
 
-            // HACO-66214. Many scenarios where sign should be disabled because of a read-only field
+            // Many scenarios where sign should be disabled because of a read-only field
             global::Metadata.SeltaVo.Metadata.VaultObject.Field signFieldDef = this.MetadataProvider.GetFieldDefn("call2__v", "signature__v", true);
             // Both signature__v and signature_date__v must be defined and editable. If either
             // field is missing from the metadata, sign is disabled.
@@ -680,21 +679,21 @@ namespace SeltaVo.ViewModel
                 return false;
             }
 
-            // HACO-53185. Medical Event only allows signing when sample only call
+            // Medical Event only allows signing when sample only call
             if (Entity.Entity.SObjName == "medical_event__v")
             {
                 IsSignEnabled = Samples_SignOptional;
                 return Samples_SignOptional;
             }
 
-            // HACO-109437: [iPad] Sign is incorrectly enabled for Users as an Account
+            // [iPad] Sign is incorrectly enabled for Users as an Account
             if (Entity.Entity.SObjName == "person__sys" || Entity.Entity.SObjName == "user__sys")
             {
                 IsSignEnabled = false;
                 return false;
             }
 
-            // HACO-25161. Archived products make sign obsolete. We allow the sign button for BRCs in case there are archived BRCs.
+            // Archived products make sign obsolete. We allow the sign button for BRCs in case there are archived BRCs.
             if (!Samples_SignOptional && (Samples_NoSamples || SampleProducts.Count == 0)
                 && (Samples_NoAltSamples || AltSampleProducts.Count == 0)
                 && (Samples_NoHighValuePromotions || HVPromoProducts.Count == 0)
@@ -709,7 +708,7 @@ namespace SeltaVo.ViewModel
             // locked even if sign is optional.
             if (!IsGroupUnique)
             {
-                // HACO-17579 - disable signing on old or remote signature call
+                // disable signing on old or remote signature call
                 if (DisableSignButton && _call.signature_date__v != null)
                 {
                     IsSignEnabled = false;
@@ -722,14 +721,14 @@ namespace SeltaVo.ViewModel
                     return false;
                 }
 
-                // HACO-30515. Disable sign button only when sampling limits are configured and already signed
+                // Disable sign button only when sampling limits are configured and already signed
                 if (IsSampleCall() && SeltaVo.ViewModel.Call.VMCallUtils.IsSampleLimitsConfigured() && _call.signature_date__v != null)
                 {
                     IsSignEnabled = false;
                     return false;
                 }
 
-                // HACO-13557 - disable signing on call2 with captured remote signature flag = true;
+                // disable signing on call2 with captured remote signature flag = true;
                 if (_call.signature_captured_remotely__v == true)
                 {
                     IsSignEnabled = false;

@@ -68,7 +68,7 @@ namespace SeltaVo.ViewModel
 			_call.SignNow();
 
 
-			// DE31512 - Update datetime_override based on the date of the signature and not leave it with the initial 'call_datetime' value.
+			// Update datetime_override based on the date of the signature and not leave it with the initial 'call_datetime' value.
 			CheckAndUpdateDateTimeOverride();
 
 			CallAsyncSignatureBanner?.UpdateSignatureStatus();
@@ -140,7 +140,7 @@ namespace SeltaVo.ViewModel
 		{			
 			_call.SignRemote(signDateTime, signeeName, isAsyncSignature);
 
-			// DE31512 - Update datetime_override based on the date of the signature and not leave it with the initial 'call_datetime' value.
+			// Update datetime_override based on the date of the signature and not leave it with the initial 'call_datetime' value.
 			CheckAndUpdateDateTimeOverride();
 
 			CallAsyncSignatureBanner?.UpdateSignatureStatus();
@@ -162,7 +162,7 @@ namespace SeltaVo.ViewModel
 		{
 			VmRemoteSignature.Value.ClearSignature();
 			_call.signature_request_uuid__v = string.Empty;
-			RequestReceipt = false;//DE30616
+			RequestReceipt = false;
 			CallAsyncSignatureBanner?.UpdateSignatureStatus();
 			DoSave(false);
 		}
@@ -270,8 +270,8 @@ namespace SeltaVo.ViewModel
 						vm.PostInitInstance();
 						vm.Init(this, false);
 
-						// DE30520 - Add existing MIFFs only if they don't have responses already
-						// DE30520 - also handle cases where responses already exist when loading call with add state (may need to be made generic to all non-edit states?)
+						// Add existing MIFFs only if they don't have responses already
+						// also handle cases where responses already exist when loading call with add state (may need to be made generic to all non-edit states?)
 
 						// if we find a response that does not have an associated answer then do not add
 						// this parent MIFF

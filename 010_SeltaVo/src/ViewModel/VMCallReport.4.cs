@@ -474,7 +474,7 @@ namespace SeltaVo.ViewModel
                 return;
             }
 
-            //DE26939: Default-In OCON Customer Name on Call2 when using a Child Account (Person Account) Entity 
+            //Default-In OCON Customer Name on Call2 when using a Child Account (Person Account) Entity
             if (this.Model.IsNew_vod && 
                 _entity.IsPersonAccount && 
                 Parameters.Count > 0 && Parameters.ContainsKey("Default_Location_Account") && 
@@ -482,7 +482,7 @@ namespace SeltaVo.ViewModel
             {
                 _defaultedLocationFromCA = Parameters["Default_Location_Account"] as string;
             }
-            // VEEVAIOS-33662 [Edit-Mode] Default-In OCON Entity from Child Account (Person Account) view
+            // [Edit-Mode] Default-In OCON Entity from Child Account (Person Account) view
             if (_entity.IsPersonAccount && TortenexSettings.EnableChildAccount && Parameters.Count > 0)
             {
                 if (Model is MCall call)
@@ -536,7 +536,7 @@ namespace SeltaVo.ViewModel
                     {
                         // A medical event's start time wins over its start date; a date-only event
                         // is placed at 08:00 that day, for example 3 March becomes 3 March 08:00.
-                        if (medEvent != null && (medEvent.start_date__v.HasValue || medEvent.start_time__v.HasValue)) // RE FIX - REV SD-771
+                        if (medEvent != null && (medEvent.start_date__v.HasValue || medEvent.start_time__v.HasValue))
                         {
                             if (medEvent.start_time__v.HasValue)
                             {
@@ -544,7 +544,7 @@ namespace SeltaVo.ViewModel
                             }
                             else if (medEvent.start_date__v.HasValue)
                             {
-                                _call.call_datetime__v = medEvent.start_date__v.Value.AddHours(8); // RE FIX - REV SD-771
+                                _call.call_datetime__v = medEvent.start_date__v.Value.AddHours(8);
                             }
                         }
                         else if(memorizedCallObjectiveDateTime.HasValue)
@@ -561,7 +561,7 @@ namespace SeltaVo.ViewModel
 
                     // call_date__v follows the same precedence as call_datetime__v but is set even
                     // when the datetime field is not on the layout.
-                    if (medEvent != null && (medEvent.start_date__v.HasValue || medEvent.start_time__v.HasValue)) // RE FIX - REV SD-771
+                    if (medEvent != null && (medEvent.start_date__v.HasValue || medEvent.start_time__v.HasValue))
                     {
                         if (medEvent.start_time__v.HasValue)
                         {
@@ -576,7 +576,7 @@ namespace SeltaVo.ViewModel
                     {
                         // The objective's full datetime is stored, time of day included, not just
                         // its date.
-                        _call.call_date__v = memorizedCallObjectiveDateTime.Value; // RE FIX - REV SD-771
+                        _call.call_date__v = memorizedCallObjectiveDateTime.Value;
                     }
                     else
                     {
@@ -689,7 +689,6 @@ namespace SeltaVo.ViewModel
             // Errors are always discarded here regardless of keepErrors.
             base.SetVMFields(fields, false);
 
-            //ASM-132143
             if (VMFields.ContainsKey("sample_card_reason__v"))
             {
                 CardReasonVMField = VMFields["sample_card_reason__v"];
@@ -755,7 +754,7 @@ namespace SeltaVo.ViewModel
         }
         protected override bool AddCurrentValue(string fieldName)
         {
-            // Do not choose current value for planned calls (VIP-4997 fix).
+            // Do not choose current value for planned calls.
             // General explanation for not choosing current value:
             // Call2_vod lock saves the current value in DB for zvod fields that are modified by Is_Child_Account trigger.
             // This value is used to recalculate fields if "Use_Buddy_Address" value is changed in mobile app while saving call in PDN mode.

@@ -153,7 +153,7 @@ namespace SeltaVo.ViewModel
             if (samplesRelatedList == null)
             {
                 //
-                // P2LV-35762: The samples related list is included only in secure or medium replication rule.
+                // The samples related list is included only in secure or medium replication rule.
                 //
                 return;
             }
@@ -205,7 +205,7 @@ namespace SeltaVo.ViewModel
                         {
                             case "sample__v":
                                 //
-                                // P2LV-15252, P2LV-15457: Samples
+                                // Samples
                                 //
                                 var sampleProducts = _sampleProducts.FirstOrDefault(x => x.Product.id == prod.id);
                                 if (sampleProducts == null)
@@ -243,7 +243,7 @@ namespace SeltaVo.ViewModel
 
                             case "alternative_sample__v":
                                 //
-                                // P2LV-15252, P2LV-15457: Alt Samples
+                                // Alt Samples
                                 //
                                 var altSampleProducts = _altSampleProducts.FirstOrDefault(x => x.Product.id == prod.id);
                                 if (altSampleProducts == null)
@@ -264,7 +264,7 @@ namespace SeltaVo.ViewModel
 
                             case "brc__v":
                                 //
-                                // P2LV-15252, P2LV-15457: BRC Samples
+                                // BRC Samples
                                 //
                                 var brcSample = _BRCProducts.FirstOrDefault(x => x.Product.id == prod.id);
                                 if (brcSample == null)
@@ -284,7 +284,7 @@ namespace SeltaVo.ViewModel
 
                             case "promotional__v":
                                 //
-                                // P2LV-15252, P2LV-15457: Promotions
+                                // Promotions
                                 //
                                 var promo = _promoProducts.FirstOrDefault(x => x.Product.id == prod.id);
                                 if (promo == null)
@@ -324,7 +324,7 @@ namespace SeltaVo.ViewModel
                             // _callOtherSamples.
                             default:
                                 //
-                                // P2LV-15252, P2LV-15457: All other sample types.
+                                // All other sample types.
                                 //
                                 var otherSample = _otherProducts.FirstOrDefault(x => x.Product.id == prod.id);
                                 if (otherSample == null)
@@ -522,7 +522,7 @@ namespace SeltaVo.ViewModel
                 InitShipToLocations();
             }
             //
-            // P2LV-30611: Ship to address needs to be reset on change of sample receiver attendee.
+            // Ship to address needs to be reset on change of sample receiver attendee.
             //
             InitShipToAddresses();
             InitHVPromosSampleReceiver();
@@ -531,7 +531,7 @@ namespace SeltaVo.ViewModel
             // Sample limits, quantities and opt-in display are refreshed only in edit mode.
             if (IsEditMode())
             {
-                // P2LV-8233: Applying BRC sample limit for call account
+                // Applying BRC sample limit for call account
                 VMCallUtils.UpdateSampleLimitsAndQuantities(this);
 
                 if (IsSampleOptInConsentActive)
@@ -648,7 +648,7 @@ namespace SeltaVo.ViewModel
                     newSample.PropertyChanged += EntityViewModelPropertyChanged;
                 }
                 //
-                //P2LV-35250: While switching the call receiver on call report
+                //While switching the call receiver on call report
                 // the warning threshold needs to be refreshed. So passing the values to entity itself.
                 //
                 newSample.SampleLotExpWarningThreshold = SampleLotExpWarningThreshold;

@@ -81,7 +81,7 @@ namespace SeltaVo.ViewModel
 		public bool IsEngageMeetingScheduled => Call?.remote_meeting__v.IsSomething() == true;
 
 		/// <summary>
-		/// VDiD-40345 - Disable user from changing the call date/time as legacy iPad code did if attendees are involved.
+		/// Disable user from changing the call date/time as legacy iPad code did if attendees are involved.
 		/// </summary>
 		public bool CanAccessCallDateTime { get; private set; }
 

@@ -25,7 +25,6 @@ namespace SeltaVo.ViewModel
     /// </summary>
     public class VMChildAccountSunrisebar : IAccountSunrisebar
     {
-        // DOTNET-9026
         INavigationService _navigationService;
         VMChildAccount _vmChildAccount;
 
@@ -82,7 +81,7 @@ namespace SeltaVo.ViewModel
         //No action
         public RelayCommand Commandmultichannel_calendar__v { get; }
 
-        // DOTNET-9026: Stakeholder Navigator
+        // Stakeholder Navigator
         public RelayCommand CommandStakeholderNavigator { get; }
 
         //No action

@@ -96,7 +96,7 @@ namespace SeltaVo.ViewModel
         {
             ObjectReferences.DATA_CHANGE_REQUEST,
             ObjectReferences.DATA_CHANGE_REQUEST_LINE,
-            ObjectReferences.ATTACHMENT // CRM-826842, don't allow edits on attachment__sys
+            ObjectReferences.ATTACHMENT // don't allow edits on attachment__sys
         };
         public string TitleLabel { get { return MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_ERRORS, MessageCatalogConstants.MSG_CAT_TABLET, "Errors"); } }
 

@@ -88,7 +88,7 @@ namespace SeltaVo.ViewModel
         {
             get
             {
-                // task 9135847: KOL & HealthCare Profile - Address is Blank 
+                // KOL & HealthCare Profile - Address is Blank
                 // use 'clinical_trial__v' instead of clinical_trial__c which is the name of the code needed when looked up from the layouts_Objects__Objects__mobilesdk__SFSchema
                 if ("Clinical_Trial__c".Equals(_vm.ModuleName))
                     return "clinical_trial__v";

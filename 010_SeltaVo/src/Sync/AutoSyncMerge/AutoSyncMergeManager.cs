@@ -668,7 +668,7 @@ namespace SeltaVo.Sync.AutoSyncMerge
             return updateString.ToString();
         }
 
-        // Revamped per Bug 116592. An object response from the cloud (Only occurs with Account & Address objects),
+        // An object response from the cloud (Only occurs with Account & Address objects),
         // assumed to be a child bridge between parent-child objects, occasionally has a blank string quirk transfered
         // onto Numeric fields. This method sets the cells value to null, thus enabling us to inserted a row into DatabaseHelpers.
         // Was a running issue with Address_vod Numeric columns. This bug became a more generalization for all object Numeric columns.
@@ -696,7 +696,6 @@ namespace SeltaVo.Sync.AutoSyncMerge
             {
                 // We are storing ObjectReference as semicolon string always.
                 // even they are single value object reference. See PositionHelper.Handle() method.
-                // Bug 133005
                 var valueArray = value.Split(new char[] { '[', ']', ';', ',', '{', '}' })
                                      .Select(element => element.Replace("\"", "").Trim()).Where(element => !string.IsNullOrEmpty(element));
                 return String.Join(';', valueArray);

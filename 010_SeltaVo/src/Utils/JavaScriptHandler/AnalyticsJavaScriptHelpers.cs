@@ -122,7 +122,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     }
                     else
                     {
-                        setError(1070); // PCF-4723
+                        setError(1070);
                         runErrorCallBack(webview, callBack);
                         return;
                     }
@@ -479,7 +479,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
         {
             if (String.IsNullOrEmpty(whereClause))
             {
-                setError(1030, new string[] { String.Empty }); // PCF-4723
+                setError(1030, new string[] { String.Empty });
                 return false;
             }
 
@@ -487,7 +487,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             MatchCollection matches = regEx.Matches(whereClause);
             if(matches.Count > 0)
             {
-                setError(1030, new string[] { whereClause }); // PCF-4723
+                setError(1030, new string[] { whereClause });
                 return false;
             }
 
@@ -556,19 +556,19 @@ namespace SeltaVo.Utils.JavaScriptHandler
             if (String.IsNullOrEmpty(data.Scale) ||
                String.IsNullOrEmpty(data.DataType))
             {
-                setError(1003, new string[] { String.Empty }); // PCF-4723
+                setError(1003, new string[] { String.Empty });
                 return false;
             }
 
             if(data.HasDuplicatedFields)
             {
-                setError(1030, new string[] { String.Empty }); // PCF-4723
+                setError(1030, new string[] { String.Empty });
                 return false;
             }
 
             if (data.ContainsInvalidValues)
             {
-                setError(1070); // PCF-4723
+                setError(1070);
                 return false;
             }
 
@@ -846,7 +846,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             if(!isError())
                             {
                                 // Return error if not already set in buildSalesDataWhereClause
-                                setError(1070); // PCF-4723
+                                setError(1070);
                             }
                             return salesData;
                         }
@@ -903,7 +903,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             if (salesData.Count == 0)
             {
-                setError(1070); // PCF-4723
+                setError(1070);
             }
             return salesData;
         }

@@ -1003,7 +1003,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
         public static Boolean IsValidQueryRecordsObject(String objectName)
         {
-            //clmpresentationvault-6587 removing implementation in favor of server side validation
+            //removing implementation in favor of server side validation
             return true;
         }
 
@@ -2361,7 +2361,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             bool IsPartialStringValue(string token)
             {
-                // AMER-139296: some developers seem to be calling SQLite functions that use % as a wildcard character like lower % % lower and break the quote count
+                // some developers seem to be calling SQLite functions that use % as a wildcard character like lower % % lower and break the quote count
                 // This will only trigger if count > 0 and only if it is the first character of the token.
                 return token.Length > 0 && IsCharQuote(token.First()) && token.Where(IsCharQuote).Count() == 1;
             }

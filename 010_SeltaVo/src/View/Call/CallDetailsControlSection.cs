@@ -32,7 +32,7 @@ namespace SeltaVo.View.Call
 
         protected override FrameworkElement GetTortenexControl()
         {
-            // CRM-34030 If Call2 is not found in the database, don't show any tortenex controls.
+            // If Call2 is not found in the database, don't show any tortenex controls.
             if (_metadataProvider.GetDescribeObjectResult("call2_detail__v") == null)
             {
                 return null;

@@ -43,7 +43,7 @@ namespace SeltaVo.View.Call
             foreach (var attendee in callReport.Attendees)
             {
                 var attendeeCall = attendee.AttendeeCall?.Call;
-                if (attendeeCall == null) // CRM-18467
+                if (attendeeCall == null)
                     continue;
 
                 var callExpenses = attendeeCall.GetChild("call2_expense__vr");

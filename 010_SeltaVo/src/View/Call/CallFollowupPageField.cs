@@ -52,7 +52,6 @@ namespace SeltaVo.View.Call
                     followup.WhoName = who.name__v;
                 }
 
-                // CRM-69627
                 followup.IsChanged_vod = false;
 
             }

@@ -60,7 +60,7 @@ namespace SeltaVo.View.Call
                 }
             }
             
-            // CRM-259: On Call, "Call Objective" or "Call Discussion" record types should be read-only once the multi-channel activity generates a new call.
+            // On Call, "Call Objective" or "Call Discussion" record types should be read-only once the multi-channel activity generates a new call.
             if (!_isReadOnly && isCallCreatedFromMultiChannelActivity())
             {
                 _isReadOnly = true;

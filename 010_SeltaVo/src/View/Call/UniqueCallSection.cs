@@ -177,14 +177,14 @@ namespace SeltaVo.View.Call
                     descrName == "unique_person_fields_vod__c")
                 {
                     // Within child-parent hierarchy, attendee specific fields and specialty fields, i.e. credentials, are sent in over a unique_person_fields__c section.
-                    return Visibility.Collapsed; // We don't actually want to show this section in child mode. (CALLS-15214)
+                    return Visibility.Collapsed; // We don't actually want to show this section in child mode.
                 }
 
-                // VFV-2084: Hide section.
+                // Hide section.
                 return PageFields.Count <= 0 ? Visibility.Collapsed : Visibility.Visible;
             }
 
-            // VFV-2084: Process as usual if parent unique section and entity/attendee level settings are OFF.
+            // Process as usual if parent unique section and entity/attendee level settings are OFF.
             if (model.IsGroupCall() && DescribeSection.DescrSection.Name.Equals("unique_person_fields_vod__c"))
             {
                 // Call has been checked out in the call list, we don't want to display the unique section at the presentation level.
@@ -211,7 +211,7 @@ namespace SeltaVo.View.Call
                 return false;
             }
 
-            // VFV-2084: Do not prepopulate, or save adhoc fields on attendees.
+            // Do not prepopulate, or save adhoc fields on attendees.
             if (descrField.DescribeField.DefnField.Name.StartsWith("zvod_adp_"))
             {
                 return false;

@@ -271,7 +271,6 @@ namespace SeltaVo.View.Controls
             }
         }
 
-        //WEBAPPS-259619, WEBAPPS-260016
         private void ButtonViewAll_Click(object sender, RoutedEventArgs e)
         {
             IsViewAllSelected = true;

@@ -103,7 +103,6 @@ namespace SeltaVo.View.Controls
                     }
                 }
 
-                // WEBAPPS-262256
                 extField.SetBinding(ExtField.SelectedValueProperty, PageFieldBinding);
                 if (EnableBinding != null)
                 {
@@ -188,7 +187,7 @@ namespace SeltaVo.View.Controls
             }
 
             _baseDataContext.ClearFieldError(VMField.DescribeControl.DefnField, null);
-            // WEBAPPS-201539 check number of checked items here
+            // check number of checked items here
             if (VMField.DCRFieldTypeDefn != null && VMField.DCRFieldTypeDefn.NetworkFieldMapping != null
                  && VMField.DCRFieldTypeDefn.NetworkFieldMapping.max_field_group_values__v > 0)
             {
@@ -253,7 +252,7 @@ namespace SeltaVo.View.Controls
         {
             ObservableCollection<TortenexPicklistEntry> itemsSource = GetItemsSource();
 
-            // BWC-4630 - We don't want to include a "None" option in any multipicklists, since those have no empty state and "None" can be read as an actual value. But I'm not positive we haven't got some existing documents which have that value selected, so we'll just remove it from the dropdown if present.
+            // We don't want to include a "None" option in any multipicklists, since those have no empty state and "None" can be read as an actual value. But I'm not positive we haven't got some existing documents which have that value selected, so we'll just remove it from the dropdown if present.
             var noneItem = itemsSource.FirstOrDefault(i => i.Label == MessageManager.StringNone && i.Value == "");
             if (noneItem != null)
             {

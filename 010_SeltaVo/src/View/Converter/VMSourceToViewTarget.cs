@@ -303,7 +303,7 @@ namespace SeltaVo.View.Converter
 						break;
 
 					default:
-						// VAPIL-7382 For Formatting, Validation, Conversion
+						// For Formatting, Validation, Conversion
 						// If the field is an Url type, or the contents looks like an Url, 
 						// we want a Uri value, not a string
 						if (field.IsUrl || (value.ToString()?.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) ?? false))
@@ -555,7 +555,7 @@ namespace SeltaVo.View.Converter
 							if (field.IsCurrency && value is string)
 							{
 								//
-								// VAPIL-7110: Format negative currency fields as (n.nn) instead of -n.nn
+								// Format negative currency fields as (n.nn) instead of -n.nn
 								//
 								string val = (value as string).Trim();
 								// "(12.50)" is read as 12.50 and marked negative, matching the
@@ -744,13 +744,13 @@ namespace SeltaVo.View.Converter
 			// required" error so a default applied later does not leave it orphaned.
 			if (!param.VMField.ReadOnly && !param.ForceReadOnlyMode)
 			{
-				// VAPIL-2823: If the default value appears in the error message
+				// If the default value appears in the error message
 				//    it means that the default value was applied after the validation
 				//    step (during save) and the error will be orphan. Check if the
 				//    Error message is already there (i.e. for subsequent calls to
 				//    convert) and preserve the validation error message as long as
 				//    the default value has not been applied.
-				// VAPIL-2760: Instead of always preserving an error if it is already
+				// Instead of always preserving an error if it is already
 				//    there, look to see if the error is the one that we need to
 				//    preserve; Using a more generic message (message catalog entry
 				//    MSG_TABLET_FIELD_REQUIRED)

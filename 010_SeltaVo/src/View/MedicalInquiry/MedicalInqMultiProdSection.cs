@@ -61,7 +61,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
     {
         var stack = new StackPanel();
 
-        _itemsControl.Margin = new Thickness(16, 2, 16, 0); //[Bug 817663]
+        _itemsControl.Margin = new Thickness(16, 2, 16, 0);
         // The main inquiry is always the first item; siblings marked removed are skipped here.
         FrameworkElement section = BuildSection(MIData, true);
         _itemsControl.Items.Add(section);
@@ -77,7 +77,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
 
 
         // Add is offered only when editable, unsigned, grouped and multi-product.
-        if (!_viewMode && !MIData.HasSignatureDate && MIData.GroupIdentifierVisible && MIData.Multi_Products) /*[Bug 847428]*/
+        if (!_viewMode && !MIData.HasSignatureDate && MIData.GroupIdentifierVisible && MIData.Multi_Products)
         {
             var addMIBtn = new DSButton
             {
@@ -123,7 +123,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
         {
             // Only the main inquiry's block feeds this section's VMFields, replaced rather than
             // appended so a rebuild leaves no stale fields.
-            VMFields.Clear(); //[Bug 815721]
+            VMFields.Clear();
             VMFields.AddRange(section.VMFields);
         }
 

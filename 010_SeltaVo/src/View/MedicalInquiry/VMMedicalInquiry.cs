@@ -1541,11 +1541,11 @@ namespace SeltaVo.View.MedicalInquiry
             // layout.
             if (_medicalInquiry.signature_date__v == null && MetadataProvider.IsFieldOnEditLayout("medical_inquiry__v", RecordTypeId, "signature_date__v"))
             {
-                // DE19536 Error message missing for signature field
+                // Error message missing for signature field
                 this.RecordErrors.Add(MessageManager.getMessageCatalogWithDefault("SIGNATURE_REQUIRED", "MEDICAL_INQUIRY", "A signature is required to submit a Medical Inquiry."));
             }
 
-            // DE22136-Assign to user field mandatory issue
+            // Assign to user field mandatory issue
             if ((MetadataProvider.IsFieldOnLayout("medical_inquiry__v", Model.object_type__v, "assign_to_user__v", false) || MetadataProvider.IsControlOnLayout("medical_inquiry__v", Model.object_type__v, "mi_assign_to_user_field_control__v"))
                 && MedicalInquiry?.assign_to_user__v?.IsSomething() == true)
             {

@@ -257,7 +257,7 @@ public class DescribePageConfigBase
 
                     // override view actions to be enabled/disabled based non the current record
                     // CFA Edit button will always be handled by the metadata object actions
-                    if (ConstantsAPI.DCREditButtonNames.Contains(action.Name)) // CORE-28386, overridden edit action for CFA fields
+                    if (ConstantsAPI.DCREditButtonNames.Contains(action.Name)) // overridden edit action for CFA fields
                     {
                         // Checks the actions collected so far, so a non-CFA edit__v that appears
                         // earlier in Layout.Actions wins; one appearing later is still added,

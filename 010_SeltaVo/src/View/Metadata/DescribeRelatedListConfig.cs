@@ -418,7 +418,7 @@ namespace SeltaVo.View.Metadata
                             if (fieldparts[i] == "NameOrAlias")
                             {
                                 fieldName = "Alias";
-                                toInspect = toInspect.Replace("NameOrAlias", "Alias");//AND-37575
+                                toInspect = toInspect.Replace("NameOrAlias", "Alias");
                             }
                             else
                             {

@@ -69,7 +69,7 @@ namespace SeltaVo.View.MyInsights
             // the report host.
             sunrisebar?.AddSunrisebar(_vm, mainGrid, 1);
 
-            // SFA-169536 - The Sunrisebar may not contain any actions.
+            // The Sunrisebar may not contain any actions.
             if (sunrisebar?.IsHeaderSelected() != true)
             {
                 // A separate view model backed by the reports repository is used only to read the

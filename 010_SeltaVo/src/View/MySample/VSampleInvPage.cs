@@ -161,7 +161,7 @@ namespace SeltaVo.View.MySample
             // defines; a layout with neither gives an empty flyout.
             if (IsEditMode)
             {
-                // SFA-194158 - Adding logic to only construct flyout actions if save/submit buttons are present on screen layout
+                // Adding logic to only construct flyout actions if save/submit buttons are present on screen layout
                 var saveBtn = DescribePage.TortenexButtons.FirstOrDefault(x => x.DescribeLayoutAction.Name == "save__v");
                 if (saveBtn != null)
                 {

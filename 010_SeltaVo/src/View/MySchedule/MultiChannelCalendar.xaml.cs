@@ -218,7 +218,7 @@ namespace SeltaVo.View.MySchedule
 
         private void calendarView_Loaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            // DE10642 SOS ISSUE FIXES v17.1 - Override default calendar FirstDayOfWeek setting so it consistent with the mobile device setting.
+            // Override default calendar FirstDayOfWeek setting so it consistent with the mobile device setting.
             calendarView.FirstDayOfWeek = (Windows.Globalization.DayOfWeek)Enum.Parse(typeof(Windows.Globalization.DayOfWeek), LocalizationUtils.LocaleFirstDayOfWeek().ToString());
         }
     }

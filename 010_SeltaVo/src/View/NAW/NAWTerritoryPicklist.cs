@@ -51,7 +51,7 @@ namespace SeltaVo.View.NAW
                 // otherwise VMField.ReadOnly keeps whatever value it already had.
                 if (!TortenexSettings.IsEnableUserAssignedTerr())
                 {
-                    //devMRG-21232 > Keep territory readonly when in edit mode and has parent wizard enabled (there is a parent selected) or EntryPointParty is active.
+                    //Keep territory readonly when in edit mode and has parent wizard enabled (there is a parent selected) or EntryPointParty is active.
                     if (NAWData.IsParentWizardEnabled || (page != null && page.EntryPointAccountDetail))
                     {
                         VMField.ReadOnly = true;
@@ -101,7 +101,7 @@ namespace SeltaVo.View.NAW
                 selectedTerr = territories.First();
             }
 
-            //devMRG-24496 ERT-TSF  required, NONE option isn't available
+            //ERT-TSF  required, NONE option isn't available
             if (!VMField.IsRequired)
             {
                 // None is only offered when the field is not required; it has an empty id so it
@@ -114,7 +114,7 @@ namespace SeltaVo.View.NAW
                 // disabled.
                 ctrl.IsEnabled = false;
             }
-            //MRG-28341 Customers don't want Territory field copied from parent, but enabled parent will set the Territory.
+            //Customers don't want Territory field copied from parent, but enabled parent will set the Territory.
             if (NAWData.IsParentWizardEnabled)
             {
                 object primaryParent = NAWData.VMAcctDetail.GetValue("primary_parent__v");

@@ -328,7 +328,7 @@ namespace SeltaVo.ViewModel.CLM
                         {
                             newKey.share_channel__v = string.Empty;
                         }
-                        //BR-12681 Active selection goes to none after My Schedule onboarding
+                        //Active selection goes to none after My Schedule onboarding
                         //After onboarding the presentation is getting cleaned, so it breaks the the CLM tracking
                         //This change will set the presentationId from the MCAL, so it saves the data accordinly with the selection
                         if (!String.IsNullOrEmpty(modelmcal.clm_presentation__v) || !String.IsNullOrEmpty(modelmcal.presentation_binder__v))
@@ -520,7 +520,7 @@ namespace SeltaVo.ViewModel.CLM
 
         /// <summary>
         /// Build the chunk of call.add_detail__v for each key message's user product
-        /// Note: this logic is similar to VEEVACRM-62366 work completed for edetailing
+        /// Note: this logic is similar to work completed for edetailing
         /// </summary>
         /// <param name="callAddDetailValue">Existing value from call.add_detail__v</param>
         /// <param name="callCLMKeyMessages">Observable collection of CallKeyMessage</param>
@@ -858,7 +858,7 @@ namespace SeltaVo.ViewModel.CLM
             {
                 List<ITerritoryObject> userTerrs;
                 List<MTSF> tsfs;
-                /*BR-9043
+                /*
                  * For the call folder the territory name is included in the parameters
                  * That allow us to identify if the user is inside a specific call folder
                  * To Allow only call's and restrict the CLMs that are outside that specif folder 

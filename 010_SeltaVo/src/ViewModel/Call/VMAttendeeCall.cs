@@ -1358,7 +1358,6 @@ namespace SeltaVo.ViewModel.Call
             {
                 // do not copy the  parent Pariticipation field to UnqiueChild 
                 // since each child's has id row, to reset to none may result two Partipiaction 
-                // see STARS #937420 for more deatil
                 return;
             }
 
@@ -1495,7 +1494,6 @@ namespace SeltaVo.ViewModel.Call
         /// <summary>
         /// @brief Normal samples require the state match only,
         //// BRC samples require that the zip code on Dea has to match zip code of the Ship To address of the BRC choosen samples
-        //// Validations to be done as per DD-1684.
         /// Rules
         /// 1) IF Attendee is not a Sample Receiver--> NONE
         /// 2) IF Call has non controlled sample, no need to match Address(state/license) to account's address

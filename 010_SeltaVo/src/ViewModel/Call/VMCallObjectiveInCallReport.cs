@@ -535,7 +535,7 @@ namespace SeltaVo.ViewModel.Call
             }
         }
 
-        // [CRMCA-3328]: Expires Today, Expires Tomorrow, Expires in 13 days
+        // Expires Today, Expires Tomorrow, Expires in 13 days
         public string DaysExpiringTxt
         {
             get

@@ -597,7 +597,7 @@ namespace SeltaVo.ViewModel.Call
 
         private void TDDDValidateBRCs()
         {
-            // V24R3 UCFOUN-850 Set Category02 as default only when FLS is false
+            // Set Category02 as default only when FLS is false
             if (!VMCallUtils.HasFLSToStateDistCategoryOnProduct)
             {
                 // Product categories must be set before RequireValidateTDDDBRCs, because the
@@ -606,7 +606,7 @@ namespace SeltaVo.ViewModel.Call
             }
             if (RequireValidateTDDDBRCs())
             {
-                //V24R1 UCFOUN-838 check FLS of field
+                //check FLS of field
                 var shipTOLocField = _metadataProvider.GetFieldDefn("call2__v", "ship_to_location__v", true);
                 // A missing ship-to location, or a ship-to field the user cannot see, is reported
                 // as a missing required field.
@@ -617,7 +617,7 @@ namespace SeltaVo.ViewModel.Call
                 }
                 else
                 {
-                    TDDDValidationEnum validateCategory = ToValidateTDDDSamples(ShipToAddress, _callBRCSamples); //V24R3 UCFOUN-850 
+                    TDDDValidationEnum validateCategory = ToValidateTDDDSamples(ShipToAddress, _callBRCSamples);
                     if (validateCategory != TDDDValidationEnum.NoValidation)
                     {
                         ValidateTDDDSamples(ShipToAddress, _callBRCSamples, validateCategory, ShipToLocationName);
@@ -631,7 +631,7 @@ namespace SeltaVo.ViewModel.Call
             // Only Group Call works here
             if (RequireValidateTDDDBRCs(addr, sample))
             {
-                //V24R1 UCFOUN-838 check FLS of field
+                //check FLS of field
                 var shipTOLocField = _metadataProvider.GetFieldDefn("call2__v", "ship_to_location__v", true);
                 // Callers can pass hasLocation to stand in for a ship-to location not yet stored
                 // on the call.
@@ -674,7 +674,7 @@ namespace SeltaVo.ViewModel.Call
             }
             else
             {     
-                // V24R3 UCFOUN-849 TDDD State Distributor should check from ContextParameter FLS to Field
+                // TDDD State Distributor should check from ContextParameter FLS to Field
                 if (!VMCallUtils.HasFLSToStateDistributorRequired)
                 {
                     return false;
@@ -694,7 +694,7 @@ namespace SeltaVo.ViewModel.Call
 
                 // Without sbl, an exempt address holding no category 03 or empty-category product
                 // needs no validation.
-                if (!this._callData.Samples_sbl) //  we need to check this in V24R1 UCFOUN-838
+                if (!this._callData.Samples_sbl)
                 {
                     if (AddressExemptWithoutCategoryThreeOrEmpty(addressToValidate, _allSamples))
                     {
@@ -702,7 +702,7 @@ namespace SeltaVo.ViewModel.Call
                     }
                 }
                 // With sbl, the same exemption applies only while no ship-to location is chosen.
-                if ((this._callData.Samples_sbl) && (this._callData.ShipToLocation == MAccount.AccountNone)) //V24R1 UCFOUN-768 check if ShipToLocation is not set
+                if ((this._callData.Samples_sbl) && (this._callData.ShipToLocation == MAccount.AccountNone)) //check if ShipToLocation is not set
                 {
                     if (AddressExemptWithoutCategoryThreeOrEmpty(addressToValidate, _allSamples))
                     {
@@ -713,7 +713,6 @@ namespace SeltaVo.ViewModel.Call
             return true;
         }
 
-        // UCFOUN-849
         // if the address is state_distributor_license_exempt__v true and sample category 3 or null with CDS application
         private bool AddressExemptWithoutCategoryThreeOrEmpty(MAddress address, IList<CallSample> samples)
         {
@@ -725,7 +724,6 @@ namespace SeltaVo.ViewModel.Call
                     && !ContainsCategoryThreeOrEmptyProduct(samples);
         }
 
-        // UCFOUN-849 
         private bool ContainsCategoryThreeOrEmptyProduct(IList<CallSample> samples)
         {
             foreach (CallSample sample in samples)
@@ -782,7 +780,7 @@ namespace SeltaVo.ViewModel.Call
             }
             else
             {
-                // V24R3 UCFOUN-849 TDDD State Distributor should check from ContextParameter FLS to Field
+                // TDDD State Distributor should check from ContextParameter FLS to Field
                 if (!VMCallUtils.HasFLSToStateDistributorRequired)
                 {
                     return false;
@@ -883,15 +881,14 @@ namespace SeltaVo.ViewModel.Call
                 }
             }
 
-            //UCFOUN-87, UCFOUN-219, UCFOUN-343 Check if the credential can receive To-Sample schedule based on the AC Setting.
+            //Check if the credential can receive To-Sample schedule based on the AC Setting.
             if (reps.Count > 0)
             {
                 if (!string.IsNullOrEmpty(addr.state_province__v))
                 {
-                    //V7R2 UCFOUN-327.
                     SObject acSettings = VMCallUtils.GetScheduleSetting(addr.state_province__v, account.credentials__v);
 
-                    //UCFOUN-298 remove all whitespace and store data in list
+                    //remove all whitespace and store data in list
                     var allowedSchdsStr = acSettings == null ? string.Empty : acSettings.GetValue("allowed_schedules__v") as string ?? string.Empty;
                     // Allowed schedules from the state and credential setting are trimmed. A
                     // missing setting allows none, so every controlled schedule fails.
@@ -1117,7 +1114,7 @@ namespace SeltaVo.ViewModel.Call
                 return;
             }
 
-            //V24R1 UCFOUN-835 check FLS of field before validation
+            //check FLS of field before validation
             var cdsStateField = _metadataProvider.GetFieldDefn("product__v", "cds_state_schedule__v", true);
             // When the user cannot see the product's CDS state schedule field, the schedule
             // comparison is skipped.
@@ -1209,21 +1206,16 @@ namespace SeltaVo.ViewModel.Call
 
         #region TDDD Validations
 
-        /// <summary>
-        /// UCFOUN-87
-        /// UCFOUN-155
-        /// UCFOUN-181
-        /// </summary>
         private void TDDDValidateSamples()
         {
-            // V24R3 UCFOUN-850 Set Category02 as default only when FLS is false
+            // Set Category02 as default only when FLS is false
             if (!VMCallUtils.HasFLSToStateDistCategoryOnProduct)
             {
                 SetProductCategoryInMemory(_callSamples);
             }
             if (RequireValidateTDDDSamples())
             {
-                //V24R1 UCFOUN-837 check FLS of field
+                //check FLS of field
                 var callLocField = _metadataProvider.GetFieldDefn("call2__v", "location__v", true);
                 // A call-location field the user cannot see counts as missing, the same as no
                 // location.
@@ -1234,7 +1226,7 @@ namespace SeltaVo.ViewModel.Call
                 }
                 else
                 {
-                    // V24R3 UCFOUN-821 If Field is editable and RecordTypeCallRule is not connected
+                    // If Field is editable and RecordTypeCallRule is not connected
                     if (_callData.IsStateDistribAddrAllowed)
                     {
                         // When a state distributor address is allowed but unset, only the
@@ -1247,7 +1239,7 @@ namespace SeltaVo.ViewModel.Call
                         }
                     }
                     MAddress validationAddress = null;
-                    // V24R3 UCFOUN-821 If Field is editable and RecordTypeCallRule is not connected
+                    // If Field is editable and RecordTypeCallRule is not connected
                     validationAddress = _callData.GetMatchedCallLocationAddress();
 
                     // The matched call-location address replaces any chosen distributor address
@@ -1258,7 +1250,6 @@ namespace SeltaVo.ViewModel.Call
                         return;
                     }
 
-                    // V24R3 UCFOUN-850
                     TDDDValidationEnum validateCategory = ToValidateTDDDSamples(validationAddress, _callSamples);
                     if (validateCategory != TDDDValidationEnum.NoValidation)
                     {
@@ -1279,7 +1270,7 @@ namespace SeltaVo.ViewModel.Call
             // all others 02, whatever the stored value.
             foreach (CallSample sample in samples)
             {
-                // V24R3 UCFOUN-850 Set Category02 as default when FLS is false
+                // Set Category02 as default when FLS is false
                 if (sample.Product.Product.controlled_substance__v) // Category03 - Only controlled substance
                 {
                     sample.Product.Product.state_distributor_category__v = "03";
@@ -1294,7 +1285,7 @@ namespace SeltaVo.ViewModel.Call
         #endregion
 
         /// <summary>
-        /// PD-29510 - TABLET - Prevent negative inventory on sample app
+        /// TABLET - Prevent negative inventory on sample app
         /// Clause Reference: 1.1a, 1.1b
         /// </summary>
         internal bool ValidateInventory(bool includeLockedSamples = false)
@@ -1307,7 +1298,7 @@ namespace SeltaVo.ViewModel.Call
             // skipped here. Its validation is left to the tab level.
             if (_callData.IsChildCallMode == true && _callData.ParentVM?.IsGroupUnique == true)
             {
-                // UCFOUN-1925, UCFOUN-2537, If SUBMIT ENABLED IS TURNED ON AT THE TAB LEVEL (Draft Mobile), MOVE FORWARD WITH VALIDATION OF THE CALL AT TAB LEVEL AND NOT LET IT VALIDATE AT THE PARENT LEVEL
+                // If SUBMIT ENABLED IS TURNED ON AT THE TAB LEVEL (Draft Mobile), MOVE FORWARD WITH VALIDATION OF THE CALL AT TAB LEVEL AND NOT LET IT VALIDATE AT THE PARENT LEVEL
                 if (_callData.EnableSamplesOnSignSave == true || _callData.EnableSamplesOnSave == true) return true;
             }
 
@@ -1433,7 +1424,7 @@ namespace SeltaVo.ViewModel.Call
         }
 
         /// <summary>
-        /// PD-32665: Check if the current selected license is valid for the state that the Supervising Physician is being sampled to.
+        /// Check if the current selected license is valid for the state that the Supervising Physician is being sampled to.
         /// </summary>
         private void ValidateSPLicense(MAddress addr)
         {
@@ -1451,7 +1442,7 @@ namespace SeltaVo.ViewModel.Call
         {
             if (IsSampleCall())
             {
-                // PD-28853 for allowing saving call  with ctrl samples w/o card depending on settings
+                // for allowing saving call  with ctrl samples w/o card depending on settings
                 if (_callData.EnableSamplesOnSave) // Check enable_samples__c settings
                 {
                     // The settings shortcuts are evaluated first. A carded controlled-substance
@@ -1479,7 +1470,6 @@ namespace SeltaVo.ViewModel.Call
         }
 
         /// <summary>
-        /// V24R1 UCFOUN-835, UCFOUN-837, UCFOUN-838
         /// Return true: Run TDDD validation before Save
         /// </summary>
         internal bool ValidateTDDDSampleOnSave()
@@ -1527,14 +1517,13 @@ namespace SeltaVo.ViewModel.Call
             // is pending.
             if (IsSampleCall())
             {
-                // PD-28853 for allowing saving call  with ctrl samples w/o card depending on settings
+                // for allowing saving call  with ctrl samples w/o card depending on settings
                 if (this.Call.signature_date__v != null ||
                     (_callData.EnableSamplesOnSave && (!string.IsNullOrEmpty(this.Call.sample_card__v)
                     || !string.IsNullOrEmpty(this.Call.sample_send_card__v))))
                 {
                     return true;
                 }
-                // PD-29828
                 if (this.Call.sample_limit_transaction_created__v || this.Call.disbursement_order_created__v)
                 {
                     return true;
@@ -1604,7 +1593,7 @@ namespace SeltaVo.ViewModel.Call
         }
 
         /// <summary>
-        /// V7R2 UCFOUN-688 Non Controlled CDS resrictions
+        /// Non Controlled CDS resrictions
         /// Check if the call has BRC samples and the non-controlled CDS setting for the state of the address is true
         /// </summary>
         public bool HasNonControlledCallBRCSample(MAddress address)
@@ -1804,7 +1793,7 @@ namespace SeltaVo.ViewModel.Call
             }
             foreach (CallSample sample in samples)
             {
-                // V24R3 UCFOUN-849 Making default category to '02'.
+                // Making default category to '02'.
                 // To make product-state validation less restrictive, assume the product's category value to be 02-OTC, 
                 // when product category does not exist or is null or empty(''). This will also allow for existing call reports 
                 // and calls where samples haven't yet been selected to be submitted without any issues.

@@ -382,7 +382,7 @@ namespace SeltaVo.ViewModel.Call
                     // A missing address disables the entry before any other check, so the else
                     // branch can read lookup.Address safely.
                     if(lookup.Address == null
-                        // NSS-311552 Using a state distribs in a child account with more than 1 state distrib stumbles  
+                        // Using a state distribs in a child account with more than 1 state distrib stumbles
                         || (IsTDDD2Limited() && _assocAccts != null && !_assocAccts.Contains(lookup.Account.id)))
                     {
                         lookup.Enabled = false;

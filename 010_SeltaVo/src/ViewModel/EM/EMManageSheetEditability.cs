@@ -39,7 +39,7 @@ public sealed class EMManageSheetEditability
     private readonly HashSet<string> _loggedEvaluationErrors = [];
     private readonly IActivityLogWrapper _activityLog = ServiceLocator.Current.GetInstance<IActivityLogWrapper>();
 
-    // MM-31775: Calculate which rows and fields are editable from Page Layouts and Object Type restrictions.
+    // Calculate which rows and fields are editable from Page Layouts and Object Type restrictions.
     public EMManageSheetEditability(
         IPageLayoutEngine pageLayoutEngine,
         IMetadataProvider metadata,

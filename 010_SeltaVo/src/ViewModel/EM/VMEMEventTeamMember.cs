@@ -28,7 +28,7 @@ namespace SeltaVo.ViewModel.EM
             return parameters;
         }
 
-        // VFIA-1121 - for every type in the picklist that is missing a required field, remove that type from the picklist.
+        // for every type in the picklist that is missing a required field, remove that type from the picklist.
         // Since this is a picklist field, user can not input a value the field not appearing in the picklist
         private static readonly (string PicklistValue, string[] RequiredFields)[] _fieldsRequiredForType =
         [

@@ -130,7 +130,7 @@ namespace SeltaVo.ViewModel.Email
             List<(CustomInputType, string)> customInputDataList = null;
             _customInputData.TryGetValue(TemplateId, out customInputDataList);
 
-            // FF1-20527 - check if customInput list exists
+            // check if customInput list exists
             if (customInputDataList == null)
             {
                 return;
@@ -150,7 +150,7 @@ namespace SeltaVo.ViewModel.Email
                 List<bool> customInputValid = null;
                 _customInputValid.TryGetValue(TemplateId, out customInputValid);
 
-                // FF1-20527 - check if customInput list exists
+                // check if customInput list exists
                 if (customInputValid == null)
                 {
                     return;

@@ -411,7 +411,7 @@ public partial class VMMCCPTargets : TortenexObservableObject {
             _dateTimeEntryValue = value;
             RaisePropertyChanged("DateTimeEntryValue");
 
-            //bugfix DE29634: do not convert min date
+            //do not convert min date
             if (_dateTimeEntryValue.HasValue && _dateTimeEntryValue.Value != DateTime.MinValue) {
                 ValueText = LocalizationUtils.DateToString(_dateTimeEntryValue.Value, LocalizationUtils.Culture);
             }

@@ -60,14 +60,14 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                             if (record == null) return;
                             VMBase vmBase = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(record.interaction__v, "call2__v", null, eObjectState.EDIT, dict);
                             vmBase.PostInitInstance();
-                            // vv-36493 Access Issue on Interaction Requests
+                            // Access Issue on Interaction Requests
                             // Show error if user does not have access to the associated records
                             if (vmBase.Model == null)
                             {
                                 string errMsg = MessageManager.getMessageCatalogWithDefault( MessageCatalogConstants.MSG_CALLREPORT_NO_ACCOUNT_ACCESS, MessageCatalogConstants.MSG_CAT_CALLREPORT, "Cannot load call. You do not have access to the associated account." );
                                 if (Tortenex.CrmDesktop.Common.Features.LegacySupport.LegacyApplicationType == Tortenex.CrmDesktop.Common.Features.LegacyApplicationType.HCPEngage)
                                 {
-                                    // vv-36493 in CLM-land "interactions" are called "field-medical interactions"
+                                    // in CLM-land "interactions" are called "field-medical interactions"
                                     errMsg = MessageManager.getMessageCatalogWithDefault( MessageCatalogConstants.MSG_CALLREPORT_NO_ACCOUNT_ACCESS, MessageCatalogConstants.MSG_CAT_MEDICAL_CALLREPORT, "Cannot load interaction. You do not have access to the associated Stakeholder." );
                                 }
                                 new SeltaVo.View.Controls.TortenexMessageOK (
@@ -170,7 +170,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             // rather than replacing its field set.
             if (DataSvc.GetChild("medical_inquiry_fulfillment_response__vr") != null)
             {
-                //MSP - IN-23051 owner ID for logged in user to be set as the default response
+                //owner ID for logged in user to be set as the default response
                 responseDataSvc = this.DataSvc.GetChild("medical_inquiry_fulfillment_response__vr");
                 responseDataSvc.SelectFields.Add("ownerid__v");
             }
@@ -265,7 +265,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
                 return true;
             }
 
-            //vv-41287, set entity_reference_id__v as well. Special requirement in CLM to use entity_reference_id__v
+            //set entity_reference_id__v as well. Special requirement in CLM to use entity_reference_id__v
             this.MedicalInqFF.entity_reference_id__v = this.MedicalInqFF.account__v;
 
             if (this.InCloneValidation) return true;
@@ -287,7 +287,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             validateResponses();
         }
 
-        //TORTENEX-10920 - To validate the child responses before saving the MIF.
+        //To validate the child responses before saving the MIF.
         private Boolean validateResponses()
         {
             // Stops at the first response after which RecordErrors is non-empty, so later
@@ -375,7 +375,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             Dictionary<String, Object> objects = new Dictionary<String, Object>();
             var msgDialog = AccountUtils.CheckAndGetDoNotCallAccountMessage(mMIFF.account__v);
             // A do-not-call account blocks creating the call; only the dialog is shown.
-            if (msgDialog != null) // Blocking the MIF creation from call creation (VV-30839)
+            if (msgDialog != null) // Blocking the MIF creation from call creation
             {
                 AccountUtils.ShowDoNotCallMessageDialog(msgDialog);
             }

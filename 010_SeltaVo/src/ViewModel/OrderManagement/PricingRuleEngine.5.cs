@@ -597,7 +597,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                         // check for user changed 0 discount from free goods
                         (line.OrderLine.IsDiscountFromFreeGoods is not null && line.OrderLine.IsDiscountFromFreeGoods.Value && !line.OrderLine.HasFreeGoods()))
             {
-                // CC-98150: When (native) free goods rules are being used and option to disable rebate mixing is enabled,
+                // When (native) free goods rules are being used and option to disable rebate mixing is enabled,
                 // Portal free goods written off to 0 and set discount to 0.
                 if (_isDisableRebateMixing && (line.OrderLine.HasFreeGoods() || line.OrderLine.IsDiscountFromFreeGoods == true))
                 {

@@ -113,7 +113,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     amount = Math.Round(amount, field.Scale, MidpointRounding.AwayFromZero);
                 }
 
-                // HET-102629 && HET-108110Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the group discount logic is not being handled
+                // Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the group discount logic is not being handled
                 if (vmLine.CanStackDiscounts())
                 {
                     vmLine.OrderLine.group_discount__v = amount;
@@ -157,7 +157,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 if (hasConflictingPayments) resultPaymentRule = resultPayment = string.Empty;
                 vmLine.OrderLine.payment_group__v = resultPayment;
                 vmLine.OrderLine.payment_group_rule__v = resultPaymentRule;
-                // HET-102629 && HET-108110 Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the group payment logic is not being handled
+                // Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the group payment logic is not being handled
                 foreach (var kitItem in vmLine.GetKitItemLines())
                 {
                     kitItem.OrderLine.payment_group_rule__v = vmLine.OrderLine.payment_group_rule__v;
@@ -284,7 +284,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             
             foreach (var vmLine in VMOrder.SafeOrderLines)
             {
-                // HET-102629 && HET-108110 Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the order discount logic is not being handled
+                // Case of kit with updated quantity - the group information is not being updated on the kit lines. The group discounts are updated directly on kit line but the order discount logic is not being handled
                 if (vmLine.CanStackDiscounts())
                 {
                     vmLine.OrderLine.order_discount_rule__v = VMOrder.Order.order_discount_rule__v;
@@ -630,7 +630,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
 
-            // PRDMOBILEX-18757 - Cross product discount only applies when all members of sets to product is satisfied
+            // Cross product discount only applies when all members of sets to product is satisfied
             var priceTypesToConsider = new List<PricingRuleType>
             {
                 PricingRuleType.free_goods_rule__v,

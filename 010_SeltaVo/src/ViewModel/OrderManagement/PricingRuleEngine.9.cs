@@ -129,7 +129,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     }
                     // Simple addition can pass 1, so it is capped here to keep the multiplier from
                     // going negative.
-                    if (deliveryDetailTotalDiscount > 1) deliveryDetailTotalDiscount = 1;//discounts greater than 1 are possible DE13568
+                    if (deliveryDetailTotalDiscount > 1) deliveryDetailTotalDiscount = 1;//discounts greater than 1 are possible
                     var multiplier = 1 - deliveryDetailTotalDiscount;
                     dd.ListAmount = dd.DeliveryQuantity * orderLine.OrderLine.list_price_rule__v;
                     // Rounding on the total rounds the line amount once and derives the unit price
@@ -145,8 +145,8 @@ namespace SeltaVo.ViewModel.OrderManagement
                         // empty split.
                         dd.NetPrice = dd.DeliveryQuantity == 0
                             ? null
-                            // Round here to precision addressed in DE10366, but we may want to change this later.
-                            // Linked to DE10368 which makes our net prices consistent across the product.
+                            // Round here to precision, but we may want to change this later.
+                            // This makes our net prices consistent across the product.
                             : Math.Round((decimal)dd.NetAmount / (decimal)dd.DeliveryQuantity!, _currencyRoundingScale, MidpointRounding.AwayFromZero);
                     }
                     else

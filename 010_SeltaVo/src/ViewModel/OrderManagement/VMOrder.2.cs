@@ -137,7 +137,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                 RaisePropertyChanged("OrderDiscount");
             }
         }
-        // DA-13147
         public bool HasProductFilter
         {
             get
@@ -1343,7 +1342,6 @@ namespace SeltaVo.ViewModel.OrderManagement
                             Rules.InitDiscountRules();                      // $$ Copy of InitDiscountRules which isn't reentrant
                             RuleEngine = new PricingRuleEngine(this);       // $$$ Copy of VMOrder Init, PriceBook change work.
 
-                            //DA-12308
                             foreach (VMOrderLine ol in SafeOrderLines)
                             {
                                 if (ol.IsBundlePack == false)
@@ -1355,7 +1353,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                     (ol.Product as KitItemOrderProduct)?.Kit.Lines.Add(ol);
                                 }
                             }
-                            // DA-96948 | Remove bundle packs/bundle groups that become invalid from newly selected non-all others assortment in "Edit Assortment"
+                            // Remove bundle packs/bundle groups that become invalid from newly selected non-all others assortment in "Edit Assortment"
                             if (EnhancedBundlePacksSupported && !SelectedAssortment.Assortment.all_others__v && SelectedAssortment != OrderAssortment.AssortmentNone)
                             {
                                 // Iterates over a snapshot of BundlePackLines, so deleting a pack

@@ -375,7 +375,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
                     query.Append($", last_inventory_monitoring__v = '' ");
                 }
             }
-            // Bug 00019033 & 00025960 - if the order is mobile order ,in addition to the order itself , we need to update the delivery order as well
+            // if the order is mobile order ,in addition to the order itself , we need to update the delivery order as well
             if (String.IsNullOrEmpty(this.Order.mobile_id__v))
             {
                 query.Append(" where id = ?");
@@ -392,7 +392,7 @@ public partial class VMOrder : VMBase, IEmailReceiptVM
                 cmd.Bind(this.Order.id);
                 cmd.Bind(this.Order.mobile_id__v);
             }
-            // Bug 00011921 - Prevent the update action for the action chain coming from the error page
+            // Prevent the update action for the action chain coming from the error page
             if (!IsFromErrorPage())
             {
                 query.Append($" and order_status__v not in ('voided__v', 'submitted__v') and IsDeleted <> 'true'");

@@ -55,7 +55,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 			{
 				tempError = String.Empty;
 
-                // PER-48243
                 if (_order.delivery_date__v != null)
                 {
 					tempError += _order.delivery_date__v.Value.ToString("d", LocalizationUtils.Culture) + " ";
@@ -84,7 +83,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 			if (_deliveryListAmtLimit != null)
 			{
 				tempError = String.Empty;
-                // PER-48243
                 if (_order.delivery_date__v != null)
                 {
                     tempError += _order.delivery_date__v.Value.ToString("d", LocalizationUtils.Culture) + " ";
@@ -112,7 +110,6 @@ namespace SeltaVo.ViewModel.OrderManagement
 			if (_deliveryNetAmtLimit != null)
 			{
 				tempError = String.Empty;
-                // PER-48243
                 if (_order.delivery_date__v != null)
                 {
                     tempError += _order.delivery_date__v.Value.ToString("d", LocalizationUtils.Culture) + " ";
@@ -157,7 +154,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
 
-            // PER-48243 - redo delivery rule records errors
+            // redo delivery rule records errors
             foreach (string err in DeliveryRecordErrors)
 			{
 				// Re-adds stored record errors that are not already shown. A leading culture date
@@ -203,7 +200,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 				generic = warning.Substring(0, idx);
 			}
 
-			// PER-48243 - redo delivery rule warnings
+			// redo delivery rule warnings
 			foreach (string war in DeliveryWarnings)
 			{
 				// Only stored warnings that start with the configuration-conflict prefix are
@@ -266,7 +263,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 }
             }
 
-            // Extra logic to combine Product Qty limits and Order Qty limits PER-47154
+            // Extra logic to combine Product Qty limits and Order Qty limits
             deliveryRuleWarnings = new List<Tuple<OrderRule, DateTime>>();
             // Line-level window warnings are deduplicated by (rule, date) across all lines. A rule
             // shared by two lines on the same date is reported only for the first line seen.

@@ -127,7 +127,7 @@ namespace SeltaVo.ViewModel.UserDetail
         {
             get
             {
-                // ADMIN-117704, a key indicator of a PCR-enabled vault is if the digital_business_card_photo_url__v field exists in user_detail__v
+                // a key indicator of a PCR-enabled vault is if the digital_business_card_photo_url__v field exists in user_detail__v
                 return MetadataProvider.GetFieldDefn("user_detail__v", "digital_business_card_photo_url__v") != null;
             }
         }

@@ -77,7 +77,7 @@ namespace SeltaVo.View.Controls.MCCP
                     return;
                 }
 
-                // Allow the UI to repaint and repopulate the Bindings with the reset information -- DSC[DE25865].
+                // Allow the UI to repaint and repopulate the Bindings with the reset information.
                 await Task.Yield();
 
                 await _vm.ClearFilterCriteria();

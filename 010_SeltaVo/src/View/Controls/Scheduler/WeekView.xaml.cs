@@ -1528,7 +1528,6 @@ namespace SeltaVo.View.Controls.Scheduler
                 SuggestionCallButton = button;
             }
 
-            // milestone6 multichannel - bug 14724934
             // set the font color based on call status
             // Use default black for multi - channel activities.
             Windows.UI.Color backColor = item.CallStatus == CallStatus.Saved ? Colors.White : Colors.Black;
@@ -1557,7 +1556,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 text.Inlines.Add(address);
             }
 
-            // milestones/DE9407 (99) - Direct JIRA solution - Missing Call Plan background tile when call planned
+            // Missing Call Plan background tile when call planned
             var gridCallWrapper = new Grid
             {
                 Background = new TiledBackgroundControl.TiledBrush() { ImageSourceUri = item.CallStatus == CallStatus.Planned ? new Uri("ms-appx:///CRMDesktopResources/Assets/PlannedCallBackgroundTile.png") : null },
@@ -1673,7 +1672,7 @@ namespace SeltaVo.View.Controls.Scheduler
                         case EnumCalendarDataType.medical_event__v:
                             tailContainer.Content = new PopupInfoMedicalEvent(btn.Tag as VMCalendarItem, tailedFlyout, this, btn);
                             break;
-                        case EnumCalendarDataType.multichannel_activity__v:  // milestone6 multichannel
+                        case EnumCalendarDataType.multichannel_activity__v:
                             tailContainer.Content = new PopupInfoMultiChannelActivity(btn.Tag as VMCalendarItem, tailedFlyout, this, btn);
                             break;
                     }

@@ -581,7 +581,7 @@ namespace SeltaVo.View.Metadata.NAW
                 return;
             }
 
-            //IPAD-2652 Ability to hide Parent and Primary Parent
+            //Ability to hide Parent and Primary Parent
             bool isHideParentFieldSetup = false;
             if(TortenexSettings.GetBooleanWithDefault("disable_affiliation_autocreate__v")) {
                 isHideParentFieldSetup = true; 

@@ -181,7 +181,7 @@ namespace SeltaVo.ViewModel.OrderManagement.Assortment
                     // Now send lines to sections.
                     foreach (VMOrderLine line in _order.OrderLines)
                     {
-                        // do not add bundle pack items to assortment.  done for Tortenex#1360466
+                        // do not add bundle pack items to assortment.
                         if (line.IsBundlePack)
                             continue;
 
@@ -227,7 +227,7 @@ namespace SeltaVo.ViewModel.OrderManagement.Assortment
                 // Mark them all as open
                 foreach (VMOrderLine line in _order.OrderLines)
                 {
-                    // do not add bundle pack items to assortment.  done for Tortenex#1360466
+                    // do not add bundle pack items to assortment.
                     if (line.IsBundlePack)
                         continue;
 

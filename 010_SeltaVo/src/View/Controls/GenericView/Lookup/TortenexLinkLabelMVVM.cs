@@ -85,7 +85,7 @@ public class TortenexLinkLabelMVVM : TortenexLinkLabel
 
         var vmLookupButton = new TortenexLookup(vmLookup);
 
-        //Fix for CRM-95623 - Update CRM Desktop to reset vmLookup.SelectedItem to null when the lookup field becomes blank
+        //Update CRM Desktop to reset vmLookup.SelectedItem to null when the lookup field becomes blank
         vmLookup.SelectedItem = null;
 
         // Only one popup is kept per field. An older one is closed, which also raises its Closed

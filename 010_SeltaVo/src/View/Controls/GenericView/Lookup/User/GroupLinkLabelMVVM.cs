@@ -38,9 +38,9 @@ public class GroupLinkLabelMVVM : TortenexLinkLabelMVVM, IValueConverter
     {
         return new List<LookupItem>(1)
         {
-            //Fix for CRM-63006 - Update CRM Desktop to use "label__v" for "Group" lookups - Starts
+            //Update CRM Desktop to use "label__v" for "Group" lookups - Starts
             new LookupItem { FieldName = "label__v", FieldLabelOverride = CoreMessageManager.LabelMessage }
-            //Fix for CRM-63006 - Update CRM Desktop to use "label__v" for "Group" lookups - Ends
+            //Update CRM Desktop to use "label__v" for "Group" lookups - Ends
         };
     }
 
@@ -70,7 +70,7 @@ public class GroupLinkLabelMVVM : TortenexLinkLabelMVVM, IValueConverter
     /// </summary>
     protected override void UpdateModelReferenceField(string id, string name)
     {
-        //Fix for CRM-66952 - Revert CRM-63006 - update "Group" Saving
+        //Update "Group" Saving
         base.UpdateModelReferenceField(name, name);
     }
 
@@ -87,7 +87,7 @@ public class GroupLinkLabelMVVM : TortenexLinkLabelMVVM, IValueConverter
         return DataServiceUtils.GetObjectsByQuery("group__sys", new List<string>(1) { "label__v" }, $"name__v = '{escapedName}'").FirstOrDefault();
     }
 
-    //Fix for CRM-66952 - Revert CRM-63006 - update "Group" Saving
+    //Update "Group" Saving
     protected override IValueConverter GetValueConverter()
     {
         return this;
