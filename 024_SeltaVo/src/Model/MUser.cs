@@ -17,7 +17,7 @@ namespace SeltaVo.Model
      * Note - this was converted by replacing Date with System.DateTime
      */
 
-    // S-567933 Convert to persist using common save logic
+    // Convert to persist using common save logic
     public class MUser : SObject
     {
         public const string SObjectTypeName = "user__sys";
@@ -39,7 +39,7 @@ namespace SeltaVo.Model
             SObjName = "user__sys";
         }
 
-        // S-583705: Add support for QA bridge user type
+        // Add support for QA bridge user type
         public static MUser LoginUser
         {
             // The cached user is reloaded whenever the auth provider's user id differs from the
@@ -47,8 +47,8 @@ namespace SeltaVo.Model
             get
             {
                 {
-                    // CRM-56332 - MUser.LoginUser should handle being null better
-                    // CRM-42200 - Static cache not getting updated on user switch
+                    // MUser.LoginUser should handle being null better
+                    // Static cache not getting updated on user switch
                     var loginUserId = ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Auth.IAuthProvider>().UserId;
                     // With no signed-in id, a cached real user is replaced by an empty MUser, so
                     // callers get a blank object rather than stale data. A null cache stays null
@@ -108,7 +108,7 @@ namespace SeltaVo.Model
             get { return _country__v; }
             set
             {
-                // S-633668 sometimes null
+                // sometimes null
                 if (value == null)
                     value = string.Empty;
 
@@ -128,7 +128,7 @@ namespace SeltaVo.Model
             get { return _vCountry; }
             set
             {
-                // S-633668 sometimes null
+                // sometimes null
                 if (value == null)
                     value = string.Empty;
 
@@ -149,7 +149,7 @@ namespace SeltaVo.Model
             get { return _network_additional_countries__v; }
             set
             {
-                // S-633668 sometimes null
+                // sometimes null
                 if (value == null)
                     value = string.Empty;
 
@@ -216,15 +216,14 @@ namespace SeltaVo.Model
 
         public string userroleid__v { get; set; }
 
-        // S-565302 needed for meeting/training params
+        // needed for meeting/training params
         public string remote_meeting_host_token__v { get; set; }
 
-        // MS-14596  needed for Zoom - capturing User ID.
+        // needed for Zoom - capturing User ID.
         public string remote_meeting_host_id__v { get; set; }
-        // S-565302
         public bool _remote_meeting_start_from_crm_online__v { get; set; }
 
-        // S-598360 Inactive vs System Owned User
+        // Inactive vs System Owned User
         public bool isactive__v { get; set; }
         public bool system_owned_user__sys { get; set; }
 
@@ -239,7 +238,7 @@ namespace SeltaVo.Model
             _loginUser = null;
         }
 
-        //<summary>S-793968 - Support for Additional Countries list on User detail object </summary>
+        //<summary>Support for Additional Countries list on User detail object </summary>
         public List<string> ValidCountries()
         {
             // Builds the user's allowed country codes: the home country first, then any extras,
@@ -373,7 +372,7 @@ namespace SeltaVo.Model
 
         private string _locale__sys;
         /// <summary>
-        /// S-745035: Localization Audit Log
+        /// Localization Audit Log
         /// 10.10 | User | N | N/A | Locale__v | The user's or customer’s language and country setting | English (United States)
         /// </summary>
         public string locale__sys
@@ -390,7 +389,7 @@ namespace SeltaVo.Model
         }
         private string _language__sys;
         /// <summary>
-        /// S-745035: Localization Audit Log
+        /// Localization Audit Log
         /// 10.11 | User | N | N/A | Language__v | The user's or customer’s language setting | English
         /// </summary>
         public string language__sys

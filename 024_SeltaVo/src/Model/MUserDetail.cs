@@ -8,7 +8,7 @@ namespace SeltaVo.Model
      * Note: Converted from crm.salesforce.com User Detail object - user_detail__v
      */
 
-    // S-567933 Convert to use common Save logic
+    // Convert to use common Save logic
     public class MUserDetail : SObject
     {
         /// <summary>
@@ -19,7 +19,6 @@ namespace SeltaVo.Model
             SObjName = "user_detail__v";
         }
 
-        // S-554392
         private string _additional_zoom_dial_in_countries__v;
         /// <summary>
         /// Holds the raw value as assigned, with no null normalisation, unlike the country fields
@@ -116,7 +115,6 @@ namespace SeltaVo.Model
             set { SetProperty(ref _photo_file__v, value); }
         }
 
-        // S-669220
         private string _photo_crop_properties__v;
         /// <summary>
         /// Stored as an opaque string. It is not parsed here.
@@ -127,7 +125,6 @@ namespace SeltaVo.Model
             set { SetProperty(ref _photo_crop_properties__v, value); }
         }
 
-        // S-669220
         private string _approved_email_photo_url__v;
         public string approved_email_photo_url__v
         {
@@ -135,7 +132,6 @@ namespace SeltaVo.Model
             set { SetProperty(ref _approved_email_photo_url__v, value); }
         } 
 
-        // S-836596
         private string _digital_business_card_photo_url__v;
         public string digital_business_card_photo_url__v
         {

@@ -3,8 +3,8 @@ using SeltaVo.Repository;
 
 namespace SeltaVo.Model
 {
-    // S-668061 Store each vCountry as an MVCountry instance.
-    // S-567933 Convert to persist using common save logic
+    // Store each vCountry as an MVCountry instance.
+    // Convert to persist using common save logic
     public class MVCountry : SObject, IVCountry
     {
         /// <summary>

@@ -3,7 +3,7 @@ using SeltaVo.Repository;
 
 namespace SeltaVo.Model
 {
-    // S-567933 Convert to persist using common save logic
+    // Convert to persist using common save logic
     public class MWebsite : SObject
     {
 

@@ -681,7 +681,7 @@ namespace SeltaVo.Repository
                     {
                         if (String.IsNullOrEmpty(t.GetParent("product__vr")?.id))
                         {
-                            //DE16231 If the there is no product corresponding to the mysetup product ,return false;
+                            //If the there is no product corresponding to the mysetup product ,return false;
                             break;
                         }
 

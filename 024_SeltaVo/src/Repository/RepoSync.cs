@@ -298,7 +298,7 @@ namespace SeltaVo.Repository {
                 // it interleaves with the half-built tables.
                 try {
                     conn.BeginTransaction();
-                    // We only need to make the Combined tables if we stop deleting KM (VOD-390294). One solution would be to make presentation AS DATABASE db.presentation in the subsequent filter computations rather than just AS db.presentation
+                    // We only need to make the Combined tables if we stop deleting KM. One solution would be to make presentation AS DATABASE db.presentation in the subsequent filter computations rather than just AS db.presentation
                     conn.Execute("DROP TABLE IF EXISTS CombinedKeyMessages;"); conn.Execute("DROP TABLE IF EXISTS CombinedSlides;"); conn.Execute("DROP TABLE IF EXISTS CombinedPresentations;");
                     conn.Execute("DROP TABLE IF EXISTS CombinedProducts;"); conn.Execute("DROP TABLE IF EXISTS CombinedMySetup;");
                     // CombinedProductGroup is dropped here only when it will be recreated. The
@@ -380,7 +380,7 @@ namespace SeltaVo.Repository {
                     conn.Execute("CREATE TABLE InActiveSlides_b AS Select * from CombinedSlides where IsDeleted = 'false' AND (key_message__v Not IN(SELECT id FROM CombinedKeyMessages WHERE IsDeleted = 'false' AND key_message_status__v <> 'expired__v') OR key_message__v IN(Select id from InValidSharedKeyMessageIds_b) OR key_message__v IS NULL OR TRIM(key_message__v) = '');");
                     conn.Execute("CREATE TABLE InActivePresentationIds_b AS SELECT DISTINCT clm_presentation__v FROM InActiveSlides_b;");
 
-                    // This works for now, in the real world, a sub slide might actually be found in a parent which isn't currently active, so a recursive function would be necessary (VOD-438371)
+                    // This works for now, in the real world, a sub slide might actually be found in a parent which isn't currently active, so a recursive function would be necessary
                     if (subPresentationExists) {
                         conn.Execute("CREATE TABLE InActiveSubSlides_b AS Select * from CombinedSlides where IsDeleted = 'false' AND sub_presentation__v In (SELECT clm_presentation__v FROM InActivePresentationIds_b);");
                         conn.Execute("CREATE TABLE InActiveSubPresentationIds_b AS SELECT DISTINCT clm_presentation__v FROM InActiveSubSlides_b;");

@@ -326,7 +326,7 @@ namespace SeltaVo.Sync
             }
         }
 
-        // Custom objects write code V2 - CSL-1179
+        // Custom objects write code V2
         public static void WriteMobileCustomBinderObject(SQLite.SQLiteConnection conn, XmlWriter xmlout, CustomBinderTransactionTypes transactionType, Dictionary<string, string> data, HashSet<string> purgedFields = null)
         {
             if (data.ContainsKey("id"))
@@ -376,7 +376,7 @@ namespace SeltaVo.Sync
 
                 foreach (var fld in data)
                 {
-                    // CSL-1179 For inserts skip Id for Update object
+                    // For inserts skip Id for Update object
                     if (isInsert && fld.Key.Equals("id"))
                         continue;
 
@@ -386,7 +386,7 @@ namespace SeltaVo.Sync
                     if (!isInsert && !fieldsForUpdateObject.Contains(fld.Key))
                         continue;
 
-                    // CSL-2529 Binder Objects need to save default values as well as user values which aren't empty
+                    // Binder Objects need to save default values as well as user values which aren't empty
                     if (isInsert)
                     {
                         if (string.IsNullOrEmpty(fld.Value))
@@ -441,7 +441,7 @@ namespace SeltaVo.Sync
                 // key or any other text, such as "True", makes this an update.
                 var isInsert = data.ContainsKey("IsNew_vod") ? data["IsNew_vod"].Equals("true") : false;
 
-                // VAE-212: Ignore Task Updates on tasks that are not owned by the user and not owner updated in a Task layout 
+                // Ignore Task Updates on tasks that are not owned by the user and not owner updated in a Task layout
                 if (!isInsert && objectName.Equals("Task"))
                 {
                     if (data.ContainsKey("ownerid__v"))
@@ -490,7 +490,7 @@ namespace SeltaVo.Sync
 
                 foreach (var fld in data)
                 {
-                    // CSL-149 For inserts skip fields other than newFields and for updates skip fields other than update fields
+                    // For inserts skip fields other than newFields and for updates skip fields other than update fields
                     if (isInsert && fld.Key.Equals("id"))
                         continue;
 
@@ -500,7 +500,7 @@ namespace SeltaVo.Sync
                     if (!isInsert && !fieldsForUpdateObject.Contains(fld.Key))
                         continue;
 
-                    // CSL-2529 Binder Objects need to save default values as well as user values which aren't empty
+                    // Binder Objects need to save default values as well as user values which aren't empty
                     if (isInsert)
                     {
                         // Empty values on inserts are sent only when the field has a default value
@@ -524,18 +524,18 @@ namespace SeltaVo.Sync
                             continue;
                     }
 
-                    // CSL-2451 Ignore specified fields in mobile transaction
+                    // Ignore specified fields in mobile transaction
                     if (purgedFields != null && purgedFields.Contains(fld.Key))
                         continue;
 
-                    // CSL-2594 only Name in layout and creatable
+                    // only Name in layout and creatable
                     if (fld.Key.Equals("name__v"))
                     {
                         if (!MetadataProvider.GetFieldDefn(MetadataProvider.GetObjectNameFromSafeName(objectName), "name__v").Creatable)
                             continue;
                     }
 
-                    // CSL-2683 If Outbound call exists and given mobile id does not exist on server or server side
+                    // If Outbound call exists and given mobile id does not exist on server or server side
                     // then call2__v is not to be sent in the transaction
                     if (fld.Key == "call2__v")
                     {
@@ -581,7 +581,7 @@ namespace SeltaVo.Sync
                         continue;
                     if (objectName.Equals("affiliation__v") && fld.Key.Equals("child_affiliation__v"))
                     {
-                        // CSL-2708 Skip sending child_affiliation__v when the the child affiliation is in CREATES
+                        // Skip sending child_affiliation__v when the the child affiliation is in CREATES
                         if (!substitutes.Contains(fld.Value))
                         {
                             continue;
@@ -592,7 +592,7 @@ namespace SeltaVo.Sync
                     // object types. call2__v still sends user__v.
                     if (hasEntityReferenceId)
                     {
-                        // CSL-17222 CSL-1763 Skip sending account__v for medical_inquiry, address, order and survey_target,
+                        // Skip sending account__v for medical_inquiry, address, order and survey_target,
                         // and account__v, child_account__v, person__v, user__v, location_name__v and ship_to_location__v
                         // for call2 types (user__v is still sent for call2__v)
                         if (objectName.Equals("medical_inquiry__v") || objectName.Equals("address__v") || objectName.Equals("order__v") || objectName.Equals("survey_target__v"))
@@ -626,7 +626,7 @@ namespace SeltaVo.Sync
                         if (fld.Key.Equals("DurationInMinutes") || fld.Key.Equals("IsRecurrence"))
                             continue;
                     }
-                    // CSL-6981 Do not send back child_affiliation__v=camp id if id is camp id * _2. 
+                    // Do not send back child_affiliation__v=camp id if id is camp id * _2.
                     if (!isInsert && objectName.Equals("affiliation__v"))
                     {
                         if (fld.Key.Equals("id"))

@@ -960,7 +960,7 @@ namespace SeltaVo.Sync
                 }
             }
 
-            //BCSAT-83276: fix the order of new objects to be applied on response. KW: content_preference__v to the end
+            //fix the order of new objects to be applied on response. KW: content_preference__v to the end
             orderedResult = orderedResult.OrderBy(item => item.SObjectType == ModelConstants.CONTENT_PREFERENCE ? 1 : 0).ToList();
 
             foreach (ObjectSync obj in orderedResult)

@@ -948,7 +948,7 @@ namespace SeltaVo.Model.OrderManagement
                                                                     "total_discount__v",
                                                                     "total_discount_rule__v",
 
-                                                                    // OM fields (VE-34690)
+                                                                    // OM fields
                                                                     "u_m__v",
                                                                     "group_discount_rule__v",
                                                                     "order_discount_rule__v",
@@ -1235,7 +1235,7 @@ namespace SeltaVo.Model.OrderManagement
                 }
             }
 
-            // VOD-2388 Final net Price should not get updated after changing the discount from line.
+            // Final net Price should not get updated after changing the discount from line.
             if (RuleNetAmountLevel == EnumNetAmountLevel.Order)
             {
                 // Guard against division by LineQuantity in the total-rounding branch below. A
@@ -1276,7 +1276,7 @@ namespace SeltaVo.Model.OrderManagement
                 net_amount_rule__v = Math.Round((list_price_rule__v * lineDiscountLocalCurrency), roundingScale, MidpointRounding.AwayFromZero) * LineQuantity;
             }
 
-            // VOD-2388 Final net Price should not get updated after changing the discount from line.
+            // Final net Price should not get updated after changing the discount from line.
             if (RuleNetAmountLevel == EnumNetAmountLevel.Order)
             {
                 // Same zero-quantity guard as CalculateNetAmount, needed before dividing by
@@ -1543,7 +1543,6 @@ namespace SeltaVo.Model.OrderManagement
                     }
                 }
 
-                //VOD-10379
                 if (sortCode == 0)
                 {
                     string sortCodeSecondleft = GetSecondarySortCode();
@@ -1610,7 +1609,7 @@ namespace SeltaVo.Model.OrderManagement
             }
             else if (product.product_type__v == "kit_item__v")
             {
-                //VE-38214 Truncated or missing fields cause a null parent
+                //Truncated or missing fields cause a null parent
                 MProduct parent = product.GetParentProduct();
                 // A kit item with no parent gets an empty code and sorts with the blank codes,
                 // last.
@@ -1632,7 +1631,7 @@ namespace SeltaVo.Model.OrderManagement
             return _sortCode;
         }
 
-        //Secondary sort to VOD-10379 GetProductSortName only assigns kit item names, so only need
+        //Secondary sort; GetProductSortName only assigns kit item names, so only need
         //to sort on kit item codes
         public string GetSecondarySortCode()
         {
@@ -1735,7 +1734,7 @@ namespace SeltaVo.Model.OrderManagement
             }
             else if (product.product_type__v == "kit_item__v")
             {
-                //VE-38214 Truncated or missing fields cause a null parent
+                //Truncated or missing fields cause a null parent
                 MProduct parent = product.GetParentProduct();
                 if (parent != null)
                 {
@@ -1756,7 +1755,7 @@ namespace SeltaVo.Model.OrderManagement
             return _parentName;
         }
 
-        //VOD-11952 extracted from switch in CompareTo above
+        //extracted from switch in CompareTo above
         private bool SortIsKitItem()
         {
             // The result is cached as a nullable bool, so false is also remembered.
@@ -1813,7 +1812,7 @@ namespace SeltaVo.Model.OrderManagement
             "net_price__v",
             "local_currency__sys",
 
-            // OM fields (VE-34690)
+            // OM fields
             "payment__v",
             "payment_rule__v",
             "payment_brand__v",
