@@ -343,7 +343,7 @@ public class ObjectIdSyncService : IObjectIdSyncService
                 else if (queryLocator != null && !queryLocator.IsSameAs("DONE") && !wasSaved)
                 {
                     // delay before loading next chunk
-                    await Task.Delay(1500);
+                    await Task.Delay(CommFunc.QueryLocatorResendDelay);
                 }
             } while (queryLocator != null && !queryLocator.IsSameAs("DONE"));
         }

@@ -334,7 +334,7 @@ namespace SeltaVo.Sync.Vault
                     // unlike the retry pause.
                     if (waitBeforeNextQuery)
                     {
-                        await Task.Delay(1500, cancelToken);
+                        await Task.Delay(CommFunc.QueryLocatorResendDelay, cancelToken);
                     }
 
                     // Each page gets a fresh set of up to RetryCount attempts, independent of how
