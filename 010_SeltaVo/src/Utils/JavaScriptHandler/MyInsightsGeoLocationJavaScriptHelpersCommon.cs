@@ -143,15 +143,15 @@ public class MyInsightsGeoLocationJavaScriptHelpersCommon : MyInsightsJavaScript
         // "enabled__v" with no fix, becomes the generic error 0.
         if (IsLocationServicesDisabled)
         {
-            setError(61, null, null, additionalValues);
+            setError(JavaScriptHandlerError.GEO_LOCATION_API_ERROR, null, null, additionalValues);
         }
         else if (IsLocationServicesNoConnection)
         {
-            setError(62, null, null, additionalValues);
+            setError(JavaScriptHandlerError.GEO_LOCATION_API_TIMEOUT, null, null, additionalValues);
         }
         else
         {
-            setError(0, ["getCurrentPosition", request], null, additionalValues);
+            setError(JavaScriptHandlerError.INVALID_FUNCTION_CALL, ["getCurrentPosition", request], null, additionalValues);
         }
 
         // An empty callback falls back to "postMessage".
