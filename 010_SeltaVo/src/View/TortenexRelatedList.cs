@@ -2400,20 +2400,20 @@ namespace SeltaVo.View
                 if (!_isFullListView)
                 {
                     // Every width branch currently returns the same 220 pixels.
-                    return 220;
+                    return STANDARD_COLUMN_WIDTH;
                 }
                 else
                 {
-                    return 220;
+                    return STANDARD_COLUMN_WIDTH;
                 }
             }
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
         // No Column index for first column test
         protected virtual int GetColumnWidth(bool firstField)
         {
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
 

@@ -518,7 +518,7 @@ namespace SeltaVo.View
         /// </summary>
         protected override int GetColumnWidth(DescribeFieldConfig field, int columnIndex) 
         {
-            return field.DefnField.Type == FieldType.Address ? 220 * 2 : 220;
+            return field.DefnField.Type == FieldType.Address ? STANDARD_COLUMN_WIDTH * 2 : STANDARD_COLUMN_WIDTH;
         }
     }
 }

@@ -247,8 +247,8 @@ namespace SeltaVo.View.EM
 
         protected override void SetColumnsInitialWidth()
         {
-            _colWidth = 220;
-            _firstColWidth = 265;
+            _colWidth = STANDARD_COLUMN_WIDTH;
+            _firstColWidth = FIRST_COLUMN_WIDTH;
         }
 
         protected override int GetColumnWidth(DescribeFieldConfig field, int columnIndex)
@@ -256,7 +256,7 @@ namespace SeltaVo.View.EM
             // Column 0 is widened only in the full list view; in other views every column uses
             // 220.
             if (columnIndex == 0 && _isFullListView) return FIRST_COLUMN_WIDTH;
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
         public bool IsCached { get; set; }
@@ -331,7 +331,7 @@ namespace SeltaVo.View.EM
         {
             // The first column is wider to leave room for the icon.
             if (firstField) return FIRST_COLUMN_WIDTH;//Add icon width
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
         private DataTemplate BuildFinalRowFirstColumnDataTemplate()

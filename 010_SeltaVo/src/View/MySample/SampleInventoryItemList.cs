@@ -36,7 +36,7 @@ namespace SeltaVo.View.MySample
         /// </summary>
         protected override int GetColumnWidth(DescribeFieldConfig field, int columnIndex)
         {
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
         protected override RelatedlistSortCmdParam GetDefaultSortColumn()

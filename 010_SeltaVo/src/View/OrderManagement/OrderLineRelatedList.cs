@@ -1498,7 +1498,7 @@ namespace SeltaVo.View.OrderManagement
             {
                 return 440;
             }
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
 
         internal override void Cleanup()

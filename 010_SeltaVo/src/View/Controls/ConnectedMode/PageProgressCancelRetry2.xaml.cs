@@ -346,7 +346,7 @@ namespace SeltaVo.View.Controls.ConnectedMode
         }
 
         public static readonly DependencyProperty IsCtrlActiveProperty = DependencyProperty.Register("IsCtrlActive", typeof(bool), typeof(PageProgressCancelRetry2), new PropertyMetadata(false));
-        public static readonly DependencyProperty WaitTimeBeforeRetryProperty = DependencyProperty.Register("WaitTimeBeforeRetry", typeof(int), typeof(PageProgressCancelRetry2), new PropertyMetadata(10));
+        public static readonly DependencyProperty WaitTimeBeforeRetryProperty = DependencyProperty.Register("WaitTimeBeforeRetry", typeof(int), typeof(PageProgressCancelRetry2), new PropertyMetadata(WaitSecondsBeforeRetry));
         /// <summary>
         /// Default true, but the shown code never reads this value.
         /// </summary>

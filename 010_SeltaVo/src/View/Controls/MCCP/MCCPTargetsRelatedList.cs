@@ -1417,7 +1417,7 @@ namespace SeltaVo.View.Controls.MCCP
         }
         protected override int GetColumnWidth(DescribeFieldConfig field, int columnIndex)
         {
-            return 220;
+            return STANDARD_COLUMN_WIDTH;
         }
         private int GetGroupColumnWidth(string fieldName)
         {

@@ -1222,7 +1222,7 @@ namespace SeltaVo.View.Controls.Scheduler
             this.listHandledItems.Clear();
             // The occupancy grid is indexed by listUIControls day index and row, 7 by 6; rows past
             // MaxRowAllDayEvent are never assigned.
-            this.allDayCellsFilled = new bool[7, 6];
+            this.allDayCellsFilled = new bool[7, MaxRowAllDayEvent];
             int colOffset = 0;
             for (int indDay = ColIndBegin; indDay <= ColIndEnd; indDay++)
             {
@@ -1248,7 +1248,7 @@ namespace SeltaVo.View.Controls.Scheduler
                                 AllDayItemHolder holder = GetAllDayItem(item);
                                 // Only the first 5 items per day are placed; count keeps rising
                                 // past that, but no "more" link is created here.
-                                if (count < 5)
+                                if (count < DefaultAllDayVisibleChildren)
                                 {
                                     holder.IndexColumn = indDay;
                                     holder.IndexRow = this.GetSetIndexRow(indDay, span);
@@ -1283,7 +1283,7 @@ namespace SeltaVo.View.Controls.Scheduler
                             {
                                 // insert into sorted list
                                 AllDayItemHolder holder = GetAllDayItem(item);
-                                if (count < 5)
+                                if (count < DefaultAllDayVisibleChildren)
                                 {
                                     holder.IndexColumn = indDay;
                                     holder.IndexRow = this.GetSetIndexRow(indDay, span);
