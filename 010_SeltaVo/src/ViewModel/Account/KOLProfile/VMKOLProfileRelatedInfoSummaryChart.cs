@@ -241,7 +241,7 @@ namespace SeltaVo.ViewModel.Account.KOLProfile
             var sortedDataRows = _dataRows.OrderByDescending(x => x.Value).ThenBy(x => x.Key).ToList();
             // More than six rows keeps the top five plus an "Other" row with the sum of the rest.
             // For example, counts 9,7,5,4,3,2,1 become 9,7,5,4,3 and Other=3.
-            if (sortedDataRows.Count > 6)
+            if (sortedDataRows.Count > MAX_ROWS)
             {
                 int otherCount = 0;
                 for (int i = 5; i < sortedDataRows.Count; i++)

@@ -44,7 +44,7 @@ public class SNLoadHierarchyCommand : ISNCommand
                 { "rootAccounts", Params.Ids },
                 { "rootHasUnloadedParent", false },
                 { "parentId", Params.ParentId },
-                { "queryLimitTriggered", accessLimitTriggered >= 20000 }
+                { "queryLimitTriggered", accessLimitTriggered >= StakeholderNavigatorUtils.MaxNumberAccountsInHierarchy }
             }}
         };
     }

@@ -66,7 +66,7 @@ public class SNLoadInitialHierarchyCommand : ISNCommand
                 { "hierarchy", hierarchy },
                 { "rootAccounts", new List<string> { _rootId } },
                 { "rootHasUnloadedParent", primaryParent != null },
-                { "queryLimitTriggered", accessLimitTriggered >= 20000 }
+                { "queryLimitTriggered", accessLimitTriggered >= StakeholderNavigatorUtils.MaxNumberAccountsInHierarchy }
             }}
         };
     }

@@ -54,7 +54,7 @@ public class SNLoadParentHierarchyCommand : ISNCommand
             { "newGraphRoot", parentId ?? string.Empty },
             { "rootAccounts", new List<string>{ ChildId } }, 
             { "rootHasUnloadedParent", primaryGrandParent != null },
-            { "queryLimitTriggered", accessLimitTriggered >= 20000 }
+            { "queryLimitTriggered", accessLimitTriggered >= StakeholderNavigatorUtils.MaxNumberAccountsInHierarchy }
         };
         
         return returnObject;
