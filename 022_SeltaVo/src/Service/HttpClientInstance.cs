@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using Tortenex.CrmDesktop.Common.Constants;
 
 namespace SeltaVo.Service
 {
@@ -19,7 +20,7 @@ namespace SeltaVo.Service
     HttpClientInstanceAuto()
     {
       // 300000 ms is a 5 minute timeout for every request sent through this shared client.
-      Timeout = TimeSpan.FromMilliseconds(300000);
+      Timeout = TimeSpan.FromMilliseconds(HttpConstants.COMM_TIMEOUT_AUTO);
     }
 
     public static HttpClientWithProxyCredentials Instance => instance;
@@ -37,7 +38,7 @@ namespace SeltaVo.Service
     HttpClientInstance()
     {
       // 1800000 ms gives this client a 30 minute timeout, the longest of the four.
-      Timeout = TimeSpan.FromMilliseconds(1800000);
+      Timeout = TimeSpan.FromMilliseconds(HttpConstants.COMM_TIMEOUT);
     }
 
     public static HttpClientWithProxyCredentials Instance => instance;
@@ -55,7 +56,7 @@ namespace SeltaVo.Service
     HttpClientInstanceAuth()
     {
       // 60000 ms is a 1 minute timeout.
-      Timeout = TimeSpan.FromMilliseconds(60000);
+      Timeout = TimeSpan.FromMilliseconds(HttpConstants.COMM_TIMEOUT_AUTH);
     }
 
     public static HttpClientWithProxyCredentials Instance
@@ -82,7 +83,7 @@ namespace SeltaVo.Service
     HttpClientInstanceContent()
     {
       // 15000 ms is a 15 second timeout.
-      Timeout = TimeSpan.FromMilliseconds(15000);
+      Timeout = TimeSpan.FromMilliseconds(HttpConstants.COMM_TIMEOUT_CONTENT);
     }
 
     public static HttpClientWithProxyCredentials Instance => instance;
