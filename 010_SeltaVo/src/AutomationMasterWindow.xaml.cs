@@ -19,8 +19,7 @@ namespace SeltaVo
         /// </summary>
         private static readonly Lazy<AutomationMasterWindow> _lazy = new Lazy<AutomationMasterWindow>(() =>
         {
-            var instance = new AutomationMasterWindow();
-            return instance;
+            return new AutomationMasterWindow();
         });
         public static AutomationMasterWindow Instance => _lazy.Value;
         /// <summary>

@@ -105,8 +105,7 @@ namespace SeltaVo.ConnectedMode
                 var yesTxt = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_YES, MessageCatalogConstants.MSG_CAT_COMMON, "Yes");
                 var noTxt = MessageManager.getMessageCatalog(MessageCatalogConstants.MSG_COMMON_NO, MessageCatalogConstants.MSG_CAT_COMMON, "No");
                 var dialog = new View.Controls.ConnectedMode.AskQuestionReturnAnswer(message, yesTxt, noTxt);
-                var answer = await dialog.ShowAndWaitForResponse();
-                return answer;
+                return await dialog.ShowAndWaitForResponse();
             }
 
             /// <summary>

@@ -487,8 +487,7 @@ namespace SeltaVo.Repository
             }
 
             dataService.Execute(true);
-            List<MDynamicAttribute> das = dataService.GetSObjects().Cast<MDynamicAttribute>().ToList();
-            return das;
+            return dataService.GetSObjects().Cast<MDynamicAttribute>().ToList();
         }
 
         /// <summary>

@@ -264,8 +264,7 @@ class RepoMedicalEvents
             query.Execute(true);
             if (query.GetSObjects().Count > 0)
             {
-                var medicalEvent = query.GetSObjects()[0] as MMedicalEvent;
-                return medicalEvent;
+                return query.GetSObjects()[0] as MMedicalEvent;
             }
             else
             {

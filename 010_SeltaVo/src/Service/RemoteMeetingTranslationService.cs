@@ -46,8 +46,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             // deserialized, even if its status reports an error.
             if (!string.IsNullOrWhiteSpace(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<ScheduleMeetingResponse>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<ScheduleMeetingResponse>(remoteMeetingResponse);
             }
             return new ScheduleMeetingResponse
             {
@@ -85,8 +84,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             var remoteMeetingResponse = await _meetingSchedulingService.UpdateMeeting(jsonString, meetingId);
             if (!string.IsNullOrWhiteSpace(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<ScheduleMeetingResponse>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<ScheduleMeetingResponse>(remoteMeetingResponse);
             }
             return new ScheduleMeetingResponse
             {
@@ -113,8 +111,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             // the deserializer, and any exception it throws is caught below.
             if (!string.IsNullOrEmpty(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<DeleteMeetingResponse>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<DeleteMeetingResponse>(remoteMeetingResponse);
             }
 
             // Delete results use the status "FAILURE", while schedule, update and add results use
@@ -144,8 +141,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             var remoteMeetingResponse = await _meetingSchedulingService.AddAttendees(jsonString, meetingId);
             if (!string.IsNullOrWhiteSpace(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<AttendeesAddResponse>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<AttendeesAddResponse>(remoteMeetingResponse);
             }
             return new AttendeesAddResponse
             {
@@ -170,8 +166,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             var remoteMeetingResponse = await _meetingSchedulingService.DeleteAttendee(meetingId, urlIdentifyer);
             if (!string.IsNullOrEmpty(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<DeleteAttendeeResponse>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<DeleteAttendeeResponse>(remoteMeetingResponse);
             }
             return new DeleteAttendeeResponse
             {
@@ -193,8 +188,7 @@ public class RemoteMeetingTranslationService : IRemoteMeetingTranslationService
             var remoteMeetingResponse = await _meetingSchedulingService.GetPermissions();
             if (!string.IsNullOrEmpty(remoteMeetingResponse))
             {
-                var deserializeObject = JsonConvert.DeserializeObject<EngageGroupPermissions>(remoteMeetingResponse);
-                return deserializeObject;
+                return JsonConvert.DeserializeObject<EngageGroupPermissions>(remoteMeetingResponse);
             }
             return new EngageGroupPermissions
             {

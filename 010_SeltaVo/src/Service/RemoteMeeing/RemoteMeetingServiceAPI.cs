@@ -88,8 +88,7 @@ public class RemoteMeetingServiceAPI : IRemoteMeetingServiceAPI
     public async Task<DeleteMeetingResponse> DeleteMeetingAsync(string meetingId)
     {
         var remoteMeetingTranslationService = ServiceLocator.Current.GetInstance<IRemoteMeetingTranslationService>();
-        var result = await remoteMeetingTranslationService.DeleteMeeting(meetingId);
-        return result;
+        return await remoteMeetingTranslationService.DeleteMeeting(meetingId);
     }
     public async Task<AttendeesAddResponse> AddAttendeesAsync(AttendeesAddRequest attendeesAddRequest, string meetingId)
     {
@@ -111,8 +110,7 @@ public class RemoteMeetingServiceAPI : IRemoteMeetingServiceAPI
         var remoteMeetingTranslationService =
                 ServiceLocator.Current.GetInstance<IRemoteMeetingTranslationService>();
 
-        var result = await remoteMeetingTranslationService.DeleteAttendee(meetingId, urlIdentifyer);
-        return result;
+        return await remoteMeetingTranslationService.DeleteAttendee(meetingId, urlIdentifyer);
     }
     public async Task<EngageGroupPermissions> GetPermissionsAsync()
     {
