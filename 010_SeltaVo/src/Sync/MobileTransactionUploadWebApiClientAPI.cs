@@ -213,16 +213,14 @@ namespace SeltaVo.Sync
                                                 // failure details.
                                                 _activityLogWrapper.WriteToActivityLog("SyncError", "TransactionSend", "SendCommunication Http response " + statusCode, syncId, "", "", "", "", ActivityLog.logid.weblogid180V213p5);
                                                 string responseContent = await ExtractIfResponseContentZipped(response).ConfigureAwait(false);
-                                                var responseObj = JsonConvert.DeserializeObject<MobileTransactionUploadResponse>(responseContent);
-                                                return responseObj;
+                                                return JsonConvert.DeserializeObject<MobileTransactionUploadResponse>(responseContent);
                                             }
                                         }
                                         else if (statusCode == 400 || statusCode == 409 || statusCode == 411 || statusCode == 413)
                                         {
                                             _activityLogWrapper.WriteToActivityLog("SyncError", "TransactionSend", "SendCommunication Http response " + statusCode, syncId, "", "", "", "", ActivityLog.logid.weblogid180V213p5);
                                             string responseContent = await ExtractIfResponseContentZipped(response).ConfigureAwait(false);
-                                            var responseObj = JsonConvert.DeserializeObject<MobileTransactionUploadResponse>(responseContent);
-                                            return responseObj;
+                                            return JsonConvert.DeserializeObject<MobileTransactionUploadResponse>(responseContent);
                                         }
                                         else if (syncType == SyncType.AutoSyncDownload && _commFuncCaller.IsStatusError(statusCode))
                                         {

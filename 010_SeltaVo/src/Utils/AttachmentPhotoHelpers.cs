@@ -210,8 +210,7 @@ namespace SeltaVo.Utils
                 // Empty files are ignored and never become attachments.
                 if (file != null && file.Size > 0)
                 {
-                    var newMAttachmant = await createNewAttachment(sf, parent, SavePhoto);
-                    return newMAttachmant;
+                    return await createNewAttachment(sf, parent, SavePhoto);
                 }
             }
             return null;

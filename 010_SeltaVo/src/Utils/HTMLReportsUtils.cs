@@ -171,8 +171,7 @@ namespace SeltaVo.Utils
             var baseFolder = CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.ICommonFolderPathProvider>().BaseFolder;
             // report is dereferenced here even when the null check above skipped logging, so a
             // null report throws; OpenReport catches and logs that.
-            var reportUri = new Uri(Path.Combine(baseFolder, report.SourceData));
-            return reportUri;
+            return new Uri(Path.Combine(baseFolder, report.SourceData));
         }
         
         public enum NativeXPageFolder

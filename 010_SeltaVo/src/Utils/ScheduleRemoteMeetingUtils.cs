@@ -1029,8 +1029,7 @@ namespace SeltaVo.Utils
                 new StringContent(JsonConvert.SerializeObject(msTeamsCreateRequest)));
             var responseStream = response.Content.ReadAsStream();
 
-            var responseString = new StreamReader(responseStream).ReadToEnd();
-            return responseString;
+            return new StreamReader(responseStream).ReadToEnd();
         }
 
         public void Dispose()

@@ -47,8 +47,7 @@ namespace SeltaVo.Utils
             {
                 // A missing field definition counts as not editable, so remote signing is off when
                 // the metadata lacks the field.
-                var editable = x?.Editable ?? false;
-                return editable;
+                return x?.Editable ?? false;
             });
         }
 
@@ -84,8 +83,7 @@ namespace SeltaVo.Utils
 
             var isEditable = fieldList.All(x =>
             {
-                var editable = x?.Editable ?? false;
-                return editable;
+                return x?.Editable ?? false;
             });
             // The object lookup runs only when both fields are editable.
             var objectExists = isEditable && MetadataProvider.GetDescribeObjectResult("signature_request__v") != null;
