@@ -389,8 +389,7 @@ namespace SeltaVo.View
         /// </summary>
         internal virtual TortenexTitlebar BuildTitlebar(CachedTitlebarType type)
         {
-            TortenexTitlebar titlebar = TitlebarUtils.GetTitlebar(type, this.DataContext?.Model?.id);
-            return titlebar;
+            return TitlebarUtils.GetTitlebar(type, this.DataContext?.Model?.id);
         }
 
         internal virtual TortenexSunrisebar BuildSunriseHeadersbar(CachedSunrisebarType type, string recordTypeId, string objId = null, bool? kol = null)

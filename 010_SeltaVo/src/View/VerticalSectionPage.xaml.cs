@@ -113,8 +113,7 @@ namespace SeltaVo.View
         {
             get
             {
-                bool isConnectedMode = false; ;
-                return isConnectedMode;
+                return false;
             }
         }
 

@@ -89,8 +89,7 @@ namespace SeltaVo.View.Call
             }
             // Wraps the item in a single-row grid whose data context is the attendee, so item
             // bindings resolve against it.
-            Grid Row = new Grid { DataContext = attendee, RowDefinitions = { new RowDefinition() }, Children = { container } };
-            return Row;
+            return new Grid { DataContext = attendee, RowDefinitions = { new RowDefinition() }, Children = { container } };
         }
     }
 }

@@ -57,8 +57,7 @@ namespace SeltaVo.View.Call
                 container = attendeeAccountItem;
             }
 
-            Grid Row = new Grid { DataContext = attendee, RowDefinitions = { new RowDefinition() }, Children = { container } };
-            return Row;
+            return new Grid { DataContext = attendee, RowDefinitions = { new RowDefinition() }, Children = { container } };
         }
 
         private void UniqueAttendeeMassCheckBoxClick(object sender, System.EventArgs e)

@@ -240,8 +240,7 @@ namespace SeltaVo.View.Controls
         private ObservableCollection<TortenexPicklistEntry> GetSelectedItems()
         {
             var currentVal = _baseDataContext.GetValue(VMField.DescribeControl.DefnField.Name);
-            var selectedValList = ValueFormatter.MultiPicklistSelectedStringToCollection(currentVal, VMField.DescribeControl.DefnField);
-            return selectedValList;
+            return ValueFormatter.MultiPicklistSelectedStringToCollection(currentVal, VMField.DescribeControl.DefnField);
         }
 
         /// <summary>

@@ -148,8 +148,7 @@ namespace SeltaVo.View.HomePage
     {
         public object Convert(object obj, Type targetType, object parameter, string language)
         {
-            var resDouble = (double)Application.Current.Resources["TileHeight"];
-            return resDouble;
+            return (double)Application.Current.Resources["TileHeight"];
         }
 
         /// <summary>
@@ -175,8 +174,7 @@ namespace SeltaVo.View.HomePage
                 newMargin = ((double)obj) * 0.05;
             }
 
-            var res = new Thickness(0, 0, 0, newMargin);
-            return res;
+            return new Thickness(0, 0, 0, newMargin);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

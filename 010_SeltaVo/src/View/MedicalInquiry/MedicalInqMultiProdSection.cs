@@ -287,8 +287,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
 
     private FrameworkElement CreateNewSection(VMMedicalInquiry newVM)
     {
-        FrameworkElement sectionControl = BuildSection(newVM, false);
-        return sectionControl;
+        return BuildSection(newVM, false);
     }
 
 

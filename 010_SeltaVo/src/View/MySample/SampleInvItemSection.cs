@@ -66,8 +66,7 @@ namespace SeltaVo.View.MySample
 
         internal FrameworkElement Render()
         {
-            var sampleInventoryItem = new SampleInvLineEditCtrl() { DataContext = _vm };
-            return sampleInventoryItem;
+            return new SampleInvLineEditCtrl() { DataContext = _vm };
         }
 
         public override FrameworkElement BuildToggleSection(Thickness margin, VMBase dataContext = null, bool showBorders = true,TypographyThemeResourceKey headerTypographyKey = TypographyThemeResourceKey.BaseMediumBold)

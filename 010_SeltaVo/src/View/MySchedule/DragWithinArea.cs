@@ -74,8 +74,7 @@ namespace SeltaVo.View.MySchedule
             double X = _elementArea.X + delta.X;
             double Y = _elementArea.Y + delta.Y;
 
-            Rect ret = new Rect(X, Y, Width, Height);
-            return ret;
+            return new Rect(X, Y, Width, Height);
         }
 
         private Boolean CheckLeft(Rect position)

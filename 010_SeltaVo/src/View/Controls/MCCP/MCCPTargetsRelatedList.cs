@@ -1135,8 +1135,7 @@ namespace SeltaVo.View.Controls.MCCP
 
             // The template is written out as XAML text and parsed. Every prefix it uses has to be
             // declared on the root element, as is done above.
-            DataTemplate t = XamlReader.Load(template.ToString()) as DataTemplate;
-            return t;
+            return XamlReader.Load(template.ToString()) as DataTemplate;
         }
 
         protected override DataTemplate BuildFirstColumnDataTemplate()
@@ -1252,8 +1251,7 @@ namespace SeltaVo.View.Controls.MCCP
                 }
             }
 
-            DataTemplate t = XamlReader.Load(template.ToString()) as DataTemplate;
-            return t;
+            return XamlReader.Load(template.ToString()) as DataTemplate;
         }
 
 

@@ -39,14 +39,11 @@ namespace SeltaVo.View.Controls.Scheduler
                 {
                     if ((bool)value) 
                     {
-                        HierarchyIcon hierarchyIcon = new HierarchyIcon();
-
-                        return hierarchyIcon;
+                        return new HierarchyIcon();
                     }
                     else
                     {
-                        HierarchyUpIcon hierarchyIcon = new HierarchyUpIcon();
-                        return hierarchyIcon;
+                        return new HierarchyUpIcon();
                     }
                 }
                 else return null;

@@ -29,8 +29,7 @@ namespace SeltaVo.View.Metadata.Account
 
         internal override TortenexSection CreateTortenexSection(View.TortenexPage tortenexPage)
         {
-            var section = new SeltaVo.View.AccountDetail.AccountDetailSection(tortenexPage, this);
-            return section;
+            return new SeltaVo.View.AccountDetail.AccountDetailSection(tortenexPage, this);
         }
 
         bool _isTSFSection = false;

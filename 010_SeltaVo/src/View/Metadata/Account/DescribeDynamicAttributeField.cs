@@ -39,8 +39,7 @@ namespace SeltaVo.View.Metadata.Account
         #endregion
         internal override TortenexSection CreateTortenexSection(View.TortenexPage tortenexPage)
         {
-            var section = new View.AccountDetail.DynamicAttributeSection(tortenexPage, this);
-            return section;
+            return new View.AccountDetail.DynamicAttributeSection(tortenexPage, this);
         }
 
         #region fields

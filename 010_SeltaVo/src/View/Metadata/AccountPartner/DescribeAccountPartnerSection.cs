@@ -14,8 +14,7 @@ namespace SeltaVo.View.Metadata.AccountPartner
         #endregion
         internal override TortenexSection CreateTortenexSection(View.TortenexPage tortenexPage)
         {
-            var section = new SeltaVo.View.AccountPartner.AccountPartnerSection(tortenexPage, this);
-            return section;
+            return new SeltaVo.View.AccountPartner.AccountPartnerSection(tortenexPage, this);
         }
     }
 }

@@ -171,8 +171,7 @@ internal class DescribeDeliveryDetail
 
     public static string GetNewTextFieldName(DeliveryMethod method)
     {
-        string prodFieldName = TEXT_PREFIX + method.ToString();
-        return prodFieldName;
+        return TEXT_PREFIX + method.ToString();
     }
 
     internal static DescribeFieldConfig GetPicklistField(DeliveryMethod method, bool isReadonly, bool isRequired,
@@ -215,8 +214,7 @@ internal class DescribeDeliveryDetail
 
     public static string GetPicklistFieldName(DeliveryMethod method)
     {
-        string prodFieldName = PICKLIST_PREFIX + method.ToString();
-        return prodFieldName;
+        return PICKLIST_PREFIX + method.ToString();
     }
 
     /// <summary>

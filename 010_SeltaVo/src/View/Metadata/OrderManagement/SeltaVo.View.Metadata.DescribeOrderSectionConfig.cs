@@ -132,8 +132,7 @@ internal class DescribeOrderSectionConfig : DescribeSectionConfig
 			
 			// Any reference not listed above, plus delivery_date__v, becomes a generic order
 			// control field.
-			var controlConfig = new DescribeOrderControlFieldConfig(field, item, section);
-			return controlConfig;
+			return new DescribeOrderControlFieldConfig(field, item, section);
 		}
 		
 		var retVal = base.CreateDescribeFieldConfig(field, item, section);

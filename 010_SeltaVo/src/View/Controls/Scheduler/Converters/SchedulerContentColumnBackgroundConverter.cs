@@ -173,8 +173,7 @@ namespace SeltaVo.View.Controls.Scheduler.Converters
         {
             if (value is double)
             {
-                var width = (double)value;
-                return width;
+                return (double)value;
             }
             return 0d;
         }
