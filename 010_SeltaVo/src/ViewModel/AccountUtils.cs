@@ -273,8 +273,7 @@ namespace SeltaVo.ViewModel
         public static IEnumerable<PicklistEntry> GetAccountCountriesPicklistEntries()
         {
             var countryCodes = MetadataProvider.GetObjectField("country_code__v", "account__v", true);
-            var picklist = countryCodes?.ActivePicklistValues;
-            return picklist;
+            return countryCodes?.ActivePicklistValues;
         }
 
         public static PicklistEntry GetCountryPicklistEntry(string countryCode)

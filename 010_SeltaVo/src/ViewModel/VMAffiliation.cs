@@ -582,8 +582,7 @@ namespace SeltaVo.ViewModel
                         // else create the mirror if flag is true
                         if (createdIfNotFound)
                         {
-                            var vm = CreateMirrorAffiliation(_mainAffi.object_type__v);
-                            return vm;
+                            return CreateMirrorAffiliation(_mainAffi.object_type__v);
                         }
                     }
                 }

@@ -1277,8 +1277,7 @@ namespace SeltaVo.ViewModel
                     }
                 }
                 
-                var filteredSortedList = filterByColumn(column, accountsMatched, isAscend);
-                return filteredSortedList;
+                return filterByColumn(column, accountsMatched, isAscend);
             }
 
             var filtered = filteredItems.Where(d => d.Name.IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0

@@ -1264,8 +1264,7 @@ namespace SeltaVo.ViewModel.Call
             // Only hard limits produce blocking errors at this point. The on-screen display passes
             // false and shows soft limits as well.
             var finalLimits = FindMostRestrictiveLimit(sampleDataMapping, samples, true);
-            var errors = GetSampleLimitValidationErrorMessage(finalLimits, prodMapping, submitting, isSwap);
-            return errors;
+            return GetSampleLimitValidationErrorMessage(finalLimits, prodMapping, submitting, isSwap);
         }
 
         public static void UpdateSampleLimitsAndQuantities(VMCallReport vmCallReport, ObservableCollection<CallSample> displaySampleItems = null)

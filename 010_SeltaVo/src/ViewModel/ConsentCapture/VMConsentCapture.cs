@@ -2933,8 +2933,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 $"SELECT * FROM {MultichannelRoutingObjectName} " +
                 $"WHERE {OBJECT_FIELD} = 'multichannel_consent__v' AND {SOBJECT_OBJECT_TYPE_FIELD} = '{EscapeSqlValue(objectType.id)}' AND {RECORD_TYPE_NAME_FIELD} = '' AND {MultiChannelRouteCountryFieldName} = '{EscapeSqlValue(CurrentHeader.country__v)}'";
 
-            var mcRouting = service.Query<MMultiChannelRouting>(service.MainDbConn, sql).ToList();
-            return mcRouting;
+            return service.Query<MMultiChannelRouting>(service.MainDbConn, sql).ToList();
         }
 
         private List<MApprovedDocument> GetApprovedDocuments(List<MMultiChannelRouting> mcRouting, string approvedEmailTypeName = null)
@@ -3011,8 +3010,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
             }
 
             // Approved documents search by Vault ID, newest to oldest
-            var vaultIdSortedApprovedEmails = approvedEmails.OrderByDescending(x => x.vault_document_id__v).ToList();
-            return vaultIdSortedApprovedEmails;
+            return approvedEmails.OrderByDescending(x => x.vault_document_id__v).ToList();
         }
 
         private List<string> GetApprovedDocumentIdsFromMCRouting(string mcRoutingObjectTypeName)

@@ -57,8 +57,7 @@ namespace SeltaVo.ViewModel.EM
                 
                 var responseString = await response.Content.ReadAsStringAsync();
                 // May return null for an empty response body.
-                var result = JsonConvert.DeserializeObject<EMAttendeeRecentEventsResponse>(responseString);
-                return result;
+                return JsonConvert.DeserializeObject<EMAttendeeRecentEventsResponse>(responseString);
             }
             catch (Exception ex)
             {

@@ -50,8 +50,7 @@ namespace SeltaVo.ViewModel.EM
                 var responseText = await response.Content.ReadAsStringAsync();
                 // A body of "null" or an empty body makes this return null rather than throw, so
                 // the result can be null.
-                var resultDTO = JsonConvert.DeserializeObject<EMSpeakerRecentEventsResponse>(responseText);
-                return resultDTO;
+                return JsonConvert.DeserializeObject<EMSpeakerRecentEventsResponse>(responseText);
             }
             catch (Exception ex)
             {

@@ -112,8 +112,7 @@ public static class EMUtilsExtensions
             return new List<EMTranslationsPicklistEntry>();
         }
 
-        var entries = picklistEntries.Select(entry => new EMTranslationsPicklistEntry(fieldName, entry.Name, entry.Label, entry.Active)).ToList();
-        return entries;
+        return picklistEntries.Select(entry => new EMTranslationsPicklistEntry(fieldName, entry.Name, entry.Label, entry.Active)).ToList();
     }
     
     /// <summary>
@@ -132,7 +131,6 @@ public static class EMUtilsExtensions
             return [];
         }
         
-        var excludedRoles = excludedTeamMemberRoles.Split(',');
-        return excludedRoles;
+        return excludedTeamMemberRoles.Split(',');
     }
 }

@@ -284,8 +284,7 @@ namespace SeltaVo.ViewModel.Email
             try
             {
                 var url = new Uri("http://" + submatch1);
-                var result = anchor.Replace(submatch0, $"href=\"{url.AbsoluteUri}\"");
-                return result;
+                return anchor.Replace(submatch0, $"href=\"{url.AbsoluteUri}\"");
             }
             catch (Exception)
             {

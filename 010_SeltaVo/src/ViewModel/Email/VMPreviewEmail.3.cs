@@ -691,8 +691,7 @@ namespace SeltaVo.ViewModel.Email
 			}
 
 			var emailConsentFlag = false;
-			var mcConsent = ApprovedEmailUtils.getMCConsentforAccount(account, selectedEmail, product, content_type, _EmailTemplate.detail_group__v, out emailConsentFlag);
-			return mcConsent;
+			return ApprovedEmailUtils.getMCConsentforAccount(account, selectedEmail, product, content_type, _EmailTemplate.detail_group__v, out emailConsentFlag);
 		}
 		public void DisplayEmailAlert(List<RField> missingFieldswithAcc)
 		{

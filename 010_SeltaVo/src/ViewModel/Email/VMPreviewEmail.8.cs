@@ -283,8 +283,7 @@ public partial class VMPreviewEmail : TortenexObservableObject
             // Label tokens here are also checked by IsValidLabelToken rather than accepted
             // outright, and PARENTCALLDATETIME is added.
             case "PARENTCALLDATETIME":
-                var result = UtilsMethods.IsValidLabelToken(translatedToken);
-                return result;
+                return UtilsMethods.IsValidLabelToken(translatedToken);
 
             case "USER_DETAIL__V":
                 {

@@ -251,8 +251,7 @@ namespace SeltaVo.ViewModel.HomePage
             TypeInfo info = objType.GetTypeInfo();
             var dicFileds = new HashSet<string>(info.DeclaredProperties.Select(x => x.Name));
 
-            var obj = DataServiceUtils.GetObjectFromId("sent_email__v", id, dicFileds) as MSentEmail;
-            return obj;
+            return DataServiceUtils.GetObjectFromId("sent_email__v", id, dicFileds) as MSentEmail;
         }
 
         public static List<string> GetEngageVodRecordTypeIds()

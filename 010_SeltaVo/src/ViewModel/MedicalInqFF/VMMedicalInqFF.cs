@@ -216,8 +216,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
 
         internal VMMedicalInqFFResponse ResponseAdded()
         {
-            var createdResponse = CreateNewResponse();
-            return createdResponse;
+            return CreateNewResponse();
         }
 
         internal VMMedicalInqFFResponse CreateNewResponse()

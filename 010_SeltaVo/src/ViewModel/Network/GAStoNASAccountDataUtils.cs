@@ -21,8 +21,7 @@ namespace SeltaVo.ViewModel.Network
     /// </summary>
     public static ISet<string> AccountFieldsCleanup(ISet<string> gasFields)
     {
-      var gasFieldsCleaned = gasFields.Select(f => f.Replace("account__v.", "")).ToHashSet();
-      return gasFieldsCleaned;
+      return gasFields.Select(f => f.Replace("account__v.", "")).ToHashSet();
     }
 
     public static List<NASAccountDto> ToNASAccountDtoList(GlobalAccountSearchResponseDto response)

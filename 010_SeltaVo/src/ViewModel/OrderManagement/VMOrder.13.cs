@@ -236,8 +236,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 TemplateId = templateid
             };
 
-            var receiptTemplate = await template.SaveReceiptEmail(AccountEmailInfo.Account, _selectedEmailInfo, "order__v", this.Order.id);
-            return receiptTemplate;
+            return await template.SaveReceiptEmail(AccountEmailInfo.Account, _selectedEmailInfo, "order__v", this.Order.id);
         }
 
         public void ClearEmailReceiptInfo()
@@ -491,8 +490,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
         internal OrderBrand GetBrand(string brandId)
         {
-            OrderBrand brand = BrandDiscounts.FirstOrDefault(x => x.Brand.id == brandId);
-            return brand;
+            return BrandDiscounts.FirstOrDefault(x => x.Brand.id == brandId);
         }
 
         internal OrderGroup GetGroup(string id)

@@ -713,8 +713,7 @@ public class VMActivityDetails : TortenexObservableObject
             models.Add(sample);
         }
 
-        var sorted = models.OrderBy(x => x.GetParent("product__vr")?.name__v).ToList();
-        return sorted;
+        return models.OrderBy(x => x.GetParent("product__vr")?.name__v).ToList();
     }
 
     /// <summary>
@@ -2665,8 +2664,7 @@ public class VMActivityDetails : TortenexObservableObject
                     dateFormat = LocalizationUtils.DATEFORMATWITHDAYHOURS;
                 }
                 // Formatted with the app's culture.
-                string dateTime = olbTime.Value.ToString(dateFormat, LocalizationUtils.Culture);
-                return dateTime;
+                return olbTime.Value.ToString(dateFormat, LocalizationUtils.Culture);
             }
             return string.Empty;
         }

@@ -163,8 +163,7 @@ namespace SeltaVo.ViewModel.EM.Actions
             }
 
             var ref2 = new EMPredicate("id", PredComp.In, foundBudgetIds);
-            var budgets = _database.GetObjects<MEMBudget>("em_budget__v", ref2);
-            return budgets;
+            return _database.GetObjects<MEMBudget>("em_budget__v", ref2);
         }
 
         public Task<EMEventActionGetDataResponse> SendEventActionGetDataRequest(

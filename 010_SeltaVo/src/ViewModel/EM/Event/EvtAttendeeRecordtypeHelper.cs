@@ -184,8 +184,7 @@ namespace SeltaVo.ViewModel.EM.Event
 
             // A new mapper is built on each call, so the setting is read again every time.
             EvtAttendeeRecordtypeMapper mapper = new EvtAttendeeRecordtypeMapper();
-            MObjectType attendeeObjectType = mapper.GetMatchingObjectTypeById("event_attendee__v", eventRecordTypeId);
-            return attendeeObjectType;
+            return mapper.GetMatchingObjectTypeById("event_attendee__v", eventRecordTypeId);
         }
     }
 }

@@ -290,8 +290,7 @@ namespace SeltaVo.ViewModel.EM.PLE {
             // A null object type id gives a null object name, so the extended match on object name
             // finds no rows.
             if (objectTypeId == null) return null;
-            var name = _metadata.GetObjectTypeApiNameById(objectTypeId, pleObjectType.GetObjectName());
-            return name;
+            return _metadata.GetObjectTypeApiNameById(objectTypeId, pleObjectType.GetObjectName());
         }
 
         public string GetTeamMemberRole(string eventId, string eventMobileId, string userId) {
@@ -391,8 +390,7 @@ namespace SeltaVo.ViewModel.EM.PLE {
             if (eventId == null) {
                 return null;
             }
-            var emEvent = _database.GetObject<MEMEvent>("em_event__v", eventId);
-            return emEvent;
+            return _database.GetObject<MEMEvent>("em_event__v", eventId);
         }
 
         public PLECriteria? CreatePLECriteria(MEMObject pleObject) {
