@@ -2231,8 +2231,7 @@ namespace SeltaVo.Model
                     _hasRelatedAccounts = CalculateHasRelatedAccounts();
                 }
 
-                bool hasRelatedAccounts = (bool)_hasRelatedAccounts;
-                return hasRelatedAccounts;
+                return (bool)_hasRelatedAccounts;
             }
         }
 

@@ -833,8 +833,7 @@ namespace SeltaVo.Model
 
         public override string GetNewName()
         {
-            string result = null;
-            return result;
+            return null;
         }
 
         public bool IsSampleSendStatusValid()

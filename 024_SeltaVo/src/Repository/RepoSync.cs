@@ -214,8 +214,7 @@ namespace SeltaVo.Repository {
 
                     // We got a result for the setting, which means we're in VCS and it's definitely enabled
                     bool forceDbCreation = !ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
-                    var buildResult = await BuildDocHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation, allowRetry);
-                    return buildResult;
+                    return await BuildDocHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation, allowRetry);
 
                 } else {
                     // We failed to get a result. This is expected if we're VCS. If we're an On-Premises, this is expected
@@ -224,8 +223,7 @@ namespace SeltaVo.Repository {
                     // Check if the feature flag is set, which means we're on On-Prem and that feature flag says we're enabled,
                     // or if the user set the VCS setting to disabled
                     bool forceDbCreation = ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
-                    var buildResult = await BuildLegacyHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation);
-                    return buildResult;
+                    return await BuildLegacyHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation);
                 }
             }
             catch (SQLiteException exception) {

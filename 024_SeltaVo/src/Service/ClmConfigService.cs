@@ -311,8 +311,7 @@ namespace SeltaVo.Service
                 if (IsClmDocumentModelEnabled())
                 {
                     var document = metadata.GetDescribeObjectResult("keyword__v");
-                    string label = document?.LabelPlural ?? "Keywords";
-                    return label;
+                    return document?.LabelPlural ?? "Keywords";
                 }
                 return metadata.GetObjectFieldLabel("keywords__v", "clm_presentation__v", "Keywords");
             }

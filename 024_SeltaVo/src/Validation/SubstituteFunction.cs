@@ -17,8 +17,7 @@ namespace SeltaVo.Validation
             }
 
             // A null source returns null; an empty search text makes String.Replace throw.
-            var origString = results.paramValues[0]?.Replace(results.paramValues[1], results.paramValues[2]);
-            return origString;
+            return results.paramValues[0]?.Replace(results.paramValues[1], results.paramValues[2]);
         }
 	}
 }
