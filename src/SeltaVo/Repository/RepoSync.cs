@@ -214,8 +214,7 @@ namespace SeltaVo.Repository {
 
                     // We got a result for the setting, which means we're in VCS and it's definitely enabled
                     bool forceDbCreation = !ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
-                    var buildResult = await BuildDocHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation, allowRetry);
-                    return buildResult;
+                    return await BuildDocHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation, allowRetry);
 
                 } else {
                     // We failed to get a result. This is expected if we're VCS. If we're an On-Premises, this is expected
@@ -224,8 +223,7 @@ namespace SeltaVo.Repository {
                     // Check if the feature flag is set, which means we're on On-Prem and that feature flag says we're enabled,
                     // or if the user set the VCS setting to disabled
                     bool forceDbCreation = ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled();
-                    var buildResult = await BuildLegacyHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation);
-                    return buildResult;
+                    return await BuildLegacyHelperTables(conn, syncObjects, refreshedObjects, forceDbCreation);
                 }
             }
             catch (SQLiteException exception) {
@@ -298,7 +296,7 @@ namespace SeltaVo.Repository {
                 // it interleaves with the half-built tables.
                 try {
                     conn.BeginTransaction();
-                    // We only need to make the Combined tables if we stop deleting KM (VOD-390294). One solution would be to make presentation AS DATABASE db.presentation in the subsequent filter computations rather than just AS db.presentation
+                    // We only need to make the Combined tables if we stop deleting KM. One solution would be to make presentation AS DATABASE db.presentation in the subsequent filter computations rather than just AS db.presentation
                     conn.Execute("DROP TABLE IF EXISTS CombinedKeyMessages;"); conn.Execute("DROP TABLE IF EXISTS CombinedSlides;"); conn.Execute("DROP TABLE IF EXISTS CombinedPresentations;");
                     conn.Execute("DROP TABLE IF EXISTS CombinedProducts;"); conn.Execute("DROP TABLE IF EXISTS CombinedMySetup;");
                     // CombinedProductGroup is dropped here only when it will be recreated. The
@@ -380,7 +378,7 @@ namespace SeltaVo.Repository {
                     conn.Execute("CREATE TABLE InActiveSlides_b AS Select * from CombinedSlides where IsDeleted = 'false' AND (key_message__v Not IN(SELECT id FROM CombinedKeyMessages WHERE IsDeleted = 'false' AND key_message_status__v <> 'expired__v') OR key_message__v IN(Select id from InValidSharedKeyMessageIds_b) OR key_message__v IS NULL OR TRIM(key_message__v) = '');");
                     conn.Execute("CREATE TABLE InActivePresentationIds_b AS SELECT DISTINCT clm_presentation__v FROM InActiveSlides_b;");
 
-                    // This works for now, in the real world, a sub slide might actually be found in a parent which isn't currently active, so a recursive function would be necessary (VOD-438371)
+                    // This works for now, in the real world, a sub slide might actually be found in a parent which isn't currently active, so a recursive function would be necessary
                     if (subPresentationExists) {
                         conn.Execute("CREATE TABLE InActiveSubSlides_b AS Select * from CombinedSlides where IsDeleted = 'false' AND sub_presentation__v In (SELECT clm_presentation__v FROM InActivePresentationIds_b);");
                         conn.Execute("CREATE TABLE InActiveSubPresentationIds_b AS SELECT DISTINCT clm_presentation__v FROM InActiveSubSlides_b;");

@@ -1222,7 +1222,7 @@ namespace SeltaVo.View.Controls.Scheduler
             this.listHandledItems.Clear();
             // The occupancy grid is indexed by listUIControls day index and row, 7 by 6; rows past
             // MaxRowAllDayEvent are never assigned.
-            this.allDayCellsFilled = new bool[7, 6];
+            this.allDayCellsFilled = new bool[7, MaxRowAllDayEvent];
             int colOffset = 0;
             for (int indDay = ColIndBegin; indDay <= ColIndEnd; indDay++)
             {
@@ -1248,7 +1248,7 @@ namespace SeltaVo.View.Controls.Scheduler
                                 AllDayItemHolder holder = GetAllDayItem(item);
                                 // Only the first 5 items per day are placed; count keeps rising
                                 // past that, but no "more" link is created here.
-                                if (count < 5)
+                                if (count < DefaultAllDayVisibleChildren)
                                 {
                                     holder.IndexColumn = indDay;
                                     holder.IndexRow = this.GetSetIndexRow(indDay, span);
@@ -1283,7 +1283,7 @@ namespace SeltaVo.View.Controls.Scheduler
                             {
                                 // insert into sorted list
                                 AllDayItemHolder holder = GetAllDayItem(item);
-                                if (count < 5)
+                                if (count < DefaultAllDayVisibleChildren)
                                 {
                                     holder.IndexColumn = indDay;
                                     holder.IndexRow = this.GetSetIndexRow(indDay, span);
@@ -1528,7 +1528,6 @@ namespace SeltaVo.View.Controls.Scheduler
                 SuggestionCallButton = button;
             }
 
-            // milestone6 multichannel - bug 14724934
             // set the font color based on call status
             // Use default black for multi - channel activities.
             Windows.UI.Color backColor = item.CallStatus == CallStatus.Saved ? Colors.White : Colors.Black;
@@ -1557,7 +1556,7 @@ namespace SeltaVo.View.Controls.Scheduler
                 text.Inlines.Add(address);
             }
 
-            // milestones/DE9407 (99) - Direct JIRA solution - Missing Call Plan background tile when call planned
+            // Missing Call Plan background tile when call planned
             var gridCallWrapper = new Grid
             {
                 Background = new TiledBackgroundControl.TiledBrush() { ImageSourceUri = item.CallStatus == CallStatus.Planned ? new Uri("ms-appx:///CRMDesktopResources/Assets/PlannedCallBackgroundTile.png") : null },
@@ -1673,7 +1672,7 @@ namespace SeltaVo.View.Controls.Scheduler
                         case EnumCalendarDataType.medical_event__v:
                             tailContainer.Content = new PopupInfoMedicalEvent(btn.Tag as VMCalendarItem, tailedFlyout, this, btn);
                             break;
-                        case EnumCalendarDataType.multichannel_activity__v:  // milestone6 multichannel
+                        case EnumCalendarDataType.multichannel_activity__v:
                             tailContainer.Content = new PopupInfoMultiChannelActivity(btn.Tag as VMCalendarItem, tailedFlyout, this, btn);
                             break;
                     }
