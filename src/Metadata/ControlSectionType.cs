@@ -66,7 +66,7 @@ public enum ControlSectionType
     home_page_suggestions_section__v,
     mc_activity_section__v,
     home_page_surveys_section__v,
-    // Group call sections read by View/Call/CallControlSection (010)
+    // Group call sections read by View/Call/CallControlSection (SeltaVo)
     ZvodAttendeesCommunityTopicsSection,
     ZvodEncounteredBrandProductsSection,
     ZvodEngageDetailSection,
@@ -79,22 +79,22 @@ public enum ControlSectionType
     ZvodQuickSignSection,
     ZvodCallDetailLabelSection,
     ZvodAggregateReportRefSection,
-    // Photo grid section, read by View/Metadata/DescribePageConfigBase (010)
+    // Photo grid section, read by View/Metadata/DescribePageConfigBase (SeltaVo)
     PhotoGrid,
-    // Photo attachment section, read by View/Metadata/DescribeControlConfig (010)
+    // Photo attachment section, read by View/Metadata/DescribeControlConfig (SeltaVo)
     PhotosAttachment,
-    // Call photo capture section, read by View/Metadata/Call/DescribeCallControlConfig (010)
+    // Call photo capture section, read by View/Metadata/Call/DescribeCallControlConfig (SeltaVo)
     PhotoCapture,
-    // A section that is not on the layout, read by View/Metadata/DescribeSectionConfig (010)
+    // A section that is not on the layout, read by View/Metadata/DescribeSectionConfig (SeltaVo)
     normal,
-    // Order button groups, read by View/Metadata/OrderManagement/DescribeOrderPageConfig (010)
+    // Order button groups, read by View/Metadata/OrderManagement/DescribeOrderPageConfig (SeltaVo)
     Function_Button_Group,
     Action_Button_Group,
-    // Home page customer logo, read by ViewModel/HomePage/HPDataConfig (010)
+    // Home page customer logo, read by ViewModel/HomePage/HPDataConfig (SeltaVo)
     HomePageCustomerLogoSection,
-    // Call detailed products section, read by ViewModel/Account/Overview/VMActivityDetails (010)
+    // Call detailed products section, read by ViewModel/Account/Overview/VMActivityDetails (SeltaVo)
     Products,
-    // Call report sections read by View/Metadata/Call/DescribeCallPageConfig (010)
+    // Call report sections read by View/Metadata/Call/DescribeCallPageConfig (SeltaVo)
     NEW_ADDRESS,
     ADDRESS_SAMPLE,
     RTE,
@@ -104,6 +104,6 @@ public enum ControlSectionType
     ATTENDEE_ADDITIONAL,
     ATTACHMENTS_NEW,
     TRANSCRIPTS,
-    // Account ratings section, read by View/Metadata/DescribeAccountPage (010)
+    // Account ratings section, read by View/Metadata/DescribeAccountPage (SeltaVo)
     ratings__v
 }

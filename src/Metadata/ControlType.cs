@@ -29,7 +29,7 @@ public enum ControlType
     Control,
     Spacer,
     RichText,
-    // Control kinds with no member above, read by 010 (View/TortenexPageField, View/TortenexBasePageField,
+    // Control kinds with no member above, read by SeltaVo (View/TortenexPageField, View/TortenexBasePageField,
     // View/TortenexRelatedList, View/RelatedListPage, View/Controls/DataEntryPage, View/Metadata/*,
     // View/OrderManagement/OrderLineSection)
     DiagnosticText,
@@ -53,8 +53,8 @@ public enum ControlType
     ReferenceView,
     ReferenceEdit,
     PicklistView,
-    // Other names for the members above: the field describe (View/Metadata/DescribeField, 010) sets the
-    // *Control names, the page fields (View/TortenexPageField, View/Metadata/DescribeFieldConfig, 010) read
+    // Other names for the members above: the field describe (View/Metadata/DescribeField, SeltaVo) sets the
+    // *Control names, the page fields (View/TortenexPageField, View/Metadata/DescribeFieldConfig, SeltaVo) read
     // the short ones; each pair builds the same control (e.g. Bool and BooleanPickListControl: a YesNoCheckBox)
     Bool = YesNoCheckBox,
     BooleanPickListControl = YesNoCheckBox,

@@ -13,12 +13,12 @@ public enum DescribeLayoutSectionType
     Control,
     RelatedObject,
     Attachment,
-    // Read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (010)
+    // Read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (SeltaVo)
     addressGroup,
-    // Read by View/Metadata/DescribeControlConfig (010)
+    // Read by View/Metadata/DescribeControlConfig (SeltaVo)
     PhotosAttachment,
     // Respellings: DETAIL and CONTROL read by View/Metadata/Account/DescribeAccountControlConfig,
-    // control read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (010)
+    // control read by View/Metadata/Surveys/DescribeSurveyTargetControlConfig (SeltaVo)
     DETAIL = Detail,
     CONTROL = Control,
     control = Control

@@ -27,6 +27,6 @@ public enum OrderControlFieldType
     order_delivery_list_amount__v,
     order_delivery_net_amount__v,
     payer__v,
-    // The delivery control of the order page (View/Metadata/OrderManagement/DescribeOrderControlFieldConfig, 010)
+    // The delivery control of the order page (View/Metadata/OrderManagement/DescribeOrderControlFieldConfig, SeltaVo)
     zvod_Delivery__c
 }

@@ -92,7 +92,7 @@ public enum SectionSignalType
 
     DisableNewQuestions = 16000,
 
-    // Signals the SeltaVo views test on sections (010); SectionSignalTranslator has no short
+    // Signals the SeltaVo views test on sections; SectionSignalTranslator has no short
     // code for them yet.
     EmailControlSection = 17000,                        // ContractPartnerSignaturePage
     SIG_LAYOUT_SECTION_WITH_RELATIONSHIP_ERRORS = 17001, // DescribeContract

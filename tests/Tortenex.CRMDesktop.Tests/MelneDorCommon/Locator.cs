@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
 {
-    /// <summary>The services that 004's classes take from the service locator, as the program registers them.</summary>
+    /// <summary>The services that MelneDor.Common's classes take from the service locator, as the program registers them.</summary>
     public static class Locator
     {
         public static IContainer Use(System.Action<ContainerBuilder> register = null)

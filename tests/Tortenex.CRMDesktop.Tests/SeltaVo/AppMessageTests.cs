@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.SeltaVo
 {
-    /// <summary>024's app-wide messages over the real messenger.</summary>
+    /// <summary>SeltaVo's app-wide messages over the real messenger.</summary>
     public class AppMessageTests
     {
         [Fact]

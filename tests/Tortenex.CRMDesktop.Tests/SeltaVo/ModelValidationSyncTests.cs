@@ -19,7 +19,7 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVo
 {
     /// <summary>
-    /// 024's records, formulas and sync queue as the program joins them: the real folder and
+    /// SeltaVo's records, formulas and sync queue as the program joins them: the real folder and
     /// connection providers on a temp folder, the user's metadata (not built yet) a test double.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.SeltaVo;
 
-// The operators of the validation-rule formulas (024 Validation/Operations), with the value
+// The operators of the validation-rule formulas (SeltaVo Validation/Operations), with the value
 // reading they rest on (ValidationHelpers.GetValueFromObject).
 public class ValidationOperationsTests
 {
@@ -47,7 +47,7 @@ public class ValidationOperationsTests
         Assert.Null(ValidationHelpers.GetValueFromObject<DateTime>("1.5"));
         Assert.Null(ValidationHelpers.GetValueFromObject<int>(new RecordTypeHelper { ID = "7" }));
         Assert.Equal(7, ValidationHelpers.GetValueFromObject<int>(new RecordTypeHelper { ID = "7" }, true));
-        // 010's collection filters find it by reflection with this exact signature.
+        // SeltaVo's collection filters find it by reflection with this exact signature.
         Assert.NotNull(typeof(ValidationHelpers).GetMethod("GetValueFromObject", new[] { typeof(object), typeof(bool), typeof(bool) }));
     }
 }

@@ -13,7 +13,7 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 {
     /// <summary>
-    /// Stores of the 010 core on real SQLite files in a temp folder, reached as the program reaches
+    /// Stores of the SeltaVo core on real SQLite files in a temp folder, reached as the program reaches
     /// them: the real folder and connection providers through the service locator.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]

@@ -23,7 +23,7 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 {
     /// <summary>
-    /// The sync client's HTTP layer (010 Sync/Vault/SyncHttpService) as the program joins it: the real
+    /// The sync client's HTTP layer (SeltaVo Sync/Vault/SyncHttpService) as the program joins it: the real
     /// settings provider parses the common settings, and the real HttpClientWithProxyCredentials sends
     /// through a handler that answers from the request. The signed-in state and the re-sign-in are
     /// plain stand-ins.

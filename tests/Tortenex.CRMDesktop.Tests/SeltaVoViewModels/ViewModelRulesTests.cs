@@ -8,7 +8,7 @@ using Xunit;
 namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
 {
     /// <summary>
-    /// Rules of 010's view models that need no window: list paging, the email page's per-tab
+    /// Rules of SeltaVo's view models that need no window: list paging, the email page's per-tab
     /// selection, calendar permissions by operation, and the stakeholder map's command replies.
     /// </summary>
     [Collection(nameof(Tortenex.CRMDesktop.Tests.SeltaVo.ServiceLocatorCollection))]

@@ -15,7 +15,7 @@ namespace SeltaVo.Model.Align
         ADD,
         DROP,
         NONE,
-        // Other names read by 010 (ViewModel/Align/VMTerritoryFilterPopup, VMChallengeControl). NONE is a
+        // Other names read by SeltaVo (ViewModel/Align/VMTerritoryFilterPopup, VMChallengeControl). NONE is a
         // geography with no ADD/DROP process; Override goes with Add to the "remove" wording, as NONE goes
         // with ADD to request_to_remove__aln in ChallengableObject.GetChallengeType
         Add = ADD,

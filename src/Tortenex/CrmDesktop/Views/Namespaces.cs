@@ -1,5 +1,5 @@
 // Namespaces that first-commit files of this part import (using directives) but whose types none of them name.
-// Declaring them keeps those using directives valid without editing the files (as 003's Namespaces.cs does).
+// Declaring them keeps those using directives valid without editing the files (as Tortenex.CrmDesktop.Common's Namespaces.cs does).
 namespace Tortenex.CrmDesktop.Common.Attributes { }
 namespace Tortenex.CrmDesktop.Common.Interfaces.Core.VMCommon { }
 namespace Tortenex.CrmDesktop.Common.Constants.Data { }

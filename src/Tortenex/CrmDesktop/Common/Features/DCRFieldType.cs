@@ -17,7 +17,7 @@ public enum DCRFieldType
     ModifyHistory,
     DCRRequest,
     Pending,
-    // Field types the 010 callers read: consent-capture fields (VMConsentSource), the editability
+    // Field types the SeltaVo callers read: consent-capture fields (VMConsentSource), the editability
     // rules of VMField.CheckRequired/GetDCRFieldType, the plan/address/read-only cases of
     // TortenexPageField, the user-assignment types of DescribeNAWDetailPage and the network/both
     // types of VMBaseDCR.

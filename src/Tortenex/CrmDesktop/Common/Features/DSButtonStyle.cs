@@ -11,7 +11,7 @@ public enum DSButtonStyle
     Borderless,
     Flyout,
     PageField,
-    // Design-system tiers and tones read by the 010 pages (TortenexPage, VCallReportPage,
+    // Design-system tiers and tones read by the SeltaVo pages (TortenexPage, VCallReportPage,
     // VMedicalInqPage, VContractPartnerPage, VCoachReportDetailPage, VTaskPage).
     Tertiary,
     TertiaryHighEmphasis,

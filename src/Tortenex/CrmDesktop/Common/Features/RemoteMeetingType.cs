@@ -8,7 +8,7 @@ public enum RemoteMeetingType
     None,
     Engage,
     MSTeams,
-    // Other names read by 010: PromoMats (ViewModel/Call/VMRemoteMeeting: the Teams branch, with
+    // Other names read by SeltaVo: PromoMats (ViewModel/Call/VMRemoteMeeting: the Teams branch, with
     // ms_teams_remote_meeting__v), MicrosoftTeams (VMCallReport.14, View/Controls/Scheduler/WeekDay),
     // MS_Teams (VMCallReport.19), MsTeams (VMRemoteMeetingSection.XAML.Actions), Teams and Zoom
     // (VMAttendeeCall: Teams copies ms_teams_remote_meeting__v, Zoom remote_meeting__v), NONE and
