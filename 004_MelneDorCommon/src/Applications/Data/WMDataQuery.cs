@@ -169,7 +169,7 @@ namespace MelneDor.Common.Applications.Data
                                         case FieldType.Time:
                                             // A null value becomes an empty string, so time
                                             // columns never hold null.
-                                            r.Add(col, (f.IsTimeOnly ? (object)reader.VGetTime(i) : reader.Val(i)) ?? string.Empty);
+                                            r.Add(col, (f.IsTimeOnly ? reader.VGetTime(i) : reader.Val(i)) ?? string.Empty);
                                             break;
                                         default:
                                             r.Add(col, reader.Val(i) ?? string.Empty);

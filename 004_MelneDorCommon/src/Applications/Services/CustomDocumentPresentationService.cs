@@ -687,7 +687,7 @@ namespace MelneDor.Common.Applications.Services
                         // Pairs with a null or deleted node or slide are skipped, and so are
                         // slides without a document_id, so the saved nodes can be fewer than the
                         // pairs passed in.
-                        foreach (var slide in slides.Where(s => s.Item1 != null && !((SObject)s.Item1).IsDeleted && s.Item2 != null && !((SObject)s.Item2).IsDeleted))
+                        foreach (var slide in slides.Where(s => s.Item1 != null && !s.Item1.IsDeleted && s.Item2 != null && !s.Item2.IsDeleted))
                         {
                             if (!String.IsNullOrEmpty(slide.Item2.document_id))
                             {

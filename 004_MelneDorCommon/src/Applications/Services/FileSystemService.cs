@@ -347,7 +347,7 @@ namespace MelneDor.Common.Applications.Services
                 // All entries are still tried after one fails, so the result is false if any entry
                 // failed, while the others are still written.
                 bool status = true;
-                using (var archive = (ZipArchive)ZipArchive.OpenArchive(sourceArchiveFileName, (ReaderOptions)null))
+                using (var archive = (ZipArchive)ZipArchive.OpenArchive(sourceArchiveFileName, null))
                 {
                     foreach (var zEntry in archive.Entries)
                     {

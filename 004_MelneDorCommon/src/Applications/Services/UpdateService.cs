@@ -439,7 +439,7 @@ namespace MelneDor.Common.Applications.Services
             {
                 // No status check is made here, so the body of an error response is returned as
                 // the file contents.
-                var response = await ((HttpClient)HttpClientInstanceAuto.Instance).GetAsync(MinVersionUri.AbsoluteUri);
+                var response = await HttpClientInstanceAuto.Instance.GetAsync(MinVersionUri.AbsoluteUri);
                 retVal = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)

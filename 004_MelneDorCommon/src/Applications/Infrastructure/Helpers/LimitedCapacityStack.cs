@@ -89,7 +89,7 @@ namespace MelneDor.Common.Applications.Infrastructure.Helpers
 
 		public IEnumerator GetEnumerator()
 		{
-			return (IEnumerator)this._list.GetEnumerator();
+			return this._list.GetEnumerator();
 		}
 	}
 }

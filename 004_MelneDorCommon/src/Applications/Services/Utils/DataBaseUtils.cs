@@ -427,7 +427,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                 if (_databaseService.DoesTableExistNoLock(myConn, "keyword__v"))
                 {
                     using (myConn.Lock(false))
-                    using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT id, name__v FROM keyword__v").ExecuteReader(false))
+                    using (var rdr = myConn.CreateCommand("SELECT id, name__v FROM keyword__v").ExecuteReader(false))
                     {
                         while (rdr.Read())
                         {
@@ -445,7 +445,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                 if (_databaseService.DoesTableExistNoLock(myConn, "product__v"))
                 {
                     using (myConn.Lock(false))
-                    using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT id, name__v FROM product__v").ExecuteReader(false))
+                    using (var rdr = myConn.CreateCommand("SELECT id, name__v FROM product__v").ExecuteReader(false))
                     {
                         while (rdr.Read())
                         {
@@ -463,7 +463,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                 if (_databaseService.DoesTableExistNoLock(myConn, "product_group__v"))
                 {
                     using (myConn.Lock(false))
-                    using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT id, product__v FROM product_group__v").ExecuteReader(false))
+                    using (var rdr = myConn.CreateCommand("SELECT id, product__v FROM product_group__v").ExecuteReader(false))
                     {
                         while (rdr.Read())
                         {
@@ -481,7 +481,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                 Dictionary<(string id, int? majorVersion, int? minorVersion), List<(string contentId, int? order)>> binderBySlideDocs
                     = new Dictionary<(string, int?, int?), List<(string, int?)>>();
                 using (myConn.Lock(false))
-                using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT parent_binder_id__sys, parent_binder_major_version__sys, parent_binder_minor_version__sys, content_id__sys, order__sys FROM binder_node__sys").ExecuteReader(false))
+                using (var rdr = myConn.CreateCommand("SELECT parent_binder_id__sys, parent_binder_major_version__sys, parent_binder_minor_version__sys, content_id__sys, order__sys FROM binder_node__sys").ExecuteReader(false))
                 {
                     while (rdr.Read())
                     {
@@ -503,7 +503,7 @@ namespace MelneDor.Common.Applications.Services.Utils
                 Dictionary<string, List<(string name, string title, string keyword, string status, int majorVer, int minorVer, string product)>> slidesByDocId
                     = new Dictionary<string, List<(string, string, string, string, int, int, string)>>();
                 using (myConn.Lock(false))
-                using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT document_id, name__v, title__v, keyword__v, status__v, major_version_number__v, minor_version_number__v, detail_product__v FROM documents WHERE type__v = 'slide__v'").ExecuteReader(false))
+                using (var rdr = myConn.CreateCommand("SELECT document_id, name__v, title__v, keyword__v, status__v, major_version_number__v, minor_version_number__v, detail_product__v FROM documents WHERE type__v = 'slide__v'").ExecuteReader(false))
                 {
                     while (rdr.Read())
                     {
@@ -524,7 +524,7 @@ namespace MelneDor.Common.Applications.Services.Utils
 
                 string replaceQuery = $@"replace into {tableName} (Id, KeyMessagesSearchDataIndex, PresentationSearchDataIndex) values (?,?,?)";
                 using (myConn.Lock(false))
-                using (var rdr = ((SQLiteConnection)myConn).CreateCommand("SELECT id, document_id, name__v, description__v, detail_product__v, product_group__v, detail_group__v, keyword__v, status__v, major_version_number__v, minor_version_number__v, title__v FROM documents WHERE type__v = 'presentation__v'").ExecuteReader(false))
+                using (var rdr = myConn.CreateCommand("SELECT id, document_id, name__v, description__v, detail_product__v, product_group__v, detail_group__v, keyword__v, status__v, major_version_number__v, minor_version_number__v, title__v FROM documents WHERE type__v = 'presentation__v'").ExecuteReader(false))
                 {
                     while (rdr.Read())
                     {
