@@ -76,7 +76,7 @@ public class ClmObjectTypeSelectorVm : ModalVM, IClmObjectTypeSelectorVm
         {
             var title = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_SELECT_OBJ_RECORD_TYPE, MessageCatalogConstants.MSG_CAT_TABLET, "Select {0} Record Type");
 
-            var callObjectType = ((IMetadataProviderCommon)ServiceLocator.Current.GetInstance<IMetadataProvider>()).GetDescribeObjectResult("call2__v", null);
+            var callObjectType = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetDescribeObjectResult("call2__v", null);
 
             // Fills the placeholder with the call object label, or "Call" when no description is
             // found.

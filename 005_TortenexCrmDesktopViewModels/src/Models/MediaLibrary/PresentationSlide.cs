@@ -193,7 +193,7 @@ public class PresentationSlide : ReactiveObject
 		_HasThumbnail = this.WhenAnyValue(vm => vm.ThumbnailPath)
 			.ObserveOn(RxApp.MainThreadScheduler)
 			.Select(x => !String.IsNullOrWhiteSpace(x))
-			.ToProperty(this, x => x.HasThumbnail, false, (System.Reactive.Concurrency.IScheduler)null);
+			.ToProperty(this, x => x.HasThumbnail, false, null);
 		// Runs after KeyMessage and Presentation are assigned, because the lookup reads both.
 		UpdateThumbnailPath();
 	}
