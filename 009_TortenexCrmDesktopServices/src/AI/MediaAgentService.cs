@@ -93,7 +93,7 @@ public class MediaAgentService : IMediaAgentService
 
         // Without the agent_rule__v description the object is not available locally, so no query
         // is made.
-        var agentRuleDescribe = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("agent_rule__v");
+        var agentRuleDescribe = _metadataProvider.GetDescribeObjectResult("agent_rule__v");
         if (agentRuleDescribe is null)
         {
             return;

@@ -46,7 +46,7 @@ public class DbCrudService<T> : ServiceBase, IDbCrudService<T>, IService where T
     /// </summary>
     public Task<List<T>> LoadItems(string tableName, params (string columnName, object value)[] filters)
     {
-        return LoadItems(tableName, (SQLiteConnection)null, filters);
+        return LoadItems(tableName, null, filters);
     }
 
     public async Task<List<T>> LoadItems(string tableName, SQLiteConnection inputConnection = null, params (string columnName, object value)[] filters)
