@@ -18,7 +18,7 @@ public static class InfoBarTimeoutHelper
         timer.Tick += OnTimerTick;
 
         // IsOpen property change callback
-        long isOpenToken = ((DependencyObject)infoBar).RegisterPropertyChangedCallback(
+        long isOpenToken = infoBar.RegisterPropertyChangedCallback(
             InfoBar.IsOpenProperty, OnIsOpenChanged);
 
         // Closed event
@@ -81,7 +81,7 @@ public static class InfoBarTimeoutHelper
             timer.Stop();
             timer.Tick -= OnTimerTick;
 
-            ((DependencyObject)infoBar).UnregisterPropertyChangedCallback(
+            infoBar.UnregisterPropertyChangedCallback(
                 InfoBar.IsOpenProperty, isOpenToken);
 
             infoBar.Closed -= OnInfoBarClosed;
