@@ -60,7 +60,7 @@ namespace SeltaVo.Repository
             int result = 0;
             using (SQLConnection.Lock())
             {
-                result = ((SQLiteConnection)this.SQLConnection).CreateCommand(qry, SObjName).ExecuteScalar<int>();
+                result = this.SQLConnection.CreateCommand(qry, SObjName).ExecuteScalar<int>();
             }
             if(0 < result)
             {
@@ -68,7 +68,7 @@ namespace SeltaVo.Repository
             }
 
 
-            DatabaseFunc.createTable(SObjName, (SQLiteConnection)this.SQLConnection);
+            DatabaseFunc.createTable(SObjName, this.SQLConnection);
         }
 
         #region override methods
@@ -123,7 +123,7 @@ namespace SeltaVo.Repository
                     int cnt = 0;
                     using (SQLConnection.Lock())
                     {
-                        cnt = ((SQLiteConnection)this.SQLConnection).CreateCommand(qry, sobject.id).ExecuteScalar<int>();
+                        cnt = this.SQLConnection.CreateCommand(qry, sobject.id).ExecuteScalar<int>();
                     }
                     if (0 == cnt)
                     {
@@ -158,7 +158,7 @@ namespace SeltaVo.Repository
                                 int cnt = 0;
                                 using (SQLConnection.Lock())
                                 {
-                                    cnt = ((SQLiteConnection)this.SQLConnection).CreateCommand(qry, child.id).ExecuteScalar<int>();
+                                    cnt = this.SQLConnection.CreateCommand(qry, child.id).ExecuteScalar<int>();
                                 }
                                 if (0 == cnt)
                                 {

@@ -1261,7 +1261,7 @@ namespace SeltaVo.Repository
                         field.MinValue = 0;
                         // With no metadata, numbers default to whole values from 0 up to fourteen
                         // nines.
-                        field.MaxValue = (decimal)99999999999999L;
+                        field.MaxValue = 99999999999999L;
                     }
                     break;
                 case "picklist__v":

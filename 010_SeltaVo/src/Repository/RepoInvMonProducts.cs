@@ -54,7 +54,7 @@ namespace SeltaVo.Repository
                 // below overwrite entries with the same id.
                 if (isInventoryMonitorFiedActive && product.inventory_monitoring__v)
                 {
-                    InvMonProduct invMonProduct = (InvMonProduct)product.GetShallowCopyByReflection<InvMonProduct>();
+                    InvMonProduct invMonProduct = product.GetShallowCopyByReflection<InvMonProduct>();
                     invMonProduct.Brand = product.GetParentProduct();
                     _invMonProducts[product.id] = invMonProduct;
                 }

@@ -21,7 +21,7 @@ namespace SeltaVo.Repository.EM
         public List<T> GetAllObjects<T>(string name)
         {
             // A null predicate sets no where clause, so every record of the object is returned.
-            return this.GetObjects<T>(name, (EMPredicate)null, null);
+            return this.GetObjects<T>(name, null, null);
         }
         
         public List<T> GetObjects<T>(string name, string[] idNumbers)
@@ -101,7 +101,7 @@ namespace SeltaVo.Repository.EM
 
         private HashSet<string> GetAvailableFields(string objectName)
         {
-            if (!((MetadataProvider as IMetadataProviderCommon).GetDescribeObjectResult(objectName) is DescribeObjectResult describeObjectResult))
+            if (!(MetadataProvider.GetDescribeObjectResult(objectName) is DescribeObjectResult describeObjectResult))
             {
                 return null;
             }
@@ -142,7 +142,7 @@ namespace SeltaVo.Repository.EM
             IDataService ds = DataServiceFactory.GetInstance();
             ds.ObjectName = obj.SObjName;
             ds.SelectFields = new HashSet<string>();
-            DescribeObjectResult objResult = (MetadataProvider as IMetadataProviderCommon).GetDescribeObjectResult(obj.SObjName);
+            DescribeObjectResult objResult = MetadataProvider.GetDescribeObjectResult(obj.SObjName);
             if (objResult == null) return;
             foreach (var field in objResult.Fields)
             {
