@@ -184,7 +184,7 @@ namespace SeltaVo.Service
                 var v = Volatile.Read(in _inProgressNavigationMergeStatus);
 
                 return v == NoNavigationInProgress
-                    ? (bool?)null
+                    ? null
                     : v == NavigationAllowsMerge;
             }
         }
@@ -1393,7 +1393,7 @@ namespace SeltaVo.Service
                 // We only support pages in the frame
                 return;
             }
-            NavigatedViewModel = e.Parameter as object;
+            NavigatedViewModel = e.Parameter;
 
             TortenexNavigationState state = new TortenexNavigationState(e.Parameter, e.SourcePageType);
             History.Push(state);
