@@ -441,7 +441,7 @@ namespace SeltaVo.Sync
                                 {
                                     // Duplicate field names in one record make ToDictionary throw,
                                     // which rolls back the whole batch.
-                                    Dictionary<string, object> valuesMap = record.Fields.ToDictionary(x => x.Name, x => (object)x.Value);
+                                    Dictionary<string, object> valuesMap = record.Fields.ToDictionary(x => x.Name, x => x.Value);
 
                                     // Extract ID & meta columns explicitly for easier merging
                                     valuesMap.TryGetValue(SObject.GetSafeIdName(objectType), out object keyID);

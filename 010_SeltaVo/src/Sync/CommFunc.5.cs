@@ -637,7 +637,7 @@ public static partial class CommFunc
 		UpdateProgressUI(false);
 		// The connection overload performs the actual refresh; this method wraps it with logging,
 		// tracking and cleanup.
-		bool flag = await FirstRefresh((SQLiteConnection)DbConnectionProvider.SqliteConn, cancellationToken);
+		bool flag = await FirstRefresh(DbConnectionProvider.SqliteConn, cancellationToken);
 		SyncStopwatchProxy.Instance.End();
 		syncStats.Stop();
 		if (syncStats != null)

@@ -291,7 +291,7 @@ namespace SeltaVo.Sync
         /// </summary>
         public static async Task SendSyncTracking(CancellationToken cancelToken, SQLiteConnection conn, SyncStats syncStats)
         {
-            DescribeObjectResult trackingObj = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("sync_tracking__v");
+            DescribeObjectResult trackingObj = MetadataProvider.GetDescribeObjectResult("sync_tracking__v");
             if (trackingObj != null && trackingObj.Creatable && syncStats != null)
             {
                 // do a sync tracking object row
@@ -802,7 +802,7 @@ namespace SeltaVo.Sync
         private static async Task ProcessAttachmentFields()
         {
             // Shortcut if we don't know attachment fields exist
-            if (((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("attachment_field__sys") == null)
+            if (MetadataProvider.GetDescribeObjectResult("attachment_field__sys") == null)
             {
                 return;
             }

@@ -398,7 +398,7 @@ namespace SeltaVo.Sync
 			}
 			foreach (var item in DeleteTransactions.Transactions)
 			{
-				((MobileTransaction)item).ResetTransaction();
+				item.ResetTransaction();
 			}
 
 			if (UpdateTransactions.ParentTransaction is not null)
@@ -407,7 +407,7 @@ namespace SeltaVo.Sync
 			}
 			foreach (var item in UpdateTransactions.Transactions)
 			{
-				((MobileTransaction)item).ResetTransaction();
+				item.ResetTransaction();
 			}
 
 			foreach (MasterDetailObject masterDetail in MasterDetailTransactions)
@@ -418,7 +418,7 @@ namespace SeltaVo.Sync
 				}
 				foreach (var item in masterDetail.Transactions)
 				{
-					((MobileTransaction)item).ResetTransaction();
+					item.ResetTransaction();
 				}
 			}
 
@@ -430,7 +430,7 @@ namespace SeltaVo.Sync
 				}
 				foreach (var item in order.Transactions)
 				{
-					((MobileTransaction)item).ResetTransaction();
+					item.ResetTransaction();
 				}
 			}
 
@@ -438,7 +438,7 @@ namespace SeltaVo.Sync
 			{
 				foreach (var item in expense.Transactions)
 				{
-					((MobileTransaction)item).ResetTransaction();
+					item.ResetTransaction();
 				}
 			}
 		}

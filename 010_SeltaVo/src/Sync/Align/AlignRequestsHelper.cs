@@ -858,7 +858,7 @@ namespace SeltaVo.Sync.Align
             var payload = new List<Dictionary<string, object>>();
             foreach (var challenge in challenges)
             {
-                payload.Add((Dictionary<string, object>)challenge.ConstructChallengePayload());
+                payload.Add(challenge.ConstructChallengePayload());
             }
             return payload;
         }

@@ -122,7 +122,7 @@ public class ObjectIdSyncService : IObjectIdSyncService
             foreach (var objectName in objectNames)
             {
                 // Object types with no describe result are skipped without logging.
-                var describeObjectResult = ((IMetadataProviderCommon)ServiceLocator.Current.GetInstance<IMetadataProvider>()).GetDescribeObjectResult(objectName);
+                var describeObjectResult = ServiceLocator.Current.GetInstance<IMetadataProvider>().GetDescribeObjectResult(objectName);
                 if (describeObjectResult != null)
                 {
                     IReadOnlyList<string>? localObjectIds;

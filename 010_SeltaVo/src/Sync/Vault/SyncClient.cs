@@ -925,7 +925,7 @@ namespace SeltaVo.Sync.Vault
                 hrm.Headers.Add("capabilityLevel", "3");
                 hrm.Content = new StringContent(metadataRequestBody, null, "application/json");
 
-                ((HttpClient)_httpClient).DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
+                _httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
 
                 try
                 {
