@@ -171,8 +171,8 @@ public class ApprovedEmailUtils
                 {
                     var descAddSection = new DescribeAddressSection(descAddPage, layoutSection);
                     var addressField =
-                        descAddSection.PageFields.FirstOrDefault((Func<DescribeBaseConfig, bool>)(x =>
-                            x.ObjectName == SObj.SObjName && x.GetFieldName() == fld.Name));
+                        descAddSection.PageFields.FirstOrDefault(x =>
+                            x.ObjectName == SObj.SObjName && x.GetFieldName() == fld.Name);
                     if (addressField is DescribeAddressFieldControl)
                     {
                         var tortenexPageField = (addressField as DescribeAddressFieldControl).CreateTortenexPageField();
@@ -190,10 +190,10 @@ public class ApprovedEmailUtils
             if (describePageConfigBase != null)
                 foreach (var layoutSection in DescribeLayout.Sections.OfType<global::Metadata.SeltaVo.Metadata.VaultLayout.DescribeLayoutDetailSection>())
                 {
-                    var describeSectionConfig = new DescribeSectionConfig(describePageConfigBase, (global::Metadata.SeltaVo.Metadata.VaultLayout.DescribeLayoutSection)layoutSection);
+                    var describeSectionConfig = new DescribeSectionConfig(describePageConfigBase, layoutSection);
                     var pageConfigField =
-                        describeSectionConfig.PageFields.FirstOrDefault((Func<DescribeBaseConfig, bool>)(x =>
-                            x.ObjectName == SObj.SObjName && x.GetFieldName() == fld.Name));
+                        describeSectionConfig.PageFields.FirstOrDefault(x =>
+                            x.ObjectName == SObj.SObjName && x.GetFieldName() == fld.Name);
                     if (pageConfigField is DescribeFieldConfig)
                     {
                         var tortenexPageField = (pageConfigField as DescribeFieldConfig).CreateTortenexPageField();

@@ -169,7 +169,7 @@ namespace SeltaVo.Utils
                 //Create Attachment
                 if (sf != null)
                 {
-                    newObj = await createNewAttachment(sf, parent, SavePhoto) as MAttachment;
+                    newObj = await createNewAttachment(sf, parent, SavePhoto);
 
                     try
                     {

@@ -11,7 +11,7 @@ namespace SeltaVo.Utils
         /// </summary>
         public static object[] ToObjArray(this JArray array)
         {
-            return array.Select(token => token is JValue value ? value.Value : (object)token).ToArray();
+            return array.Select(token => token is JValue value ? value.Value : token).ToArray();
         }
     }
 }

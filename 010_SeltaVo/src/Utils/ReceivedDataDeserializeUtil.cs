@@ -244,7 +244,7 @@ namespace SeltaVo.Utils
 
                 case FieldType.Boolean:
                     {
-                        var obj = valToSet as object;
+                        var obj = valToSet;
 
                         if (obj is bool)
                         {

@@ -235,7 +235,7 @@ namespace SeltaVo.Utils
 
                 // Reads the stored record, so the caller must save the inquiry to the database
                 // first; a missing record writes nothing.
-                ObjectSync mi = ObjectSync.getObject((SQLiteConnection)_dbh.SqliteConn, "medical_inquiry__v", Id);
+                ObjectSync mi = ObjectSync.getObject(_dbh.SqliteConn, "medical_inquiry__v", Id);
                 if (mi != null)
                 {
                     HashSet<string> sfIdsSent = new HashSet<string>();
@@ -260,7 +260,7 @@ namespace SeltaVo.Utils
                             xw.WriteStartElement("MOBILE_TRANSACTIONS");
                             xw.WriteAttributeString("type", "Medical Inquiry");
                             xw.WriteAttributeString("id", Id);
-                            MobileXMLHelpers.WriteMobileCommObject((SQLiteConnection)_dbh.SqliteConn, xw, "medical_inquiry__v",
+                            MobileXMLHelpers.WriteMobileCommObject(_dbh.SqliteConn, xw, "medical_inquiry__v",
                                                                 mi.Data, sfIdsSent, null);
                             xw.WriteEndElement();
                             xw.Flush();

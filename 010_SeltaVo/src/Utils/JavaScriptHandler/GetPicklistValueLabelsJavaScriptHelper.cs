@@ -47,7 +47,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
             var sfdcObjectName = SObjectBuilder.GetRealSobjectName(objectNameValue.ToString());
             var vaultObjectName = _ccmTranslator.ObjectToVault(sfdcObjectName);
 
-            var describeResult = ((IMetadataProviderCommon)fhd).GetDescribeObjectResult(vaultObjectName);
+            var describeResult = fhd.GetDescribeObjectResult(vaultObjectName);
             if (describeResult == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getPicklistValueLabels", sfdcObjectName), _javaScriptHelpersManager);

@@ -39,7 +39,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             // A null describe result means the object is unknown or not accessible, reported under
             // the Salesforce name the page sent.
-            var objResult = ((IMetadataProviderCommon)fhd).GetDescribeObjectResult(translatedObjectName);
+            var objResult = fhd.GetDescribeObjectResult(translatedObjectName);
             if (objResult == null)
             {
                 RunCallBack(JavaScriptHelpers.GetObjectNotAccesibleJSON("getRecordTypeLabels", sfdcObjectName), _javaScriptHelpersManager);

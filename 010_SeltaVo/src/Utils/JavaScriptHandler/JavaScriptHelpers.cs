@@ -1892,7 +1892,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     var returnDictionary = new Dictionary<string, object>
                         {
                             { SUCCESS_JSON_KEY, true } ,
-                            { TortenexObject.RECORD_COUNT, ((List<object[]>)rawResults.Values).Count },
+                            { TortenexObject.RECORD_COUNT, rawResults.Values.Count },
                             { originalObjectName, jsonObject },
                             { COMMAND_KEY, COMMAND_SUCCESS_VALUE}
                         };
@@ -2518,12 +2518,12 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 
                 if (alternateConnectionRawResults.HasResult)
                 {
-                    ((List<object[]>)returnData.Values).AddRange(alternateConnectionRawResults.Values);
+                    returnData.Values.AddRange(alternateConnectionRawResults.Values);
                 }
 
                 if (primaryRawResults.HasResult)
                 {
-                    ((List<object[]>)returnData.Values).AddRange(primaryRawResults.Values);
+                    returnData.Values.AddRange(primaryRawResults.Values);
                 }
                 
                 returnData.Error = primaryRawResults.Success ? string.Empty : primaryRawResults.Error;
@@ -2538,7 +2538,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             if (recordLimit > 0 && returnData.HasResult && returnData.Values.Count > recordLimit)
             {
-                ((List<object[]>)returnData.Values).RemoveRange(recordLimit, returnData.Values.Count - recordLimit);
+                returnData.Values.RemoveRange(recordLimit, returnData.Values.Count - recordLimit);
             }
             returnData.RetrievableFields = service.RetrievableFields.ToList();
             return returnData;
