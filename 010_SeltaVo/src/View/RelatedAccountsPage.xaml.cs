@@ -141,7 +141,7 @@ namespace SeltaVo.View
         {
             // The group header's DataContext is its title string; anything else yields null and
             // the click is ignored.
-            var titleText = ((FrameworkElement)(sender as Button)).DataContext as string;
+            var titleText = (sender as Button).DataContext as string;
             if (!string.IsNullOrEmpty(titleText) && _vm != null)
             {
                 // But it is a grouped list, so we need to scroll to the first account item

@@ -486,7 +486,7 @@ namespace SeltaVo.View
                 HPDataSurveys.selectedLookupAccount.IsPerson = true;
 
                 // If there is no describe result, the lookup title is null.
-                Lookup surveyLookup = new Lookup((_metadataProvider.GetDescribeObjectResult("survey__v", null) as DescribeObjectResult)?.LabelPlural, "survey__v", false);
+                Lookup surveyLookup = new Lookup(_metadataProvider.GetDescribeObjectResult("survey__v", null)?.LabelPlural, "survey__v", false);
                 surveyLookup.SearchCompleted += HPSectionSurveys.surveyLookup_SearchCompleted;
 
                 surveyLookup.VMLinkLabel = new VMLinkLabel("survey__v", HPDataSurveys.selectedLookupAccount.Id, null, null);
@@ -514,8 +514,8 @@ namespace SeltaVo.View
 
             string refName = relatedlist.SObjectName;
             args["SObjName"] = relatedlist.SObjectName;
-            DescribeObjectResult def = _metadataProvider.GetDescribeObjectResult(relatedlist.SObjectName, null) as DescribeObjectResult;
-            DescribeObjectResult pdef = _metadataProvider.GetDescribeObjectResult(relatedlist.BaseDataContext.SObjectName, null) as DescribeObjectResult;
+            DescribeObjectResult def = _metadataProvider.GetDescribeObjectResult(relatedlist.SObjectName, null);
+            DescribeObjectResult pdef = _metadataProvider.GetDescribeObjectResult(relatedlist.BaseDataContext.SObjectName, null);
             // The foreign key field is found through the parent's child relationship that points
             // to this child object. With no match, only SObjName is returned.
             ChildRelationship found = pdef.ChildRelationships.FirstOrDefault(x => x.ChildObject == refName);

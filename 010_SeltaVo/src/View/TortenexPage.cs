@@ -997,8 +997,8 @@ namespace SeltaVo.View
                 if (vMBaseDCR != null && vMBaseDCR.DCRSubmitNotes != null)
                 {
                     // Show the DCR Submit notes as popup
-                    IModalHost _mediaLibraryViewRootVM = (IModalHost)ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>();
-                    var result = await _mediaLibraryViewRootVM.ShowModal((IModalVM)vMBaseDCR.DCRSubmitNotes);
+                    IModalHost _mediaLibraryViewRootVM = ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>();
+                    var result = await _mediaLibraryViewRootVM.ShowModal(vMBaseDCR.DCRSubmitNotes);
                     if (result == ExecResult.Positive)
                         vm.Save(false, true);
                 }

@@ -622,7 +622,7 @@ namespace SeltaVo.View
                         // The single column fills the list width but never goes below the
                         // configured minimum. For example, with a width of 900 and a minimum of
                         // 220, the column becomes 900.
-                        double newFirstColWidth = Math.Max((double)GetColumnWidth(true), _rl.ActualWidth);
+                        double newFirstColWidth = Math.Max(GetColumnWidth(true), _rl.ActualWidth);
                         // Changes smaller than 2 pixels are ignored, so small size changes do not
                         // rebuild the templates again and again.
                         if (Math.Abs(newFirstColWidth - oldFirstColSize) >= 2.0) // need at least a 2 pixed change to resize
@@ -657,7 +657,7 @@ namespace SeltaVo.View
                     int colCount = myGrid.ColumnDefinitions.Count;
                     // The list width left after the first column is split evenly. For example,
                     // (1100 − 220) / 4 = 220 per column.
-                    double newColWidth = ((double)_rl.ActualWidth - GetColumnWidth(true)) / (double)colCount;
+                    double newColWidth = ((double)_rl.ActualWidth - GetColumnWidth(true)) / colCount;
                     // Columns only grow beyond their minimum. When the room is too narrow,
                     // _colWidth drops back to the minimum and the grid definitions are left
                     // unchanged.
@@ -1093,9 +1093,9 @@ namespace SeltaVo.View
             Grid headerRow = new Grid();
             headerRow.Height = (double)Application.Current.Resources["Sunrise44"];
             // offset
-            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, (GridUnitType)GridUnitType.Auto) });
-            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, (GridUnitType)GridUnitType.Star) });
-            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, (GridUnitType)GridUnitType.Auto) });
+            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) });
+            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) });
 
             Grid.SetColumn(titleWithButtons, 0);
             Grid.SetColumn(rightButtons, 2);

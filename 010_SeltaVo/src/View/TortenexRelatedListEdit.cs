@@ -60,7 +60,7 @@ namespace SeltaVo.View
         #endregion
         internal override void BindItemsSource()
         {
-            ((ItemsControl)View).ItemsSource = ItemsSource;
+            View.ItemsSource = ItemsSource;
         }
         internal override List<ButtonBase> BuildActionButtons(SObject sobj)
         {

@@ -196,7 +196,7 @@ namespace SeltaVo.View
             int totalSectionElements = _fieldComponents.Count(fc => fc.Item1 is null || fc.Item1.GetVMField()?.IsHiddenByRule != true) + (_spanColumnControls.Count * sectionColumns);
 
             // Rounds up, so 7 slots in 2 columns give 4 rows.
-            int rows = (int)(totalSectionElements / sectionColumns);
+            int rows = totalSectionElements / sectionColumns;
             if (totalSectionElements % sectionColumns != 0) rows++;
 
             int rowIndex = 0;

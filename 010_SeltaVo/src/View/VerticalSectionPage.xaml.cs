@@ -358,7 +358,7 @@ namespace SeltaVo.View
             // height-capped.
             if (_viewModel.RelatedObjToDisplay == "contract_partner__v")
             {
-                FrameworkElement sectionView = (FrameworkElement)(_viewModel as VMContract).ContractPartnerObjView.GetView();
+                FrameworkElement sectionView = (_viewModel as VMContract).ContractPartnerObjView.GetView();
                 sectionView.VerticalAlignment = VerticalAlignment.Stretch;
                 sectionView.MaxHeight = double.PositiveInfinity;
             }
@@ -441,7 +441,7 @@ namespace SeltaVo.View
                 {
                     if (_viewModel.RelatedObjToDisplay == "contract_partner__v")
                     {
-                        FrameworkElement sectionView = (FrameworkElement)(_viewModel as VMContract).ContractPartnerObjView.GetView();
+                        FrameworkElement sectionView = (_viewModel as VMContract).ContractPartnerObjView.GetView();
                         sectionView.VerticalAlignment = VerticalAlignment.Top;
                         // The view is capped to the body height minus the keyboard height, plus 70
                         // pixels. For example, 800 - 300 + 70 = 570. VerticalSectionPage_Hiding

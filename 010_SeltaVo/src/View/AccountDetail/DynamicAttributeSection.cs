@@ -37,7 +37,7 @@ namespace SeltaVo.View.AccountDetail
             // gives null and the loop throws.
             foreach (DescribeBaseConfig desc in (DescribeSection as DescribeDynamicAttributeSection).DAFields)
             {
-                var newPageField = (TortenexBasePageField)GetPageField(desc);
+                var newPageField = GetPageField(desc);
 
                 if (newPageField != null)
                 {

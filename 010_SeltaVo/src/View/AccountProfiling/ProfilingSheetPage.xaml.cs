@@ -337,7 +337,7 @@ namespace SeltaVo.View.AccountProfiling
                                    VerticalAlignment='Center'
                                    Style='{{ThemeResource BodyTextBlockStyle}}' />
                     </StackPanel>
-                </DataTemplate>") as DataTemplate;
+                </DataTemplate>");
         }
 
         private DataTemplate CreateCellEditingTemplate(MProfilingAttribute attribute, VMProfilingColumn column)
@@ -382,7 +382,7 @@ namespace SeltaVo.View.AccountProfiling
                                             Scale = '{column.Scale}'
                                             IsCurrency='{column.IsCurrency}'
                                             Padding='5,2,5,2' VerticalAlignment='Center'/>
-                </DataTemplate>") as DataTemplate;
+                </DataTemplate>");
         }
 
         private DataTemplate CreateCellTemplate(MProfilingAttribute attribute, VMProfilingColumn column)
@@ -476,7 +476,7 @@ namespace SeltaVo.View.AccountProfiling
                               Visibility='{{Binding {errorRef}, Converter={{StaticResource BooleanToVisibilityConverter}}}}' />
                         {contentXaml}
                     </Grid>
-                </DataTemplate>") as DataTemplate;
+                </DataTemplate>");
         }
 
         private void OnSaveClicked(object sender, RoutedEventArgs e)
@@ -603,7 +603,7 @@ namespace SeltaVo.View.AccountProfiling
             var attributes = _vmProfilingTemplate?.ProfilingTemplate?.Attributes
                 ?? Array.Empty<MProfilingAttribute>();
             var changedRows = VMProfilingSheet?.ChangedRows
-                ?? (IEnumerable<VMProfilingRow>)Array.Empty<VMProfilingRow>();
+                ?? Array.Empty<VMProfilingRow>();
 
             // With no attributes or no changed rows, the repository is skipped and an empty result
             // is returned. Callers read that result as "nothing changed, no errors".

@@ -127,7 +127,7 @@ namespace SeltaVo.View.Call
                     {
                         Text = CommonMessageManager.FormatAddItemMessage(ciObject.Label),
                         Style = Application.Current.Resources["SectionPaddedAddIconBeforeHyperlinkDSButtonStyle"] as Style,
-                        Command = vm.CommandAddCommercialInsight as ICommand
+                        Command = vm.CommandAddCommercialInsight
                     };
                     _bottomElement.Children.Add(btn);
                 }
@@ -176,7 +176,7 @@ namespace SeltaVo.View.Call
                     
                     // The new wrappers go after this element: the header when inserting at the
                     // top, otherwise the wrapper just before the insert point.
-                    object infoElem = insertIndex == 0 ? (object)_headerElement : _items.ElementAtOrDefault(insertIndex - 1);
+                    object infoElem = insertIndex == 0 ? _headerElement : _items.ElementAtOrDefault(insertIndex - 1);
 
                     RaiseMultipartElementAdded(wrappedItems, infoElem);
                 }

@@ -50,7 +50,7 @@ namespace SeltaVo.View.Call
             // The two images use opposite converters on the same flag, so exactly one is visible
             // at a time.
             binding.Converter = new BooleanToVisibilityConverter();
-            img.SetBinding(UIElement.VisibilityProperty, (BindingBase)binding);
+            img.SetBinding(UIElement.VisibilityProperty, binding);
 
             dock.Children.Add(img);
             var img1 = new Image();
@@ -64,7 +64,7 @@ namespace SeltaVo.View.Call
             binding1.Source = CallData;
             binding1.Path = new PropertyPath("HasConflict");
             binding1.Converter = new InvertedBooleanToVisibilityConverter();
-            img1.SetBinding(UIElement.VisibilityProperty, (BindingBase)binding1);
+            img1.SetBinding(UIElement.VisibilityProperty, binding1);
 
             dock.Children.Add(img1);
             return dock;

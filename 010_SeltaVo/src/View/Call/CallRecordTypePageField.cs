@@ -48,7 +48,7 @@ namespace SeltaVo.View.Call
                 // combo box can still show the current value.
                 if(_types.FirstOrDefault(x => x.id == CallData.RecordTypeId) == null)
                 {
-                    var itemType = ((IMetadataProviderCommon) _metadataProvider).GetObjectTypeById(CallData.RecordTypeId, "call2__v");
+                    var itemType = _metadataProvider.GetObjectTypeById(CallData.RecordTypeId, "call2__v");
                     if (itemType != null)
                         _types.Add(itemType);
                 }

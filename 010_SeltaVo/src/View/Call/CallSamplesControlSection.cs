@@ -23,7 +23,7 @@ public class CallSamplesControlSection : CallControlSection
     protected override FrameworkElement? GetTortenexControl()
     {
         var md = ServiceLocator.Current.GetInstance<IMetadataProvider>();
-        var samplesDec = ((IMetadataProviderCommon)md).GetDescribeObjectResult("call2_sample__v");
+        var samplesDec = md.GetDescribeObjectResult("call2_sample__v");
         if (samplesDec == null)
             return null;
         var viewModel = ParentPage.DataContext as VMCallReport;

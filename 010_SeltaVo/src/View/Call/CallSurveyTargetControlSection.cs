@@ -25,10 +25,10 @@ public class CallSurveyTargetControlSection(TortenexPage parentPage, DescribeSec
                 return false;
 
             var metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
-            var describeSurveyTarget = ((IMetadataProviderCommon)metadataProvider).GetDescribeObjectResult("survey_target__v"); 
+            var describeSurveyTarget = metadataProvider.GetDescribeObjectResult("survey_target__v"); 
             if (describeSurveyTarget == null)
                 return false;
-            var describeSurvey = ((IMetadataProviderCommon)metadataProvider).GetDescribeObjectResult("survey__v"); 
+            var describeSurvey = metadataProvider.GetDescribeObjectResult("survey__v"); 
             if (describeSurvey == null)
                 return false;
 

@@ -221,11 +221,11 @@ public sealed partial class RemoteSignaturePage : Page, IModalPage
             // from the call report.
             if (_vm.NewCall != null)
             {
-                _vm.NewCall.ShowMenuFlyoutCommand.Execute((FrameworkElement)chkBox);
+                _vm.NewCall.ShowMenuFlyoutCommand.Execute(chkBox);
             }
             else
             {
-                _vm.VMCallReport.ShowMenuFlyoutCommand.Execute((FrameworkElement)chkBox);
+                _vm.VMCallReport.ShowMenuFlyoutCommand.Execute(chkBox);
             }
         }
 

@@ -33,7 +33,7 @@ namespace SeltaVo.View.Call
 			// When product metadata has no identifier field, the template without an identifier
 			// column is used and the header's identifier column collapses to zero width. Otherwise
 			// that column's header shows the field label.
-			var idf = (Field)_metadataProvider.GetObjectField("product__v", "product_identifier__v");
+			var idf = _metadataProvider.GetObjectField("product__v", "product_identifier__v");
 			if (idf == null)
 			{
 				ListViewProducts.ItemTemplate = Resources["ProductItemTemplate2"] as DataTemplate;

@@ -385,7 +385,7 @@ public sealed partial class SignaturePage : Page, IModalPage
 
                     // The stream is rewound after writing, because SetSourceAsync reads from the
                     // current position.
-                    randomStream.Seek((ulong)0);
+                    randomStream.Seek(0);
 
                     Microsoft.UI.Xaml.Controls.Viewbox imageViewBox = new()
                     {

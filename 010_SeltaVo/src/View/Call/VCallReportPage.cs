@@ -498,7 +498,7 @@ namespace SeltaVo.View.Call
                         }
                         else
                         {
-                            var AccountDescr = DescribePageBuilder.CreatePageConfig("account__v", ViewModel?.Account?.object_type__v, eObjectState.View) as DescribePageConfigBase;
+                            var AccountDescr = DescribePageBuilder.CreatePageConfig("account__v", ViewModel?.Account?.object_type__v, eObjectState.View);
 
                             // A new inquiry is offered only when the call has no inquiry yet and
                             // the account's layout has an inquiry related list.

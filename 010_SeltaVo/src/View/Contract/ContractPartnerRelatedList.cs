@@ -55,7 +55,7 @@ namespace SeltaVo.View.Contract
                     button.Style = Application.Current.Resources["SignTortenexAppBarButtonStyle"] as Style;
                     AutomationProperties.SetName(button,
                         MessageManager.getMessageCatalogWithDefault("SIGN", MessageCatalogConstants.MSG_CAT_TABLET, "Sign"));
-                    button.Command = rl.Commandsign__v as System.Windows.Input.ICommand;
+                    button.Command = rl.Commandsign__v;
                     button.CommandParameter = sobj;
                     buttons.Add(button);
                 }
@@ -65,7 +65,7 @@ namespace SeltaVo.View.Contract
                     button.Style = Application.Current.Resources["SubmitTortenexAppBarButtonStyle"] as Style;
                     AutomationProperties.SetName(button,
                         MessageManager.getMessageCatalogWithDefault("ACTIVATE", "Engage", "Activate"));
-                    button.Command = rl.CommandActivate as System.Windows.Input.ICommand;
+                    button.Command = rl.CommandActivate;
                     button.CommandParameter = sobj;
                     buttons.Add(button);
                 }
@@ -86,7 +86,7 @@ namespace SeltaVo.View.Contract
                 button.Style = Application.Current.Resources["ViewTortenexAppBarButtonStyle"] as Style;
                 AutomationProperties.SetName(button,
                     MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_VIEW, MessageCatalogConstants.MSG_CAT_COMMON, "View"));
-                button.Command = DataContext.CommandView as System.Windows.Input.ICommand;
+                button.Command = DataContext.CommandView;
                 button.CommandParameter = sobj;
                 buttons.Add(button);
             }

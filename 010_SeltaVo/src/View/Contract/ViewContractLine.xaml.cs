@@ -505,7 +505,7 @@ namespace SeltaVo.View.Contract
                         // A positive value is how far the item's bottom extends below the
                         // viewport. For example, a bottom at 620 in a 600-high viewer scrolls down
                         // by 20.
-                        var itemBottomOffsetY = itemBounds.Bottom - ((FrameworkElement)_mainScroll).ActualHeight;
+                        var itemBottomOffsetY = itemBounds.Bottom - _mainScroll.ActualHeight;
                         if (itemBottomOffsetY > 0)
                         {
                             _mainScroll.ChangeView(null, _mainScroll.VerticalOffset + itemBottomOffsetY, null);
@@ -631,8 +631,8 @@ namespace SeltaVo.View.Contract
 
             width = (int)this.myGrid.ActualWidth - 30 + columnMargin;
 
-            LinesCanvas.Width = (double)width;
-            OrderLinesPanel.Width = (double)width;
+            LinesCanvas.Width = width;
+            OrderLinesPanel.Width = width;
             _linesListView.Width = (double)width - DragBar.DRAG_BAR_WIDTH;
 
             var height = myGrid.RowDefinitions[1].ActualHeight + myGrid.RowDefinitions[0].ActualHeight;

@@ -550,7 +550,7 @@ namespace SeltaVo.View.Controls
             {
                 Label = MessageManager.getMessageCatalogWithDefault(MSG_COMMON_OK, MSG_CAT_COMMON, "OK")
             };
-            messageDlg.Commands.Add((IUICommand)btnOk);
+            messageDlg.Commands.Add(btnOk);
             await messageDlg.ShowAsync();
         }
 

@@ -704,7 +704,7 @@ public sealed partial class ExtField : UserControl, IExtField
             // If we're populating with Tortenex Query, some Exfields are numbers and some are longs
             if (obj is int)
             {
-                return (long)(int)obj;
+                return (int)obj;
             }
             if (obj is long)
             {
@@ -730,11 +730,11 @@ public sealed partial class ExtField : UserControl, IExtField
             // If we're populating with Tortenex Query, some Exfields are numbers and some are longs
             if (obj is int)
             {
-                return (decimal)(int)obj;
+                return (int)obj;
             }
             if (obj is long)
             {
-                return (decimal)(long)obj;
+                return (long)obj;
             }
             if (obj is decimal)
             {

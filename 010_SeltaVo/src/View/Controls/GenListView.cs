@@ -771,7 +771,7 @@ namespace SeltaVo.View.Controls
                 // have the same count and index i is column i.
                 for (int index = 0; index < grid.ColumnDefinitions.Count; index++)
                 {
-                    LvHeaderColumn prop = (LvHeaderColumn)DataHeader[index];
+                    LvHeaderColumn prop = DataHeader[index];
                     TortenexSunriseHeader label = new TortenexSunriseHeader();
                     
                     label.Wrap = false;

@@ -226,7 +226,7 @@ namespace SeltaVo.View.Controls
 
         public UIElement TimeSectionGridElement
         {
-            get { return timeSection as UIElement; }
+            get { return timeSection; }
         }
         #endregion
         #region CREATE CONTROL

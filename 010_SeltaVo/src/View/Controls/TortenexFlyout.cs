@@ -109,13 +109,13 @@ namespace SeltaVo.View.Controls
                         {
                             // Nothing is shown while the target has no ancestors; the flag still
                             // reads true in that case.
-                            var parent = (this.PlacementTarget as DependencyObject).GetAncestors();
+                            var parent = this.PlacementTarget.GetAncestors();
                             if (parent == null || parent.Count() == 0)
                             {
                                 return;
                             }
 
-                            _flyOut.ShowAt((FrameworkElement)this.PlacementTarget);
+                            _flyOut.ShowAt(this.PlacementTarget);
                         }
                     }
                     else

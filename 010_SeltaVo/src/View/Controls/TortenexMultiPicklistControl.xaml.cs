@@ -93,7 +93,7 @@ namespace SeltaVo.View.Controls
         /// The cast succeeds only when the VMBase instance is also a TortenexObservableObject;
         /// otherwise it throws InvalidCastException.
         /// </summary>
-        public TortenexMultiPicklistControl(VMBase vm, ButtonPosition btnPosition) : this((TortenexObservableObject)vm)
+        public TortenexMultiPicklistControl(VMBase vm, ButtonPosition btnPosition) : this(vm)
         {
             ViewModeButtonPosition = btnPosition;
         }

@@ -238,7 +238,7 @@ public sealed partial class TortenexSunriseHeader : UserControl
 
 	public object HeaderCommandParameter
 	{
-		get => (object)this.GetValue(HeaderCommandParameterProperty);
+		get => this.GetValue(HeaderCommandParameterProperty);
 		set => this.SetValue(HeaderCommandParameterProperty, value);
 	}
 

@@ -56,7 +56,7 @@ namespace SeltaVo.View.Controls
             var popup = combobox.GetFirstDescendantOfType<Popup>();
             if (popup != null)
             {
-                var p = (Popup)popup;
+                var p = popup;
                 var canvas = p.Child as Canvas;
                 if (canvas != null)
                 {

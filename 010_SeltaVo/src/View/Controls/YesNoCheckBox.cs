@@ -68,7 +68,7 @@ namespace SeltaVo.View.Controls
             // Setting IsChecked calls OnCheckedChanged, which sets the same SelectedIndex again,
             // so the loop stops at once.
             IsChecked = YesNoOptions.SelectedItem == null
-                ? (bool?)null
+                ? null
                 : YesNoOptions.SelectedItem == YesNoOptions.Items[0];
             // bubble up the event to any other listeners
             SelectionChanged?.Invoke(this, e);

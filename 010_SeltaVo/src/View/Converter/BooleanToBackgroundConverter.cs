@@ -12,7 +12,7 @@ namespace SeltaVo.View.Converter
             // Both branches are cast to Brush so the conditional has one result type.
             return value is bool foreground && foreground
                 ? ColorUtils.AppColorV
-                : (Brush)ColorUtils.AppColorC;
+                : ColorUtils.AppColorC;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

@@ -13,7 +13,7 @@ namespace SeltaVo.View.Converter
             // background for true.
             return value is bool foreground && foreground
                 ? ColorUtils.ColorWhite
-                : (Brush)ColorUtils.AppColorF;
+                : ColorUtils.AppColorF;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

@@ -27,7 +27,7 @@ namespace SeltaVo.View.Converter
             DateTimeOffset? offset = value as DateTimeOffset?;
             // Only the clock time is kept and the offset is dropped, so a value picked in another
             // zone is not converted.
-            DateTime? date = offset == null ? (DateTime?)null : offset.GetValueOrDefault().DateTime;
+            DateTime? date = offset == null ? null : offset.GetValueOrDefault().DateTime;
             
             return date;
         }

@@ -122,7 +122,7 @@ public sealed partial class EMSpeakerModalDetailDialog : ContentDialog
         await CVWebView.EnsureCoreWebView2Async(await ServiceLocator.Current.GetInstance<IWebView2Helper>().GetUserDataFolderAgnosticEnvironment());
         var authProvider = ServiceLocator.Current.GetInstance<IAuthProvider>();
         var host = authProvider.Vault.Host;
-        var documentId = ((SObject)ViewModel.CVAttachment).id;
+        var documentId = ViewModel.CVAttachment.id;
         var minorVersion = ViewModel.CVAttachment.attachment_version__sys;
         // The major version is fixed at 0 and the minor comes from attachment_version__sys.
         var cvUri = $"https://{host}{VaultViewerPath}?{VaultDocIdParam}={documentId}{VaultMajorMinorParams}{minorVersion}";

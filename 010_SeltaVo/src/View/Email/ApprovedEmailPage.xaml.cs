@@ -711,7 +711,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
         // the user is asked first. Go Back does nothing.
         bool hasScheduled = EmailTemplateTabs.TabItems
             .OfType<PreviewEmailTabItem>()
-            .Select(x => (object)((FrameworkElement)x.ItemCtrl).DataContext)
+            .Select(x => x.ItemCtrl.DataContext)
             .OfType<VMPreviewEmail>()
             .Any(x => x.ScheduledTime.HasValue);
 
@@ -759,7 +759,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
         // VMPreviewEmail are skipped.
         await Task.WhenAll(EmailTemplateTabs.TabItems
             .OfType<PreviewEmailTabItem>()
-            .Select(x => (object)((FrameworkElement)x.ItemCtrl).DataContext)
+            .Select(x => x.ItemCtrl.DataContext)
             .OfType<VMPreviewEmail>()
             .Select(async vm => await vm.SaveAsDraftAsync(skipScheduledWarning)));
 
@@ -827,7 +827,7 @@ public sealed partial class ApprovedEmailPage : Page, IEmailMediatorClient
 
     private bool IsEditSavedMode()
     {
-        return EmailTemplateTabs.TabItems.OfType<PreviewEmailTabItem>().Select(x => (object)((FrameworkElement)x.ItemCtrl).DataContext).OfType<VMPreviewEmail>().Any(x => x.IsEditSaved);
+        return EmailTemplateTabs.TabItems.OfType<PreviewEmailTabItem>().Select(x => x.ItemCtrl.DataContext).OfType<VMPreviewEmail>().Any(x => x.IsEditSaved);
     }
 
     private void PrepareEditEmailMode()

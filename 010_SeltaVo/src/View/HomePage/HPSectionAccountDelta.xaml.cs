@@ -126,7 +126,7 @@ namespace SeltaVo.View.HomePage
             // A handler is attached to each generated row grid; the row's DataContext, not the
             // closure, identifies the account on tap.
             grid.Tapped += HyperlinkButton_Click;
-            ((FrameworkElement)grid).Margin = new Thickness(0.0, 10.0, 0.0, 0.0);
+            grid.Margin = new Thickness(0.0, 10.0, 0.0, 0.0);
             MAccountDelta maccountDelta = rowData as MAccountDelta;
             HPDataAccountDelta hpInst = this.DataContext as HPDataAccountDelta;
             // Rows modified before the last sync are drawn as stale (dimmed icon); with no sync
@@ -136,32 +136,32 @@ namespace SeltaVo.View.HomePage
                 nullable = new DateTime?(DateTime.Now);
             if (maccountDelta != null && hpInst != null)
             {
-                ObjectType objectType = (ObjectType)null;
-                hpInst.mapAccountRecordTypes.TryGetValue(((SObject)maccountDelta).object_type__v, out objectType);
+                ObjectType objectType = null;
+                hpInst.mapAccountRecordTypes.TryGetValue(maccountDelta.object_type__v, out objectType);
                 int gridCol = 0;
                 // An unknown record type gets no icon, but column numbering still starts at 1 so
                 // the text columns stay aligned with the header.
                 if (objectType != null)
                 {
-                    Uri uri = MAccount.GetAccountIconUri(((SObject)maccountDelta).object_type__v, false);
+                    Uri uri = MAccount.GetAccountIconUri(maccountDelta.object_type__v, false);
                     bool isStale = maccountDelta.modifieddate__v.HasValue && nullable.HasValue && maccountDelta.modifieddate__v.GetValueOrDefault() < nullable.GetValueOrDefault();
                     Grid icon = this.GetIcon(uri, maccountDelta.isadd__v, isStale);
                     Grid element = ViewUtils.GetUiGen(icon, gridCol, mainData) as Grid;
-                    ((FrameworkElement)element).Margin = new Thickness(16.0, 0.0, 0.0, 0.0);
-                    ((FrameworkElement)element).VerticalAlignment = VerticalAlignment.Center;
-                    ((Panel)grid).Children.Add((UIElement)element);
+                    element.Margin = new Thickness(16.0, 0.0, 0.0, 0.0);
+                    element.VerticalAlignment = VerticalAlignment.Center;
+                    grid.Children.Add(element);
                 }
                 int num = gridCol + 1;
                 // An empty name adds no cell and does not advance the column index, so later
                 // values shift one column left under the wrong headers.
-                if (!string.IsNullOrEmpty(((SObject)maccountDelta).name__v))
-                    ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(((SObject)maccountDelta).name__v, num++, mainData));
+                if (!string.IsNullOrEmpty(maccountDelta.name__v))
+                    grid.Children.Add(this.GetTextBlock(maccountDelta.name__v, num++, mainData));
                 if (_hpData.EnableParentAccount)
-                    ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(maccountDelta.parent_account__v, num++, mainData));
+                    grid.Children.Add(this.GetTextBlock(maccountDelta.parent_account__v, num++, mainData));
                 if (_hpData.EnableAccountIdentifier)
-                    ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(maccountDelta.account_identifier__v, num++, mainData));
+                    grid.Children.Add(this.GetTextBlock(maccountDelta.account_identifier__v, num++, mainData));
                 string label = objectType == null ? "" : objectType.Label;
-                ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(label, num++, mainData));
+                grid.Children.Add(this.GetTextBlock(label, num++, mainData));
                 // A missing modifieddate__v leaves the date cell empty.
                 nullable = maccountDelta.modifieddate__v;
                 DateTime date = nullable.GetValueOrDefault();
@@ -172,7 +172,7 @@ namespace SeltaVo.View.HomePage
                 string shortTimePattern = LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern;
                 string str1 = LocalizationUtils.DateToString(dt, shortTimePattern);
                 string text = nullable.HasValue ? dateString + " " + str1 : "";
-                ((Panel)grid).Children.Add((UIElement)this.GetTextBlock(text, num++, mainData));
+                grid.Children.Add(this.GetTextBlock(text, num++, mainData));
             }
             return grid;
         }
@@ -180,9 +180,9 @@ namespace SeltaVo.View.HomePage
         private TextBlock GetTextBlock(string text, int gridCol, object tagData)
         {
             TextBlock uiTextBlock = SeltaVo.View.Utility.ViewUtils.GetUiTextBlock(text, gridCol, tagData);
-            ((FrameworkElement)uiTextBlock).Style = Application.Current.Resources["SFProTextRegular14"] as Style;
-            uiTextBlock.Foreground = (Brush)(Application.Current.Resources["TextBlack"] as SolidColorBrush);
-            ((FrameworkElement)uiTextBlock).VerticalAlignment = VerticalAlignment.Center;
+            uiTextBlock.Style = Application.Current.Resources["SFProTextRegular14"] as Style;
+            uiTextBlock.Foreground = Application.Current.Resources["TextBlack"] as SolidColorBrush;
+            uiTextBlock.VerticalAlignment = VerticalAlignment.Center;
             return uiTextBlock;
         }
 
@@ -200,7 +200,7 @@ namespace SeltaVo.View.HomePage
         private Grid GetBusinessIcon(bool isAdd, bool isStale)
         {
             Grid grid = this.GetIconGrid();
-            BitmapImage image = (BitmapImage)null;
+            BitmapImage image = null;
             Uri uriSource;
             if (isAdd)
             {
@@ -233,8 +233,8 @@ namespace SeltaVo.View.HomePage
                 Image image1 = new Image();
                 image1.Source = image;
                 image1.Stretch = Stretch.None;
-                ((Panel)grid).Children.Add((UIElement)background);
-                ((Panel)grid).Children.Add((UIElement)image1);
+                grid.Children.Add(background);
+                grid.Children.Add(image1);
             }
             return grid;
         }
@@ -251,14 +251,14 @@ namespace SeltaVo.View.HomePage
             textBlock.FontFamily = new FontFamily("Segoe UI Symbol");
             textBlock.FontSize = 14.667;
             textBlock.Foreground = ColorUtils.ColorWhite;
-            ((FrameworkElement)textBlock).HorizontalAlignment = HorizontalAlignment.Center;
-            ((FrameworkElement)textBlock).VerticalAlignment = VerticalAlignment.Center;
-            ((FrameworkElement)textBlock).Margin = new Thickness(0.0, 3.0, 0.0, 0.0);
+            textBlock.HorizontalAlignment = HorizontalAlignment.Center;
+            textBlock.VerticalAlignment = VerticalAlignment.Center;
+            textBlock.Margin = new Thickness(0.0, 3.0, 0.0, 0.0);
             // The glyph differs for drop and add; the circle colour follows the same rules as the
             // business icon.
             textBlock.Text = !isAdd ? "\ue1e0" : "\ue1e2";
-            ((Panel)grid).Children.Add((UIElement)background);
-            ((Panel)grid).Children.Add((UIElement)textBlock);
+            grid.Children.Add(background);
+            grid.Children.Add(textBlock);
             return grid;
         }
 
@@ -269,7 +269,7 @@ namespace SeltaVo.View.HomePage
         private Grid GetIcon(Uri uri, bool isAdd, bool isStale)
         {
             Grid grid = this.GetIconGrid();
-            SvgImageSource svgImageSource = (SvgImageSource)null;
+            SvgImageSource svgImageSource = null;
             try
             {
                 svgImageSource = new SvgImageSource(uri);
@@ -283,19 +283,19 @@ namespace SeltaVo.View.HomePage
                 RelativePanel relativePanel = new RelativePanel();
                 Image image1 = new Image();
                 image1.Source = svgImageSource;
-                ((FrameworkElement)image1).Width = 32.0;
-                ((FrameworkElement)image1).Height = 32.0;
+                image1.Width = 32.0;
+                image1.Height = 32.0;
                 // Dims only the account icon, not the badge, so add/drop stays readable.
                 if (isStale)
                 {
-                    ((UIElement)image1).Opacity = 0.4;
+                    image1.Opacity = 0.4;
                 }
 
-                ((Panel)relativePanel).Children.Add((UIElement)image1);
+                relativePanel.Children.Add(image1);
                 SvgImageSource svgImageSource2 =  null;
                 if (isAdd)
                 {
-                   svgImageSource2 = new SvgImageSource((Uri)new Uri("ms-appx:///CRMDesktopResources/Assets/crm-win-icon-add-plus.svg"));
+                   svgImageSource2 = new SvgImageSource(new Uri("ms-appx:///CRMDesktopResources/Assets/crm-win-icon-add-plus.svg"));
                 }
                 else
                 {
@@ -304,15 +304,15 @@ namespace SeltaVo.View.HomePage
                 }
 
                 Image image2 = new Image();
-                image2.Source = (ImageSource)svgImageSource2;
-                ((FrameworkElement)image2).Width = 16.0;
-                ((FrameworkElement)image2).Height = 16.0;
-                ((Panel)relativePanel).Children.Add((UIElement)image2);
-                RelativePanel.SetAlignBottomWithPanel((UIElement)image2, true);
-                RelativePanel.SetAlignRightWithPanel((UIElement)image2, true);
-                RelativePanel.SetAlignVerticalCenterWithPanel((UIElement)image1, true);
-                RelativePanel.SetAlignHorizontalCenterWithPanel((UIElement)image1, true);
-                ((Panel)grid).Children.Add((UIElement)relativePanel);
+                image2.Source = svgImageSource2;
+                image2.Width = 16.0;
+                image2.Height = 16.0;
+                relativePanel.Children.Add(image2);
+                RelativePanel.SetAlignBottomWithPanel(image2, true);
+                RelativePanel.SetAlignRightWithPanel(image2, true);
+                RelativePanel.SetAlignVerticalCenterWithPanel(image1, true);
+                RelativePanel.SetAlignHorizontalCenterWithPanel(image1, true);
+                grid.Children.Add(relativePanel);
             }
             return grid;
         }
@@ -320,20 +320,20 @@ namespace SeltaVo.View.HomePage
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             Grid gridSender = sender as Grid;
-            if (gridSender != (Grid)null)
+            if (gridSender != null)
             {
-                MAccountDelta row = ((FrameworkElement)gridSender).DataContext as MAccountDelta;
+                MAccountDelta row = gridSender.DataContext as MAccountDelta;
                 if (row != null)
                 {
                     _hpData.CurrentRow = row;
                     // Cleared on every tap so a previous removal popup is not left attached when
                     // this tap navigates instead.
-                    this.myFlyout.Content = (UIElement)null;
+                    this.myFlyout.Content = null;
                     bool flag = row.isadd__v;
                     // The tapped row may be stale: the newest delta for the same account decides
                     // whether it is still in the territory, so an add followed by a later drop
                     // shows the removal notice.
-                    MAccountDelta maccountDelta = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.OfType<MAccountDelta>((System.Collections.IEnumerable)this._hpData.ListData), (t => t.modifieddate__v)), (t => t.account__v == row.account__v));
+                    MAccountDelta maccountDelta = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.OfType<MAccountDelta>(this._hpData.ListData), (t => t.modifieddate__v)), (t => t.account__v == row.account__v));
                     if (maccountDelta != null)
                         flag = maccountDelta.isadd__v;
                     // Added accounts open the account page; dropped ones only show a flyout
@@ -344,14 +344,14 @@ namespace SeltaVo.View.HomePage
                         // Scroll position and sort must be stored before navigating, so that
                         // RestoreSettings can rebuild this list when the user comes back.
                         this.AddNavigationParameter(service);
-                        VMBase parameter = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(row.account__v, "account__v", (string)null, eObjectState.Default, (Dictionary<string, object>)null);
+                        VMBase parameter = CommonServiceLocator.ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(row.account__v, "account__v", null, eObjectState.Default, null);
                         service.Navigate("account__v", parameter);
                     }
                     else
                     {
-                        this.myFlyout.Content = (UIElement)new PopupAccountDeltaRemoved(this.RelatedVM);
-                        FlyoutBase.SetAttachedFlyout((FrameworkElement)gridSender, (FlyoutBase)this.myFlyout);
-                        FlyoutBase.ShowAttachedFlyout((FrameworkElement)gridSender);
+                        this.myFlyout.Content = new PopupAccountDeltaRemoved(this.RelatedVM);
+                        FlyoutBase.SetAttachedFlyout(gridSender, this.myFlyout);
+                        FlyoutBase.ShowAttachedFlyout(gridSender);
                     }
                 }
             }
@@ -359,11 +359,11 @@ namespace SeltaVo.View.HomePage
 
         public string Identifier => this.GetType().Name;
 
-        public IHomePageVM RelatedVM => (IHomePageVM)_hpData;
+        public IHomePageVM RelatedVM => _hpData;
 
-        public UserControl TileUI => (UserControl)_hpTile;
+        public UserControl TileUI => _hpTile;
 
-        public UserControl SectionUI => (UserControl)this;
+        public UserControl SectionUI => this;
 
         public void AddNavigationParameter(INavigationService service)
         {
@@ -374,12 +374,12 @@ namespace SeltaVo.View.HomePage
             Dictionary<string, object> mapParam = new Dictionary<string, object>();
             double verticalScrollPosition = this.myList.VerticalScrollPosition;
             if (verticalScrollPosition > 0.0)
-                mapParam.Add("VerticalScrollPosition", (object)verticalScrollPosition);
+                mapParam.Add("VerticalScrollPosition", verticalScrollPosition);
             // The live MainData object is stored, not a copy, so later changes to the list also
             // show up in what is restored.
-            mapParam.Add("LvMainData", (object)this.myList.MainData);
+            mapParam.Add("LvMainData", this.myList.MainData);
             // Keyed by this class name; the same keys are read back in RestoreSettings.
-            service.AddParameter("HPSectionAccountDelta", (object)mapParam);
+            service.AddParameter("HPSectionAccountDelta", mapParam);
         }
 
         public Microsoft.UI.Xaml.Controls.AppBar SectionBottomAppBar

@@ -55,13 +55,13 @@ namespace SeltaVo.View.HomePage
 
             // Header labels come from metadata; when a describe result or field is missing, that
             // header's text is left unset.
-            VaultObject.DescribeObjectResult describeAccount = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("account__v");
+            VaultObject.DescribeObjectResult describeAccount = _metadataProvider.GetDescribeObjectResult("account__v");
             if (describeAccount != null)
             {
                 accountBtnText.Text = describeAccount.Label;
             }
 
-            VaultObject.DescribeObjectResult describeUser = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("user__sys");
+            VaultObject.DescribeObjectResult describeUser = _metadataProvider.GetDescribeObjectResult("user__sys");
             if (describeUser != null)
             {
                 userBtnText.Text = describeUser.Label;
@@ -87,13 +87,13 @@ namespace SeltaVo.View.HomePage
                 userIdentifierBtnText.Text = userIdentifierField.Label;
             }
 
-            VaultObject.DescribeObjectResult describeSurveyTarget = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("survey_target__v");
+            VaultObject.DescribeObjectResult describeSurveyTarget = _metadataProvider.GetDescribeObjectResult("survey_target__v");
             if (describeSurveyTarget != null)
             {
                 surveyTargetBtnText.Text = describeSurveyTarget.Label;
             }
 
-            VaultObject.DescribeObjectResult describeObjectType = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("object_type__v");
+            VaultObject.DescribeObjectResult describeObjectType = _metadataProvider.GetDescribeObjectResult("object_type__v");
             if (describeObjectType != null)
             {
                 recordTypeBtnText.Text = describeObjectType.Label;
@@ -111,7 +111,7 @@ namespace SeltaVo.View.HomePage
 
         private void newButton_Tapped(object sender, RoutedEventArgs e)
         {
-            VaultObject.DescribeObjectResult describeAccount = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("account__v");
+            VaultObject.DescribeObjectResult describeAccount = _metadataProvider.GetDescribeObjectResult("account__v");
             // "Accounts" is the fallback title when the account__v describe is unavailable.
             string pluralLabel = "Accounts";
             if (describeAccount != null)
@@ -136,7 +136,7 @@ namespace SeltaVo.View.HomePage
                     // is static and reads it to build the new survey target.
                     HPDataSurveys.selectedLookupAccount = selectedRecord;
 
-                    VaultObject.DescribeObjectResult describeSurvey = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("survey__v");
+                    VaultObject.DescribeObjectResult describeSurvey = _metadataProvider.GetDescribeObjectResult("survey__v");
                     string pluralLabel = "Surveys";
                     if (describeSurvey != null)
                     {
@@ -160,7 +160,7 @@ namespace SeltaVo.View.HomePage
         /// </summary>
         private void surveyLookup_BackButtonPressed(object sender, RoutedEventArgs e)
         {
-            VaultObject.DescribeObjectResult describeAccount = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("account__v");
+            VaultObject.DescribeObjectResult describeAccount = _metadataProvider.GetDescribeObjectResult("account__v");
             string pluralLabel = "Accounts";
             if (describeAccount != null)
             {

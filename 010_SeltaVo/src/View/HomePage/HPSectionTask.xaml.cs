@@ -94,7 +94,7 @@ namespace SeltaVo.View.HomePage
                 }
                 // Overdue tasks show the date in red, and an empty date cell is still coloured.
                 if (aModel.IsStatusOverDue)
-                    aTb.Foreground = (Microsoft.UI.Xaml.Media.Brush)(Microsoft.UI.Xaml.Application.Current.Resources["Red"] as Microsoft.UI.Xaml.Media.SolidColorBrush);
+                    aTb.Foreground = Microsoft.UI.Xaml.Application.Current.Resources["Red"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
                 aGrid.Children.Add(aTb);
 
                 // An empty subject or contact name leaves its column blank, with no placeholder.
@@ -125,7 +125,7 @@ namespace SeltaVo.View.HomePage
                     {
                         aTb = GetTextBlock(VMHomePage.Label_HOME_TASKS_NOT_AVAILABLE, 3, mainData);
                         aTb.FontStyle = Windows.UI.Text.FontStyle.Italic;
-                        aTb.Foreground = (Microsoft.UI.Xaml.Media.Brush)(Microsoft.UI.Xaml.Application.Current.Resources["LightestTextGrey"] as Microsoft.UI.Xaml.Media.SolidColorBrush);
+                        aTb.Foreground = Microsoft.UI.Xaml.Application.Current.Resources["LightestTextGrey"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
                         aGrid.Children.Add(aTb);
                     }
                     
@@ -134,7 +134,7 @@ namespace SeltaVo.View.HomePage
                 {
                     aTb = GetTextBlock(VMHomePage.Label_HOME_TASKS_NOT_AVAILABLE, 3, mainData);
                     aTb.FontStyle = Windows.UI.Text.FontStyle.Italic;
-                    aTb.Foreground = (Microsoft.UI.Xaml.Media.Brush)(Microsoft.UI.Xaml.Application.Current.Resources["LightestTextGrey"] as Microsoft.UI.Xaml.Media.SolidColorBrush);
+                    aTb.Foreground = Microsoft.UI.Xaml.Application.Current.Resources["LightestTextGrey"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
                     aGrid.Children.Add(aTb);
                 }
             }
@@ -147,7 +147,7 @@ namespace SeltaVo.View.HomePage
             Microsoft.UI.Xaml.Controls.TextBlock aTb = ViewUtils.GetUiTextBlock(text, gridCol, tagData);
             // Tag carries the LvMainData so the click handler can read the column headers from it.
             aTb.Style = Microsoft.UI.Xaml.Application.Current.Resources["SFProTextRegular14"] as Microsoft.UI.Xaml.Style;
-            aTb.Foreground = (Microsoft.UI.Xaml.Media.Brush)(Microsoft.UI.Xaml.Application.Current.Resources["TextBlack"] as Microsoft.UI.Xaml.Media.SolidColorBrush);
+            aTb.Foreground = Microsoft.UI.Xaml.Application.Current.Resources["TextBlack"] as Microsoft.UI.Xaml.Media.SolidColorBrush;
             aTb.VerticalAlignment = Microsoft.UI.Xaml.VerticalAlignment.Center;
             return aTb;
         }

@@ -38,7 +38,7 @@ namespace SeltaVo.View.InventoryMonitor
         }
         protected override FrameworkElement GetLabelUIElement(TortenexPageField vField)
         {
-            var labelElement = base.GetLabelUIElement(vField) as FrameworkElement;
+            var labelElement = base.GetLabelUIElement(vField);
             // Without a line, a contract line or a base label the plain label is returned
             // unchanged.
             if (_vmLine == null || _vmLine.ContractLine == null || labelElement == null)

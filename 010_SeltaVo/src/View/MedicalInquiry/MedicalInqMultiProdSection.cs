@@ -216,7 +216,7 @@ class MedicalInqMultiProdSection : TortenexControlSection
                     DSButtonStyle = DSButtonStyle.Borderless,
                     Text = recordCallLabel,
                     Margin = new Thickness(0, 16, 0, 16),
-                    Command = (ICommand)vmMI.Commandrecord_call__v,
+                    Command = vmMI.Commandrecord_call__v,
                     Tag = FlyoutPlacementMode.BottomEdgeAlignedLeft
                 };
                 // The button passes itself as the parameter, likely so the command can anchor a

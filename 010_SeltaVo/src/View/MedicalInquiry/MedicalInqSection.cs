@@ -84,7 +84,7 @@ namespace SeltaVo.View.MedicalInquiry
                 MIData.PropertyChanged += MIData_PropertyChanged;
                 // The mode is chosen once here; a later change of IsEditMode does not swap the
                 // renderer.
-                _sectionRender = IsEditMode ? (TortenexSectionRenderBase)new MedicalInqSectionRenderEditMode(this) : new MedicalInqSectionRenderViewMode(this);
+                _sectionRender = IsEditMode ? new MedicalInqSectionRenderEditMode(this) : new MedicalInqSectionRenderViewMode(this);
             }
         }
 

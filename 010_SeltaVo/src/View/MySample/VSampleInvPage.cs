@@ -94,7 +94,7 @@ namespace SeltaVo.View.MySample
 
             // The media library root view model is cast to IModalHost to show the spinner, which
             // runs ExecuteUpload as its background task.
-            var res = await ((IModalHost)ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>()).ShowModal(vm);
+            var res = await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(vm);
             if (res == Tortenex.CrmDesktop.Common.Features.ExecResult.Success)
             {
                 if (_errorCount == 0)

@@ -275,7 +275,7 @@ namespace SeltaVo.View.MySchedule
 
         private void ShowCallCyclesMenu()
         {
-            ((global::SeltaVo.ViewModel.MySchedule.ICallCycleFlyoutManager)new global::SeltaVo.View.Controls.Scheduler.CallCycleFlyoutManager(CallCyclesBtn, _vm)).ShowCallCyclesMenu();
+            new global::SeltaVo.View.Controls.Scheduler.CallCycleFlyoutManager(CallCyclesBtn, _vm).ShowCallCyclesMenu();
         }
 
         private void ShowSettingsMenu()

@@ -428,7 +428,7 @@ public sealed partial class SearchAccountsView : SearchAccountsViewBase
                             // 0, so "p0" shows 50 %.
                             var val = Convert.ToDecimal(fieldValue);
                             // fractional scale doesn't make sense for a percentage.
-                            var digits = Math.Min(fieldDefn.Scale, (int)val.Scale);
+                            var digits = Math.Min(fieldDefn.Scale, val.Scale);
                             // Don't include the trailing '.00'
                             digits = Math.Max(0, digits - 2);
                             // culture specific percent string

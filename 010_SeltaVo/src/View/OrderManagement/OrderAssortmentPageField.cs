@@ -33,7 +33,7 @@ namespace SeltaVo.View.OrderManagement
       assortmentsBinding.Path = new PropertyPath("ActiveAssortments");
 
       ComboBox control = new ComboBox();
-      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle] as Style;
+      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
       AutomationProperties.SetAutomationId(control, this.GetAutomationId());
       control.SetBinding(ItemsControl.ItemsSourceProperty, assortmentsBinding);
 

@@ -59,7 +59,7 @@ namespace SeltaVo.View.OrderManagement
       ComboBox control = new ComboBox();
       control.SetBinding(ItemsControl.ItemsSourceProperty, addressesBinding);
       control.SetBinding(Selector.SelectedItemProperty, this.PageFieldBinding);      
-      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle] as Style;
+      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
 
       var describe = this.GetDescribe();
       // Only sections that carry the CustomAddress signal lock the combo while a custom billing

@@ -35,7 +35,7 @@ namespace SeltaVo.View.OrderManagement
       orderCampaignsBinding.Path = new PropertyPath("OrderCampaigns");
 
       ComboBox control = new ComboBox();      
-      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle] as Style;
+      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
       AutomationProperties.SetAutomationId(control, this.GetAutomationId());
       // Choices come from OrderCampaigns, and the page-field binding carries the selected
       // campaign.

@@ -35,7 +35,7 @@ namespace SeltaVo.View.OrderManagement
       // Two-way binding, so picking a contract writes UIOrderContract back.
       Binding controlBinding = new Binding { Path = new PropertyPath("UIOrderContract"), Mode = BindingMode.TwoWay };
 
-      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle] as Style;
+      control.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
 
       AutomationProperties.SetAutomationId(control, this.GetAutomationId());
       control.SetBinding(ComboBox.ItemsSourceProperty, contstsBinding);

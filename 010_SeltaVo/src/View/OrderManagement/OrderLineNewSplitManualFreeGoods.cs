@@ -100,7 +100,7 @@ namespace SeltaVo.View.OrderManagement {
                     Type = df.Type,
                     IsCustom = true,
                     Label = string.Empty
-                }, (DescribeLayoutItem)null, (DescribeSectionConfig)null) {
+                }, null, null) {
                 // A locked delivery date gets a read-only row, but the row is still built so
                 // indexes stay aligned.
                 ReadOnly = item.Locked, // Disable editing if locked

@@ -77,7 +77,7 @@ namespace SeltaVo.View.OrderManagement
             if (_order == null || (!(_order.RelatedObjToDisplay == "JimmyCrackCornAndIDon'tCare")) &&
                 (string.IsNullOrEmpty(_currentRL) || _currentRL != _order.RelatedObjToDisplay))
             {
-                if ((ListView)_orderLineRL.View != null)
+                if (_orderLineRL.View != null)
                 {
                     InitCurrentView();
                 }
@@ -594,7 +594,7 @@ namespace SeltaVo.View.OrderManagement
         {
             // While a product is selected, mass entry works on the product line; otherwise it
             // works on the selected order line.
-            return _order.SelectedProduct == null ? _order.RLSelectedLine : (VMBase)_order.SelectedProductLine;
+            return _order.SelectedProduct == null ? _order.RLSelectedLine : _order.SelectedProductLine;
         }
 
         private bool _inMove = false;

@@ -68,9 +68,9 @@ mSurveyTarget.UpdateResponseSurveyTargetReference = existingSurveyTarget.id;
 }
 
 // These casts throw if either property is null, so both must be set before this point.
-mSurveyTarget.IsUpdateModeActive = (bool)mSurveyTarget.IsUpdateModeActive;
+mSurveyTarget.IsUpdateModeActive = mSurveyTarget.IsUpdateModeActive;
 mSurveyTarget.UpdateResponseSurveyTargetReference =
-(string)mSurveyTarget.UpdateResponseSurveyTargetReference;
+mSurveyTarget.UpdateResponseSurveyTargetReference;
 
 // InitSurveyTargetTab creates the view model when the parameter was a plain model, so
 // _surveyTargetVM is used only after this call.
@@ -206,7 +206,7 @@ Dictionary<string, object> parms = new();
 // loaded by id.
 if (DataServiceUtils.GetObjectFromId("survey_target__v", mSurveyTarget.id, new List<string>{"id"}, null) == null)
 {
-parms.Add("Model", (object)mSurveyTarget);
+parms.Add("Model", mSurveyTarget);
 }
 _surveyTargetVM = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(
 mSurveyTarget.id, "survey_target__v", mSurveyTarget.object_type__v, SeltaVo.Metadata.eObjectState.eObjStateNone, parms) as VMSurveyTarget;

@@ -666,8 +666,8 @@ namespace SeltaVo.View.Utility
 
             // Base dimensions the fixed modal sizes are designed against, so sizes scale with the
             // window.
-            double baseWith = (float)1024;
-            double baseHeight = (float)768;                        
+            double baseWith = 1024;
+            double baseHeight = 768;                        
             double wWidth;
             double wHeight;
 

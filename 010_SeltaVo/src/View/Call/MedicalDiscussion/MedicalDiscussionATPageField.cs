@@ -65,8 +65,8 @@ public class MedicalDiscussionATPageField : TortenexPageField
 
         AutomationProperties.SetAutomationId(ATComboBox, GetAutomationId());
         
-        ATComboBox.SetBinding(ItemsControl.ItemsSourceProperty, (BindingBase) itemsBinding);
-        ATComboBox.SetBinding(Selector.SelectedValueProperty, (BindingBase) PageFieldBinding);
+        ATComboBox.SetBinding(ItemsControl.ItemsSourceProperty, itemsBinding);
+        ATComboBox.SetBinding(Selector.SelectedValueProperty, PageFieldBinding);
         
         ATComboBox.SelectedValuePath = "Data.id";
         ATComboBox.ItemTemplate = Application.Current.Resources["CallDiscussionATTemplate"] as DataTemplate;
@@ -91,7 +91,7 @@ public class MedicalDiscussionATPageField : TortenexPageField
         };
         // The alert row, a red asterisk followed by the message, shows only while the view model
         // flags that the tactic relates to call objectives.
-        alert.SetBinding(UIElement.VisibilityProperty, (BindingBase)binding);
+        alert.SetBinding(UIElement.VisibilityProperty, binding);
 
         var required = new TextBlock
         {

@@ -32,7 +32,7 @@ public class MedicalDiscussionAccountField : TortenexPageField
         };
 
         ComboBox AccountsComboBox = new ComboBox();
-        AccountsComboBox.SetBinding(ItemsControl.ItemsSourceProperty, (BindingBase)ItemsBinding);
+        AccountsComboBox.SetBinding(ItemsControl.ItemsSourceProperty, ItemsBinding);
 
         // SelectedValuePath is set, and the selected value is bound to the discussion's account.
         AccountsComboBox.SelectedValuePath = "CallDiscussion.account__v";
@@ -41,7 +41,7 @@ public class MedicalDiscussionAccountField : TortenexPageField
             Mode = BindingMode.TwoWay,
             Path = new PropertyPath("CallDiscussion.account__v")
         };
-        AccountsComboBox.SetBinding(ComboBox.SelectedValueProperty, (BindingBase)SelectedBinding);
+        AccountsComboBox.SetBinding(ComboBox.SelectedValueProperty, SelectedBinding);
         AccountsComboBox.ItemTemplate = Application.Current.Resources["CallDiscussionProductTemplate"] as DataTemplate;
 
         AccountsComboBox.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];

@@ -41,7 +41,7 @@ public class MedicalDiscussionDetailGroupPageField : TortenexPageField
         ComboBox DetailGroupComboBox = new ComboBox();
         DetailGroupComboBox.Style = (Style)Application.Current.Resources[StaticConstants.PageFieldComboBoxStyle];
         AutomationProperties.SetAutomationId(DetailGroupComboBox, GetAutomationId());
-        DetailGroupComboBox.SetBinding(ItemsControl.ItemsSourceProperty, (BindingBase)detailGroupItemsBinding);
+        DetailGroupComboBox.SetBinding(ItemsControl.ItemsSourceProperty, detailGroupItemsBinding);
 
         Binding selectedBinding = new Binding
         {
@@ -49,7 +49,7 @@ public class MedicalDiscussionDetailGroupPageField : TortenexPageField
             Mode = BindingMode.TwoWay
         };
 
-        DetailGroupComboBox.SetBinding(Selector.SelectedItemProperty, (BindingBase)selectedBinding);
+        DetailGroupComboBox.SetBinding(Selector.SelectedItemProperty, selectedBinding);
 
         return DetailGroupComboBox;
     }

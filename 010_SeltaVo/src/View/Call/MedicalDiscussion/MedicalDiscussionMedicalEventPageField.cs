@@ -30,7 +30,7 @@ public class MedicalDiscussionMedicalEventPageField : TortenexLinkLabelMVVM
     {
         // Enablement follows the call's own medical_event__v through the EmptyToBoolean converter;
         // it falls back to true when the path can't resolve.
-        EnableBinding = new Binding { Path = new PropertyPath("CallReport.Call.medical_event__v"), Converter = (IValueConverter)new EmptyToBoolean(), FallbackValue = (object)true };
+        EnableBinding = new Binding { Path = new PropertyPath("CallReport.Call.medical_event__v"), Converter = new EmptyToBoolean(), FallbackValue = true };
     }
 
     protected override void popup_Closed(object sender, object e)

@@ -21,7 +21,7 @@ namespace SeltaVo.View.Call.MedicalDiscussion
     class MedicalDiscussionProdPageField : TortenexLinkLabelMVVM
     {
         private Binding _textBinding;
-        private static Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider MetadataProvider => (Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider)CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
+        private static Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider MetadataProvider => CommonServiceLocator.ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
         public MedicalDiscussionProdPageField(DescribeFieldConfig descr) : base(descr) { }
 
 

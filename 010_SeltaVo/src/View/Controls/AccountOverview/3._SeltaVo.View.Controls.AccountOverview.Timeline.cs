@@ -209,7 +209,7 @@ public sealed partial class Timeline : global::Microsoft.UI.Xaml.Controls.UserCo
 		if (_origSettings != null) {
 			_origSettings.Cleanup();
 		}
-		_origSettings = (global::SeltaVo.Model.MAccountOverviewLayout)_vm.Settings.Model.Clone((global::SeltaVo.Model.SObject)null);
+		_origSettings = (global::SeltaVo.Model.MAccountOverviewLayout)_vm.Settings.Model.Clone(null);
 	}
 
 	private void UserControl_Unloaded(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e) {

@@ -35,7 +35,7 @@ namespace SeltaVo.View.Controls.AccountOverview
 
         private void UpdateOnSections()
         {
-            (indicator as ListBox).ItemsSource = Sections;
+            indicator.ItemsSource = Sections;
         }
 
         public static readonly DependencyProperty CurrentIndicatorProperty =
@@ -62,11 +62,11 @@ namespace SeltaVo.View.Controls.AccountOverview
             // Because Sections feeds ItemsSource, the ItemsSource checks normally match the
             // Sections checks; they differ only if ItemsSource was replaced directly.
             if (Sections != null && CurrentIndicator != null && Sections.Contains(CurrentIndicator) &&
-                (indicator as ListBox).ItemsSource != null &&
-                (indicator as ListBox).ItemsSource is ObservableCollection<SectionNavigatorIndicator> &&
-                ((indicator as ListBox).ItemsSource as ObservableCollection<SectionNavigatorIndicator>).Contains(CurrentIndicator))
+                indicator.ItemsSource != null &&
+                indicator.ItemsSource is ObservableCollection<SectionNavigatorIndicator> &&
+                (indicator.ItemsSource as ObservableCollection<SectionNavigatorIndicator>).Contains(CurrentIndicator))
             {
-                (indicator as ListBox).SelectedItem = CurrentIndicator;
+                indicator.SelectedItem = CurrentIndicator;
 
                 // Neighbours are found by comparing Key, not by reference, so two entries with the
                 // same Key make the first match count as current.
@@ -174,9 +174,9 @@ namespace SeltaVo.View.Controls.AccountOverview
         private void indicator_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // A cleared selection leaves CurrentIndicator as it was.
-            if ((indicator as ListBox).SelectedItem != null)
+            if (indicator.SelectedItem != null)
             {
-                CurrentIndicator = (indicator as ListBox).SelectedItem as SectionNavigatorIndicator;
+                CurrentIndicator = indicator.SelectedItem as SectionNavigatorIndicator;
             }
         }
 

@@ -31,12 +31,12 @@ public sealed partial class CallChannelCtrl : UserControl
       vm.SelectedOption = null;
     if (vm.SelectedOption == null && !vm.ReadOnly)
       vm.IsCallChannelCtrlFlyoutOpen = true;
-    CallChannelValidateMessage.Register((object) this, new Action<bool>(this.OnCallChannelValidateMessage));
+    CallChannelValidateMessage.Register(this, new Action<bool>(this.OnCallChannelValidateMessage));
   }
 
   private void UserControl_Unloaded(object sender, RoutedEventArgs e)
   {
-    CallChannelValidateMessage.UnRegister((object) this, new Action<bool>(this.OnCallChannelValidateMessage));
+    CallChannelValidateMessage.UnRegister(this, new Action<bool>(this.OnCallChannelValidateMessage));
   }
 
   private void OnCallChannelValidateMessage(bool valid)

@@ -49,7 +49,7 @@ public sealed partial class VAccountAttendeeHub : UserControl
     // VMAccountAttendeeHub the buttons get no commands.
     if (this.DataContext is VMAccountAttendeeHub attendeeHub)
     {
-      this.TwoButtonControl.PositiveCmd = new CommunityToolkit.Mvvm.Input.RelayCommand((Action) (() =>
+      this.TwoButtonControl.PositiveCmd = new CommunityToolkit.Mvvm.Input.RelayCommand(() =>
       {
         // When removing attendees would affect action items, the user must confirm first;
         // cancelling does nothing and the hub stays open.
@@ -58,14 +58,14 @@ public sealed partial class VAccountAttendeeHub : UserControl
           // The plural label of action items is used in the message, falling back to the raw
           // object name when metadata has no label.
           string message = SeltaVo.Localization.CoreMessageManager.FormatAlertToRefreshListCriteriaMessage(CommonServiceLocator.ServiceLocator.Current.GetInstance<IMetadataProvider>().GetDescribeObjectResult("action_item__v")?.LabelPlural ?? "action_item__v");
-          new TortenexWarningContinueCancel(SeltaVo.Localization.VaultCrmCommonMessageManager.RemoveMessage, message, (RoutedEventHandler) ((_, _) =>
+          new TortenexWarningContinueCancel(SeltaVo.Localization.VaultCrmCommonMessageManager.RemoveMessage, message, (_, _) =>
           {
             attendeeHub.OnAccountAttendeesDoneButtonClicked();
             attendeeHub.Parent.OnAttendeeDialogComplete(true);
             if (!(this.Parent is Popup parent))
               return;
             parent.IsOpen = false;
-          }), (RoutedEventHandler) ((_, _) => {})).Show(sender);
+          }, (_, _) => {}).Show(sender);
         }
         else
         {
@@ -75,8 +75,8 @@ public sealed partial class VAccountAttendeeHub : UserControl
             return;
           parent.IsOpen = false;
         }
-      }));
-      this.TwoButtonControl.NegativeCmd = new CommunityToolkit.Mvvm.Input.RelayCommand((Action) (() =>
+      });
+      this.TwoButtonControl.NegativeCmd = new CommunityToolkit.Mvvm.Input.RelayCommand(() =>
       {
         // Cancel also reports completion to the parent but skips
         // OnAccountAttendeesDoneButtonClicked, so selections are not applied.
@@ -84,7 +84,7 @@ public sealed partial class VAccountAttendeeHub : UserControl
         if (!(this.Parent is Popup parent))
           return;
         parent.IsOpen = false;
-      }));
+      });
     }
     // Sized to the full window so the hub fills the screen when shown.
     this.Height = SeltaVo.App.Window.Bounds.Height;

@@ -104,7 +104,7 @@ namespace SeltaVo.View.Controls.Call
         private void Who_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ComboBox cb = (sender as ComboBox);
-            VMFollowup item = (cb as FrameworkElement).DataContext as VMFollowup;
+            VMFollowup item = cb.DataContext as VMFollowup;
             if (item is null)
             {
                 return;
@@ -134,7 +134,7 @@ namespace SeltaVo.View.Controls.Call
             {
                 return;
             }
-            VMFollowup item = (vusctrl as FrameworkElement).DataContext as VMFollowup;
+            VMFollowup item = vusctrl.DataContext as VMFollowup;
             if(item is not null)
             {
                 // The date is copied by hand here and not bound.

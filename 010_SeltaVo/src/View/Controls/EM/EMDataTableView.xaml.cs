@@ -1528,7 +1528,7 @@ public sealed partial class EMDataTableView : UserControl
         {
             col.IsSortAscending = col == column
                 ? isAscending
-                : (bool?)null;
+                : null;
         }
 
         UpdateSortIndicators();

@@ -195,7 +195,7 @@ namespace SeltaVo.View.Controls.ProductRatings
         private void UpdateMetrics(NumericControl tb)
         {
             // value is null if there's a validation error ("not a valid number") or "Clear" was clicked
-            Metrics metrics = ((FrameworkElement)tb).DataContext as Metrics;
+            Metrics metrics = tb.DataContext as Metrics;
 
             if ((metrics is not null) &&
                 this.MetricName.IsSomething())

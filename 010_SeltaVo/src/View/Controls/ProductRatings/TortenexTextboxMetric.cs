@@ -84,7 +84,7 @@ namespace SeltaVo.View.Controls.ProductRatings
                         newValue = textBox.Text;
                     }
                     // The old value is read before SetValue so the change log records both sides.
-                    var oldValue = viewMetrics.Metric.GetValue(MetricName) as object;
+                    var oldValue = viewMetrics.Metric.GetValue(MetricName);
                     viewMetrics.Metric.SetValue(MetricName, newValue);
                     viewMetrics.Metric.AddModifiedField(MetricName, oldValue , newValue);
                 }

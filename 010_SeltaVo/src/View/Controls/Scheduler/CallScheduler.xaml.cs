@@ -114,7 +114,7 @@ public sealed partial class CallScheduler
 		foreach (MAccount account in dataService.GetSObjects().OrderBy(x => (x as MAccount).LookupSortName))
 		{
 			String preferredAccountName = "";
-			MAccount acc = account as MAccount;
+			MAccount acc = account;
 			var tsfs = (account.GetChild("tsf__vr")).OrderBy(x => (x as MTSF).territory_name__v);
 			//Sort address based on id descending
 			account.GetChild("address__vr")

@@ -109,7 +109,7 @@ namespace SeltaVo.View.Controls.Scheduler
             }
             // Example: a 09:00 start with duration 45 gives "09:00 - 09:45" in the culture's short
             // time pattern.
-            DateTime EndTime = data.StartTime.AddMinutes((double)duration);
+            DateTime EndTime = data.StartTime.AddMinutes(duration);
             return LocalizationUtils.DateToString(data.StartTime, LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern) + " - " + LocalizationUtils.DateToString(EndTime, LocalizationUtils.Culture.DateTimeFormat.ShortTimePattern);
         }
     }

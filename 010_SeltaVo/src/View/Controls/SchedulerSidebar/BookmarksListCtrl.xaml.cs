@@ -62,7 +62,7 @@ public sealed partial class BookmarksListCtrl : UserControl
   #region Bookmark Metadata
   public static global::Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult BookmarkMetadata
   {
-    get => ((Tortenex.CrmDesktop.Common.Interfaces.Providers.IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("bookmark__v", null);
+    get => _metadataProvider.GetDescribeObjectResult("bookmark__v", null);
   }
 
   /// <summary>

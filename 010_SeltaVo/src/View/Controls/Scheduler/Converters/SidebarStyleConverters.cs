@@ -117,7 +117,7 @@ namespace SeltaVo.View.Controls.Scheduler.Converters
                 }
             }
 
-            return (int)0;
+            return 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)
@@ -146,7 +146,7 @@ namespace SeltaVo.View.Controls.Scheduler.Converters
 
             }
 
-            return (int)0;
+            return 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)
