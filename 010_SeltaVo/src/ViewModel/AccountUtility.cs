@@ -168,7 +168,7 @@ namespace SeltaVo.ViewModel
 
         private bool getChildTerritoryNames(string territoryId, ref List<String> childTerritories, HashSet<string> visitedIds)
         {
-            var cmd = ((SQLiteConnection)ServiceLocator.Current.GetInstance<IDbConnectionProvider>().SqliteConn).CreateCommand();
+            var cmd = ServiceLocator.Current.GetInstance<IDbConnectionProvider>().SqliteConn.CreateCommand();
             cmd.CommandText = QueryService.GetChildTerritoriesQueryText(territoryId);
             SQLiteDataReader reader = null;
             bool hasData = false;
@@ -237,7 +237,7 @@ namespace SeltaVo.ViewModel
             {
                 // A null describe result skips that object entirely, leaving it out of both
                 // sobjects and descrFields.
-                DescribeObjectResult result = ((Tortenex.CrmDesktop.Common.Interfaces.Providers.IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult(sobjectName, null);
+                DescribeObjectResult result = _metadataProvider.GetDescribeObjectResult(sobjectName, null);
 
                 if (result != null)
                 {

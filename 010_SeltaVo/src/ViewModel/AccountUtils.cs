@@ -410,7 +410,7 @@ namespace SeltaVo.ViewModel
                         if (reader.Read())
                         {
                             // Stays empty when the account is not found or the query fails.
-                            recordType = (String)reader.ValString(0);
+                            recordType = reader.ValString(0);
                         }
                     }
                 }

@@ -15,7 +15,7 @@ namespace SeltaVo.ViewModel
 
         public Object Target
         {
-            get { return (Object)GetValue(TargetProperty); }
+            get { return GetValue(TargetProperty); }
             set { SetValue(TargetProperty, value); }
         }
     }

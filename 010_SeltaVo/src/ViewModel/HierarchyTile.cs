@@ -464,7 +464,7 @@ namespace SeltaVo.ViewModel
             {
                 IsAddAccountVisible = false;
                 _isMakePrimaryVisible = false;
-                var account = Model as MAccount;
+                var account = Model;
                 if (account != null)
                 {
                     var centeredAccount = _centeredAccountVM?.Model as MAccount;

@@ -643,7 +643,7 @@ namespace SeltaVo.ViewModel
                                 {
                                     orderedList.Add(lastParent);
                                 }
-                                lastParent = new MyAccounts.AccountDetail(acct, (MAddress)null, tsf);
+                                lastParent = new MyAccounts.AccountDetail(acct, null, tsf);
                                 hasChildren = true;
                             }
                         }
@@ -670,7 +670,7 @@ namespace SeltaVo.ViewModel
                     // default in no children
                     if (!hasChildren)
                     {
-                        lastParent = new MyAccounts.AccountDetail(acct, (MAddress)null, null);
+                        lastParent = new MyAccounts.AccountDetail(acct, null, null);
                     }
 
                     if (lastParent != null)

@@ -146,7 +146,7 @@ namespace SeltaVo.ViewModel
         /// <summary>
         /// Starts mostly transparent; the list is expected to be made opaque once data is shown.
         /// </summary>
-        private double _accountListOpacity = (double)0.1;
+        private double _accountListOpacity = 0.1;
         public double AccountListOpacity
         {
             get => _accountListOpacity;

@@ -3021,7 +3021,7 @@ namespace SeltaVo.ViewModel
         {
             if (this.Model != null)
             {
-                ((TortenexObservableObject)this.Model).Cleanup();
+                this.Model.Cleanup();
             }
             CleanupRxDisposables();
             base.Cleanup();

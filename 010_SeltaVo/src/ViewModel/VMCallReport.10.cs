@@ -376,7 +376,7 @@ namespace SeltaVo.ViewModel
 			// default discussion type.
 			string objectTypeApiNameById = MetadataProvider.GetObjectTypeApiNameById(_call.object_type__v, "call2__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.O);
 			string text = MetadataProvider.GetObjectTypeIdByApi(objectTypeApiNameById, "call2_discussion__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.O);
-			global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType objectTypeById = ((Tortenex.CrmDesktop.Common.Interfaces.Providers.IMetadataProviderCommon)MetadataProvider).GetObjectTypeById(text, "call2_discussion__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.RPRL);
+			global::Metadata.SeltaVo.Metadata.VaultObject.ObjectType objectTypeById = MetadataProvider.GetObjectTypeById(text, "call2_discussion__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.RPRL);
 			if (string.IsNullOrWhiteSpace(text) || objectTypeById == null)
 			{
 				text = MetadataProvider.GetDefaultObjectTypeId("call2_discussion__v", true);

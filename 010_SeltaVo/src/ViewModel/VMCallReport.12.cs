@@ -99,7 +99,7 @@ namespace SeltaVo.ViewModel
                 {
                     try
                     {
-                        if ((System.Nullable<Decimal>)eadc.Expense.amount__v != null)
+                        if (eadc.Expense.amount__v != null)
                         {
                             eadc.StrAmount = ((Decimal)eadc.Expense.amount__v).ToString("n2", LocalizationUtils.Culture);
                         }
@@ -274,7 +274,7 @@ namespace SeltaVo.ViewModel
                 {
                     try
                     {
-                        if ((System.Nullable<Decimal>)eadc.Expense.amount__v != null)
+                        if (eadc.Expense.amount__v != null)
                         {
                             eadc.StrAmount = ((Decimal)eadc.Expense.amount__v).ToString("n2", LocalizationUtils.Culture);
                         }
@@ -313,7 +313,7 @@ namespace SeltaVo.ViewModel
                 {
                     try
                     {
-                        if ((System.Nullable<Decimal>)eadc.Expense.amount__v != null)
+                        if (eadc.Expense.amount__v != null)
                         {
                             eadc.StrAmount = ((Decimal)eadc.Expense.amount__v).ToString("n2", LocalizationUtils.Culture);
                         }

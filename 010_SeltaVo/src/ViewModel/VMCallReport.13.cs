@@ -210,10 +210,10 @@ namespace SeltaVo.ViewModel
                         // of the date fields must be on the edit layout.
                         if (MetadataProvider.IsFieldOnEditLayout(
                                 "call2__v",
-                                ((SObject) _call).object_type__v, "call_date__v") ||
+                                _call.object_type__v, "call_date__v") ||
                             MetadataProvider.IsFieldOnEditLayout(
                                 "call2__v",
-                                ((SObject) _call).object_type__v, "call_datetime__v"))
+                                _call.object_type__v, "call_datetime__v"))
 
                         {
                             return true;
@@ -263,7 +263,7 @@ namespace SeltaVo.ViewModel
                 {
                     if (detail.Product.require_discussion__v == "yes__v" && !RequireDiscussionExist(detail, _callDiscussions))
                     {
-                        productNames.Add(((SObject)detail.Product).name__v);
+                        productNames.Add(detail.Product.name__v);
                         isErrorFound = true;
                     }
                 }

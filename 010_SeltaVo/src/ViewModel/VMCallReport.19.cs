@@ -559,7 +559,7 @@ public partial class VMCallReport : VMBase, IEmailReceiptVM, ICallReportForRemot
             {
                 return _remoteMeetingSvc;
             }
-            DescribeObjectResult descRes = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("remote_meeting__v");
+            DescribeObjectResult descRes = MetadataProvider.GetDescribeObjectResult("remote_meeting__v");
             if (descRes == null)
             {
                 return null;

@@ -103,7 +103,7 @@ namespace SeltaVo.ViewModel
 
             // Query Calls clickstream if we track clickstream
             
-            var callClickStreamsObjectDescribe = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("call_clickstream__v");
+            var callClickStreamsObjectDescribe = MetadataProvider.GetDescribeObjectResult("call_clickstream__v");
             if (callClickStreamsObjectDescribe != null)
             {
                 var dataService = DataServiceFactory.GetInstance();
@@ -744,7 +744,7 @@ namespace SeltaVo.ViewModel
                 }
                 else
                 {
-                    return ((IMetadataProviderCommon)MetadataProvider).GetObjectTypeById(_call.object_type__v, "call2__v")?.Label;
+                    return MetadataProvider.GetObjectTypeById(_call.object_type__v, "call2__v")?.Label;
                 }
             }
         }

@@ -339,7 +339,7 @@ namespace SeltaVo.ViewModel
 
       if (terrName != null)
       {
-        var tsf = (MChildAccountTSF)RepoTSF.GetChildAccountTSFRow(terrName, Model.id);
+        var tsf = RepoTSF.GetChildAccountTSFRow(terrName, Model.id);
         if (tsf != null)
         {
           Dictionary<string, object> additionalFields = null;

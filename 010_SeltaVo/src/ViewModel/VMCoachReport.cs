@@ -352,7 +352,7 @@ namespace SeltaVo.ViewModel
         {
             if (sender is object)
             {
-                var menuButton = sender as Microsoft.UI.Xaml.Controls.Button;
+                var menuButton = sender;
                 // The edit button's DataContext is the ActionItem built in BuildVMActionFlyout,
                 // and its ActionTag holds the row to open.
                 var ai = (menuButton?.DataContext) as ActionItem;

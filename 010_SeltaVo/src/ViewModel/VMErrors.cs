@@ -1293,7 +1293,7 @@ namespace SeltaVo.ViewModel
             if (sender != null)
             {
                 Button btn = sender;
-                var senderTag = (sender as Button).Tag;
+                var senderTag = sender.Tag;
 
                 var errInfo = senderTag as ErrorInfo;
                 if (errInfo != null)
@@ -1317,7 +1317,7 @@ namespace SeltaVo.ViewModel
             if (sender != null)
             {
                 Button btn = sender;
-                var senderTag = (sender as Button).Tag;
+                var senderTag = sender.Tag;
                 var errInfo = senderTag as ErrorInfo;
                 if (errInfo != null)
                 {
@@ -1339,7 +1339,7 @@ namespace SeltaVo.ViewModel
         {
             if (sender is Button)
             {
-                var senderDataContext = (sender as Button).DataContext;
+                var senderDataContext = sender.DataContext;
 
                 var actionItem = senderDataContext as ActionItem;
                 if (actionItem != null)
@@ -1367,7 +1367,7 @@ namespace SeltaVo.ViewModel
             if (sender != null)
             {
                 Button btn = sender;
-                var senderTag = (sender as Button).Tag;
+                var senderTag = sender.Tag;
 
                 var errInfo = senderTag as ErrorInfo;
                 if (errInfo != null)

@@ -171,7 +171,7 @@ namespace SeltaVo.ViewModel
         {
             base.InitDataService();
 
-            var objDesc = (MetadataProvider as IMetadataProviderCommon).GetDescribeObjectResult(
+            var objDesc = MetadataProvider.GetDescribeObjectResult(
                 Model2.ObjectName.MultichannelActivityLine);
             if (objDesc != null)
             {

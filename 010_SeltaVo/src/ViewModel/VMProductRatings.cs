@@ -685,7 +685,7 @@ public class VMProductRatings: TortenexObservableObject
         // bindings fall back to direct properties.
         if (_productToMetric.Values.Count > 0)
         {
-            _customFields = ((SObject)_productToMetric.Values.First()).CustomFields.Keys.ToList();
+            _customFields = _productToMetric.Values.First().CustomFields.Keys.ToList();
         }
         else
         {

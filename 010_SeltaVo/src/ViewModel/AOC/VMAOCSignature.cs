@@ -637,7 +637,7 @@ namespace SeltaVo.ViewModel.AOC
                 extNumVm.AllowNegativeNumber = false;
                 extNumVm.LabelBox = param.AOCItem.u_m__v;
                 extNumVm.LabelCase = MessageManager.getMessageCatalogWithDefault("CASE", "SAMPLES_MGMT", "Case");
-                extNumVm.ValueNumber = param.AOCItem.received_quantity__v.HasValue ? param.AOCItem.received_quantity__v.Value : (decimal?)null;
+                extNumVm.ValueNumber = param.AOCItem.received_quantity__v.HasValue ? param.AOCItem.received_quantity__v.Value : null;
 
                 string quantityPerCase = MessageManager.getMessageCatalogWithDefault("QUANTITY_PER_CASE", "SAMPLES_MGMT", "({0} per case)");
                 extNumVm.LabelCaseSecondary = String.Format(quantityPerCase, param.Product.quantity_per_case__v.Value);
@@ -648,7 +648,7 @@ namespace SeltaVo.ViewModel.AOC
             {
                 extNumVm.KeypadType = View.Controls.ExtCtrNumber.ExtCtrNumberType.Integer;
                 extNumVm.AllowNegativeNumber = false;
-                extNumVm.ValueNumber = param.AOCItem.received_quantity__v.HasValue ? param.AOCItem.received_quantity__v.Value : (decimal?)null;
+                extNumVm.ValueNumber = param.AOCItem.received_quantity__v.HasValue ? param.AOCItem.received_quantity__v.Value : null;
             }
 
             var vm = new View.Controls.GeneralQuantityControl(extNumVm, param);

@@ -108,7 +108,7 @@ namespace SeltaVo.ViewModel.Account
         /// <summary>
         /// Always the zero state of eObjectState.
         /// </summary>
-        public SeltaVo.Metadata.eObjectState VMState => (SeltaVo.Metadata.eObjectState)0;
+        public SeltaVo.Metadata.eObjectState VMState => 0;
 
         public string GetNavTitle()
         {

@@ -217,7 +217,7 @@ public class VMProfilingSheet: VMBase
     {
         return value switch
         {
-            int or long or float or double or decimal => (IComparable)Convert.ToDecimal(value),
+            int or long or float or double or decimal => Convert.ToDecimal(value),
             _ => value as IComparable
         };
     }

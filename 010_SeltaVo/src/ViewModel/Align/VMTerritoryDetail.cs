@@ -1007,7 +1007,7 @@ namespace SeltaVo.ViewModel.Align
         private void appendItem(IChallengableObject item, StringBuilder messageBody) {
             if (item is MTerritoryAssignment)
             {
-                var alignedData = (IDictionary<string, object>)(item as MTerritoryAssignment).AlignedData;
+                var alignedData = (item as MTerritoryAssignment).AlignedData;
                 // Accounts without an address field write an empty address, so the two "; "
                 // separators stay in place.
                 var address = alignedData.ContainsKey("address__aln_name__v") ? alignedData["address__aln_name__v"] : string.Empty;

@@ -476,7 +476,7 @@ namespace SeltaVo.ViewModel.Align
             }
 
             IEnumerable<object> values = ParentVM.TerritoryAssignmentsData.AlignedObjects
-                .Select(x => ((IDictionary<string, object>)x.AlignedData)[alignField.name])
+                .Select(x => x.AlignedData[alignField.name])
                 .Distinct()
                 .OrderBy(y => y);
 

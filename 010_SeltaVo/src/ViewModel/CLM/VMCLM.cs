@@ -533,7 +533,7 @@ namespace SeltaVo.ViewModel.CLM
             HashSet<string> findSet = new HashSet<string>();
             foreach (CallKeyMessage callClmKeyMsg in callCLMKeyMessages)
             {
-                var keyMessage = callClmKeyMsg.KeyMessage as LogicalKeyMessage;
+                var keyMessage = callClmKeyMsg.KeyMessage;
                 var userProducts = keyMessage?.UserProducts;
                 if (userProducts is not null)
                 {
@@ -647,7 +647,7 @@ namespace SeltaVo.ViewModel.CLM
             {
                 try
                 {
-                    var recordType = (GetMetadataProvider() as IMetadataProviderCommon).GetObjectTypeById(parameters["object_type__v"] as string ?? string.Empty, "call2__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.CreatablePrivilege);
+                    var recordType = GetMetadataProvider().GetObjectTypeById(parameters["object_type__v"] as string ?? string.Empty, "call2__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.CreatablePrivilege);
                     ShowRecordTypeConfirmation(recTypeConfirmationPlacementTarget, recordType.Label, (s, a) =>
                     {
                         try
@@ -718,7 +718,7 @@ namespace SeltaVo.ViewModel.CLM
                     // type popup is part of this flow; otherwise only the location is confirmed.
                     if (parameters.ContainsKey(RecordTypeSelectorPopupParam) && parameters.ContainsKey("object_type__v"))
                     {
-                        var recordType = (GetMetadataProvider() as IMetadataProviderCommon).GetObjectTypeById(parameters["object_type__v"] as string ?? string.Empty, "call2__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.CreatablePrivilege);
+                        var recordType = GetMetadataProvider().GetObjectTypeById(parameters["object_type__v"] as string ?? string.Empty, "call2__v", Tortenex.CrmDesktop.Common.Interfaces.Core.ObjectTypeFilter.CreatablePrivilege);
                         callReportRecordTypeLabel = string.Format(MessageManager.getMessageCatalogWithDefault("CONFIRM_RECORD_TYPE_AND_LOCATION", MessageCatalogConstants.MSG_CAT_COMMON, "You have selected the \"{0}\" record type and the \"{1}\" location"), recordType.Label, location.name__v);
                     }
                     else
@@ -1454,8 +1454,8 @@ namespace SeltaVo.ViewModel.CLM
         public static bool IsClmEnabled()
         {
             var metadataProvider = GetMetadataProvider();
-            if ((metadataProvider as IMetadataProviderCommon).GetDescribeObjectResult("clm_presentation__v", null) == null
-                || (metadataProvider as IMetadataProviderCommon).GetDescribeObjectResult("clm_presentation_slide__v", null) == null)
+            if (metadataProvider.GetDescribeObjectResult("clm_presentation__v", null) == null
+                || metadataProvider.GetDescribeObjectResult("clm_presentation_slide__v", null) == null)
             {
                 return false;
             }

@@ -755,7 +755,7 @@ namespace SeltaVo.ViewModel.Call
             result.Removable = true;
             MAddress address = null;
 
-            List<MAddress> addresses = ((SObject)obj).GetChild("address__vr").OfType<MAddress>().ToList();
+            List<MAddress> addresses = obj.GetChild("address__vr").OfType<MAddress>().ToList();
             // Sorting by id in descending order makes the last-resort address the one with the
             // highest id.
             addresses.Sort(SObject.CompareByIdDesc);

@@ -2190,7 +2190,7 @@ namespace SeltaVo.ViewModel.Call
             {
                 service.SelectFields.Add(item.Name);
             }
-            service.Save((ICollection<Model.SObject>)MIFsToSave);
+            service.Save(MIFsToSave);
         }
 
         private void UpdateUnseletedCallObjectives(List<Model.SObject> child, List<Model.SObject> savedCOs)
@@ -2427,7 +2427,7 @@ namespace SeltaVo.ViewModel.Call
         /// <returns>TRUE if any account tactic callobjectives were disassociated and need to be saved.</returns>
         internal bool RemoveAnyCallObjectivesRelatedToAccountTactics(HashSet<String> validTacticIds)
         {
-            if (((Model.MCall)this.Call)?.Children == null || !((Model.MCall)this.Call).Children.TryGetValue("call_objectives__vr", out var callObjectives))
+            if (this.Call?.Children == null || !this.Call.Children.TryGetValue("call_objectives__vr", out var callObjectives))
             {  // all child records are MCallObjective's by definition
                 return false;
             }

@@ -83,11 +83,11 @@ namespace SeltaVo.ViewModel.Call
       bool flag2 = TortenexSettings.GetSetting("mccp_enable_goals_rem__v", "multichannel_settings__v") == "1";
       // With no setting the list holds one empty string, so Contains can only match a record type
       // whose ApiName is empty.
-      string[] source = TortenexSettings.GetTextWithDefault("mccp_disable_call_widget__v", (string) null, "multichannel_settings__v") != null ? TortenexSettings.GetTextWithDefault("mccp_disable_call_widget__v", (string) null, "multichannel_settings__v").Split(';') : new string[1]
+      string[] source = TortenexSettings.GetTextWithDefault("mccp_disable_call_widget__v", null, "multichannel_settings__v") != null ? TortenexSettings.GetTextWithDefault("mccp_disable_call_widget__v", null, "multichannel_settings__v").Split(';') : new string[1]
       {
         ""
       };
-      ObjectType objectTypeById = ((IMetadataProviderCommon) this._metadataProvider).GetObjectTypeById(this.CallData.RecordTypeId, "call2__v");
+      ObjectType objectTypeById = this._metadataProvider.GetObjectTypeById(this.CallData.RecordTypeId, "call2__v");
       int num;
       // The section is hidden when neither feature is on, when this call's record type is listed
       // in the disable setting, or when the call has no account or call record.
@@ -117,7 +117,7 @@ namespace SeltaVo.ViewModel.Call
       this.DetailProducts.Clear();
       if (!this._metadataProvider.IsDetailGroupEnabled())
       {
-        VMDetailProducts vmDetailProducts = this.initVMDetailProducts((IEnumerable<CallProduct>) this.CallData.DetailProducts);
+        VMDetailProducts vmDetailProducts = this.initVMDetailProducts(this.CallData.DetailProducts);
         this.DetailProducts.Add(vmDetailProducts);
       }
       else
@@ -125,11 +125,11 @@ namespace SeltaVo.ViewModel.Call
         // Groups are ordered by their MProduct key and products within a group by MProduct, so
         // both rely on MProduct's default comparer. Products with no group fall into a null-keyed
         // group.
-        foreach (IGrouping<MProduct, CallProduct> grouping in this.CallData.DetailProducts.GroupBy<CallProduct, MProduct>((Func<CallProduct, MProduct>) (x => x.Product.ProductGroup)).OrderBy<IGrouping<MProduct, CallProduct>, MProduct>((Func<IGrouping<MProduct, CallProduct>, MProduct>) (x => x.Key)))
+        foreach (IGrouping<MProduct, CallProduct> grouping in this.CallData.DetailProducts.GroupBy<CallProduct, MProduct>(x => x.Product.ProductGroup).OrderBy<IGrouping<MProduct, CallProduct>, MProduct>(x => x.Key))
         {
-          VMDetailProducts vmDetailProducts = this.initVMDetailProducts((IEnumerable<CallProduct>) grouping.OrderBy<CallProduct, MProduct>((Func<CallProduct, MProduct>) (x => x.Product)));
+          VMDetailProducts vmDetailProducts = this.initVMDetailProducts(grouping.OrderBy<CallProduct, MProduct>(x => x.Product));
           // The null-keyed group gets the catalog "Common" label and no DetailGroupId.
-          if ((object) grouping.Key == null)
+          if (grouping.Key == null)
           {
             vmDetailProducts.DetailGroupLabel = MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_COMMON_COMMON, MessageCatalogConstants.MSG_CAT_COMMON, "Common");
           }
@@ -163,9 +163,9 @@ namespace SeltaVo.ViewModel.Call
       }
       return new VMDetailProducts()
       {
-        Products = list1.Concat<CallProduct>((IEnumerable<CallProduct>) list2).ToList<CallProduct>(),
+        Products = list1.Concat<CallProduct>(list2).ToList<CallProduct>(),
         VMCallData = this.CallData,
-        Parent = (object) this
+        Parent = this
       };
     }
 
@@ -180,7 +180,7 @@ namespace SeltaVo.ViewModel.Call
           detailProduct.PriorityInCall = 0;
           // A product counts as selected when any CallDetail has the same ProductKey; only the
           // first match supplies the priority.
-          CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (y => y.Product.ProductKey == detailProduct.Product.ProductKey));
+          CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>(y => y.Product.ProductKey == detailProduct.Product.ProductKey);
           if (callDetail != null)
           {
             detailProduct.IsSelected = true;
@@ -203,11 +203,11 @@ namespace SeltaVo.ViewModel.Call
     {
       if (detail.Detail.type__v == "paper_detail__v")
       {
-        ((SObject) detail.Detail).IsDeleted = true;
-        ((Collection<CallDetail>) this.CallData.CallDetails).Remove(detail);
+        detail.Detail.IsDeleted = true;
+        this.CallData.CallDetails.Remove(detail);
       }
       // Product keys still detailed after the removal; blank keys are skipped.
-      HashSet<string> detailProdKey = this.CallData.CallDetails.Where<CallDetail>((Func<CallDetail, bool>) (x => x.Product.ProductKey.IsSomething())).Select<CallDetail, string>((Func<CallDetail, string>) (x => x.Product.ProductKey)).ToHashSet<string>();
+      HashSet<string> detailProdKey = this.CallData.CallDetails.Where<CallDetail>(x => x.Product.ProductKey.IsSomething()).Select<CallDetail, string>(x => x.Product.ProductKey).ToHashSet<string>();
       using (IEnumerator<VMKeyMessage> enumerator = this.CallData.KeyMessages.GetEnumerator())
       {
         while (enumerator.MoveNext())
@@ -215,10 +215,10 @@ namespace SeltaVo.ViewModel.Call
           VMKeyMessage keyMessage = enumerator.Current;
           // A key message tied to products is deselected and its CallKeyMessage dropped once none
           // of its products is still detailed. Messages with no products are left alone.
-          if (((LogicalObjectBase) keyMessage.KeyMessage).HasProducts() && ((IEnumerable<MProduct>) ((LogicalObjectBase) keyMessage.KeyMessage).UserProducts).All<MProduct>((Func<MProduct, bool>) (x => !detailProdKey.Contains(x.ProductKey))))
+          if (keyMessage.KeyMessage.HasProducts() && keyMessage.KeyMessage.UserProducts.All<MProduct>(x => !detailProdKey.Contains(x.ProductKey)))
           {
             keyMessage.Selected = false;
-            CallKeyMessage callKeyMessage = this.CallData.CallKeyMessages.FirstOrDefault<CallKeyMessage>((Func<CallKeyMessage, bool>) (x => x.KeyMessage.KeyMessageId == keyMessage.KeyMessage.KeyMessageId));
+            CallKeyMessage callKeyMessage = this.CallData.CallKeyMessages.FirstOrDefault<CallKeyMessage>(x => x.KeyMessage.KeyMessageId == keyMessage.KeyMessage.KeyMessageId);
             if (callKeyMessage != null)
               this.CallData.CallKeyMessages.Remove(callKeyMessage);
           }
@@ -260,7 +260,7 @@ namespace SeltaVo.ViewModel.Call
         foreach (CallProduct detailProduct2 in detailProduct1.Products)
         {
           CallProduct detailProduct = detailProduct2;
-          CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (y => y.Product.ProductKey == detailProduct.Product.ProductKey));
+          CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>(y => y.Product.ProductKey == detailProduct.Product.ProductKey);
           if (callDetail != null && detailProduct.Product.product_type__v != "detail_topic__v")
             detailProduct.IsDetailProductReadOnly = this.IsDetailProductCLMDetail(detailProduct.Product.ProductKey);
         }
@@ -324,12 +324,12 @@ namespace SeltaVo.ViewModel.Call
     {
       foreach (VMCallDiscussion callDisucssions in this.CallData.CallDisucssions)
       {
-        if (callDisucssions.Discussion.product__v == ((SObject) product.Product).id)
+        if (callDisucssions.Discussion.product__v == product.Product.id)
         {
           string accountTacticId = callDisucssions.Discussion.account_tactic__v;
           if (!string.IsNullOrEmpty(accountTacticId))
           {
-            VMCallObjectiveInCallReport objectiveInCallReport = this.CallData.CallObjectives.FirstOrDefault<VMCallObjectiveInCallReport>((Func<VMCallObjectiveInCallReport, bool>) (x => x.Objective.account_tactic__v == accountTacticId));
+            VMCallObjectiveInCallReport objectiveInCallReport = this.CallData.CallObjectives.FirstOrDefault<VMCallObjectiveInCallReport>(x => x.Objective.account_tactic__v == accountTacticId);
             if (objectiveInCallReport != null)
               return true;
           }
@@ -360,7 +360,7 @@ namespace SeltaVo.ViewModel.Call
     /// </summary>
     public void AddDetailProduct(CallProduct item, bool addDiscussion = true)
     {
-      this.CallData.SelectDetailProducts((IList<CallProduct>) new List<CallProduct>()
+      this.CallData.SelectDetailProducts(new List<CallProduct>()
       {
         item
       });
@@ -379,7 +379,7 @@ namespace SeltaVo.ViewModel.Call
     /// </summary>
     public void RemoveDetailProduct(CallProduct item, bool updateDetailProducts = true)
     {
-      CallDetail detail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (x => x.Product.ProductKey == item.Product.ProductKey));
+      CallDetail detail = this.CallData.CallDetails.FirstOrDefault<CallDetail>(x => x.Product.ProductKey == item.Product.ProductKey);
       if (detail != null)
         this.RemoveDetail(detail);
       if (updateDetailProducts)
@@ -397,7 +397,7 @@ namespace SeltaVo.ViewModel.Call
       if (callProduct == null)
         return;
       callProduct.IsSelected = true;
-      CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>((Func<CallDetail, bool>) (y => y.Product.ProductKey == callProduct.Product.ProductKey));
+      CallDetail callDetail = this.CallData.CallDetails.FirstOrDefault<CallDetail>(y => y.Product.ProductKey == callProduct.Product.ProductKey);
       if (callDetail != null)
         callProduct.PriorityInCall = callDetail.Detail.detail_priority__v;
       this.RaiseChangeSelectedProductsCount();
@@ -424,13 +424,13 @@ namespace SeltaVo.ViewModel.Call
       {
         // Created on first access and reused afterwards. The search modal gets this instance as
         // ChildViewModel.
-        return this._addOtherCommand ?? (this._addOtherCommand = new RelayCommand((Action) (() =>
+        return this._addOtherCommand ?? (this._addOtherCommand = new RelayCommand(() =>
         {
           IMediaLibraryRootVMCommon service = ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>();
           VMSearchCallDetailProducts instance = ServiceLocator.Current.GetInstance<VMSearchCallDetailProducts>();
           instance.ChildViewModel = this;
-          ((IModalHost) service).ShowModal((IModalVM) instance);
-        })));
+          service.ShowModal(instance);
+        }));
       }
     }
   }

@@ -77,7 +77,7 @@ namespace SeltaVo.ViewModel.Call
             disccallproduct = RepoCallReports.GetCallProduct(Discussion.detail_group__v, Discussion.product__v);
             // Setting Product runs its setter on the copy, which rewrites the copy's
             // product_map__v from its own picklist dictionary.
-            copy.Product = disccallproduct as MProduct;
+            copy.Product = disccallproduct;
             // Marked Create so the copy is treated as a new record.
             copy.VMState = eObjectState.Create;
             // The error and field dictionaries are new containers holding the same value objects

@@ -204,7 +204,7 @@ namespace SeltaVo.ViewModel.Call
             }
             var parsableAmount = decimal.TryParse(amount, System.Globalization.NumberStyles.Currency,
                 LocalizationUtils.Culture, out var decimalAmount);
-            return parsableAmount ? decimalAmount : (decimal?)null;
+            return parsableAmount ? decimalAmount : null;
         }
         public string TransactionDateLabelText
         {

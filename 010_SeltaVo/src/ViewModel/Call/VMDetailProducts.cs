@@ -53,7 +53,7 @@ namespace SeltaVo.ViewModel.Call
         object parent = this.Parent;
         // Inside a call this counts only selected products, in search it counts all of them, and
         // with any other parent it shows "(0)". Example: 2 of 5 selected gives "(2)" in a call.
-        return parent is VMCallDetailing ? $"({this.Products.Count<CallProduct>((Func<CallProduct, bool>) (x => x.IsSelected))})" : (parent is VMSearchCallDetailProducts ? $"({this.Products.Count})" : "(0)");
+        return parent is VMCallDetailing ? $"({this.Products.Count<CallProduct>(x => x.IsSelected)})" : (parent is VMSearchCallDetailProducts ? $"({this.Products.Count})" : "(0)");
       }
     }
 

@@ -57,7 +57,7 @@ namespace SeltaVo.ViewModel.Call
             }
 
             SObject minstance = new SObject();
-            ((SObject)this.Discussion).DeepCopy(ref minstance);
+            this.Discussion.DeepCopy(ref minstance);
             // A new id keeps the copied record distinct from the one it came from.
             minstance.SetNewId();
 
@@ -122,10 +122,10 @@ namespace SeltaVo.ViewModel.Call
         public override void Init(VMCallReport callReport)
         {
             base.Init(callReport);
-            (Discussion as MMedicalDiscussion).interaction__v = ((SObject)callReport.Call).id;
-            (Discussion as MMedicalDiscussion).call2_mobile_id__v = ((SObject)callReport.Call).mobile_id__v;
+            (Discussion as MMedicalDiscussion).interaction__v = callReport.Call.id;
+            (Discussion as MMedicalDiscussion).call2_mobile_id__v = callReport.Call.mobile_id__v;
 
-            ((SObject)Discussion).References["interaction__vr"] = (SObject)callReport.Call;
+            Discussion.References["interaction__vr"] = callReport.Call;
 
 
             if (string.IsNullOrEmpty(Discussion.medical_event__v))

@@ -145,7 +145,7 @@ namespace SeltaVo.ViewModel.Call
                 if (optIn.opt_expiration_date__v != null)
                 {
                     var Today = DateTime.Today.Date;
-                    var expiration = (DateTime)optIn.opt_expiration_date__v.Value.Date;
+                    var expiration = optIn.opt_expiration_date__v.Value.Date;
                     // Still valid on its expiration day; only dates before today are skipped.
                     if (expiration.CompareTo(Today) > 0 || expiration.CompareTo(Today) == 0)
                     {

@@ -207,7 +207,7 @@ namespace SeltaVo.ViewModel.Call
         {
             // The button's Tag names the product type. Any tag that is not listed here falls
             // through to the "other" host.
-            string sampleBriefcase = ((Microsoft.UI.Xaml.FrameworkElement)sender).Tag as string;
+            string sampleBriefcase = sender.Tag as string;
 
             VMSampleWizardHostBase vmSampleWizardHost = null;
             switch (sampleBriefcase)

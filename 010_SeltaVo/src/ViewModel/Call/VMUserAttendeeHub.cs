@@ -248,7 +248,7 @@ namespace SeltaVo.ViewModel.Call
             foreach (var item in SelectedUserAttendees)
             {
                 // The match is by id across all attendee types, not only users.
-                VMCallEntity existingEntity = CallReport.Attendees.FirstOrDefault(x => x.Entity.id == (item.User as MUser).id);
+                VMCallEntity existingEntity = CallReport.Attendees.FirstOrDefault(x => x.Entity.id == item.User.id);
                 if (existingEntity != null)
                 {
                     existingEntity.Attending = true;
@@ -261,7 +261,7 @@ namespace SeltaVo.ViewModel.Call
                 }
                 else
                 {
-                    existingUserIds.Add((item.User as MUser).id);
+                    existingUserIds.Add(item.User.id);
                 }
             }
 

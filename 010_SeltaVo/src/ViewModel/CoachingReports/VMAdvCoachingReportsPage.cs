@@ -57,7 +57,7 @@ namespace SeltaVo.ViewModel.CoachingReports
 					selFields.Add(fld.Name);
 				SeltaVo.Repository.IDataService mdsvc = DataServiceFactory.GetInstance();
 				mdsvc.ObjectName = "survey__v";
-				mdsvc.SelectFields = (ISet<string>)selFields;
+				mdsvc.SelectFields = selFields;
 				// Single quotes are doubled so the id stays one string literal in the where
 				// clause.
 				mdsvc.WhereClause = "id='" + this.CurrentlySelectedListViewItem.survey__v?.Replace("'", "''") + "'";
@@ -186,12 +186,12 @@ namespace SeltaVo.ViewModel.CoachingReports
 		{
 			// Only the first selected lookup item is used. Without a selection, or with an item of
 			// another type, nothing happens.
-			if (((IList<object>)e.AddedItems).Count <= 0 || !(((IList<object>)e.AddedItems)[0] is GenericObjectSummary genericObjectSummary))
+			if (e.AddedItems.Count <= 0 || !(e.AddedItems[0] is GenericObjectSummary genericObjectSummary))
 				return;
 
-			IEnumerable<Field> surveyFields = MetadataProvider.GetObjectFields("survey__v") ?? (IEnumerable<Field>)Array.Empty<Field>();
+			IEnumerable<Field> surveyFields = MetadataProvider.GetObjectFields("survey__v") ?? Array.Empty<Field>();
 
-			var surveyTargetFields = MetadataProvider.GetObjectFields("survey_target__v") ?? (IEnumerable<Field>)Array.Empty<Field>();
+			var surveyTargetFields = MetadataProvider.GetObjectFields("survey_target__v") ?? Array.Empty<Field>();
 			List<string> excludedFields = new List<string>() { "channels__v" };
 
 			HashSet<string> selFields = new HashSet<string>();
@@ -206,7 +206,7 @@ namespace SeltaVo.ViewModel.CoachingReports
 
 			SeltaVo.Repository.IDataService mdsvc = DataServiceFactory.GetInstance();
 			mdsvc.ObjectName = "survey__v";
-			mdsvc.SelectFields = (ISet<string>)selFields;
+			mdsvc.SelectFields = selFields;
 			mdsvc.WhereClause = "id='" + genericObjectSummary.Id?.Replace("'", "''") + "'";
 			mdsvc.Execute(true);
 			IList<SeltaVo.Model.SObject> surveyRecords = mdsvc.GetSObjects();

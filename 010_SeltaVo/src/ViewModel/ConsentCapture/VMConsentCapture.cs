@@ -1718,11 +1718,11 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 foreach (var item in newItems)
                 {
                     // if we have any consent fields on the MC object, add them
-                    var consentTypeFields = _metadataProvider.GetFieldsOnLayout(((MConsentType)item.ConsentType).SObjName, 
-                                                                                ((MConsentType)item.ConsentType).object_type__v)
+                    var consentTypeFields = _metadataProvider.GetFieldsOnLayout(item.ConsentType.SObjName, 
+                                                                                item.ConsentType.object_type__v)
                                                              .Where(x => x.Name.StartsWith("zvod_consent")).ToList();
                     
-                    var consentTypeObjType = _metadataProvider.GetObjectTypeById(((MConsentType)item.ConsentType).object_type__v, "consent_type__v");
+                    var consentTypeObjType = _metadataProvider.GetObjectTypeById(item.ConsentType.object_type__v, "consent_type__v");
                     var mcConsentObjTypeName = _metadataProvider.GetObjectTypeByApiName(consentTypeObjType?.ApiName ?? string.Empty, "multichannel_consent__v");
 
                     // If the consent type's record type has no matching multichannel_consent__v
@@ -1735,7 +1735,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                         // Source is blank if the value of the referenced field is empty/null
                         newMc.channel_source__v = string.IsNullOrEmpty(item.ChannelValue) ? string.Empty : item.ConsentSource.Source;
 
-                        newMc.consent_type__v = ((MConsentType)item.ConsentType).id;
+                        newMc.consent_type__v = item.ConsentType.id;
                         newMc.consent_header__v = item.ConsentType.consent_header__v;
                         newMc.consent_line__v = item.LineId;
 
@@ -1768,7 +1768,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                         // Disclaimer Attachment (not for Opt Outs if allow_opt_out_disclaimer__v)
                         if (!vmConsentType.AllowOptOutDisclaimer || item.SubscribeState)
                         {
-                            var strVal = await GetAttachmentFieldValue("consent_type__v", ((MConsentType)item.ConsentType).id, "disclaimer_text_file__v", item.ConsentType.disclaimer_text_file__v);
+                            var strVal = await GetAttachmentFieldValue("consent_type__v", item.ConsentType.id, "disclaimer_text_file__v", item.ConsentType.disclaimer_text_file__v);
                             if (!string.IsNullOrEmpty(strVal))
                             {
                                 // Attachment content is read from the consent type and written
@@ -1779,13 +1779,13 @@ namespace SeltaVo.ViewModel.ConsentCapture
                             }
                         }
 
-                        var defaultConsentText = await GetAttachmentFieldValue("consent_type__v", ((MConsentType)item.ConsentType).id, "zvod_consent_default_consent_text_file__v", item.ConsentType.zvod_consent_default_consent_text_file__v);
+                        var defaultConsentText = await GetAttachmentFieldValue("consent_type__v", item.ConsentType.id, "zvod_consent_default_consent_text_file__v", item.ConsentType.zvod_consent_default_consent_text_file__v);
                         if (!string.IsNullOrEmpty(defaultConsentText))
                         {
                             // The default consent text is added for opt-ins, and for opt-outs only
                             // when the type has no opt-out disclaimer text. It is saved only if
                             // the rep ticked the matching checkbox on screen.
-                            if (item.SubscribeState || string.IsNullOrEmpty(((MConsentType)consentType).opt_out_disclaimer_text__v))
+                            if (item.SubscribeState || string.IsNullOrEmpty(consentType.opt_out_disclaimer_text__v))
                             {
                                 // Default Consent Text Attachment (not for Opt Outs that carry opt-out disclaimer text)
                                 var defaultConsentDatatype = (VMConsentFieldCheckbox)vmConsentType.Fields.FirstOrDefault(x => (x.FieldType == ConsentTypeFieldType.CheckBox || x.FieldType == ConsentTypeFieldType.ActivityCheckBox) && ((VMConsentFieldCheckbox)x).FieldName == "zvod_consent_default_consent_text_file__v");
@@ -2041,7 +2041,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 return;
             }
 
-            var conTypeRecordTypeName = _metadataProvider.GetObjectTypeById(((MConsentType)consentType).object_type__v, "consent_type__v")?.ApiName;
+            var conTypeRecordTypeName = _metadataProvider.GetObjectTypeById(consentType.object_type__v, "consent_type__v")?.ApiName;
 
             if (string.IsNullOrEmpty(conTypeRecordTypeName))
             {
@@ -2107,7 +2107,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 return true; // nothing to check
             }
 
-            var conTypeRecordTypeName = _metadataProvider.GetObjectTypeById(((MConsentType)consentType).object_type__v, "consent_type__v")?.ApiName;
+            var conTypeRecordTypeName = _metadataProvider.GetObjectTypeById(consentType.object_type__v, "consent_type__v")?.ApiName;
             if (string.IsNullOrEmpty(conTypeRecordTypeName))
             {
                 return false;

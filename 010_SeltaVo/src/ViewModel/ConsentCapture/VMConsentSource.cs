@@ -180,7 +180,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
             {
                 _srcSobj = SourceObject;
                 _fieldName = FieldName;
-                _fld = _metadataProvider.GetObjectField(_fieldName, _srcSobj.SObjName, true) as Field;
+                _fld = _metadataProvider.GetObjectField(_fieldName, _srcSobj.SObjName, true);
                 _desc = new DescribeFieldConfig(_fld, null, null);                  // Create a fake describefield control
                 // When the section config gave no binding path, one is chosen by reflection. A
                 // model property binds as "Model.X", a view model property binds as "X", and
@@ -370,7 +370,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                     {
                         return String.Empty;
                     }
-                    Field fld = _metadataProvider.GetObjectField(_fieldName, _srcSobj.SObjName, true) as Field;
+                    Field fld = _metadataProvider.GetObjectField(_fieldName, _srcSobj.SObjName, true);
                     // Reading this property updates _fieldBlank and raises the add/edit button
                     // changes as a side effect. The bindings rely on that to tell an empty source
                     // from a filled one.
@@ -1210,7 +1210,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 if (String.IsNullOrEmpty(_DCRNotesColumnFieldLabel))
                 {
                     _DCRNotesColumnFieldLabel = "Field";     // Default value
-                    Field @field = _metadataProvider.GetObjectField("field_name__v", "data_change_request_line__v", true) as Field;
+                    Field @field = _metadataProvider.GetObjectField("field_name__v", "data_change_request_line__v", true);
                     if (@field != null)
                     {
                         _DCRNotesColumnFieldLabel = @field.Label;
@@ -1227,7 +1227,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 if (String.IsNullOrEmpty(_DCRNotesColumnOldValue))
                 {
                     _DCRNotesColumnOldValue = "Current Value";
-                    Field @field = _metadataProvider.GetObjectField("old_value__v", "data_change_request_line__v", true) as Field;
+                    Field @field = _metadataProvider.GetObjectField("old_value__v", "data_change_request_line__v", true);
                     if (@field != null)
                     {
                         _DCRNotesColumnOldValue = @field.Label;
@@ -1244,7 +1244,7 @@ namespace SeltaVo.ViewModel.ConsentCapture
                 if (String.IsNullOrEmpty(_DCRNotesColumnNewValue))
                 {
                     _DCRNotesColumnNewValue = "New Value";
-                    Field @field = _metadataProvider.GetObjectField("new_value__v", "data_change_request_line__v", true) as Field;
+                    Field @field = _metadataProvider.GetObjectField("new_value__v", "data_change_request_line__v", true);
                     if (@field != null)
                     {
                         _DCRNotesColumnNewValue = @field.Label;

@@ -297,7 +297,7 @@ namespace SeltaVo.ViewModel.Contracts
                     CallObjectiveUtils.NavigateBackToCallReport(this, true);
                 else if (ReturnState == null)
                 {
-                    this.NavigationService.Navigate(SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(Model.id, SObjectName, RecordTypeId, eObjectState.Existing, (Dictionary<string, object>)null));
+                    this.NavigationService.Navigate(SObjectName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(Model.id, SObjectName, RecordTypeId, eObjectState.Existing, null));
                 }
                 else
                 {

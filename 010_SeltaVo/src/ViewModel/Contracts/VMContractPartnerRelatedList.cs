@@ -31,7 +31,7 @@ namespace SeltaVo.ViewModel.Contracts
                 {
                     // The view model is built in edit state and initialised here, because the
                     // signature page needs it fully set up.
-                    VMContractPartner vmcp = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selected.id, selected.SObjName, selected.object_type__v, eObjectState.Edit, (Dictionary<string, object>)null) as VMContractPartner;
+                    VMContractPartner vmcp = ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selected.id, selected.SObjName, selected.object_type__v, eObjectState.Edit, null) as VMContractPartner;
                     vmcp.PostInitInstance();
                     _navigationService.Navigate("ContractPartnerSignaturePage", vmcp);
                 }));
@@ -98,7 +98,7 @@ namespace SeltaVo.ViewModel.Contracts
                     }
                     else
                     {
-                        ServiceLocator.Current.GetInstance<INavigationService>().Navigate(selected.SObjName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selected.id, selected.SObjName, selected.object_type__v, eObjectState.Edit, (Dictionary<string, object>)null));
+                        ServiceLocator.Current.GetInstance<INavigationService>().Navigate(selected.SObjName, ServiceLocator.Current.GetInstance<IViewModelBuilder>().CreateInstance(selected.id, selected.SObjName, selected.object_type__v, eObjectState.Edit, null));
                     }
                 }));
             }

@@ -308,7 +308,7 @@ namespace SeltaVo.ViewModel.EM
                 EMEventsTimelineView.OwnedEMEvents => (data.ownedEMEventsTimelineObjects.allEMEventsTimelineObjects, data.ownedEMEventsTimelineObjects.pastEmEventsTimelineObjects),
                 EMEventsTimelineView.AttendingEMEvents => (data.attendingEMEventsTimelineObjects.allEMEventsTimelineObjects, data.attendingEMEventsTimelineObjects.pastEmEventsTimelineObjects),
                 EMEventsTimelineView.HostingEMEvents => (data.hostingEMEventsTimelineObjects.allEMEventsTimelineObjects, data.hostingEMEventsTimelineObjects.pastEmEventsTimelineObjects),
-                _ => ((IList<IEventsTimelineObject>)new List<IEventsTimelineObject>(), (IList<IEventsTimelineObject>)new List<IEventsTimelineObject>())
+                _ => (new List<IEventsTimelineObject>(), new List<IEventsTimelineObject>())
             };
         
             // Both queries are deferred until ToList is called. The search clause below narrows

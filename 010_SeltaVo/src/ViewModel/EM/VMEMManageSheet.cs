@@ -1173,7 +1173,7 @@ public partial class VMEMManageSheet : ObservableObject, INavigationTitle {
 			var controlling = _columns.FirstOrDefault(c => c.Field.Name == controllingFieldName);
 			// A column for the controlling field means the live cell is read, which also creates
 			// the row's cells.
-			var value = controlling is not null ? Cells[controlling.Index].Value : _model.GetValue(controllingFieldName) as object;
+			var value = controlling is not null ? Cells[controlling.Index].Value : _model.GetValue(controllingFieldName);
 			return value?.ToString() ?? string.Empty;
 		}
 

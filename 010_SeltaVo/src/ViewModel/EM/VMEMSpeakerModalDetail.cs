@@ -282,7 +282,7 @@ public partial class VMEMSpeakerModalDetail : VMEMObjectModalDetail
         });
         // Event links for this speaker on other events; the current event is excluded from its own
         // recent list.
-        List<string> eventIds = _db.GetObjects<MEMEventSpeaker>("em_event_speaker__v", (EMPredicate)otherEventsFilter)
+        List<string> eventIds = _db.GetObjects<MEMEventSpeaker>("em_event_speaker__v", otherEventsFilter)
             .Select(s => s.event__v)
             .Where(id => !string.IsNullOrEmpty(id))
             .Distinct()
@@ -301,7 +301,7 @@ public partial class VMEMSpeakerModalDetail : VMEMObjectModalDetail
         });
         // One speaker row per event is kept, so a speaker linked twice to the same event still
         // yields a single row.
-        IEnumerable<MEMEventSpeaker> eventSpeakers = _db.GetObjects<MEMEventSpeaker>("em_event_speaker__v", (EMPredicate)topEventsFilter)
+        IEnumerable<MEMEventSpeaker> eventSpeakers = _db.GetObjects<MEMEventSpeaker>("em_event_speaker__v", topEventsFilter)
             .DistinctBy(s => s.event__v);
         List<MUser> owners = FetchEventOwners(events);
         // Inner joins: an event drops out of the list if its speaker row or its owner user is

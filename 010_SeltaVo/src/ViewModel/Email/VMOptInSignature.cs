@@ -72,7 +72,7 @@ public class VMOptInSignature : VMBase
             // Preselects the language matching the default disclaimer language. If none matches,
             // SelectedLanguage stays null and the consent and disclaimer texts are empty.
             if (Languages?.Count > 0)
-                this.SelectedLanguage = Enumerable.FirstOrDefault(Languages, (Func<SignaturePageLanguage, bool>)(x => x.LanguageCode == _languageDisclaimer.GetDefaultDisclaimerLanguage()));
+                this.SelectedLanguage = Enumerable.FirstOrDefault(Languages, x => x.LanguageCode == _languageDisclaimer.GetDefaultDisclaimerLanguage());
         }
         this.PreparePropertiesFromLayout();
     }
@@ -297,14 +297,14 @@ public class VMOptInSignature : VMBase
         DescribeLayout describeLayout = MetadataProvider.GetDescribeLayout("multichannel_consent__v", MetadataProvider.GetObjectTypeIdByApi("approved_email__v", "multichannel_consent__v"));
         if (describeLayout == null)
             return;
-        var fieldsOfInterest = new HashSet<string>((IEnumerable<string>)new List<string>()
+        var fieldsOfInterest = new HashSet<string>(new List<string>()
         {
             "signature_id__v",
             "signature_datetime__v"
         });
         // Only field items for the two fields of interest are considered. Other layout components
         // and fields are ignored.
-        foreach (var layoutItem in describeLayout.DetailSections.SelectMany((Func<DescribeLayoutDetailSection, IEnumerable<DescribeLayoutItem>>)(s => (IEnumerable<DescribeLayoutItem>)s.Items)).Where(i => i.Type == LayoutComponentType.Field && fieldsOfInterest.Contains(i.Field)))
+        foreach (var layoutItem in describeLayout.DetailSections.SelectMany(s => s.Items).Where(i => i.Type == LayoutComponentType.Field && fieldsOfInterest.Contains(i.Field)))
         {
             switch (layoutItem.Field)
             {
@@ -344,7 +344,7 @@ public class VMOptInSignature : VMBase
         {
             AccountEmailInfo accountEmailInfo = new AccountEmailInfo(this._acct, true);
             // Returns an empty list when there is no account.
-            emailInfoList.AddRange((IEnumerable<EmailInfo>)accountEmailInfo.EmailsMinusMangage);
+            emailInfoList.AddRange(accountEmailInfo.EmailsMinusMangage);
         }
         return emailInfoList;
     }
@@ -373,7 +373,7 @@ public class VMOptInSignature : VMBase
         modelObject.modified_date__v = new DateTime?(now);
         // Only the fields in this set are written by Save. Any field assigned on the model must
         // also be added here.
-        HashSet<string> selectFields = new HashSet<string>((IEnumerable<string>)new List<string>()
+        HashSet<string> selectFields = new HashSet<string>(new List<string>()
         {
             "account__v",
             "opt_type__v",
@@ -411,8 +411,8 @@ public class VMOptInSignature : VMBase
         }
         IDataService instance = DataServiceFactory.GetInstance();
         instance.ObjectName = "multichannel_consent__v";
-        instance.SelectFields = (ISet<string>)selectFields;
-        instance.Save((SObject)modelObject);
+        instance.SelectFields = selectFields;
+        instance.Save(modelObject);
         // The record is always saved locally. Only the sync trigger depends on _isSafeToQueue.
         if (!this._isSafeToQueue)
             return;
@@ -443,7 +443,7 @@ public class VMOptInSignature : VMBase
         // email and signature checks pass.
         if (this._emailBounceCheckSupported && !this.ValidateBounceStatus())
         {
-            errorMsg = string.Format(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_APPROVED_EMAIL_PREVENT_OPT_IN, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, "Cannot opt-in {0} due to a prior bounce or spam complaint."), (object)(this.SelectedEmail?.Email ?? string.Empty));
+            errorMsg = string.Format(MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_APPROVEDEMAIL_APPROVED_EMAIL_PREVENT_OPT_IN, MessageCatalogConstants.MSG_CAT_APPROVED_EMAIL, "Cannot opt-in {0} due to a prior bounce or spam complaint."), this.SelectedEmail?.Email ?? string.Empty);
             return false;
         }
         return true;
@@ -468,7 +468,7 @@ public class VMOptInSignature : VMBase
         // Single quotes are doubled because the address is placed inside a single-quoted literal
         // in the filter below. For example, o'neil@x becomes o''neil@x.
         string email = this.SelectedEmail.Email.Replace("'", "''");
-        HashSet<string> hashSet = new HashSet<string>((IEnumerable<string>)new List<string>()
+        HashSet<string> hashSet = new HashSet<string>(new List<string>()
         {
             "opt_expiration_date__v",
             "optout_event_type__v",
@@ -486,13 +486,13 @@ public class VMOptInSignature : VMBase
         filterExpression = !string.IsNullOrEmpty(this._acct.mobile_id__v) 
             ? $"(account__v='{this._acct.id}' OR account__v='{this._acct.mobile_id__v}') AND channel_value__v='{email}' COLLATE NOCASE AND IsDeleted='false'" 
             : $"account__v='{this._acct.id}' AND channel_value__v='{email}' COLLATE NOCASE AND IsDeleted='false'";
-        IEnumerable<MMultiChannelConsent> source = (IEnumerable<MMultiChannelConsent>)DataServiceUtils.GetObjectsByQuery("multichannel_consent__v", hashSet, filterExpression).Cast<MMultiChannelConsent>();
+        IEnumerable<MMultiChannelConsent> source = DataServiceUtils.GetObjectsByQuery("multichannel_consent__v", hashSet, filterExpression).Cast<MMultiChannelConsent>();
         if (source.Count<MMultiChannelConsent>() > 0)
         {
             // Newest capture first: only the most recent unexpired record decides the result, and
             // every path inside the loop returns on that first record. If the newest record is an
             // opt-in, an older bounce no longer blocks the address.
-            foreach (MMultiChannelConsent modelObject in source.OrderByDescending<MMultiChannelConsent, DateTime>((Func<MMultiChannelConsent, DateTime>)(x => this.MCC_CaptureDateTime(x))).ToList<MMultiChannelConsent>())
+            foreach (MMultiChannelConsent modelObject in source.OrderByDescending<MMultiChannelConsent, DateTime>(x => this.MCC_CaptureDateTime(x)).ToList<MMultiChannelConsent>())
             {
                 // Records whose expiration date is before today are skipped. A record that expires
                 // today still counts.

@@ -608,7 +608,7 @@ namespace SeltaVo.ViewModel.Email
                 {
 
                     MContentType contentType = null;
-                    if (((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("content_type__v", null) != null)
+                    if (_metadataProvider.GetDescribeObjectResult("content_type__v", null) != null)
                     {
                         //check for Content Type object configured
                         contentType =

@@ -226,7 +226,7 @@ namespace SeltaVo.ViewModel.EngageMeeting
         /// </summary>
         public static Boolean IsEmailSentBeforeRemoteMeetingScheduledDate(MSentEmail email, MRemoteMeeting remoteMeeting)
         {
-            return DateTime.Compare((DateTime)(email.capture_datetime__v ?? DateTime.MinValue), (DateTime)remoteMeeting.scheduled_datetime__v) >= 0;
+            return DateTime.Compare(email.capture_datetime__v ?? DateTime.MinValue, (DateTime)remoteMeeting.scheduled_datetime__v) >= 0;
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace SeltaVo.ViewModel.HomePage
         {
             if (!x.IsNewPresentationContent)
                 return x.ContentDownloadedDateTime;
-            return x.PresentationContent != null ? ((LogicalObjectBase)x.PresentationContent).BackingObject?.created_date__v : new DateTime?();
+            return x.PresentationContent != null ? x.PresentationContent.BackingObject?.created_date__v : new DateTime?();
         }
     }
 }

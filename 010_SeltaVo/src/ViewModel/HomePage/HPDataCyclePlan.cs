@@ -540,7 +540,7 @@ using CommonServiceLocator;
             // Returns true once the query and first read run without an exception; a Read that
             // finds no row still counts as valid.
             bool isValidData = false;
-            SQLiteCommand command = ((SQLiteConnection)DbFunc.NewPooledConn).CreateCommand();
+            SQLiteCommand command = DbFunc.NewPooledConn.CreateCommand();
             command.CommandText = "\r\nSELECT *\r\nFROM cycle_plan__v \r\nWHERE \r\nactive__v = 'true' AND\r\nIsDeleted = 'false'\r\n";
             SQLiteDataReader reader = null;
             try

@@ -12,7 +12,7 @@ namespace SeltaVo.ViewModel.HomePage
     /// </summary>
     public class HPDataSalutation : TortenexObservableObject
     {
-        private readonly IMetadataProvider _metadataProvider = (IMetadataProvider)ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
+        private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
         public HPDataSalutation()
         {
             this.SalutationBitmap = this.GetSalutationBitmap();

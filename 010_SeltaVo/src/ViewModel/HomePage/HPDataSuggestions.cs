@@ -20,7 +20,7 @@ namespace SeltaVo.ViewModel.HomePage
     /// </summary>
     class HPDataSuggestions : TortenexObservableObject, IHomePageVM
     {
-        private readonly IMetadataProvider _metadataProvider = (IMetadataProvider)ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
+        private readonly IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<Tortenex.CrmDesktop.Common.Interfaces.Core.IMetadataProvider>();
         private ObservableCollection<MSuggestion> _suggestionData = new ObservableCollection<MSuggestion>();
         private List<MSuggestion> _urgentData = new List<MSuggestion>();
         private List<MSuggestion> _normalData = new List<MSuggestion>();
@@ -115,7 +115,7 @@ namespace SeltaVo.ViewModel.HomePage
         {
             get
             {
-                global::Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult descSuggestionObj = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult("suggestion__v", null);
+                global::Metadata.SeltaVo.Metadata.VaultObject.DescribeObjectResult descSuggestionObj = _metadataProvider.GetDescribeObjectResult("suggestion__v", null);
                 if (descSuggestionObj == null)
                 {
                     return string.Empty;

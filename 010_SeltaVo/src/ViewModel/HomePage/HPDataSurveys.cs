@@ -363,9 +363,9 @@ namespace SeltaVo.ViewModel.HomePage
             get
             {
                 if (AlertDataCount == 0)
-                    return (Thickness)new Thickness(0, 0, 2, 0);
+                    return new Thickness(0, 0, 2, 0);
                 else
-                    return (Thickness)new Thickness(0, 0, 0, 0);
+                    return new Thickness(0, 0, 0, 0);
             }
         }
         /// <summary>
@@ -378,7 +378,7 @@ namespace SeltaVo.ViewModel.HomePage
                 if (ListData.Count > 0)
                     return Application.Current.Resources["ColorX"] as SolidColorBrush;
                 else
-                    return (SolidColorBrush)new SolidColorBrush(ColorHelper.FromArgb((byte)255, (byte)210, (byte)210, (byte)210));
+                    return new SolidColorBrush(ColorHelper.FromArgb(255, 210, 210, 210));
             }
         }
 

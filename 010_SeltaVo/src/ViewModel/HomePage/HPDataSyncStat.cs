@@ -198,7 +198,7 @@ class HPDataSyncStat : TortenexObservableObject,IHomePageVM
         IDbConnectionProvider connectionProvider = ServiceLocator.Current.GetInstance<IDbConnectionProvider>();
         // The cast assumes the provider's connection is a SQLite.SQLiteConnection; any other type
         // throws InvalidCastException.
-        ErrorsCount = DatabaseFunc.getErrorCount((global::SQLite.SQLiteConnection)connectionProvider.SqliteConn);
+        ErrorsCount = DatabaseFunc.getErrorCount(connectionProvider.SqliteConn);
         double warnInterval;
         // SyncWarn is set from the overdue check on every call, so the warning clears once the
         // interval is no longer exceeded.

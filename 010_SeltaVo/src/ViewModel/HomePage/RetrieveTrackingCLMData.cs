@@ -357,7 +357,7 @@ namespace SeltaVo.ViewModel.HomePage {
             foreach (var pres in inputList) {
                 // Each row is looked up separately, so one presentation with many rows is fetched
                 // once per row.
-                LogicalPresentation logicalPres = ((ICustomPresentationServiceInner)ServiceLocator.Current.GetInstance<ICustomPresentationService>()).GetPresentation(pres.PresId);
+                LogicalPresentation logicalPres = ServiceLocator.Current.GetInstance<ICustomPresentationService>().GetPresentation(pres.PresId);
 
                 // Null means the user cannot see the presentation, so no alert is made.
                 if (logicalPres is null) {

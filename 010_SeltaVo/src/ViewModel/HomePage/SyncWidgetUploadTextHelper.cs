@@ -99,10 +99,10 @@ namespace SeltaVo.ViewModel.HomePage
 			for (int num = AbbrevationUtility.abbrevations.Count - 1; num >= 0; num--)
 			{
 				KeyValuePair<int, string> item = AbbrevationUtility.abbrevations.ElementAt(num);
-				bool flag = Math.Abs(number) >= (float)item.Key;
+				bool flag = Math.Abs(number) >= item.Key;
 				if (flag)
 				{
-					return Math.Floor((double)(number / (float)item.Key)).ToString() + item.Value;
+					return Math.Floor((double)(number / item.Key)).ToString() + item.Value;
 				}
 			}
 			return number.ToString();

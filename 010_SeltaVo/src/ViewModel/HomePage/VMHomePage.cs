@@ -166,7 +166,7 @@ namespace SeltaVo.ViewModel.HomePage
 		public RelayCommand SyncCommand
 		{
 			get {
-				return new RelayCommand((Action)sync);
+				return new RelayCommand(sync);
 			}
 		}
 

@@ -365,7 +365,7 @@ namespace SeltaVo.ViewModel.InventoryMonitor
             }
             if (Model != null && Model is SeltaVo.Model.MInventoryMonitoringLine)
             {
-                return ((Model as Model.MInventoryMonitoringLine) as Model.MInventoryMonitoringLine).CompareTo((other.Model as Model.MInventoryMonitoringLine));
+                return (Model as Model.MInventoryMonitoringLine).CompareTo((other.Model as Model.MInventoryMonitoringLine));
             }
             return (Product.CompareTo(other.Product));
         }

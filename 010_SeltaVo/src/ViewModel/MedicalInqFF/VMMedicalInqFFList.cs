@@ -37,7 +37,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
 
         INavigationService _navigationService = ServiceLocator.Current.GetInstance<INavigationService>();
 
-        IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>() as IMetadataProvider;
+        IMetadataProvider _metadataProvider = ServiceLocator.Current.GetInstance<IMetadataProvider>();
 
         private string userId;
 
@@ -1149,7 +1149,7 @@ namespace SeltaVo.ViewModel.MedicalInqFF
             {
                 // The cast assumes the metadata provider also implements IMetadataProviderCommon.
                 // If it does not, the cast gives null and this line throws.
-                var tableResult = (_metadataProvider as IMetadataProviderCommon).GetDescribeObjectResult("medical_inquiry_fulfillment__v");
+                var tableResult = _metadataProvider.GetDescribeObjectResult("medical_inquiry_fulfillment__v");
                 if (tableResult != null)
                 {
                     return tableResult.LabelPlural;

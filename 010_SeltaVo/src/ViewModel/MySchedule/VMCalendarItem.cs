@@ -796,7 +796,7 @@ namespace SeltaVo.ViewModel.MySchedule
 
         private bool? CalculateHasConflict()
         {
-            return _calcConflictParameters != null ? (bool?)MCallPlanning.getConflictedCallsForAccount(_calcConflictParameters.Item1, _calcConflictParameters.Item2, _calcConflictParameters.Item3) : null;
+            return _calcConflictParameters != null ? MCallPlanning.getConflictedCallsForAccount(_calcConflictParameters.Item1, _calcConflictParameters.Item2, _calcConflictParameters.Item3) : null;
         }
         /// <summary>
         /// The conflict result is computed on first read from the parameters set by
@@ -1852,7 +1852,7 @@ namespace SeltaVo.ViewModel.MySchedule
             get
             {
                 MAddress addr = null;
-                MCall call = CallData as MCall;
+                MCall call = CallData;
                 if (call != null)
                 {
                     addr = call.GetParent("parent_address__vr") as MAddress;
@@ -1932,7 +1932,7 @@ namespace SeltaVo.ViewModel.MySchedule
             get
             {
                 string strRet = "";
-                MCall call = CallData as MCall;
+                MCall call = CallData;
                 if (call != null)
                 {
                     MAccount account = call.GetParent("account__vr") as MAccount;
@@ -2536,7 +2536,7 @@ namespace SeltaVo.ViewModel.MySchedule
                         strDateTime = LocalizationUtils.DateToString(StartTime, "d") + ", " + strTime;
                         break;
                     case EnumCalendarDataType.time_off_territory__v:
-                        MToT objTOT = ToTData as MToT;
+                        MToT objTOT = ToTData;
                         if (objTOT != null)
                         {
                             string strTimePeriod = objTOT.time__v;

@@ -69,7 +69,7 @@ namespace SeltaVo.ViewModel.Network
         {
             // The title uses the DCR object's label when metadata describes it, and the fixed text
             // otherwise.
-            Title = ((IMetadataProviderCommon)eti).GetDescribeObjectResult("data_change_request__v")?.Label ?? "Data Change Request";
+            Title = eti.GetDescribeObjectResult("data_change_request__v")?.Label ?? "Data Change Request";
             FieldNameLabel = GetLabel("field_name__v", "Field Name");
             OldValueLabel = GetLabel("old_value__v", "Old Value");
             NewValueLabel = GetLabel("new_value__v", "New Value");

@@ -623,13 +623,13 @@ namespace SeltaVo.ViewModel.Network
           // user-chosen territories apply. Otherwise the flow goes straight to the yes/no prompt.
           var confirm = !addParentsToTerritory
             && !userAssignedTerritory
-            || (ExecResult)(await mainVm.ShowModal(vmAccountSelector)) == ExecResult.Success;
+            || await mainVm.ShowModal(vmAccountSelector) == ExecResult.Success;
 
           if (confirm)
           {
             // This prompt appears only when territories are not picked by the user.
             if (!userAssignedTerritory) //No need to display an additional dialog when the user can already select the territories to use
-              confirm = (ContentDialogResult)(await ServiceLocator.Current.GetInstance<IDialogService>().ShowDialogAsync(new UserPromptInfo(AddAccountLabel, _accountAddConfirmationLabel, _noLabel, _yesLabel))) == ContentDialogResult.Primary;
+              confirm = await ServiceLocator.Current.GetInstance<IDialogService>().ShowDialogAsync(new UserPromptInfo(AddAccountLabel, _accountAddConfirmationLabel, _noLabel, _yesLabel)) == ContentDialogResult.Primary;
             if (confirm)
             {
               // With user-assigned territories only the chosen ones are sent. Otherwise all of the
@@ -712,9 +712,9 @@ namespace SeltaVo.ViewModel.Network
             // With no parents and no territories to pick from, a plain yes/no prompt replaces the
             // selector modal.
             if (vmAccountSelector.Accounts.Count == 0 && vmAccountSelector.Territories.Count == 0)
-              showAddDialog = (ContentDialogResult)(await ServiceLocator.Current.GetInstance<IDialogService>().ShowDialogAsync(new UserPromptInfo(AddAccountLabel, _accountAddConfirmationLabel, _noLabel, _yesLabel)))== ContentDialogResult.Primary;
+              showAddDialog = await ServiceLocator.Current.GetInstance<IDialogService>().ShowDialogAsync(new UserPromptInfo(AddAccountLabel, _accountAddConfirmationLabel, _noLabel, _yesLabel))== ContentDialogResult.Primary;
             else
-              showAddDialog = (ExecResult)(await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(vmAccountSelector)) == ExecResult.Success;
+              showAddDialog = await ServiceLocator.Current.GetInstance<IMediaLibraryRootVMCommon>().ShowModal(vmAccountSelector) == ExecResult.Success;
 
             if (showAddDialog)
               ImportGlobalAccounts(account, territories.Count != 1 ? vmAccountSelector.SelectedTerritories.Select(x => x.ApiName).ToList() : new List<string> { territories[0].ApiName }, vmAccountSelector.SelectedAccounts.Select(x => x.Name).ToList());
@@ -1500,8 +1500,8 @@ namespace SeltaVo.ViewModel.Network
 
 
 
-        public Task<ExecResult> StartModal() => Task.FromResult((ExecResult)ExecResult.Success);
-        public Task FinishModal(ExecResult execResult) => Task.FromResult((ExecResult)ExecResult.Success);
+        public Task<ExecResult> StartModal() => Task.FromResult(ExecResult.Success);
+        public Task FinishModal(ExecResult execResult) => Task.FromResult(ExecResult.Success);
 
         public void Close()
         {

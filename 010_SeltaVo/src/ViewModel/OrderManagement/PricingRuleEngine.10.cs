@@ -65,15 +65,15 @@ namespace SeltaVo.ViewModel.OrderManagement
             // recalculating, only if ResetGroupOverrideDiscounts returns true. In every other case
             // the current value, possibly entered by the user, is kept.
             if (VMOrder.SmartEditInProgress)
-                delDisDetails.GroupDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.GroupDiscount = discount == 0 ? null : discount;
             else if (discount != (discountRule ?? 0))
-                delDisDetails.GroupDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.GroupDiscount = discount == 0 ? null : discount;
             else if (!VMOrder.Recalculate &&  delDisDetails.ResetGroupOverrideDiscounts())
-                delDisDetails.GroupDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.GroupDiscount = discount == 0 ? null : discount;
 
             // The rule total is stored only after the comparison above. The next run then compares
             // against this value. A zero total is stored as null.
-            delDisDetails.GroupDiscountRule = discount == 0 ? null : (decimal?)discount;
+            delDisDetails.GroupDiscountRule = discount == 0 ? null : discount;
 
         }
 
@@ -115,16 +115,16 @@ namespace SeltaVo.ViewModel.OrderManagement
 			// This follows the same overwrite rules as the group discount, with
 			// ResetBrandOverrideDiscounts deciding the last case.
 			if (VMOrder.SmartEditInProgress)
-                delDisDetails.BrandDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.BrandDiscount = discount == 0 ? null : discount;
             else if (discount != (discountRule ?? 0))
-                delDisDetails.BrandDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.BrandDiscount = discount == 0 ? null : discount;
             else if (!VMOrder.Recalculate && delDisDetails.ResetBrandOverrideDiscounts())
-                delDisDetails.BrandDiscount = discount == 0 ? null : (decimal?)discount;
+                delDisDetails.BrandDiscount = discount == 0 ? null : discount;
 
 
             // This is stored after the comparison so the next run compares against this total.
             // Zero is stored as null.
-            delDisDetails.BrandDiscountRule = discount == 0 ? null : (decimal?)discount;
+            delDisDetails.BrandDiscountRule = discount == 0 ? null : discount;
 
         }
           
@@ -194,15 +194,15 @@ namespace SeltaVo.ViewModel.OrderManagement
 			// This follows the same overwrite rules as the group and brand discounts, with
 			// ResetOverrideDiscounts deciding the last case.
 			if (VMOrder.SmartEditInProgress )
-                delDisDetails.ProductDiscount = txDiscount == 0 ? null : (decimal?)txDiscount;
+                delDisDetails.ProductDiscount = txDiscount == 0 ? null : txDiscount;
 			else if (txDiscount != (discountRule ?? 0))
-                delDisDetails.ProductDiscount = txDiscount == 0 ? null : (decimal?)txDiscount;
+                delDisDetails.ProductDiscount = txDiscount == 0 ? null : txDiscount;
             else if (!VMOrder.Recalculate && delDisDetails.ResetOverrideDiscounts())
-                delDisDetails.ProductDiscount = txDiscount == 0 ? null : (decimal?)txDiscount;
+                delDisDetails.ProductDiscount = txDiscount == 0 ? null : txDiscount;
 
             // This is stored after the comparison so the next run compares against this total.
             // Zero is stored as null.
-            delDisDetails.ProductDiscountRule = txDiscount == 0 ? null : (decimal?)txDiscount;
+            delDisDetails.ProductDiscountRule = txDiscount == 0 ? null : txDiscount;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
             // The delivery record is matched on product and bundle pack name together, and only
             // the first match is used. If none matches, nothing is recalculated.
-            MOrderLine deliveryRecord = ((IEnumerable)deliveryOrder.Children["order_lines__vr"]).Cast<MOrderLine>().FirstOrDefault(x => x.product__v == line.Product.Product.id && x.bundle_pack_name__v == line.OrderLine.bundle_pack_name__v);
+            MOrderLine deliveryRecord = deliveryOrder.Children["order_lines__vr"].Cast<MOrderLine>().FirstOrDefault(x => x.product__v == line.Product.Product.id && x.bundle_pack_name__v == line.OrderLine.bundle_pack_name__v);
             if (deliveryRecord != null)
             {
                 // Order matters: list amount first, then the net amount rule, then the net amount,
@@ -50,7 +50,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 VMOrderLine vmline = VMOrder.OrderLines[i];
                 if (vmline.UseAmountForTotal())
                 {
-                    MOrderLine deliveryRecord = ((IEnumerable)deliveryOrder.Children["order_lines__vr"]).Cast<MOrderLine>().FirstOrDefault(x => x.product__v == vmline.Product.Product.id && x.bundle_pack_name__v == vmline.OrderLine.bundle_pack_name__v);
+                    MOrderLine deliveryRecord = deliveryOrder.Children["order_lines__vr"].Cast<MOrderLine>().FirstOrDefault(x => x.product__v == vmline.Product.Product.id && x.bundle_pack_name__v == vmline.OrderLine.bundle_pack_name__v);
                     if (deliveryRecord != null)
                     {
                         orderQuantity += deliveryRecord.LineQuantity;

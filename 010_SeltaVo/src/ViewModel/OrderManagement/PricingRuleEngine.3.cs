@@ -575,7 +575,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     comp = lines.Sum(x => x.UseAmountForTotal() ? x.OrderLine.list_amount__v : 0);
                     break;
                 case ComparisonType.NetValue:
-                    comp = lines.Sum(x => x.UseAmountForTotal() ? (decimal)x.OrderLine.net_amount_rule__v : 0);
+                    comp = lines.Sum(x => x.UseAmountForTotal() ? x.OrderLine.net_amount_rule__v : 0);
                     break;
                 case ComparisonType.Quantity:
                     comp = lines.Sum(x => x.UseAmountForTotal() ? x.OrderLine.LineQuantity : 0);
@@ -586,7 +586,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
             // Both bounds are inclusive, and a null maximum means no upper limit. With min 10 and
             // max 20, totals of 10 and 20 pass, while 9 and 21 fail.
-            return rule.quantity_min__v <= comp && (rule.quantity_max__v == null || comp <= (decimal?)rule.quantity_max__v);
+            return rule.quantity_min__v <= comp && (rule.quantity_max__v == null || comp <= rule.quantity_max__v);
         }
 
         #endregion

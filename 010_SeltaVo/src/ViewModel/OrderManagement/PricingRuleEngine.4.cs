@@ -196,7 +196,7 @@ namespace SeltaVo.ViewModel.OrderManagement
         /// passes for 5 and 10 and fails for 11. A long argument converts implicitly to decimal.
         /// </summary>
         private bool CheckSubChainRule(OrderSubRule sub, decimal value) {
-            return sub.min_quantity__v <= value && (!sub.max_quantity__v.HasValue || value <= (decimal?) sub.max_quantity__v);
+            return sub.min_quantity__v <= value && (!sub.max_quantity__v.HasValue || value <= sub.max_quantity__v);
         }
         
         /// <summary>

@@ -437,7 +437,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 // and guards only against zero.
                 if (VMOrder.Order.order_combined_net_amount__v != null && VMOrder.Order.order_list_amount__v != 0)
                 {
-                    VMOrder.Order.order_combined_total_discount__v = Math.Round((VMOrder.Order.order_list_amount__v - (decimal)VMOrder.Order.order_combined_net_amount__v) / (decimal)VMOrder.Order.order_list_amount__v, _percentRoundingScale, MidpointRounding.AwayFromZero);
+                    VMOrder.Order.order_combined_total_discount__v = Math.Round((VMOrder.Order.order_list_amount__v - (decimal)VMOrder.Order.order_combined_net_amount__v) / VMOrder.Order.order_list_amount__v, _percentRoundingScale, MidpointRounding.AwayFromZero);
                 }
                 else
                 {

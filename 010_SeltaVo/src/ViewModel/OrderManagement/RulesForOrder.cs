@@ -937,16 +937,16 @@ namespace SeltaVo.ViewModel.OrderManagement {
                 // comparison is false when qty is null, but that case has returned already.
                 return _listDiscountOnProducts.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
             }
 
             OrderRule rule = null;
             foreach (var cluster in _listDiscountOnProductsByCluster) {
                 var potentialMatchRule = cluster.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
 
                 if (potentialMatchRule != null) {
                     if (rule == null) {
@@ -1005,16 +1005,16 @@ namespace SeltaVo.ViewModel.OrderManagement {
             if (_listDiscountOnBrandsByCluster == null) {
                 return _listDiscountOnBrands.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
             }
 
             OrderRule rule = null;
             foreach (var cluster in _listDiscountOnBrandsByCluster) {
                 var potentialMatchRule = cluster.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
 
                 if (potentialMatchRule != null) {
                     if (rule == null) {
@@ -1038,16 +1038,16 @@ namespace SeltaVo.ViewModel.OrderManagement {
             if (_netDiscountOnBrandsByCluster == null) {
                 return _netDiscountOnBrands.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
             }
 
             OrderRule rule = null;
             foreach (var cluster in _netDiscountOnBrandsByCluster) {
                 var potentialMatchRule = cluster.FirstOrDefault(x =>
                     x.product__v == p &&
-                    (decimal)x.quantity_min__v <= qty &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                    x.quantity_min__v <= qty &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
 
                 if (potentialMatchRule != null) {
                     if (rule == null) {
@@ -1085,8 +1085,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
         internal OrderRule GetGroupListValueDiscount(string p, decimal qty) {
             return _listDiscountOnGroups.FirstOrDefault(x =>
                 x.product__v == p &&
-                (decimal)x.quantity_min__v <= qty &&
-                (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                x.quantity_min__v <= qty &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
         }
 
         /// <summary>
@@ -1098,8 +1098,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
         internal OrderRule GetGroupNetValueDiscount(string p, decimal qty) {
             return _netDiscountOnGroups.FirstOrDefault(x =>
                 x.product__v == p &&
-                (decimal)x.quantity_min__v <= qty &&
-                (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= qty));
+                x.quantity_min__v <= qty &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= qty));
         }
 
         /// <summary>
@@ -1144,15 +1144,15 @@ namespace SeltaVo.ViewModel.OrderManagement {
             // quantity_min__v and quantity_max__v.
             if (_listDiscountOnOrderByCluster == null) {
                 return _listDiscountOnOrder.FirstOrDefault(x =>
-                    (decimal)x.quantity_min__v <= value &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= value));
+                    x.quantity_min__v <= value &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= value));
             }
 
             OrderRule rule = null;
             foreach (var cluster in _listDiscountOnOrderByCluster) {
                 var potentialMatchRule = cluster.FirstOrDefault(x =>
-                    (decimal)x.quantity_min__v <= value &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= value));
+                    x.quantity_min__v <= value &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= value));
 
                 if (potentialMatchRule != null) {
                     if (rule == null) {
@@ -1174,15 +1174,15 @@ namespace SeltaVo.ViewModel.OrderManagement {
         internal OrderRule GetOrderNetValueDiscount(decimal value) {
             if (_netDiscountOnOrderByCluster == null) {
                 return _netDiscountOnOrder.FirstOrDefault(x =>
-                    (decimal)x.quantity_min__v <= value &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= value));
+                    x.quantity_min__v <= value &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= value));
             }
 
             OrderRule rule = null;
             foreach (var cluster in _netDiscountOnOrderByCluster) {
                 var potentialMatchRule = cluster.FirstOrDefault(x =>
-                    (decimal)x.quantity_min__v <= value &&
-                    (!x.quantity_max__v.HasValue || (decimal)x.quantity_max__v.Value >= value));
+                    x.quantity_min__v <= value &&
+                    (!x.quantity_max__v.HasValue || x.quantity_max__v.Value >= value));
 
                 if (potentialMatchRule != null) {
                     if (rule == null) {
@@ -1752,8 +1752,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
             var rules = _paymentTermOnProducts.Where(x =>
                 x.product__v == p &&
                 x.ComparisonType == ComparisonType.ListValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
@@ -1782,8 +1782,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
             var rules = _paymentTermOnBrands.Where(x =>
                 x.product__v == p &&
                 x.ComparisonType == ComparisonType.ListValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
@@ -1791,8 +1791,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
             var rules = _paymentTermOnBrands.Where(x =>
                 x.product__v == p &&
                 x.ComparisonType == ComparisonType.NetValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
@@ -1821,8 +1821,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
             var rules = _paymentTermOnGroups.Where(x =>
                 x.product__v == p &&
                 x.ComparisonType == ComparisonType.ListValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
@@ -1836,8 +1836,8 @@ namespace SeltaVo.ViewModel.OrderManagement {
             var rules = _paymentTermOnGroups.Where(x =>
                 x.product__v == p &&
                 x.ComparisonType == ComparisonType.NetValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
@@ -1862,16 +1862,16 @@ namespace SeltaVo.ViewModel.OrderManagement {
         internal List<OrderRule> GetOrderListValuePaymentTerm(decimal value) {
             var rules = _paymentTermOnOrder.Where(x =>
                 x.ComparisonType == ComparisonType.ListValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 
         internal List<OrderRule> GetOrderNetValuePaymentTerm(decimal value) {
             var rules = _paymentTermOnOrder.Where(x =>
                 x.ComparisonType == ComparisonType.NetValue &&
-                (decimal)x.quantity_min__v <= value &&
-                (!x.quantity_max__v.HasValue || (decimal?)x.quantity_max__v >= value)).ToList();
+                x.quantity_min__v <= value &&
+                (!x.quantity_max__v.HasValue || x.quantity_max__v >= value)).ToList();
             return GetSortedPriceBookRules(rules);
         }
 

@@ -255,7 +255,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                             {
                                 if (line.OrderLine.LineQuantity > 0)
                                 {
-                                    kitItemLine.Product.DefaultOrderCount = kitItemLine.OrderLine.LineQuantity / (long)line.OrderLine.LineQuantity;
+                                    kitItemLine.Product.DefaultOrderCount = kitItemLine.OrderLine.LineQuantity / line.OrderLine.LineQuantity;
                                 }
                             }
                         }
@@ -348,7 +348,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                 // remainingPackQtyToDeliver, which is clamped at zero. It is saved
                                 // as quantity_from_pack__v and is also the base for the free goods
                                 // amount below.
-                                remainingPackQtyToDeliver = ((int)qtyToDeliver) - ((int)line[i]);
+                                remainingPackQtyToDeliver = qtyToDeliver - ((int)line[i]);
                                 if (remainingPackQtyToDeliver < 0)
                                 {
                                     remainingPackQtyToDeliver = 0;

@@ -70,8 +70,8 @@ namespace SeltaVo.ViewModel.OrderManagement
                     // Update the parent
 
                     SeltaVo.Model.OrderManagement.MOrder newSplitParentOrder =
-                        (SeltaVo.Model.OrderManagement.MOrder)(Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrder>(
-                            _order));
+                        Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrder>(
+                            _order);
 
                     // Start the clone with an empty line list. Each delivery date clears and
                     // refills this list below.
@@ -267,7 +267,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                 if (!_deliveryskipMe.Contains(vOrder.OrderLine.id))
                                 {
                                     SeltaVo.Model.OrderManagement.MOrderLine newOrder =
-                                        (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
+                                        Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                             vOrder.OrderLine);
                                     newOrder.References["order__vr"] =
                                         newSplitParentOrder;
@@ -304,7 +304,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             foreach (var kit in vOrder.GetKitItemLines())
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
-                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper
+                                                    Utils.ShallowCloneHelper
                                                         .GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =
@@ -365,7 +365,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             foreach (var kit in vOrder.GetKitItemLines())
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
-                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
+                                                    Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                                         kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =
@@ -442,7 +442,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                                             foreach (var kit in vOrder.GetKitItemLines())
                                             {
                                                 SeltaVo.Model.OrderManagement.MOrderLine newKitOrderLine =
-                                                    (SeltaVo.Model.OrderManagement.MOrderLine)Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
+                                                    Utils.ShallowCloneHelper.GetShallowCopyByReflection<SeltaVo.Model.OrderManagement.MOrderLine>(
                                                         kit.OrderLine);
                                                 newKitOrderLine.References[
                                                         "order__vr"] =
@@ -621,7 +621,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             HashSet<string> processed)
         {
             // Find the corresponding model in the delivery order
-            SeltaVo.Model.OrderManagement.MOrderLine itemModel = (SeltaVo.Model.OrderManagement.MOrderLine)deliveryOrder.Children[
+            SeltaVo.Model.OrderManagement.MOrderLine itemModel = deliveryOrder.Children[
                 "order_lines__vr"
             ].Cast<SeltaVo.Model.OrderManagement.MOrderLine>().FirstOrDefault(x =>
                     x.product__v == item.Product.Product.id
@@ -649,7 +649,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                     // be going through the discard process.
                     foreach (VMKitItemOrderLine child in item.GetKitItemLines())
                     {
-                        var childModel = (SeltaVo.Model.OrderManagement.MOrderLine)deliveryOrder.Children["order_lines__vr"]
+                        var childModel = deliveryOrder.Children["order_lines__vr"]
                             .Cast<SeltaVo.Model.OrderManagement.MOrderLine>().FirstOrDefault(x =>
                                     x.product__v == child.Product.Product.id &&
                                     x.bundle_pack_name__v == child.OrderLine.bundle_pack_name__v
@@ -674,7 +674,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 
                 foreach (var child in siblings)
                 {
-                    var childModel = (SeltaVo.Model.OrderManagement.MOrderLine)deliveryOrder.Children["order_lines__vr"]
+                    var childModel = deliveryOrder.Children["order_lines__vr"]
                         .Cast<SeltaVo.Model.OrderManagement.MOrderLine>().FirstOrDefault(x =>
                                 x.product__v == child.Product.Product.id &&
                                 x.bundle_pack_name__v == child.OrderLine.bundle_pack_name__v
@@ -695,7 +695,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 {
                     foreach (var child in siblings)
                     {
-                        var childModel = (SeltaVo.Model.OrderManagement.MOrderLine)deliveryOrder.Children["order_lines__vr"]
+                        var childModel = deliveryOrder.Children["order_lines__vr"]
                             .Cast<SeltaVo.Model.OrderManagement.MOrderLine>().FirstOrDefault(x =>
                                     x.product__v == child.Product.Product.id &&
                                     x.bundle_pack_name__v == child.OrderLine.bundle_pack_name__v

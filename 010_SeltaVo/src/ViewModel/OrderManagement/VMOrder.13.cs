@@ -304,7 +304,7 @@ namespace SeltaVo.ViewModel.OrderManagement
             Assortments.Clear();
             VMAssortment = new VMAssortment(this);
 
-            var assortmentDescribeResult = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("assortment__v");
+            var assortmentDescribeResult = MetadataProvider.GetDescribeObjectResult("assortment__v");
 
             // When the assortment objects or the product field are not described, no assortments
             // are queried, but the active list is still rebuilt so it holds at least the "none"
@@ -315,7 +315,7 @@ namespace SeltaVo.ViewModel.OrderManagement
                 return;
             }
 
-            var assortmentLineDescribeResult = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("assortment_line__v");
+            var assortmentLineDescribeResult = MetadataProvider.GetDescribeObjectResult("assortment_line__v");
             if (assortmentLineDescribeResult == null)
             {
                 CheckActiveAssortments();

@@ -250,7 +250,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 				var apSelect = DataServiceFactory.GetInstance();
 				apSelect.ObjectName = "account_partner__v";
 				var selectFields = new HashSet<String>();
-				var apDesc = ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("account_partner__v");
+				var apDesc = MetadataProvider.GetDescribeObjectResult("account_partner__v");
 				if (apDesc != null)
 				{
 					foreach (var fld in apDesc.Fields)
@@ -313,7 +313,7 @@ namespace SeltaVo.ViewModel.OrderManagement
 			{
 				// Shown only when the signature page object is described and at least one language
 				// exists.
-				return ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("signature_page__v") != null 
+				return MetadataProvider.GetDescribeObjectResult("signature_page__v") != null 
 					&& Languages.Count > 0;
 			}
 		}

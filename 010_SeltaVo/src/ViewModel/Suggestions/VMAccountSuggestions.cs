@@ -152,7 +152,7 @@ namespace SeltaVo.ViewModel.Suggestions
                             // a group shares object_type__v, so the first stands for all.
                             if (recordsOrderList[0].References != null && recordsOrderList[0].References.Keys.Contains("object_type__v") && recordsOrderList[0].References["object_type__v"] is MObjectType objectType)
                             {
-                                var rType = objectType as MObjectType;
+                                var rType = objectType;
                                 switch (rType.Api_Name__v)
                                 {
                                     case "call__v":
@@ -194,7 +194,7 @@ namespace SeltaVo.ViewModel.Suggestions
                                 var suggestion = recordsOrderList[suggestionIndex];
                                 if (suggestion != null)
                                 {
-                                    var suggestionModel = suggestion as MSuggestion;
+                                    var suggestionModel = suggestion;
                                     var suggestionToShow = new VMSuggestionBlock(suggestionModel, Account)
                                     {
                                         SuggestionType = _suggestionType,

@@ -289,7 +289,7 @@ namespace SeltaVo.ViewModel.UserDetail
         public static bool IsUserDetailPageAvailable()
         {
             bool isTabVisible = false;
-            var metadata = ((IMetadataProviderCommon)VMBase.GetMetadataProvider()).GetDescribeObjectResult("user_detail__v", null);
+            var metadata = VMBase.GetMetadataProvider().GetDescribeObjectResult("user_detail__v", null);
             if (metadata != null)
             {
                 // The page is visible if it can be created or it is editable and it has a record

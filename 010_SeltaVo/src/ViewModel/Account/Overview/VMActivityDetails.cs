@@ -1814,8 +1814,8 @@ public class VMActivityDetails : TortenexObservableObject
                         {
                             // The full record is loaded so that any layout field can be read from
                             // it.
-                            SObject record = DataServiceUtils.GetObjectFromId(_model.SObjName, _model.id) as SObject;
-                            DescribeSectionConfig section = descConfig.VSections.FirstOrDefault() as DescribeSectionConfig;
+                            SObject record = DataServiceUtils.GetObjectFromId(_model.SObjName, _model.id);
+                            DescribeSectionConfig section = descConfig.VSections.FirstOrDefault();
                             if (section != null)
                             {
                                 // Core call report data already resolved from this view model object.
@@ -1850,7 +1850,7 @@ public class VMActivityDetails : TortenexObservableObject
                             if (_metadataProvider.GetDescribeObjectResult("multichannel_activity_line__v") != null)
                             {
                                 // Only the activity line related list is summarised.
-                                DescribeRelatedListConfig descListConfig = descConfig.VRelatedLists.FirstOrDefault(x => x.ObjectName == "multichannel_activity_line__v") as DescribeRelatedListConfig;
+                                DescribeRelatedListConfig descListConfig = descConfig.VRelatedLists.FirstOrDefault(x => x.ObjectName == "multichannel_activity_line__v");
                                 if (descListConfig != null)
                                 {
                                     List<DescribeFieldConfig> columns = new List<DescribeFieldConfig>();

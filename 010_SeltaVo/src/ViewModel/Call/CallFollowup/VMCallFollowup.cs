@@ -359,7 +359,7 @@ namespace SeltaVo.ViewModel.Call.CallFollowup
 
             return attendingIds.Any()
                 ? LookupDataFetcher.DataFetcher.GetAccountsSummaries().Where(lk => attendingIds.Contains(lk.MAcct.id)).ToList()
-                : (IEnumerable<LookupData>)new List<LookupData>();
+                : new List<LookupData>();
         }
 
         public void RefreshDataContext()

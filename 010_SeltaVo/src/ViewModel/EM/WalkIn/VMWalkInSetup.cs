@@ -255,7 +255,7 @@ namespace SeltaVo.ViewModel.EM.WalkIn
                     }
                     // Create the image and set its source to the memory-based stream
                     var imgBmp = new BitmapImage();
-                    ((BitmapSource)imgBmp).SetSource(memoryStream);
+                    imgBmp.SetSource(memoryStream);
                     return imgBmp;
                 }
             }

@@ -727,7 +727,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup
                     _SobjectName = value;
                     // Changing the object name also sets the title to the object's plural label,
                     // when metadata describes it.
-                    var descrObj = ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult(_SobjectName);
+                    var descrObj = _metadataProvider.GetDescribeObjectResult(_SobjectName);
                     if (descrObj != null)
                         Title = descrObj.LabelPlural;
                     RaisePropertyChanged("SObjectName");

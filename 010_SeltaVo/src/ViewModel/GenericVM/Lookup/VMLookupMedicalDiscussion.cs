@@ -58,7 +58,7 @@ namespace SeltaVo.ViewModel.GenericVM.Lookup {
       if (cmp != 0) return cmp;
 
       // 3. Direct product name
-      cmp = string.Compare(((SObject)px).name__v, ((SObject)py).name__v, StringComparison.OrdinalIgnoreCase);
+      cmp = string.Compare(px.name__v, py.name__v, StringComparison.OrdinalIgnoreCase);
       if (cmp != 0) return cmp;
 
       // 4. Product group display_order

@@ -217,9 +217,9 @@ public class VMSchedulerConfigureDisplayItem : SidebarDisplayConfiguration
             var mccpItem = new VMSchedulerConfigureDisplayItem
             {
                 ObjectApiName = "mc_cycle_plan__v",
-                Label = ((SeltaVo.Model.SObject)plan.Model).Name,
+                Label = plan.Model.Name,
                 ItemType = SchedulerConfigureDisplayItemType.MCCP,
-                MCCPConfiguration = new MccpConfiguration(((SeltaVo.Model.SObject)plan.Model).id, "", "")
+                MCCPConfiguration = new MccpConfiguration(plan.Model.id, "", "")
             };
 
             // Plans with no channels are left out.
@@ -227,8 +227,8 @@ public class VMSchedulerConfigureDisplayItem : SidebarDisplayConfiguration
             if (channels != null && channels.Count > 0)
             {
                 mccpItem.Channels.AddRange(channels.Select(
-                    (x) => new SidebarDisplayConfiguration(((SeltaVo.Model.SObject)x.Model).SObjName, "mc_cycle_channel__v",
-                    new MccpConfiguration(((SeltaVo.Model.SObject)plan.Model).id, ((SeltaVo.Model.SObject)x.Model).id, ""))
+                    (x) => new SidebarDisplayConfiguration(x.Model.SObjName, "mc_cycle_channel__v",
+                    new MccpConfiguration(plan.Model.id, x.Model.id, ""))
                     {
                         Label = x.Model.channel_label__v
                     }));

@@ -94,7 +94,7 @@ namespace SeltaVo.ViewModel.MySchedule.SchedulerSidebar
             else
             {
                 // Keeps the record identity so saving updates the same bookmark.
-                Bookmark = (MBookmark)((SObject)other.Bookmark).Clone(null);
+                Bookmark = (MBookmark)other.Bookmark.Clone(null);
             }
             this.SidebarDisplayConfiguration.CopyFrom(other.SidebarDisplayConfiguration);
             this.SidebarSortCriteria.CopyFrom(other.SidebarSortCriteria);

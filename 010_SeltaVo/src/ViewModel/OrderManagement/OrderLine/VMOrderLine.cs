@@ -2023,7 +2023,7 @@ namespace SeltaVo.ViewModel.OrderManagement.OrderLine
                     MessageCatalogConstants.MSG_COMMON_OVER_MAX,
                     MessageCatalogConstants.MSG_CAT_COMMON,
                     "Limit (max): {0}",
-                    ((decimal)ordBrand.MaxDiscountOverride).ToString("p" + Math.Max(0, ((decimal)ordBrand.MaxDiscountOverride).Scale - 2), LocalizationUtils.Culture));
+                    ordBrand.MaxDiscountOverride.ToString("p" + Math.Max(0, ordBrand.MaxDiscountOverride.Scale - 2), LocalizationUtils.Culture));
             }
 
             //Line Max per group
@@ -3130,7 +3130,7 @@ namespace SeltaVo.ViewModel.OrderManagement.OrderLine
 
                     var referenceObject = DataServiceUtils.GetObjectFromId(sourceOrderField.ReferenceTo, fieldValue.ToString(), fieldsToLoad);
                     var targetOrderField = MetadataProvider.GetObjectField(orderFieldName, "order_line__v", true);
-                    ((SObject)OrderLine).References.TryAdd(targetOrderField?.RelationshipOutboundName, referenceObject);
+                    OrderLine.References.TryAdd(targetOrderField?.RelationshipOutboundName, referenceObject);
                 }
             }
         }

@@ -33,7 +33,7 @@ namespace SeltaVo.ViewModel.StakeholderNavigator.SNCommands
                 { "command", CommandName },
                 { "data", new Dictionary<string, object>
                     {
-                        { "hasInternetConnection", (object)hasInternet }
+                        { "hasInternetConnection", hasInternet }
                     }
                 }
             };
