@@ -263,7 +263,7 @@ namespace ClmPlayer.Utils
 			//send the request
 			try
 			{
-				HttpClient httpClient = (HttpClient)new HttpClientWithProxyCredentials();
+				HttpClient httpClient = new HttpClientWithProxyCredentials();
 				httpClient.Timeout = TimeSpan.FromSeconds(_timeout);
 
 				using (var response = await httpClient.SendAsync(request))

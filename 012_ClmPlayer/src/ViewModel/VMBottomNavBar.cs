@@ -168,7 +168,7 @@ namespace ClmPlayer.ViewModel
 				{
 					IsSlideNotesVisible = x.Item1 && x.Item2 == ClmSlideViewMode.Normal;
 				})
-				.AddRxDisposable((Tortenex.CrmDesktop.Common.Interfaces.IRxDisposer)this);
+				.AddRxDisposable(this);
 
 			AddRxDisposable(
 				this.WhenAnyValue(x => x.IsPlayerEditMode)

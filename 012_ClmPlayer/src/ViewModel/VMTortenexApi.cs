@@ -997,7 +997,7 @@ namespace ClmPlayer.ViewModel
 			}
 
 			var objectName = reqParams.Object = ObjectKeywordToObjectName(reqParams.Object);
-			var objectExistsInLocalDB = ((SQLiteConnection)_dataBaseService.MainDbConn).DoesTableExist(reqParams.Object);
+			var objectExistsInLocalDB = _dataBaseService.MainDbConn.DoesTableExist(reqParams.Object);
 
 			if (!objectExistsInLocalDB)
 			{

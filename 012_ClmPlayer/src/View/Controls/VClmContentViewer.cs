@@ -93,7 +93,7 @@ public partial class VClmContentViewer : UserControl
         // DisableActions list exists and does not contain "swipe__v". A null start point makes the
         // completed handler ignore the gesture.
         _manipulationStartPoint = ViewModel?.PresentMode == ClmPresentState.Present && ViewModel.CurrentKeyMessage is LogicalKeyMessage slide && slide.DisableActions?.Contains("swipe__v",
-                StringComparison.OrdinalIgnoreCase) == false ? (Point?)args.Position : null;
+                StringComparison.OrdinalIgnoreCase) == false ? args.Position : null;
     }
 
     private void ContentMainGrid_ManipulationCompleted(object sender,

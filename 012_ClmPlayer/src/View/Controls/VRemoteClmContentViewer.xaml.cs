@@ -68,7 +68,7 @@ namespace ClmPlayer.View.Controls
 
         private void ContentMainGrid_KeyDown(object sender, KeyRoutedEventArgs e)
         {
-            var keyArgs = e as KeyRoutedEventArgs;
+            var keyArgs = e;
             if (keyArgs != null)
             {
                 //check ctrl, alt and shift

@@ -359,7 +359,7 @@ namespace ClmPlayer.View.Controls
             Win32Wrapper.ScreenToClient(window.WindowHandle, ref screen);
             screen.X = (int)(screen.X / scaleFactor.DpiScaleX);
             screen.Y = (int)(screen.Y / scaleFactor.DpiScaleY);
-            return new global::Windows.Foundation.Point((float)screen.X, (float)screen.Y);
+            return new global::Windows.Foundation.Point(screen.X, screen.Y);
         }
 
         /// <summary>

@@ -201,7 +201,7 @@ namespace ClmPlayer.View.Controls
         {
             if (_ChildFE != null)
             {
-                FrameworkElement fe = _ChildFE as FrameworkElement;
+                FrameworkElement fe = _ChildFE;
                 if (fe != null && fe.IsLoaded)
                 {
                     TranslateTransform tt = GetTranslateTransform(_ChildFE);
