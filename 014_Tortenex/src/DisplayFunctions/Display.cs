@@ -232,8 +232,8 @@ public static class Display
         {
             uint iDPIScale = User32.GetDpiForWindow(hwnd);
             DpiScale dpiScale = new DpiScale();
-            dpiScale.DpiScaleX = ((double)iDPIScale / DPI_SCALE);
-            dpiScale.DpiScaleY = ((double)iDPIScale / DPI_SCALE);
+            dpiScale.DpiScaleX = (iDPIScale / DPI_SCALE);
+            dpiScale.DpiScaleY = (iDPIScale / DPI_SCALE);
             return dpiScale;
         }
         catch
@@ -259,8 +259,8 @@ public static class Display
             if (SHCore.GetDpiForMonitor(hScreen, SHCore.MONITOR_DPI_TYPE.MDT_EFFECTIVE_DPI, out var dpiX, out var dpiY) == HRESULT.S_OK)
             {
                 DpiScale dpiScale = new DpiScale();
-                dpiScale.DpiScaleX = ((double)dpiX / DPI_SCALE);
-                dpiScale.DpiScaleY = ((double)dpiY / DPI_SCALE);
+                dpiScale.DpiScaleX = (dpiX / DPI_SCALE);
+                dpiScale.DpiScaleY = (dpiY / DPI_SCALE);
                 return dpiScale;
             }
         }
