@@ -63,7 +63,7 @@ public class AdminDefinedColumnsService : IAdminDefinedColumnsService
       IMetadataProvider metadata,
       ISettingsService settingsService)
     {
-      _dataBaseService = (IDataBaseService)dataBaseService;
+      _dataBaseService = dataBaseService;
       _messageService = messageService;
       _metadata = metadata;
       _settingsService = settingsService;

@@ -2115,19 +2115,19 @@ namespace MelneDor.HostApp.Applications.Services
                 _messageService.GetMessageText(MessageCatalogConstants.MSG_COMMON_CANCEL,
                     MessageCatalogConstants.MSG_CAT_COMMON,
                     "Cancel"),
-                (ICommand)null,
+                null,
                 null,
                 true,
                 _messageService.GetMessageText(MessageCatalogConstants.MSG_CLM_REVIEW_CHANGES,
                     MessageCatalogConstants.MSG_CAT_CLM,
                     "Review Changes..."),
-                (ICommand)null,
+                null,
                 null,
                 true,
                 _messageService.GetMessageText(MessageCatalogConstants.MSG_CLM_DISCARD_CHANGES,
                     MessageCatalogConstants.MSG_CAT_CLM,
                     "Discard Changes"),
-                (ICommand)null,
+                null,
                 null
             );
 

@@ -94,7 +94,7 @@ namespace MelneDor.HostApp.Applications.Services
             // Strips a fixed 4 characters: "deck.zip" becomes "deck". A name that is 4 characters
             // or shorter yields an empty string, and a different extension length is cut
             // incorrectly.
-            var keyMessage = keyMsg as LogicalKeyMessage;
+            var keyMessage = keyMsg;
             if (keyMessage != null && !string.IsNullOrEmpty(keyMessage.MediaFileName) &&
                 keyMessage.MediaFileName.Length > 4) // Assumes the file name is always xxx.zip.
             {

@@ -22,7 +22,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             if (selectedCount > 0)
             {
                 // Example: 3 of 5 items selected gives null (partial); 5 of 5 gives true.
-                _isSelected = (totalCount == selectedCount ? true : (bool?)null); //Partial selected
+                _isSelected = (totalCount == selectedCount ? true : null); //Partial selected
             }
             else
             {

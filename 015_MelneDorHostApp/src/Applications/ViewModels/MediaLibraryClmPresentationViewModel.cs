@@ -2071,7 +2071,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 {
                     // Scaled by slide count so large decks don't outscore small ones by volume.
                     // Example: 3 hits over 4 slides gives 3 * 100 / 4 = 75.
-                    MatchPoints += Math.Round((double)(exactMatchCount * 100) / _totalSlides, 2);
+                    MatchPoints += Math.Round(exactMatchCount * 100 / _totalSlides, 2);
                 }
 
                 if (remainingSearchTextList.Count > 0)
@@ -2108,7 +2108,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
                     if (partialMatchCount > 0 && _totalSlides > 0)
                     {
-                        MatchPoints += Math.Round((double)(partialMatchCount * 10) / _totalSlides, 2);
+                        MatchPoints += Math.Round(partialMatchCount * 10 / _totalSlides, 2);
                     }
                 }
 

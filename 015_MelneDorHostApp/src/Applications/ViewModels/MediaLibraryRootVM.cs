@@ -994,7 +994,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             var keyMessageStrings = _callReportService.CallKeyMessages
                 .Select(x => ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled() ? x.Item1.slide_document__v : x.Item1.key_message__v)
                 .ToList();
-            var logicalKeyMessages = ((ICustomPresentationServiceInner)ServiceLocator.Current.GetInstance<ICustomPresentationService>()).GetKeyMessages(keyMessageStrings);
+            var logicalKeyMessages = ServiceLocator.Current.GetInstance<ICustomPresentationService>().GetKeyMessages(keyMessageStrings);
             await selectorVm.Init(logicalKeyMessages);
             if (await ShowModal(selectorVm) != ExecResult.Positive)
                 return false;
@@ -1036,7 +1036,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
             var keyMessageStrings = _callReportService.CallKeyMessages
                 .Select(x => ServiceLocator.Current.GetInstance<IClmConfigService>().IsClmDocumentModelEnabled() ? x.Item1.slide_document__v : x.Item1.key_message__v)
                 .ToList();
-            var logicalKeyMessages = ((ICustomPresentationServiceInner)ServiceLocator.Current.GetInstance<ICustomPresentationService>()).GetKeyMessages(keyMessageStrings);
+            var logicalKeyMessages = ServiceLocator.Current.GetInstance<ICustomPresentationService>().GetKeyMessages(keyMessageStrings);
             // Only child calls that have an account are offered. The set removes accounts that
             // appear on more than one child call.
             var childAccountIds = _callReportService.ChildCalls.Select(x => x.account__v).Where(x => x.IsSomething(true)).ToHashSet();

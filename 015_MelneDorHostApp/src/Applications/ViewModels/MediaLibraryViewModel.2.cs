@@ -211,7 +211,7 @@ public partial class MediaLibraryViewModel : BindableBaseThreadSafe, IMediaLibra
 
         // The cast requires the injected top bar view model to also implement
         // IDataViewModeProvider. Otherwise construction throws InvalidCastException.
-        SlideListVM = new SlideListVM(_logger, (IDataViewModeProvider)MediaLibraryTopBarVM, _messageService);
+        SlideListVM = new SlideListVM(_logger, MediaLibraryTopBarVM, _messageService);
         AppSettingsVM = new AppSettingsVM(_messageService, _logger, ServiceLocator.Current.GetInstance<IAppSettingsService>(), _localizationService, MediaLibraryTopBarVM);
 
         // Each event subscription unsubscribes the same handler first, so a repeated construction

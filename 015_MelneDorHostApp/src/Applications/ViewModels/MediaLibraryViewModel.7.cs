@@ -153,7 +153,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
                 }
                 timer.Restart();
                 var service = ServiceLocator.Current.GetInstance<ICustomPresentationService>();
-                var presentationsList = ((ICustomPresentationServiceInner)service)
+                var presentationsList = service
                     .GetPresentations()
                     .OrderBy(x => x.Name)
                     .ToList();
@@ -539,7 +539,7 @@ namespace MelneDor.HostApp.Applications.ViewModels
 
         private void getSharedSourceKeMessages()
         {
-            _sharedSourceKeyMessages = ((ICustomPresentationServiceInner)ServiceLocator.Current.GetInstance<ICustomPresentationService>()).GetSharedSourceKeyMessages();
+            _sharedSourceKeyMessages = ServiceLocator.Current.GetInstance<ICustomPresentationService>().GetSharedSourceKeyMessages();
         }
 
         private void clearPresentationCache()

@@ -165,7 +165,7 @@ namespace MelneDor.HostApp.Presentation.Views
                 // Only the X offset follows the mouse. The bar moves horizontally from where it
                 // was grabbed.
                 int newLeft = (int)(_origScreenLeft + mousePoint.X - _initScreenPoint.X);
-                DisplayInfo displayInfoFromLeft = global::DisplayFunctions.Display.FindFromPoint(new Windows.Foundation.Point((float)newLeft, (float)(int)mousePoint.Y));
+                DisplayInfo displayInfoFromLeft = global::DisplayFunctions.Display.FindFromPoint(new Windows.Foundation.Point(newLeft, (int)mousePoint.Y));
                 
                 // Set the new top if moving to a different display 
                 int newTop = _window.AppWindow.Position.Y;
