@@ -59,7 +59,7 @@ namespace Tortenex.CrmDesktop.Views.Behaviors
         /// </summary>
         private object InternalState
         {
-            get { return (object)GetValue(InternalStateProperty); }
+            get { return GetValue(InternalStateProperty); }
             set { SetValue(InternalStateProperty, value); }
         }
 
@@ -84,7 +84,7 @@ namespace Tortenex.CrmDesktop.Views.Behaviors
         /// </summary>
         public object IsChecked
         {
-            get { return (object)GetValue(IsCheckedProperty); }
+            get { return GetValue(IsCheckedProperty); }
             set { this.SetValue(IsCheckedProperty, value); }
         }
 

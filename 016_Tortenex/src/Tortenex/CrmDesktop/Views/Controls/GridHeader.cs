@@ -64,7 +64,7 @@ namespace Tortenex.CrmDesktop.Views.Controls
 
         public GridSplitterWithHover() : base()
         {
-            _normalCursor = (InputCursor)this.ProtectedCursor;
+            _normalCursor = this.ProtectedCursor;
             _hoverHorizontalCursor = InputSystemCursor.Create(InputSystemCursorShape.SizeNorthSouth);
             _hoverVerticalCursor = InputSystemCursor.Create(InputSystemCursorShape.SizeWestEast);
         }

@@ -121,7 +121,7 @@ public sealed partial class DSButton : Button
     {
         // A null SecondaryContent reads back as an empty string, but the presenter receives the
         // raw new value from SecondaryContentChanged.
-        get => GetValue(SecondaryContentProperty) as object ?? string.Empty;
+        get => GetValue(SecondaryContentProperty) ?? string.Empty;
         set => SetValue(SecondaryContentProperty, value);
     }
 
