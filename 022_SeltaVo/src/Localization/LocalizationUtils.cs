@@ -1551,11 +1551,11 @@ namespace SeltaVo.Localization
             // general short date and time.
             if (culture == null || culture == CultureInfo.InvariantCulture)
             {
-                return ((DateTime)datetime).ToString(DBDATETIMEFORMAT, CultureInfo.InvariantCulture);
+                return datetime.ToString(DBDATETIMEFORMAT, CultureInfo.InvariantCulture);
             }
             else
             {
-                return ((DateTime)datetime).ToString("g", culture);
+                return datetime.ToString("g", culture);
             }
         }
 

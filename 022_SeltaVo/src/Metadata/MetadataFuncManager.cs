@@ -29,7 +29,7 @@ namespace SeltaVo.Metadata
         {
             // The cast assumes the resolved provider also implements IMetadataProviderCommon;
             // otherwise it throws InvalidCastException.
-            return ((IMetadataProviderCommon)_metadataProvider).GetDescribeObjectResult(objectName, null);
+            return _metadataProvider.GetDescribeObjectResult(objectName, null);
         }
     }
 }

@@ -611,7 +611,7 @@ namespace SeltaVo.Settings
 
         public static string getMessageCatalog(string name, string category, params string[] bindVals)
         {
-            return getMessageCatalog((SQLiteConnection)DbConnectionProvider.SqliteConn, name, category, bindVals);
+            return getMessageCatalog(DbConnectionProvider.SqliteConn, name, category, bindVals);
         }
             
         /// <summary>
@@ -655,7 +655,7 @@ namespace SeltaVo.Settings
         {
             try
             {
-                return getMessageCatalogWithDefault((SQLiteConnection)DbConnectionProvider.SqliteConn, name, category, def, bindVals);
+                return getMessageCatalogWithDefault(DbConnectionProvider.SqliteConn, name, category, def, bindVals);
             }
             catch (Exception)
             {
