@@ -427,7 +427,7 @@ namespace SeltaVo.Model
 
         [XmlIgnore]
         public MObjectType ObjectType => _objectType ??=
-            (MObjectType)((IMetadataProviderCommon)MetadataProvider).GetObjectTypeById(this.object_type__v, "account__v", ObjectTypeFilter.All);
+            (MObjectType)MetadataProvider.GetObjectTypeById(this.object_type__v, "account__v", ObjectTypeFilter.All);
 
         private string _clm_opt_type__v;
         [XmlIgnore]
@@ -810,7 +810,7 @@ namespace SeltaVo.Model
                         "012000000000000AAA")
                     {
                         var defaultImType =
-                            ((IMetadataProviderCommon)MetadataProvider).GetObjectTypeById(defaultImTypeId, "inventory_monitoring__v", ObjectTypeFilter.All);
+                            MetadataProvider.GetObjectTypeById(defaultImTypeId, "inventory_monitoring__v", ObjectTypeFilter.All);
                         _defaultImType = (MObjectType)defaultImType;
                     }
 
@@ -1064,7 +1064,7 @@ namespace SeltaVo.Model
                 DisplayName = this.name__v + " (" + this.References["primary_parent__vr"].name__v + ")";
             }
 
-            var objectType = ((IMetadataProviderCommon)MetadataProvider).GetObjectTypeById(this.object_type__v, "account__v", ObjectTypeFilter.All);
+            var objectType = MetadataProvider.GetObjectTypeById(this.object_type__v, "account__v", ObjectTypeFilter.All);
             if (objectType != null)
             {
                 AccountType = objectType.ApiName ?? string.Empty;
@@ -1886,7 +1886,7 @@ namespace SeltaVo.Model
 
             _acctEmailFields = new HashSet<string>();
 
-            DescribeObjectResult acctDescribe = ((IMetadataProviderCommon)GetMetadataProvider()).GetDescribeObjectResult("account__v", null);
+            DescribeObjectResult acctDescribe = GetMetadataProvider().GetDescribeObjectResult("account__v", null);
             if (acctDescribe == null) return;
 
             List<Field> emailFields = acctDescribe.Fields.Where(x => x.IsEmail == true).ToList();
@@ -2249,7 +2249,7 @@ namespace SeltaVo.Model
         /// </summary>
         public bool CalculateHasRelatedAccounts()
         {
-            if (ispersonaccount__v || ((IMetadataProviderCommon)MetadataProvider).GetDescribeObjectResult("child_account__v", null) == null)
+            if (ispersonaccount__v || MetadataProvider.GetDescribeObjectResult("child_account__v", null) == null)
             {
                 return false;
             }

@@ -1996,7 +1996,7 @@ namespace SeltaVo.Model
                 {
                     RemoteMeetingType.Engage => "engage_meeting__v",
                     RemoteMeetingType.MSTeams => "ms_teams_meeting__v",
-                    _ => null as string
+                    _ => null
                 };
 
                 // Assigning the value it already has returns early and leaves the field untouched.

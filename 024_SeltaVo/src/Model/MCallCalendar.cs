@@ -50,7 +50,7 @@ namespace SeltaVo.Model
             // days.
             DateTime playingDay = _startDay;
             IDbConnectionProvider connectionProvider = ServiceLocator.Current.GetInstance<IDbConnectionProvider>();
-            SQLiteConnection conn = (SQLiteConnection)connectionProvider.SqliteConn;
+            SQLiteConnection conn = connectionProvider.SqliteConn;
 
             // One command object is reused for every day; only its text changes between passes.
             SQLiteCommand cmd = conn.CreateCommand();

@@ -397,7 +397,7 @@ namespace SeltaVo.Model
         /// </summary>
         public override bool IsEditable()
         {
-            var describe = ((IMetadataProviderCommon)this.MetadataProvider).GetDescribeObjectResult("call_objective__v");
+            var describe = this.MetadataProvider.GetDescribeObjectResult("call_objective__v");
             if (describe == null || !describe.Editable)
             {
                 return false;

@@ -606,7 +606,7 @@ namespace SeltaVo.Repository
                                     row[i] = reader.VGetDate(i);
                                     break;
                                 case FieldType.Time:
-                                    row[i] = (field.IsTimeOnly ? (object)reader.VGetTime(i) : reader.Val(i)) ?? string.Empty;
+                                    row[i] = (field.IsTimeOnly ? reader.VGetTime(i) : reader.Val(i)) ?? string.Empty;
                                     break;
                                 default:
                                     row[i] = reader.Val(i);

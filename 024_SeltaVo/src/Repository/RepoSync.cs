@@ -85,7 +85,7 @@ namespace SeltaVo.Repository {
 
         public static void saveOriginalValue(string id, string field, string table, string value, string newValue) {
             var _dbConnectionProvider = ServiceLocator.Current.GetInstance<IDbConnectionProvider>();
-            saveOriginalValue(id, field, table, value, newValue, (SQLiteConnection)_dbConnectionProvider.SqliteConn);
+            saveOriginalValue(id, field, table, value, newValue, _dbConnectionProvider.SqliteConn);
         }
 
         /// <summary>
@@ -932,7 +932,7 @@ namespace SeltaVo.Repository {
 
         public static void addObject(string id, string table) {
             var _dbConnectionProvider = ServiceLocator.Current.GetInstance<IDbConnectionProvider>();
-            addObject(id, table, (SQLiteConnection)_dbConnectionProvider.SqliteConn);
+            addObject(id, table, _dbConnectionProvider.SqliteConn);
         }
 
         public static void addObject(string id, string table, SQLite.SQLiteConnection conn) {

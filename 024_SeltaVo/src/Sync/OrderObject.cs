@@ -136,7 +136,7 @@ namespace SeltaVo.Sync
             // can hold the order without lines, or no ParentTransaction at all when the order row
             // is not found.
             OrderObject order = new OrderObject();
-            SQLiteCommand command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+            SQLiteCommand command = DbConnectionProvider.SqliteConn.CreateCommand();
 
             // get the orders/ mobile orders that have been marked in the flow for upload
             StringBuilder sb = new StringBuilder("id, IsNew_vod, IsChanged_vod");
@@ -229,7 +229,7 @@ namespace SeltaVo.Sync
             var newOrderLineIds = ifo.LineIds.Where(x => x.Value).Select(x => x.Key);
             if (newOrderLineIds.Any())
             {
-                command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+                command = DbConnectionProvider.SqliteConn.CreateCommand();
                 // Bind order must follow placeholder order. The two order lookups come first, then
                 // the Id IN list, then the MobileId IN list.
                 command.Bind(id);
@@ -286,7 +286,7 @@ namespace SeltaVo.Sync
 
             if (modOrderLineIds.Any())
             {
-                command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+                command = DbConnectionProvider.SqliteConn.CreateCommand();
                 command.Bind(id);
                 command.Bind(actualOrderMobileId);
                 if (MetadataProvider.GetFieldDefn(MetaData.OrderLine.EntityDef, MetaData.Object.MobileId) != null
@@ -338,7 +338,7 @@ namespace SeltaVo.Sync
         private static OrderObject getOrderObject(string id, bool isNew)
         {
             OrderObject order = new OrderObject();
-            SQLiteCommand command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+            SQLiteCommand command = DbConnectionProvider.SqliteConn.CreateCommand();
 
             // get the orders/ mobile orders that have been marked in the flow for upload
             StringBuilder sb = new StringBuilder("id, IsNew_vod, IsChanged_vod");
@@ -406,7 +406,7 @@ namespace SeltaVo.Sync
 
 
             // We need this to preserve order of transactions
-            command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+            command = DbConnectionProvider.SqliteConn.CreateCommand();
             command.CommandText = "Select " + sb.ToString() + " from " + MetaData.OrderLine.EntityDef + " where order__v=? and IsNew_vod='true'";
             command.Bind(id);
 
@@ -430,7 +430,7 @@ namespace SeltaVo.Sync
             }
 
 
-            command = ((SQLiteConnection)DbConnectionProvider.SqliteConn).CreateCommand();
+            command = DbConnectionProvider.SqliteConn.CreateCommand();
             command.CommandText = "Select " + sb.ToString() + " from " + MetaData.OrderLine.EntityDef + " where order__v=? and IsNew_vod='false' and IsChanged_vod='true'";
             command.Bind(id);
 

@@ -1441,8 +1441,8 @@ namespace SeltaVo.Sync
             try {
                 var allEventsSteps = Newtonsoft.Json.JsonConvert.DeserializeObject<AIAgentMetadata>(jsonObjAgentDefEvents.ToString());
                 if (allEventsSteps != null) {
-                    TortenexOptions.updateVodOption (TortenexOptions.AIAGENTMETA, jsonObjAgentDefEvents.ToString (), (SQLiteConnection)conn);
-                    TortenexOptions.updateVodOption (TortenexOptions.AIAGENTCRC, crc32Value, (SQLiteConnection)conn);
+                    TortenexOptions.updateVodOption (TortenexOptions.AIAGENTMETA, jsonObjAgentDefEvents.ToString (), conn);
+                    TortenexOptions.updateVodOption (TortenexOptions.AIAGENTCRC, crc32Value, conn);
                 }
             } catch (Exception e) {
                 Logger.WriteException("parseDescribe", e);

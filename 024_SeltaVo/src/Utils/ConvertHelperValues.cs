@@ -35,7 +35,7 @@ namespace SeltaVo.Utils
                 {
                     return null;
                 }
-                return TryParse(text.Trim(), out T parsed) ? parsed : (T?)null;
+                return TryParse(text.Trim(), out T parsed) ? parsed : null;
             }
 
             if (obj is IConvertible)

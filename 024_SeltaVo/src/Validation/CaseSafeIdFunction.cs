@@ -34,7 +34,7 @@ namespace SeltaVo.Validation
             
             if (res.isBlank) return null;
 
-            string lID = res.obj[0] as String;
+            string lID = res.obj[0];
             // An ID that is already 18 characters is returned unchanged and is not checked.
             if (lID.Length == 18) {
                 return lID;

@@ -33,8 +33,8 @@ namespace SeltaVo.Validation
             if (res.isBlank) return null;
 
             // Both sides are upper-cased so the match ignores case.
-            var first = res.obj[0] == null ? (String)null : res.obj[0].ToUpper();
-            var second = res.obj[1] == null ? (String)null : res.obj[1].ToUpper();
+            var first = res.obj[0] == null ? null : res.obj[0].ToUpper();
+            var second = res.obj[1] == null ? null : res.obj[1].ToUpper();
             // Through Equals, a null value against an empty string counts as a match, while null
             // against null does not.
             return Operations.Equals(first, second);

@@ -30,7 +30,7 @@ namespace SeltaVo.Validation
 
             // Non-strings are matched by their ToString text, so a number such as 12.5 becomes
             // "12.5".
-            var lSubject = res.obj[0] == null ? (String)null : res.obj[0].ToString();
+            var lSubject = res.obj[0] == null ? null : res.obj[0].ToString();
             if (lSubject == null) return null;
 
             int? lCharsToGet = ValidationHelpers.GetValueFromObject<int>(res.obj[1]);

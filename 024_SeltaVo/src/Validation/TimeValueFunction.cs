@@ -27,7 +27,7 @@ namespace SeltaVo.Validation
             // otherwise the result is null.
             if (datetime[0] == new DateTime())
             {
-                return blankAsBlank ? (object)new TimeOnly() : null;
+                return blankAsBlank ? new TimeOnly() : null;
             }
 
             return new TimeOnly(datetime[0].TimeOfDay.Ticks);
