@@ -179,7 +179,7 @@ namespace SeltaVo.View.Controls.Scheduler
 
             foreach (SeltaVo.ViewModel.MySchedule.DayItemsGroup g in _vm.GroupedDayViewData)
             {
-                foreach (var d in g.Key.DayData.Where(d => d.ItemType == SeltaVo.ViewModel.MySchedule.EnumCalendarDataType.call2__v && vmCalendarItem.CurrentDate.Date.DayOfYear.Equals(d.CurrentDate.Date.DayOfYear)).ToList())
+                foreach (var d in g.Key.DayData.Where(d => d.ItemType == SeltaVo.ViewModel.MySchedule.EnumCalendarDataType.call2__v && vmCalendarItem.CurrentDate.Date.Equals(d.CurrentDate.Date)).ToList())
                 {
                     appointments.Add(d);
                 }

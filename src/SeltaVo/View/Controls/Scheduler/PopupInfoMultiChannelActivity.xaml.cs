@@ -156,9 +156,8 @@ namespace SeltaVo.View.Controls.Scheduler
                     // Only call items are candidates for attaching the activity.
                     if (result.ItemType == SeltaVo.ViewModel.MySchedule.EnumCalendarDataType.call2__v)
                     {
-                        // Compares day-of-year only, so the same date in a different year also
-                        // matches, e.g. 5 March of two years both give day 64 (65 in a leap year).
-                        if (_data.CurrentDate.Date.DayOfYear.Equals(result.CurrentDate.Date.DayOfYear))
+                        // Compares the whole date, so the same day of another year does not match.
+                        if (_data.CurrentDate.Date.Equals(result.CurrentDate.Date))
                         {
                             calendarItems.Add(result);
                         }

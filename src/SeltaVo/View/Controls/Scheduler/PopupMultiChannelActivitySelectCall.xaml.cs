@@ -355,10 +355,9 @@ namespace SeltaVo.View.Controls.Scheduler
                         {
                             if (calendarItem.ItemType == EnumCalendarDataType.call2__v)
                             {
-                                // Only the day of year is compared, not the year, so a call on the
-                                // same day and month of another year would also match; the list is
-                                // expected to hold one visible range.
-                                if (item.CurrentDate.Date.DayOfYear.Equals(calendarItem.CurrentDate.Date.DayOfYear))
+                                // The whole date is compared, so a call on the same day and month
+                                // of another year does not match.
+                                if (item.CurrentDate.Date.Equals(calendarItem.CurrentDate.Date))
                                 {
                                     // ItemData is cast to MCall without a null check, so every
                                     // item typed call2__v must carry an MCall or this throws. Only
