@@ -209,10 +209,10 @@ namespace SeltaVo.View.Controls.ProductRatings
                 }
 
                 var metricDefn = this._metadataProvider.GetFieldDefn("product_metrics__v", this.MetricName, true);
-                var metricScale = metricDefn.Scale;
+                var metricScale = metricDefn?.Scale ?? 0;
 
                 // Rating is a number but behaves like a picklist, round value to the correct scale
-                if (metricDefn.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number)
+                if (metricDefn?.Type == global::Metadata.SeltaVo.Metadata.VaultObject.FieldType.Number)
                 {
                     decimal? roundedValue = (tb.Value is not null) ? Math.Round(tb.Value.Value, metricScale) : null;
 
