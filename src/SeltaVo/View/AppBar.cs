@@ -281,7 +281,7 @@ namespace SeltaVo.View
                                 }
                                 if (SchedulerInfo.CurrentUser != null)
                                 {
-                                    tabUrl = tabUrl + "&userid=";
+                                    tabUrl = tabUrl + "&userid=" + SchedulerInfo.CurrentUser;
                                 }
                             }
                         }
