@@ -80,9 +80,12 @@ namespace SeltaVo.Sync
             }
 
             _cts = new CancellationTokenSource();
+            // The loop keeps its own token, so a loop left from before a shutdown ends even after
+            // a new one has replaced _cts.
+            CancellationToken cancelToken = _cts.Token;
             _downloadTask = Task.Run(async () =>
             {
-                await DownloadDataFeedAsync().ConfigureAwait(false);
+                await DownloadDataFeedAsync(cancelToken).ConfigureAwait(false);
             });
         }
 
@@ -97,11 +100,11 @@ namespace SeltaVo.Sync
             AutoSyncStatusManager.Instance.UpdateStatus(AutoSyncStatus.Completed);
         }
 
-        private async Task DownloadDataFeedAsync()
+        private async Task DownloadDataFeedAsync(CancellationToken cancelToken)
         {
             int pollingDelay = DEFAULT_POLLING_DELAY;
             IAutoSyncDownloadWebApiClient autoSyncDownloader = ServiceLocator.Current.GetInstance<IAutoSyncDownloadWebApiClient>();
-            string deviceID = await autoSyncDownloader.GetDeviceIDAsync(true,true,false,_cts.Token);
+            string deviceID = await autoSyncDownloader.GetDeviceIDAsync(true,true,false,cancelToken);
             /*
              * SELTAVO INCREMENTAL SYNC IS REQUIRED TO PULL DATA INTO THE AUTOSYNC TABLES BEFORE AUTOSYNC CAN RUN
              * THE FIRST TIME AUTOSYNC RUNS, lastEventID WILL BE NULL. MUST RETRIEVE LASTEVENTID FOR CURRENT ORG WHICH INCREMENTAL SYNC STORES
@@ -112,9 +115,9 @@ namespace SeltaVo.Sync
 
             // Initial ten second wait before the first poll; cancellation here throws out of the
             // method, since it is outside the loop's try.
-            await Task.Delay(10000, _cts.Token);
+            await Task.Delay(10000, cancelToken);
 
-            while (!_cts.IsCancellationRequested)
+            while (!cancelToken.IsCancellationRequested)
             {
                 try
                 {
@@ -180,10 +183,10 @@ namespace SeltaVo.Sync
                         isPollingActive = true;
 
                         // Download data feed with lastEventID; lastEventID will be null on the very first run and it's ok to post null to VMIS
-                        AutoSyncDownloadResponse response = await autoSyncDownloader.GetDataFeedAsync(lastEventID, _cts.Token);
+                        AutoSyncDownloadResponse response = await autoSyncDownloader.GetDataFeedAsync(lastEventID, cancelToken);
                         // A cancel during the request stops before anything is written or the
                         // event ID moves.
-                        _cts.Token.ThrowIfCancellationRequested();
+                        cancelToken.ThrowIfCancellationRequested();
 
                         if (response != null)
                         {
@@ -213,7 +216,7 @@ namespace SeltaVo.Sync
                                             bool rollback = false;
                                             try
                                             {
-                                                ParseDataFeed(response, conn, _cts.Token);
+                                                ParseDataFeed(response, conn, cancelToken);
                                                 // The highest event ID in the batch becomes the next
                                                 // request cursor, e.g. IDs 41, 45, 43 give 45.
                                                 lastEventID = response.Data.Max(x => x.EventId);
@@ -237,7 +240,7 @@ namespace SeltaVo.Sync
                                                 // A cancel that arrives after ParseDataFeed finished
                                                 // still rolls back, so the batch is fetched again on
                                                 // the next run.
-                                                if (rollback || _cts.IsCancellationRequested)
+                                                if (rollback || cancelToken.IsCancellationRequested)
                                                 {
                                                     // If an error occurred or the autosync was stopped, rollback.
                                                     lastEventID = originalLastEventID;
@@ -280,7 +283,7 @@ namespace SeltaVo.Sync
                                             "Sync server requires device ID re-registration. Requesting new device ID...");
                                         // A new device ID with a null cursor makes the next poll
                                         // start the feed from the beginning.
-                                        deviceID    = await autoSyncDownloader.GetDeviceIDAsync(true, true, forceRefresh: true, _cts.Token);
+                                        deviceID    = await autoSyncDownloader.GetDeviceIDAsync(true, true, forceRefresh: true, cancelToken);
                                         lastEventID = null;
                                         using (SQLiteConnection conn = DbFunc.NewDbConn)
                                         {
@@ -333,7 +336,7 @@ namespace SeltaVo.Sync
 
                     // Seconds to milliseconds, e.g. 30 gives 30000; cancellation throws here and
                     // is caught and logged below, then the loop condition ends it.
-                    await Task.Delay(pollingDelay * 1000, _cts.Token);
+                    await Task.Delay(pollingDelay * 1000, cancelToken);
                 }
                 catch (Exception e)
                 {

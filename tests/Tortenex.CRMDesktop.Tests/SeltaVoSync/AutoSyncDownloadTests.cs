@@ -128,5 +128,31 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
                 conn.QueryScalars<string>("SELECT ContextId || ' ' || ObjectId || ' ' || LastModifiedDate || ' ' || IsDeleted FROM AutoSyncDataResponse_vod ORDER BY ObjectId"));
             Assert.Equal(45, conn.ExecuteScalar<long>("SELECT LastEventId FROM AutoSyncMetaDataResponse_vod WHERE DeviceId = 'device-1'"));
         }
+
+        [Fact]
+        public async Task A_feed_shut_down_and_started_again_stops_the_old_polling_loop()
+        {
+            Manager.InitializeDataFeed();
+            try
+            {
+                for (int i = 0; i < 300 && _merge.Fake.Calls.GetValueOrDefault("StartMergeProcess") < 2; i++)
+                {
+                    await Task.Delay(100);
+                }
+                // Caught up, the loop now waits the server's ten minutes before its next poll.
+                await Task.Delay(500);
+                Assert.Equal(2, _requests.Count);
+
+                Manager.ShutdownDataFeed();
+                Manager.InitializeDataFeed();
+                // The new loop waits its first ten seconds; the old one must not poll meanwhile.
+                await Task.Delay(3000);
+                Assert.Equal(2, _requests.Count);
+            }
+            finally
+            {
+                Manager.ShutdownDataFeed();
+            }
+        }
     }
 }
