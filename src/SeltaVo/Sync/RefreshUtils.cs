@@ -123,9 +123,8 @@ namespace SeltaVo.Sync
                 ActivityLog.updateActionLog("Sync", "", "New object " + objectType + " found. Refreshing object " + objectType, ActivityLog.logid.Sync_Refresh_Object);
                 return true;
             }
-            // Same call and argument as the old describe, so both results come from the same
-            // provider lookup.
-            DescribeObjectResult newDescribeResult = metadataProvider.GetDescribeObjectResult(objectType);
+            // The new describe is the one just received into DescribeObjectNew.
+            DescribeObjectResult newDescribeResult = metadataProvider.GetDescribeObjectNewResult(objectType);
 
             if (newDescribeResult == null)
                 return isRefreshNeeded;

@@ -1,6 +1,7 @@
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using SeltaVo.Service;
 using SeltaVo.Settings;
@@ -24,6 +25,8 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
         private readonly SQLiteConnection _conn;
         private string _lastSync = "2026-01-01T00:00:00.000Z";
         private readonly List<string> _log = new List<string>();
+        private readonly Dictionary<string, DescribeObjectResult> _describes = new Dictionary<string, DescribeObjectResult>();
+        private readonly Dictionary<string, DescribeObjectResult> _newDescribes = new Dictionary<string, DescribeObjectResult>();
 
         public RefreshRulesTests()
         {
@@ -36,8 +39,10 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             var metadataDb = Fake<IMetadataDbService>.Create(
                 ("GetLastSyncTimestamp", _ => _lastSync),
                 ("DoesTableExist", a => _conn.DoesTableExist((string)a[0])));
-            // No object has an old describe, so every changed object counts as new.
-            var metadata = Fake<IMetadataProvider>.Create();
+            // Unless a test gives one, no object has an old describe, so every changed object counts as new.
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => _describes.GetValueOrDefault((string)a[0])),
+                ("GetDescribeObjectNewResult", a => _newDescribes.GetValueOrDefault((string)a[0])));
             var builder = new ContainerBuilder();
             builder.RegisterInstance(metadataDb.Service).As<IMetadataDbService>();
             builder.RegisterInstance(metadata.Service).As<IMetadataProvider>();
@@ -75,6 +80,19 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             // survey__v has no old CRC, so it counts as changed; user__sys brings its territories.
             Assert.Equal(new[] { "call2__v", "product__v", "survey__v", "user__sys", "user_territory__v" }, objects.OrderBy(o => o));
             Assert.NotEqual(SyncType.FORCED, kind);
+        }
+
+        [Fact]
+        public void A_known_object_whose_new_describe_adds_a_field_is_refreshed()
+        {
+            _conn.Execute("INSERT INTO DescribeObjectNew VALUES ('account__v', '1,3')");
+            _conn.Execute("INSERT INTO DescribeObject VALUES ('account__v', '1,2')");
+            _describes["account__v"] = new DescribeObjectResult { Name = "account__v", Fields = new[] { new Field { Name = "name__v", Type = FieldType.String } } };
+            _newDescribes["account__v"] = new DescribeObjectResult { Name = "account__v", Fields = new[] {
+                new Field { Name = "name__v", Type = FieldType.String }, new Field { Name = "phone__v", Type = FieldType.String } } };
+
+            Assert.Equal(SyncType.Refresh, Decide(out var objects));
+            Assert.Equal(new[] { "account__v" }, objects);
         }
 
         [Fact]
