@@ -139,17 +139,17 @@ namespace SeltaVo.Sync.Vault
                         using var response = await client.SendAsync(requestMessage).ConfigureAwait(false);
                         if (response?.IsSuccessStatusCode ?? false)
                         {
-                            // The whole record folder, including old markers and extracted files,
-                            // is cleared only after a successful response, so a failed request
-                            // leaves the previous report in place.
-                            var existingFiles = reportFolder.GetFiles();
+                            // This attachment's old markers (another size) are cleared only after
+                            // a successful response, so a failed request leaves the previous
+                            // report in place; the new content overwrites its files, and the
+                            // record's other attachments keep theirs.
+                            var existingFiles = reportFolder.GetFiles($"{attachment.attachment_id__sys}_*.txt");
                             if (existingFiles != null && existingFiles.Length > 0)
                             {
                                 try
                                 {
-                                    // A failed delete is logged, and writing continues into
-                                    // whatever remains of the folder.
-                                    reportFolder.Delete(true);
+                                    // A failed delete is logged, and writing continues.
+                                    Array.ForEach(existingFiles, existingFile => existingFile.Delete());
                                 }
                                 catch (Exception exc)
                                 {
