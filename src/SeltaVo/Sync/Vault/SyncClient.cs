@@ -954,14 +954,15 @@ namespace SeltaVo.Sync.Vault
             } while (retry && !requestCompleted && ++retryCount < SyncClient.RetryCount);
 
             // This return covers running out of attempts. When retry was switched off instead,
-            // control continues to the cancellation check.
+            // control continues to the check below, which also ends a request that never
+            // completed, so a failed response is not parsed.
             if (retry && !requestCompleted)
             {
                 ActivityLog.updateActionLog("SyncError", "MetadataSendReceive Response Http response " + response?.StatusCode, "", _syncGuid, "", "", "", "", ActivityLog.logid.MetadataSendReceiveError);
                 return false;
             }
 
-            if (cancelToken.IsCancellationRequested)
+            if (!requestCompleted || cancelToken.IsCancellationRequested)
             {
                 return false;
             }
