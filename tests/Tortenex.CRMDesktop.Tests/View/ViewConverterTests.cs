@@ -5,6 +5,7 @@ using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Microsoft.UI.Xaml;
+using SeltaVo.Model;
 using SeltaVo.Settings;
 using SeltaVo.View.Converter;
 using SeltaVo.View.Metadata;
@@ -71,8 +72,8 @@ namespace Tortenex.CRMDesktop.Tests.View
     /// <summary>
     /// View converters that read field definitions or the message catalogue through the service
     /// locator (metadata and view model builder are test doubles, so every catalogue lookup gives its
-    /// default): typed numbers keep their sign and unreadable text is flagged, and a contract product
-    /// without a product is the total order line.
+    /// default): typed numbers keep their sign and unreadable text is flagged, a contract product
+    /// without a product is the total order line, and an account plan shows its value and status.
     /// </summary>
     [Collection(nameof(ServiceLocatorCollection))]
     public class ViewConverterLocatorTests
@@ -84,7 +85,9 @@ namespace Tortenex.CRMDesktop.Tests.View
         {
             DispatcherHelper.Initialize(true);
             var builder = new ContainerBuilder();
-            builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            var accountPlan = new DescribeObjectResult { Name = "account_plan__v", Fields = Array.Empty<Field>() };
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => (string)a[0] == accountPlan.Name ? accountPlan : null)).Service).As<IMetadataProvider>();
             builder.RegisterInstance(Fake<IViewModelBuilder>.Create().Service).As<IViewModelBuilder>();
             var locator = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => locator);
@@ -123,6 +126,14 @@ namespace Tortenex.CRMDesktop.Tests.View
 
             Assert.Null(ConvertBack(rate, "abc", toDecimal: true));
             Assert.Equal(new[] { MessageManager.ErrInvalidFormat }, _errors);
+        }
+
+        [Fact]
+        public void AccountPlanStatusShowsTheValueAndThePlansStatus()
+        {
+            var plan = new MAccountPlan { name__v = "Plan 2024", active__v = true };
+
+            Assert.Equal("Plan 2024, Active", new VMValueToAccountPlanStatusConverter().Convert(plan, typeof(string), "account_plan__v.name__v", string.Empty));
         }
 
         [Fact]

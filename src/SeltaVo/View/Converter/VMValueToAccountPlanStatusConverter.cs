@@ -9,8 +9,9 @@ namespace SeltaVo.View.Converter
     {
         #region Public Interface
         /// <summary>
-        /// Returns the formatted field value followed by a comma only when the active flag converts
-        /// to a non-empty string; otherwise returns an empty string.
+        /// Returns the formatted field value followed by a comma and the plan's status text (Active
+        /// or Inactive) when the active flag converts to a non-empty string; otherwise returns an
+        /// empty string.
         /// </summary>
         public object Convert(object sObj, Type targetType, object parameter, string language)
         {
@@ -34,7 +35,7 @@ namespace SeltaVo.View.Converter
             string activeValueStr = activeValueConverter.Convert(pltManager.active__v, typeof(string), null, null) as string;
             if (!string.IsNullOrEmpty(activeValueStr)) 
             {
-                return valueStr + ",";
+                return valueStr + ", " + activeValueStr;
             }
             return string.Empty;
         }
