@@ -139,12 +139,11 @@ namespace SeltaVo.View.Controls.Scheduler
                 // A forced close skips the handoff, so nothing is passed to the month view.
                 if (mdp != null && !mdp.forcedClose)
                 {
-                    // Deleted items take precedence: if any exist, removed-only items from the
-                    // same session are not passed on.
+                    // Deleted items are passed on with true, then removed-only items from the
+                    // same session with false.
                     if (mdp.DataDeleted.Count > 0)
                     {
                         ParentView.DeleteCalendarItems(mdp.DataDeleted, true);
-                        return;
                     }
                     if (mdp.DataRemoved.Count > 0)
                     {

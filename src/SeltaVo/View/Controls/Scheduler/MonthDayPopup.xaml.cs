@@ -29,8 +29,7 @@ namespace SeltaVo.View.Controls.Scheduler
         /// </summary>
         public List<VMCalendarItem> DataDeleted { get; private set; } = new List<VMCalendarItem>();
         /// <summary>
-        /// Items taken off the view without deleting them; passed on with false, and only when
-        /// nothing was deleted.
+        /// Items taken off the view without deleting them; passed on with false.
         /// </summary>
         public List<VMCalendarItem> DataRemoved { get; private set; } = new List<VMCalendarItem>();
         public bool forcedClose = false;
