@@ -323,10 +323,10 @@ namespace SeltaVo.View.HomePage
                         if (_viewBtn != null)
                             _viewBtn.Visibility = Visibility.Collapsed;
                     }
-                }
 
-                SectionBottomAppBar.Visibility = Visibility.Visible;
-                SectionBottomAppBar.IsOpen = true;
+                    SectionBottomAppBar.Visibility = Visibility.Visible;
+                    SectionBottomAppBar.IsOpen = true;
+                }
             }
         }
 
