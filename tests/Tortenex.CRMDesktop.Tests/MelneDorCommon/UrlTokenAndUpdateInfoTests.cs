@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using MelneDor.Common.Applications.Models;
+using MelneDor.Common.Applications.Models.Settings;
 using MelneDor.Common.Applications.Services.WebsiteUrlToken;
+using MelneDor.Common.Wrappers;
 using Squirrel;
+using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
 
 namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
@@ -27,6 +30,18 @@ namespace Tortenex.CRMDesktop.Tests.MelneDorCommon
                 new ResolveTokensInUrl("https://site.test/?m={{MessageId}}&x={{unknown}}", resolvers, invalidTokenAsBlank: false).Resolve());
             Assert.Equal("https://site.test/?x={{unknown}}", new ResolveTokensInUrl("https://site.test/?x={{unknown}}", null).Resolve());
             Assert.Equal("", new ResolveTokensInUrl(null, resolvers).Resolve());
+        }
+
+        [Fact]
+        public void The_log_names_the_resolved_user_tokens_in_place_of_their_values()
+        {
+            var logged = new List<string>();
+            var logger = Fake<ILogWrapper>.Create(("Info", a => { logged.Add((string)a[0]); return null; })).Service;
+            var resolvers = new List<IUrlTokenResolver> { new UrlTokenDefinedTemplateResolver(null, new UserInfoSettings { Email = "rep@vault.test" }, null) };
+
+            Assert.Equal("https://site.test/?e=rep%40vault.test&x=",
+                new ResolveTokensInUrl("https://site.test/?e={{userEmailAddress}}&x={{unknown}}", resolvers, logger).Resolve());
+            Assert.Equal(new[] { "ResolveTokensInUrl Result: Input=[https://site.test/?e={{userEmailAddress}}&x={{unknown}}], Resolved=[https://site.test/?e={{userEmailAddress}}&x=]" }, logged);
         }
 
         private static UpdateInfo Releases(params string[] versions)

@@ -94,14 +94,14 @@ namespace MelneDor.Common.Applications.Services.WebsiteUrlToken
                         // Every occurrence is replaced, so a token repeated in the URL is
                         // resolved once and filled in everywhere.
                         resolvedURL = Regex.Replace(resolvedURL, token, _ => resolvedValue);
-                        // With redaction on, the logged URL shows the linkTracker token in place
-                        // of its value.
-                        var loggedValue = _redactLinkTrackerUrl && item.Key == "linkTracker" ? "{{linkTracker}}" : resolvedValue;
+                        // The logged URL shows each resolved token in place of its value, which can
+                        // carry account and user data; the linkTracker value carries none and is
+                        // logged unless redaction was asked for.
+                        var loggedValue = item.Value.IsResolved && (_redactLinkTrackerUrl || item.Key != "linkTracker") ? "{{" + item.Key + "}}" : resolvedValue;
                         loggedURL = Regex.Replace(loggedURL, token, _ => loggedValue);
                     }
                 }
-                // The resolved URL is logged with any resolved field values it now carries; only the
-                // linkTracker value is left out where redaction was asked for.
+                // The resolved URL is logged without the resolved field values it now carries.
                 _logger?.Info($"ResolveTokensInUrl Result: Input=[{Url}], Resolved=[{loggedURL}]");
                 return resolvedURL;
             }
