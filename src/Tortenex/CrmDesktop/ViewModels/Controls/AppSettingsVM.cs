@@ -66,8 +66,16 @@ public class AppSettingsVM : ViewModelBase,
         _topBarViewModel     = topBarViewModel;
         _callReportService   = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICallReportService>();
 
+        // The stored values are loaded before the subscriptions below, so the saves these trigger
+        // write them back rather than the fields' defaults.
+        IsPlaySlideShowWindowedChecked = _appSettingsService.AppSettingsProvider.IsStartSlideshowWindowed;
+
+        AlwaysStartPresenterView = _appSettingsService.AppSettingsProvider.AlwaysStartPresenterView;
+
+        InitHardwareAcceleration();
+
         // WhenAnyValue emits the current value on subscribe, so each of these three subscriptions
-        // triggers a save once during construction, before the stored values are loaded below.
+        // triggers a save once during construction, of the stored values loaded above.
         this.WhenAnyValue(x => x.IsPlaySlideShowWindowedChecked).ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => PlaySlideChanged());
         
@@ -89,16 +97,6 @@ public class AppSettingsVM : ViewModelBase,
                 // true gives false.
                 IsUpgradeBannerVisible = x.Item1 && !x.Item2;
             });
-
-        // These assignments fire the subscriptions above, so loading a stored value also writes it
-        // straight back and saves.
-        IsPlaySlideShowWindowedChecked = _appSettingsService.AppSettingsProvider.IsStartSlideshowWindowed;
-
-        AlwaysStartPresenterView = _appSettingsService.AppSettingsProvider.AlwaysStartPresenterView;
-
-        // Runs last, so the earlier saves from construction still carry the field's default for
-        // hardware acceleration.
-        InitHardwareAcceleration();
     }
     
     public bool IsPlaySlideShowWindowedChecked
