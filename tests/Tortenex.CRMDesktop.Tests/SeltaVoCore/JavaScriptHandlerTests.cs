@@ -6,6 +6,7 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json.Linq;
 using SeltaVo.Sync.Nitro;
 using SeltaVo.Utils.JavaScriptHandler;
+using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
@@ -142,6 +143,31 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 
             Assert.Equal(2, helpers.QueryRecord(args, new IdentityCcmTranslator(), null));
             Assert.Equal("SELECT name__v,units__v FROM sales__v WHERE  units__v > 5  ORDER BY units__v desc, name__v COLLATE NOCASE LIMIT 10", Assert.Single(queries));
+        }
+
+        [Fact]
+        public void A_Nitro_record_query_sorted_in_a_direction_sorts_that_way_without_regard_to_case()
+        {
+            using var db = new SQLiteConnection(":memory:");
+            db.Execute("CREATE TABLE sales__v (name__v TEXT, units__v INTEGER)");
+            db.Execute("INSERT INTO sales__v VALUES ('a', 1), ('B', 2), ('c', 3)");
+            var names = new List<string>();
+            var nitro = Fake<INitroDbRepository>.Create(
+                ("GetDescribeNitroObject", a => new DescribeNitroObject()),
+                ("DoesNitroFieldExist", a => (object)((string)a[1] is "name__v" or "units__v")),
+                ("QueryNitroData", a =>
+                {
+                    // A query that SQLite refuses gives no rows here.
+                    try { names = db.QueryScalars<string>((string)a[0]); }
+                    catch (SQLiteException) { names = new List<string>(); }
+                    return names.Select(n => new Dictionary<string, object> { ["name__v"] = n }).ToList();
+                }));
+            int Query(string sort) => new NitroJavaScriptHelpers(nitro.Service).QueryRecord(
+                new Dictionary<string, object> { ["callBack"] = "cb", ["objectName"] = "sales__v", ["fields"] = "name__v", ["sort"] = sort },
+                new IdentityCcmTranslator(), null);
+
+            Assert.Equal(3, Query("name__v desc"));
+            Assert.Equal(new[] { "c", "B", "a" }, names);
         }
     }
 }

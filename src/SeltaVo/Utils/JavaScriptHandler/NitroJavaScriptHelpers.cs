@@ -130,7 +130,9 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             if (!string.IsNullOrEmpty(whereClause) || !string.IsNullOrEmpty(orderByValue))
             {
-                sb.Append(" COLLATE NOCASE");
+                // A sort direction closes the ORDER BY term, so the collation goes before it.
+                var direction = Regex.Match(orderByValue, @"\s+(asc|desc)$", RegexOptions.IgnoreCase);
+                sb.Insert(sb.Length - (direction.Success ? direction.Length : 0), " COLLATE NOCASE");
             }
 
             if (limit > 0)
