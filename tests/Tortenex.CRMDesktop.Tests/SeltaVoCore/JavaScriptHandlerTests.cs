@@ -168,6 +168,11 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 
             Assert.Equal(3, Query("name__v desc"));
             Assert.Equal(new[] { "c", "B", "a" }, names);
+
+            // A bracketed entry with more than a field and a direction sorts by those two alone.
+            names.Clear();
+            Assert.Equal(3, Query("[\"name__v desc, units__v\"]"));
+            Assert.Equal(new[] { "c", "B", "a" }, names);
         }
     }
 }

@@ -211,7 +211,8 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                 return HelperResult<string>.CreateError((int)NitroErrorCode.InvalidOrderTypeInOrderByForSearch, new [] { sortFieldParts[1] });
                             }
 
-                            sortField = sortField.Replace(sortFieldParts[0], fieldParsed);
+                            // Only the checked field and direction go into the ORDER BY, as for an unbracketed sort.
+                            sortField = sortFieldParts.Length > 1 ? fieldParsed + " " + sortFieldParts[1] : fieldParsed;
                         }
                         if (allSortParsed.Length > 0)
                         {
