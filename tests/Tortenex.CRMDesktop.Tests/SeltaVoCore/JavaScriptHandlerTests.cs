@@ -1,13 +1,18 @@
+using System.Reflection;
 using System.Text;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json.Linq;
+using SeltaVo.Database;
+using SeltaVo.Model;
 using SeltaVo.Sync.Nitro;
 using SeltaVo.Utils.JavaScriptHandler;
 using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Utilities;
+using Tortenex.CrmDesktop.Services.Core;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
 
@@ -27,6 +32,16 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             public void RunCallBack(string callBackFunctionName, string callBackArg) => Runs.Add((callBackFunctionName, callBackArg));
 
             public void RunCallBack(string callBackFunctionName, StringBuilder callBackArg) => Runs.Add((callBackFunctionName, callBackArg.ToString()));
+        }
+
+        /// <summary>The analytics helpers with their error readable and the fail response made without WinRT.</summary>
+        private sealed class Analytics : AnalyticsJavaScriptHelpers
+        {
+            public string Error => _errorMsg;
+
+            public WhereClauseData Where(string whereClause) => processWhereClause(whereClause);
+
+            public override string GetFailJsonResponse(string msg, string errorCode, Dictionary<string, object> additionalValues = null) => errorCode + ": " + msg;
         }
 
         private static void UseMetadata(DescribeObjectResult describe)
@@ -173,6 +188,49 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             names.Clear();
             Assert.Equal(3, Query("[\"name__v desc, units__v\"]"));
             Assert.Equal(new[] { "c", "B", "a" }, names);
+        }
+
+        [Fact]
+        public void An_analytics_where_clause_matches_its_values_as_written_and_refuses_a_field_that_is_no_sales_field()
+        {
+            DispatcherHelper.Initialize(true);
+            var folder = Directory.CreateTempSubdirectory("crm-analytics-").FullName;
+            try
+            {
+                var folders = new CommonFolderPathProvider { BaseFolder = folder };
+                Directory.CreateDirectory(folders.UserDataFolder);
+                var metadata = Fake<IMetadataProvider>.Create(
+                    ("GetObjectField", a => (string)a[0] == "product_group__v" && (string)a[1] == "sales_transaction__v" ? new Field { Name = "product_group__v", Type = FieldType.String } : null)).Service;
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(folders).As<ICommonFolderPathProvider>();
+                builder.RegisterInstance(metadata).As<IMetadataProvider>();
+                var locator = new AutofacServiceLocator(builder.Build());
+                ServiceLocator.SetLocatorProvider(() => locator);
+                using (var conn = DbFunc.NewAnalyticsDbConn)
+                {
+                    conn.Execute("CREATE TABLE st_DMT1_ (id__v TEXT, product_group__v TEXT, b1__v TEXT)");
+                    conn.Execute("INSERT INTO st_DMT1_ VALUES ('X1', 'Women''s Health', '5'), ('X2', 'Brand B', '7'), ('X3', 'Brand C', '9')");
+                }
+                var file = new SObject();
+                file.SetValue("data_map_template_id__v", "DMT1");
+                file.SetValue("scale__v", AnalyticsJavaScriptHelpers.SCALE_WEEK);
+                file.SetValue("data_date__v", new DateTime(2026, 12, 7));
+                var getSalesData = typeof(AnalyticsJavaScriptHelpers).GetMethod("getSalesData", BindingFlags.NonPublic | BindingFlags.Instance);
+                IEnumerable<string> Ids(Analytics helpers, string where) =>
+                    ((IEnumerable<AnalyticsJavaScriptHelpers.SalesData>)getSalesData.Invoke(helpers, new object[] { new[] { file }, helpers.Where("scale = 'Week_vod' AND dataType = 'TRx' AND " + where) }))
+                    .Select(row => (string)row.Data["id__v"]);
+
+                Assert.Equal(new[] { "X1" }, Ids(new Analytics(), "product_group__v = 'Women''s Health'"));
+                Assert.Equal(new[] { "X1", "X2" }, Ids(new Analytics(), "product_group__v in ('Women''s Health', \"Brand B\")"));
+
+                var misspelt = new Analytics();
+                Assert.Empty(Ids(misspelt, "product_grp__v = 'Brand B'"));
+                Assert.Equal("1021: queryObject called with field that cannot be accessed: product_grp__v", misspelt.Error);
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
         }
     }
 }

@@ -840,7 +840,8 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
                     if (!String.IsNullOrEmpty(dataMapTemplateId) && dataDate != null && !String.IsNullOrEmpty(scale))
                     {
-                        string whereClause = buildSalesDataWhereClause(whereClauseData, dataDate.Value);
+                        List<object> whereArgs = new List<object>();
+                        string whereClause = buildSalesDataWhereClause(whereClauseData, dataDate.Value, whereArgs);
                         if(String.IsNullOrEmpty(whereClause))
                         {
                             if(!isError())
@@ -868,8 +869,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                             StringBuilder commandBuilder = new StringBuilder();
                             commandBuilder.Append(String.Format(@"SELECT * FROM {0}", t));
                             commandBuilder.Append(String.Format(@" WHERE {0}", whereClause));
-                            cmd = conn.CreateCommand();
-                            cmd.CommandText = commandBuilder.ToString();
+                            cmd = conn.CreateCommand(commandBuilder.ToString(), whereArgs.ToArray());
 
                             try
                             {
@@ -908,12 +908,27 @@ namespace SeltaVo.Utils.JavaScriptHandler
             return salesData;
         }
 
-        private string buildSalesDataWhereClause(WhereClauseData whereClauseData, DateTime dataDate)
+        /// <summary>
+        /// The custom fields' values go into whereArgs, each text as a parameter.
+        /// </summary>
+        private string buildSalesDataWhereClause(WhereClauseData whereClauseData, DateTime dataDate, List<object> whereArgs)
         {
             List<string> whereClauseParts = new List<string>();
             foreach (var customFld in whereClauseData.CustomFields)
             {
-                whereClauseParts.Add(String.Format("{0} {1} {2}", customFld.Key, customFld.Value.Item2, customFld.Value.Item1));
+                if (!doesFieldExist(customFld.Key))
+                {
+                    setError(1021, new string[] { customFld.Key });
+                    return null;
+                }
+
+                string value = toSqlParameters(customFld.Value.Item1 as string, whereArgs);
+                if (value == null)
+                {
+                    setError(1030, new string[] { String.Format("{0} {1} {2}", customFld.Key, customFld.Value.Item2, customFld.Value.Item1) });
+                    return null;
+                }
+                whereClauseParts.Add(String.Format("{0} {1} {2}", customFld.Key, customFld.Value.Item2, value));
             }
 
             if (whereClauseData.SpecialFields.ContainsKey("account_id__v"))
@@ -956,6 +971,21 @@ namespace SeltaVo.Utils.JavaScriptHandler
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Gives a where clause value (quoted texts, in brackets or joined by AND, and numbers) with a ?
+        /// for each text, whose unquoted text goes into args; null for a value with anything else.
+        /// </summary>
+        private static string toSqlParameters(string value, List<object> args)
+        {
+            string sql = Regex.Replace(value ?? String.Empty, @"'(?:[^']|'')*'|""(?:[^""]|"""")*""", m =>
+            {
+                string quote = m.Value.Substring(0, 1);
+                args.Add(m.Value.Substring(1, m.Value.Length - 2).Replace(quote + quote, quote));
+                return "?";
+            });
+            return Regex.IsMatch(sql, @"^(\s|[(),?]|\band\b|-?\b\d+(\.\d+)?\b)*$", RegexOptions.IgnoreCase) ? sql : null;
         }
 
         private IEnumerable<MAccount> getValidAcctsFromWhereClause(WhereClauseData whereClauseData)
