@@ -937,7 +937,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 if(_validAccts == null)
                 {
                     _validAccts = getValidAcctsFromWhereClause(whereClauseData);
-                    if (!verifyPDRPOptOut())
+                    if (isError() || !verifyPDRPOptOut())
                     {
                         return null;
                     }
@@ -998,6 +998,12 @@ namespace SeltaVo.Utils.JavaScriptHandler
                     string predicate = whereClauseData.SpecialFields["account_id__v"].Item2;
                     if (!String.IsNullOrEmpty(valueStr))
                     {
+                        // The value goes into the query only when it holds nothing but quoted texts and numbers.
+                        if (toSqlParameters(valueStr, new List<object>()) == null)
+                        {
+                            setError(1030, new string[] { String.Format("account_id__v {0} {1}", predicate, valueStr) });
+                            return null;
+                        }
                         return getObjectsByQuery("account__v", String.Format("id {0} {1}", predicate, valueStr)).Cast<MAccount>();
                     }
                 }
