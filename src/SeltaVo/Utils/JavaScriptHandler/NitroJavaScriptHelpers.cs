@@ -55,6 +55,11 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 {
                     whereClause = whereClauseResult.whereClause;
                 }
+                else
+                {
+                    // The translation has already answered the page with its error.
+                    return 0;
+                }
             }
             // sort by clause.
             var sortByValue = string.Empty;
