@@ -7,6 +7,9 @@ using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json.Linq;
 using SeltaVo.Database;
 using SeltaVo.Model;
+using SeltaVo.Repository;
+using SeltaVo.Service;
+using SeltaVo.Sync;
 using SeltaVo.Sync.Nitro;
 using SeltaVo.Utils.JavaScriptHandler;
 using SQLite;
@@ -42,6 +45,14 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             public WhereClauseData Where(string whereClause) => processWhereClause(whereClause);
 
             public override string GetFailJsonResponse(string msg, string errorCode, Dictionary<string, object> additionalValues = null) => errorCode + ": " + msg;
+        }
+
+        /// <summary>The create and update helpers with the fail response made without WinRT.</summary>
+        private sealed class CreateUpdate(Dictionary<string, object> request, IJavaScriptHelpersManager callbacks, IDataService data)
+            : MyInsightsCreateUpdateJavaScriptHelpers(request, callbacks, data, null)
+        {
+            public override string GetFailJsonResponse(string msg, string errorCode, Dictionary<string, object> additionalValues = null) =>
+                new JObject { ["success"] = false, ["code"] = errorCode, ["message"] = msg }.ToString();
         }
 
         private static void UseMetadata(DescribeObjectResult describe)
@@ -230,6 +241,42 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             finally
             {
                 try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void An_update_saves_a_negative_decimal_into_a_number_field()
+        {
+            DispatcherHelper.Initialize(true);
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => new DescribeObjectResult { Name = "goal__v", Editable = true }),
+                ("GetObjectField", a => (string)a[0] == "target__v" ? new Field { Name = "target__v", Type = FieldType.Number, Scale = 2, Editable = true } : null)).Service;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(metadata).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+            var record = new SObject();
+            var saved = new List<SObject>();
+            var data = Fake<IDataService>.Create(
+                ("GetSObjects", a => new List<SObject> { record }),
+                ("get_SelectFields", a => new HashSet<string>()),
+                ("Save", a => { saved.Add((SObject)a[0]); return true; })).Service;
+            RealTimeSyncUtils.SetAgent_OnlyUsedByUnitTestModule(Fake<IRTSAgent>.Create().Service);
+            ActivityLog.SetAgent_OnlyUsedByUnitTestModule(Fake<IActivityLogAgent>.Create().Service);
+            try
+            {
+                var callbacks = new Callbacks();
+                var request = MyInsightsJavaScriptHelpers2.ParseJsonRequest("{\"command\":\"updateRecord\",\"object\":\"goal__v\",\"id\":\"G1\",\"fields\":{\"target__v\":-2.5},\"messageId\":3}");
+
+                new CreateUpdate(request, callbacks, data).UpdateRecord();
+
+                Assert.True((bool)JObject.Parse(Assert.Single(callbacks.Runs).Arg)["success"]);
+                Assert.Equal(-2.5m, Assert.Single(saved).GetValue("target__v"));
+            }
+            finally
+            {
+                RealTimeSyncUtils.SetAgent_OnlyUsedByUnitTestModule(new RTSAgent());
+                ActivityLog.SetAgent_OnlyUsedByUnitTestModule(new ActivityLogAgent());
             }
         }
     }

@@ -415,7 +415,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                     }
                                 }
                             }
-                            else if (decimal.TryParse(kvpField.Value.ToString(), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal decVal))
+                            else if (decimal.TryParse(kvpField.Value.ToString(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out decimal decVal))
                             {
                                 retFields.Add(fieldDefn.Name, decVal);
                             }
