@@ -1,12 +1,21 @@
+using System.Reflection;
 using System.Text;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using Metadata.SeltaVo.Metadata.VaultObject;
 using Newtonsoft.Json.Linq;
+using SeltaVo.Database;
+using SeltaVo.Model;
+using SeltaVo.Repository;
+using SeltaVo.Service;
+using SeltaVo.Sync;
 using SeltaVo.Sync.Nitro;
 using SeltaVo.Utils.JavaScriptHandler;
+using SQLite;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
+using Tortenex.CrmDesktop.Common.Utilities;
+using Tortenex.CrmDesktop.Services.Core;
 using Tortenex.CRMDesktop.Tests.SeltaVo;
 using Xunit;
 
@@ -26,6 +35,24 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             public void RunCallBack(string callBackFunctionName, string callBackArg) => Runs.Add((callBackFunctionName, callBackArg));
 
             public void RunCallBack(string callBackFunctionName, StringBuilder callBackArg) => Runs.Add((callBackFunctionName, callBackArg.ToString()));
+        }
+
+        /// <summary>The analytics helpers with their error readable and the fail response made without WinRT.</summary>
+        private sealed class Analytics : AnalyticsJavaScriptHelpers
+        {
+            public string Error => _errorMsg;
+
+            public WhereClauseData Where(string whereClause) => processWhereClause(whereClause);
+
+            public override string GetFailJsonResponse(string msg, string errorCode, Dictionary<string, object> additionalValues = null) => errorCode + ": " + msg;
+        }
+
+        /// <summary>The create and update helpers with the fail response made without WinRT.</summary>
+        private sealed class CreateUpdate(Dictionary<string, object> request, IJavaScriptHelpersManager callbacks, IDataService data)
+            : MyInsightsCreateUpdateJavaScriptHelpers(request, callbacks, data, null)
+        {
+            public override string GetFailJsonResponse(string msg, string errorCode, Dictionary<string, object> additionalValues = null) =>
+                new JObject { ["success"] = false, ["code"] = errorCode, ["message"] = msg }.ToString();
         }
 
         private static void UseMetadata(DescribeObjectResult describe)
@@ -142,6 +169,115 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
 
             Assert.Equal(2, helpers.QueryRecord(args, new IdentityCcmTranslator(), null));
             Assert.Equal("SELECT name__v,units__v FROM sales__v WHERE  units__v > 5  ORDER BY units__v desc, name__v COLLATE NOCASE LIMIT 10", Assert.Single(queries));
+        }
+
+        [Fact]
+        public void A_Nitro_record_query_sorted_in_a_direction_sorts_that_way_without_regard_to_case()
+        {
+            using var db = new SQLiteConnection(":memory:");
+            db.Execute("CREATE TABLE sales__v (name__v TEXT, units__v INTEGER)");
+            db.Execute("INSERT INTO sales__v VALUES ('a', 1), ('B', 2), ('c', 3)");
+            var names = new List<string>();
+            var nitro = Fake<INitroDbRepository>.Create(
+                ("GetDescribeNitroObject", a => new DescribeNitroObject()),
+                ("DoesNitroFieldExist", a => (object)((string)a[1] is "name__v" or "units__v")),
+                ("QueryNitroData", a =>
+                {
+                    // A query that SQLite refuses gives no rows here.
+                    try { names = db.QueryScalars<string>((string)a[0]); }
+                    catch (SQLiteException) { names = new List<string>(); }
+                    return names.Select(n => new Dictionary<string, object> { ["name__v"] = n }).ToList();
+                }));
+            int Query(string sort) => new NitroJavaScriptHelpers(nitro.Service).QueryRecord(
+                new Dictionary<string, object> { ["callBack"] = "cb", ["objectName"] = "sales__v", ["fields"] = "name__v", ["sort"] = sort },
+                new IdentityCcmTranslator(), null);
+
+            Assert.Equal(3, Query("name__v desc"));
+            Assert.Equal(new[] { "c", "B", "a" }, names);
+
+            // A bracketed entry with more than a field and a direction sorts by those two alone.
+            names.Clear();
+            Assert.Equal(3, Query("[\"name__v desc, units__v\"]"));
+            Assert.Equal(new[] { "c", "B", "a" }, names);
+        }
+
+        [Fact]
+        public void An_analytics_where_clause_matches_its_values_as_written_and_refuses_a_field_that_is_no_sales_field()
+        {
+            DispatcherHelper.Initialize(true);
+            var folder = Directory.CreateTempSubdirectory("crm-analytics-").FullName;
+            try
+            {
+                var folders = new CommonFolderPathProvider { BaseFolder = folder };
+                Directory.CreateDirectory(folders.UserDataFolder);
+                var metadata = Fake<IMetadataProvider>.Create(
+                    ("GetObjectField", a => (string)a[0] == "product_group__v" && (string)a[1] == "sales_transaction__v" ? new Field { Name = "product_group__v", Type = FieldType.String } : null)).Service;
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(folders).As<ICommonFolderPathProvider>();
+                builder.RegisterInstance(metadata).As<IMetadataProvider>();
+                var locator = new AutofacServiceLocator(builder.Build());
+                ServiceLocator.SetLocatorProvider(() => locator);
+                using (var conn = DbFunc.NewAnalyticsDbConn)
+                {
+                    conn.Execute("CREATE TABLE st_DMT1_ (id__v TEXT, product_group__v TEXT, b1__v TEXT)");
+                    conn.Execute("INSERT INTO st_DMT1_ VALUES ('X1', 'Women''s Health', '5'), ('X2', 'Brand B', '7'), ('X3', 'Brand C', '9')");
+                }
+                var file = new SObject();
+                file.SetValue("data_map_template_id__v", "DMT1");
+                file.SetValue("scale__v", AnalyticsJavaScriptHelpers.SCALE_WEEK);
+                file.SetValue("data_date__v", new DateTime(2026, 12, 7));
+                var getSalesData = typeof(AnalyticsJavaScriptHelpers).GetMethod("getSalesData", BindingFlags.NonPublic | BindingFlags.Instance);
+                IEnumerable<string> Ids(Analytics helpers, string where) =>
+                    ((IEnumerable<AnalyticsJavaScriptHelpers.SalesData>)getSalesData.Invoke(helpers, new object[] { new[] { file }, helpers.Where("scale = 'Week_vod' AND dataType = 'TRx' AND " + where) }))
+                    .Select(row => (string)row.Data["id__v"]);
+
+                Assert.Equal(new[] { "X1" }, Ids(new Analytics(), "product_group__v = 'Women''s Health'"));
+                Assert.Equal(new[] { "X1", "X2" }, Ids(new Analytics(), "product_group__v in ('Women''s Health', \"Brand B\")"));
+
+                var misspelt = new Analytics();
+                Assert.Empty(Ids(misspelt, "product_grp__v = 'Brand B'"));
+                Assert.Equal("1021: queryObject called with field that cannot be accessed: product_grp__v", misspelt.Error);
+            }
+            finally
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void An_update_saves_a_negative_decimal_into_a_number_field()
+        {
+            DispatcherHelper.Initialize(true);
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => new DescribeObjectResult { Name = "goal__v", Editable = true }),
+                ("GetObjectField", a => (string)a[0] == "target__v" ? new Field { Name = "target__v", Type = FieldType.Number, Scale = 2, Editable = true } : null)).Service;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(metadata).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+            var record = new SObject();
+            var saved = new List<SObject>();
+            var data = Fake<IDataService>.Create(
+                ("GetSObjects", a => new List<SObject> { record }),
+                ("get_SelectFields", a => new HashSet<string>()),
+                ("Save", a => { saved.Add((SObject)a[0]); return true; })).Service;
+            RealTimeSyncUtils.SetAgent_OnlyUsedByUnitTestModule(Fake<IRTSAgent>.Create().Service);
+            ActivityLog.SetAgent_OnlyUsedByUnitTestModule(Fake<IActivityLogAgent>.Create().Service);
+            try
+            {
+                var callbacks = new Callbacks();
+                var request = MyInsightsJavaScriptHelpers2.ParseJsonRequest("{\"command\":\"updateRecord\",\"object\":\"goal__v\",\"id\":\"G1\",\"fields\":{\"target__v\":-2.5},\"messageId\":3}");
+
+                new CreateUpdate(request, callbacks, data).UpdateRecord();
+
+                Assert.True((bool)JObject.Parse(Assert.Single(callbacks.Runs).Arg)["success"]);
+                Assert.Equal(-2.5m, Assert.Single(saved).GetValue("target__v"));
+            }
+            finally
+            {
+                RealTimeSyncUtils.SetAgent_OnlyUsedByUnitTestModule(new RTSAgent());
+                ActivityLog.SetAgent_OnlyUsedByUnitTestModule(new ActivityLogAgent());
+            }
         }
     }
 }

@@ -55,6 +55,11 @@ namespace SeltaVo.Utils.JavaScriptHandler
                 {
                     whereClause = whereClauseResult.whereClause;
                 }
+                else
+                {
+                    // The translation has already answered the page with its error.
+                    return 0;
+                }
             }
             // sort by clause.
             var sortByValue = string.Empty;
@@ -130,7 +135,9 @@ namespace SeltaVo.Utils.JavaScriptHandler
 
             if (!string.IsNullOrEmpty(whereClause) || !string.IsNullOrEmpty(orderByValue))
             {
-                sb.Append(" COLLATE NOCASE");
+                // A sort direction closes the ORDER BY term, so the collation goes before it.
+                var direction = Regex.Match(orderByValue, @"\s+(asc|desc)$", RegexOptions.IgnoreCase);
+                sb.Insert(sb.Length - (direction.Success ? direction.Length : 0), " COLLATE NOCASE");
             }
 
             if (limit > 0)
@@ -209,7 +216,8 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                 return HelperResult<string>.CreateError((int)NitroErrorCode.InvalidOrderTypeInOrderByForSearch, new [] { sortFieldParts[1] });
                             }
 
-                            sortField = sortField.Replace(sortFieldParts[0], fieldParsed);
+                            // Only the checked field and direction go into the ORDER BY, as for an unbracketed sort.
+                            sortField = sortFieldParts.Length > 1 ? fieldParsed + " " + sortFieldParts[1] : fieldParsed;
                         }
                         if (allSortParsed.Length > 0)
                         {
