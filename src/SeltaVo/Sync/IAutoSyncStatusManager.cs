@@ -32,7 +32,7 @@ namespace SeltaVo.Sync
         void UpdateStatus(AutoSyncStatus syncStatus, int uploadCount, int uploadTotalCount);
         void UpdateStatus(AutoSyncStatus syncStatus, string syncTitle, string syncDescription);    
         /// <summary>
-        /// Defaults to Valid, so a call with no argument reports a healthy session.
+        /// Defaults to Connected, so a call with no argument reports a healthy session.
         /// </summary>
         void UpdateSessionStatus(MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType sessionStatusType = MelneDor.Common.Applications.Interfaces.Core.Auth.AuthStatusType.Connected);    
         void Clear();
