@@ -628,14 +628,16 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     // One query per distinct external id; single quotes are doubled so an id
                     // containing a quote stays inside the SQL string literal. Only documents
-                    // listed in ActiveDocuments are considered, and the first match wins.
+                    // listed in ActiveDocuments are considered, and the first match wins; an id
+                    // with no match gets no mapping.
                     var documents = DataServiceUtils.GetObjectsByQuery("documents",
                         new HashSet<string> { "id", "version_id", "document_id", "vexternal_id__v" }, 
                         "id IN (SELECT id FROM ActiveDocuments) " +
                         $"AND vexternal_id__v = '{externalId.Replace("'", "''")}'",
                         null);
                     var document = documents.Cast<MDocument>().FirstOrDefault();
-                    mappings[externalId] = (ExternalId: externalId, VersionId: document?.version_id, DocumentId: document?.document_id);
+                    if (document != null)
+                        mappings[externalId] = (ExternalId: externalId, VersionId: document.version_id, DocumentId: document.document_id);
                 }
                 
                 // Collect records that need rebinding
@@ -644,8 +646,8 @@ namespace MelneDor.HostApp.Applications.Services
                 {
                     // Keys come from favorites already filtered to a non-empty external id, and
                     // the lookup ignores case, so lowercasing the keys still matches each record's
-                    // original casing. A record whose id found no active document still gets a
-                    // mapping whose version and document ids are null.
+                    // original casing. A record whose id found no active document is left as it
+                    // is, so a later run can still rebind it.
                     if (mappings.TryGetValue(favorite.presentation_vexternal_id__v, out var mapping))
                     {
                         favorite.preference_document__v = mapping.VersionId;
