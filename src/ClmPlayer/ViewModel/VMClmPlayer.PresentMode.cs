@@ -110,8 +110,8 @@ namespace ClmPlayer.ViewModel
 
                         switch (startCallModelResult)
                         {
-                            // BlockPresentMode leaves cancelPresentMode false, so present mode
-                            // still starts; only the other two results cancel it.
+                            // Success leaves cancelPresentMode false, so present mode starts;
+                            // either failure cancels it.
                             case StartCallModeResult.Success:
                                 cancelPresentMode = false;
                                 break;
