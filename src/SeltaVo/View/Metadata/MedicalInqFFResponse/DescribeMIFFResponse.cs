@@ -120,8 +120,8 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
 
             Field defn = GetPicklistField(method);
 
-            // methodFieldNameMapping has no entry for none__v or urgent_mail__v, so requesting an
-            // editable picker for either one throws KeyNotFoundException.
+            // methodFieldNameMapping has no entry for none__v, so requesting an editable picker for
+            // it throws KeyNotFoundException.
             var config = new DescribeMIFResponseDetailField(method, "Model." + methodFieldNameMapping[method.ToString()], defn, sec)
             {
                 ReadOnly = isReadonly,
@@ -208,7 +208,7 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
         public static string GetModelFieldName(string vmFieldName)
         {
             // Names that carry neither prefix, or whose method part is unmapped (for example
-            // NewText_urgent_mail__v), are returned unchanged.
+            // NewText_none__v), are returned unchanged.
             if (vmFieldName.Contains(PICKLIST_PREFIX) || vmFieldName.Contains(TEXT_PREFIX))
             {
                 string? method = null;
@@ -235,7 +235,8 @@ namespace SeltaVo.View.Metadata.MedicalInqFFResponse
             { DeliveryMethod.fax__v.ToString(), "fax_number__v" },
             { DeliveryMethod.phone__v.ToString(), "phone_number__v" },
             { DeliveryMethod.email__v.ToString(), "email__v" },
-            { DeliveryMethod.mail__v.ToString(), "address__v" }
+            { DeliveryMethod.mail__v.ToString(), "address__v" },
+            { DeliveryMethod.urgent_mail__v.ToString(), "address__v" }
         };
 
         public static string[] requiredFields = ["city__v", "state_province__v", "address_line_1__v"];
