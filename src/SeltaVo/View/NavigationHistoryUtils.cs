@@ -130,13 +130,13 @@ namespace SeltaVo.View
 
         public void CleanUp()
         {
-            foreach (MenuFlyoutItemBase mfi in _histFlyout.Items)
-            {
-                mfi.Tapped -= HistoryItemTapped;
-            }
-            _histFlyout.Items.Clear();
             if (_histFlyout != null)
             {
+                foreach (MenuFlyoutItemBase mfi in _histFlyout.Items)
+                {
+                    mfi.Tapped -= HistoryItemTapped;
+                }
+                _histFlyout.Items.Clear();
                 _histFlyout.Closed -= HistFlyoutClosed;
                 UIElement fEle = _histFlyout.PlacementTarget;
                 if (fEle != null)
