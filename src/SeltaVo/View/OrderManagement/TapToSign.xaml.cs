@@ -380,8 +380,6 @@ namespace SeltaVo.View.OrderManagement
                 {
                 }
             }
-            // The accepted value becomes the one that Cancel restores from now on.
-            this._savedStrokes = this.Strokes;
             if (ContractGridColumn.Visibility == Visibility.Visible && SigneePanel.Visibility == Visibility.Visible)
             {
                 _vmContract.ContractPartner.signee__v = ContractSignee.Text;
@@ -398,6 +396,8 @@ namespace SeltaVo.View.OrderManagement
                 }
                 _vmContract.ContractPartner.acknowledgment__v = AcknowledgementCheckBox.IsChecked == true;
             }
+            // The accepted value becomes the one that Cancel restores from now on.
+            this._savedStrokes = this.Strokes;
 
             // Accept and Cancel raise the same event. The host tells them apart by reading
             // Strokes.
