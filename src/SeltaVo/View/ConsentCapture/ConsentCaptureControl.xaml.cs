@@ -348,10 +348,16 @@ public sealed partial class ConsentCaptureControl : UserControl
         }
 
         // The strokes are encoded only when something was drawn; otherwise RawSignature is left as
-        // it is.
+        // it is. A failed encoding gives no image, and the stage does not advance without it.
         if (hasSignature)
         {
             _vm.RawSignature = await _captureStrokes.CaptureStrokesToBase64();
+            if (string.IsNullOrEmpty(_vm.RawSignature))
+            {
+                var msgInvalidSign = @MessageManager.getMessageCatalogWithDefault(MessageCatalogConstants.MSG_TABLET_INVALID_SIGNATURE2, MessageCatalogConstants.MSG_CAT_TABLET, "The captured signature is not valid. Please clear or reenter the signature.");
+                new Controls.TortenexMessageOK(msgInvalidSign).Show();
+                return;
+            }
         }
 
         _vm.GotoNextStageCommand.Execute(null);

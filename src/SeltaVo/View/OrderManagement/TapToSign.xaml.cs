@@ -367,7 +367,7 @@ namespace SeltaVo.View.OrderManagement
                 try
                 {
                     // Renders the canvas to pixels and stores the signature as a base64 PNG. If
-                    // rendering fails, Strokes keeps its previous value.
+                    // rendering or conversion fails, there is no image and Accept warns below.
                     RenderTargetBitmap renderBmp = new RenderTargetBitmap();
                     await renderBmp.RenderAsync(SignatureCanvas);
                     var buffer = await renderBmp.GetPixelsAsync();
@@ -378,6 +378,12 @@ namespace SeltaVo.View.OrderManagement
                 }
                 catch (Exception)
                 {
+                }
+                if (string.IsNullOrEmpty(this.Strokes))
+                {
+                    this.Strokes = string.Empty;
+                    new TortenexMessageOK(MessageManager.getMessageCatalogWithDefault("INVALID_SIGNATURE2", MessageCatalogConstants.MSG_CAT_TABLET, "The captured signature is not valid. Please clear or reenter the signature.")).Show(sender);
+                    return;
                 }
             }
             if (ContractGridColumn.Visibility == Visibility.Visible && SigneePanel.Visibility == Visibility.Visible)

@@ -109,6 +109,15 @@ namespace SeltaVo.View.Controls.SignatureCtrl
 
             // get the signature base64
             String signatureBase64 = await this.CaptureSignatureToBase64();
+            // A failed capture gives no image: warn and save nothing rather than a blank signature.
+            if (string.IsNullOrEmpty(signatureBase64))
+            {
+                new TortenexMessageOK(SeltaVo.Settings.MessageManager.getMessageCatalogWithDefault(
+                    SeltaVo.Settings.MessageCatalogConstants.MSG_TABLET_INVALID_SIGNATURE2,
+                    SeltaVo.Settings.MessageCatalogConstants.MSG_CAT_TABLET,
+                    SeltaVo.Settings.MessageCatalogConstants.MSG_DEF_TABLET_INVALID_SIGNATURE2)).Show(sender);
+                return;
+            }
             if (callBackForData != null)
             {
                 callBackForData(signatureBase64, this._signatureDateTime);
