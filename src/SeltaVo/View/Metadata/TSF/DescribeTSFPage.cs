@@ -7,7 +7,8 @@ using SeltaVo.ViewModel;
 namespace SeltaVo.View.Metadata.TSF
 {
     /// <summary>
-    /// Territory field page that reuses the account territory info section with isTSF set to false.
+    /// Territory field page that reuses the account territory info section as a standalone page,
+    /// with bInsideAccountPage set to false.
     /// </summary>
     internal class DescribeTSFPage : DescribePageConfigBase
     {
