@@ -381,7 +381,6 @@ namespace SeltaVo.View.OrderManagement
                 }
                 if (string.IsNullOrEmpty(this.Strokes))
                 {
-                    this.Strokes = string.Empty;
                     new TortenexMessageOK(MessageManager.getMessageCatalogWithDefault("INVALID_SIGNATURE2", MessageCatalogConstants.MSG_CAT_TABLET, "The captured signature is not valid. Please clear or reenter the signature.")).Show(sender);
                     return;
                 }
