@@ -367,7 +367,7 @@ namespace SeltaVo.View.OrderManagement
                 try
                 {
                     // Renders the canvas to pixels and stores the signature as a base64 PNG. If
-                    // rendering fails, Strokes keeps its previous value.
+                    // rendering or conversion fails, there is no image and Accept warns below.
                     RenderTargetBitmap renderBmp = new RenderTargetBitmap();
                     await renderBmp.RenderAsync(SignatureCanvas);
                     var buffer = await renderBmp.GetPixelsAsync();
@@ -379,9 +379,12 @@ namespace SeltaVo.View.OrderManagement
                 catch (Exception)
                 {
                 }
+                if (string.IsNullOrEmpty(this.Strokes))
+                {
+                    new TortenexMessageOK(MessageManager.getMessageCatalogWithDefault("INVALID_SIGNATURE2", MessageCatalogConstants.MSG_CAT_TABLET, "The captured signature is not valid. Please clear or reenter the signature.")).Show(sender);
+                    return;
+                }
             }
-            // The accepted value becomes the one that Cancel restores from now on.
-            this._savedStrokes = this.Strokes;
             if (ContractGridColumn.Visibility == Visibility.Visible && SigneePanel.Visibility == Visibility.Visible)
             {
                 _vmContract.ContractPartner.signee__v = ContractSignee.Text;
@@ -398,6 +401,8 @@ namespace SeltaVo.View.OrderManagement
                 }
                 _vmContract.ContractPartner.acknowledgment__v = AcknowledgementCheckBox.IsChecked == true;
             }
+            // The accepted value becomes the one that Cancel restores from now on.
+            this._savedStrokes = this.Strokes;
 
             // Accept and Cancel raise the same event. The host tells them apart by reading
             // Strokes.
