@@ -912,15 +912,15 @@ namespace SeltaVo.ViewModel.Call
                     {
                         return;
                     }
-                    // Only the list currently on screen is synced. The other list is refreshed
-                    // later, through InitAttendees or the next search.
+                    // The tapped row is in the list on screen, so the same account is mirrored
+                    // in the other list.
                     if (this.ShowSearchResult)
                     {
-                        this.SelectInSearchResultAttendees(item);
+                        this.SelectInSuggestedAccountAttendees(item);
                     }
                     else
                     {
-                        this.SelectInSuggestedAccountAttendees(item);
+                        this.SelectInSearchResultAttendees(item);
                     }
                 }
                 else
@@ -932,11 +932,11 @@ namespace SeltaVo.ViewModel.Call
                     this.RemoveFromSelectedAccountAttendees(item);
                     if (this.ShowSearchResult)
                     {
-                        this.UnSelectInSearchResultAttendees(item);
+                        this.UnSelectInSuggestedAccountAttendees(item);
                     }
                     else
                     {
-                        this.UnSelectInSuggestedAccountAttendees(item);
+                        this.UnSelectInSearchResultAttendees(item);
                     }
                 }
                 RaisePropertiesChanged();

@@ -497,11 +497,11 @@ namespace SeltaVo.ViewModel.Call
                     AddUserToSelectedUserAttendees(item);
                     if (ShowSearchResult)
                     {
-                        SelectInSearchResultAttendees(item);
+                        SelectInAllUserAttendees(item);
                     }
                     else
                     {
-                        SelectInAllUserAttendees(item);
+                        SelectInSearchResultAttendees(item);
                     }
                 }
                 else
@@ -509,11 +509,11 @@ namespace SeltaVo.ViewModel.Call
                     RemoveUserFromSelectedUserAttendees(item);
                     if (ShowSearchResult)
                     {
-                        DeSelectInSearchResultAttendees(item);
+                        DeSelectInAllUserAttendees(item);
                     }
                     else
                     {
-                        DeSelectInAllUserAttendees(item);
+                        DeSelectInSearchResultAttendees(item);
                     }
                 }
                 RaisePropertiesChanged();
