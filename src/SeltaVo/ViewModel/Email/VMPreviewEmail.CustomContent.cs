@@ -754,8 +754,11 @@ namespace SeltaVo.ViewModel.Email
                 // Each recipient account takes the saved address and source from the row for that
                 // account in the same email group.
                 var email = allSavedEmails.FirstOrDefault(x => x.account__v == emailAccount.Account.id);
-                // If an account has no saved row, email is null and reading its properties throws
-                // here.
+                // An account with no saved row keeps the address it already has.
+                if (email == null)
+                {
+                    continue;
+                }
                 emailAccount.SelectedEmail = emailAccount.Emails.FirstOrDefault(x =>
                     x.Email == email.account_email__v && x.Source == email.email_source__v);
             }
