@@ -223,10 +223,10 @@ namespace SeltaVo.ViewModel.OrderManagement {
                                 }
                                 break;
                         }
-                        // This runs after SetUpDiscount and overwrites its DiscountOverride. A
-                        // delivery discount that sets only net_price__v ends up with an override
-                        // of 0 rather than the ratio computed from its net price.
-                        r.DiscountOverride = r.discount_override__v ?? 0m;
+                        // This runs after SetUpDiscount. A product delivery discount that sets
+                        // only net_price__v keeps the ratio computed from its net price; brand and
+                        // group rules without an override stay at 0.
+                        r.DiscountOverride = r.discount_override__v ?? r.DiscountOverride;
                         // With no stored maximum, the cap defaults to 1, which is a full discount.
                         r.DiscountOverrideMax = r.discount_override_max__v ?? 1m;
                         break;
