@@ -708,9 +708,10 @@ namespace SeltaVo.ViewModel.Survey
                         if (item.NumberValue.HasValue)
                         {
                             // Convert.ToInt32 rounds to the nearest integer, with halves going to
-                            // the even number, and throws OverflowException for values outside the
-                            // int range.
-                            responseData.number__v = Convert.ToInt32(item.NumberValue);
+                            // the even number. A value outside the int range is not copied, and
+                            // ValidateNumbers reports it as out of range.
+                            if (Math.Round(item.NumberValue.Value) is >= int.MinValue and <= int.MaxValue)
+                                responseData.number__v = Convert.ToInt32(item.NumberValue);
                         }
                         else
                         {
@@ -987,13 +988,16 @@ namespace SeltaVo.ViewModel.Survey
                     case "number__v":
                         if (item.NumberValue.HasValue)
                         {
-                            int numberValue = Convert.ToInt32(item.NumberValue);
+                            decimal numberValue = Math.Round(item.NumberValue.Value);
                             Field numberField = MetadataProvider.GetFieldDefn("question_response__v", "number__v");
-                            if (numberValue > numberField.MaxValue || numberValue < numberField.MinValue)
+                            // number__v is stored as an int, so the range also ends at the int limits.
+                            decimal maxValue = Math.Min(numberField.MaxValue, int.MaxValue);
+                            decimal minValue = Math.Max(numberField.MinValue, int.MinValue);
+                            if (numberValue > maxValue || numberValue < minValue)
                             {
                                 msgErrorNumInputStr = VaultCrmCommonMessageManager.GetNumberValueValidationMessage(
-                                    numberField.MinValue.ToString("N0", LocalizationUtils.Culture),
-                                    numberField.MaxValue.ToString("N0", LocalizationUtils.Culture),
+                                    minValue.ToString("N0", LocalizationUtils.Culture),
+                                    maxValue.ToString("N0", LocalizationUtils.Culture),
                                     numberField.Label);
                                 hasLocalError = true;
                             }
