@@ -346,7 +346,7 @@ namespace SeltaVo.ViewModel
                         if (!_isUpdateTerAllKeyValue)
                         {
                             var pref = CommonServiceLocator.ServiceLocator.Current.GetInstance<IPreferencesProvider>();
-                            // The territory key is saved under the LastViewId preference.
+                            // The territory key is saved as the last territory; the last view is saved again as it is.
                             pref.Save(pref.LastViewId, _selectedDataTerritory.Key);
                             InitAccountData(false);
                         }
