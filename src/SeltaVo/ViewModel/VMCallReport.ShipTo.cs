@@ -44,8 +44,8 @@ namespace SeltaVo.ViewModel
             if (VMState == eObjectState.Error || !Samples_sbl)
                 return;
 
-			// AccountNone is added once and kept; Replace below refills the list with real
-			// locations without clearing it.
+			// AccountNone is added once and kept at index 0; Replace below refills the list
+			// with real locations from index 1 on.
 			if (!_shipToLocations.Contains(MAccount.AccountNone))
                 _shipToLocations.Add((MAccount.AccountNone));
         
@@ -81,7 +81,7 @@ namespace SeltaVo.ViewModel
             }
             // Sorted by name so the list order does not depend on which source added a location
             // first.
-            ShipToLocations.Replace(locations.OrderBy(x => x.name__v));
+            ShipToLocations.Replace(locations.OrderBy(x => x.name__v), 1);
             // The selected location is raised again so the binding re-resolves it against the
             // rebuilt list.
             RaisePropertyChanged("ShipToLocation");

@@ -94,6 +94,18 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
         }
 
         [Fact]
+        public void The_ship_to_list_of_a_new_call_keeps_the_no_location_choice()
+        {
+            var builder = _start.Locator.GetInstance<IViewModelBuilder>();
+            var call = Assert.IsType<VMCallReport>(builder.CreateInstance(null, "call2__v", "CT1", eObjectState.Create, new Dictionary<string, object> { ["account__v"] = "A1" }));
+            call.Samples_sbl = true;
+
+            call.InitShipToLocations();
+
+            Assert.Equal(new[] { MAccount.AccountNone }, call.ShipToLocations);
+        }
+
+        [Fact]
         public void The_users_account_lists_are_read_with_the_count_of_their_accounts()
         {
             WithUser(new GetUserInfoResult { userId = "U1" }, () =>
