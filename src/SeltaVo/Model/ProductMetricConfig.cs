@@ -124,6 +124,8 @@ namespace SeltaVo.Model
                 }
                 catch (Exception)
                 {
+                    // The row was not written, so the next edit inserts it again.
+                    Metrics[0] = string.Empty;
                 }
             }
             Metrics[Metric.Index] = value;
