@@ -129,11 +129,9 @@ namespace SeltaVo.Repository
             {
                 InvMonProduct product = o as InvMonProduct;
 
-                // Brand is set only for products flagged for inventory monitoring.
-                if (product.inventory_monitoring__v)
-                {
-                    product.Brand = product.GetParentProduct();
-                }
+                // Brand is set as GetInvMonProducts sets it, whether the product is flagged or
+                // an inventory monitoring product by type.
+                product.Brand = product.GetParentProduct();
                 product.eProductType = EnumProductType.Inventory_Monitoring;
 
                 return product;
