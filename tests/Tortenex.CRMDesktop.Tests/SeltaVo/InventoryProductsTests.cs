@@ -1,3 +1,4 @@
+using SeltaVo.Model;
 using SeltaVo.Repository;
 using Xunit;
 
@@ -20,6 +21,9 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
                     Data("product__v", "id,name__v,parent_product__v,product_type__v,inventory_monitoring__v",
                         "B1,Brand,,brand__v,false",
                         "P1,Pill,B1,inventory_monitoring__v,false")).GetAwaiter().GetResult();
+                // The sync's metadata reset drops the cached signed-in user; reading it again caches
+                // one, as signing in does, so the classes after this one still find a user.
+                _ = MUser.LoginUser;
             }
         }
 
