@@ -845,7 +845,7 @@ namespace SeltaVo.Sync
 				                ObjectSync relatedTxn = mobileTransactionObject.OtherObjects.FirstOrDefault(txn =>
 					                txn.SObjectType.Equals(ConstantsAPI.MCHANNEL_CONSENT_OBJECT) &&
 					                txn.TransactionId == mcConsent.Data["related_transaction_id__v"]);
-				                if (relatedTxn != null && !relatedTxn.Written)
+				                if (relatedTxn != null && !relatedTxn.Written && !relatedConsentTransactions.Contains(relatedTxn))
 				                {
 					                relatedConsentTransactions.Add(relatedTxn);
 				                }
@@ -926,7 +926,7 @@ namespace SeltaVo.Sync
 				                txn.SObjectType.Equals(ConstantsAPI.MCHANNEL_CONSENT_OBJECT) &&
 				                txn.Data.ContainsKey("consent_capture_transaction_id__v") &&
 				                txn.TransactionId == mcConsent.Data["related_transaction_id__v"]);
-			                if (relatedTxn != null && !relatedTxn.Written)
+			                if (relatedTxn != null && !relatedTxn.Written && !relatedConsentTransactions.Contains(relatedTxn))
 			                {
 				                relatedConsentTransactions.Add(relatedTxn);
 			                }

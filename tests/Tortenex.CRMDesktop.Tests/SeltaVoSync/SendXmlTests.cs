@@ -77,6 +77,35 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             Assert.Equal("job-7", (string)root.Attribute("JobId"));
         }
 
+        private static ObjectSync Consent(string id, string field = null, string value = null)
+        {
+            var o = new ObjectSync { SObjectType = "multichannel_consent__v", TransactionId = id };
+            o.Data["id"] = id;
+            o.Data["IsNew_vod"] = "true";
+            if (field != null) o.Data[field] = value;
+            return o;
+        }
+
+        [Fact]
+        public void Consents_that_name_the_same_related_consent_send_it_once()
+        {
+            // No parent in the message: the two consents are grouped by the one related consent.
+            var context = new MobileTransactionContext { GroupId = "g1" };
+            context.OtherObjects.AddRange(new[] { Consent("MC-T", "consent_capture_transaction_id__v", "SE-GONE"),
+                Consent("MC-A", "related_transaction_id__v", "MC-T"), Consent("MC-B", "related_transaction_id__v", "MC-T") });
+            var group = Build(context).Root.Elements("MOBILE_TRANSACTIONS").Single(g => (string)g.Attribute("id") == "MC-T");
+            Assert.Equal(new[] { "MC-T", "MC-A", "MC-B" }, group.Elements("MOBILE_TRANSACTION").Select(t => (string)t.Attribute("id")));
+
+            // With the parent in the message: the related consent follows the parent once.
+            var c1 = Consent("MC-1", "consent_capture_transaction_id__v", "MC-P");
+            var c2 = Consent("MC-2", "consent_capture_transaction_id__v", "MC-P");
+            c1.Data["related_transaction_id__v"] = c2.Data["related_transaction_id__v"] = "MC-R";
+            context = new MobileTransactionContext { GroupId = "g2" };
+            context.OtherObjects.AddRange(new[] { c1, c2, Consent("MC-P"), Consent("MC-R") });
+            group = Build(context).Root.Elements("MOBILE_TRANSACTIONS").Single(g => (string)g.Attribute("id") == "MC-P");
+            Assert.Equal(new[] { "MC-P", "MC-R", "MC-1", "MC-2" }, group.Elements("MOBILE_TRANSACTION").Select(t => (string)t.Attribute("id")));
+        }
+
         [Fact]
         public void A_new_attachment_keeps_characters_beyond_the_basic_plane_in_its_description()
         {
