@@ -35,5 +35,25 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
 
             Assert.Equal("7", row.SelectedCount);
         }
+
+        [Fact]
+        public void ChoosingOneProduct_FindsThePresentationsThatNameItAmongOthers()
+        {
+            DispatcherHelper.Initialize(true);
+            var messages = Fake<IMessageService>.Create().Service;
+            var vm = new MediaLibraryFiltersViewModel(messages, null, null, null, null, null, null, null, null, null);
+            IMediaLibraryClmPresentationViewModel Pres(string id, string product) =>
+                Fake<IMediaLibraryClmPresentationViewModel>.Create(("get_PresId", _ => id), ("get_Product", _ => product)).Service;
+            // The product filter offers each name of "Cardio, Neuro" as its own value.
+            vm.Filters.Add(new MediaLibraryFilterItem(messages)
+            {
+                FilterFieldApiName = "product__v",
+                FilterValues = [new MediaLibraryFilterValue("Neuro", "Neuro", true, false)]
+            });
+
+            var (ids, _, _) = vm.GetFilteredPresentations([Pres("P1", "Cardio, Neuro"), Pres("P2", "Neuro"), Pres("P3", "Derma")]);
+
+            Assert.Equal(new[] { "P1", "P2" }, ids.OrderBy(x => x));
+        }
     }
 }

@@ -852,7 +852,7 @@ namespace SeltaVo.ViewModel.AOC
             string firstNameToAdd = string.IsNullOrEmpty(firstName) ? string.Empty : string.Format(" {0}", firstName);
 
             // if language is japanese or chinese
-            if (AppConst.CjkRegex.IsMatch(lastName))
+            if (!string.IsNullOrEmpty(lastName) && AppConst.CjkRegex.IsMatch(lastName))
             {
                 VMAOC.AOC.received_by__v = lastName + middleNameToAdd + firstNameToAdd;
             }

@@ -76,9 +76,9 @@ namespace SeltaVo.ViewModel.GenericFilters
         {
             var today = CompareDay ?? TodayDT;
             var daysToSunday = (int)StartOfWeek - (int)today.DayOfWeek;
-            // After the wrap the offset is between 0 and 6. If today is StartOfWeek the offset is
-            // 0, so the range begins today.
-            if (daysToSunday < 0)
+            // After the wrap the offset is between 1 and 7. If today is StartOfWeek the offset is
+            // 7, so the range begins at the next week's start.
+            if (daysToSunday <= 0)
                 daysToSunday += 7;
 
             return GetRelativeDate(daysToSunday, 7 * n);
@@ -144,7 +144,11 @@ namespace SeltaVo.ViewModel.GenericFilters
         public static RelativeDate NWeekAgo(int n = 1)
         {
             var today = CompareDay ?? TodayDT;
-            return GetRelativeDate((int)StartOfWeek - (int)today.DayOfWeek - 7 * n, 7);
+            var daysToSunday = (int)StartOfWeek - (int)today.DayOfWeek;
+            if (daysToSunday > 0)
+                daysToSunday -= 7;
+
+            return GetRelativeDate(daysToSunday - 7 * n, 7);
         }
 
         public static RelativeDate NMonthAgo(int n = 1)

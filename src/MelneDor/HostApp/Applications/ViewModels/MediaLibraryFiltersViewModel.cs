@@ -1155,11 +1155,11 @@ public class MediaLibraryFiltersViewModel : ReactiveObject, IMediaLibraryFilters
                             {
                                 // Selecting undefined adds presentations with no product on top of
                                 // the named products that are selected.
-                                selectedFilters.UnionWith(presentations.Where(x => string.IsNullOrEmpty(x.Product) || selectedProducts.Contains(x.Product)).Select(x => x.PresId).Distinct());
+                                selectedFilters.UnionWith(presentations.Where(x => string.IsNullOrEmpty(x.Product) || x.Product.Split(", ").Any(selectedProducts.Contains)).Select(x => x.PresId).Distinct());
                             }
                             else
                             {
-                                selectedFilters.UnionWith(presentations.Where(x => selectedProducts.Contains(x.Product)).Select(x => x.PresId).Distinct());
+                                selectedFilters.UnionWith(presentations.Where(x => x.Product.Split(", ").Any(selectedProducts.Contains)).Select(x => x.PresId).Distinct());
                             }
                         }
                     }
