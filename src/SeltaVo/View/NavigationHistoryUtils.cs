@@ -41,9 +41,9 @@ namespace SeltaVo.View
         private static void HistoryItemTapped(object sender, RoutedEventArgs e)
         {
             int i = (int)((sender as MenuFlyoutItem).Tag);
-            // The stack index is one past the list position: position 0 goes to index 1, and
-            // position 2 goes to index 3.
-            ServiceLocator.Current.GetInstance<INavigationService>().NavigateTo(i + 1);
+            // As in NavigationHistoryBackWithMenu: position 0 goes to stack index 1, and later
+            // positions skip the WRF entry, so position 1 goes to index 3.
+            ServiceLocator.Current.GetInstance<INavigationService>().NavigateTo(i == 0 ? i + 1 : i + 2);
         }
         public static void ShowNavigationHistory(object backButton, Microsoft.UI.Xaml.Input.HoldingRoutedEventArgs e)
         {

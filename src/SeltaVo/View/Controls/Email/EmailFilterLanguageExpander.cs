@@ -104,9 +104,8 @@ namespace SeltaVo.View.Controls.Email
         //Accounts returns from "Addr" tab, when filter is refreshed, we need then to refresh
         //the language options based on the newly selected Account. Return false if there's no need to refresh.
         public bool RebuildLanguageBox(IEnumerable<AccountEmailInfo> accounts) {
-            // Compares counts only, so a new account list of the same size is treated as unchanged
-            // and false is returned.
-            if (accounts == null || _accounts.Count == accounts.Count() || accounts.Count() == 0) {
+            // The same accounts in the same order are treated as unchanged and false is returned.
+            if (accounts == null || _accounts.Select(a => a.Account?.id).SequenceEqual(accounts.Select(a => a.Account?.id)) || accounts.Count() == 0) {
                 return false;
             }
 

@@ -17,7 +17,7 @@ namespace SeltaVo.View.Controls.ProductRatings
 {
     /// <summary>
     /// Numeric metric whose arrow icon reflects the value relative to the RedYellow and YellowGreen
-    /// thresholds. Edits are recorded against the first seen value, the same way as in
+    /// thresholds. Edits are recorded against the first seen value of each model, the same way as in
     /// ProductMetricNumberPicker.
     /// </summary>
     public class TortenexArrowMetric : NumericControl
@@ -48,6 +48,7 @@ namespace SeltaVo.View.Controls.ProductRatings
 
         private bool _originalValueSet;
         private object _originalValue;
+        private Metrics _originalValueModel;
 
         /// <summary>
         /// Thresholds are strings parsed with the invariant culture on every arrow update, for
@@ -200,12 +201,13 @@ namespace SeltaVo.View.Controls.ProductRatings
             if ((metrics is not null) &&
                 this.MetricName.IsSomething())
             {
-                // Read before the first write to the model, so all later edits are compared with
-                // the loaded value.
-                if (this._originalValueSet == false)
+                // Read once per model, before the first write to it, so all later edits are
+                // compared with that model's loaded value.
+                if (this._originalValueSet == false || !ReferenceEquals(this._originalValueModel, metrics))
                 {
                     this._originalValue = metrics.Metric.GetValue(this.MetricName);
                     this._originalValueSet = true;
+                    this._originalValueModel = metrics;
                 }
 
                 var metricDefn = this._metadataProvider.GetFieldDefn("product_metrics__v", this.MetricName, true);

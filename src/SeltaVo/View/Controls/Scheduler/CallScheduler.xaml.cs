@@ -181,8 +181,9 @@ public sealed partial class CallScheduler
 		foreach (var item in accounts)
 		{
 			// Several details can share one account id, for example with different child accounts.
-			// Each of them gets the loaded account and is listed once.
-			foreach (var accountDetail in acctDetails.Where(x => x.Account.id == item.id))
+			// Each of them, whether it carries the id or the mobile id, gets the loaded account and
+			// is listed once.
+			foreach (var accountDetail in acctDetails.Where(x => x.Account.id == item.id || x.Account.id == item.mobile_id__v))
 			{
 				accountDetail.Account = item;
 				AccountList.Add(accountDetail);

@@ -488,14 +488,12 @@ public sealed partial class DayView : Microsoft.UI.Xaml.Controls.UserControl, Mi
 
             private void Update_CallAddressSingleLine(string obj, int phase)
             {
-                // On a property change only the visibility is recomputed from the new address.
+                // On a property change both the visibility and the text follow the new address.
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
                     DayView.XamlBindingSetters.Set_Microsoft_UI_Xaml_UIElement_Visibility(this.obj118, (global::Microsoft.UI.Xaml.Visibility)this.LookupConverter("EmptyToVisibilityConverter").Convert(obj, typeof(global::Microsoft.UI.Xaml.Visibility), null, null));
                 }
-                // The text is set only on a full update or phase 0. A CallAddressSingleLine change
-                // notification therefore leaves the old text in place.
-                if ((phase & (NOT_PHASED | (1 << 0))) != 0)
+                if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
                     DayView.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj118, obj, null);
                 }

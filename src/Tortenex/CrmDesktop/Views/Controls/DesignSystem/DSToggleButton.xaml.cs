@@ -127,24 +127,27 @@ public sealed partial class DSToggleButton
         if (depObj is DSToggleButton dsToggleButton &&
             args.NewValue is DSToggleButtonType layout)
         {
-            // Each branch sets only some of the parts; parts it does not touch keep whatever the
-            // previous layout set.
+            // Each branch shows the text and icon its layout needs again, as the previous layout
+            // may have hidden them; the text-only layout keeps the icon grid's margin.
             if (layout is DSToggleButtonType.Icon)
             {
                 dsToggleButton.IconGrid.Visibility = Visibility.Visible;
                 dsToggleButton.MainDSIcon.Visibility = Visibility.Collapsed;
+                dsToggleButton.MainTextBlock.Visibility = Visibility.Visible;
             }
             else if (layout is DSToggleButtonType.IconAndText)
             {
                 dsToggleButton.IconGrid.Visibility = Visibility.Visible;
                 dsToggleButton.IconGrid.Margin = _zeroMargin;
                 dsToggleButton.MainTextBlock.Visibility = Visibility.Collapsed;
+                DetermineButtonVisibilities(dsToggleButton);
             }
             else if (layout is DSToggleButtonType.TextAndIcon)
             {
                 dsToggleButton.IconGrid.Visibility = Visibility.Visible;
                 dsToggleButton.IconGrid.Margin = _rightMargin;
                 dsToggleButton.MainTextBlock.Visibility = Visibility.Visible;
+                DetermineButtonVisibilities(dsToggleButton);
             }
         }
     }
