@@ -168,8 +168,8 @@ namespace SeltaVo.Database
         /// </summary>
         public static string getNextCounterValue()
         {
-            // TryParse sets _counter to 0 when the database call returned an empty string. Later
-            // calls then count from 1 in memory without going back to the table.
+            // A failed database call throws before _counter is set, so it stays below zero and
+            // the next call reads the table again.
             lock (_counterLock)
             {
                 if (_counter < 0L)
@@ -223,6 +223,7 @@ namespace SeltaVo.Database
             catch (Exception ex)
             {
                 SeltaVo.Service.Logger.WriteException("getNextCounterValue", ex);
+                throw;
             }
             return value;
         }

@@ -158,9 +158,9 @@ namespace SeltaVo.ViewModel
         }
         private bool IsBRCAddressEnabled(MAddress addr)
         {
-            // Assumes SampleReceiver is set; both callers check this in the receiver branch, but
-            // the location branch does not.
-            string credentials = SampleReceiver.Account.credentials__v;
+            // The location branch of InitShipToAddresses also runs with no sample receiver; then
+            // no credential applies.
+            string credentials = SampleReceiver?.Account?.credentials__v ?? string.Empty;
             List<string> brcProducts = CallBRCSamples
                 .Select(brc => brc.Product.Product.GetParentProduct().name__v)
                 .ToList();

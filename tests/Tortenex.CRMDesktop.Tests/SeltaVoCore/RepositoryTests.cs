@@ -99,6 +99,13 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             Assert.Empty(RepoDocumentedInterests.GetDocumentedInterests(new HashSet<string>()));
         }
 
+        [Fact]
+        public void A_new_name_is_not_made_when_the_counter_table_cannot_be_written()
+        {
+            // No IdCounter table: the insert fails, and no prefix-and-zeros name is handed out.
+            Assert.Throws<SQLite.SQLiteException>(() => DatabaseNewNameHelpers.getNewName("new", _db.SqliteConn));
+        }
+
         private void Logo(string id, string settingsId, string fileName, string modified)
         {
             _db.SqliteConn.Execute("INSERT INTO attachment__sys (id, attachment_id__sys, object_name__sys, object_record_id__sys, file_name__sys, modified_date__sys, IsDeleted) VALUES (?, ?, 'tortenex_settings__v', ?, ?, ?, 'false')",

@@ -1,11 +1,13 @@
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
+using Metadata.SeltaVo.Metadata.VaultObject;
 using SeltaVo.Metadata;
 using SeltaVo.Model;
 using SeltaVo.Repository;
 using SeltaVo.Service;
 using SeltaVo.View.Metadata;
 using SeltaVo.ViewModel;
+using SeltaVo.ViewModel.Email;
 using SeltaVo.ViewModel.Interfaces;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Dto.GlobalAccountSearch;
@@ -106,6 +108,38 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
         }
 
         [Fact]
+        public void A_ship_to_location_picked_without_a_sample_receiver_lists_its_addresses()
+        {
+            var builder = _start.Locator.GetInstance<IViewModelBuilder>();
+            var call = Assert.IsType<VMCallReport>(builder.CreateInstance(null, "call2__v", "CT1", eObjectState.Create, new Dictionary<string, object> { ["account__v"] = "A1" }));
+            call.Call = Assert.IsType<MCall>(call.Model);
+            var address = new MAddress { id = "AD9", name__v = "Main St 1" };
+            var location = new MAccount { id = "L9", name__v = "Clinic" };
+            location.Children["address__vr"] = new List<SObject> { address };
+
+            call.ShipToLocation = location;
+
+            Assert.Null(call.SampleReceiver);
+            Assert.Equal(new[] { MAddress.AddressNone, address }, call.ShipToAddresses);
+        }
+
+        [Fact]
+        public void An_email_sent_from_a_presentation_on_a_synced_call_names_the_call_as_its_transaction()
+        {
+            var builder = _start.Locator.GetInstance<IViewModelBuilder>();
+            var call = Assert.IsType<VMCallReport>(builder.CreateInstance(null, "call2__v", "CT1", eObjectState.Create, new Dictionary<string, object> { ["account__v"] = "A1" }));
+            call.Call = Assert.IsType<MCall>(call.Model);
+            call.Call.id = "V0C000000000000000C1";
+            CLMSendEmail clm = null;
+            WithUser(null, () => clm = new CLMSendEmail(call, "T1", new List<string>()), ("GetObjectField", _ => new Field { Editable = true }));
+            var email = new MSentEmail();
+
+            clm.EntryModule().SpecificPreSaveAction(new[] { email }, Fake<IDataService>.Create(("get_SelectFields", _ => new HashSet<string>())).Service, null);
+
+            Assert.Equal(("V0C000000000000000C1", ""), (email.related_transaction_id__v, email.call2__v));
+        }
+
+        [Fact]
         public void The_users_account_lists_are_read_with_the_count_of_their_accounts()
         {
             WithUser(new GetUserInfoResult { userId = "U1" }, () =>
@@ -130,11 +164,11 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoViewModels
             });
         }
 
-        /// <summary>Runs the action with the synced database and a metadata double that answers the given user info.</summary>
-        private void WithUser(GetUserInfoResult user, Action action)
+        /// <summary>Runs the action with the synced database and a metadata double that answers the given user info and any other given answers.</summary>
+        private void WithUser(GetUserInfoResult user, Action action, params (string Method, Func<object[], object> Answer)[] answers)
         {
             var builder = new ContainerBuilder();
-            builder.RegisterInstance(Fake<IMetadataProvider>.Create(("GetUserInfo", _ => user)).Service).As<IMetadataProvider>();
+            builder.RegisterInstance(Fake<IMetadataProvider>.Create(answers.Append(("GetUserInfo", _ => user)).ToArray()).Service).As<IMetadataProvider>();
             builder.RegisterInstance(Fake<IMetadataDbService>.Create().Service).As<IMetadataDbService>();
             builder.RegisterInstance(_start.Locator.GetInstance<IDbConnectionProvider>()).As<IDbConnectionProvider>();
             var locator = new AutofacServiceLocator(builder.Build());

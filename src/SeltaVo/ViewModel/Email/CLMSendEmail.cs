@@ -142,9 +142,9 @@ namespace SeltaVo.ViewModel.Email
                     }
                     else
                     {
-                        // With a server id the transaction id takes the call's mobile id and the
-                        // call lookup is left blank; the reference still points at the call.
-                        se.related_transaction_id__v = _vm.Call.mobile_id__v;
+                        // With a server id the transaction id takes the call's id, as on the call report
+                        // path, and the call lookup is left blank; the reference still points at the call.
+                        se.related_transaction_id__v = _vm.Call.id;
                         se.call2__v = string.Empty;
                     }
                     se.References[Constants.CALL2_VR_OBJECT_NAME] = _vm.Call;
