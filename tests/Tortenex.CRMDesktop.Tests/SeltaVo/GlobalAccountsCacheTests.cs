@@ -3,7 +3,9 @@ using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
 using SeltaVo.Auth;
 using SeltaVo.Database;
+using SeltaVo.Model;
 using SeltaVo.Model.GlobalAccounts;
+using SeltaVo.Service;
 using Tortenex.CrmDesktop.Common.Interfaces.Core;
 using Tortenex.CrmDesktop.Services.Core;
 using Xunit;
@@ -58,6 +60,23 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVo
             Assert.Null(cache.Query("A1"));
             Assert.False(cache.IsCached("A1"));
             Assert.False(_logger.Fake.Calls.ContainsKey("WriteException"));
+        }
+
+        [Fact]
+        public async Task A_failed_reply_is_not_cached_and_the_next_fetch_asks_the_server_again()
+        {
+            var replies = new Queue<string>(new[] { "{\"responseStatus\":\"FAILURE\"}",
+                "{\"responseStatus\":\"SUCCESS\",\"data\":{\"accountId\":\"A1\",\"affiliations\":[]}}" });
+            var server = Fake<IJSONDataProvider<MAffiliation>>.Create(("GetDataAsync", _ => Task.FromResult(replies.Dequeue())));
+            var provider = new GlobalAccountsDataProvider<MAffiliation>(server.Service,
+                new GlobalAccountsDBCache("Affiliations", _logger.Service), Fake<IActivityLogWrapper>.Create().Service, _logger.Service);
+
+            Assert.Equal(DataFetchStatus.Failure, (await provider.FetchAsync("A1")).status);
+            var (status, data) = await provider.FetchAsync("A1");
+
+            Assert.Equal(DataFetchStatus.Success, status);
+            Assert.Empty(data);
+            Assert.Equal(2, server.Fake.Calls["GetDataAsync"]);
         }
 
         [Fact]

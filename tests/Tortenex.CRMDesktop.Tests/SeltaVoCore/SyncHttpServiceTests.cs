@@ -34,6 +34,7 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
         private readonly List<HttpRequestMessage> _requests = new List<HttpRequestMessage>();
         private Func<HttpRequestMessage, HttpResponseMessage> _answer;
         private bool _signedIn = true;
+        private string _session = "session-1";
         private readonly Fake<IAuthService> _authService;
 
         public SyncHttpServiceTests()
@@ -41,9 +42,10 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             var common = new TortenexCommonProvider(Fake<ILogWrapper>.Create().Service);
             var authProvider = Fake<IAuthProvider>.Create(
                 ("get_IsVaultAuthenticated", _ => _signedIn),
-                ("get_SessionId", _ => "session-1"),
+                ("get_SessionId", _ => _session),
                 ("get_Vault", _ => new Vault { Url = "https://vault.test/ui" }));
-            var authService = Fake<IAuthService>.Create(("EnsureAuthenticated", _ => Task.FromResult(true)));
+            // Signing in again opens a new session.
+            var authService = Fake<IAuthService>.Create(("EnsureAuthenticated", _ => { _session = "session-2"; return Task.FromResult(true); }));
             _authService = authService.Fake;
 
             var builder = new ContainerBuilder();
@@ -125,6 +127,25 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
             Assert.Equal("saved 2", Read(response));
             Assert.Equal(new[] { "batch", "batch" }, bodies);
             Assert.Equal(1, _authService.Calls["EnsureAuthenticated"]);
+        }
+
+        [Fact]
+        public async Task A_request_resent_after_a_new_sign_in_carries_the_new_session()
+        {
+            // session-1 has expired; the server takes only the session of the new sign-in.
+            var sessions = new List<string>();
+            _answer = r =>
+            {
+                sessions.Add(r.Headers.GetValues("X-Vault-Session").Single());
+                return sessions.Last() == "session-2"
+                    ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("ids") }
+                    : new HttpResponseMessage(HttpStatusCode.Unauthorized);
+            };
+
+            var (response, error) = await Service.Get("/api/sync/ids", httpClient: Client());
+
+            Assert.True(response != null, error);
+            Assert.Equal(new[] { "session-1", "session-2" }, sessions);
         }
 
         [Fact]

@@ -86,8 +86,8 @@ namespace SeltaVo.Model.GlobalAccounts
                     // no partial result is returned.
                     if (!_cts.IsCancellationRequested)
                     {
-                        _dataCache.Save(accountID, response);
                         results = BuildResults(accountID, ref status, response);
+                        _dataCache.Save(accountID, response);
                         _activityLogWrapper.WriteToActivityLog("GlobalAccountBrowse", typeof(T).Name, $"Received {results.Count} records for Acct {accountID} in {stopWatch.Elapsed.TotalSeconds.ToString("F1", CultureInfo.InvariantCulture)} sec");
                     }
                     else

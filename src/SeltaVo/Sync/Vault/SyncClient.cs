@@ -173,6 +173,8 @@ namespace SeltaVo.Sync.Vault
             {
                 string queryLocator = null;
                 bool waitBeforeNextQuery = false;
+                // Set once the page being requested has arrived and parsed.
+                bool pageParsed = false;
 
                 //setup retry logic in case the http get request fails
                 bool retry = true;
@@ -254,6 +256,7 @@ namespace SeltaVo.Sync.Vault
                                         var parseResult = await ParseUtils.parseMetadata(writer, false, false, false);
                                         queryLocator = parseResult.Item1;
                                         waitBeforeNextQuery = !parseResult.Item2;
+                                        pageParsed = true;
                                     }
                                 }
                             }
@@ -266,8 +269,7 @@ namespace SeltaVo.Sync.Vault
                                 response.Dispose();
                             }
                             // Leaving here ends the retry loop once any response succeeded, even
-                            // if parsing it threw. In that case queryLocator stays null, so the
-                            // paging loop below is skipped entirely.
+                            // if parsing it threw. In that case the receive ends below with false.
                             break;
                         }
                         catch (System.Threading.Tasks.TaskCanceledException tce)
@@ -308,10 +310,13 @@ namespace SeltaVo.Sync.Vault
                     retryCount++;
                 }
 
+                // A first page that never arrived or failed to parse leaves nothing to commit.
+                if (!pageParsed || queryLocator == "RESPONSE_ERROR") return false;
+
                 string lastQueryLocator = null;
                 bool queryLocatorUnknown = false;
                 // Paging continues while the server hands back a locator. It ends on DONE, on
-                // RESPONSE_ERROR, or on null, which also covers a first request that never parsed.
+                // RESPONSE_ERROR, or on null.
                 while ((queryLocator != null) && !queryLocator.Equals(SyncClient.QueryDone) && !queryLocator.Equals("RESPONSE_ERROR"))
                 {
                     lastQueryLocator = queryLocator;
@@ -341,6 +346,7 @@ namespace SeltaVo.Sync.Vault
                     // many the previous page used.
                     retry = true;
                     retryCount = 0;
+                    pageParsed = false;
 
                     while (retry && retryCount < SyncClient.RetryCount)
                     {
@@ -412,6 +418,7 @@ namespace SeltaVo.Sync.Vault
                                             var parseResult = await ParseUtils.parseMetadata(writer, false, false, false);
                                             queryLocator = parseResult.Item1;
                                             waitBeforeNextQuery = !parseResult.Item2;
+                                            pageParsed = true;
                                             // One bad or missing locator is tolerated by
                                             // requesting the previous locator again. A second
                                             // consecutive one ends the whole receive with false.
@@ -484,6 +491,10 @@ namespace SeltaVo.Sync.Vault
                         }
                         retryCount++;
                     }
+
+                    // A page that never arrived or failed to parse ends the receive, rather than
+                    // being requested again with the same locator.
+                    if (!pageParsed) return false;
                 }
 
                 // Helper tables are built before taking exclusive database access. Only the swap,

@@ -130,12 +130,13 @@ namespace SeltaVo.Sync.Vault
 
                 errorStringBuilder.AppendLine($"Received error Http response {statusCode}");
 
-                // The session is only refreshed here. The headers on the request being resent keep
-                // the session id read when the request was built.
+                // After a new sign-in the request being resent carries the new session id.
                 if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
                 {
                     if (await AuthService.EnsureAuthenticated(true))
                     {
+                        request.Headers.Remove("X-Vault-Session");
+                        request.Headers.Add("X-Vault-Session", AuthProvider.SessionId);
                         retry++;
                         continue;
                     }
