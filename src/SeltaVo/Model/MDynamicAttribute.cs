@@ -22,10 +22,7 @@ namespace SeltaVo.Model
         /// number. The checkbox is a plain bool, so it cannot be "unset" and defaults to false.
         /// </summary>
         private bool _dynamic_attribute_value_checkbox__v;
-        /// <summary>
-        /// Whole numbers only. A decimal value cannot be held here.
-        /// </summary>
-        private long? _dynamic_attribute_value_number__v;
+        private decimal? _dynamic_attribute_value_number__v;
         private string _dynamic_attribute_record_type__v;
         private bool _active__v;
         private string _dynamic_attribute_description__v;
@@ -93,7 +90,7 @@ namespace SeltaVo.Model
             set => SetProperty(ref _dynamic_attribute_value_checkbox__v, value);
         }
 
-        public long? dynamic_attribute_value_number__v
+        public decimal? dynamic_attribute_value_number__v
         {
             get => _dynamic_attribute_value_number__v;
             set => SetProperty(ref _dynamic_attribute_value_number__v, value);

@@ -63,14 +63,14 @@ namespace SeltaVo.Model
                     insert.Bind(Metrics[0]);
                 }
 
-                // Database errors are swallowed, so a failed write still updates the cached value
-                // below.
                 try
                 {
                     insert.ExecuteNonQuery();
                 }
                 catch (Exception)
                 {
+                    // The row was not written, so the cached value keeps what is stored.
+                    return;
                 }
             }
             else

@@ -645,12 +645,11 @@ namespace SeltaVo.Repository
                                         da.SetValue("dynamic_attribute_value_date_time__v", value);
                                         break;
                                     case "number__v":
-                                        // The number is stored as Int64, so any fractional part is
-                                        // lost. Convert.ToInt64 rounds to the nearest whole
-                                        // number, with ties going to the even number, for example
-                                        // 2.5 becomes 2. A value that cannot be converted throws,
-                                        // and the catch below returns false.
-                                        da.SetValue("dynamic_attribute_value_number__v", value == null ? value : Convert.ToInt64(value));
+                                        // The number is stored as decimal, so a fractional part
+                                        // that the metadata scale allows is kept. A value that
+                                        // cannot be converted throws, and the catch below returns
+                                        // false.
+                                        da.SetValue("dynamic_attribute_value_number__v", value == null ? value : Convert.ToDecimal(value));
                                         break;
                                     default:
                                         break;

@@ -1,5 +1,6 @@
 using Autofac;
 using MelneDor.Common.Applications.Models;
+using MelneDor.Common.Applications.Services;
 using MelneDor.Common.Wrappers;
 using MelneDor.HostApp.Applications.Services;
 using SeltaVo.Model;
@@ -22,13 +23,14 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
         {
             public List<SObject> Rows { get; } = new();
             public List<SObject> Saved { get; } = new();
+            public bool Saves { get; set; } = true;
 
             public override void Execute(bool loadDependencies = true) => SObjects = Rows.ToDictionary(r => r.id);
 
             public override bool Save(ICollection<SObject> sobjects, ISet<string> relationships = null)
             {
                 Saved.AddRange(sobjects);
-                return true;
+                return Saves;
             }
         }
 
@@ -66,6 +68,35 @@ namespace Tortenex.CRMDesktop.Tests.HostApp
                 DataServiceFactory.InstanceType = typeof(DataService);
                 DataServiceFactory.ClearCache();
                 DataServiceUtils.SetAgent_OnlyUsedByUnitTestModule(new DataServiceUtilsAgent());
+            }
+        }
+
+        [Fact]
+        public void A_delete_whose_saves_all_fail_answers_false_and_sends_nothing()
+        {
+            var sync = Fake<IAutoSyncTrigger>.Create();
+            Locator.Use(b =>
+            {
+                b.RegisterInstance(Fake<IMetadataProvider>.Create().Service);
+                b.RegisterInstance(Fake<IDbConnectionProvider>.Create().Service);
+                b.RegisterInstance(sync.Service);
+            });
+            DataServiceFactory.ClearCache();
+            DataServiceFactory.InstanceType = typeof(PreferenceRows);
+            try
+            {
+                var rows = (PreferenceRows)DataServiceFactory.GetInstance("content_preference__v");
+                rows.Saves = false;
+                var db = Fake<IDataBaseService>.Create(("DoesTableExist", _ => true)).Service;
+
+                Assert.False(new ContentPreferenceService(null, db, new LogWrapper(), null).DeleteContentPreferences([new content_preference__v { id = "C1" }]));
+                Assert.Equal(3, rows.Saved.Count);
+                Assert.False(sync.Fake.Calls.ContainsKey("TriggerAutoSend"));
+            }
+            finally
+            {
+                DataServiceFactory.InstanceType = typeof(DataService);
+                DataServiceFactory.ClearCache();
             }
         }
     }

@@ -279,5 +279,30 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoCore
                 ActivityLog.SetAgent_OnlyUsedByUnitTestModule(new ActivityLogAgent());
             }
         }
+
+        [Fact]
+        public void An_update_with_text_for_a_long_number_field_fails_and_saves_nothing()
+        {
+            DispatcherHelper.Initialize(true);
+            var metadata = Fake<IMetadataProvider>.Create(
+                ("GetDescribeObjectResult", a => new DescribeObjectResult { Name = "goal__v", Editable = true }),
+                ("GetObjectField", a => (string)a[0] == "calls__v" ? new Field { Name = "calls__v", Type = FieldType.Number, MaxValue = 1000000000000000m, Editable = true } : null)).Service;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(metadata).As<IMetadataProvider>();
+            var locator = new AutofacServiceLocator(builder.Build());
+            ServiceLocator.SetLocatorProvider(() => locator);
+            var saved = new List<SObject>();
+            var data = Fake<IDataService>.Create(
+                ("GetSObjects", a => new List<SObject> { new SObject() }),
+                ("get_SelectFields", a => new HashSet<string>()),
+                ("Save", a => { saved.Add((SObject)a[0]); return true; })).Service;
+            var callbacks = new Callbacks();
+            var request = MyInsightsJavaScriptHelpers2.ParseJsonRequest("{\"command\":\"updateRecord\",\"object\":\"goal__v\",\"id\":\"G1\",\"fields\":{\"calls__v\":\"many\"},\"messageId\":3}");
+
+            new CreateUpdate(request, callbacks, data).UpdateRecord();
+
+            Assert.False((bool)JObject.Parse(Assert.Single(callbacks.Runs).Arg)["success"]);
+            Assert.Empty(saved);
+        }
     }
 }

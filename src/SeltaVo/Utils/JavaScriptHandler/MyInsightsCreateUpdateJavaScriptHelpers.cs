@@ -391,7 +391,7 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                 {
                                     // A decimal input such as "12.7" goes through ValueToDecimal
                                     // and Decimal.ToInt64, which truncates it to 12. A value that
-                                    // fits neither type is stored as null with no error.
+                                    // fits neither type is rejected, as for an Int32 field.
                                     long? val = ValueFormatter.ValueToInt64(kvpField.Value, CultureInfo.InvariantCulture);
                                     if (val == null)
                                     {
@@ -399,6 +399,11 @@ namespace SeltaVo.Utils.JavaScriptHandler
                                         if (decVal != null)
                                         {
                                             val = Decimal.ToInt64(decVal.Value);
+                                        }
+                                        else
+                                        {
+                                            setError(JavaScriptHandlerError.INVALID_VALUE_FOR_FIELD, new[] { executedFunctionName, ObjectName, kvpField.Key }, null, null);
+                                            return null;
                                         }
                                     }
 

@@ -334,8 +334,8 @@ namespace MelneDor.HostApp.Applications.Services
                 // This can fail in goofy cases.
                 const int maxRetries = 3;
                 // At most three save attempts, sleeping 100 ms and then 200 ms between them, with
-                // no sleep after the last. A save that still fails is not reported: sync is
-                // triggered and true is returned anyway.
+                // no sleep after the last. A save that still fails returns false, and no sync is
+                // triggered.
                 for (var x = 0; x < maxRetries; x++)
                 {
                     if (dataService.Save(saves))
@@ -346,6 +346,10 @@ namespace MelneDor.HostApp.Applications.Services
                     if (x < maxRetries - 1)
                     {
                         Thread.Sleep(100 * (x + 1));
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
                 
@@ -409,7 +413,7 @@ namespace MelneDor.HostApp.Applications.Services
                 // This can fail in goofy cases.
                 const int maxRetries = 3;
                 // Same retry rule as the delete path: up to three attempts with 100 ms and 200 ms
-                // pauses. The result is true even when every attempt fails.
+                // pauses. The result is false, with no sync, when every attempt fails.
                 for (var x = 0; x < maxRetries; x++)
                 {
                     if (dataService.Save(saves))
@@ -420,6 +424,10 @@ namespace MelneDor.HostApp.Applications.Services
                     if (x < maxRetries - 1)
                     {
                         Thread.Sleep(100 * (x + 1));
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
                 
