@@ -461,10 +461,10 @@ namespace SeltaVo.Sync
 
         /// <summary>
         /// Writes one MobileTransactions element holding the order body and then any submit or void
-        /// updates. A failure part way through is logged, and the element may be left unclosed in
-        /// the writer.
+        /// updates. The element is written to a buffer and copied to the writer only when it is
+        /// whole, so a failure part way through is logged and leaves nothing of the order behind.
         /// </summary>
-        public void WriteOrder(XmlWriter xmlout, ref HashSet<string> substitutes)
+        public void WriteOrder(XmlWriter documentOut, ref HashSet<string> substitutes)
         {
             if (ParentTransaction == null)
             {
@@ -473,6 +473,8 @@ namespace SeltaVo.Sync
 
             try
             {
+                StringBuilder group = new StringBuilder();
+                using XmlWriter xmlout = XmlWriter.Create(group, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment });
                 string objectId = ParentTransaction.Data[MetaData.Object.Id];
 
                 xmlout.WriteStartElement(XMLHelpers.MobileTransactionsElement);
@@ -509,6 +511,8 @@ namespace SeltaVo.Sync
                 }
 
                 xmlout.WriteEndElement();
+                xmlout.Flush();
+                documentOut.WriteRaw(group.ToString());
             }
             catch (Exception e)
             {

@@ -25,10 +25,13 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
 
         public SendXmlTests()
         {
-            _conn = new SQLiteConnection(Path.Combine(_folder, "send.db"));
+            // The program's own SQLiteConnectionWithLock (sqlite-net has one of the same name), which the orders write through.
+            _conn = (SQLiteConnection)Activator.CreateInstance(typeof(CommFunc).Assembly.GetType("SQLite.SQLiteConnectionWithLock"),
+                new SQLiteConnectionString(Path.Combine(_folder, "send.db"), false), null);
             var builder = new ContainerBuilder();
             builder.RegisterInstance(Fake<IMetadataDbService>.Create(("GetLastSyncTimestamp", _ => "2026-12-01T08:00:00.000Z")).Service).As<IMetadataDbService>();
             builder.RegisterInstance(Fake<IMetadataProvider>.Create().Service).As<IMetadataProvider>();
+            builder.RegisterInstance(Fake<IDbConnectionProvider>.Create(("get_SqliteConn", _ => _conn)).Service).As<IDbConnectionProvider>();
             var locator = new AutofacServiceLocator(builder.Build());
             ServiceLocator.SetLocatorProvider(() => locator);
         }
@@ -75,6 +78,29 @@ namespace Tortenex.CRMDesktop.Tests.SeltaVoSync
             (root, comm) = Build(context);
             Assert.False(comm.OfflineGeneratedJobId);
             Assert.Equal("job-7", (string)root.Attribute("JobId"));
+        }
+
+        private static OrderObject Order(string id, bool withIsNewFlag)
+        {
+            var order = new OrderObject { ParentTransaction = new MTransaction("order__v") { TransactionId = id } };
+            order.ParentTransaction.Data["id"] = id;
+            if (withIsNewFlag) order.ParentTransaction.Data["IsNew_vod"] = "true";
+            order.Transactions.Add(order.ParentTransaction);
+            return order;
+        }
+
+        [Fact]
+        public void An_order_that_fails_part_way_is_left_out_and_the_next_order_stays_a_group_of_its_own()
+        {
+            // An order row without its is-new flag: WriteOrderDetails fails after the order's group is opened.
+            var context = new MobileTransactionContext { GroupId = "g1" };
+            context.OrderTransactions.AddRange(new[] { Order("O-1", false), Order("O-2", true) });
+            context.OtherObjects.Add(Record("PM-NEW", true));
+
+            var groups = Build(context).Root.Elements("MOBILE_TRANSACTIONS").ToList();
+
+            Assert.Equal(new[] { "PM-NEW", "O-2" }, groups.Select(g => (string)g.Attribute("id")));
+            Assert.Equal("O-2 I", groups[1].Elements("MOBILE_TRANSACTION").Select(t => (string)t.Attribute("id") + " " + (string)t.Attribute("action")).Single());
         }
 
         private static ObjectSync Consent(string id, string field = null, string value = null)
